@@ -1,0 +1,7 @@
+namespace Sydenor.Backend.Api
+{
+    public class ApiNotFoundErrorException : ApiErrorException
+    {
+        public ApiNotFoundErrorException(ApiError error) : base(error) {}
+    }
+}

@@ -1,0 +1,11 @@
+namespace Sydenor.Backend.Api.GraphQL
+{
+    /// <summary>
+    /// Init is expected to be called before GetQuery.
+    /// </summary>
+    public interface IGraphQLQueryProvider
+    {
+        void Init();
+        string GetQuery(GraphQLOperationName operationName);
+    }
+}

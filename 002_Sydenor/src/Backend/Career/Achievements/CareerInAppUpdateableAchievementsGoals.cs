@@ -1,0 +1,14 @@
+namespace Sydenor.Backend.Career.Achievements
+{
+    /// <summary>
+    /// Unknown is 0, the default for an unset enum field.
+    /// </summary>
+    public enum CareerInAppUpdateableAchievementsGoals
+    {
+        Unknown = 0,
+        DistanceInMeters = 1,
+        ElevationInMeters = 2,
+        MovingTimeInSeconds = 3,
+        KCalBurned = 4,
+    }
+}

@@ -1,0 +1,17 @@
+namespace Sydenor.Backend.Challenge.Api
+{
+    /// <summary>
+    /// Sort direction for challenge queries.
+    /// </summary>
+    public enum OrderDirection
+    {
+        Asc,
+        Desc
+    }
+    
+    public enum OrderType
+    {
+        StartDateTime, 
+        EndDateTime
+    }
+}

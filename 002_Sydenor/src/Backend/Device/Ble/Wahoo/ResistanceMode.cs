@@ -1,0 +1,12 @@
+namespace Sydenor.Backend.Device.Ble.Wahoo
+{
+    /// <summary>
+    /// None is 0 and is the default.
+    /// </summary>
+    public enum ResistanceMode
+    {
+        None = 0,
+        Erg = 1,
+        Sim = 2
+    }
+}

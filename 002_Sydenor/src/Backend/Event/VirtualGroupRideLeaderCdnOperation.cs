@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+using BestHTTP;
+using BestHTTP.Core;
+using BestHTTP.Extensions;
+using BestHTTP.Parsing;
+using Newtonsoft.Json;
+using PeldaRia.Utils;
+using System.Threading.Tasks;
+using System.Net.Http;
+using Sydenor.Backend.Http.RequestManager;
+using Sydenor.Backend.Utils;
+using Sydenor.PeldaRia.ThirdParty.SystemTextJson;
+
+namespace Sydenor.Backend.Event
+{
+    public class VirtualGroupRideLeaderCdnOperation : BaseCdnOperation<Dictionary<SydenorAttribute, List<double>>>
+    {
+        /// <summary>
+        /// The body is a JSON object whose "timeseries" field holds a base64 gzip string. That
+        /// string unpacks to JSON mapping each attribute to its values. If the field is missing,
+        /// null is passed to the decoder.
+        /// </summary>
+        protected override async Task<Dictionary<SydenorAttribute, List<double>>> ParseResponseAsync(HttpResponseMessage response)
+        {
+            return JsonUtils.ToObject<Dictionary<SydenorAttribute, List<double>>>(
+                EncoderUtils.FromBase64GzipString(
+                    JsonConvertor.GetString(
+                        JsonUtils.ToObject<IDictionary<string, object>>(await response.Content.ReadAsStringAsync()),
+                        "timeseries",
+                        null)));
+        }
+    }
+}

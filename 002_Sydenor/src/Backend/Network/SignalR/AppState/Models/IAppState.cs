@@ -1,0 +1,10 @@
+namespace Sydenor.Backend.Network.SignalR.AppState.Models
+{
+    public interface IAppState
+    {
+        /// <summary>
+        /// Settable, so the provider changes it in place.
+        /// </summary>
+        AppStateType State { get; set; }
+    }
+}

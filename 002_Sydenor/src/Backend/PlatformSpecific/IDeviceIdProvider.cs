@@ -1,0 +1,7 @@
+namespace Sydenor.Backend.PlatformSpecific
+{
+    public interface IDeviceIdProvider
+    {
+        string GetDeviceId();
+    }
+}

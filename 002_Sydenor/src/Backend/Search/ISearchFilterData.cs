@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Sydenor.Backend.Search
+{
+    public interface ISearchFilterData
+    {
+        List<string> SelectedTags { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Sydenor.Backend.Storage
+{
+    public interface IDataSerializable<T>
+    {
+        T ToData();
+    }
+}

@@ -1,0 +1,14 @@
+using System.Threading.Tasks;
+using Sydenor.Backend.User.Subscription.Model;
+
+namespace Sydenor.Backend.User.Subscription
+{
+    /// <summary>
+    /// UserSubscription holds the last known value; forceFresh requests a new fetch.
+    /// </summary>
+    public interface IUserSubscriptionManager
+    {
+        UserSubscription UserSubscription { get; }
+        Task<UserSubscription> GetUserSubscriptionAsync(bool forceFresh = false);
+    }
+}

@@ -1,0 +1,26 @@
+using System;
+using ArApp.Bff.Model.Content.Response.ControlWorkout;
+using Sydenor.Backend.ContentProvider.Model;
+
+namespace Sydenor.Backend.Workout.ControlWorkout.Model
+{
+    /// <summary>
+    /// Title and description for the power control workout screen, copied from the contract data.
+    /// </summary>
+    public class PowerControlWorkoutHeaderViewModel : IContentData
+    {
+        public string Title { get; }
+        public string Description { get; }
+
+        public PowerControlWorkoutHeaderViewModel(PowerControlWorkoutHeaderViewModelContractData data)
+        {
+            if (data is null)
+            {
+                throw new ArgumentNullException(nameof(data), "Contract data cannot be null.");
+            }
+
+            Title = data.Title;
+            Description = data.Description;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Microsoft.CodeAnalysis
+{
+	/// <summary>
+	/// Marks compiler-required attributes defined locally within this assembly.
+	/// </summary>
+	internal sealed class EmbeddedAttribute : global::System.Attribute
+    {
+    }
+}

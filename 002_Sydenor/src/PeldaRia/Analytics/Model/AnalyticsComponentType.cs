@@ -1,0 +1,13 @@
+namespace PeldaRia.Analytics.Model
+{
+    /// <summary>
+    /// Component kinds, matching the analytics component string values.
+    /// </summary>
+    public enum AnalyticsComponentType
+    {
+        Screen,
+        View,
+        Rect,
+        Tile
+    }
+}

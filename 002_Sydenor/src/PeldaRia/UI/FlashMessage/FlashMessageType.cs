@@ -1,0 +1,7 @@
+namespace PeldaRia.UI.FlashMessage
+{
+    public enum FlashMessageType
+    {
+        Info, Warning, Error
+    }
+}

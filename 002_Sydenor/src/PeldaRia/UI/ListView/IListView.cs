@@ -1,0 +1,7 @@
+namespace PeldaRia.UI.ListView
+{
+    public interface IListView
+    {
+        UIListViewItem[] VisibleItems { get; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Sydenor.UI.Common.Factories
+{
+    /// <summary>
+    /// Button size variants.
+    /// </summary>
+    public enum ButtonSize
+    {
+        Plain,
+        Large,
+        Small
+    }
+}

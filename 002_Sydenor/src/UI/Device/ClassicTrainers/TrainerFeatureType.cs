@@ -1,0 +1,11 @@
+namespace Sydenor.UI.Device.ClassicTrainers
+{
+    /// <summary>
+    /// Settings of classic trainers.
+    /// </summary>
+    public enum TrainerFeatureType
+    {
+        ResistanceLevel,
+        WheelSize
+    }
+}

@@ -1,0 +1,46 @@
+using System.Threading.Tasks;
+using Sydenor.Backend.Friend;
+using Sydenor.Backend.Friend.Request.Deeplink;
+using Sydenor.UI.Sys.UserDeepLink;
+using PeldaRia.Logging;
+using PeldaRia.Utils.Threading;
+using System;
+
+namespace Sydenor.UI.Friend.Request.Deeplink
+{
+    /// <summary>
+    /// Rejects a friend request from a deep link without blocking the resolver; failures are only
+    /// logged.
+    /// </summary>
+    public class RejectFriendRequestResolver : DeepLinkMessageResolverBase<RejectFriendRequestDeepLinkMessage>
+    {
+        private static readonly NLog.ILogger Log = SydenorLogger.GetLogger();
+        
+        private readonly IFriendManager friendManager;
+        
+        public RejectFriendRequestResolver(IFriendManager friendManager)
+        {
+            // A null manager fails at construction instead of on the first deep link.
+            this.friendManager = friendManager ?? throw new ArgumentNullException(nameof(friendManager));
+        }
+
+        protected override void Resolve(RejectFriendRequestDeepLinkMessage message)
+        {
+            // Fire-and-forget; exceptions are caught inside so the async call does not surface
+            // them.
+            TryRejectFriendRequest(message.FriendRequestId).AsyncCall();
+        }
+
+        private async Task TryRejectFriendRequest(string requestId)
+        {
+            try
+            {
+                await friendManager.RejectFriendRequest(requestId);
+            }
+            catch (Exception e)
+            {
+                Log.Warn(e, "Failed to process {Deeplink}: {Message}", nameof(RejectFriendRequestDeepLinkMessage), e.Message);
+            }
+        }
+    }
+}

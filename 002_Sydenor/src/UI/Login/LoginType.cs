@@ -1,0 +1,10 @@
+namespace Sydenor.UI.Login
+{
+    /// <summary>
+    /// Supported login types.
+    /// </summary>
+    public enum LoginType
+    {
+        CredentialsLogin
+    }
+}

@@ -1,0 +1,125 @@
+using System;
+using Caliburn.Micro;
+using Sydenor.Backend.Route.Model;
+using Sydenor.Backend.Route.RouteCollection;
+using Sydenor.Backend.User;
+using Sydenor.Backend.User.Settings;
+using Sydenor.Backend.Utils.Threading;
+using Sydenor.UI.Common.Content.ContainerViews.DetailPage.ControlComponents;
+using Sydenor.UI.Route.Content.ControlComponents;
+using Sydenor.UI.Sys.VideoDownload.Messages;
+using PeldaRia.UI.Controller;
+
+namespace Sydenor.UI.Route.Content
+{
+    /// <summary>
+    /// Bridges the route detail buttons to their control components and keeps the start button's
+    /// ride mode in step with the locally saved preference.
+    /// </summary>
+    public class RouteDetailActionButtonsController : ViewController, IHandle<UserSettingsLocalChangedMessage>
+    {
+        private VideoDownloadControlComponent downloadComponent;
+        private FavoritesControlComponent favoritesComponent;
+        private TrainingStartControlComponent startTrainingComponent;
+        private RouteDetailActionButtonsView view;
+        private IUserSettingsManager userSettingsManager;
+
+        protected override void Awake()
+        {
+            base.Awake();
+            userSettingsManager = IoC.Get<IUserSettingsManager>();
+            view = GetComponent<RouteDetailActionButtonsView>();
+
+            downloadComponent = AddComponent<VideoDownloadControlComponent>();
+            favoritesComponent = AddComponent<FavoritesControlComponent>();
+            startTrainingComponent = AddComponent<TrainingStartControlComponent>();
+        }
+
+        public void Set(RouteDetailViewModel data)
+        {
+            // The mode is read once here; later changes arrive through the settings message
+            // handler.
+            view.SetRideMode(userSettingsManager.GetLocalSettings().PreferredRideMode);
+
+            // Fire-and-forget: the download and watch state are filled in after these calls
+            // finish, so the buttons must tolerate being read before then.
+            downloadComponent.SetRoute(data.RouteId).AsyncCall();
+            favoritesComponent.SetRoute(data);
+            startTrainingComponent.SetRoute(data.RouteId, data.RecommendationId).AsyncCall();
+        }
+
+        public void StartTrainingJustRide()
+        {
+            startTrainingComponent.StartJustRide();
+        }
+
+        public void StartTrainingTimeTrial()
+        {
+            startTrainingComponent.StartTimeTrial();
+        }
+
+        public void ShowRideOptionsPanel()
+        {
+            startTrainingComponent.ShowRideOptionsPanel();
+        }
+
+        public void WatchButtonClicked()
+        {
+            startTrainingComponent.StartWatch();
+        }
+        public void DownloadButtonClicked()
+        {
+            downloadComponent.DownloadClicked();
+        }
+
+        public void FavoritesButtonClicked()
+        {
+            favoritesComponent.Clicked();
+        }
+
+        public void StartListButtonClicked()
+        {
+        }
+
+        public bool DownloadButtonEnabled => downloadComponent.RouteHasVideo;
+        public bool WatchButtonEnabled => startTrainingComponent.CanWatch;
+
+        /// <summary>
+        /// Calls updateFunc only when the component reports a change, or always when force is set;
+        /// the return value tells the view whether a relayout is needed.
+        /// </summary>
+        public bool UpdateDownloadButton(Action<Backend.Route.Video.RouteVideoDownloadStatus, Backend.Route.Video.RouteVideoDownloadProgress> updateFunc, bool force = false)
+        {
+            if (downloadComponent.UpdateButtonStateIfChanged(out var status, out var progress) || force)
+            {
+                updateFunc(status, progress);
+                return true;
+            }
+            return false;
+        }
+
+        public bool UpdateFavoritesButton(Action<bool> updateFunc, bool force = false)
+        {
+            if (favoritesComponent.UpdateButtonStateIfChanged(out var isFavorite) || force)
+            {
+                updateFunc(isFavorite);
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// The message can arrive after this controller is destroyed, when the view may no longer
+        /// be usable, hence the early return.
+        /// </summary>
+        void IHandle<UserSettingsLocalChangedMessage>.Handle(UserSettingsLocalChangedMessage message)
+        {
+            if (IsDestroyed)
+            {
+                return;
+            }
+
+            view.SetRideMode(message.Data.PreferredRideMode);
+        }
+    }
+}

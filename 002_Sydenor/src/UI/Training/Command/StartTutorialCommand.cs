@@ -1,0 +1,23 @@
+using System;
+using Sydenor.Backend.ContentProvider;
+using Sydenor.Backend.Training.Command;
+using Sydenor.Backend.Utils;
+using Sydenor.UI.Common.ScreenSystem;
+
+namespace Sydenor.UI.Training.Command
+{
+    /// <summary>
+    /// Tutorial ride command: it reuses the normal training start and only changes what happens
+    /// when the ride ends.
+    /// </summary>
+    public class StartTutorialCommand : StartTrainingCommand
+    {
+        protected override void OnEndOfTraining(Action onEndTrainingAction)
+        {
+            Screens.NavigateTo(new DashboardScreenAddress(DashboardScreenTab.HomeTab));
+            // Navigation is requested before the end-of-training callback runs, so the callback
+            // runs after the dashboard home tab has been requested. A null callback is skipped.
+            onEndTrainingAction?.Invoke();
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using PeldaRia.UI;
+using Sydenor.UI.Common.Extensions;
+using Sydenor.UI.Common.Screens;
+using Sydenor.UI.Menu;
+using Sydenor.UI.Menu.Profile;
+using UnityEngine;
+using UnityEngine.UI;
+using Sydenor.UI.Common.Navigation;
+
+namespace Sydenor.UI.Training.Menu
+{
+    /// <summary>
+    /// Uses the shared menu with no lap button.
+    /// </summary>
+    public class MenuScreenDesktop : MenuScreen
+    {
+	}
+}

@@ -1,0 +1,112 @@
+using System;
+using System.Threading;
+using Caliburn.Micro;
+using Sydenor.Backend.Activity.Model;
+using Sydenor.Backend.Activity.Summary.Model;
+using Sydenor.Backend.Network.SignalR.Hubs.CompApp.Messages;
+using Sydenor.Backend.Network.SignalR.Hubs.CompApp.Models.IncomingAction;
+using Sydenor.Backend.PersonalRecords.Model;
+using Sydenor.Backend.Training;
+using Sydenor.Backend.Training.FreeRide;
+using PeldaRia.UI.Screens;
+using Sydenor.UI.Training;
+using Sydenor.Backend.Training.FreeStyleWorkout;
+using UnityEngine;
+
+namespace Sydenor.UI.Workout.Training.FreeWorkout
+{
+    /// <summary>
+    /// Also handles companion-app set-power messages, which go through the same clamp as the
+    /// on-screen buttons.
+    /// </summary>
+    public class FreeWorkoutTrainingScreenController : BaseNewTrainingScreenController<FreeRideRider>, IHandle<CompAppActionMessage<CompAppSetPowerAction>>
+    {
+        private Camera mainCamera;
+
+        private CameraClearFlags? cameraClearFlagBackup;
+        private Color? cameraBackgroundColorBackup;
+
+        public FreeStyleWorkoutTraining Training => training as FreeStyleWorkoutTraining;
+        
+        protected override void Awake() {
+            base.Awake();
+            mainCamera = Camera.main;
+        }
+        
+        /// <summary>
+        /// Restores only what InitVideo changed, so the main camera is left as it was when video
+        /// was available.
+        /// </summary>
+        protected override void OnDestroy() {
+            base.OnDestroy();
+            if (cameraClearFlagBackup != null) {
+                mainCamera.clearFlags = cameraClearFlagBackup.Value;
+            }
+            if (cameraBackgroundColorBackup != null) {
+                mainCamera.backgroundColor = cameraBackgroundColorBackup.Value;
+            }
+        }
+
+        protected override void InitVideo() {
+            base.InitVideo();
+
+            // With no video, the scene behind the UI is cleared to solid black.
+            if (!VideoAvailable) {
+                cameraClearFlagBackup = mainCamera.clearFlags;
+                cameraBackgroundColorBackup = mainCamera.backgroundColor;
+                mainCamera.clearFlags = CameraClearFlags.SolidColor;
+                mainCamera.backgroundColor = Color.black;
+            }
+        }
+
+        public void PowerChanged(int newValue) {
+            if (Training != null) {
+                Training.TargetPower = newValue;
+            }
+        }
+        
+        private FreeWorkoutTrainingScreen Screen => screen as FreeWorkoutTrainingScreen;
+
+        public override void Initialize(TrainingScreenSettings settings, CancellationToken ct, Action<TrainingPreparedResult, BaseTrainingScreen> prepareFinished) {
+            base.Initialize(settings, ct, prepareFinished);
+
+            if (TimeValuesViewController != null) {
+                TimeValuesViewController.ShowEta = false;
+            }
+        }
+
+        protected override BaseRouteTraining<FreeRideRider> CreateTraining() {
+            return trainingManager.CreateFreeStyleWorkoutTraining(RouteData, settings.TargetPower, TrainingSessionId);
+        }
+
+        /// <summary>
+        /// Messages without data are ignored.
+        /// </summary>
+        void IHandle<CompAppActionMessage<CompAppSetPowerAction>>.Handle(CompAppActionMessage<CompAppSetPowerAction> message) {
+            if (message?.Data == null) {
+                return;
+            }
+            
+            SetPower(message.Data.Value);
+        }
+
+        protected override void StartTrainingInternal() {
+            base.StartTrainingInternal();
+            TimeValuesViewController.SydenorRider = Training.MainRider;
+        }
+
+        protected override ActivitySummaryViewModel CreateSummary(ITrainingActivity activity) {
+            // Record analysis failures are contained by TrySafeExecute so the summary can still be
+            // built.
+            var personalRecords = TrySafeExecute(() => personalRecordsManager.AnalyzeActivityForRecords(activity, Training.MainRider), "Error while getting personal records widget data for activity summary");
+
+            // Only free workout activities are supported; any other type throws.
+            return activity.ActivityType switch {
+                ActivityTrainingType.FreeWorkout => new FreeStyleWorkoutActivitySummaryViewModel(activity, trainingCareerSessions, RouteData, personalRecords),
+                _ => throw new ArgumentOutOfRangeException(nameof(activity.ActivityType), "The controller does not support this type of training activity.")
+            };
+        }
+
+        private void SetPower(float value) => Screen.ControlsView.SetPower(value);
+    }
+}
