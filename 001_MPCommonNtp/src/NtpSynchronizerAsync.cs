@@ -151,17 +151,16 @@ namespace MPCommon.Ntp
                     await Task.Delay(20, ct);
                 }
 
+                // Stopped before the result is handed out (its continuation may run inline and start the next run).
+                netManager.Stop();
                 CheckResponses();
             }
             catch (Exception e)
             {
-                taskSource.SetException(e);
-                SetStatus(NtpSyncStatus.FinishedByError);
-            }
-            finally
-            {
                 // Stopping the manager on every path ends listening even when the run failed.
                 netManager.Stop();
+                SetStatus(NtpSyncStatus.FinishedByError);
+                taskSource.SetException(e);
             }
         }
 
