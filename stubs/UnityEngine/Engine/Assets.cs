@@ -1,0 +1,385 @@
+// Stand-in for Unity's assets and scene-side render objects (Texture, Texture2D, RenderTexture, Sprite, Material, Shader, Font, TextAsset, AudioClip, Resources, Canvas, CanvasGroup, Camera): objects that hold their size and data; nothing is drawn.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+
+namespace UnityEngine
+{
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum HorizontalWrapMode { Wrap, Overflow }
+    public enum VerticalWrapMode { Truncate, Overflow }
+    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, R16 = 9, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14, RHalf = 15, RGHalf = 16, RGBAHalf = 17, RFloat = 18, RGFloat = 19, RGBAFloat = 20, R8 = 63, RG16 = 62 }
+    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
+    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, ARGBFloat = 11, R8 = 16, RGB565 = 4, BGRA32 = 20 }
+    public enum RenderTextureReadWrite { Default, Linear, sRGB }
+    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum SpriteMeshType { FullRect, Tight }
+
+    public class Texture : Object
+    {
+        protected int w, h;
+        public virtual int width { get => w; set => w = value; }
+        public virtual int height { get => h; set => h = value; }
+        public Vector2 texelSize => new(w == 0 ? 0 : 1f / w, h == 0 ? 0 : 1f / h);
+        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+        public TextureWrapMode wrapMode { get; set; }
+        public int anisoLevel { get; set; } = 1;
+        public virtual bool isReadable => true;
+        public IntPtr GetNativeTexturePtr() => IntPtr.Zero;
+        public uint updateCount { get; protected set; }
+        public void IncrementUpdateCount() => updateCount++;
+    }
+
+    public sealed class Texture2D : Texture
+    {
+        Color32[] pixels;
+        byte[] encoded;
+        public TextureFormat format { get; private set; }
+        public int mipmapCount => 1;
+        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) { w = width; h = height; format = textureFormat; pixels = new Color32[Math.Max(0, width * height)]; }
+        public Texture2D(int width, int height, TextureFormat textureFormat, int mipCount, bool linear) : this(width, height, textureFormat, mipCount != 1, linear) { }
+        public static Texture2D whiteTexture => Filled(Color.white);
+        public static Texture2D blackTexture => Filled(Color.black);
+        public static Texture2D grayTexture => Filled(Color.gray);
+        static Texture2D Filled(Color c) { var t = new Texture2D(4, 4); t.SetPixels(Enumerable.Repeat(c, 16).ToArray()); return t; }
+        public static Texture2D CreateExternalTexture(int width, int height, TextureFormat format, bool mipChain, bool linear, IntPtr nativeTex) => new(width, height, format, mipChain, linear);
+        public void UpdateExternalTexture(IntPtr nativeTex) => updateCount++;
+
+        public bool Reinitialize(int width, int height) { w = width; h = height; pixels = new Color32[width * height]; return true; }
+        public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap) { this.format = format; return Reinitialize(width, height); }
+        public bool Resize(int width, int height) => Reinitialize(width, height);
+        public Color GetPixel(int x, int y) => pixels.Length == 0 ? default : pixels[Math.Clamp(y, 0, h - 1) * w + Math.Clamp(x, 0, w - 1)];
+        public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < w && y < h) pixels[y * w + x] = c; }
+        public Color[] GetPixels() => pixels.Select(p => (Color)p).ToArray();
+        public Color32[] GetPixels32() => (Color32[])pixels.Clone();
+        public void SetPixels(Color[] colors) { for (int i = 0; i < Math.Min(colors.Length, pixels.Length); i++) pixels[i] = colors[i]; }
+        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
+        { for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]); }
+        public void SetPixels32(Color32[] colors) => Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length));
+        public void Apply() => updateCount++;
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) => updateCount++;
+        public byte[] GetRawTextureData() => pixels.SelectMany(p => new[] { p.r, p.g, p.b, p.a }).ToArray();
+        public void LoadRawTextureData(byte[] data) { for (int i = 0; i < pixels.Length && i * 4 + 3 < data.Length; i++) pixels[i] = new Color32(data[i * 4], data[i * 4 + 1], data[i * 4 + 2], data[i * 4 + 3]); updateCount++; }
+        public void LoadRawTextureData(IntPtr data, int size) { var b = new byte[size]; System.Runtime.InteropServices.Marshal.Copy(data, b, 0, size); LoadRawTextureData(b); }
+        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true) { }
+
+        // Images keep their encoded bytes; the size is read from the PNG or JPEG header (pixels are not decoded: nothing is drawn).
+        public bool LoadImage(byte[] data) => LoadImage(data, false);
+        public bool LoadImage(byte[] data, bool markNonReadable)
+        {
+            if (!ImageHeader.TryGetSize(data, out var iw, out var ih)) return false;
+            Reinitialize(iw, ih); encoded = data; updateCount++;
+            return true;
+        }
+        public byte[] EncodeToPNG() => encoded ?? ImageHeader.EmptyPng(w, h);
+        public byte[] EncodeToJPG(int quality = 75) => encoded ?? ImageHeader.EmptyPng(w, h);
+    }
+
+    static class ImageHeader
+    {
+        internal static bool TryGetSize(byte[] d, out int w, out int h)
+        {
+            w = h = 0;
+            if (d == null || d.Length < 24) return false;
+            if (d[0] == 0x89 && d[1] == 'P' && d[2] == 'N' && d[3] == 'G') { w = Be(d, 16); h = Be(d, 20); return w > 0 && h > 0; }
+            if (d[0] == 0xFF && d[1] == 0xD8)
+            {
+                for (int i = 2; i + 9 < d.Length;)
+                {
+                    if (d[i] != 0xFF) { i++; continue; }
+                    var m = d[i + 1]; var len = (d[i + 2] << 8) | d[i + 3];
+                    if (m is >= 0xC0 and <= 0xCF && m != 0xC4 && m != 0xC8 && m != 0xCC) { h = (d[i + 5] << 8) | d[i + 6]; w = (d[i + 7] << 8) | d[i + 8]; return w > 0 && h > 0; }
+                    i += 2 + len;
+                }
+            }
+            return false;
+        }
+        static int Be(byte[] d, int o) => (d[o] << 24) | (d[o + 1] << 16) | (d[o + 2] << 8) | d[o + 3];
+        // A PNG header carrying the size, enough for a reader to learn it.
+        internal static byte[] EmptyPng(int w, int h)
+        {
+            var b = new byte[24]; new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R' }.CopyTo(b, 0);
+            b[16] = (byte)(w >> 24); b[17] = (byte)(w >> 16); b[18] = (byte)(w >> 8); b[19] = (byte)w; b[20] = (byte)(h >> 24); b[21] = (byte)(h >> 16); b[22] = (byte)(h >> 8); b[23] = (byte)h;
+            return b;
+        }
+    }
+
+    public static class ImageConversion
+    {
+        public static bool LoadImage(this Texture2D tex, byte[] data, bool markNonReadable) => tex.LoadImage(data, markNonReadable);
+        public static byte[] EncodeToPNG(this Texture2D tex) => tex.EncodeToPNG();
+    }
+
+    public class RenderTexture : Texture
+    {
+        public static RenderTexture active { get; set; }
+        public RenderTextureFormat format { get; set; }
+        public int depth { get; set; }
+        public bool useMipMap { get; set; }
+        public bool autoGenerateMips { get; set; }
+        public int antiAliasing { get; set; } = 1;
+        public bool enableRandomWrite { get; set; }
+        bool created;
+        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { w = width; h = height; this.depth = depth; this.format = format; }
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) : this(width, height, depth, format) { }
+        public bool Create() => created = true;
+        public bool IsCreated() => created;
+        public void Release() => created = false;
+        public void DiscardContents() { }
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default) => new(width, height, depthBuffer, format);
+        public static void ReleaseTemporary(RenderTexture temp) => temp?.Release();
+    }
+
+    public sealed class Sprite : Object
+    {
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+        public Rect textureRect => rect;
+        public Vector2 pivot { get; private set; }
+        public float pixelsPerUnit { get; private set; } = 100;
+        public Vector4 border { get; private set; }
+        public Bounds bounds => new(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0));
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100);
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude = 0, SpriteMeshType meshType = SpriteMeshType.Tight) => Create(texture, rect, pivot, pixelsPerUnit, extrude, meshType, Vector4.zero);
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border)
+            => new() { texture = texture, rect = rect, pivot = Vector2.Scale(pivot, rect.size), pixelsPerUnit = pixelsPerUnit, border = border, name = texture ? texture.name : "" };
+    }
+
+    public class Shader : Object
+    {
+        static readonly Dictionary<string, int> ids = new();
+        public static Shader Find(string name) => new() { name = name };
+        public static int PropertyToID(string name) { lock (ids) { if (!ids.TryGetValue(name, out var id)) ids[name] = id = ids.Count + 1; return id; } }
+        public static void SetGlobalFloat(string name, float value) { }
+        public static void SetGlobalColor(string name, Color value) { }
+        public bool isSupported => true;
+    }
+
+    public class Material : Object
+    {
+        readonly Dictionary<int, object> props = new();
+        readonly HashSet<string> keywords = new();
+        public Shader shader { get; set; }
+        public int renderQueue { get; set; } = -1;
+        public Material(Shader shader) { this.shader = shader; name = shader?.name ?? ""; }
+        public Material(Material source) { shader = source.shader; name = source.name; props = new(source.props); keywords = new(source.keywords); }
+        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
+        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
+        public Vector2 mainTextureOffset { get => GetVector("_MainTex_ST_Offset"); set => SetVector("_MainTex_ST_Offset", value); }
+        public Vector2 mainTextureScale { get => props.ContainsKey(Shader.PropertyToID("_MainTex_ST_Scale")) ? GetVector("_MainTex_ST_Scale") : Vector2.one; set => SetVector("_MainTex_ST_Scale", value); }
+        T Get<T>(int id) => props.TryGetValue(id, out var v) && v is T t ? t : default;
+        public bool HasProperty(string name) => props.ContainsKey(Shader.PropertyToID(name));
+        public bool HasProperty(int id) => props.ContainsKey(id);
+        public void SetFloat(string name, float v) => props[Shader.PropertyToID(name)] = v;
+        public void SetFloat(int id, float v) => props[id] = v;
+        public float GetFloat(string name) => Get<float>(Shader.PropertyToID(name));
+        public float GetFloat(int id) => Get<float>(id);
+        public void SetInt(string name, int v) => props[Shader.PropertyToID(name)] = (float)v;
+        public void SetInt(int id, int v) => props[id] = (float)v;
+        public int GetInt(string name) => (int)GetFloat(name);
+        public void SetColor(string name, Color v) => props[Shader.PropertyToID(name)] = v;
+        public void SetColor(int id, Color v) => props[id] = v;
+        public Color GetColor(string name) => Get<Color>(Shader.PropertyToID(name));
+        public Color GetColor(int id) => Get<Color>(id);
+        public void SetVector(string name, Vector4 v) => props[Shader.PropertyToID(name)] = v;
+        public void SetVector(int id, Vector4 v) => props[id] = v;
+        public Vector4 GetVector(string name) => Get<Vector4>(Shader.PropertyToID(name));
+        public Vector4 GetVector(int id) => Get<Vector4>(id);
+        public void SetTexture(string name, Texture t) => props[Shader.PropertyToID(name)] = t;
+        public void SetTexture(int id, Texture t) => props[id] = t;
+        public Texture GetTexture(string name) => Get<Texture>(Shader.PropertyToID(name));
+        public Texture GetTexture(int id) => Get<Texture>(id);
+        public void EnableKeyword(string k) => keywords.Add(k);
+        public void DisableKeyword(string k) => keywords.Remove(k);
+        public bool IsKeywordEnabled(string k) => keywords.Contains(k);
+    }
+
+    public class Font : Object
+    {
+        public Font() { }
+        public Font(string name) { this.name = name; }
+        public int fontSize { get; set; }
+        public static Font CreateDynamicFontFromOSFont(string fontname, int size) => new(fontname) { fontSize = size };
+        public static string[] GetOSInstalledFontNames() => Array.Empty<string>();
+    }
+
+    public class TextAsset : Object
+    {
+        readonly byte[] data;
+        public TextAsset() : this("") { }
+        public TextAsset(string text) { data = Encoding.UTF8.GetBytes(text ?? ""); }
+        internal TextAsset(byte[] bytes) { data = bytes; }
+        public string text => Encoding.UTF8.GetString(data);
+        public byte[] bytes => data;
+        public long dataSize => data.Length;
+        public override string ToString() => text;
+    }
+
+    public enum AudioDataLoadState { Unloaded, Loading, Loaded, Failed }
+    public sealed class AudioClip : Object
+    {
+        float[] data = Array.Empty<float>();
+        public int samples => channels == 0 ? 0 : data.Length / channels;
+        public int channels { get; private set; }
+        public int frequency { get; private set; }
+        public float length => frequency == 0 || channels == 0 ? 0 : (float)samples / frequency;
+        public AudioDataLoadState loadState => AudioDataLoadState.Loaded;
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
+            => new() { name = name, channels = channels, frequency = frequency, data = new float[lengthSamples * channels] };
+        public bool SetData(float[] values, int offsetSamples) { Array.Copy(values, 0, data, offsetSamples * channels, Math.Min(values.Length, data.Length - offsetSamples * channels)); return true; }
+        public bool GetData(float[] values, int offsetSamples) { Array.Copy(data, offsetSamples * channels, values, 0, Math.Min(values.Length, data.Length - offsetSamples * channels)); return true; }
+        internal static AudioClip FromBytes(string name, byte[] bytes) => new() { name = name, channels = 1, frequency = 44100, data = new float[bytes.Length / 2] };
+    }
+
+    public class ResourceRequest : AsyncOperation
+    {
+        public Object asset { get; internal set; }
+    }
+
+    // Loads from a folder: SYDENOR_RESOURCES, else <data>/app/Resources. A path names a file without its extension.
+    // Text files come as TextAsset, images as Texture2D/Sprite, audio as AudioClip; a missing resource (or a prefab) is null.
+    public static class Resources
+    {
+        static string Folder => Environment.GetEnvironmentVariable("SYDENOR_RESOURCES") ?? Path.Combine(Application.dataPath, "Resources");
+        static readonly string[] images = { ".png", ".jpg", ".jpeg" };
+        static readonly string[] audio = { ".wav", ".ogg", ".mp3" };
+        static readonly Dictionary<(string, Type), Object> cache = new();
+
+        static IEnumerable<string> Files(string path)
+        {
+            var full = Path.Combine(Folder, path.Replace('\\', '/'));
+            var dir = Path.GetDirectoryName(full);
+            if (!Directory.Exists(dir)) return Enumerable.Empty<string>();
+            var stem = Path.GetFileName(full);
+            return Directory.EnumerateFiles(dir).Where(f => Path.GetFileNameWithoutExtension(f) == stem && !f.EndsWith(".meta")).OrderBy(f => f);
+        }
+        static Object FromFile(string file, Type type)
+        {
+            var ext = Path.GetExtension(file).ToLowerInvariant();
+            var name = Path.GetFileNameWithoutExtension(file);
+            if (images.Contains(ext) && (type.IsAssignableFrom(typeof(Texture2D)) || type == typeof(Sprite)))
+            {
+                var tex = new Texture2D(2, 2) { name = name };
+                if (!tex.LoadImage(File.ReadAllBytes(file))) return null;
+                if (type == typeof(Sprite)) return Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
+                return tex;
+            }
+            if (audio.Contains(ext) && type.IsAssignableFrom(typeof(AudioClip))) return AudioClip.FromBytes(name, File.ReadAllBytes(file));
+            if (!images.Contains(ext) && !audio.Contains(ext) && type.IsAssignableFrom(typeof(TextAsset))) return new TextAsset(File.ReadAllBytes(file)) { name = name };
+            return null;
+        }
+        public static Object Load(string path) => Load(path, typeof(Object));
+        public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
+        public static Object Load(string path, Type systemTypeInstance)
+        {
+            lock (cache)
+            {
+                if (cache.TryGetValue((path, systemTypeInstance), out var hit) && hit) return hit;
+                var o = Files(path).Select(f => FromFile(f, systemTypeInstance)).FirstOrDefault(x => x is not null);
+                if (o is not null) cache[(path, systemTypeInstance)] = o;
+                return o;
+            }
+        }
+        public static T[] LoadAll<T>(string path) where T : Object
+        {
+            var dir = Path.Combine(Folder, path);
+            if (!Directory.Exists(dir)) return Array.Empty<T>();
+            return Directory.EnumerateFiles(dir).Where(f => !f.EndsWith(".meta")).OrderBy(f => f).Select(f => FromFile(f, typeof(T)) as T).Where(x => x is not null).ToArray();
+        }
+        public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
+        public static ResourceRequest LoadAsync(string path, Type type) { var r = new ResourceRequest { asset = Load(path, type) }; r.Complete(); return r; }
+        public static void UnloadAsset(Object assetToUnload) { lock (cache) foreach (var k in cache.Where(p => ReferenceEquals(p.Value, assetToUnload)).Select(p => p.Key).ToList()) cache.Remove(k); }
+        public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
+    }
+
+    public sealed class Canvas : Behaviour
+    {
+        public RenderMode renderMode { get; set; }
+        public float scaleFactor { get; set; } = 1;
+        public float referencePixelsPerUnit { get; set; } = 100;
+        public bool overrideSorting { get; set; }
+        public bool pixelPerfect { get; set; }
+        public int sortingOrder { get; set; }
+        public int sortingLayerID { get; set; }
+        public string sortingLayerName { get; set; } = "Default";
+        public float planeDistance { get; set; } = 100;
+        public Camera worldCamera { get; set; }
+        public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
+        public Canvas rootCanvas { get { var c = this; for (var p = transform.parent; p != null; p = p.parent) if (p.GetComponent<Canvas>() is { } pc) c = pc; return c; } }
+        public Rect pixelRect => new(0, 0, Screen.width, Screen.height);
+        public static event Action preWillRenderCanvases;
+        public static event Action willRenderCanvases;
+        public static void ForceUpdateCanvases() { preWillRenderCanvases?.Invoke(); willRenderCanvases?.Invoke(); }
+    }
+
+    public sealed class CanvasGroup : Behaviour
+    {
+        public float alpha { get; set; } = 1;
+        public bool interactable { get; set; } = true;
+        public bool blocksRaycasts { get; set; } = true;
+        public bool ignoreParentGroups { get; set; }
+    }
+
+    public sealed class Camera : Behaviour
+    {
+        static readonly List<Camera> cameras = new();
+        public Camera() { cameras.Add(this); }
+        public static Camera main => cameras.FirstOrDefault(c => c && c.isActiveAndEnabled && c.CompareTag("MainCamera")) ?? cameras.FirstOrDefault(c => c && c.isActiveAndEnabled);
+        public static Camera current => main;
+        public static Camera[] allCameras => cameras.Where(c => c && c.isActiveAndEnabled).ToArray();
+        public static int allCamerasCount => allCameras.Length;
+        public RenderTexture targetTexture { get; set; }
+        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
+        public Color backgroundColor { get; set; } = new(0.19215687f, 0.3019608f, 0.4745098f, 0);
+        public bool orthographic { get; set; }
+        public float orthographicSize { get; set; } = 5;
+        public float fieldOfView { get; set; } = 60;
+        public float nearClipPlane { get; set; } = 0.3f;
+        public float farClipPlane { get; set; } = 1000;
+        public float depth { get; set; }
+        public int cullingMask { get; set; } = -1;
+        public float aspect => (float)pixelWidth / pixelHeight;
+        public int pixelWidth => targetTexture ? targetTexture.width : Screen.width;
+        public int pixelHeight => targetTexture ? targetTexture.height : Screen.height;
+        public Rect rect { get; set; } = new(0, 0, 1, 1);
+        public Rect pixelRect => new(rect.x * pixelWidth, rect.y * pixelHeight, rect.width * pixelWidth, rect.height * pixelHeight);
+        public bool allowHDR { get; set; }
+        public bool allowMSAA { get; set; }
+        public void Render() { }
+        public Vector3 WorldToScreenPoint(Vector3 p)
+        {
+            var l = transform.InverseTransformPoint(p);
+            if (orthographic) return new Vector3(pixelWidth / 2f + l.x / orthographicSize * pixelHeight / 2f, pixelHeight / 2f + l.y / orthographicSize * pixelHeight / 2f, l.z);
+            var f = pixelHeight / 2f / MathF.Tan(fieldOfView * Mathf.Deg2Rad / 2);
+            return l.z == 0 ? new Vector3(pixelWidth / 2f, pixelHeight / 2f, 0) : new Vector3(pixelWidth / 2f + l.x / l.z * f, pixelHeight / 2f + l.y / l.z * f, l.z);
+        }
+        public Vector3 ScreenToWorldPoint(Vector3 s)
+        {
+            Vector3 l;
+            if (orthographic) l = new Vector3((s.x - pixelWidth / 2f) * 2 * orthographicSize / pixelHeight, (s.y - pixelHeight / 2f) * 2 * orthographicSize / pixelHeight, s.z);
+            else { var f = pixelHeight / 2f / MathF.Tan(fieldOfView * Mathf.Deg2Rad / 2); l = new Vector3((s.x - pixelWidth / 2f) * s.z / f, (s.y - pixelHeight / 2f) * s.z / f, s.z); }
+            return transform.TransformPoint(l);
+        }
+        public Vector3 ScreenToViewportPoint(Vector3 p) => new(p.x / pixelWidth, p.y / pixelHeight, p.z);
+        public Vector3 ViewportToScreenPoint(Vector3 p) => new(p.x * pixelWidth, p.y * pixelHeight, p.z);
+        public Vector3 WorldToViewportPoint(Vector3 p) => ScreenToViewportPoint(WorldToScreenPoint(p));
+        public Ray ScreenPointToRay(Vector3 s) { var o = transform.position; var t = ScreenToWorldPoint(new Vector3(s.x, s.y, 1)); return new Ray(orthographic ? ScreenToWorldPoint(new Vector3(s.x, s.y, 0)) : o, orthographic ? transform.forward : t - o); }
+    }
+
+    public struct Ray
+    {
+        Vector3 dir;
+        public Vector3 origin { get; set; }
+        public Vector3 direction { get => dir; set => dir = value.normalized; }
+        public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; dir = direction.normalized; }
+        public Vector3 GetPoint(float distance) => origin + dir * distance;
+    }
+}
