@@ -197,8 +197,17 @@ namespace UnityEngine
         public static bool autorotateToLandscapeLeft { get; set; } = true;
         public static bool autorotateToLandscapeRight { get; set; } = true;
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
+        public static void GetDisplayLayout(List<DisplayInfo> displayLayout) { displayLayout.Clear(); displayLayout.Add(mainWindowDisplayInfo); }
+        public static DisplayInfo mainWindowDisplayInfo => new() { name = "Display 1", width = w, height = h, refreshRate = currentResolution.refreshRateRatio, workArea = new RectInt(0, 0, w, h) };
         public static void SetResolution(int width, int height, bool fullscreen) { w = width; h = height; fullScreen = fullscreen; }
         public static void SetResolution(int width, int height, FullScreenMode mode) { w = width; h = height; fullScreenMode = mode; fullScreen = mode != FullScreenMode.Windowed; }
+    }
+    public struct DisplayInfo
+    {
+        public string name;
+        public int width, height;
+        public RefreshRate refreshRate;
+        public RectInt workArea;
     }
     public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 

@@ -56,6 +56,13 @@ namespace UnityEngine
         public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap) { this.format = format; return Reinitialize(width, height); }
         public bool Resize(int width, int height) => Reinitialize(width, height);
         public Color GetPixel(int x, int y) => pixels.Length == 0 ? default : pixels[Math.Clamp(y, 0, h - 1) * w + Math.Clamp(x, 0, w - 1)];
+        public Color GetPixelBilinear(float u, float v)
+        {
+            if (pixels.Length == 0) return default;
+            float fx = u * w - 0.5f, fy = v * h - 0.5f; int x0 = (int)MathF.Floor(fx), y0 = (int)MathF.Floor(fy); float tx = fx - x0, ty = fy - y0;
+            Color P(int x, int y) => wrapMode == TextureWrapMode.Repeat ? pixels[((y % h + h) % h) * w + (x % w + w) % w] : GetPixel(x, y);
+            return Color.LerpUnclamped(Color.LerpUnclamped(P(x0, y0), P(x0 + 1, y0), tx), Color.LerpUnclamped(P(x0, y0 + 1), P(x0 + 1, y0 + 1), tx), ty);
+        }
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < w && y < h) pixels[y * w + x] = c; }
         public Color[] GetPixels() => pixels.Select(p => (Color)p).ToArray();
         public Color32[] GetPixels32() => (Color32[])pixels.Clone();

@@ -451,6 +451,15 @@ namespace UnityEngine
         public int priority { get; set; }
         // Unity raises 'completed' on the main thread; a handler added after completion runs at once.
         public event Action<AsyncOperation> completed { add { if (isDone) value(this); else onCompleted += value; } remove => onCompleted -= value; }
+        public Awaiter GetAwaiter() => new(this);
+        public readonly struct Awaiter : INotifyCompletion
+        {
+            readonly AsyncOperation op;
+            internal Awaiter(AsyncOperation op) => this.op = op;
+            public bool IsCompleted => op.isDone;
+            public void OnCompleted(Action continuation) => op.completed += _ => continuation();
+            public void GetResult() { }
+        }
         internal void Complete() => Player.Post(() => { isDone = true; onCompleted?.Invoke(this); });
     }
 
