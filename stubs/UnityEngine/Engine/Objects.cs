@@ -19,7 +19,7 @@ namespace UnityEngine
         static int nextId;
         readonly int id = Interlocked.Increment(ref nextId);
         string objName = "";
-        internal bool destroyed;
+        internal bool destroyed, destroying;
         internal bool dontDestroyOnLoad;
         public HideFlags hideFlags { get; set; }
         public string name { get => GetName(); set => SetName(value); }
@@ -104,7 +104,7 @@ namespace UnityEngine
         public SceneManagement.Scene scene => SceneManagement.SceneManager.GetActiveScene();
         public bool CompareTag(string t) => tag == t;
         public bool activeSelf => activeSelfValue;
-        public bool activeInHierarchy => !destroyed && activeSelfValue && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
+        public bool activeInHierarchy => !destroyed && !destroying && activeSelfValue && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
         internal void SetActiveQuiet(bool value) => activeSelfValue = value;
         public void SetActive(bool value)
         {

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using System.Threading.Tasks;
 
 namespace UnityEngine
 {
@@ -24,7 +23,8 @@ namespace UnityEngine
         static readonly List<Invocation> invokes = new();
         static readonly Dictionary<(Type, string, int), MethodInfo> methods = new();
         static readonly Stopwatch clock = new();
-        static MainThreadContext context;
+        static readonly MainThreadContext context = new();
+        static bool initialized;
         static int mainThreadId = -1;
         static bool sceneLoaded;
         internal static bool quitRequested;
@@ -39,9 +39,9 @@ namespace UnityEngine
         // (argument, else SYDENOR_DATA, else ./data) and runs [RuntimeInitializeOnLoadMethod] methods up to BeforeSceneLoad.
         public static void Init(string dataFolder = null)
         {
-            if (context != null) return;
+            if (initialized) return;
+            initialized = true;
             mainThreadId = Environment.CurrentManagedThreadId;
-            context = new MainThreadContext();
             SynchronizationContext.SetSynchronizationContext(context);
             clock.Start();
             Application.SetDataFolder(dataFolder);
@@ -88,7 +88,6 @@ namespace UnityEngine
             RunInvokes();
             Broadcast("Update");
             RunCoroutines(false);
-            RunStarts();
             Broadcast("LateUpdate");
             RunCoroutines(true);
             RunDestroys();
@@ -101,7 +100,8 @@ namespace UnityEngine
         internal static float RealTime => (float)clock.Elapsed.TotalSeconds;
         internal static double RealTimeDouble => clock.Elapsed.TotalSeconds;
 
-        static void Shutdown()
+        // Unity's quit: OnApplicationQuit, Application.quitting, every object destroyed, PlayerPrefs saved. Run calls it after Application.Quit().
+        public static void Shutdown()
         {
             foreach (var b in behaviours.ToList()) CallMessage(b, "OnApplicationQuit");
             Application.RaiseQuitting();
@@ -149,19 +149,16 @@ namespace UnityEngine
 
         static void RunStarts()
         {
-            while (pendingStart.Count > 0)
+            for (int round = 0; round < 8 && pendingStart.Count > 0; round++)
             {
                 var list = pendingStart.ToList(); pendingStart.Clear();
                 foreach (var b in list)
                 {
-                    if (b.started || !b.isActiveAndEnabled) { if (!b.started && !b.destroyed) pendingStart.Add(b); continue; }
+                    if (b.started || !b.isActiveAndEnabled) continue;
                     b.started = true;
                     var m = FindMethod(b.GetType(), "Start", 0);
-                    if (m == null) continue;
-                    var r = Call(b, m, null);
-                    if (r is IEnumerator e) StartCoroutine(b, e, null);
+                    if (m != null && Call(b, m, null) is IEnumerator e) StartCoroutine(b, e, null);
                 }
-                if (pendingStart.All(b => !b.isActiveAndEnabled)) break;
             }
         }
 
@@ -233,7 +230,9 @@ namespace UnityEngine
             switch (o)
             {
                 case GameObject g:
-                    if (g.activeInHierarchy) ActiveChanged(g, false);
+                    bool was = g.activeInHierarchy;
+                    g.destroying = true;
+                    if (was) ActiveChanged(g, false);
                     foreach (var c in g.transform.children.ToList()) DestroyNow(c.gameObject);
                     foreach (var c in g.components.ToList()) DestroyComponent(c);
                     var p = g.transform.parentValue;
@@ -280,7 +279,7 @@ namespace UnityEngine
                 if (i.repeat > 0) i.at += i.repeat; else invokes.Remove(i);
                 var m = FindMethod(i.target.GetType(), i.name, 0);
                 if (m == null) Debug.LogError($"Trying to Invoke method: {i.target.GetType().Name}.{i.name} couldn't be called.");
-                else if (i.target.isActiveAndEnabled || i.repeat <= 0) Call(i.target, m, null);
+                else Call(i.target, m, null);
             }
         }
 
@@ -322,7 +321,6 @@ namespace UnityEngine
                     case WaitForSeconds w: c.resumeAt = Time.time + w.seconds; return;
                     case WaitForEndOfFrame: c.endOfFrame = true; return;
                     case AsyncOperation op: if (op.isDone) continue; c.wait = () => op.isDone; return;
-                    case Task t: if (t.IsCompleted) continue; c.wait = () => t.IsCompleted; return;
                     default: return;
                 }
             }
@@ -341,7 +339,7 @@ namespace UnityEngine
         }
 
         // ---------- main thread ----------
-        internal static void Post(Action a) { Init(); context.Post(_ => a(), null); }
+        internal static void Post(Action a) => context.Post(_ => a(), null);
 
         sealed class MainThreadContext : SynchronizationContext
         {
@@ -463,34 +461,24 @@ namespace UnityEngine
         internal void Complete() => Player.Post(() => { isDone = true; onCompleted?.Invoke(this); });
     }
 
-    // Unity 6 Awaitable: continuations run where the awaited step completes (the loop's thread or a pool thread).
+    // Unity 6 Awaitable: MainThreadAsync resumes on the player loop's thread, BackgroundThreadAsync on a pool thread;
+    // each completes at once when already on such a thread.
     public class Awaitable
     {
-        readonly Task task;
-        internal Awaitable(Task task) => this.task = task;
-        public bool IsCompleted => task.IsCompleted;
-        public Awaiter GetAwaiter() => new(task);
-        public static Awaitable MainThreadAsync()
-        {
-            if (Player.IsMainThread) return new Awaitable(Task.CompletedTask);
-            var tcs = new TaskCompletionSource();
-            Player.Post(() => tcs.SetResult());
-            return new Awaitable(tcs.Task);
-        }
-        public static Awaitable BackgroundThreadAsync()
-        {
-            var tcs = new TaskCompletionSource();
-            ThreadPool.UnsafeQueueUserWorkItem(_ => tcs.SetResult(), null);
-            return new Awaitable(tcs.Task);
-        }
+        readonly Action<Action> schedule;
+        Awaitable(Action<Action> schedule) => this.schedule = schedule;
+        public bool IsCompleted => schedule == null;
+        public Awaiter GetAwaiter() => new(this);
+        public static Awaitable MainThreadAsync() => new(Player.IsMainThread ? null : c => Player.Post(c));
+        public static Awaitable BackgroundThreadAsync() => new(Player.IsMainThread ? c => ThreadPool.UnsafeQueueUserWorkItem(_ => c(), null) : null);
         public readonly struct Awaiter : ICriticalNotifyCompletion
         {
-            readonly Task task;
-            internal Awaiter(Task task) => this.task = task;
-            public bool IsCompleted => task.IsCompleted;
-            public void GetResult() => task.GetAwaiter().GetResult();
-            public void OnCompleted(Action continuation) => task.ConfigureAwait(false).GetAwaiter().OnCompleted(continuation);
-            public void UnsafeOnCompleted(Action continuation) => task.ConfigureAwait(false).GetAwaiter().UnsafeOnCompleted(continuation);
+            readonly Awaitable a;
+            internal Awaiter(Awaitable a) => this.a = a;
+            public bool IsCompleted => a.IsCompleted;
+            public void GetResult() { }
+            public void OnCompleted(Action continuation) { if (a.schedule == null) continuation(); else a.schedule(continuation); }
+            public void UnsafeOnCompleted(Action continuation) => OnCompleted(continuation);
         }
     }
 
@@ -504,8 +492,10 @@ namespace UnityEngine
             GameObject srcGo = original as GameObject ?? (original as Component)?.gameObject;
             if (srcGo is null)
             {
-                var copy = (Object)Activator.CreateInstance(original.GetType(), true);
-                CopyFields(original, copy, new Dictionary<Object, Object>(), true, 0);
+                var type = original.GetType();
+                Object copy;
+                if (type.GetConstructor(new[] { type }) is { } copyCtor) copy = (Object)copyCtor.Invoke(new object[] { original });
+                else { copy = (Object)Activator.CreateInstance(type, true); CopyFields(original, copy, new Dictionary<Object, Object>(), true, 0); }
                 copy.name = original.name + "(Clone)";
                 return copy;
             }
@@ -592,7 +582,7 @@ namespace UnityEngine
                     return nl;
             }
             var type = v.GetType();
-            if (type.IsValueType || type.IsPrimitive || depth >= 10 || !type.IsDefined(typeof(SerializableAttribute), false) || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) == null) return v;
+            if (type.IsValueType || type.IsPrimitive || depth >= 10 || type.Assembly == typeof(object).Assembly || !type.IsDefined(typeof(SerializableAttribute), false) || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) == null) return v;
             var copy = Activator.CreateInstance(type, true);
             CopyFields(v, copy, map, false, depth + 1);
             return copy;
