@@ -360,6 +360,23 @@ namespace UnityEngine
         public Rect pixelRect => new(rect.x * pixelWidth, rect.y * pixelHeight, rect.width * pixelWidth, rect.height * pixelHeight);
         public bool allowHDR { get; set; }
         public bool allowMSAA { get; set; }
+        Matrix4x4? projection;
+        public Matrix4x4 projectionMatrix
+        {
+            get
+            {
+                if (projection.HasValue) return projection.Value;
+                var m = new Matrix4x4(); float n = nearClipPlane, f = farClipPlane;
+                if (orthographic)
+                { float h = orthographicSize, w = h * aspect; m.m00 = 1 / w; m.m11 = 1 / h; m.m22 = -2 / (f - n); m.m23 = -(f + n) / (f - n); m.m33 = 1; }
+                else
+                { var c = 1 / MathF.Tan(fieldOfView * Mathf.Deg2Rad / 2); m.m00 = c / aspect; m.m11 = c; m.m22 = -(f + n) / (f - n); m.m23 = -2 * f * n / (f - n); m.m32 = -1; }
+                return m;
+            }
+            set => projection = value;
+        }
+        public void ResetProjectionMatrix() => projection = null;
+        public Matrix4x4 worldToCameraMatrix => Matrix4x4.Scale(new Vector3(1, 1, -1)) * transform.worldToLocalMatrix;
         public void Render() { }
         public Vector3 WorldToScreenPoint(Vector3 p)
         {
