@@ -28,7 +28,7 @@ namespace UnityEngine
         static int mainThreadId = -1;
         static bool sceneLoaded;
         internal static bool quitRequested;
-        static float lastFrameReal;
+        static float lastFrameReal, fixedLag;
 
         internal static List<GameObject> Roots => roots;
         public static SynchronizationContext Context => context;
@@ -84,6 +84,13 @@ namespace UnityEngine
             Time.frameCount++;
 
             RunStarts();
+            if (Time.frameCount == 1) foreach (var b in behaviours.ToList()) if (b.started && b.isActiveAndEnabled) CallMessage(b, "OnApplicationFocus", true);
+            for (fixedLag += Time.deltaTime; fixedLag >= Time.fixedDeltaTime && Time.fixedDeltaTime > 0; fixedLag -= Time.fixedDeltaTime)
+            {
+                Time.fixedTime += Time.fixedDeltaTime;
+                Broadcast("FixedUpdate");
+                if (fixedLag > Time.maximumDeltaTime) fixedLag = Time.fixedDeltaTime;
+            }
             context.Drain();
             RunInvokes();
             Broadcast("Update");
@@ -212,6 +219,11 @@ namespace UnityEngine
         {
             var m = FindMethod(target.GetType(), name, 0);
             if (m != null) Call(target, m, null);
+        }
+        static void CallMessage(object target, string name, object arg)
+        {
+            var m = FindMethod(target.GetType(), name, 1);
+            if (m != null) Call(target, m, arg);
         }
 
         // ---------- destruction ----------
@@ -375,7 +387,7 @@ namespace UnityEngine
         public static float timeScale { get; set; } = 1;
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime => time;
+        public static float fixedTime { get; internal set; }
         public static float smoothDeltaTime => deltaTime;
         public static float realtimeSinceStartup => Player.RealTime;
         public static double realtimeSinceStartupAsDouble => Player.RealTimeDouble;
