@@ -307,8 +307,27 @@ namespace UnityEngine
         public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
     }
 
+    // A root canvas (not world space) sizes its RectTransform to the screen each frame, as Unity does; the loop then raises
+    // preWillRenderCanvases/willRenderCanvases, where UI layout and graphics are brought up to date.
     public sealed class Canvas : Behaviour
     {
+        static readonly List<Canvas> all = new();
+        public Canvas() { lock (all) all.Add(this); }
+        internal static void RenderCanvases()
+        {
+            List<Canvas> live;
+            lock (all) { all.RemoveAll(c => c.destroyed); live = all.Where(c => c.go is not null).ToList(); }
+            foreach (var c in live)
+                if (c.isRootCanvas && c.renderMode != RenderMode.WorldSpace && c.transform is RectTransform rt)
+                {
+                    var size = new Vector2(Screen.width, Screen.height) / (c.scaleFactor > 0 ? c.scaleFactor : 1);
+                    if (rt.sizeDelta != size || rt.anchorMin != Vector2.zero || rt.anchorMax != Vector2.zero)
+                    { rt.anchorMin = rt.anchorMax = Vector2.zero; rt.pivot = new Vector2(0.5f, 0.5f); rt.sizeDelta = size; rt.anchoredPosition = size / 2; }
+                    rt.localScale = new Vector3(c.scaleFactor, c.scaleFactor, c.scaleFactor);
+                }
+            preWillRenderCanvases?.Invoke();
+            willRenderCanvases?.Invoke();
+        }
         public RenderMode renderMode { get; set; }
         public float scaleFactor { get; set; } = 1;
         public float referencePixelsPerUnit { get; set; } = 100;
@@ -319,12 +338,12 @@ namespace UnityEngine
         public string sortingLayerName { get; set; } = "Default";
         public float planeDistance { get; set; } = 100;
         public Camera worldCamera { get; set; }
-        public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
+        public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>(true) == null;
         public Canvas rootCanvas { get { var c = this; for (var p = transform.parent; p != null; p = p.parent) if (p.GetComponent<Canvas>() is { } pc) c = pc; return c; } }
         public Rect pixelRect => new(0, 0, Screen.width, Screen.height);
         public static event Action preWillRenderCanvases;
         public static event Action willRenderCanvases;
-        public static void ForceUpdateCanvases() { preWillRenderCanvases?.Invoke(); willRenderCanvases?.Invoke(); }
+        public static void ForceUpdateCanvases() => RenderCanvases();
     }
 
     public sealed class CanvasGroup : Behaviour

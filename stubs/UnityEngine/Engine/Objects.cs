@@ -404,15 +404,22 @@ namespace UnityEngine
         float z;
         internal RectTransform() { }
         public static event Action<RectTransform> reapplyDrivenProperties;
-        void Changed() { hasChanged = true; Player.RectChanged(this); }
+        // Unity sends OnRectTransformDimensionsChange when a rect's size changes; a child's size follows its parent's when its anchors differ.
+        void Changed(bool size = true)
+        {
+            hasChanged = true;
+            if (!size) return;
+            Player.RectChanged(this);
+            foreach (var c in children) if (c is RectTransform r && (r.anchorMinValue.x != r.anchorMaxValue.x || r.anchorMinValue.y != r.anchorMaxValue.y)) r.Changed();
+        }
 
         Rect ParentRect => parentValue is RectTransform p ? p.rect : new Rect(0, 0, 0, 0);
-        public Vector2 anchoredPosition { get => anchoredPositionValue; set { anchoredPositionValue = value; Changed(); } }
+        public Vector2 anchoredPosition { get => anchoredPositionValue; set { anchoredPositionValue = value; Changed(false); } }
         public Vector3 anchoredPosition3D { get => new(anchoredPositionValue.x, anchoredPositionValue.y, z); set { z = value.z; anchoredPosition = value; } }
         public Vector2 sizeDelta { get => sizeDeltaValue; set { sizeDeltaValue = value; Changed(); } }
         public Vector2 anchorMin { get => anchorMinValue; set { anchorMinValue = value; Changed(); } }
         public Vector2 anchorMax { get => anchorMaxValue; set { anchorMaxValue = value; Changed(); } }
-        public Vector2 pivot { get => pivotValue; set { pivotValue = value; Changed(); } }
+        public Vector2 pivot { get => pivotValue; set { pivotValue = value; Changed(false); } }
         public Vector2 offsetMin
         {
             get => anchoredPositionValue - Vector2.Scale(sizeDeltaValue, pivotValue);
@@ -440,7 +447,7 @@ namespace UnityEngine
         public override Vector3 localPosition
         {
             get { var a = AnchorReference() + anchoredPositionValue; return new Vector3(a.x, a.y, z); }
-            set { anchoredPositionValue = (Vector2)value - AnchorReference(); z = value.z; Changed(); }
+            set { anchoredPositionValue = (Vector2)value - AnchorReference(); z = value.z; Changed(false); }
         }
         public void SetSizeWithCurrentAnchors(Axis axis, float size)
         {

@@ -71,7 +71,7 @@ namespace UnityEngine
             if (quitRequested) Shutdown();
         }
 
-        // One frame: Start, main-thread work, Invoke, Update, coroutines, LateUpdate, end of frame, destruction; then waits for Application.targetFrameRate.
+        // One frame: Start, FixedUpdate, main-thread work, Invoke, Update, coroutines, LateUpdate, canvases, end of frame, destruction; then waits for Application.targetFrameRate.
         public static void RunFrame()
         {
             Init();
@@ -96,6 +96,7 @@ namespace UnityEngine
             Broadcast("Update");
             RunCoroutines(false);
             Broadcast("LateUpdate");
+            Canvas.RenderCanvases();
             RunCoroutines(true);
             RunDestroys();
 
