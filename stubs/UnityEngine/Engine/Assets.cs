@@ -70,6 +70,8 @@ namespace UnityEngine
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
         { for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]); }
         public void SetPixels32(Color32[] colors) => Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length));
+        public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors)
+        { for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) if (x + i >= 0 && y + j >= 0 && x + i < w && y + j < h) pixels[(y + j) * w + x + i] = colors[j * blockWidth + i]; }
         public void Apply() => updateCount++;
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) => updateCount++;
         public byte[] GetRawTextureData() => pixels.SelectMany(p => new[] { p.r, p.g, p.b, p.a }).ToArray();

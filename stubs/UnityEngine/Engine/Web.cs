@@ -125,8 +125,10 @@ namespace UnityEngine.Networking
             var body = string.Join("&", System.Linq.Enumerable.Select(formFields, p => EscapeURL(p.Key) + "=" + EscapeURL(p.Value)));
             return PostWwwForm(uri, body);
         }
-        public static string EscapeURL(string s) => s == null ? null : Uri.EscapeDataString(s).Replace("%20", "+");
-        public static string UnEscapeURL(string s) => s == null ? null : Uri.UnescapeDataString(s.Replace('+', ' '));
+        public static string EscapeURL(string s) => EscapeURL(s, Encoding.UTF8);
+        public static string UnEscapeURL(string s) => UnEscapeURL(s, Encoding.UTF8);
+        public static string UnEscapeURL(string s, Encoding e) => s == null ? null : System.Web.HttpUtility.UrlDecode(s, e);
+        public static string EscapeURL(string s, Encoding e) => s == null ? null : System.Web.HttpUtility.UrlEncode(s, e);
     }
 
     public class CertificateHandler : IDisposable
