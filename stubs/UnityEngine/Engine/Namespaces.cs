@@ -27,8 +27,9 @@ namespace UnityEngine.SceneManagement
     }
 }
 
-namespace UnityEngine.Assertions { }
-namespace UnityEngine.TextCore { }
+// Imported by files that use nothing from them; a namespace exists in an assembly only through a type.
+namespace UnityEngine.Assertions { public class AssertionException : Exception { public AssertionException(string message, string userMessage) : base(message + (userMessage == null ? "" : "\n" + userMessage)) { } } }
+namespace UnityEngine.TextCore { public struct FaceInfo { public string familyName { get; set; } } }
 
 namespace UnityEngine.Device
 {
