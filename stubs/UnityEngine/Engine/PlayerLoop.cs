@@ -48,12 +48,33 @@ namespace UnityEngine
             RunInitializers(t => t != RuntimeInitializeLoadType.AfterSceneLoad);
         }
 
+        // Script assemblies: the program and what it references (loaded here if need be) that build on UnityEngine.
+        static IEnumerable<Assembly> ScriptAssemblies()
+        {
+            var seen = new HashSet<string>();
+            var queue = new Queue<Assembly>(AppDomain.CurrentDomain.GetAssemblies());
+            if (Assembly.GetEntryAssembly() is { } entry) queue.Enqueue(entry);
+            while (queue.Count > 0)
+            {
+                var a = queue.Dequeue();
+                if (a.IsDynamic || !seen.Add(a.FullName)) continue;
+                var refs = a.GetReferencedAssemblies();
+                if (refs.Any(r => r.Name == "UnityEngine")) yield return a;
+                foreach (var r in refs)
+                {
+                    if (seen.Contains(r.FullName) || r.Name is "netstandard" or "mscorlib" || r.Name.StartsWith("System") || r.Name.StartsWith("Microsoft")) continue;
+                    Assembly loaded = null;
+                    try { loaded = Assembly.Load(r); } catch (Exception e) when (e is System.IO.IOException or BadImageFormatException) { }
+                    if (loaded != null) queue.Enqueue(loaded);
+                }
+            }
+        }
+
         static void RunInitializers(Func<RuntimeInitializeLoadType, bool> which)
         {
             var found = new List<(RuntimeInitializeLoadType, MethodInfo)>();
-            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+            foreach (var asm in ScriptAssemblies())
             {
-                if (asm.IsDynamic || asm == typeof(Player).Assembly) continue;
                 Type[] types; try { types = asm.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
                 foreach (var t in types)
                     foreach (var m in t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -318,7 +339,7 @@ namespace UnityEngine
 
         static void Step(Coroutine c)
         {
-            c.lastFrame = Time.frameCount; c.wait = null; c.resumeAt = 0; c.realtime = false; c.endOfFrame = false;
+            c.lastFrame = Time.frameCount; c.wait = null; c.resumeAt = 0; c.endOfFrame = false;
             while (!c.done)
             {
                 var top = c.stack.Peek();
@@ -402,7 +423,7 @@ namespace UnityEngine
         internal IEnumerator root;
         internal string methodName;
         internal readonly Stack<IEnumerator> stack = new();
-        internal bool done, endOfFrame, realtime;
+        internal bool done, endOfFrame;
         internal Func<bool> wait;
         internal float resumeAt;
         internal int lastFrame;
