@@ -332,8 +332,12 @@ namespace UnityEngine
     }
     public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Alpha0 = 48, A = 97, D = 100, S = 115, W = 119, UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276, F1 = 282, LeftShift = 304, LeftControl = 306, Mouse0 = 323 }
     public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorMode { Auto, ForceSoftware }
     public static class Cursor
     {
+        public static Texture2D texture { get; private set; }
+        public static Vector2 hotspot { get; private set; }
+        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { Cursor.texture = texture; Cursor.hotspot = hotspot; }
         public static bool visible { get; set; } = true;
         public static CursorLockMode lockState { get; set; }
     }
