@@ -335,9 +335,9 @@ namespace UnityEngine
     public enum CursorMode { Auto, ForceSoftware }
     public static class Cursor
     {
-        public static Texture2D texture { get; private set; }
-        public static Vector2 hotspot { get; private set; }
-        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { Cursor.texture = texture; Cursor.hotspot = hotspot; }
+        static Texture2D image;
+        static Vector2 spot;
+        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { image = texture; spot = hotspot; }
         public static bool visible { get; set; } = true;
         public static CursorLockMode lockState { get; set; }
     }
