@@ -25,14 +25,9 @@ namespace UnityEngine
         protected int w, h;
         public virtual int width { get => w; set => w = value; }
         public virtual int height { get => h; set => h = value; }
-        public Vector2 texelSize => new(w == 0 ? 0 : 1f / w, h == 0 ? 0 : 1f / h);
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; }
-        public int anisoLevel { get; set; } = 1;
         public virtual bool isReadable => true;
-        public IntPtr GetNativeTexturePtr() => IntPtr.Zero;
-        public uint updateCount { get; protected set; }
-        public void IncrementUpdateCount() => updateCount++;
     }
 
     public sealed class Texture2D : Texture
@@ -40,17 +35,12 @@ namespace UnityEngine
         Color32[] pixels;
         byte[] encoded;
         public TextureFormat format { get; private set; }
-        public int mipmapCount => 1;
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) { w = width; h = height; format = textureFormat; pixels = new Color32[Math.Max(0, width * height)]; }
         public Texture2D(int width, int height, TextureFormat textureFormat, int mipCount, bool linear) : this(width, height, textureFormat, mipCount != 1, linear) { }
-        public static Texture2D whiteTexture => Filled(Color.white);
-        public static Texture2D blackTexture => Filled(Color.black);
-        public static Texture2D grayTexture => Filled(Color.gray);
-        static Texture2D Filled(Color c) { var t = new Texture2D(4, 4); t.SetPixels(Enumerable.Repeat(c, 16).ToArray()); return t; }
         public static Texture2D CreateExternalTexture(int width, int height, TextureFormat format, bool mipChain, bool linear, IntPtr nativeTex) => new(width, height, format, mipChain, linear);
-        public void UpdateExternalTexture(IntPtr nativeTex) => updateCount++;
+        public void UpdateExternalTexture(IntPtr nativeTex) { }
 
         public bool Reinitialize(int width, int height) { w = width; h = height; pixels = new Color32[width * height]; return true; }
         public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap) { this.format = format; return Reinitialize(width, height); }
@@ -72,11 +62,8 @@ namespace UnityEngine
         public void SetPixels32(Color32[] colors) => Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length));
         public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors)
         { for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) if (x + i >= 0 && y + j >= 0 && x + i < w && y + j < h) pixels[(y + j) * w + x + i] = colors[j * blockWidth + i]; }
-        public void Apply() => updateCount++;
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) => updateCount++;
-        public byte[] GetRawTextureData() => pixels.SelectMany(p => new[] { p.r, p.g, p.b, p.a }).ToArray();
-        public void LoadRawTextureData(byte[] data) { for (int i = 0; i < pixels.Length && i * 4 + 3 < data.Length; i++) pixels[i] = new Color32(data[i * 4], data[i * 4 + 1], data[i * 4 + 2], data[i * 4 + 3]); updateCount++; }
-        public void LoadRawTextureData(IntPtr data, int size) { var b = new byte[size]; System.Runtime.InteropServices.Marshal.Copy(data, b, 0, size); LoadRawTextureData(b); }
+        public void Apply() { }
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true) { }
 
         // Images keep their encoded bytes; the size is read from the PNG or JPEG header (pixels are not decoded: nothing is drawn).
@@ -84,11 +71,10 @@ namespace UnityEngine
         public bool LoadImage(byte[] data, bool markNonReadable)
         {
             if (!ImageHeader.TryGetSize(data, out var iw, out var ih)) return false;
-            Reinitialize(iw, ih); encoded = data; updateCount++;
+            Reinitialize(iw, ih); encoded = data;
             return true;
         }
         public byte[] EncodeToPNG() => encoded ?? ImageHeader.EmptyPng(w, h);
-        public byte[] EncodeToJPG(int quality = 75) => encoded ?? ImageHeader.EmptyPng(w, h);
     }
 
     static class ImageHeader
@@ -120,42 +106,27 @@ namespace UnityEngine
         }
     }
 
-    public static class ImageConversion
-    {
-        public static bool LoadImage(this Texture2D tex, byte[] data, bool markNonReadable) => tex.LoadImage(data, markNonReadable);
-        public static byte[] EncodeToPNG(this Texture2D tex) => tex.EncodeToPNG();
-    }
-
     public class RenderTexture : Texture
     {
         public static RenderTexture active { get; set; }
         public RenderTextureFormat format { get; set; }
         public int depth { get; set; }
-        public bool useMipMap { get; set; }
-        public bool autoGenerateMips { get; set; }
         public int antiAliasing { get; set; } = 1;
-        public bool enableRandomWrite { get; set; }
         bool created;
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { w = width; h = height; this.depth = depth; this.format = format; }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) : this(width, height, depth, format) { }
         public bool Create() => created = true;
-        public bool IsCreated() => created;
         public void Release() => created = false;
-        public void DiscardContents() { }
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default) => new(width, height, depthBuffer, format);
-        public static void ReleaseTemporary(RenderTexture temp) => temp?.Release();
     }
 
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Rect textureRect => rect;
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100;
         public Vector4 border { get; private set; }
-        public Bounds bounds => new(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0));
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100);
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude = 0, SpriteMeshType meshType = SpriteMeshType.Tight) => Create(texture, rect, pivot, pixelsPerUnit, extrude, meshType, Vector4.zero);
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border)
@@ -167,9 +138,6 @@ namespace UnityEngine
         static readonly Dictionary<string, int> ids = new();
         public static Shader Find(string name) => new() { name = name };
         public static int PropertyToID(string name) { lock (ids) { if (!ids.TryGetValue(name, out var id)) ids[name] = id = ids.Count + 1; return id; } }
-        public static void SetGlobalFloat(string name, float value) { }
-        public static void SetGlobalColor(string name, Color value) { }
-        public bool isSupported => true;
     }
 
     public class Material : Object
@@ -177,16 +145,11 @@ namespace UnityEngine
         readonly Dictionary<int, object> props = new();
         readonly HashSet<string> keywords = new();
         public Shader shader { get; set; }
-        public int renderQueue { get; set; } = -1;
         public Material(Shader shader) { this.shader = shader; name = shader?.name ?? ""; }
         public Material(Material source) { shader = source.shader; name = source.name; props = new(source.props); keywords = new(source.keywords); }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public Vector2 mainTextureOffset { get => GetVector("_MainTex_ST_Offset"); set => SetVector("_MainTex_ST_Offset", value); }
-        public Vector2 mainTextureScale { get => props.ContainsKey(Shader.PropertyToID("_MainTex_ST_Scale")) ? GetVector("_MainTex_ST_Scale") : Vector2.one; set => SetVector("_MainTex_ST_Scale", value); }
         T Get<T>(int id) => props.TryGetValue(id, out var v) && v is T t ? t : default;
-        public bool HasProperty(string name) => props.ContainsKey(Shader.PropertyToID(name));
-        public bool HasProperty(int id) => props.ContainsKey(id);
         public void SetFloat(string name, float v) => props[Shader.PropertyToID(name)] = v;
         public void SetFloat(int id, float v) => props[id] = v;
         public float GetFloat(string name) => Get<float>(Shader.PropertyToID(name));
@@ -200,24 +163,18 @@ namespace UnityEngine
         public Color GetColor(int id) => Get<Color>(id);
         public void SetVector(string name, Vector4 v) => props[Shader.PropertyToID(name)] = v;
         public void SetVector(int id, Vector4 v) => props[id] = v;
-        public Vector4 GetVector(string name) => Get<Vector4>(Shader.PropertyToID(name));
-        public Vector4 GetVector(int id) => Get<Vector4>(id);
         public void SetTexture(string name, Texture t) => props[Shader.PropertyToID(name)] = t;
         public void SetTexture(int id, Texture t) => props[id] = t;
         public Texture GetTexture(string name) => Get<Texture>(Shader.PropertyToID(name));
         public Texture GetTexture(int id) => Get<Texture>(id);
         public void EnableKeyword(string k) => keywords.Add(k);
         public void DisableKeyword(string k) => keywords.Remove(k);
-        public bool IsKeywordEnabled(string k) => keywords.Contains(k);
     }
 
     public class Font : Object
     {
         public Font() { }
         public Font(string name) { this.name = name; }
-        public int fontSize { get; set; }
-        public static Font CreateDynamicFontFromOSFont(string fontname, int size) => new(fontname) { fontSize = size };
-        public static string[] GetOSInstalledFontNames() => Array.Empty<string>();
     }
 
     public class TextAsset : Object
@@ -228,11 +185,9 @@ namespace UnityEngine
         internal TextAsset(byte[] bytes) { data = bytes; }
         public string text => Encoding.UTF8.GetString(data);
         public byte[] bytes => data;
-        public long dataSize => data.Length;
         public override string ToString() => text;
     }
 
-    public enum AudioDataLoadState { Unloaded, Loading, Loaded, Failed }
     public sealed class AudioClip : Object
     {
         float[] data = Array.Empty<float>();
@@ -240,7 +195,6 @@ namespace UnityEngine
         public int channels { get; private set; }
         public int frequency { get; private set; }
         public float length => frequency == 0 || channels == 0 ? 0 : (float)samples / frequency;
-        public AudioDataLoadState loadState => AudioDataLoadState.Loaded;
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
             => new() { name = name, channels = channels, frequency = frequency, data = new float[lengthSamples * channels] };
         public bool SetData(float[] values, int offsetSamples) { Array.Copy(values, 0, data, offsetSamples * channels, Math.Min(values.Length, data.Length - offsetSamples * channels)); return true; }
@@ -305,7 +259,6 @@ namespace UnityEngine
         }
         public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
         public static ResourceRequest LoadAsync(string path, Type type) { var r = new ResourceRequest { asset = Load(path, type) }; r.Complete(); return r; }
-        public static void UnloadAsset(Object assetToUnload) { lock (cache) foreach (var k in cache.Where(p => ReferenceEquals(p.Value, assetToUnload)).Select(p => p.Key).ToList()) cache.Remove(k); }
         public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
     }
 
@@ -332,20 +285,11 @@ namespace UnityEngine
         }
         public RenderMode renderMode { get; set; }
         public float scaleFactor { get; set; } = 1;
-        public float referencePixelsPerUnit { get; set; } = 100;
-        public bool overrideSorting { get; set; }
-        public bool pixelPerfect { get; set; }
         public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public float planeDistance { get; set; } = 100;
         public Camera worldCamera { get; set; }
         public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>(true) == null;
-        public Canvas rootCanvas { get { var c = this; for (var p = transform.parent; p != null; p = p.parent) if (p.GetComponent<Canvas>() is { } pc) c = pc; return c; } }
-        public Rect pixelRect => new(0, 0, Screen.width, Screen.height);
         public static event Action preWillRenderCanvases;
         public static event Action willRenderCanvases;
-        public static void ForceUpdateCanvases() => RenderCanvases();
     }
 
     public sealed class CanvasGroup : Behaviour
@@ -353,7 +297,6 @@ namespace UnityEngine
         public float alpha { get; set; } = 1;
         public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
-        public bool ignoreParentGroups { get; set; }
     }
 
     public sealed class Camera : Behaviour
@@ -361,9 +304,6 @@ namespace UnityEngine
         static readonly List<Camera> cameras = new();
         public Camera() { cameras.Add(this); }
         public static Camera main => cameras.FirstOrDefault(c => c && c.isActiveAndEnabled && c.CompareTag("MainCamera")) ?? cameras.FirstOrDefault(c => c && c.isActiveAndEnabled);
-        public static Camera current => main;
-        public static Camera[] allCameras => cameras.Where(c => c && c.isActiveAndEnabled).ToArray();
-        public static int allCamerasCount => allCameras.Length;
         public RenderTexture targetTexture { get; set; }
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new(0.19215687f, 0.3019608f, 0.4745098f, 0);
@@ -372,15 +312,9 @@ namespace UnityEngine
         public float fieldOfView { get; set; } = 60;
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000;
-        public float depth { get; set; }
-        public int cullingMask { get; set; } = -1;
         public float aspect => (float)pixelWidth / pixelHeight;
         public int pixelWidth => targetTexture ? targetTexture.width : Screen.width;
         public int pixelHeight => targetTexture ? targetTexture.height : Screen.height;
-        public Rect rect { get; set; } = new(0, 0, 1, 1);
-        public Rect pixelRect => new(rect.x * pixelWidth, rect.y * pixelHeight, rect.width * pixelWidth, rect.height * pixelHeight);
-        public bool allowHDR { get; set; }
-        public bool allowMSAA { get; set; }
         Matrix4x4? projection;
         public Matrix4x4 projectionMatrix
         {
@@ -396,16 +330,7 @@ namespace UnityEngine
             }
             set => projection = value;
         }
-        public void ResetProjectionMatrix() => projection = null;
-        public Matrix4x4 worldToCameraMatrix => Matrix4x4.Scale(new Vector3(1, 1, -1)) * transform.worldToLocalMatrix;
         public void Render() { }
-        public Vector3 WorldToScreenPoint(Vector3 p)
-        {
-            var l = transform.InverseTransformPoint(p);
-            if (orthographic) return new Vector3(pixelWidth / 2f + l.x / orthographicSize * pixelHeight / 2f, pixelHeight / 2f + l.y / orthographicSize * pixelHeight / 2f, l.z);
-            var f = pixelHeight / 2f / MathF.Tan(fieldOfView * Mathf.Deg2Rad / 2);
-            return l.z == 0 ? new Vector3(pixelWidth / 2f, pixelHeight / 2f, 0) : new Vector3(pixelWidth / 2f + l.x / l.z * f, pixelHeight / 2f + l.y / l.z * f, l.z);
-        }
         public Vector3 ScreenToWorldPoint(Vector3 s)
         {
             Vector3 l;
@@ -413,10 +338,6 @@ namespace UnityEngine
             else { var f = pixelHeight / 2f / MathF.Tan(fieldOfView * Mathf.Deg2Rad / 2); l = new Vector3((s.x - pixelWidth / 2f) * s.z / f, (s.y - pixelHeight / 2f) * s.z / f, s.z); }
             return transform.TransformPoint(l);
         }
-        public Vector3 ScreenToViewportPoint(Vector3 p) => new(p.x / pixelWidth, p.y / pixelHeight, p.z);
-        public Vector3 ViewportToScreenPoint(Vector3 p) => new(p.x * pixelWidth, p.y * pixelHeight, p.z);
-        public Vector3 WorldToViewportPoint(Vector3 p) => ScreenToViewportPoint(WorldToScreenPoint(p));
-        public Ray ScreenPointToRay(Vector3 s) { var o = transform.position; var t = ScreenToWorldPoint(new Vector3(s.x, s.y, 1)); return new Ray(orthographic ? ScreenToWorldPoint(new Vector3(s.x, s.y, 0)) : o, orthographic ? transform.forward : t - o); }
     }
 
     public struct Ray

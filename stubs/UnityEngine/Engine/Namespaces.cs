@@ -1,4 +1,4 @@
-// Stand-in for the small Unity namespaces (UnityEngine.Rendering, .SceneManagement, .Profiling, .Assertions, .TextCore, .Analytics, .Device, .Video, .Pool, .Networking): the members callers use.
+// Stand-in for the small Unity namespaces (UnityEngine.Rendering, .SceneManagement, .Assertions, .TextCore, .Device, .Profiling, .Analytics, .Pool, .Purchasing; Unity.Mathematics, Unity.VisualScripting, Unity.Services.RemoteConfig): the members callers use.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,26 +8,8 @@ namespace UnityEngine.Rendering
     public enum GraphicsDeviceType { Direct3D11 = 2, Null = 4, OpenGLES3 = 11, Metal = 16, OpenGLCore = 17, Direct3D12 = 18, Vulkan = 21 }
 }
 
-namespace UnityEngine.SceneManagement
-{
-    // One scene: the loop's root objects.
-    public struct Scene
-    {
-        public string name => "Main";
-        public int buildIndex => 0;
-        public bool isLoaded => true;
-        public bool IsValid() => true;
-        public int rootCount => Player.Roots.Count;
-        public GameObject[] GetRootGameObjects() => Player.Roots.Where(g => !g.dontDestroyOnLoad).ToArray();
-    }
-    public static class SceneManager
-    {
-        public static int sceneCount => 1;
-        public static Scene GetActiveScene() => default;
-    }
-}
-
 // Imported by files that use nothing from them; a namespace exists in an assembly only through a type.
+namespace UnityEngine.SceneManagement { public struct Scene { public string name => "Main"; } }
 namespace UnityEngine.Assertions { public class AssertionException : Exception { public AssertionException(string message, string userMessage) : base(message + (userMessage == null ? "" : "\n" + userMessage)) { } } }
 namespace UnityEngine.TextCore { public struct FaceInfo { public string familyName { get; set; } } }
 
@@ -37,11 +19,8 @@ namespace UnityEngine.Device
     public static class Screen
     {
         public static int width => UnityEngine.Screen.width;
-        public static int height => UnityEngine.Screen.height;
-        public static float dpi => UnityEngine.Screen.dpi;
         public static Rect safeArea => UnityEngine.Screen.safeArea;
-        public static ScreenOrientation orientation { get => UnityEngine.Screen.orientation; set => UnityEngine.Screen.orientation = value; }
-        public static Resolution currentResolution => UnityEngine.Screen.currentResolution;
+        public static ScreenOrientation orientation => UnityEngine.Screen.orientation;
     }
 }
 
@@ -50,14 +29,10 @@ namespace UnityEngine.Profiling
     // Memory figures of this process, from the .NET runtime.
     public static class Profiler
     {
-        public static bool enabled { get; set; }
         public static long GetTotalAllocatedMemoryLong() => GC.GetGCMemoryInfo().HeapSizeBytes;
         public static long GetTotalReservedMemoryLong() => System.Diagnostics.Process.GetCurrentProcess().WorkingSet64;
         public static long GetMonoUsedSizeLong() => GC.GetTotalMemory(false);
-        public static long GetMonoHeapSizeLong() => GC.GetGCMemoryInfo().HeapSizeBytes;
         public static long GetAllocatedMemoryForGraphicsDriver() => 0;
-        public static void BeginSample(string name) { }
-        public static void EndSample() { }
     }
 }
 
@@ -67,9 +42,7 @@ namespace UnityEngine.Analytics
     // The engine's analytics service is not rebuilt: events are not sent.
     public static class Analytics
     {
-        public static bool enabled { get; set; }
         public static AnalyticsResult CustomEvent(string customEventName) => AnalyticsResult.AnalyticsDisabled;
-        public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData) => AnalyticsResult.AnalyticsDisabled;
     }
 }
 
@@ -89,13 +62,10 @@ namespace UnityEngine.Pool
             onGet = actionOnGet; onRelease = actionOnRelease; onDestroy = actionOnDestroy; this.collectionCheck = collectionCheck; this.maxSize = maxSize;
             inactive = new Stack<T>(defaultCapacity);
         }
-        public int CountAll { get; private set; }
-        public int CountActive => CountAll - CountInactive;
-        public int CountInactive => inactive.Count;
         public T Get()
         {
             T item;
-            if (inactive.Count == 0) { item = create(); CountAll++; } else item = inactive.Pop();
+            item = inactive.Count == 0 ? create() : inactive.Pop();
             onGet?.Invoke(item);
             return item;
         }
@@ -103,14 +73,13 @@ namespace UnityEngine.Pool
         {
             if (collectionCheck && inactive.Contains(element)) throw new InvalidOperationException("Trying to release an object that has already been released to the pool.");
             onRelease?.Invoke(element);
-            if (inactive.Count < maxSize) inactive.Push(element); else { CountAll--; onDestroy?.Invoke(element); }
+            if (inactive.Count < maxSize) inactive.Push(element); else onDestroy?.Invoke(element);
         }
-        public void Clear()
+        public void Dispose()
         {
             foreach (var i in inactive) onDestroy?.Invoke(i);
-            inactive.Clear(); CountAll = 0;
+            inactive.Clear();
         }
-        public void Dispose() => Clear();
     }
 }
 
@@ -126,9 +95,6 @@ namespace Unity.Mathematics
     {
         public double x, y, z;
         public double3(double x, double y, double z) { this.x = x; this.y = y; this.z = z; }
-        public static double3 operator +(double3 a, double3 b) => new(a.x + b.x, a.y + b.y, a.z + b.z);
-        public static double3 operator -(double3 a, double3 b) => new(a.x - b.x, a.y - b.y, a.z - b.z);
-        public static double3 operator *(double3 a, double d) => new(a.x * d, a.y * d, a.z * d);
         public bool Equals(double3 o) => x == o.x && y == o.y && z == o.z;
         public override bool Equals(object o) => o is double3 d && Equals(d);
         public override int GetHashCode() => HashCode.Combine(x, y, z);
@@ -172,6 +138,5 @@ namespace Unity.Services.RemoteConfig
             }
         }
         public string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) ? (v.ValueKind == System.Text.Json.JsonValueKind.String ? v.GetString() : v.GetRawText()) : defaultValue;
-        public bool HasKey(string key) => Values.ContainsKey(key);
     }
 }

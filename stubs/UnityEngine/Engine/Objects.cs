@@ -8,7 +8,6 @@ using System.Threading;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
     public enum FindObjectsSortMode { None, InstanceID }
     public enum FindObjectsInactive { Exclude, Include }
     public enum Space { World, Self }
@@ -21,7 +20,6 @@ namespace UnityEngine
         string objName = "";
         internal bool destroyed, destroying;
         internal bool dontDestroyOnLoad;
-        public HideFlags hideFlags { get; set; }
         public string name { get => GetName(); set => SetName(value); }
         internal virtual string GetName() => objName;
         internal virtual void SetName(string value) => objName = value ?? "";
@@ -65,8 +63,6 @@ namespace UnityEngine
                 : Player.Roots.SelectMany(r => r.GetComponentsInChildren<T>(includeInactive));
         public static T FindObjectOfType<T>() where T : Object => FindObjectOfType<T>(false);
         public static T FindObjectOfType<T>(bool includeInactive) where T : Object => All<T>(includeInactive).FirstOrDefault();
-        public static T[] FindObjectsOfType<T>() where T : Object => All<T>(false).ToArray();
-        public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => All<T>(includeInactive).ToArray();
         public static T FindFirstObjectByType<T>() where T : Object => All<T>(false).FirstOrDefault();
         public static T FindFirstObjectByType<T>(FindObjectsInactive inactive) where T : Object => All<T>(inactive == FindObjectsInactive.Include).FirstOrDefault();
         public static T FindAnyObjectByType<T>() where T : Object => FindFirstObjectByType<T>();
@@ -100,8 +96,6 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
-        public bool isStatic { get; set; }
-        public SceneManagement.Scene scene => SceneManagement.SceneManager.GetActiveScene();
         public bool CompareTag(string t) => tag == t;
         public bool activeSelf => activeSelfValue;
         public bool activeInHierarchy => !destroyed && !destroying && activeSelfValue && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
@@ -160,10 +154,6 @@ namespace UnityEngine
         public Component GetComponentInParent(Type t, bool includeInactive = false) => Above(includeInactive).SelectMany(g => g.Live.Where(t.IsInstanceOfType)).FirstOrDefault();
         public T[] GetComponentsInParent<T>(bool includeInactive = false) => Above(includeInactive).SelectMany(g => g.Live.OfType<T>()).ToArray();
 
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => Player.SendMessage(this, methodName, value, options);
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        { foreach (var g in Below(false).ToList()) g.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver); }
 
         public static GameObject Find(string name)
         {
@@ -176,13 +166,9 @@ namespace UnityEngine
             }
             return null;
         }
-        public static GameObject FindWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => Player.Roots.SelectMany(r => r.Below(false)).Where(g => g.tag == tag).ToArray();
         public static GameObject CreatePrimitive(PrimitiveType type) => new(type.ToString());
     }
 
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
     public class Component : Object
     {
@@ -211,8 +197,6 @@ namespace UnityEngine
         public T GetComponentInParent<T>(bool includeInactive) => go.GetComponentInParent<T>(includeInactive);
         public Component GetComponentInParent(Type t, bool includeInactive = false) => go.GetComponentInParent(t, includeInactive);
         public T[] GetComponentsInParent<T>(bool includeInactive = false) => go.GetComponentsInParent<T>(includeInactive);
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => go.SendMessage(methodName, value, options);
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => go.BroadcastMessage(methodName, value, options);
     }
 
     public class Behaviour : Component
@@ -236,7 +220,6 @@ namespace UnityEngine
     {
         internal bool awoken, started, enableCalled;
         internal CancellationTokenSource destroyCts;
-        public bool useGUILayout { get; set; } = true;
         public CancellationToken destroyCancellationToken => (destroyCts ??= destroyed ? CancelledSource() : new CancellationTokenSource()).Token;
         static CancellationTokenSource CancelledSource() { var s = new CancellationTokenSource(); s.Cancel(); return s; }
 
@@ -255,9 +238,6 @@ namespace UnityEngine
         public void InvokeRepeating(string methodName, float time, float repeatRate) => Player.AddInvoke(this, methodName, time, repeatRate);
         public void CancelInvoke() => Player.CancelInvoke(this, null);
         public void CancelInvoke(string methodName) => Player.CancelInvoke(this, methodName);
-        public bool IsInvoking() => Player.IsInvoking(this, null);
-        public bool IsInvoking(string methodName) => Player.IsInvoking(this, methodName);
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class ScriptableObject : Object
@@ -322,8 +302,6 @@ namespace UnityEngine
             if (parentValue is not null) parentValue.children[parentValue.children.IndexOf(this)] = r;
             go.components[go.components.IndexOf(this)] = r; go.transform = r; destroyed = true;
         }
-        public void DetachChildren() { foreach (var c in children.ToList()) c.SetParent(null); }
-        public bool IsChildOf(Transform p) { for (var t = this; t is not null; t = t.parentValue) if (ReferenceEquals(t, p)) return true; return false; }
         public int GetSiblingIndex() => parentValue is null ? Player.Roots.IndexOf(go) : parentValue.children.IndexOf(this);
         public void SetSiblingIndex(int index)
         {
@@ -343,7 +321,6 @@ namespace UnityEngine
             }
             return t;
         }
-        public Transform FindChild(string n) => Find(n);
 
         public Matrix4x4 localToWorldMatrix => parentValue is null ? Matrix4x4.TRS(localPosition, localRotation, localScale) : parentValue.localToWorldMatrix * Matrix4x4.TRS(localPosition, localRotation, localScale);
         public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
@@ -359,20 +336,11 @@ namespace UnityEngine
         }
         public Vector3 lossyScale => parentValue is null ? localScale : Vector3.Scale(parentValue.lossyScale, localScale);
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
-        public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
-        public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
-        public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
+        public Vector3 forward => rotation * Vector3.forward;
         public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
-        public void SetLocalPositionAndRotation(Vector3 p, Quaternion r) { localPosition = p; localRotation = r; }
         public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
         public Vector3 InverseTransformPoint(Vector3 p) => worldToLocalMatrix.MultiplyPoint3x4(p);
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 TransformVector(Vector3 v) => localToWorldMatrix.MultiplyVector(v);
-        public Vector3 InverseTransformVector(Vector3 v) => worldToLocalMatrix.MultiplyVector(v);
-        public void Translate(Vector3 t, Space relativeTo = Space.Self) => position += relativeTo == Space.Self ? TransformDirection(t) : t;
-        public void Translate(float x, float y, float z, Space relativeTo = Space.Self) => Translate(new Vector3(x, y, z), relativeTo);
         public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
         {
             var q = Quaternion.Euler(eulers);
@@ -391,9 +359,6 @@ namespace UnityEngine
             position = point + q * (position - point);
             rotation = q * rotation;
         }
-        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp) => rotation = Quaternion.LookRotation(worldPosition - position, worldUp);
     }
 
     public sealed class RectTransform : Transform
@@ -403,7 +368,6 @@ namespace UnityEngine
         Vector2 anchoredPositionValue, sizeDeltaValue = new(100, 100), anchorMinValue = new(0.5f, 0.5f), anchorMaxValue = new(0.5f, 0.5f), pivotValue = new(0.5f, 0.5f);
         float z;
         internal RectTransform() { }
-        public static event Action<RectTransform> reapplyDrivenProperties;
         // Unity sends OnRectTransformDimensionsChange when a rect's size changes; a child's size follows its parent's when its anchors differ.
         void Changed(bool size = true)
         {
@@ -449,19 +413,6 @@ namespace UnityEngine
             get { var a = AnchorReference() + anchoredPositionValue; return new Vector3(a.x, a.y, z); }
             set { anchoredPositionValue = (Vector2)value - AnchorReference(); z = value.z; Changed(false); }
         }
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            var i = (int)axis; var s = sizeDeltaValue;
-            s[i] = size - ParentRect.size[i] * (anchorMaxValue[i] - anchorMinValue[i]);
-            sizeDelta = s;
-        }
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            int axis = edge is Edge.Top or Edge.Bottom ? 1 : 0; bool end = edge is Edge.Top or Edge.Right;
-            var a = anchorMinValue; a[axis] = end ? 1 : 0; anchorMinValue = a; a = anchorMaxValue; a[axis] = end ? 1 : 0; anchorMaxValue = a;
-            var s = sizeDeltaValue; s[axis] = size; sizeDeltaValue = s;
-            var p = anchoredPositionValue; p[axis] = end ? -inset - size * (1 - pivotValue[axis]) : inset + size * pivotValue[axis]; anchoredPosition = p;
-        }
         public void GetLocalCorners(Vector3[] corners)
         {
             var r = rect;
@@ -473,6 +424,5 @@ namespace UnityEngine
             var m = localToWorldMatrix;
             for (int i = 0; i < 4; i++) corners[i] = m.MultiplyPoint3x4(corners[i]);
         }
-        public void ForceUpdateRectTransforms() { }
     }
 }

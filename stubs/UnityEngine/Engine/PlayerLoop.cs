@@ -127,7 +127,6 @@ namespace UnityEngine
         }
 
         internal static float RealTime => (float)clock.Elapsed.TotalSeconds;
-        internal static double RealTimeDouble => clock.Elapsed.TotalSeconds;
 
         // Unity's quit: OnApplicationQuit, Application.quitting, every object destroyed, PlayerPrefs saved. Run calls it after Application.Quit().
         public static void Shutdown()
@@ -206,19 +205,6 @@ namespace UnityEngine
         {
             if (r.go == null || !r.go.activeInHierarchy) return;
             foreach (var b in r.go.components.OfType<MonoBehaviour>().Where(b => b.enableCalled).ToList()) CallMessage(b, "OnRectTransformDimensionsChange");
-        }
-
-        internal static void SendMessage(GameObject g, string name, object value, SendMessageOptions options)
-        {
-            bool found = false;
-            foreach (var b in g.components.OfType<MonoBehaviour>().Where(b => !b.destroyed).ToList())
-            {
-                var m = FindMethod(b.GetType(), name, 1) ?? FindMethod(b.GetType(), name, 0);
-                if (m == null) continue;
-                found = true;
-                Call(b, m, m.GetParameters().Length == 1 ? value : null);
-            }
-            if (!found && options == SendMessageOptions.RequireReceiver) Debug.LogError($"SendMessage {name} has no receiver!");
         }
 
         internal static MethodInfo FindMethod(Type type, string name, int args)
@@ -304,7 +290,6 @@ namespace UnityEngine
         sealed class Invocation { public MonoBehaviour target; public string name; public float at, repeat; }
         internal static void AddInvoke(MonoBehaviour b, string name, float time, float repeat) => invokes.Add(new Invocation { target = b, name = name, at = Time.time + time, repeat = repeat });
         internal static void CancelInvoke(MonoBehaviour b, string name) => invokes.RemoveAll(i => ReferenceEquals(i.target, b) && (name == null || i.name == name));
-        internal static bool IsInvoking(MonoBehaviour b, string name) => invokes.Any(i => ReferenceEquals(i.target, b) && (name == null || i.name == name));
         static void RunInvokes()
         {
             foreach (var i in invokes.Where(i => i.at <= Time.time).ToList())
@@ -402,17 +387,13 @@ namespace UnityEngine
         public static float deltaTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
         public static float time { get; internal set; }
-        public static double timeAsDouble => time;
         public static float unscaledTime { get; internal set; }
-        public static float timeSinceLevelLoad => time;
         public static int frameCount { get; internal set; }
         public static float timeScale { get; set; } = 1;
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float fixedTime { get; internal set; }
-        public static float smoothDeltaTime => deltaTime;
         public static float realtimeSinceStartup => Player.RealTime;
-        public static double realtimeSinceStartupAsDouble => Player.RealTimeDouble;
     }
 
     public class YieldInstruction { }
@@ -588,7 +569,7 @@ namespace UnityEngine
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (f.IsDefined(typeof(NonSerializedAttribute), false) || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
-                    bool serialized = all || engine || (f.IsPublic && !f.IsInitOnly) || f.IsDefined(typeof(SerializeField)) || f.IsDefined(typeof(SerializeReference));
+                    bool serialized = all || engine || (f.IsPublic && !f.IsInitOnly) || f.IsDefined(typeof(SerializeField));
                     if (!serialized) continue;
                     if (!(engine || all) && !Serializable(f.FieldType)) continue;
                     f.SetValue(dst, CopyValue(f.GetValue(src), map, depth));
