@@ -95,6 +95,9 @@ namespace Unity.Mathematics
     {
         public double x, y, z;
         public double3(double x, double y, double z) { this.x = x; this.y = y; this.z = z; }
+        public static double3 operator +(double3 a, double3 b) => new(a.x + b.x, a.y + b.y, a.z + b.z);
+        public static double3 operator -(double3 a, double3 b) => new(a.x - b.x, a.y - b.y, a.z - b.z);
+        public static double3 operator *(double3 a, double d) => new(a.x * d, a.y * d, a.z * d);
         public bool Equals(double3 o) => x == o.x && y == o.y && z == o.z;
         public override bool Equals(object o) => o is double3 d && Equals(d);
         public override int GetHashCode() => HashCode.Combine(x, y, z);
