@@ -1,0 +1,269 @@
+// Stand-in for Unity's UI Toolkit assets and hosting (VisualTreeAsset, UIDocument, PanelSettings), UXML authoring (UxmlElement/UxmlAttribute, UxmlFactory/UxmlTraits) and drawing (MeshGenerationContext, Painter2D): they hold what is given, nothing is parsed or drawn.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.UIElements
+{
+    // The UXML source is not part of the project, so a clone is an empty container named after the asset.
+    public class VisualTreeAsset : ScriptableObject
+    {
+        public TemplateContainer Instantiate() => CloneTree();
+        public TemplateContainer CloneTree()
+        {
+            var container = new TemplateContainer(name);
+            CloneTree(container);
+            return container;
+        }
+        public void CloneTree(VisualElement target) { }
+    }
+
+    public enum PanelScaleMode { ConstantPixelSize, ConstantPhysicalSize, ScaleWithScreenSize }
+    public enum PanelScreenMatchMode { MatchWidthOrHeight, Shrink, Expand }
+
+    public class ThemeStyleSheet : StyleSheet { }
+
+    public class PanelSettings : ScriptableObject
+    {
+        public ThemeStyleSheet themeStyleSheet { get; set; }
+        public RenderTexture targetTexture { get; set; }
+        public PanelScaleMode scaleMode { get; set; }
+        public PanelScreenMatchMode screenMatchMode { get; set; }
+        public float scale { get; set; } = 1f;
+        public float match { get; set; }
+        public Vector2Int referenceResolution { get; set; } = new(1200, 800);
+        public float sortingOrder { get; set; }
+        public int targetDisplay { get; set; }
+        public bool clearColor { get; set; }
+        public Color colorClearValue { get; set; }
+    }
+
+    // Hosts one panel whose root holds a clone of the visual tree asset.
+    public class UIDocument : MonoBehaviour
+    {
+        private VisualElement root;
+        private VisualTreeAsset m_VisualTreeAsset;
+
+        public PanelSettings panelSettings { get; set; }
+        public float sortingOrder { get; set; }
+        public UIDocument parentUI { get; }
+
+        public VisualTreeAsset visualTreeAsset
+        {
+            get => m_VisualTreeAsset;
+            set
+            {
+                m_VisualTreeAsset = value;
+                if (root == null) return;
+                root.Clear();
+                value?.CloneTree(root);
+            }
+        }
+
+        public VisualElement rootVisualElement
+        {
+            get
+            {
+                if (root != null) return root;
+                root = new TemplateContainer(m_VisualTreeAsset?.name) { name = name + "-container" };
+                root.SetPanel(new Panel(root));
+                m_VisualTreeAsset?.CloneTree(root);
+                return root;
+            }
+        }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class UxmlElementAttribute : Attribute
+    {
+        public UxmlElementAttribute() { }
+        public UxmlElementAttribute(string name) { this.name = name; }
+        public string name { get; }
+        public string visibility { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
+    public sealed class UxmlAttributeAttribute : Attribute
+    {
+        public UxmlAttributeAttribute() { }
+        public UxmlAttributeAttribute(string name) { this.name = name; }
+        public UxmlAttributeAttribute(string name, params string[] obsoleteNames) { this.name = name; this.obsoleteNames = obsoleteNames; }
+        public string name { get; set; }
+        public string[] obsoleteNames { get; set; }
+    }
+
+    public interface IUxmlAttributes
+    {
+        bool TryGetAttributeValue(string attributeName, out string value);
+    }
+
+    public struct CreationContext
+    {
+        public static readonly CreationContext Default = new();
+        public VisualElement target { get; }
+        public VisualTreeAsset visualTreeAsset { get; }
+    }
+
+    public struct UxmlChildElementDescription
+    {
+        public UxmlChildElementDescription(Type t) { elementName = t.Name; elementNamespace = t.Namespace; }
+        public string elementName { get; }
+        public string elementNamespace { get; }
+    }
+
+    public abstract class UxmlAttributeDescription
+    {
+        public string name { get; set; }
+        public string[] obsoleteNames { get; set; }
+        public bool use { get; set; } = true;
+
+        protected string GetValueFromBag(IUxmlAttributes bag, out bool found)
+        {
+            found = false;
+            if (bag == null) return null;
+            if (bag.TryGetAttributeValue(name, out var v)) { found = true; return v; }
+            if (obsoleteNames != null)
+                foreach (var n in obsoleteNames)
+                    if (bag.TryGetAttributeValue(n, out v)) { found = true; return v; }
+            return null;
+        }
+    }
+
+    public abstract class TypedUxmlAttributeDescription<T> : UxmlAttributeDescription
+    {
+        public T defaultValue { get; set; }
+        protected abstract T Parse(string text);
+
+        public T GetValueFromBag(IUxmlAttributes bag, CreationContext cc)
+        {
+            var text = GetValueFromBag(bag, out var found);
+            if (!found) return defaultValue;
+            try { return Parse(text); }
+            catch (FormatException) { return defaultValue; }
+        }
+
+        public bool TryGetValueFromBag(IUxmlAttributes bag, CreationContext cc, ref T value)
+        {
+            var text = GetValueFromBag(bag, out var found);
+            if (!found) return false;
+            value = Parse(text);
+            return true;
+        }
+    }
+
+    public class UxmlStringAttributeDescription : TypedUxmlAttributeDescription<string>
+    {
+        protected override string Parse(string text) => text;
+    }
+
+    public class UxmlIntAttributeDescription : TypedUxmlAttributeDescription<int>
+    {
+        protected override int Parse(string text) => int.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
+    }
+
+    public class UxmlFloatAttributeDescription : TypedUxmlAttributeDescription<float>
+    {
+        protected override float Parse(string text) => float.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
+    }
+
+    public class UxmlBoolAttributeDescription : TypedUxmlAttributeDescription<bool>
+    {
+        protected override bool Parse(string text) => bool.Parse(text);
+    }
+
+    public class UxmlEnumAttributeDescription<T> : TypedUxmlAttributeDescription<T> where T : struct, IConvertible
+    {
+        protected override T Parse(string text) => Enum.TryParse<T>(text.Replace("-", ""), true, out var v) ? v : defaultValue;
+    }
+
+    public abstract class BaseUxmlTraits
+    {
+        public bool canHaveAnyAttribute { get; protected set; }
+        public virtual IEnumerable<UxmlChildElementDescription> uxmlChildElementsDescription { get { yield break; } }
+    }
+
+    public class UxmlTraits : BaseUxmlTraits
+    {
+        public virtual void Init(VisualElement ve, IUxmlAttributes bag, CreationContext cc) { }
+    }
+
+    public interface IUxmlFactory
+    {
+        string uxmlName { get; }
+        VisualElement Create(IUxmlAttributes bag, CreationContext cc);
+    }
+
+    public class UxmlFactory<TCreatedType, TTraits> : IUxmlFactory where TCreatedType : VisualElement, new() where TTraits : UxmlTraits, new()
+    {
+        protected TTraits m_Traits = new();
+        public string uxmlName => typeof(TCreatedType).Name;
+
+        public virtual VisualElement Create(IUxmlAttributes bag, CreationContext cc)
+        {
+            var ve = new TCreatedType();
+            m_Traits.Init(ve, bag, cc);
+            return ve;
+        }
+    }
+
+    public class UxmlFactory<TCreatedType> : UxmlFactory<TCreatedType, VisualElement.UxmlTraits> where TCreatedType : VisualElement, new() { }
+
+    public struct Vertex
+    {
+        public Vector3 position;
+        public Color32 tint;
+        public Vector2 uv;
+    }
+
+    // Holds the vertices and indices written into it.
+    public class MeshWriteData
+    {
+        internal MeshWriteData(int vertexCount, int indexCount) { vertices = new Vertex[vertexCount]; indices = new ushort[indexCount]; }
+        internal readonly Vertex[] vertices;
+        internal readonly ushort[] indices;
+        private int nextVertex, nextIndex;
+        public int vertexCount => vertices.Length;
+        public int indexCount => indices.Length;
+        public void SetAllVertices(Vertex[] v) => Array.Copy(v, vertices, vertices.Length);
+        public void SetAllIndices(ushort[] i) => Array.Copy(i, indices, indices.Length);
+        public void SetNextVertex(Vertex v) => vertices[nextVertex++] = v;
+        public void SetNextIndex(ushort i) => indices[nextIndex++] = i;
+    }
+
+    public enum LineJoin { Miter, Bevel, Round }
+    public enum LineCap { Butt, Round }
+    public enum ArcDirection { Clockwise, CounterClockwise }
+
+    // Records the path it is given as point lists; nothing is rasterised.
+    public class Painter2D
+    {
+        private readonly List<Vector2> current = new();
+        public List<List<Vector2>> strokes { get; } = new();
+        public List<List<Vector2>> fills { get; } = new();
+        public float lineWidth { get; set; } = 1f;
+        public Color strokeColor { get; set; } = Color.black;
+        public Color fillColor { get; set; } = Color.white;
+        public LineJoin lineJoin { get; set; }
+        public LineCap lineCap { get; set; }
+        public void BeginPath() => current.Clear();
+        public void MoveTo(Vector2 p) => current.Add(p);
+        public void LineTo(Vector2 p) => current.Add(p);
+        public void ClosePath() { if (current.Count > 0) current.Add(current[0]); }
+        public void Stroke() => strokes.Add(new List<Vector2>(current));
+        public void Fill() => fills.Add(new List<Vector2>(current));
+    }
+
+    public class MeshGenerationContext
+    {
+        internal MeshGenerationContext(VisualElement ve) { visualElement = ve; }
+        public VisualElement visualElement { get; }
+        public Painter2D painter2D { get; } = new();
+        public List<MeshWriteData> meshes { get; } = new();
+
+        public MeshWriteData Allocate(int vertexCount, int indexCount, Texture texture = null)
+        {
+            var m = new MeshWriteData(vertexCount, indexCount);
+            meshes.Add(m);
+            return m;
+        }
+    }
+}
