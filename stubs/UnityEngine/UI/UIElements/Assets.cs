@@ -59,12 +59,16 @@ namespace UnityEngine.UIElements
             }
         }
 
+        // Runs the due scheduled items of all panels, once a frame whatever the number of documents.
+        private void Update() => Scheduler.Tick(Time.frameCount);
+
         public VisualElement rootVisualElement
         {
             get
             {
                 if (root != null) return root;
                 root = new TemplateContainer(m_VisualTreeAsset?.name) { name = name + "-container" };
+                root.AddToClassList("unity-ui-document__root");
                 root.SetPanel(new Panel(root));
                 m_VisualTreeAsset?.CloneTree(root);
                 return root;
@@ -209,6 +213,7 @@ namespace UnityEngine.UIElements
 
     public struct Vertex
     {
+        public const float nearZ = -1f;
         public Vector3 position;
         public Color32 tint;
         public Vector2 uv;

@@ -285,8 +285,16 @@ namespace UnityEngine.UIElements
 
     public class Toggle : BaseBoolField
     {
+        public static readonly string ussClassName = "unity-toggle";
+        public static readonly string inputUssClassName = ussClassName + "__input";
         public Toggle() : this(null) { }
-        public Toggle(string label) : base(label) { }
+        public Toggle(string label) : base(label)
+        {
+            AddToClassList(ussClassName);
+            var input = new VisualElement();
+            input.AddToClassList(inputUssClassName);
+            hierarchy.Add(input);
+        }
     }
 
     public enum SliderDirection { Horizontal, Vertical }
@@ -298,7 +306,14 @@ namespace UnityEngine.UIElements
             lowValue = start;
             highValue = end;
             this.direction = direction;
+            dragContainer = new VisualElement { name = "unity-drag-container" };
+            dragContainer.AddToClassList("unity-base-slider__input");
+            dragContainer.hierarchy.Add(new VisualElement { name = "unity-tracker" });
+            dragContainer.hierarchy.Add(new VisualElement { name = "unity-dragger" });
+            hierarchy.Add(dragContainer);
         }
+
+        protected VisualElement dragContainer { get; }
 
         public TValueType lowValue { get; set; }
         public TValueType highValue { get; set; }
@@ -318,7 +333,10 @@ namespace UnityEngine.UIElements
     public class Slider : BaseSlider<float>
     {
         public Slider() : this(null) { }
-        public Slider(string label, float start = 0, float end = 10, SliderDirection direction = SliderDirection.Horizontal) : base(label, start, end, direction) { }
+        public Slider(string label, float start = 0, float end = 10, SliderDirection direction = SliderDirection.Horizontal) : base(label, start, end, direction)
+        {
+            dragContainer.AddToClassList("unity-slider__input");
+        }
         public Slider(float start, float end, SliderDirection direction = SliderDirection.Horizontal) : this(null, start, end, direction) { }
     }
 
@@ -413,7 +431,14 @@ namespace UnityEngine.UIElements
             }
         }
 
-        public Scroller() { hierarchy.Add(slider); slider.lowValue = 0; slider.highValue = 0; }
+        public Scroller(SliderDirection direction = SliderDirection.Vertical)
+        {
+            AddToClassList("unity-scroller");
+            AddToClassList(direction == SliderDirection.Horizontal ? "unity-scroller--horizontal" : "unity-scroller--vertical");
+            hierarchy.Add(slider);
+            slider.lowValue = 0;
+            slider.highValue = 0;
+        }
     }
 
     public class ScrollView : VisualElement
@@ -434,7 +459,7 @@ namespace UnityEngine.UIElements
         public ScrollViewMode mode { get; set; }
         public override VisualElement contentContainer => content;
         public VisualElement contentViewport { get; }
-        public Scroller horizontalScroller { get; } = new();
+        public Scroller horizontalScroller { get; } = new(SliderDirection.Horizontal);
         public Scroller verticalScroller { get; } = new();
         public ScrollerVisibility horizontalScrollerVisibility { get; set; }
         public ScrollerVisibility verticalScrollerVisibility { get; set; }

@@ -28,6 +28,18 @@ namespace UnityEngine.UIElements
             callbacks.Add((typeof(TEventType), callback, e => callback((TEventType)e), useTrickleDown));
         }
 
+        public void RegisterCallbackOnce<TEventType>(EventCallback<TEventType> callback, TrickleDown useTrickleDown = TrickleDown.NoTrickleDown)
+            where TEventType : EventBase<TEventType>, new()
+        {
+            EventCallback<TEventType> once = null;
+            once = e =>
+            {
+                UnregisterCallback(once, useTrickleDown);
+                callback(e);
+            };
+            RegisterCallback(once, useTrickleDown);
+        }
+
         public void RegisterCallback<TEventType, TUserArgsType>(EventCallback<TEventType, TUserArgsType> callback, TUserArgsType userArgs,
             TrickleDown useTrickleDown = TrickleDown.NoTrickleDown) where TEventType : EventBase<TEventType>, new()
         {

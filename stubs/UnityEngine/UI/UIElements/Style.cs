@@ -102,6 +102,10 @@ namespace UnityEngine.UIElements
         public static implicit operator StyleLength(float v) => new(v);
         public static implicit operator StyleLength(Length v) => new(v);
         public static implicit operator StyleLength(StyleKeyword k) => new(k);
+        public static bool operator ==(StyleLength a, StyleLength b) => a.keyword == b.keyword && a.value == b.value;
+        public static bool operator !=(StyleLength a, StyleLength b) => !(a == b);
+        public override bool Equals(object obj) => obj is StyleLength l && this == l;
+        public override int GetHashCode() => HashCode.Combine(value, keyword);
         public override string ToString() => keyword == StyleKeyword.Undefined ? value.ToString() : keyword.ToString();
     }
 
@@ -269,29 +273,29 @@ namespace UnityEngine.UIElements
         private readonly VisualElement owner;
         public InlineStyle(VisualElement owner) { this.owner = owner; }
 
-        public StyleLength left { get; set; }
-        public StyleLength top { get; set; }
-        public StyleLength right { get; set; }
-        public StyleLength bottom { get; set; }
-        public StyleLength width { get; set; }
-        public StyleLength height { get; set; }
-        public StyleLength minWidth { get; set; }
-        public StyleLength minHeight { get; set; }
-        public StyleLength maxWidth { get; set; }
-        public StyleLength maxHeight { get; set; }
-        public StyleLength marginLeft { get; set; }
-        public StyleLength marginTop { get; set; }
-        public StyleLength marginRight { get; set; }
-        public StyleLength marginBottom { get; set; }
-        public StyleLength paddingLeft { get; set; }
-        public StyleLength paddingTop { get; set; }
-        public StyleLength paddingRight { get; set; }
-        public StyleLength paddingBottom { get; set; }
-        public StyleLength borderTopLeftRadius { get; set; }
-        public StyleLength borderTopRightRadius { get; set; }
-        public StyleLength borderBottomLeftRadius { get; set; }
-        public StyleLength borderBottomRightRadius { get; set; }
-        public StyleLength fontSize { get; set; }
+        public StyleLength left { get; set; } = StyleKeyword.Null;
+        public StyleLength top { get; set; } = StyleKeyword.Null;
+        public StyleLength right { get; set; } = StyleKeyword.Null;
+        public StyleLength bottom { get; set; } = StyleKeyword.Null;
+        public StyleLength width { get; set; } = StyleKeyword.Null;
+        public StyleLength height { get; set; } = StyleKeyword.Null;
+        public StyleLength minWidth { get; set; } = StyleKeyword.Null;
+        public StyleLength minHeight { get; set; } = StyleKeyword.Null;
+        public StyleLength maxWidth { get; set; } = StyleKeyword.Null;
+        public StyleLength maxHeight { get; set; } = StyleKeyword.Null;
+        public StyleLength marginLeft { get; set; } = StyleKeyword.Null;
+        public StyleLength marginTop { get; set; } = StyleKeyword.Null;
+        public StyleLength marginRight { get; set; } = StyleKeyword.Null;
+        public StyleLength marginBottom { get; set; } = StyleKeyword.Null;
+        public StyleLength paddingLeft { get; set; } = StyleKeyword.Null;
+        public StyleLength paddingTop { get; set; } = StyleKeyword.Null;
+        public StyleLength paddingRight { get; set; } = StyleKeyword.Null;
+        public StyleLength paddingBottom { get; set; } = StyleKeyword.Null;
+        public StyleLength borderTopLeftRadius { get; set; } = StyleKeyword.Null;
+        public StyleLength borderTopRightRadius { get; set; } = StyleKeyword.Null;
+        public StyleLength borderBottomLeftRadius { get; set; } = StyleKeyword.Null;
+        public StyleLength borderBottomRightRadius { get; set; } = StyleKeyword.Null;
+        public StyleLength fontSize { get; set; } = StyleKeyword.Null;
         public StyleFloat opacity { get; set; } = 1f;
         public StyleFloat flexGrow { get; set; }
         public StyleFloat flexShrink { get; set; } = 1f;

@@ -417,7 +417,7 @@ namespace UnityEngine.UIElements
         IVisualElementScheduledItem ForDuration(long durationMs);
     }
 
-    // Scheduled items of all elements; Tick() is called once a frame by the player loop.
+    // Scheduled items of all elements; UIDocument.Update runs Tick once a frame from the player loop.
     internal sealed class Scheduler : IVisualElementScheduler
     {
         private static readonly List<ScheduledItem> items = new();
@@ -439,8 +439,12 @@ namespace UnityEngine.UIElements
         internal static void Schedule(ScheduledItem item) { if (!items.Contains(item)) items.Add(item); }
         internal static void Unschedule(ScheduledItem item) => items.Remove(item);
 
-        internal static void Tick()
+        private static int lastFrame = -1;
+
+        internal static void Tick(int frame)
         {
+            if (frame == lastFrame) return;
+            lastFrame = frame;
             var now = Now;
             foreach (var item in items.ToArray())
             {
@@ -480,11 +484,5 @@ namespace UnityEngine.UIElements
         public IVisualElementScheduledItem Every(long intervalMs) { interval = intervalMs; return this; }
         public IVisualElementScheduledItem Until(Func<bool> stopCondition) { stop = stopCondition; return this; }
         public IVisualElementScheduledItem ForDuration(long durationMs) { duration = durationMs; endTime = Scheduler.Now + durationMs; return this; }
-    }
-
-    // Entry point for the player loop: runs due scheduled items.
-    public static class UIElementsRuntime
-    {
-        public static void Tick() => Scheduler.Tick();
     }
 }
