@@ -6,6 +6,7 @@ using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.UIElements;
+using Button = UnityEngine.UIElements.Button;
 
 namespace Sydenor.UI.Sys.Debug.DebugBar.Scaling
 {
