@@ -177,6 +177,7 @@ namespace UnityEngine.UIElements
     {
         public Texture image { get; set; }
         public Sprite sprite { get; set; }
+        public ScaleMode scaleMode { get; set; } = ScaleMode.ScaleToFit;
         public Color tintColor { get; set; } = Color.white;
         public Rect uv { get; set; } = new(0, 0, 1, 1);
     }

@@ -180,6 +180,7 @@ namespace UnityEngine.UIElements
         public Scale value { get; set; }
         public StyleKeyword keyword { get; set; }
         public static implicit operator StyleScale(Scale v) => new(v);
+        public static implicit operator StyleScale(Vector2 v) => new(new Scale(v));
         public static implicit operator StyleScale(StyleKeyword k) => new(k);
     }
 
@@ -235,6 +236,7 @@ namespace UnityEngine.UIElements
         StyleColor backgroundColor { get; set; }
         StyleColor unityBackgroundImageTintColor { get; set; }
         StyleBackground backgroundImage { get; set; }
+        StyleEnum<ScaleMode> unityBackgroundScaleMode { get; set; }
         StyleEnum<Position> position { get; set; }
         StyleEnum<DisplayStyle> display { get; set; }
         StyleEnum<Visibility> visibility { get; set; }
@@ -303,6 +305,7 @@ namespace UnityEngine.UIElements
         public StyleColor backgroundColor { get; set; } = Color.clear;
         public StyleColor unityBackgroundImageTintColor { get; set; } = Color.white;
         public StyleBackground backgroundImage { get; set; }
+        public StyleEnum<ScaleMode> unityBackgroundScaleMode { get; set; }
         public StyleEnum<Position> position { get; set; }
         public StyleEnum<DisplayStyle> display { get; set; }
         public StyleEnum<Visibility> visibility { get; set; }
