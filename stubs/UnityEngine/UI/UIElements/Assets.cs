@@ -10,7 +10,7 @@ namespace UnityEngine.UIElements
         public TemplateContainer Instantiate() => CloneTree();
         public TemplateContainer CloneTree()
         {
-            var container = new TemplateContainer(name);
+            var container = new TemplateContainer(name) { templateSource = this };
             CloneTree(container);
             return container;
         }

@@ -189,6 +189,7 @@ namespace UnityEngine.UIElements
         public TemplateContainer() { }
         public TemplateContainer(string templateId) { this.templateId = templateId; }
         public string templateId { get; }
+        public VisualTreeAsset templateSource { get; internal set; }
     }
 
     public abstract class BaseField<TValueType> : BindableElement, INotifyValueChanged<TValueType>
