@@ -59,8 +59,12 @@ namespace UnityEngine.UIElements
             }
         }
 
-        // Runs the due scheduled items of all panels, once a frame whatever the number of documents.
-        private void Update() => Scheduler.Tick(Time.frameCount);
+        // Runs the due scheduled items of all panels (once a frame whatever the number of documents), then this panel's layout pass.
+        private void Update()
+        {
+            Scheduler.Tick(Time.frameCount);
+            root?.UpdateLayout();
+        }
 
         public VisualElement rootVisualElement
         {

@@ -71,8 +71,7 @@ namespace UnityEngine.UIElements
         private readonly List<VisualElement> children = new();
         private readonly List<string> classes = new();
         private IPanel ownPanel;
-        private bool layoutSet;
-        private Rect layoutRect;
+        private Rect? lastLayout;
 
         public VisualElement() { style = new InlineStyle(this); pickingMode = PickingMode.Position; }
 
@@ -101,18 +100,30 @@ namespace UnityEngine.UIElements
         public bool enabledInHierarchy => enabledSelf && (parent == null || parent.enabledInHierarchy);
         public void SetEnabled(bool value) => enabledSelf = value;
 
-        // Layout: what was last set by the (absent) layout pass, else the element's own pixel styles.
+        // No flex layout runs: a panel's root fills the screen, other elements take their own left/top/width/height styles.
         public Rect layout
         {
             get
             {
-                if (layoutSet) return layoutRect;
+                if (ownPanel != null) return new Rect(0, 0, Screen.width, Screen.height);
                 var s = style;
                 var pw = parent?.layout.width ?? 0f;
                 var ph = parent?.layout.height ?? 0f;
                 return new Rect(Px(s.left, pw), Px(s.top, ph), Px(s.width, pw), Px(s.height, ph));
             }
-            set { layoutSet = true; layoutRect = value; }
+        }
+
+        // The layout pass of a frame: sends GeometryChangedEvent to each element first laid out or whose layout changed.
+        internal void UpdateLayout()
+        {
+            var now = layout;
+            if (lastLayout != now)
+            {
+                using var e = GeometryChangedEvent.GetPooled(lastLayout ?? default, now);
+                lastLayout = now;
+                SendEvent(e);
+            }
+            foreach (var c in children.ToArray()) c.UpdateLayout();
         }
 
         private static float Px(StyleLength l, float of) =>
@@ -247,7 +258,7 @@ namespace UnityEngine.UIElements
         private void SendAttach(IPanel p, bool attach)
         {
             if (attach) { using var e = AttachToPanelEvent.GetPooled(p); SendEvent(e); }
-            else { using var e = DetachFromPanelEvent.GetPooled(p); SendEvent(e); }
+            else { using var e = DetachFromPanelEvent.GetPooled(p); SendEvent(e); lastLayout = null; }
             foreach (var c in children.ToArray()) c.SendAttach(p, attach);
         }
 
