@@ -20,7 +20,6 @@ namespace UnityEngine.InputSystem
     {
         private TValue value;
         public TValue ReadValue() => value;
-        public TValue ReadDefaultValue() => default;
         public override object ReadValueAsObject() => value;
 
         internal virtual void Set(TValue newValue)
@@ -37,7 +36,6 @@ namespace UnityEngine.InputSystem
         public string name { get; protected set; }
         public bool enabled { get; internal set; } = true;
         public bool added { get; internal set; }
-        public IReadOnlyList<InputControl> allControls => controls;
         public InputControl this[string path] => controls.FirstOrDefault(c => string.Equals(c.name, path, StringComparison.OrdinalIgnoreCase));
 
         protected T Add<T>(string controlName) where T : InputControl, new()
@@ -111,7 +109,6 @@ namespace UnityEngine.InputSystem
         }
 
         public static void DisableDevice(InputDevice device, bool keepSendingEvents = false) => device.enabled = false;
-        public static void EnableDevice(InputDevice device) => device.enabled = true;
 
         // Registered under the type name less a trailing "Processor", as bindings name it.
         public static void RegisterProcessor<T>(string name = null) where T : InputProcessor, new()
@@ -163,7 +160,6 @@ namespace UnityEngine.InputSystem
         {
             this.name = name;
             this.type = type;
-            this.expectedControlType = expectedControlType;
             if (binding != null) bindings.Add(binding);
             if (processors != null)
                 foreach (var p in processors.Split(',', StringSplitOptions.RemoveEmptyEntries))
@@ -172,18 +168,13 @@ namespace UnityEngine.InputSystem
 
         public string name { get; }
         public InputActionType type { get; }
-        public string expectedControlType { get; }
-        public InputActionMap actionMap { get; internal set; }
         public InputActionPhase phase { get; private set; } = InputActionPhase.Disabled;
         public bool enabled => phase != InputActionPhase.Disabled;
-        public InputControl activeControl { get; private set; }
         internal List<InputControl> controls { get; } = new();
 
         public event Action<CallbackContext> started;
         public event Action<CallbackContext> performed;
         public event Action<CallbackContext> canceled;
-
-        public void AddBinding(string path) => bindings.Add(path);
 
         public void Enable()
         {
@@ -212,7 +203,6 @@ namespace UnityEngine.InputSystem
         public bool triggered => performedFrame == Time.frameCount;
         public bool WasPressedThisFrame() => pressedFrame == Time.frameCount;
         public bool WasReleasedThisFrame() => releasedFrame == Time.frameCount;
-        public bool WasPerformedThisFrame() => performedFrame == Time.frameCount;
 
         private static float Magnitude(object v) => v switch { float f => Math.Abs(f), Vector2 v2 => v2.magnitude, _ => 0 };
 
@@ -223,7 +213,6 @@ namespace UnityEngine.InputSystem
             foreach (var p in processorList) v = p.ProcessAsObject(v, control);
             var wasPressed = IsPressed();
             value = v;
-            activeControl = control;
             var actuated = Magnitude(v) > (type == InputActionType.Button ? 0.5f : 0f);
             if (IsPressed() && !wasPressed) pressedFrame = Time.frameCount;
             if (!IsPressed() && wasPressed) releasedFrame = Time.frameCount;
@@ -252,12 +241,10 @@ namespace UnityEngine.InputSystem
             internal CallbackContext(InputAction action, InputActionPhase phase) { this.action = action; this.phase = phase; }
             public InputAction action { get; }
             public InputActionPhase phase { get; }
-            public InputControl control => action?.activeControl;
             public bool started => phase == InputActionPhase.Started;
             public bool performed => phase == InputActionPhase.Performed;
             public bool canceled => phase == InputActionPhase.Canceled;
             public TValue ReadValue<TValue>() where TValue : struct => action != null ? action.ReadValue<TValue>() : default;
-            public bool ReadValueAsButton() => action != null && action.IsPressed();
         }
     }
 
@@ -267,22 +254,16 @@ namespace UnityEngine.InputSystem
 
         public InputActionMap(string name = null) { this.name = name; }
         public string name { get; }
-        public InputActionAsset asset { get; internal set; }
         public IReadOnlyList<InputAction> actions => m_Actions;
         public bool enabled => m_Actions.Any(a => a.enabled);
-        public InputAction this[string actionNameOrId] => FindAction(actionNameOrId) ?? throw new KeyNotFoundException($"Cannot find action '{actionNameOrId}' in '{name}'");
 
         public InputAction AddAction(string name, InputActionType type = default, string binding = null, string interactions = null, string processors = null,
             string expectedControlLayout = null)
         {
-            var a = new InputAction(name, type, binding, interactions, processors, expectedControlLayout) { actionMap = this };
+            var a = new InputAction(name, type, binding, interactions, processors, expectedControlLayout);
             m_Actions.Add(a);
             return a;
         }
-
-        public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false) =>
-            m_Actions.FirstOrDefault(a => string.Equals(a.name, actionNameOrId, StringComparison.OrdinalIgnoreCase)) ??
-            (throwIfNotFound ? throw new ArgumentException($"No action '{actionNameOrId}' in '{name}'") : null);
 
         public void Enable() { foreach (var a in m_Actions) a.Enable(); }
         public void Disable() { foreach (var a in m_Actions) a.Disable(); }
@@ -292,19 +273,14 @@ namespace UnityEngine.InputSystem
     public class InputActionAsset : ScriptableObject
     {
         private readonly List<InputActionMap> maps = new();
-        public IReadOnlyList<InputActionMap> actionMaps => maps;
         public bool enabled => maps.Any(m => m.enabled);
 
         public InputActionMap AddActionMap(string name)
         {
-            var m = new InputActionMap(name) { asset = this };
+            var m = new InputActionMap(name);
             maps.Add(m);
             return m;
         }
-
-        public InputActionMap FindActionMap(string nameOrId, bool throwIfNotFound = false) =>
-            maps.FirstOrDefault(m => string.Equals(m.name, nameOrId, StringComparison.OrdinalIgnoreCase)) ??
-            (throwIfNotFound ? throw new ArgumentException($"No action map '{nameOrId}'") : null);
 
         public void Enable() { foreach (var m in maps) m.Enable(); }
         public void Disable() { foreach (var m in maps) m.Disable(); }
@@ -315,10 +291,8 @@ namespace UnityEngine.InputSystem.Controls
 {
     public class ButtonControl : InputControl<float>
     {
-        public float pressPoint { get; set; } = 0.5f;
-        public bool isPressed => ReadValue() >= pressPoint;
+        public bool isPressed => ReadValue() >= 0.5f;
         public bool wasPressedThisFrame => changedFrame == Time.frameCount && isPressed && !wasPressed;
-        public bool wasReleasedThisFrame => changedFrame == Time.frameCount && !isPressed && wasPressed;
         private bool wasPressed;
 
         internal override void Set(float newValue)
@@ -342,8 +316,5 @@ namespace UnityEngine.InputSystem.LowLevel
 
 namespace UnityEngine.InputSystem.UI
 {
-    public class InputSystemUIInputModule : EventSystems.BaseInputModule
-    {
-        public InputActionAsset actionsAsset { get; set; }
-    }
+    public class InputSystemUIInputModule : EventSystems.BaseInputModule { }
 }

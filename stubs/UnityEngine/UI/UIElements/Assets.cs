@@ -18,23 +18,15 @@ namespace UnityEngine.UIElements
     }
 
     public enum PanelScaleMode { ConstantPixelSize, ConstantPhysicalSize, ScaleWithScreenSize }
-    public enum PanelScreenMatchMode { MatchWidthOrHeight, Shrink, Expand }
-
-    public class ThemeStyleSheet : StyleSheet { }
 
     public class PanelSettings : ScriptableObject
     {
-        public ThemeStyleSheet themeStyleSheet { get; set; }
         public RenderTexture targetTexture { get; set; }
         public PanelScaleMode scaleMode { get; set; }
-        public PanelScreenMatchMode screenMatchMode { get; set; }
         public float scale { get; set; } = 1f;
         public float match { get; set; }
         public Vector2Int referenceResolution { get; set; } = new(1200, 800);
         public float sortingOrder { get; set; }
-        public int targetDisplay { get; set; }
-        public bool clearColor { get; set; }
-        public Color colorClearValue { get; set; }
     }
 
     // Hosts one panel whose root holds a clone of the visual tree asset.
@@ -45,7 +37,6 @@ namespace UnityEngine.UIElements
 
         public PanelSettings panelSettings { get; set; }
         public float sortingOrder { get; set; }
-        public UIDocument parentUI { get; }
 
         public VisualTreeAsset visualTreeAsset
         {
@@ -86,7 +77,6 @@ namespace UnityEngine.UIElements
         public UxmlElementAttribute() { }
         public UxmlElementAttribute(string name) { this.name = name; }
         public string name { get; }
-        public string visibility { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
@@ -94,9 +84,7 @@ namespace UnityEngine.UIElements
     {
         public UxmlAttributeAttribute() { }
         public UxmlAttributeAttribute(string name) { this.name = name; }
-        public UxmlAttributeAttribute(string name, params string[] obsoleteNames) { this.name = name; this.obsoleteNames = obsoleteNames; }
-        public string name { get; set; }
-        public string[] obsoleteNames { get; set; }
+        public string name { get; }
     }
 
     public interface IUxmlAttributes
@@ -113,15 +101,13 @@ namespace UnityEngine.UIElements
 
     public struct UxmlChildElementDescription
     {
-        public UxmlChildElementDescription(Type t) { elementName = t.Name; elementNamespace = t.Namespace; }
+        public UxmlChildElementDescription(Type t) { elementName = t.Name; }
         public string elementName { get; }
-        public string elementNamespace { get; }
     }
 
     public abstract class UxmlAttributeDescription
     {
         public string name { get; set; }
-        public string[] obsoleteNames { get; set; }
         public bool use { get; set; } = true;
 
         protected string GetValueFromBag(IUxmlAttributes bag, out bool found)
@@ -129,9 +115,6 @@ namespace UnityEngine.UIElements
             found = false;
             if (bag == null) return null;
             if (bag.TryGetAttributeValue(name, out var v)) { found = true; return v; }
-            if (obsoleteNames != null)
-                foreach (var n in obsoleteNames)
-                    if (bag.TryGetAttributeValue(n, out v)) { found = true; return v; }
             return null;
         }
     }
@@ -147,14 +130,6 @@ namespace UnityEngine.UIElements
             if (!found) return defaultValue;
             try { return Parse(text); }
             catch (FormatException) { return defaultValue; }
-        }
-
-        public bool TryGetValueFromBag(IUxmlAttributes bag, CreationContext cc, ref T value)
-        {
-            var text = GetValueFromBag(bag, out var found);
-            if (!found) return false;
-            value = Parse(text);
-            return true;
         }
     }
 
@@ -185,7 +160,6 @@ namespace UnityEngine.UIElements
 
     public abstract class BaseUxmlTraits
     {
-        public bool canHaveAnyAttribute { get; protected set; }
         public virtual IEnumerable<UxmlChildElementDescription> uxmlChildElementsDescription { get { yield break; } }
     }
 
@@ -194,16 +168,9 @@ namespace UnityEngine.UIElements
         public virtual void Init(VisualElement ve, IUxmlAttributes bag, CreationContext cc) { }
     }
 
-    public interface IUxmlFactory
-    {
-        string uxmlName { get; }
-        VisualElement Create(IUxmlAttributes bag, CreationContext cc);
-    }
-
-    public class UxmlFactory<TCreatedType, TTraits> : IUxmlFactory where TCreatedType : VisualElement, new() where TTraits : UxmlTraits, new()
+    public class UxmlFactory<TCreatedType, TTraits> where TCreatedType : VisualElement, new() where TTraits : UxmlTraits, new()
     {
         protected TTraits m_Traits = new();
-        public string uxmlName => typeof(TCreatedType).Name;
 
         public virtual VisualElement Create(IUxmlAttributes bag, CreationContext cc)
         {
@@ -229,36 +196,24 @@ namespace UnityEngine.UIElements
         internal MeshWriteData(int vertexCount, int indexCount) { vertices = new Vertex[vertexCount]; indices = new ushort[indexCount]; }
         internal readonly Vertex[] vertices;
         internal readonly ushort[] indices;
-        private int nextVertex, nextIndex;
-        public int vertexCount => vertices.Length;
-        public int indexCount => indices.Length;
         public void SetAllVertices(Vertex[] v) => Array.Copy(v, vertices, vertices.Length);
         public void SetAllIndices(ushort[] i) => Array.Copy(i, indices, indices.Length);
-        public void SetNextVertex(Vertex v) => vertices[nextVertex++] = v;
-        public void SetNextIndex(ushort i) => indices[nextIndex++] = i;
     }
 
     public enum LineJoin { Miter, Bevel, Round }
-    public enum LineCap { Butt, Round }
-    public enum ArcDirection { Clockwise, CounterClockwise }
 
     // Records the path it is given as point lists; nothing is rasterised.
     public class Painter2D
     {
         private readonly List<Vector2> current = new();
         public List<List<Vector2>> strokes { get; } = new();
-        public List<List<Vector2>> fills { get; } = new();
         public float lineWidth { get; set; } = 1f;
         public Color strokeColor { get; set; } = Color.black;
-        public Color fillColor { get; set; } = Color.white;
         public LineJoin lineJoin { get; set; }
-        public LineCap lineCap { get; set; }
         public void BeginPath() => current.Clear();
         public void MoveTo(Vector2 p) => current.Add(p);
         public void LineTo(Vector2 p) => current.Add(p);
-        public void ClosePath() { if (current.Count > 0) current.Add(current[0]); }
         public void Stroke() => strokes.Add(new List<Vector2>(current));
-        public void Fill() => fills.Add(new List<Vector2>(current));
     }
 
     public class MeshGenerationContext

@@ -28,20 +28,8 @@ namespace UnityEngine.UIElements
         }
     }
 
-    public struct ManipulatorActivationFilter
-    {
-        public MouseButton button { get; set; }
-        public int clickCount { get; set; }
-        public bool Matches(IMouseEvent e) => e != null && e.button == (int)button && (clickCount == 0 || e.clickCount >= clickCount);
-    }
-
-    public enum MouseButton { LeftMouse, RightMouse, MiddleMouse }
-
     public abstract class MouseManipulator : Manipulator
     {
-        public List<ManipulatorActivationFilter> activators { get; } = new();
-        protected bool CanStartManipulation(IMouseEvent e) => activators.Count == 0 || activators.Any(a => a.Matches(e));
-        protected bool CanStopManipulation(IMouseEvent e) => e != null;
     }
 
     public abstract class PointerManipulator : MouseManipulator { }
@@ -50,10 +38,8 @@ namespace UnityEngine.UIElements
     public class Clickable : PointerManipulator
     {
         public event Action clicked;
-        public event Action<EventBase> clickedWithEventInfo;
 
         public Clickable(Action handler) { clicked = handler; }
-        public Clickable(Action<EventBase> handler) { clickedWithEventInfo = handler; }
         public Clickable(Action handler, long delay, long interval) : this(handler) { }
 
         protected override void RegisterCallbacksOnTarget()
@@ -75,7 +61,6 @@ namespace UnityEngine.UIElements
         {
             if (target is { enabledInHierarchy: false }) return;
             clicked?.Invoke();
-            clickedWithEventInfo?.Invoke(evt);
         }
     }
 
@@ -91,13 +76,6 @@ namespace UnityEngine.UIElements
         {
             if (control is not CallbackEventHandler handler) return false;
             handler.RegisterCallback(callback);
-            return true;
-        }
-
-        public static bool UnregisterValueChangedCallback<T>(this INotifyValueChanged<T> control, EventCallback<ChangeEvent<T>> callback)
-        {
-            if (control is not CallbackEventHandler handler) return false;
-            handler.UnregisterCallback(callback);
             return true;
         }
     }
@@ -125,16 +103,10 @@ namespace UnityEngine.UIElements
             }
         }
 
-        public bool enableRichText { get; set; } = true;
-        public bool displayTooltipWhenElided { get; set; } = true;
         public bool isElided => false;
         string INotifyValueChanged<string>.value { get => text; set => text = value; }
         public void SetValueWithoutNotify(string newValue) => m_Text = newValue;
-        public Vector2 MeasureTextSize(string textToMeasure, float width, MeasureMode widthMode, float height, MeasureMode heightMode) =>
-            new((textToMeasure?.Length ?? 0) * style.fontSize.value.value * 0.5f, style.fontSize.value.value);
     }
-
-    public enum MeasureMode { Undefined, Exactly, AtMost }
 
     public class Label : TextElement
     {
@@ -178,7 +150,6 @@ namespace UnityEngine.UIElements
         public Texture image { get; set; }
         public Sprite sprite { get; set; }
         public ScaleMode scaleMode { get; set; } = ScaleMode.ScaleToFit;
-        public Color tintColor { get; set; } = Color.white;
         public Rect uv { get; set; } = new(0, 0, 1, 1);
     }
 
@@ -235,35 +206,19 @@ namespace UnityEngine.UIElements
             RegisterCallback(callback);
             return true;
         }
-
-        public bool UnregisterValueChangedCallback(EventCallback<ChangeEvent<TValueType>> callback)
-        {
-            UnregisterCallback(callback);
-            return true;
-        }
     }
 
     public abstract class TextInputBaseField<TValueType> : BaseField<TValueType>
     {
         protected TextInputBaseField(string label) : base(label) { }
-        public bool isReadOnly { get; set; }
-        public bool isPasswordField { get; set; }
         public int maxLength { get; set; } = -1;
-        public bool isDelayed { get; set; }
-        public bool selectAllOnFocus { get; set; } = true;
-        public bool selectAllOnMouseUp { get; set; } = true;
-        public string textEdition => text;
         public virtual string text => value?.ToString() ?? string.Empty;
-        public int cursorIndex { get; set; }
-        public void SelectAll() => cursorIndex = text.Length;
-        public void SelectNone() => cursorIndex = 0;
     }
 
     public class TextField : TextInputBaseField<string>
     {
         public TextField() : this(null) { }
         public TextField(string label) : base(label) { m_Value = string.Empty; }
-        public bool multiline { get; set; }
         public override void SetValueWithoutNotify(string newValue) =>
             base.SetValueWithoutNotify(maxLength >= 0 && newValue?.Length > maxLength ? newValue.Substring(0, maxLength) : newValue);
     }
@@ -322,7 +277,6 @@ namespace UnityEngine.UIElements
         public SliderDirection direction { get; set; }
         public bool inverted { get; set; }
         public float pageSize { get; set; }
-        public bool showInputField { get; set; }
 
         public override void SetValueWithoutNotify(TValueType newValue)
         {
@@ -340,12 +294,6 @@ namespace UnityEngine.UIElements
             dragContainer.AddToClassList("unity-slider__input");
         }
         public Slider(float start, float end, SliderDirection direction = SliderDirection.Horizontal) : this(null, start, end, direction) { }
-    }
-
-    public class SliderInt : BaseSlider<int>
-    {
-        public SliderInt() : this(null) { }
-        public SliderInt(string label, int start = 0, int end = 10, SliderDirection direction = SliderDirection.Horizontal) : base(label, start, end, direction) { }
     }
 
     public class MinMaxSlider : BaseField<Vector2>
@@ -369,19 +317,6 @@ namespace UnityEngine.UIElements
             var x = Mathf.Clamp(newValue.x, lowLimit, highLimit);
             var y = Mathf.Clamp(newValue.y, x, highLimit);
             base.SetValueWithoutNotify(new Vector2(x, y));
-        }
-    }
-
-    public class DropdownField : BaseField<string>
-    {
-        public DropdownField() : this(null) { }
-        public DropdownField(string label) : base(label) { }
-        public DropdownField(string label, List<string> choices, int defaultIndex) : base(label) { this.choices = choices; index = defaultIndex; }
-        public List<string> choices { get; set; } = new();
-        public int index
-        {
-            get => choices.IndexOf(value);
-            set => this.value = value >= 0 && value < choices.Count ? choices[value] : null;
         }
     }
 
@@ -410,8 +345,6 @@ namespace UnityEngine.UIElements
     }
 
     public enum ScrollViewMode { Vertical, Horizontal, VerticalAndHorizontal }
-    public enum ScrollerVisibility { Auto, AlwaysVisible, Hidden }
-    public enum TouchScrollBehavior { Unrestricted, Elastic, Clamped }
 
     public class Scroller : VisualElement
     {
@@ -463,12 +396,7 @@ namespace UnityEngine.UIElements
         public VisualElement contentViewport { get; }
         public Scroller horizontalScroller { get; } = new(SliderDirection.Horizontal);
         public Scroller verticalScroller { get; } = new();
-        public ScrollerVisibility horizontalScrollerVisibility { get; set; }
-        public ScrollerVisibility verticalScrollerVisibility { get; set; }
-        public TouchScrollBehavior touchScrollBehavior { get; set; }
         public float mouseWheelScrollSize { get; set; } = 18f;
-        public float elasticity { get; set; } = 0.1f;
-        public float scrollDecelerationRate { get; set; } = 0.135f;
 
         // The scrollable range is the content's size beyond the viewport.
         public Vector2 scrollOffset
@@ -526,16 +454,7 @@ namespace UnityEngine.UIElements
             return activeOptionsIndices.Slice(0, n);
         }
 
-        public Span<int> GetInactiveOptions(Span<int> inactiveOptionsIndices)
-        {
-            var n = 0;
-            for (var i = 0; i < length; i++)
-                if (!this[i]) inactiveOptionsIndices[n++] = i;
-            return inactiveOptionsIndices.Slice(0, n);
-        }
-
-        public void SetAllOptions() => m_Data = length == 64 ? ulong.MaxValue : (1ul << length) - 1;
-        public void ResetAllOptions() => m_Data = 0;
+        internal void ResetAllOptions() => m_Data = 0;
         public bool Equals(ToggleButtonGroupState other) => m_Data == other.m_Data && length == other.length;
         public override bool Equals(object obj) => obj is ToggleButtonGroupState s && Equals(s);
         public override int GetHashCode() => HashCode.Combine(m_Data, length);
@@ -543,7 +462,7 @@ namespace UnityEngine.UIElements
         public static bool operator !=(ToggleButtonGroupState a, ToggleButtonGroupState b) => !a.Equals(b);
     }
 
-    // A click on one of its buttons selects that option (or toggles it when multiple selection is on).
+    // A click on one of its buttons selects that option alone.
     public class ToggleButtonGroup : BaseField<ToggleButtonGroupState>
     {
         public ToggleButtonGroup() : this(null) { }
@@ -552,19 +471,15 @@ namespace UnityEngine.UIElements
             RegisterCallback<ClickEvent>(OnButtonClick);
         }
 
-        public bool isMultipleSelection { get; set; }
-        public bool allowEmptySelection { get; set; }
-
         private void OnButtonClick(ClickEvent evt)
         {
             var buttons = this.Query<Button>().ToList();
             var index = buttons.IndexOf(evt.target as Button);
             if (index < 0) return;
             var state = value.length == buttons.Count ? value : new ToggleButtonGroupState(0, buttons.Count);
-            var on = !state[index];
-            if (!on && !allowEmptySelection && state.GetActiveOptions(stackalloc int[state.length]).Length <= 1) return;
-            if (!isMultipleSelection) state.ResetAllOptions();
-            state[index] = on;
+            if (state[index]) return;
+            state.ResetAllOptions();
+            state[index] = true;
             value = state;
         }
     }

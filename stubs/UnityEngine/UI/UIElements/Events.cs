@@ -12,9 +12,6 @@ namespace UnityEngine.UIElements
     public interface IEventHandler
     {
         void SendEvent(EventBase e);
-        void HandleEvent(EventBase evt);
-        bool HasTrickleDownHandlers();
-        bool HasBubbleUpHandlers();
     }
 
     public abstract class CallbackEventHandler : IEventHandler
@@ -55,9 +52,6 @@ namespace UnityEngine.UIElements
             TrickleDown useTrickleDown = TrickleDown.NoTrickleDown) where TEventType : EventBase<TEventType>, new() =>
             callbacks.RemoveAll(c => c.type == typeof(TEventType) && Equals(c.original, callback) && c.phase == useTrickleDown);
 
-        public bool HasTrickleDownHandlers() => callbacks.Exists(c => c.phase == TrickleDown.TrickleDown);
-        public bool HasBubbleUpHandlers() => callbacks.Exists(c => c.phase == TrickleDown.NoTrickleDown);
-
         public void SendEvent(EventBase e)
         {
             e.target ??= this;
@@ -65,58 +59,41 @@ namespace UnityEngine.UIElements
             else Invoke(e, PropagationPhase.AtTarget);
         }
 
-        // Runs the callbacks that match the phase, then the element's own default handling at the target.
+        // Runs the callbacks that match the phase.
         internal void Invoke(EventBase evt, PropagationPhase phase)
         {
             evt.currentTarget = this;
             evt.propagationPhase = phase;
             foreach (var c in callbacks.ToArray())
             {
-                if (evt.isImmediatePropagationStopped) break;
                 if (!c.type.IsInstanceOfType(evt)) continue;
                 var wanted = phase == PropagationPhase.AtTarget || (c.phase == TrickleDown.TrickleDown) == (phase == PropagationPhase.TrickleDown);
                 if (wanted) c.call(evt);
             }
-            if (phase == PropagationPhase.AtTarget && !evt.isDefaultPrevented) HandleEvent(evt);
         }
-
-        public virtual void HandleEvent(EventBase evt) { }
     }
 
     public abstract class EventBase : IDisposable
     {
-        private static long nextId;
         protected EventBase() { timestamp = Scheduler.Now; }
 
-        public virtual long eventTypeId => -1;
         public long timestamp { get; protected set; }
         public bool bubbles { get; protected set; } = true;
-        public bool tricklesDown { get; protected set; } = true;
         public IEventHandler target { get; set; }
         public IEventHandler currentTarget { get; internal set; }
         public PropagationPhase propagationPhase { get; internal set; }
         public bool isPropagationStopped { get; private set; }
-        public bool isImmediatePropagationStopped { get; private set; }
-        public bool isDefaultPrevented { get; private set; }
 
         public void StopPropagation() => isPropagationStopped = true;
-        public void StopImmediatePropagation() { isPropagationStopped = true; isImmediatePropagationStopped = true; }
-        public void PreventDefault() => isDefaultPrevented = true;
-        protected static long RegisterEventType() => ++nextId;
         public virtual void Dispose() { }
     }
 
     public abstract class EventBase<T> : EventBase where T : EventBase<T>, new()
     {
-        private static readonly long typeId = RegisterEventType();
-        public static long TypeId() => typeId;
-        public override long eventTypeId => typeId;
         public static T GetPooled() => new();
     }
 
-    public interface IChangeEvent { }
-
-    public class ChangeEvent<T> : EventBase<ChangeEvent<T>>, IChangeEvent
+    public class ChangeEvent<T> : EventBase<ChangeEvent<T>>
     {
         public T previousValue { get; protected set; }
         public T newValue { get; protected set; }
@@ -125,64 +102,23 @@ namespace UnityEngine.UIElements
 
     public class GeometryChangedEvent : EventBase<GeometryChangedEvent>
     {
-        public GeometryChangedEvent() { bubbles = false; tricklesDown = false; }
+        public GeometryChangedEvent() { bubbles = false; }
         public Rect oldRect { get; private set; }
         public Rect newRect { get; private set; }
         public static GeometryChangedEvent GetPooled(Rect oldRect, Rect newRect) => new() { oldRect = oldRect, newRect = newRect };
     }
 
-    public abstract class PanelChangedEventBase<T> : EventBase<T> where T : PanelChangedEventBase<T>, new()
-    {
-        protected PanelChangedEventBase() { bubbles = false; tricklesDown = false; }
-        public IPanel originPanel { get; private set; }
-        public IPanel destinationPanel { get; private set; }
-        public static T GetPooled(IPanel originPanel, IPanel destinationPanel)
-        {
-            var e = GetPooled();
-            e.originPanel = originPanel;
-            e.destinationPanel = destinationPanel;
-            return e;
-        }
-    }
+    public class AttachToPanelEvent : EventBase<AttachToPanelEvent> { public AttachToPanelEvent() { bubbles = false; } }
+    public class DetachFromPanelEvent : EventBase<DetachFromPanelEvent> { public DetachFromPanelEvent() { bubbles = false; } }
 
-    public class AttachToPanelEvent : PanelChangedEventBase<AttachToPanelEvent>
-    {
-        internal static AttachToPanelEvent GetPooled(IPanel panel) => GetPooled(null, panel);
-    }
+    public class FocusEvent : EventBase<FocusEvent> { public FocusEvent() { bubbles = false; } }
+    public class BlurEvent : EventBase<BlurEvent> { public BlurEvent() { bubbles = false; } }
+    public class FocusInEvent : EventBase<FocusInEvent> { }
+    public class FocusOutEvent : EventBase<FocusOutEvent> { }
 
-    public class DetachFromPanelEvent : PanelChangedEventBase<DetachFromPanelEvent>
-    {
-        internal static DetachFromPanelEvent GetPooled(IPanel panel) => GetPooled(panel, null);
-    }
+    public class NavigationSubmitEvent : EventBase<NavigationSubmitEvent> { }
 
-    public abstract class FocusEventBase<T> : EventBase<T> where T : FocusEventBase<T>, new()
-    {
-        public Focusable relatedTarget { get; private set; }
-        public static T GetPooled(IEventHandler target, Focusable relatedTarget)
-        {
-            var e = GetPooled();
-            e.target = target;
-            e.relatedTarget = relatedTarget;
-            return e;
-        }
-    }
-
-    public class FocusEvent : FocusEventBase<FocusEvent> { public FocusEvent() { bubbles = false; } }
-    public class BlurEvent : FocusEventBase<BlurEvent> { public BlurEvent() { bubbles = false; } }
-    public class FocusInEvent : FocusEventBase<FocusInEvent> { }
-    public class FocusOutEvent : FocusEventBase<FocusOutEvent> { }
-
-    public enum NavigationDeviceType { Unknown, Keyboard, NonKeyboard }
-
-    public abstract class NavigationEventBase<T> : EventBase<T> where T : NavigationEventBase<T>, new()
-    {
-        public NavigationDeviceType deviceType { get; protected set; }
-    }
-
-    public class NavigationSubmitEvent : NavigationEventBase<NavigationSubmitEvent> { }
-    public class NavigationCancelEvent : NavigationEventBase<NavigationCancelEvent> { }
-
-    public class NavigationMoveEvent : NavigationEventBase<NavigationMoveEvent>
+    public class NavigationMoveEvent : EventBase<NavigationMoveEvent>
     {
         public enum Direction { None, Left, Up, Right, Down, Next, Previous }
         public Direction direction { get; private set; }
@@ -214,43 +150,20 @@ namespace UnityEngine.UIElements
         }
     }
 
-    public interface IPointerEvent
+    // Positions are in panel space; local ones are relative to the element handling the event.
+    public abstract class PointerEventBase<T> : EventBase<T> where T : PointerEventBase<T>, new()
     {
-        int pointerId { get; }
-        Vector3 position { get; }
-        Vector3 localPosition { get; }
-        Vector3 deltaPosition { get; }
-        int button { get; }
-        int pressedButtons { get; }
-        int clickCount { get; }
-    }
-
-    public abstract class PointerEventBase<T> : EventBase<T>, IPointerEvent where T : PointerEventBase<T>, new()
-    {
-        public int pointerId { get; protected set; }
-        public string pointerType { get; protected set; } = "mouse";
-        public bool isPrimary { get; protected set; } = true;
         public Vector3 position { get; protected set; }
-        public Vector3 localPosition
-        {
-            get
-            {
-                var ve = (currentTarget ?? target) as VisualElement;
-                return ve == null ? position : (Vector3)ve.WorldToLocal(position);
-            }
-        }
-        public Vector3 deltaPosition { get; protected set; }
+        public Vector3 localPosition => (currentTarget ?? target) is VisualElement ve ? ve.WorldToLocal(position) : position;
         public int button { get; protected set; }
         public int pressedButtons { get; protected set; }
-        public int clickCount { get; protected set; }
 
-        public static T GetPooled(Vector3 position, int button = 0, int clickCount = 1, Vector3 deltaPosition = default)
+        public static T GetPooled(Vector3 position, int button = 0, int pressedButtons = 0)
         {
             var e = GetPooled();
             e.position = position;
             e.button = button;
-            e.clickCount = clickCount;
-            e.deltaPosition = deltaPosition;
+            e.pressedButtons = pressedButtons;
             return e;
         }
     }
@@ -262,42 +175,20 @@ namespace UnityEngine.UIElements
     public class PointerEnterEvent : PointerEventBase<PointerEnterEvent> { public PointerEnterEvent() { bubbles = false; } }
     public class PointerLeaveEvent : PointerEventBase<PointerLeaveEvent> { public PointerLeaveEvent() { bubbles = false; } }
     public class ClickEvent : PointerEventBase<ClickEvent> { }
+    public class PointerCaptureOutEvent : EventBase<PointerCaptureOutEvent> { }
 
-    public class PointerCaptureOutEvent : EventBase<PointerCaptureOutEvent>
-    {
-        public int pointerId { get; private set; }
-    }
-
-    public interface IMouseEvent
-    {
-        Vector2 mousePosition { get; }
-        Vector2 localMousePosition { get; }
-        Vector2 mouseDelta { get; }
-        int button { get; }
-        int clickCount { get; }
-    }
-
-    public abstract class MouseEventBase<T> : EventBase<T>, IMouseEvent where T : MouseEventBase<T>, new()
+    public abstract class MouseEventBase<T> : EventBase<T> where T : MouseEventBase<T>, new()
     {
         public Vector2 mousePosition { get; protected set; }
-        public Vector2 localMousePosition
-        {
-            get
-            {
-                var ve = (currentTarget ?? target) as VisualElement;
-                return ve == null ? mousePosition : ve.WorldToLocal(mousePosition);
-            }
-        }
+        public Vector2 localMousePosition => (currentTarget ?? target) is VisualElement ve ? ve.WorldToLocal(mousePosition) : mousePosition;
         public Vector2 mouseDelta { get; protected set; }
         public int button { get; protected set; }
-        public int clickCount { get; protected set; }
 
-        public static T GetPooled(Vector2 mousePosition, int button = 0, int clickCount = 1, Vector2 mouseDelta = default)
+        public static T GetPooled(Vector2 mousePosition, int button = 0, Vector2 mouseDelta = default)
         {
             var e = GetPooled();
             e.mousePosition = mousePosition;
             e.button = button;
-            e.clickCount = clickCount;
             e.mouseDelta = mouseDelta;
             return e;
         }
@@ -338,8 +229,6 @@ namespace UnityEngine.UIElements
             e.elapsedTime = elapsedTime;
             return e;
         }
-
-        public bool AffectsProperty(StylePropertyName stylePropertyName) => stylePropertyNames.Contains(stylePropertyName);
     }
 
     public class TransitionRunEvent : TransitionEventBase<TransitionRunEvent> { }

@@ -16,7 +16,6 @@ namespace UnityEngine.UIElements
     public enum Justify { FlexStart, Center, FlexEnd, SpaceBetween, SpaceAround, SpaceEvenly }
     public enum Overflow { Visible, Hidden }
     public enum WhiteSpace { Normal, NoWrap, Pre, PreWrap }
-    public enum TextOverflow { Clip, Ellipsis }
 
     public struct Length : IEquatable<Length>
     {
@@ -40,13 +39,6 @@ namespace UnityEngine.UIElements
         public float value { get; set; }
         public AngleUnit unit { get; set; }
         public static Angle Degrees(float value) => new(value);
-        public float ToDegrees() => unit switch
-        {
-            AngleUnit.Gradian => value * 360f / 400f,
-            AngleUnit.Radian => value * 180f / MathF.PI,
-            AngleUnit.Turn => value * 360f,
-            _ => value,
-        };
         public static implicit operator Angle(float value) => new(value);
     }
 
@@ -75,10 +67,8 @@ namespace UnityEngine.UIElements
     {
         public Texture2D texture { get; set; }
         public Sprite sprite { get; set; }
-        public RenderTexture renderTexture { get; set; }
         public static Background FromTexture2D(Texture2D t) => new() { texture = t };
         public static Background FromSprite(Sprite s) => new() { sprite = s };
-        public static Background FromRenderTexture(RenderTexture t) => new() { renderTexture = t };
     }
 
     public struct StylePropertyName : IEquatable<StylePropertyName>
@@ -117,16 +107,6 @@ namespace UnityEngine.UIElements
         public StyleKeyword keyword { get; set; }
         public static implicit operator StyleFloat(float v) => new(v);
         public static implicit operator StyleFloat(StyleKeyword k) => new(k);
-    }
-
-    public struct StyleInt
-    {
-        public StyleInt(int v) { value = v; keyword = StyleKeyword.Undefined; }
-        public StyleInt(StyleKeyword k) { value = 0; keyword = k; }
-        public int value { get; set; }
-        public StyleKeyword keyword { get; set; }
-        public static implicit operator StyleInt(int v) => new(v);
-        public static implicit operator StyleInt(StyleKeyword k) => new(k);
     }
 
     public struct StyleColor
@@ -194,16 +174,6 @@ namespace UnityEngine.UIElements
         public static implicit operator StyleRotate(StyleKeyword k) => new(k);
     }
 
-    public struct StyleFont
-    {
-        public StyleFont(Font v) { value = v; keyword = StyleKeyword.Undefined; }
-        public StyleFont(StyleKeyword k) { value = null; keyword = k; }
-        public Font value { get; set; }
-        public StyleKeyword keyword { get; set; }
-        public static implicit operator StyleFont(Font v) => new(v);
-        public static implicit operator StyleFont(StyleKeyword k) => new(k);
-    }
-
     public interface IStyle
     {
         StyleLength left { get; set; }
@@ -213,7 +183,6 @@ namespace UnityEngine.UIElements
         StyleLength width { get; set; }
         StyleLength height { get; set; }
         StyleLength minWidth { get; set; }
-        StyleLength minHeight { get; set; }
         StyleLength maxWidth { get; set; }
         StyleLength maxHeight { get; set; }
         StyleLength marginLeft { get; set; }
@@ -282,7 +251,6 @@ namespace UnityEngine.UIElements
         public StyleLength width { get; set; } = StyleKeyword.Null;
         public StyleLength height { get; set; } = StyleKeyword.Null;
         public StyleLength minWidth { get; set; } = StyleKeyword.Null;
-        public StyleLength minHeight { get; set; } = StyleKeyword.Null;
         public StyleLength maxWidth { get; set; } = StyleKeyword.Null;
         public StyleLength maxHeight { get; set; } = StyleKeyword.Null;
         public StyleLength marginLeft { get; set; } = StyleKeyword.Null;

@@ -9,13 +9,11 @@ namespace UnityEngine.UIElements
     public enum PickingMode { Position, Ignore }
     [Flags] public enum UsageHints { None = 0, DynamicTransform = 1, GroupTransform = 2, MaskContainer = 4, DynamicColor = 8 }
     public enum TrickleDown { NoTrickleDown, TrickleDown }
-    public enum ContextType { Player, Editor }
 
     public interface IPanel
     {
         VisualElement visualTree { get; }
         FocusController focusController { get; }
-        ContextType contextType { get; }
     }
 
     public class Panel : IPanel
@@ -23,7 +21,6 @@ namespace UnityEngine.UIElements
         public Panel(VisualElement root) { visualTree = root; focusController = new FocusController(); }
         public VisualElement visualTree { get; }
         public FocusController focusController { get; }
-        public ContextType contextType => ContextType.Player;
     }
 
     public class FocusController
@@ -35,7 +32,6 @@ namespace UnityEngine.UIElements
     {
         public virtual bool focusable { get; set; }
         public bool delegatesFocus { get; set; }
-        public int tabIndex { get; set; }
         public virtual FocusController focusController => (this as VisualElement)?.panel?.focusController;
 
         public virtual void Focus()
@@ -45,8 +41,8 @@ namespace UnityEngine.UIElements
             var old = fc.focusedElement;
             old?.Blur();
             fc.focusedElement = this;
-            using (var e = FocusInEvent.GetPooled(this, old)) SendEvent(e);
-            using (var e = FocusEvent.GetPooled(this, old)) SendEvent(e);
+            using (var e = FocusInEvent.GetPooled()) SendEvent(e);
+            using (var e = FocusEvent.GetPooled()) SendEvent(e);
         }
 
         public virtual void Blur()
@@ -54,8 +50,8 @@ namespace UnityEngine.UIElements
             var fc = focusController;
             if (fc == null || fc.focusedElement != this) return;
             fc.focusedElement = null;
-            using (var e = FocusOutEvent.GetPooled(this, null)) SendEvent(e);
-            using (var e = BlurEvent.GetPooled(this, null)) SendEvent(e);
+            using (var e = FocusOutEvent.GetPooled()) SendEvent(e);
+            using (var e = BlurEvent.GetPooled()) SendEvent(e);
         }
     }
 
@@ -78,7 +74,6 @@ namespace UnityEngine.UIElements
         public string name { get; set; }
         public object userData { get; set; }
         public string tooltip { get; set; }
-        public string viewDataKey { get; set; }
         public PickingMode pickingMode { get; set; }
         public UsageHints usageHints { get; set; }
         public IStyle style { get; }
@@ -96,7 +91,7 @@ namespace UnityEngine.UIElements
             set => style.visibility = value ? Visibility.Visible : Visibility.Hidden;
         }
 
-        public bool enabledSelf { get; private set; } = true;
+        private bool enabledSelf = true;
         public bool enabledInHierarchy => enabledSelf && (parent == null || parent.enabledInHierarchy);
         public void SetEnabled(bool value) => enabledSelf = value;
 
@@ -130,7 +125,6 @@ namespace UnityEngine.UIElements
             l.keyword != StyleKeyword.Undefined ? 0f : l.value.unit == LengthUnit.Percent ? l.value.value * of / 100f : l.value.value;
 
         public Rect contentRect => new(0, 0, layout.width, layout.height);
-        public Rect localBound => layout;
         public Rect worldBound
         {
             get
@@ -149,13 +143,10 @@ namespace UnityEngine.UIElements
             return new Vector2(point.x + from.x - to.x, point.y + from.y - to.y);
         }
 
-        public Vector2 LocalToWorld(Vector2 p) => new(p.x + worldBound.x, p.y + worldBound.y);
         public Vector2 WorldToLocal(Vector2 p) => new(p.x - worldBound.x, p.y - worldBound.y);
-        public virtual bool ContainsPoint(Vector2 localPoint) => contentRect.Contains(localPoint);
 
         // Hierarchy
         public VisualElement parent { get; private set; }
-        public VisualElement hierarchyParent => parent;
         public virtual VisualElement contentContainer => this;
         public Hierarchy hierarchy => new(this);
         public IPanel panel => ownPanel ?? parent?.panel;
@@ -227,13 +218,6 @@ namespace UnityEngine.UIElements
             sibling.parent.HierarchyInsert(sibling.parent.children.IndexOf(sibling), this);
         }
 
-        public void PlaceInFront(VisualElement sibling)
-        {
-            if (sibling.parent == null) throw new ArgumentException("Sibling has no parent");
-            RemoveFromHierarchy();
-            sibling.parent.HierarchyInsert(sibling.parent.children.IndexOf(sibling) + 1, this);
-        }
-
         internal void HierarchyInsert(int index, VisualElement child)
         {
             if (child == null) throw new ArgumentNullException(nameof(child));
@@ -257,8 +241,8 @@ namespace UnityEngine.UIElements
 
         private void SendAttach(IPanel p, bool attach)
         {
-            if (attach) { using var e = AttachToPanelEvent.GetPooled(p); SendEvent(e); }
-            else { using var e = DetachFromPanelEvent.GetPooled(p); SendEvent(e); lastLayout = null; }
+            if (attach) { using var e = AttachToPanelEvent.GetPooled(); SendEvent(e); }
+            else { using var e = DetachFromPanelEvent.GetPooled(); SendEvent(e); lastLayout = null; }
             foreach (var c in children.ToArray()) c.SendAttach(p, attach);
         }
 
@@ -280,12 +264,10 @@ namespace UnityEngine.UIElements
         }
 
         // Class list
-        public IEnumerable<string> GetClasses() => classes.ToArray();
         public void ClearClassList() => classes.Clear();
         public void AddToClassList(string className) { if (!classes.Contains(className)) classes.Add(className); }
         public void RemoveFromClassList(string className) => classes.Remove(className);
         public bool ClassListContains(string cls) => classes.Contains(cls);
-        public void ToggleInClassList(string className) => EnableInClassList(className, !ClassListContains(className));
         public void EnableInClassList(string className, bool enable)
         {
             if (enable) AddToClassList(className); else RemoveFromClassList(className);
@@ -379,7 +361,6 @@ namespace UnityEngine.UIElements
         public UQueryBuilder<T> Build() => this;
         public T First() => Find().FirstOrDefault();
         public T Last() => Find().LastOrDefault();
-        public T AtIndex(int index) => Find().ElementAtOrDefault(index);
         public List<T> ToList() => Find().ToList();
         public void ToList(List<T> results) => results.AddRange(Find());
         public void ForEach(Action<T> action) { foreach (var e in Find().ToList()) action(e); }
@@ -425,7 +406,6 @@ namespace UnityEngine.UIElements
         IVisualElementScheduledItem StartingIn(long delayMs);
         IVisualElementScheduledItem Every(long intervalMs);
         IVisualElementScheduledItem Until(Func<bool> stopCondition);
-        IVisualElementScheduledItem ForDuration(long durationMs);
     }
 
     // Scheduled items of all elements; UIDocument.Update runs Tick once a frame from the player loop.
@@ -461,7 +441,7 @@ namespace UnityEngine.UIElements
             {
                 // Items of elements that are not in a panel wait until they are.
                 if (item.element.panel == null || now < item.nextRun) continue;
-                if (item.endTime > 0 && now > item.endTime || item.stop != null && item.stop()) { item.Pause(); continue; }
+                if (item.stop != null && item.stop()) { item.Pause(); continue; }
                 item.callback(new TimerState { start = item.lastRun, now = now });
                 item.lastRun = now;
                 if (item.interval < 0) item.Pause();
@@ -473,7 +453,7 @@ namespace UnityEngine.UIElements
     internal sealed class ScheduledItem : IVisualElementScheduledItem
     {
         internal readonly Action<TimerState> callback;
-        internal long delay, interval = -1, nextRun, lastRun, endTime, duration;
+        internal long delay, interval = -1, nextRun, lastRun;
         internal Func<bool> stop;
 
         public ScheduledItem(VisualElement element, Action<TimerState> callback) { this.element = element; this.callback = callback; }
@@ -485,7 +465,6 @@ namespace UnityEngine.UIElements
             isActive = true;
             lastRun = Scheduler.Now;
             nextRun = lastRun + delay;
-            endTime = duration > 0 ? lastRun + duration : 0;
             Scheduler.Schedule(this);
         }
 
@@ -494,6 +473,5 @@ namespace UnityEngine.UIElements
         public IVisualElementScheduledItem StartingIn(long delayMs) { delay = delayMs; nextRun = Scheduler.Now + delayMs; return this; }
         public IVisualElementScheduledItem Every(long intervalMs) { interval = intervalMs; return this; }
         public IVisualElementScheduledItem Until(Func<bool> stopCondition) { stop = stopCondition; return this; }
-        public IVisualElementScheduledItem ForDuration(long durationMs) { duration = durationMs; endTime = Scheduler.Now + durationMs; return this; }
     }
 }

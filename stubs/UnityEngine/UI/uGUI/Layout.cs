@@ -5,14 +5,10 @@ namespace UnityEngine.UI
 {
     public class LayoutElement : UIBehaviour
     {
-        public virtual bool ignoreLayout { get; set; }
         public virtual float minWidth { get; set; } = -1;
-        public virtual float minHeight { get; set; } = -1;
         public virtual float preferredWidth { get; set; } = -1;
         public virtual float preferredHeight { get; set; } = -1;
         public virtual float flexibleWidth { get; set; } = -1;
-        public virtual float flexibleHeight { get; set; } = -1;
-        public virtual int layoutPriority { get; set; } = 1;
     }
 
     public abstract class LayoutGroup : UIBehaviour
@@ -28,9 +24,6 @@ namespace UnityEngine.UI
         public bool childForceExpandHeight { get; set; } = true;
         public bool childControlWidth { get; set; } = true;
         public bool childControlHeight { get; set; } = true;
-        public bool childScaleWidth { get; set; }
-        public bool childScaleHeight { get; set; }
-        public bool reverseArrangement { get; set; }
     }
 
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's uGUI controls (UnityEngine.UI: Selectable, Navigation, Button, Toggle, ToggleGroup, Slider, Scrollbar, ScrollRect, Dropdown): they hold their values, raise their UnityEvents and move the selection on move events; nothing is drawn.
+// Stand-in for Unity's uGUI controls (UnityEngine.UI: Selectable, Navigation, Button, Toggle, Slider, Scrollbar, ScrollRect): they hold their values, raise their UnityEvents and move the selection on move events; nothing is drawn.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,7 +13,6 @@ namespace UnityEngine.UI
         public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
 
         public Mode mode { get; set; }
-        public bool wrapAround { get; set; }
         public Selectable selectOnUp { get; set; }
         public Selectable selectOnDown { get; set; }
         public Selectable selectOnLeft { get; set; }
@@ -49,14 +48,6 @@ namespace UnityEngine.UI
                                             selectedColor == o.selectedColor && disabledColor == o.disabledColor && colorMultiplier == o.colorMultiplier && fadeDuration == o.fadeDuration;
     }
 
-    public struct SpriteState
-    {
-        public Sprite highlightedSprite { get; set; }
-        public Sprite pressedSprite { get; set; }
-        public Sprite selectedSprite { get; set; }
-        public Sprite disabledSprite { get; set; }
-    }
-
     public class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
     {
         public enum Transition { None, ColorTint, SpriteSwap, Animation }
@@ -66,7 +57,6 @@ namespace UnityEngine.UI
         private bool m_Interactable = true;
         private bool hasSelection, isPointerInside, isPointerDown;
 
-        public static Selectable[] allSelectablesArray => selectables.ToArray();
         public static int allSelectableCount => selectables.Count;
 
         public static int AllSelectablesNoAlloc(Selectable[] selectablesArray)
@@ -79,7 +69,6 @@ namespace UnityEngine.UI
         public Navigation navigation { get; set; } = Navigation.defaultNavigation;
         public Transition transition { get; set; } = Transition.ColorTint;
         public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
-        public SpriteState spriteState { get; set; }
         public Graphic targetGraphic { get; set; }
         public Image image { get => targetGraphic as Image; set => targetGraphic = value; }
 
@@ -144,7 +133,7 @@ namespace UnityEngine.UI
         }
 
         // The nearest active, interactable selectable whose centre lies in the direction, else the explicit target.
-        public Selectable FindSelectable(Vector3 dir)
+        private Selectable FindSelectable(Vector3 dir)
         {
             dir = dir.normalized;
             var pos = transform.position;
@@ -236,49 +225,24 @@ namespace UnityEngine.UI
 
     public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
     {
-        public enum ToggleTransition { None, Fade }
         public class ToggleEvent : UnityEvent<bool> { }
 
         private bool m_IsOn;
-        private ToggleGroup m_Group;
 
-        public ToggleTransition toggleTransition { get; set; } = ToggleTransition.Fade;
         public Graphic graphic { get; set; }
         public ToggleEvent onValueChanged { get; set; } = new();
 
-        public ToggleGroup group
+        public bool isOn
         {
-            get => m_Group;
+            get => m_IsOn;
             set
             {
-                m_Group?.UnregisterToggle(this);
-                m_Group = value;
-                if (value != null && IsActive()) value.RegisterToggle(this);
-                if (value != null && isOn && IsActive()) value.NotifyToggleOn(this);
+                if (m_IsOn == value) return;
+                m_IsOn = value;
+                if (graphic != null) graphic.CrossFadeAlpha(m_IsOn ? 1f : 0f, 0f, true);
+                onValueChanged.Invoke(m_IsOn);
             }
         }
-
-        public bool isOn { get => m_IsOn; set => Set(value, true); }
-        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
-
-        private void Set(bool value, bool sendCallback)
-        {
-            if (m_IsOn == value) return;
-            m_IsOn = value;
-            if (m_Group != null && m_Group.isActiveAndEnabled && IsActive())
-            {
-                if (m_IsOn || !m_Group.AnyTogglesOn() && !m_Group.allowSwitchOff)
-                {
-                    m_IsOn = true;
-                    m_Group.NotifyToggleOn(this, sendCallback);
-                }
-            }
-            if (graphic != null) graphic.CrossFadeAlpha(m_IsOn ? 1f : 0f, 0f, true);
-            if (sendCallback) onValueChanged.Invoke(m_IsOn);
-        }
-
-        protected override void OnEnable() { base.OnEnable(); if (m_Group != null) m_Group.RegisterToggle(this); }
-        protected override void OnDisable() { m_Group?.UnregisterToggle(this); base.OnDisable(); }
 
         private void InternalToggle() { if (IsActive() && IsInteractable()) isOn = !isOn; }
 
@@ -289,41 +253,6 @@ namespace UnityEngine.UI
         }
 
         public virtual void OnSubmit(BaseEventData eventData) => InternalToggle();
-    }
-
-    public class ToggleGroup : UIBehaviour
-    {
-        private readonly List<Toggle> m_Toggles = new();
-
-        public bool allowSwitchOff { get; set; }
-
-        public void RegisterToggle(Toggle toggle) { if (!m_Toggles.Contains(toggle)) m_Toggles.Add(toggle); }
-        public void UnregisterToggle(Toggle toggle) => m_Toggles.Remove(toggle);
-
-        public void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
-        {
-            if (!m_Toggles.Contains(toggle)) throw new ArgumentException($"Toggle {toggle} is not part of ToggleGroup {this}");
-            foreach (var t in m_Toggles.ToArray())
-            {
-                if (t == toggle) continue;
-                if (sendCallback) t.isOn = false;
-                else t.SetIsOnWithoutNotify(false);
-            }
-        }
-
-        public bool AnyTogglesOn() => m_Toggles.Any(t => t.isOn);
-        public IEnumerable<Toggle> ActiveToggles() => m_Toggles.Where(t => t.isOn);
-        public Toggle GetFirstActiveToggle() => ActiveToggles().FirstOrDefault();
-
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            var old = allowSwitchOff;
-            allowSwitchOff = true;
-            foreach (var t in m_Toggles.ToArray())
-                if (sendCallback) t.isOn = false;
-                else t.SetIsOnWithoutNotify(false);
-            allowSwitchOff = old;
-        }
     }
 
     public class Slider : Selectable
@@ -359,6 +288,7 @@ namespace UnityEngine.UI
             if (sendCallback) onValueChanged.Invoke(v);
         }
 
+        // A move along the slider's axis steps the value; other moves navigate.
         public override void OnMove(AxisEventData eventData)
         {
             if (!IsActive() || !IsInteractable()) { base.OnMove(eventData); return; }
@@ -376,36 +306,12 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Scrollbar : Selectable
-    {
-        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
-        public class ScrollEvent : UnityEvent<float> { }
-
-        private float m_Value, m_Size = 0.2f;
-
-        public RectTransform handleRect { get; set; }
-        public Direction direction { get; set; }
-        public int numberOfSteps { get; set; }
-        public ScrollEvent onValueChanged { get; set; } = new();
-        public float size { get => m_Size; set => m_Size = Mathf.Clamp01(value); }
-        public float value { get => m_Value; set => Set(value, true); }
-        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
-
-        private void Set(float input, bool sendCallback)
-        {
-            var v = Mathf.Clamp01(input);
-            if (numberOfSteps > 1) v = Mathf.Round(v * (numberOfSteps - 1)) / (numberOfSteps - 1);
-            if (m_Value == v) return;
-            m_Value = v;
-            if (sendCallback) onValueChanged.Invoke(v);
-        }
-    }
+    public class Scrollbar : Selectable { }
 
     // Holds the scroll position as normalised values and reports each change.
-    public class ScrollRect : UIBehaviour, IScrollHandler
+    public class ScrollRect : UIBehaviour
     {
         public enum MovementType { Unrestricted, Elastic, Clamped }
-        public enum ScrollbarVisibility { Permanent, AutoHide, AutoHideAndExpandViewport }
         public class ScrollRectEvent : UnityEvent<Vector2> { }
 
         private Vector2 m_Normalized = new(0, 1);
@@ -415,15 +321,6 @@ namespace UnityEngine.UI
         public bool horizontal { get; set; } = true;
         public bool vertical { get; set; } = true;
         public MovementType movementType { get; set; } = MovementType.Elastic;
-        public float elasticity { get; set; } = 0.1f;
-        public bool inertia { get; set; } = true;
-        public float decelerationRate { get; set; } = 0.135f;
-        public float scrollSensitivity { get; set; } = 1f;
-        public Scrollbar horizontalScrollbar { get; set; }
-        public Scrollbar verticalScrollbar { get; set; }
-        public ScrollbarVisibility horizontalScrollbarVisibility { get; set; }
-        public ScrollbarVisibility verticalScrollbarVisibility { get; set; }
-        public Vector2 velocity { get; set; }
         public ScrollRectEvent onValueChanged { get; set; } = new();
 
         public Vector2 normalizedPosition
@@ -434,79 +331,8 @@ namespace UnityEngine.UI
                 var v = movementType == MovementType.Unrestricted ? value : new Vector2(Mathf.Clamp01(value.x), Mathf.Clamp01(value.y));
                 if (v == m_Normalized) return;
                 m_Normalized = v;
-                if (horizontalScrollbar != null) horizontalScrollbar.SetValueWithoutNotify(v.x);
-                if (verticalScrollbar != null) verticalScrollbar.SetValueWithoutNotify(v.y);
                 onValueChanged.Invoke(v);
             }
         }
-
-        public float horizontalNormalizedPosition { get => m_Normalized.x; set => normalizedPosition = new Vector2(value, m_Normalized.y); }
-        public float verticalNormalizedPosition { get => m_Normalized.y; set => normalizedPosition = new Vector2(m_Normalized.x, value); }
-
-        public void StopMovement() => velocity = Vector2.zero;
-
-        public virtual void OnScroll(PointerEventData data)
-        {
-            if (!IsActive()) return;
-            var d = data.scrollDelta * scrollSensitivity * 0.01f;
-            normalizedPosition = new Vector2(horizontal ? m_Normalized.x + d.x : m_Normalized.x, vertical ? m_Normalized.y + d.y : m_Normalized.y);
-        }
-    }
-
-    public class Dropdown : Selectable, IPointerClickHandler, ISubmitHandler, ICancelHandler
-    {
-        public class OptionData
-        {
-            public OptionData() { }
-            public OptionData(string text) { this.text = text; }
-            public OptionData(Sprite image) { this.image = image; }
-            public OptionData(string text, Sprite image) { this.text = text; this.image = image; }
-            public string text { get; set; }
-            public Sprite image { get; set; }
-        }
-
-        public class DropdownEvent : UnityEvent<int> { }
-
-        private int m_Value;
-
-        public RectTransform template { get; set; }
-        public Text captionText { get; set; }
-        public Image captionImage { get; set; }
-        public Text itemText { get; set; }
-        public Image itemImage { get; set; }
-        public List<OptionData> options { get; set; } = new();
-        public DropdownEvent onValueChanged { get; set; } = new();
-        public bool IsExpanded { get; private set; }
-        public int value { get => m_Value; set => Set(value, true); }
-
-        public void SetValueWithoutNotify(int input) => Set(input, false);
-
-        private void Set(int input, bool sendCallback)
-        {
-            var v = options.Count == 0 ? 0 : Mathf.Clamp(input, 0, options.Count - 1);
-            if (m_Value == v && options.Count > 0) return;
-            m_Value = v;
-            RefreshShownValue();
-            if (sendCallback) onValueChanged.Invoke(v);
-        }
-
-        public void RefreshShownValue()
-        {
-            var data = m_Value >= 0 && m_Value < options.Count ? options[m_Value] : null;
-            if (captionText != null) captionText.text = data?.text ?? string.Empty;
-            if (captionImage != null) { captionImage.sprite = data?.image; captionImage.enabled = data?.image != null; }
-        }
-
-        public void AddOptions(List<OptionData> newOptions) { options.AddRange(newOptions); RefreshShownValue(); }
-        public void AddOptions(List<string> newOptions) { options.AddRange(newOptions.Select(o => new OptionData(o))); RefreshShownValue(); }
-        public void AddOptions(List<Sprite> newOptions) { options.AddRange(newOptions.Select(o => new OptionData(o))); RefreshShownValue(); }
-        public void ClearOptions() { options.Clear(); m_Value = 0; RefreshShownValue(); }
-
-        public void Show() { if (IsActive() && IsInteractable()) IsExpanded = true; }
-        public void Hide() => IsExpanded = false;
-
-        public virtual void OnPointerClick(PointerEventData eventData) => Show();
-        public virtual void OnSubmit(BaseEventData eventData) => Show();
-        public virtual void OnCancel(BaseEventData eventData) => Hide();
     }
 }
