@@ -31,6 +31,20 @@ namespace TMPro
 
     public class TMP_FontAsset : ScriptableObject { }
 
+    public struct TMP_CharacterInfo
+    {
+        public char character;
+        public int lineNumber;
+        public Vector3 topLeft, bottomLeft, topRight, bottomRight;
+    }
+
+    public class TMP_TextInfo
+    {
+        public int characterCount;
+        public int lineCount;
+        public TMP_CharacterInfo[] characterInfo = Array.Empty<TMP_CharacterInfo>();
+    }
+
     public class TMP_Settings : ScriptableObject
     {
         public static List<TMP_FontAsset> fallbackFontAssets { get; set; } = new();
@@ -52,6 +66,8 @@ namespace TMPro
         }
 
         public TMP_FontAsset font { get; set; }
+        public TMP_Text linkedTextComponent { get; set; }
+        public TMP_TextInfo textInfo { get; } = new();
         public float fontSize { get; set; } = 36;
         public float fontSizeMin { get; set; } = 18;
         public float fontSizeMax { get; set; } = 72;
@@ -75,8 +91,35 @@ namespace TMPro
             }
         }
 
-        // Estimated from the line count and font size: no glyphs are laid out.
-        public virtual float preferredHeight => m_text.Split('\n').Length * fontSize * (1.2f + lineSpacing / 100f);
+        // Estimated from the line count and font size: no glyphs are measured.
+        private float LineHeight => fontSize * (1.2f + lineSpacing / 100f);
+        public virtual float preferredHeight => m_text.Split('\n').Length * LineHeight;
+
+        // Places each character on its line from the top left of the rect with an estimated advance of half an em plus the spacing.
+        public virtual void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false)
+        {
+            var r = rectTransform != null ? rectTransform.rect : default;
+            var advance = fontSize * (0.5f + characterSpacing / 100f);
+            var chars = new TMP_CharacterInfo[m_text.Length];
+            float x = r.xMin, top = r.yMax;
+            var line = 0;
+            for (var i = 0; i < m_text.Length; i++)
+            {
+                var c = (fontStyle & FontStyles.UpperCase) != 0 ? char.ToUpperInvariant(m_text[i]) : m_text[i];
+                var bottom = top - LineHeight;
+                chars[i] = new TMP_CharacterInfo
+                {
+                    character = c, lineNumber = line,
+                    topLeft = new Vector3(x, top), bottomLeft = new Vector3(x, bottom),
+                    topRight = new Vector3(x + advance, top), bottomRight = new Vector3(x + advance, bottom),
+                };
+                if (c == '\n') { line++; x = r.xMin; top = bottom; }
+                else x += advance;
+            }
+            textInfo.characterInfo = chars;
+            textInfo.characterCount = chars.Length;
+            textInfo.lineCount = line + 1;
+        }
     }
 
     public class TextMeshProUGUI : TMP_Text { }

@@ -133,7 +133,7 @@ namespace UnityEngine.UI
         }
 
         // The nearest active, interactable selectable whose centre lies in the direction, else the explicit target.
-        private Selectable FindSelectable(Vector3 dir)
+        public Selectable FindSelectable(Vector3 dir)
         {
             dir = dir.normalized;
             var pos = transform.position;
