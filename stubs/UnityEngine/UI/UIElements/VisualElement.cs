@@ -95,7 +95,7 @@ namespace UnityEngine.UIElements
         public bool enabledInHierarchy => enabledSelf && (parent == null || parent.enabledInHierarchy);
         public void SetEnabled(bool value) => enabledSelf = value;
 
-        // No flex layout runs: a panel's root fills the screen, other elements take their own left/top/width/height styles.
+        // No flex layout runs: a panel's root fills the screen, other elements take their own left/top/right/bottom/width/height styles.
         public Rect layout
         {
             get
@@ -104,8 +104,20 @@ namespace UnityEngine.UIElements
                 var s = style;
                 var pw = parent?.layout.width ?? 0f;
                 var ph = parent?.layout.height ?? 0f;
-                return new Rect(Px(s.left, pw), Px(s.top, ph), Px(s.width, pw), Px(s.height, ph));
+                float x = Px(s.left, pw), y = Px(s.top, ph);
+                var w = s.width.keyword == StyleKeyword.Undefined || s.left.keyword != StyleKeyword.Undefined || s.right.keyword != StyleKeyword.Undefined
+                    ? Px(s.width, pw) : pw - x - Px(s.right, pw);
+                var h = s.height.keyword == StyleKeyword.Undefined || s.top.keyword != StyleKeyword.Undefined || s.bottom.keyword != StyleKeyword.Undefined
+                    ? Px(s.height, ph) : ph - y - Px(s.bottom, ph);
+                return new Rect(x, y, w, h);
             }
+        }
+
+        // An element without a width (height) but with both edges set spans between them.
+        public void StretchToParentSize()
+        {
+            style.position = Position.Absolute;
+            style.left = style.top = style.right = style.bottom = 0;
         }
 
         // The layout pass of a frame: sends GeometryChangedEvent to each element first laid out or whose layout changed.
