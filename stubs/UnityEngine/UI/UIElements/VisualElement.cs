@@ -16,7 +16,7 @@ namespace UnityEngine.UIElements
         FocusController focusController { get; }
     }
 
-    public class Panel : IPanel
+    internal sealed class Panel : IPanel
     {
         public Panel(VisualElement root) { visualTree = root; focusController = new FocusController(); }
         public VisualElement visualTree { get; }
@@ -62,7 +62,7 @@ namespace UnityEngine.UIElements
         Vector3 scale { get; set; }
     }
 
-    public partial class VisualElement : Focusable, ITransform
+    public class VisualElement : Focusable, ITransform
     {
         private readonly List<VisualElement> children = new();
         private readonly List<string> classes = new();
