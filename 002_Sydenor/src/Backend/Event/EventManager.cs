@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using ArApp.Bff.Client;
 using ArApp.Bff.Model.Requests;
 using ArApp.Bff.Model.Response;
-using BestHTTP.Core;
 using Sydenor.Backend.Cache;
 using Sydenor.Backend.Cache.Model;
 using Sydenor.Backend.Event.Cache;

@@ -1,8 +1,4 @@
 using System.Collections.Generic;
-using BestHTTP;
-using BestHTTP.Core;
-using BestHTTP.Extensions;
-using BestHTTP.Parsing;
 using Newtonsoft.Json;
 using PeldaRia.Utils;
 using System.Threading.Tasks;

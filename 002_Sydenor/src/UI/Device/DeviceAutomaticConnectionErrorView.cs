@@ -1,4 +1,3 @@
-using CesiumForUnity;
 using PeldaRia.UI;
 using Sydenor.UI.Common.Buttons;
 using Sydenor.UI.Common.Completers.Action;

@@ -34,7 +34,6 @@ using Sydenor.UI.Training.AR;
 using Sydenor.UI.UIToolkit.Training;
 using UnityEngine;
 using Caliburn.Micro;
-using CesiumForUnity;
 using Sydenor.Backend;
 using Sydenor.Backend.AnalyticsNew.Model;
 using Sydenor.Backend.Avatar;

@@ -9,7 +9,6 @@ using Backend.Architecture.Base;
 using Backend.Architecture.Base.BackendActions;
 using Backend.Metadata.Rules;
 using Caliburn.Micro;
-using I18NPortable;
 using MPCommon.Loggers;
 using MPCommon.Messages;
 using Sydenor.Backend;

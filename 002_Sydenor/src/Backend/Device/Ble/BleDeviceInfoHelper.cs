@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using BestHTTP.Extensions;
 using Sydenor.Backend.Device.Ble.Bkool;
 using Sydenor.Backend.Device.Ble.Scan;
 using Sydenor.Backend.Device.Ble.Zwift;

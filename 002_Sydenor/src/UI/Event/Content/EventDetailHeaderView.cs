@@ -1,4 +1,3 @@
-using I2.Loc;
 using Sydenor.Backend;
 using Sydenor.Backend.Content.Model;
 using Sydenor.Backend.ContentProvider.Container;

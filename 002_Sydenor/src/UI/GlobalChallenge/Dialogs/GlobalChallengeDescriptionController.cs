@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Caliburn.Micro;
 using Sydenor.UI.Common.Dialog;
-using Cysharp.Threading.Tasks;
 using Sydenor.Backend.GlobalChallenge;
 using Sydenor.Backend.GlobalChallenge.Model;
 using Sydenor.Backend.Settings;

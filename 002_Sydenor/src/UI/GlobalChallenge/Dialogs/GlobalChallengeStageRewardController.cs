@@ -1,5 +1,4 @@
 using Caliburn.Micro;
-using Cysharp.Threading.Tasks;
 using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.GlobalChallenge;
 using Sydenor.Backend.GlobalChallenge.Model;

@@ -26,7 +26,6 @@ using Sydenor.UI.Common.Formatting;
 using Sydenor.UI.Common.Formatting.ApiBaseFormatters;
 using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.UI.Common.Debugging.TimedTrace;
-using Facebook.Unity;
 using System;
 using Sydenor.UI.Sys.OAuthProviders;
 using Sydenor.UI.Common.Screens;

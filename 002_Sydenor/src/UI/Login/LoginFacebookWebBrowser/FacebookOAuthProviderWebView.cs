@@ -15,7 +15,6 @@ using Sydenor.UI.Common.Formatting.ApiBaseFormatters;
 using Sydenor.UI.Common.Formatting;
 using Sydenor.Backend.Event.Model;
 using Sydenor.UI.Common.Content;
-using Facebook.Unity;
 using UnityEngine.UI;
 using UnityEngine;
 using Sydenor.UI.Common.Consts;

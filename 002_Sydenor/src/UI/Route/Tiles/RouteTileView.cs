@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Caliburn.Micro;
-using ContainersPlus;
 using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.Route.Content;
 using Sydenor.Backend.Route.Content.Container;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Backtrace.Unity.Extensions;
 using Sydenor.Backend.Training;
 using Sydenor.Backend.Training.LiveSegment;
 using Sydenor.Backend.Training.Rules;

@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Collections.Generic;
 
-using Backtrace.Unity.Runtime.Native;
 
 using Caliburn.Micro;
 

@@ -1,6 +1,5 @@
 using ArApp.Bff.Client;
 using Caliburn.Micro;
-using CesiumForUnity;
 using Sydenor.Backend;
 using Sydenor.Backend.Common.ScreenSystem;
 using Sydenor.Backend.DeviceSet;

@@ -12,7 +12,6 @@ using Sydenor.Backend.Utils.Extensions;
 using PeldaRia.UI;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Workout.Common;
-using StandardPackage.Readers;
 using UnityEngine;
 using UnityEngine.UI;
 using UIButton = PeldaRia.UI.UIButton;

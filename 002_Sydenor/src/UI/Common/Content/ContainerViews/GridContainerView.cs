@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using StandardPackage.Controllers;
-using Cysharp.Threading.Tasks;
 using PeldaRia.ShituationalAwareness;
 using PeldaRia.UI.Layout;
 using Sydenor.Backend.ContentProvider;

@@ -6,7 +6,6 @@ using Sydenor.UI.Common;
 using Sydenor.UI.Common.Buttons;
 using Sydenor.UI.Common.Content.Screens;
 using Sydenor.UI.Common.Styles;
-using I2.Loc;
 using Sydenor.Backend;
 using Sydenor.Backend.Sort;
 using Sydenor.MP.Common.ActivityStatusService.Contracts;

@@ -5,7 +5,6 @@ using Sydenor.UI.UIToolkit.Common;
 using Sydenor.UI.UIToolkit.Common.Elements;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using Sydenor.UI.UIToolkit.Common.Elements.WorkoutListing;
-using SimpleFileBrowser;
 using UnityEngine;
 using UnityEngine.UIElements;
 using Button = UnityEngine.UIElements.Button;

@@ -14,7 +14,6 @@ using Sydenor.UI.UIToolkit.Common.Elements.Tiles;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using Sydenor.UI.UIToolkit.Common.Elements.WorkoutListing;
 using Sydenor.UI.UIToolkit.Popups;
-using SimpleFileBrowser;
 using UnityEngine;
 using UnityEngine.UIElements;
 using Button = UnityEngine.UIElements.Button;
