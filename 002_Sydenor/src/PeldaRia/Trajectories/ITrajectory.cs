@@ -1,3 +1,4 @@
+using Mapbox.Utils;
 using PeldaRia.GeoMaths;
 
 namespace PeldaRia.Trajectories

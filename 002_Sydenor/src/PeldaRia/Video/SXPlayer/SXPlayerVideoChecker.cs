@@ -33,7 +33,7 @@ namespace PeldaRia.Video.SXPlayer
             // FFmpeg binaries are registered before the first ffmpeg call in this constructor.
             FFmpegHelper.RegisterFFmpegBinaries();
             Log.Info($"FFmpeg libs folder: {ffmpeg.RootPath}");
-            Log.Info($"FFmpeg version info: {ffmpeg.av_version_info_label()}");
+            Log.Info($"FFmpeg version info: {ffmpeg.av_version_info()}");
             SetupLogging();
         }
 
