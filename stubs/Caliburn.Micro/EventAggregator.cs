@@ -18,6 +18,7 @@ namespace Caliburn.Micro
     {
         bool HandlerExistsFor(Type messageType);
         void Subscribe(object subscriber);
+        void Subscribe(object subscriber, Action<Action> marshal);
         void Unsubscribe(object subscriber);
         void Publish(object message, Action<Action> marshal);
     }
@@ -28,11 +29,13 @@ namespace Caliburn.Micro
         private class Handler
         {
             private readonly WeakReference reference;
+            private readonly Action<Action> marshal;
             private readonly Dictionary<Type, MethodInfo> methods = new Dictionary<Type, MethodInfo>();
 
-            public Handler(object subscriber)
+            public Handler(object subscriber, Action<Action> marshal)
             {
                 reference = new WeakReference(subscriber);
+                this.marshal = marshal;
                 foreach (var i in subscriber.GetType().GetInterfaces()
                              .Where(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IHandle<>)))
                     methods[i.GetGenericArguments()[0]] = i.GetMethod("Handle");
@@ -42,13 +45,20 @@ namespace Caliburn.Micro
 
             public bool Handles(Type messageType) => methods.Keys.Any(t => t.IsAssignableFrom(messageType));
 
-            // Returns false once the subscriber is gone.
+            // Returns false once the subscriber is gone. A subscriber with its own marshal gets the
+            // message on that thread; the others on the publisher's.
             public bool Deliver(object message)
             {
                 var target = reference.Target;
                 if (target == null) return false;
-                foreach (var pair in methods.Where(p => p.Key.IsInstanceOfType(message)))
-                    pair.Value.Invoke(target, new[] { message });
+                var matching = methods.Where(p => p.Key.IsInstanceOfType(message)).Select(p => p.Value).ToList();
+                if (matching.Count == 0) return true;
+                void Invoke()
+                {
+                    foreach (var method in matching) method.Invoke(target, new[] { message });
+                }
+                if (marshal != null) marshal(Invoke);
+                else Invoke();
                 return true;
             }
         }
@@ -60,13 +70,15 @@ namespace Caliburn.Micro
             lock (handlers) return handlers.Any(h => h.Subscriber != null && h.Handles(messageType));
         }
 
-        public void Subscribe(object subscriber)
+        public void Subscribe(object subscriber) => Subscribe(subscriber, null);
+
+        public void Subscribe(object subscriber, Action<Action> marshal)
         {
             if (subscriber == null) throw new ArgumentNullException(nameof(subscriber));
             lock (handlers)
             {
                 if (handlers.Any(h => h.Subscriber == subscriber)) return;
-                handlers.Add(new Handler(subscriber));
+                handlers.Add(new Handler(subscriber, marshal));
             }
         }
 
@@ -92,6 +104,10 @@ namespace Caliburn.Micro
 
     public static class EventAggregatorExtensions
     {
+        // The subscriber's handlers run on the UI thread, posted there without waiting.
+        public static void SubscribeBeginOnUIThread(this IEventAggregator eventAggregator, object subscriber) =>
+            eventAggregator.Subscribe(subscriber, Execute.BeginOnUIThread);
+
         public static void PublishOnCurrentThread(this IEventAggregator eventAggregator, object message) =>
             eventAggregator.Publish(message, action => action());
 

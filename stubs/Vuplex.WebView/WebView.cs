@@ -109,6 +109,7 @@ namespace Vuplex.WebView
 
         public IWebView WebView { get; private set; }
         public DragMode DragMode { get; set; }
+        public bool ClickingEnabled { get; set; } = true;
         public float ScrollingSensitivity { get; set; }
         public bool LogConsoleMessages { get; set; }
         public bool RemoteDebuggingEnabled { get; set; }

@@ -1,4 +1,5 @@
 using System;
+using Caliburn.Micro;
 using NodaTime;
 using Sydenor.Backend.Device.Autoscan;
 using Sydenor.Backend.Device.Autoscan.Model;

@@ -4,8 +4,6 @@ namespace Sydenor.UI.Common.Formatting
     using Consts;
     using Content.ContainerViews.DetailPage.Widgets;
     using Factories;
-    using Routes.Common.Widgets;
-    using Routes.Detail.Widgets;
     using Sydenor.Backend.Translation;
     using Sydenor.Backend.User;
     using PeldaRia.UI;

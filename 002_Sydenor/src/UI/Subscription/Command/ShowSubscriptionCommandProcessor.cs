@@ -1,6 +1,7 @@
 #nullable enable
 
 using System;
+using Caliburn.Micro;
 using Sydenor.Backend.Http.UrlProvider;
 using Sydenor.Backend.Http.UrlProvider.AccountPortal;
 using Sydenor.Backend.User.Subscription;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Caliburn.Micro;
 using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.User;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Caliburn.Micro;
 using Sydenor.Assets.Scripts.UI.UIToolkit.Garage;
 using Sydenor.Backend;
 using Sydenor.Backend.Avatar;
@@ -24,7 +25,6 @@ using Sydenor.UI.UserProfile.AvatarSetup;
 using Sydenor.Ux.Common.Scripts.Scaling;
 using PeldaRia.Utils;
 using PeldaRia.Utils.Threading;
-using UI.UIToolkit.Common.Dialogs;
 using UnityEngine;
 using UnityEngine.UIElements;
 

@@ -25,7 +25,6 @@ using Sydenor.UI.UIToolkit.Common.Dialogs;
 using Sydenor.UI.UIToolkit.Common.Elements;
 using Sydenor.UI.UserProfile.AvatarSetup;
 using PeldaRia.Utils.Threading;
-using UI.UIToolkit.Common.Dialogs;
 using UnityEngine;
 using UnityEngine.UIElements;
 

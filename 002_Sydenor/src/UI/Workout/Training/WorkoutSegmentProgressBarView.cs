@@ -1,6 +1,6 @@
 using ArApp.Bff.Model.Response;
 using Caliburn.Micro;
-using I18n;
+using Sydenor.Backend.Translation;
 using Sydenor.Backend.User;
 using Sydenor.Backend.Workout;
 using Sydenor.Backend.Workout.Model;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using global::PeldaRia.Analytics;
-using IEVO.Utils.Extensions;
 using global::PeldaRia.Localazy;
 using global::PeldaRia.UI;
 using Sydenor.Backend.Training.Riders;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using IEVO.Utils.Extensions;
 using Sydenor.Backend.Challenge;
 using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.FeatureFlags;

@@ -1,4 +1,3 @@
-using IEVO.Utils.Extensions;
 using Sydenor.UI.Common.Buttons;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Navigation;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Caliburn.Micro;
 using MPCommon.Messages;
 using NLog;
 using Sydenor.Backend.Route;

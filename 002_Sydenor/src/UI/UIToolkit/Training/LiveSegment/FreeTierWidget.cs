@@ -1,4 +1,4 @@
-using I18N;
+using Sydenor.Backend.Translation;
 using Sydenor.UI.ReverseTrial;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using Sydenor.UI.UIToolkit.Training.Customization;

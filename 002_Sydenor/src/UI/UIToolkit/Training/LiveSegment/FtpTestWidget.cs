@@ -1,5 +1,5 @@
 using System;
-using I18N;
+using Sydenor.Backend.Translation;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using Sydenor.UI.UIToolkit.Training.Customization;
 using Sydenor.UI.Workout.Training.FtpTest;

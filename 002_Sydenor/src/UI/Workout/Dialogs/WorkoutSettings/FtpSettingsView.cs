@@ -1,4 +1,3 @@
-using IEVO.UI.Common;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Buttons;
 using Sydenor.UI.Common.Consts;

@@ -1,6 +1,5 @@
 using System;
 using Caliburn.Micro;
-using IEVO.UI.Common;
 using Sydenor.Backend.AnalyticsNew.Common;
 using Sydenor.Backend.ContentProvider;
 using Sydenor.UI.Common;

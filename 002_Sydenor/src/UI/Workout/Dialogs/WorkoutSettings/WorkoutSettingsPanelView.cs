@@ -1,4 +1,3 @@
-using IEVO.UI.Common;
 using Sydenor.Backend.AnalyticsNew.Common;
 using Sydenor.Backend.Route.Detail;
 using Sydenor.UI.Common;
