@@ -16,7 +16,6 @@ namespace Caliburn.Micro
 
     public interface IEventAggregator
     {
-        bool HandlerExistsFor(Type messageType);
         void Subscribe(object subscriber);
         void Subscribe(object subscriber, Action<Action> marshal);
         void Unsubscribe(object subscriber);
@@ -43,8 +42,6 @@ namespace Caliburn.Micro
 
             public object Subscriber => reference.Target;
 
-            public bool Handles(Type messageType) => methods.Keys.Any(t => t.IsAssignableFrom(messageType));
-
             // Returns false once the subscriber is gone. A subscriber with its own marshal gets the
             // message on that thread; the others on the publisher's.
             public bool Deliver(object message)
@@ -64,11 +61,6 @@ namespace Caliburn.Micro
         }
 
         private readonly List<Handler> handlers = new List<Handler>();
-
-        public bool HandlerExistsFor(Type messageType)
-        {
-            lock (handlers) return handlers.Any(h => h.Subscriber != null && h.Handles(messageType));
-        }
 
         public void Subscribe(object subscriber) => Subscribe(subscriber, null);
 

@@ -60,40 +60,43 @@ namespace Caliburn.Micro
 
         public IEnumerable<object> GetAllInstances(Type service) => Find(service, null).Select(e => e.Create(this)).ToList();
 
+        // Fills public interface-typed properties that are still empty with registered services.
         public void BuildUp(object instance)
         {
             foreach (var property in instance.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
-                         .Where(p => p.CanWrite && p.PropertyType.IsInterface))
+                         .Where(p => p.CanRead && p.CanWrite && p.PropertyType.IsInterface && p.GetIndexParameters().Length == 0))
             {
+                if (property.GetValue(instance) != null) continue;
                 var value = GetInstance(property.PropertyType, null);
                 if (value != null) property.SetValue(instance, value);
             }
         }
 
-        // Builds the type through its greediest constructor whose parameters all resolve.
+        // Builds the type through its greediest constructor whose parameters all resolve; when none
+        // does, through the greediest one, with null for what is missing.
         protected object BuildInstance(Type type)
         {
-            foreach (var ctor in type.GetConstructors().OrderByDescending(c => c.GetParameters().Length))
+            var constructors = type.GetConstructors().OrderByDescending(c => c.GetParameters().Length).ToList();
+            if (constructors.Count == 0) throw new InvalidOperationException($"SimpleContainer: {type} has no public constructor.");
+            foreach (var ctor in constructors.Append(null))
             {
-                var parameters = ctor.GetParameters();
+                var chosen = ctor ?? constructors[0];
+                var parameters = chosen.GetParameters();
                 var args = new object[parameters.Length];
-                var ok = true;
-                for (var i = 0; i < parameters.Length && ok; i++)
+                var resolved = true;
+                for (var i = 0; i < parameters.Length; i++)
                 {
-                    var p = parameters[i];
-                    args[i] = GetInstance(p.ParameterType, null);
-                    if (args[i] == null)
-                    {
-                        if (p.HasDefaultValue) args[i] = p.DefaultValue;
-                        else ok = false;
-                    }
+                    args[i] = GetInstance(parameters[i].ParameterType, null);
+                    if (args[i] != null) continue;
+                    if (parameters[i].HasDefaultValue) args[i] = parameters[i].DefaultValue;
+                    else resolved = false;
                 }
-                if (!ok) continue;
-                var instance = ctor.Invoke(args);
+                if (!resolved && ctor != null) continue;
+                var instance = chosen.Invoke(args);
                 BuildUp(instance);
                 return instance;
             }
-            throw new InvalidOperationException($"SimpleContainer: no constructor of {type} whose parameters can be resolved.");
+            return null;
         }
     }
 
@@ -131,9 +134,6 @@ namespace Caliburn.Micro
 
         public static TService GetInstance<TService>(this SimpleContainer container, string key = null) =>
             (TService)container.GetInstance(typeof(TService), key);
-
-        public static IEnumerable<TService> GetAllInstances<TService>(this SimpleContainer container) =>
-            container.GetAllInstances(typeof(TService)).Cast<TService>();
     }
 
     // Static service locator; the bootstrapper points these delegates at its container.
@@ -144,7 +144,5 @@ namespace Caliburn.Micro
         public static Action<object> BuildUp = instance => throw new InvalidOperationException("IoC is not initialized.");
 
         public static T Get<T>(string key = null) => (T)GetInstance(typeof(T), key);
-
-        public static IEnumerable<T> GetAll<T>() => GetAllInstances(typeof(T)).Cast<T>();
     }
 }
