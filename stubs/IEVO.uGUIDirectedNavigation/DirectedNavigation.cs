@@ -56,10 +56,10 @@ namespace IEVO.UI.uGUIDirectedNavigation
         public Config ConfigUp = new Config();
         public Config ConfigDown = new Config();
 
-        public Selectable FindSelectableLeft() => FindSelectable(ConfigLeft, Vector3.left);
-        public Selectable FindSelectableRight() => FindSelectable(ConfigRight, Vector3.right);
-        public Selectable FindSelectableUp() => FindSelectable(ConfigUp, Vector3.up);
-        public Selectable FindSelectableDown() => FindSelectable(ConfigDown, Vector3.down);
+        public Selectable FindSelectableLeft() => FindSelectable(ConfigLeft, Vector3.left, s => s.FindSelectableOnLeft());
+        public Selectable FindSelectableRight() => FindSelectable(ConfigRight, Vector3.right, s => s.FindSelectableOnRight());
+        public Selectable FindSelectableUp() => FindSelectable(ConfigUp, Vector3.up, s => s.FindSelectableOnUp());
+        public Selectable FindSelectableDown() => FindSelectable(ConfigDown, Vector3.down, s => s.FindSelectableOnDown());
 
         protected virtual Selectable[] GetAllSelectables(Config config)
         {
@@ -74,7 +74,7 @@ namespace IEVO.UI.uGUIDirectedNavigation
             return s_SelectableBuffer;
         }
 
-        private Selectable FindSelectable(Config config, Vector3 direction)
+        private Selectable FindSelectable(Config config, Vector3 direction, Func<Selectable, Selectable> automatic)
         {
             var self = GetComponent<Selectable>();
             switch (config.Type)
@@ -85,7 +85,7 @@ namespace IEVO.UI.uGUIDirectedNavigation
                 case DirectedNavigationType.Value.Explicit:
                     return config.Explicit.Selectable;
                 case DirectedNavigationType.Value.Automatic:
-                    return self != null ? self.FindSelectable(transform.rotation * direction) : null;
+                    return self != null ? automatic(self) : null;
             }
 
             // The nearest interactable selectable that lies in the direction, closer and straighter ahead scoring higher.
