@@ -1,4 +1,4 @@
-// Stand-in for Caliburn.Micro's event aggregator (3.x-style IHandle<T>/Publish* API): delivers messages to subscribed handlers.
+// Stand-in for Caliburn.Micro's event aggregator (3.x-style IHandle<T>/Publish* API; Publish* and SubscribeBeginOnUIThread are members, as the callers use them without the namespace): delivers messages to subscribed handlers.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,6 +20,12 @@ namespace Caliburn.Micro
         void Subscribe(object subscriber, Action<Action> marshal);
         void Unsubscribe(object subscriber);
         void Publish(object message, Action<Action> marshal);
+        void SubscribeBeginOnUIThread(object subscriber);
+        void PublishOnCurrentThread(object message);
+        void PublishOnBackgroundThread(object message);
+        void PublishOnUIThread(object message);
+        void BeginPublishOnUIThread(object message);
+        Task PublishOnUIThreadAsync(object message);
     }
 
     public class EventAggregator : IEventAggregator
@@ -92,30 +98,22 @@ namespace Caliburn.Micro
                     lock (handlers) handlers.RemoveAll(dead.Contains);
             });
         }
-    }
 
-    public static class EventAggregatorExtensions
-    {
         // The subscriber's handlers run on the UI thread, posted there without waiting.
-        public static void SubscribeBeginOnUIThread(this IEventAggregator eventAggregator, object subscriber) =>
-            eventAggregator.Subscribe(subscriber, Execute.BeginOnUIThread);
+        public void SubscribeBeginOnUIThread(object subscriber) => Subscribe(subscriber, Execute.BeginOnUIThread);
 
-        public static void PublishOnCurrentThread(this IEventAggregator eventAggregator, object message) =>
-            eventAggregator.Publish(message, action => action());
+        public void PublishOnCurrentThread(object message) => Publish(message, action => action());
 
-        public static void PublishOnBackgroundThread(this IEventAggregator eventAggregator, object message) =>
-            eventAggregator.Publish(message, action => Task.Run(action));
+        public void PublishOnBackgroundThread(object message) => Publish(message, action => Task.Run(action));
 
-        public static void PublishOnUIThread(this IEventAggregator eventAggregator, object message) =>
-            eventAggregator.Publish(message, Execute.OnUIThread);
+        public void PublishOnUIThread(object message) => Publish(message, Execute.OnUIThread);
 
-        public static void BeginPublishOnUIThread(this IEventAggregator eventAggregator, object message) =>
-            eventAggregator.Publish(message, Execute.BeginOnUIThread);
+        public void BeginPublishOnUIThread(object message) => Publish(message, Execute.BeginOnUIThread);
 
-        public static Task PublishOnUIThreadAsync(this IEventAggregator eventAggregator, object message)
+        public Task PublishOnUIThreadAsync(object message)
         {
             Task task = null;
-            eventAggregator.Publish(message, action => task = Execute.OnUIThreadAsync(action));
+            Publish(message, action => task = Execute.OnUIThreadAsync(action));
             return task;
         }
     }

@@ -1,7 +1,6 @@
 #nullable enable
 
 using System;
-using Caliburn.Micro;
 using Sydenor.Backend.Http.UrlProvider;
 using Sydenor.Backend.Http.UrlProvider.AccountPortal;
 using Sydenor.Backend.User.Subscription;
