@@ -117,4 +117,9 @@ namespace Caliburn.Micro
             return task;
         }
     }
+
+    public static class EventAggregatorExtensions
+    {
+        public static void PublishOnUIThread(this IEventAggregator eventAggregator, object message) => eventAggregator.PublishOnUIThread(message);
+    }
 }
