@@ -23,6 +23,7 @@ using Sydenor.Backend.Utils;
 using Sydenor.Backend.Utils.DateTimeHelper;
 using PeldaRia.Utils;
 using PeldaRia.Utils.Threading;
+using EventStatus = Sydenor.Backend.Event.Model.EventStatus;
 
 namespace Sydenor.Backend.Event
 {

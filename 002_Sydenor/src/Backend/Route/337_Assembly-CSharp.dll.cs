@@ -6,6 +6,7 @@ using ArApp.Bff.Model.Response;
 using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Route.Model;
 using Sydenor.Backend.Translation;
+using RouteThumbnails = ArApp.Bff.Model.Response.RouteThumbnails;
 
 namespace Sydenor.Backend.Route
 {

@@ -37,6 +37,7 @@ using PeldaRia.Utils.Threading;
 using Sydenor.PeldaRia.ThirdParty.SystemTextJson;
 using Sydenor.Backend.Challenge;
 using Sydenor.Backend.Challenge.Models;
+using RouteThumbnails = Sydenor.Backend.Route.Model.RouteThumbnails;
 
 namespace Sydenor.Backend.Route
 {

@@ -7,6 +7,7 @@ using Sydenor.Backend.AnalyticsNew.Common;
 using Sydenor.Backend.ContentProvider.Model;
 using PeldaRia.Analytics;
 using DataTile = Sydenor.Backend.AnalyticsNew.Common.TileAddressableAnalyticsData;
+using ArApp.Bff.Model.Response;
 
 namespace Sydenor.Backend.GlobalChallenge.Model
 {

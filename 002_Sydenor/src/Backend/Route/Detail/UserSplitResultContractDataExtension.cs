@@ -17,7 +17,7 @@ namespace Sydenor.Backend.Route.Detail
             // returned unchanged.
             if (riderInfo == null || thiz.FirebaseUid != riderInfo.FirebaseUid) return thiz;
             thiz.UserAvatarUrl = riderInfo.AvatarUrl;
-            thiz.Gender = riderInfo.Gender;
+            thiz.Gender = (int)riderInfo.Gender;
             thiz.UserName = riderInfo.Username;
             thiz.NameShort = riderInfo.NameShort;
             thiz.NameLong = riderInfo.NameLong;
@@ -35,7 +35,7 @@ namespace Sydenor.Backend.Route.Detail
         {
             if (riderInfo == null || thiz.FirebaseUid != riderInfo.FirebaseUid) return thiz;
             thiz.UserAvatarUrl = riderInfo.AvatarUrl;
-            thiz.Gender = riderInfo.Gender.ToUserGender();
+            thiz.Gender = (int)riderInfo.Gender.ToUserGender();
             thiz.UserName = riderInfo.Username;
             thiz.NameShort = RiderNameFormatter.FormatName(RiderDisplayStyle.NameShort, riderInfo.Username, riderInfo.Firstname, riderInfo.Lastname);
             thiz.NameLong = RiderNameFormatter.FormatName(RiderDisplayStyle.NameLong, riderInfo.Username, riderInfo.Firstname, riderInfo.Lastname);

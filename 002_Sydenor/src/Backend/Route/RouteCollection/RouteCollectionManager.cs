@@ -25,6 +25,7 @@ using Sydenor.Backend.User;
 using Sydenor.Backend.Utils.Threading;
 using PeldaRia.Logging;
 using PeldaRia.Utils;
+using RouteThumbnails = Sydenor.Backend.Route.Model.RouteThumbnails;
 
 namespace Sydenor.Backend.Route.RouteCollection
 {

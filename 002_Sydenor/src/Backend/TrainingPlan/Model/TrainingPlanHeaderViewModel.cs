@@ -32,7 +32,7 @@ namespace Sydenor.Backend.TrainingPlan.Model
 
             Name = data.Name;
             Description = data.Description;
-            State = data.State;
+            State = (TrainingPlanState)data.State;
             TrainingUnitsCount = data.TrainingUnitsCount;
             // A missing tag list becomes an empty list, so callers can enumerate Tags without a
             // null check.

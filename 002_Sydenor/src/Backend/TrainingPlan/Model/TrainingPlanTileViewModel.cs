@@ -56,7 +56,7 @@ namespace Sydenor.Backend.TrainingPlan.Model
             Tags = data.Tags != null
                 ? data.Tags.Select(t => new TrainingPlanTag(t)).ToList()
                 : new List<TrainingPlanTag>();
-            State = data.State;
+            State = (TrainingPlanState)data.State;
 
             // No progress bar is shown when the contract carries no progress.
             Progress = data.Progress != null ? new ProgressData(data.Progress) : null;

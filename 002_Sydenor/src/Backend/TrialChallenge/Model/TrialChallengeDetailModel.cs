@@ -135,7 +135,7 @@ namespace Sydenor.Backend.TrialChallenge.Model
             Id = contractData.Id;
             Order = contractData.Order;
             GhostCount = contractData.GhostsCount;
-            TaskType = contractData.TaskType;
+            TaskType = (TrialChallengeTaskType)contractData.TaskType;
             RouteId = contractData.RouteId;
             WorkoutId = contractData.WorkoutId;
             ImageUrl = contractData.ImageUrl;

@@ -75,7 +75,7 @@ namespace Sydenor.Backend.Workout.Model
 
             CreatedBy = container.CreatedBy;
             IntensityFactor = container.IntensityFactor;
-            Access = container.Access;
+            Access = (WorkoutAccess)container.Access;
 
             // When the contract has no recommended route, the shared default route is used
             // instead, so this property is never null after construction.

@@ -6,6 +6,7 @@ using Sydenor.Backend.Content.Model;
 using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Route.Model;
 using PeldaRia.Analytics;
+using RouteThumbnails = Sydenor.Backend.Route.Model.RouteThumbnails;
 
 namespace Sydenor.Backend.Workout.Model
 {

@@ -77,7 +77,7 @@ namespace Sydenor.Backend.Workout.Model
 
             Id = container.Id;
             Name = container.Name;
-            WorkoutType = container.WorkoutType;
+            WorkoutType = (WorkoutType)container.WorkoutType;
             Tss = container.Tss;
             
             RecommendedRouteOverview = container.RecommendedRouteOverview == null ? null : new RouteOverview(container.RecommendedRouteOverview);

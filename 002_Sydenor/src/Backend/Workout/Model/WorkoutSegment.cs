@@ -34,13 +34,13 @@ namespace Sydenor.Backend.Workout.Model
             }
 
             Duration = container.Duration;
-            IntervalType = container.PrimaryIntervalType;
-            PhaseType = container.PrimaryPhaseType;
-            PrimaryType = container.PrimaryType;
+            IntervalType = (IntervalType)container.PrimaryIntervalType;
+            PhaseType = (PhaseType)container.PrimaryPhaseType;
+            PrimaryType = (SegmentType)container.PrimaryType;
             PrimaryValue = container.PrimaryValue;
             PrimaryStartValue = (float)container.PrimaryStart;
             PrimaryEndValue = (float)container.PrimaryEnd;
-            SecondaryType = container.SecondaryType;
+            SecondaryType = (SegmentType)container.SecondaryType;
             SecondaryMin = container.SecondaryMin;
             SecondaryMax = container.SecondaryMax;
             IsTestSegment = container.IsTestSegment;

@@ -6,6 +6,7 @@ using Sydenor.Backend.PersonalRecords.Model;
 using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Workout.Model;
 using ArApp.Bff.Model.Response;
+using WorkoutSegment = ArApp.Bff.Model.Response.WorkoutSegment;
 
 namespace Sydenor.Backend.Activity.Summary.Model
 {

@@ -7,6 +7,7 @@ using Sydenor.Backend.Event.Model;
 using Sydenor.Backend.PersonalRecords.Model;
 using Sydenor.Backend.Route.Detail;
 using ArApp.Bff.Model.Response;
+using EventType = Sydenor.Backend.Event.Model.EventType;
 
 namespace Sydenor.Backend.Activity.Summary.Model
 {

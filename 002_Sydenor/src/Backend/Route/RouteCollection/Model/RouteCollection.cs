@@ -4,6 +4,7 @@ using System.Linq;
 using ArApp.Bff.Model.Response;
 using Sydenor.Backend.Route.Model;
 using PeldaRia.Utils;
+using RouteThumbnails = Sydenor.Backend.Route.Model.RouteThumbnails;
 
 namespace Sydenor.Backend.Route.RouteCollection.Model
 {
