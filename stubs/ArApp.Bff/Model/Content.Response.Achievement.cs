@@ -18,7 +18,7 @@ namespace ArApp.Bff.Model.Content.Response.Achievement
         public string RewardUrl { get; set; }
         public string Title { get; set; }
         public double TotalGoalsValuesSum { get; set; }
-        public int Type { get; set; }
+        public ArApp.Bff.Model.Response.AchievementType Type { get; set; }
     }
     public class AchievementRewardTileViewModelContractData
     {
@@ -39,7 +39,7 @@ namespace ArApp.Bff.Model.Content.Response.Achievement
         public string RewardUrl { get; set; }
         public string Title { get; set; }
         public double TotalGoalsValuesSum { get; set; }
-        public int Type { get; set; }
+        public ArApp.Bff.Model.Response.AchievementType Type { get; set; }
     }
     public class AchievementsScreenHeaderViewModelContractData
     {

@@ -17,7 +17,7 @@ namespace ArApp.Bff.Model.Content.Response.TrainingPlan
         public int TrainingUnitsCount { get; set; }
         public List<ArApp.Bff.Model.Response.TrainingPlanTagContractData> Tags { get; set; }
     }
-    public enum TrainingPlanState { NotRegistered=0, Active=1, Completed=2, Registered, Available, ACTIVE, COMPLETE, JOIN }
+    public enum TrainingPlanState { NotRegistered=0, Active=1, Completed=2, Registered, ACTIVE, COMPLETE, JOIN }
     public class TrainingPlanTileViewModelContractData
     {
         public TimeSpan AverageWorkloadPerWeek { get; set; }
@@ -34,4 +34,5 @@ namespace ArApp.Bff.Model.Content.Response.TrainingPlan
         public string BackgroundImageUrl { get; set; }
         public List<ArApp.Bff.Model.Response.TrainingPlanTagContractData> Tags { get; set; }
     }
+    public class TrainingPlanButtonsViewModelContractData { }
 }

@@ -71,4 +71,5 @@ namespace ArApp.Bff.Model.Content.Response.Workout
         public List<ArApp.Bff.Model.Response.RouteGeometryPointContractData> SimpleRouteGeometry { get; set; }
         public List<ArApp.Bff.Model.Response.TagContractData> Tags { get; set; }
     }
+    public class WorkoutCreatorTileViewModelContractData { }
 }

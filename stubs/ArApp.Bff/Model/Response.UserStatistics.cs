@@ -14,7 +14,8 @@ namespace ArApp.Bff.Model.Response.UserStatistics
     {
         public string IconUrl { get; set; }
         public string Title { get; set; }
-        public int Type { get; set; }
-        public double Value { get; set; }
+        public StatisticType Type { get; set; }
+        public float Value { get; set; }
     }
+    public enum StatisticType { Distance, Elevation, Time, Energy, Calories, Power, Speed, Cadence }
 }

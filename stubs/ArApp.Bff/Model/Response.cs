@@ -134,8 +134,8 @@ namespace ArApp.Bff.Model.Response
         public string Name { get; set; }
         public List<RouteGeometryPointContractData> SimplifiedGeometryPoints { get; set; }
     }
-    public enum EventStatus { Upcoming, WarmUp, Active, Finished, Published }
-    public enum EventType { Race, GroupRide, Raceday }
+    public enum EventStatus { Upcoming, WarmUp, Active, Finished }
+    public enum EventType { Race, GroupRide }
     public class FeaturedTilesContractData
     {
         public string ContentCaptionTag { get; set; }
@@ -316,7 +316,7 @@ namespace ArApp.Bff.Model.Response
     {
         public string SignedCookie { get; set; }
         public string BaseUrl { get; set; }
-        public List<string> Data { get; set; }
+        public double[][] Data { get; set; }
         public double Start { get; set; }
         public double Step { get; set; }
     }
@@ -751,4 +751,13 @@ namespace ArApp.Bff.Model.Response
         public string Text { get; set; }
         public float TimeFromStart { get; set; }
     }
+    public class NotificationActionContractData
+    {
+        public string Text { get; set; }
+        public string AppActionUrl { get; set; }
+        public NotificationImpressionContractData Impression { get; set; }
+    }
+    public enum NotificationImpressionContractData { None }
+    public enum RouteSegmentEffortType { Overall, High, FriendsHigh, PersonalRecord, KOM, QOM, KingOfTheMountain, QueenOfTheMountain, OwnedByUser, BeatMe, ChallengeSegmentEfforts, ChallengeVirtualPartners }
+    public enum AchievementType { DistanceType, ClimbType, CaloriesType, MovingTimeType, ActivityType, ChallengeType }
 }

@@ -87,7 +87,7 @@ namespace Sydenor.Backend.Achievement.Model
             
             this.Title = container.Title;
             this.Description = container.Description;
-            this.Type = (AchievementType)container.Type;
+            this.Type = container.Type;
             this.CoinsForCompletion = container.CoinsForCompletion;
             this.AchievementPointsForCompletion = container.AchievementPointsForCompletion;
             this.CurrentGoalsValuesSum = container.CurrentGoalsValuesSum;

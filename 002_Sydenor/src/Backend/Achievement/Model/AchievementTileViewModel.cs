@@ -95,7 +95,7 @@ namespace Sydenor.Backend.Achievement.Model
 
             this.Id = container.Id;
             this.Title = container.Title;
-            this.Type = (AchievementType)container.Type;
+            this.Type = container.Type;
             this.CoinsForCompletion = container.CoinsForCompletion;
             this.AchievementPointsForCompletion = container.AchievementPointsForCompletion;
             this.CurrentGoalsValuesSum = container.CurrentGoalsValuesSum;
