@@ -35,7 +35,7 @@ namespace ArApp.Bff.Model.Response
         public int? Value { get; set; }
         public ChallengeContractSegmentType ContractSegmentType { get; set; }
     }
-    public enum ChallengeContractStatus { Actual, COMPLETED, Completed, Planned, RUNNING, WAITING }
+    public enum ChallengeContractStatus { Actual, Completed, Planned }
     public class ContentContractDataOld
     {
         public string ContentCaptionTag { get; set; }
