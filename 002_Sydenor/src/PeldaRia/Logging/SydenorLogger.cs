@@ -1,0 +1,52 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using NLog;
+
+namespace PeldaRia.Logging
+{
+    /// <summary>
+    /// Hands out NLog loggers named after the class that asks for them.
+    /// </summary>
+    public static class SydenorLogger
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static ILogger GetLogger()
+        {
+            var type = new StackFrame(1, false).GetMethod()?.DeclaringType;
+            // Lambdas and iterators live in compiler-made nested types; the logger is named after the outer class.
+            while (type != null && type.IsNested && type.Name.StartsWith("<", StringComparison.Ordinal))
+            {
+                type = type.DeclaringType;
+            }
+            return GetLogger(type);
+        }
+
+        public static ILogger GetLogger(Type type) => LogManager.GetLogger(type?.FullName ?? nameof(SydenorLogger));
+
+        public static ILogger GetLogger(object owner) => GetLogger(owner?.GetType());
+
+        public static ILogger GetLogger(string name) => LogManager.GetLogger(name);
+    }
+
+    public static class LoggerName
+    {
+        public const string Analytics = "Analytics";
+    }
+
+    public static class LoggerExtensions
+    {
+        private static readonly ConcurrentDictionary<string, bool> Logged = new ConcurrentDictionary<string, bool>();
+        private static readonly ILogger Silent = LogManager.CreateNullLogger();
+
+        /// <summary>
+        /// The logger the first time this logger is asked with these keys, a logger that writes nothing after.
+        /// </summary>
+        public static ILogger Once(this ILogger logger, params object[] keys)
+        {
+            var key = logger.Name + "|" + string.Join("|", keys ?? Array.Empty<object>());
+            return Logged.TryAdd(key, true) ? logger : Silent;
+        }
+    }
+}
