@@ -24,7 +24,7 @@ namespace Sydenor.Backend.ContentProvider
         /// applies at once. Both must be on.
         /// </summary>
         private static bool   DebugLog                      => Settings.AppConfig.DebugLog.DebugContentProviders && Log.IsDebugEnabled;
-        private static readonly ILogger Log                  = PeldaRia.Logging.SydenorLogger.GetLogger();
+        private static readonly ILogger Log                  = global::PeldaRia.Logging.SydenorLogger.GetLogger();
         public                  bool    MandatoryDataReady { get; private set; }
 
         /// <summary>

@@ -33,7 +33,7 @@ namespace Sydenor.Backend.ContentProvider
             supportedDynamicContent = new ConcurrentDictionary<IAddressable, Func<IAddressable, ILoadMoreContext, System.Threading.CancellationToken, Task<IReadOnlyList<IContentContainer>>>>
                 (new SupportedAddressableComparer());
         
-        protected static readonly ILogger Log = PeldaRia.Logging.SydenorLogger.GetLogger();
+        protected static readonly ILogger Log = global::PeldaRia.Logging.SydenorLogger.GetLogger();
         
         private static bool DebugLog => Settings.AppConfig.DebugLog.DebugContentProviders && Log.IsDebugEnabled;
         /// <summary>

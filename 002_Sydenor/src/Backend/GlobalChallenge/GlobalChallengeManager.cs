@@ -34,7 +34,7 @@ namespace Sydenor.Backend.GlobalChallenge
     /// </summary>
     public class GlobalChallengeManager
     {
-        private static readonly ILogger Log = PeldaRia.Logging.SydenorLogger.GetLogger();
+        private static readonly ILogger Log = global::PeldaRia.Logging.SydenorLogger.GetLogger();
 
         private readonly IBffGlobalChallengeClient client;
         private readonly IEventAggregator messenger;

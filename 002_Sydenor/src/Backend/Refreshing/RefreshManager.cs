@@ -26,7 +26,7 @@ namespace Sydenor.Backend.Refreshing
 
         public RefreshManager()
         {
-            timer = new Timer(new PeldaRia.Utils.Threading.TimerCallbackMonitor(TimerTick));
+            timer = new Timer(new global::PeldaRia.Utils.Threading.TimerCallbackMonitor(TimerTick));
         }
 
         public void Start()

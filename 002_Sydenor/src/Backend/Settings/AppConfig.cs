@@ -391,7 +391,7 @@ UpdaterInstallerFileName = Sydenor_Installer.exe
         private static void ConfigureDependencies()
         {
             MPCommon.Config.Debug = DebugMpCommon;
-            PeldaRia.Configurations.Config.DebugVideoPlayers = AppConfig.DebugLog.DebugVideoPlayers;
+            global::PeldaRia.Configurations.Config.DebugVideoPlayers = AppConfig.DebugLog.DebugVideoPlayers;
         }
 
         /// <summary>

@@ -63,7 +63,7 @@ namespace Sydenor.UI.Common
         {
             base.Initialize();
 
-            isTvOs = PeldaRia.UI.Util.Platform.IsTvOs;
+            isTvOs = global::PeldaRia.UI.Util.Platform.IsTvOs;
 
 			BackgroundColor = Colors.Design3.Toast.Background.Default;
 

@@ -124,7 +124,7 @@ namespace Sydenor.UI.Device
             
             // Mobile places text on the left and the device card on the right; other platforms
             // stack everything centered.
-            if (PeldaRia.UI.Util.Platform.IsMobile)
+            if (global::PeldaRia.UI.Util.Platform.IsMobile)
             {
                 // Text is wrapped at 720 so it does not run into the device card on the right.
                 headlineLabel.TrimSize(720f);

@@ -3,7 +3,7 @@ namespace Sydenor.UI.Device
     using Backend.Device;
     using Backend.Device.Tire;
     using Backend.Device.Trainers;
-    using PeldaRia.UI.Util;
+    using global::PeldaRia.UI.Util;
     using UnityEngine;
 
     /// <summary>

@@ -38,7 +38,7 @@ namespace Sydenor.UI.Device
         private DeviceSetManager deviceSetManager;
         private TrainingManager trainingManager;
         private IFeatureFlagManager featureFlagManager;
-        private PeldaRia.Utils.Units.UnitSystem userUnitSystem;
+        private global::PeldaRia.Utils.Units.UnitSystem userUnitSystem;
         private TimeSpan updateTimestamp = TimeSpan.Zero;
         /// <summary>
         /// Only source types registered through AddView are updated. Adding the same type twice

@@ -60,7 +60,7 @@ namespace Sydenor.Backend.User.Statistics
 
         private static string FormatEnergy(float value)
         {
-            value = (float) PeldaRia.Utils.Units.UnitConverter.ConvertEnergy(value, Unit.Kilojoule,
+            value = (float) global::PeldaRia.Utils.Units.UnitConverter.ConvertEnergy(value, Unit.Kilojoule,
                 Unit.Joule);
             return Units.FormatEnergy(value);
         }

@@ -34,13 +34,13 @@ namespace Sydenor.UI.Challenge.Content
         {
             base.Initialize();
 
-            badge = PeldaRia.UI.UIRect.Create<UICachedRawImageView>(transform, "badge");
+            badge = global::PeldaRia.UI.UIRect.Create<UICachedRawImageView>(transform, "badge");
             badge.Size = new Vector2(BadgeSize, BadgeSize);
             badge.Texture = DefaultBadge;
             // Moved to the first sibling so it draws beneath the header's text and other content.
             badge.SetAsFirstSibling();
 
-            sunbeams = PeldaRia.UI.UIRect.Create<SunbeamsView>(transform, "sunbeams");
+            sunbeams = global::PeldaRia.UI.UIRect.Create<SunbeamsView>(transform, "sunbeams");
             sunbeams.SetAsFirstSibling();
 
         }

@@ -177,7 +177,7 @@ namespace Sydenor.UI.Challenge.Tiles
         /// A container whose challenge is null returns early, leaving contentReady false and the
         /// previous Data in place.
         /// </summary>
-        public void Set(ChallengeTileContainer dataContainer, PeldaRia.Utils.Units.UnitSystem unitSystem)
+        public void Set(ChallengeTileContainer dataContainer, global::PeldaRia.Utils.Units.UnitSystem unitSystem)
         {
             contentReady = false;
 

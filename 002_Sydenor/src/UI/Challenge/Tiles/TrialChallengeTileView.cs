@@ -38,8 +38,8 @@ namespace Sydenor.UI.Challenge.Tiles
 
         private TileTagView                joinedTag;
         private TileTagView                completedTag;
-        private PeldaRia.UI.UIImage        badgeImage;
-        private PeldaRia.UI.UIImage        rewardImage;
+        private global::PeldaRia.UI.UIImage        badgeImage;
+        private global::PeldaRia.UI.UIImage        rewardImage;
         private SunbeamsView               sunbeams;
         /// <summary>
         /// Large tiles trim the title to a fixed 400 so it stays clear of the badge and reward on
@@ -68,26 +68,26 @@ namespace Sydenor.UI.Challenge.Tiles
             eio = Sydenor.UI.Common.Tiles.Utils.TextureBlur.GetBlurredTexture(UnityEngine.Resources.Load<UnityEngine.Texture2D>(TrialChallengeBadgePath), new UnityEngine.Vector2Int(100, 100), 5); 
             base.Initialize();
 
-            sunbeams = PeldaRia.UI.UIRect.Create<SunbeamsView>(transform, "sunbeams");
+            sunbeams = global::PeldaRia.UI.UIRect.Create<SunbeamsView>(transform, "sunbeams");
 
-            rewardImage               = PeldaRia.UI.UIRect.Create<PeldaRia.UI.UIImage>(transform, "rewardImage");
+            rewardImage               = global::PeldaRia.UI.UIRect.Create<global::PeldaRia.UI.UIImage>(transform, "rewardImage");
             rewardImage.PreserveAspect = true;
             rewardImage.Sprite         = UnityEngine.Resources.Load<UnityEngine.Sprite>(TrialChallengeRewardPath);
 
-            badgeImage               = PeldaRia.UI.UIRect.Create<PeldaRia.UI.UIImage>(transform, "badgeImage");
+            badgeImage               = global::PeldaRia.UI.UIRect.Create<global::PeldaRia.UI.UIImage>(transform, "badgeImage");
             badgeImage.PreserveAspect = true;
             badgeImage.Sprite         = UnityEngine.Resources.Load<UnityEngine.Sprite>(TrialChallengeBadgePath);
 
             joinedTag = AddTag("Images/Design3/Tiles/icon-tag-checkmark", I18n.Get("JoinedTag").ToUpper(), Sydenor.UI.Common.Consts.Colors.Design3.NonContextual.Eucalyptus.Default, Sydenor.UI.Common.Consts.Colors.Design3.NonContextual.DarkInkBlue.Default, Sydenor.UI.Common.Consts.Colors.Design3.NonContextual.DarkInkBlue.Default);
             completedTag = AddTag("Images/Design3/Tiles/icon-tag-checkmark", I18n.Get("DoneTag").ToUpper(), Sydenor.UI.Common.Consts.Colors.Design3.NonContextual.JonquilYellow.Default, Sydenor.UI.Common.Consts.Colors.Design3.NonContextual.DarkInkBlue.Default, Sydenor.UI.Common.Consts.Colors.Design3.NonContextual.DarkInkBlue.Default);
 
-            progressBarView = PeldaRia.UI.UIRect.Create<ProgressBarView>(transform, "progressBarView");
+            progressBarView = global::PeldaRia.UI.UIRect.Create<ProgressBarView>(transform, "progressBarView");
         }
         /// <summary>
         /// Does nothing if the container has no challenge, so the tile keeps its previous data and
         /// layout.
         /// </summary>
-        public void Set(TrialChallengeTileContainer dataContainer, PeldaRia.Utils.Units.UnitSystem unitSystem)
+        public void Set(TrialChallengeTileContainer dataContainer, global::PeldaRia.Utils.Units.UnitSystem unitSystem)
         {
             var trialChallenge = dataContainer.Data?.Data;
             if (trialChallenge == null)

@@ -109,7 +109,7 @@ namespace Sydenor.UI.Common.Factories
                 if (item is UIToggleBarImageTextItem labelItem)
                 {
                     labelItem.ImageLabel.Space = 16;
-                    labelItem.ImageLabel.HorizontalAlignment = PeldaRia.UI.HorizontalAlignment.Center;
+                    labelItem.ImageLabel.HorizontalAlignment = global::PeldaRia.UI.HorizontalAlignment.Center;
                     labelItem.ImageLabel.Image.Size = new Vector2(32, 32);
                     LabelFactory.Design3.Style(labelItem.ImageLabel.Label, LabelStyles.Text24Bold, Colors.Design3.Text.Default);
                 }

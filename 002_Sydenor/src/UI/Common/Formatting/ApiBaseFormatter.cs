@@ -8,9 +8,9 @@ namespace Sydenor.UI.Common.Formatting
     using Routes.Detail.Widgets;
     using Sydenor.Backend.Translation;
     using Sydenor.Backend.User;
-    using PeldaRia.UI;
-    using PeldaRia.Utils.Units;
-    using PeldaRia.Utils.UserConfig;
+    using global::PeldaRia.UI;
+    using global::PeldaRia.Utils.Units;
+    using global::PeldaRia.Utils.UserConfig;
     using Styles;
     using TMPro;
     using Tiles.Widgets;

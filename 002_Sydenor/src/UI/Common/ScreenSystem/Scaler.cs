@@ -55,7 +55,7 @@ namespace Sydenor.UI.Common.ScreenSystem
         /// </summary>
         static Scaler()
         {
-            Log = PeldaRia.Logging.SydenorLogger.GetLogger();
+            Log = global::PeldaRia.Logging.SydenorLogger.GetLogger();
             ReloadScaling();
         }
 

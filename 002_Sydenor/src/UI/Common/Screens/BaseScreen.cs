@@ -18,7 +18,7 @@ namespace Sydenor.UI.Common.Screens
     /// Base for all screens: it subscribes to the input controller's Cancel in Awake and
     /// unsubscribes in Close, so a screen destroyed without Close stays subscribed.
     /// </summary>
-    public class BaseScreen : PeldaRia.UI.UIScreen, IScreen, IAddressableAnalyticView
+    public class BaseScreen : global::PeldaRia.UI.UIScreen, IScreen, IAddressableAnalyticView
     {
         private const string BackgroundImagePath = "Images/Design3/background";
         
@@ -47,7 +47,7 @@ namespace Sydenor.UI.Common.Screens
         
         protected float SafeAreaLeftOffset { get; private set; }
 
-        private PeldaRia.UI.UIRawImage backgroundImage;
+        private global::PeldaRia.UI.UIRawImage backgroundImage;
         private Design3DialogsView dialogsView;
 
         private IUserSettingsManager userSettingsManager;
@@ -206,7 +206,7 @@ namespace Sydenor.UI.Common.Screens
         }
 
         public virtual IAddressableViewAnalyticsData AnalyticPath =>
-            new BasicAddressableViewAnalyticsData(name, PeldaRia.Analytics.Model.AnalyticsComponentType.Screen);
+            new BasicAddressableViewAnalyticsData(name, global::PeldaRia.Analytics.Model.AnalyticsComponentType.Screen);
 
         /// <summary>
         /// Moves navigation from the screen to the dialog only for dialogs that support it; other

@@ -32,7 +32,7 @@ namespace Sydenor.UI.Device.ClassicTrainers
         /// <summary>
         /// Both lists share this height so the two columns line up; mobile gets the shorter one.
         /// </summary>
-        private static readonly int listViewHeight = PeldaRia.UI.Util.Platform.IsMobile ? 393 : 543;
+        private static readonly int listViewHeight = global::PeldaRia.UI.Util.Platform.IsMobile ? 393 : 543;
         private UIWaitingIndicatorView waitingIndicator;
         public SelectTrainerFeaturesScreenController Controller { get; private set; }
         public UIListView FeaturesListView { get; private set; }

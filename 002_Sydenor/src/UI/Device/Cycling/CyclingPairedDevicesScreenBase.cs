@@ -223,7 +223,7 @@ namespace Sydenor.UI.Device.Cycling
             base.Update();
             
             // Checks twice a second rather than every frame whether a first ride can start.
-            if (firstRide && PeldaRia.Utils.Clocks.Clock.SecondsSince(updateValueTimestamp) > 0.5)
+            if (firstRide && global::PeldaRia.Utils.Clocks.Clock.SecondsSince(updateValueTimestamp) > 0.5)
             {
                 CheckIfAbleToFirstRide();
             }
@@ -236,7 +236,7 @@ namespace Sydenor.UI.Device.Cycling
             var isThereAtLeastPowerSource = deviceSetManager.BikeDeviceSet?.PowerSource != null;
             var trainingInProgress = Controller.IsTrainingInProgress();
             saveAndCloseButton.Active = isThereAtLeastPowerSource && !trainingInProgress;
-            updateValueTimestamp = PeldaRia.Utils.Clocks.Clock.Now;
+            updateValueTimestamp = global::PeldaRia.Utils.Clocks.Clock.Now;
         }
 
         protected void CreateSupportButtons()

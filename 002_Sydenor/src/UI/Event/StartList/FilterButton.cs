@@ -27,7 +27,7 @@ namespace Sydenor.UI.Event.StartList
 
 
             // Phones get a smaller label font than the default 19.
-            if (PeldaRia.UI.Util.Platform.IsPhone)
+            if (global::PeldaRia.UI.Util.Platform.IsPhone)
             {
                 this.Label.FontSize = 16;
             }

@@ -53,7 +53,7 @@ namespace Sydenor.UI.Event.StartList
             var listItem = (RacersListItemView?)listView.GetRecycledItem(RecycleId);
             if (listItem == null)
             {
-                listItem = PeldaRia.UI.UIRect.Create<RacersListItemView>(listView.transform);
+                listItem = global::PeldaRia.UI.UIRect.Create<RacersListItemView>(listView.transform);
                 listItem.RecycleId = RecycleId;
             }
 

@@ -63,7 +63,7 @@ namespace Sydenor.UI.Event.StartList
 
             BackgroundColor = Colors.Black;
 
-            NameSortButton = PeldaRia.UI.UIRect.Create<FilterButton>(this.transform, nameof(NameSortButton));
+            NameSortButton = global::PeldaRia.UI.UIRect.Create<FilterButton>(this.transform, nameof(NameSortButton));
             NameSortButton.SetLabel(I18n.Dashboard.Get("onlineRaceFilterName"));
             // Each button has two listeners: the first notifies the owner, the second moves the
             // highlight. They run in the order added.
@@ -71,20 +71,20 @@ namespace Sydenor.UI.Event.StartList
             NameSortButton.OnClick.AddListener(() => SelectedSortButton = NameSortButton);
             NameSortButton.Height = SortButtonsSize;
 
-            FtpSortButton = PeldaRia.UI.UIRect.Create<FilterButton>(this.transform, nameof(FtpSortButton));
+            FtpSortButton = global::PeldaRia.UI.UIRect.Create<FilterButton>(this.transform, nameof(FtpSortButton));
             FtpSortButton.SetLabel(I18n.Training.Get("statisticsFtpTitle"));
             FtpSortButton.OnClick.AddListener(() => OrderTypeAction?.Invoke(StartListScreenController.RacersOrderType.Ftp));
             FtpSortButton.OnClick.AddListener(() => SelectedSortButton = FtpSortButton);
             FtpSortButton.Height = SortButtonsSize;
 
-            AscendingButton = PeldaRia.UI.UIRect.Create<FilterButton>(this.transform, nameof(AscendingButton));
+            AscendingButton = global::PeldaRia.UI.UIRect.Create<FilterButton>(this.transform, nameof(AscendingButton));
             AscendingButton.Size = new Vector2(SortButtonsSize, SortButtonsSize);
             AscendingButton.Image.Sprite = Resources.Load<Sprite>("Images/Icons/filter-up");
             AscendingButton.Image.Size = AscendingButton.Size;
             AscendingButton.OnClick.AddListener(() => OrderAction?.Invoke(StartListScreenController.RacersOrderDirection.Ascending));
             AscendingButton.OnClick.AddListener(() => SelectedOrderButton = AscendingButton);
 
-            DescendingButton = PeldaRia.UI.UIRect.Create<FilterButton>(this.transform, nameof(DescendingButton));
+            DescendingButton = global::PeldaRia.UI.UIRect.Create<FilterButton>(this.transform, nameof(DescendingButton));
             DescendingButton.Size = new Vector2(SortButtonsSize, SortButtonsSize);
             DescendingButton.Image.Sprite = Resources.Load<Sprite>("Images/Icons/filter-down");
             DescendingButton.Image.Size = DescendingButton.Size;
@@ -106,7 +106,7 @@ namespace Sydenor.UI.Event.StartList
                 OnSearch();
             });
 
-            SearchButton = PeldaRia.UI.UIRect.Create<UIButton>(this.transform, nameof(SearchButton));
+            SearchButton = global::PeldaRia.UI.UIRect.Create<UIButton>(this.transform, nameof(SearchButton));
             SearchButton.AddComponent<MouseOverPointer>();
             SearchButton.Size = new Vector2(SortButtonsSize, SortButtonsSize);
             SearchButton.Image.Size = SearchButton.Size;

@@ -131,22 +131,22 @@ namespace Sydenor.UI.Event.StartList
         {
             base.Initialize();
 
-            groupRideLeaderBackgroundView = PeldaRia.UI.UIRect.Create<UIView>(this.transform);
+            groupRideLeaderBackgroundView = global::PeldaRia.UI.UIRect.Create<UIView>(this.transform);
             groupRideLeaderBackgroundView.Size = new Vector2(36, 36);
             groupRideLeaderBackgroundView.SetCornerRadius(18);
             groupRideLeaderBackgroundView.BackgroundColor = Colors.Black;
 
-            avatarView = PeldaRia.UI.UIRect.Create<AvatarView>(this.transform);
+            avatarView = global::PeldaRia.UI.UIRect.Create<AvatarView>(this.transform);
             avatarView.BorderWidth = 2;
             avatarView.Size = new Vector2(32, 32);
 
             // Parented to the avatar so the star badge moves with it.
-            groupRideLeaderIconBackground = PeldaRia.UI.UIRect.Create<UIView>(avatarView.transform);
+            groupRideLeaderIconBackground = global::PeldaRia.UI.UIRect.Create<UIView>(avatarView.transform);
             groupRideLeaderIconBackground.Size = new Vector2(16, 16);
             groupRideLeaderIconBackground.SetCornerRadius(8);
             groupRideLeaderIconBackground.BackgroundColor = Colors.Black;
 
-            groupRideLeaderIcon = PeldaRia.UI.UIRect.Create<UIImage>(groupRideLeaderIconBackground.transform);
+            groupRideLeaderIcon = global::PeldaRia.UI.UIRect.Create<UIImage>(groupRideLeaderIconBackground.transform);
             groupRideLeaderIcon.Sprite = Resources.Load<Sprite>(GroupRideLeaderIconPath);
             groupRideLeaderIcon.Size = new Vector2(12, 12);
 
@@ -178,10 +178,10 @@ namespace Sydenor.UI.Event.StartList
             ageLabel.HorizontalOverflow = HorizontalWrapMode.Wrap;
             ageLabel.Color = color;
 
-            flagImage = PeldaRia.UI.UIRect.Create<CountryFlagImage>(this.transform, nameof(flagImage));
+            flagImage = global::PeldaRia.UI.UIRect.Create<CountryFlagImage>(this.transform, nameof(flagImage));
             flagImage.Size = new Vector2(33, 22);
 
-            genderImage = PeldaRia.UI.UIRect.Create<UIImage>(this.transform, nameof(genderImage));
+            genderImage = global::PeldaRia.UI.UIRect.Create<UIImage>(this.transform, nameof(genderImage));
             genderImage.Size = new Vector2(15, 15);
         }
 

@@ -49,7 +49,7 @@ namespace Sydenor.UI.Event.StartList
             titleView.SetTitle(I18n.Dashboard.Get("onlineRacesStartList"));
             titleView.CloseButtonAction = Close;
 
-            racersListView = PeldaRia.UI.UIRect.Create<RacersListView>(this.transform);
+            racersListView = global::PeldaRia.UI.UIRect.Create<RacersListView>(this.transform);
             racersListView.Size = new Vector2(447, 536);
             racersListView.CornerRadius = new Vector4(0, 0, 16, 16);
             racersListView.MaskChildren = true;
@@ -59,14 +59,14 @@ namespace Sydenor.UI.Event.StartList
             racersListView.OnItemSelected.AddListener(OnRacerListItemSelected);
             Controller.RacersListViewController = racersListView.Controller;
 
-            RacersFilterView = PeldaRia.UI.UIRect.Create<RacersFilterView>(this.transform);
+            RacersFilterView = global::PeldaRia.UI.UIRect.Create<RacersFilterView>(this.transform);
             RacersFilterView.Size = new Vector2(447, 44);
             RacersFilterView.CornerRadius = new Vector4(16, 16, 0, 0);
             RacersFilterView.OrderAction = Controller.SetOrder;
             RacersFilterView.OrderTypeAction = Controller.SetOrderType;
             RacersFilterView.SearchAction = Controller.Search;
 
-            rightColumnRect = PeldaRia.UI.UIRect.Create<UIRect>(this.transform);
+            rightColumnRect = global::PeldaRia.UI.UIRect.Create<UIRect>(this.transform);
             rightColumnRect.name = nameof(rightColumnRect);
 
             // The 3D model view is a shared instance that is re-parented into this screen's right
@@ -76,15 +76,15 @@ namespace Sydenor.UI.Event.StartList
             modelView.Active = false;
             modelView.RaycastTarget = false;
 
-            userDetailView = PeldaRia.UI.UIRect.Create<StartListUserDetailView>(rightColumnRect.transform);
+            userDetailView = global::PeldaRia.UI.UIRect.Create<StartListUserDetailView>(rightColumnRect.transform);
             userDetailView.Size = new Vector2(447, 116);
             userDetailView.name = nameof(userDetailView);
 
-            waitingIndicator = PeldaRia.UI.UIRect.Create<UIWaitingIndicatorView>(transform);
+            waitingIndicator = global::PeldaRia.UI.UIRect.Create<UIWaitingIndicatorView>(transform);
             waitingIndicator.SetTarget(this);
 
-            waitingIndicatorAvatarRect = PeldaRia.UI.UIRect.Create<UIRect>(rightColumnRect.transform);
-            waitingIndicatorAvatar = PeldaRia.UI.UIRect.Create<UIWaitingIndicatorView>(waitingIndicatorAvatarRect.transform);
+            waitingIndicatorAvatarRect = global::PeldaRia.UI.UIRect.Create<UIRect>(rightColumnRect.transform);
+            waitingIndicatorAvatar = global::PeldaRia.UI.UIRect.Create<UIWaitingIndicatorView>(waitingIndicatorAvatarRect.transform);
 
             waitingIndicatorAvatar.SetTarget(waitingIndicatorAvatarRect);
             waitingIndicatorAvatar.BackgroundColor = Color.clear;

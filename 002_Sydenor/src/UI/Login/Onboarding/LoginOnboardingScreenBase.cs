@@ -20,7 +20,7 @@ namespace Sydenor.UI.Login.Onboarding
     public class LoginOnboardingScreenBase : BaseSignUpScreen, IScaling<DashboardScaling>
     {
         [SerializeField] protected LoginOnboardingController ScreenController;
-        [SerializeField] protected PeldaRia.UI.Dropdown.UIDropdown LanguageDropdown;
+        [SerializeField] protected global::PeldaRia.UI.Dropdown.UIDropdown LanguageDropdown;
 
         [SerializeField] protected UIRawImage SydenorLogoImage;
         private const string SydenorLogoPath = "Images/sydenorLogoSmall";

@@ -22,13 +22,13 @@ namespace Sydenor.UI.LongTermChallenge.Content
     public class LongTermChallengeDetailHeaderView : DetailHeaderView<DetailPageHeaderContainer<LongTermChallengeViewModel>>
     {
         //timer
-        private PeldaRia.UI.UILabel dateTimeDayValue;
-        private PeldaRia.UI.UILabel dateTimeDayDesc;
-        private PeldaRia.UI.UILabel dateTimeHourValue;
-        private PeldaRia.UI.UILabel dateTimeHourDesc;
-        private PeldaRia.UI.UILabel dateTimeMinuteValue;
-        private PeldaRia.UI.UILabel dateTimeMinuteDesc;
-        private PeldaRia.UI.UILabel endsInLabel;
+        private global::PeldaRia.UI.UILabel dateTimeDayValue;
+        private global::PeldaRia.UI.UILabel dateTimeDayDesc;
+        private global::PeldaRia.UI.UILabel dateTimeHourValue;
+        private global::PeldaRia.UI.UILabel dateTimeHourDesc;
+        private global::PeldaRia.UI.UILabel dateTimeMinuteValue;
+        private global::PeldaRia.UI.UILabel dateTimeMinuteDesc;
+        private global::PeldaRia.UI.UILabel endsInLabel;
 
         protected override void Initialize()
         {

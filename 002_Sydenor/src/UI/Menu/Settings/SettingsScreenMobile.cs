@@ -2,7 +2,7 @@ namespace Sydenor.UI.Menu.Settings
 {
 	using Caliburn.Micro;
 
-	using PeldaRia.UI;
+	using global::PeldaRia.UI;
 
 	using Sydenor.UI.Common.Title;
 

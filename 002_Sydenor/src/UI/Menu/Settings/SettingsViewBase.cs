@@ -16,7 +16,7 @@ namespace Sydenor.UI.Menu.Settings
     /// removed later for workout mode or through the Hide* methods. Subclasses only supply the grid
     /// cell size.
     /// </summary>
-    public abstract class SettingsViewBase : PeldaRia.UI.UIView
+    public abstract class SettingsViewBase : global::PeldaRia.UI.UIView
     {
         UIRect routeSettings;
         GridLayoutGroup routeSettingsLayout;

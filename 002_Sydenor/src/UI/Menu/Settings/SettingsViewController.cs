@@ -27,7 +27,7 @@ using Sydenor.UI.Common.Widget;
 
 namespace Sydenor.UI.Menu.Settings {
 
-  public class SettingsViewController : PeldaRia.UI.Controller.ViewController {
+  public class SettingsViewController : global::PeldaRia.UI.Controller.ViewController {
 
     private AppSettingsManager appSettingsManager;
     private IUserSettingsManager userSettingsManager;

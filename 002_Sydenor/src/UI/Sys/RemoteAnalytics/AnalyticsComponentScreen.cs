@@ -18,7 +18,7 @@ namespace Sydenor.UI.Sys.RemoteAnalytics {
 
         public ScreenViewAnalyticsEventDataCollector GetElementDisplayAnalyticEvent(string elementName) {
             var screenDisplayEvent = GetElementDisplayAnalyticCollector();
-            return screenDisplayEvent.WithName(elementName).WithType(PeldaRia.Analytics.Model.AnalyticsComponentType.Screen);
+            return screenDisplayEvent.WithName(elementName).WithType(global::PeldaRia.Analytics.Model.AnalyticsComponentType.Screen);
         }
     }
 }

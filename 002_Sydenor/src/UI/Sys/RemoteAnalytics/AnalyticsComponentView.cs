@@ -19,7 +19,7 @@ namespace Sydenor.UI.Sys.RemoteAnalytics {
             // name and type.
             screenDisplayEvent
                 .WithName(viewName)
-                .WithType(PeldaRia.Analytics.Model.AnalyticsComponentType.View);
+                .WithType(global::PeldaRia.Analytics.Model.AnalyticsComponentType.View);
 
             return screenDisplayEvent;
         }

@@ -18,7 +18,7 @@ namespace Sydenor.UI.Sys.RemoteAnalytics
     {
         private static readonly ILogger Log = SydenorLogger.GetLogger();
 
-        private PeldaRia.UI.ListView.UIListView listView;
+        private global::PeldaRia.UI.ListView.UIListView listView;
         private Func<int, int, string> getSelectedItemContentIdFnc;
         /// <summary>
         /// Kept apart from the collector's interaction id because ItemSelected overwrites that on
@@ -60,7 +60,7 @@ namespace Sydenor.UI.Sys.RemoteAnalytics
         protected override void Awake()
         {
             base.Awake();
-            listView = GetComponent<PeldaRia.UI.ListView.UIListView>();
+            listView = GetComponent<global::PeldaRia.UI.ListView.UIListView>();
             // The component is useless without a list view, so a missing one fails at Awake rather
             // than silently sending nothing.
             if (listView == null)

@@ -57,7 +57,7 @@ namespace Sydenor.UI.Sys.User
     /// </summary>
     public class UserUIController : IDisposable
     {
-        private static readonly ILogger Log = PeldaRia.Logging.SydenorLogger.GetLogger();
+        private static readonly ILogger Log = global::PeldaRia.Logging.SydenorLogger.GetLogger();
 
         private readonly ScreenStack screenStack;
         private readonly IAppCommandDispatcher commandDispatcher;

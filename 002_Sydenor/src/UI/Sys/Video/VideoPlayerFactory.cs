@@ -58,8 +58,8 @@ namespace Sydenor.UI.Sys.Video {
         }
         
         private IVideoPlayer CreateSXPlayer(GameObject gameObject, bool hwAcceleration) {
-            Log.Info("Using {VideoPlayer}", typeof(PeldaRia.Video.SXPlayer.AvrPlayerApp));
-            PeldaRia.Video.SXPlayer.AvrPlayerApp ffmpegPlayer = gameObject.AddComponent<PeldaRia.Video.SXPlayer.AvrPlayerApp>();
+            Log.Info("Using {VideoPlayer}", typeof(global::PeldaRia.Video.SXPlayer.AvrPlayerApp));
+            global::PeldaRia.Video.SXPlayer.AvrPlayerApp ffmpegPlayer = gameObject.AddComponent<global::PeldaRia.Video.SXPlayer.AvrPlayerApp>();
             ffmpegPlayer.UseHardwareAcceleration = hwAcceleration;
             // Seeks right after opening, so the first frame matches the current position.
             ffmpegPlayer.ForceSeekAfterVideoOpen = true;
@@ -76,7 +76,7 @@ namespace Sydenor.UI.Sys.Video {
         /// </summary>
         private static IVideoPlayer CreateSydenorVideoPlayer<TFrameProvider>(GameObject gameObject, int preferedQuality) where TFrameProvider : Component, IFrameProvider {
             Log.Info("Using {Player} with frameProvider:{FrameProvider}", "SydenorVideoPlayer", typeof(TFrameProvider).Name);
-            PeldaRia.Video.SydenorVideoPlayer.SydenorVideoPlayer result = gameObject.AddComponent<PeldaRia.Video.SydenorVideoPlayer.SydenorVideoPlayer>();
+            global::PeldaRia.Video.SydenorVideoPlayer.SydenorVideoPlayer result = gameObject.AddComponent<global::PeldaRia.Video.SydenorVideoPlayer.SydenorVideoPlayer>();
             TFrameProvider frameProvider = gameObject.AddComponent<TFrameProvider>();
             frameProvider.Debug = AppConfig.DebugVideoPlayer;
             result.FrameProvider = frameProvider;

@@ -1148,7 +1148,7 @@ namespace Sydenor.UI.Training.AR
         private RiderLabelView CreateRiderLabel(IRouteRider rider)
         {
             DestroyRiderLabel(rider.Id);
-            var riderLabel = PeldaRia.UI.UIRect.Create<RiderLabelView>(transform, $"RiderLabel {rider.Id}");
+            var riderLabel = global::PeldaRia.UI.UIRect.Create<RiderLabelView>(transform, $"RiderLabel {rider.Id}");
             riderLabel.RectTransform.pivot = new Vector2(0.5f, 0.0f);
             riderLabel.gameObject.layer = 9;
             riderLabel.Init(rider, GetRiderTitleBackgroundColor(rider), IsFriend(rider), IsGroupLeader(rider), ActivityTrainingType);
@@ -1158,7 +1158,7 @@ namespace Sydenor.UI.Training.AR
         
         private void CreateRiderLabelPlaceholder(IRouteRider rider)
         {
-            var placeholder = PeldaRia.UI.UIRect.Create<RiderLabelPlaceholderView>(transform, $"RiderLabel {rider.Id} (placeholder)");
+            var placeholder = global::PeldaRia.UI.UIRect.Create<RiderLabelPlaceholderView>(transform, $"RiderLabel {rider.Id} (placeholder)");
             placeholder.RectTransform.pivot = new Vector2(0.5f, 0.0f);
             placeholder.gameObject.layer = 9;
             riderLabelViews.Add(rider.Id, placeholder);

@@ -36,7 +36,7 @@ using Sydenor.UI.UIToolkit.Toasts;
 using Sydenor.UI.UIToolkit.Training;
 using Sydenor.UI.Utils;
 using UnityEngine;
-using Logger=PeldaRia.Logging.SydenorLogger;
+using Logger=global::PeldaRia.Logging.SydenorLogger;
 
 
 namespace Sydenor.UI.Training.Command

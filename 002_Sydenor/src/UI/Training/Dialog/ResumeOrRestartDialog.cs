@@ -224,7 +224,7 @@ namespace Sydenor.UI.Training.Dialog
         {
             base.Start();
             // Sets the reference time so the first Update delta excludes time before Start.
-            lastUpdate = PeldaRia.Utils.Clocks.Clock.Now;
+            lastUpdate = global::PeldaRia.Utils.Clocks.Clock.Now;
         }
 
         protected override void Update()
@@ -238,8 +238,8 @@ namespace Sydenor.UI.Training.Dialog
 
             // Clock is sampled every frame, including when paused, so unpausing never adds the
             // paused interval.
-            double timeDelta = PeldaRia.Utils.Clocks.Clock.SecondsSince(lastUpdate);
-            lastUpdate = PeldaRia.Utils.Clocks.Clock.Now;;
+            double timeDelta = global::PeldaRia.Utils.Clocks.Clock.SecondsSince(lastUpdate);
+            lastUpdate = global::PeldaRia.Utils.Clocks.Clock.Now;;
 
             if (paused)
             {

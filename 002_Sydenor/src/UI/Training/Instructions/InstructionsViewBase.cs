@@ -16,7 +16,7 @@ namespace Sydenor.UI.Training.Instructions
   /// Drives the timed instruction sequence for its view: picks a checker by instruction type and
   /// polls it every half second until the last instruction is shown.
   /// </summary>
-  public class InstructionsViewController : PeldaRia.UI.Controller.ViewController
+  public class InstructionsViewController : global::PeldaRia.UI.Controller.ViewController
   {
     private List<Backend.Training.Instructions.Instruction> instructions;
     // Current view.

@@ -80,7 +80,7 @@ namespace Sydenor.UI.Training.Trial
             elapsedKmLabel.Text = $"{elapsedSize} / {maxSize}";
             elapsedKmLabel.TrimSize();
             // On mobile the full fill width is 263 px instead of the 363 px fill size.
-            var mobileoffset = PeldaRia.UI.Util.Platform.IsMobile ? 263 : gradientSize.x;
+            var mobileoffset = global::PeldaRia.UI.Util.Platform.IsMobile ? 263 : gradientSize.x;
             // With max 0 this division gives NaN or infinity. E.g. 30 of 120 on desktop gives 0.25
             // * 363 = 90.75 px.
             var scale = (float)elapsed / (float)max * mobileoffset;

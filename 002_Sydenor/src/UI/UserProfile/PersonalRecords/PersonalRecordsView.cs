@@ -172,7 +172,7 @@ namespace Sydenor.UI.UserProfile.PersonalRecords
         /// </summary>
         private (UILabel typeName, UILabel allTime, UILabel last30Days) CreateLine(
             [NotNull] IReadOnlyList<Backend.PersonalRecords.Model.PersonalRecordItem> items,
-            PeldaRia.Utils.Units.UnitSystem unitSystem)
+            global::PeldaRia.Utils.Units.UnitSystem unitSystem)
         {
             if (items is null)
             {
@@ -250,7 +250,7 @@ namespace Sydenor.UI.UserProfile.PersonalRecords
         }
 
         [CanBeNull]
-        private UILabel CreateValueLabel([CanBeNull] Backend.PersonalRecords.Model.PersonalRecordItem item, PeldaRia.Utils.Units.UnitSystem unitSystem)
+        private UILabel CreateValueLabel([CanBeNull] Backend.PersonalRecords.Model.PersonalRecordItem item, global::PeldaRia.Utils.Units.UnitSystem unitSystem)
         {
             if (item is null)
             {

@@ -114,7 +114,7 @@ namespace Sydenor.UI.Workout.Chart
         {
             this.ftp = ftp;
 
-            valueLabel.Text = WattsFormatter.Format(ftp, PeldaRia.Utils.Formatters.UnitFormat.Style1);
+            valueLabel.Text = WattsFormatter.Format(ftp, global::PeldaRia.Utils.Formatters.UnitFormat.Style1);
         }
 
         protected override void LayoutChildren()

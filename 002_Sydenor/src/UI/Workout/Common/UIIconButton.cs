@@ -6,7 +6,7 @@ namespace Sydenor.UI.Workout.Common
     /// <summary>
     /// Button whose background lights up only while the pointer is over it.
     /// </summary>
-    public class UIIconButton : PeldaRia.UI.UIButton
+    public class UIIconButton : global::PeldaRia.UI.UIButton
     {
         public override void OnPointerEnter(PointerEventData eventData)
         {

@@ -97,7 +97,7 @@ namespace Sydenor.UI.Workout.Training
             valueViews[attribute].Highlight(highlight);
         }
 
-        public void UpdateValue(UiSydenorAttribute attribute, double value, PeldaRia.Utils.Units.UnitSystem unitSystem)
+        public void UpdateValue(UiSydenorAttribute attribute, double value, global::PeldaRia.Utils.Units.UnitSystem unitSystem)
         {
             // Distance is dropped here on distance workouts, so its view is never created.
             if (!ShowAttributeValue(attribute)) return;
@@ -138,7 +138,7 @@ namespace Sydenor.UI.Workout.Training
             return false;
         }
 
-        private string[] FormatValue(UiSydenorAttribute attribute, double value, PeldaRia.Utils.Units.UnitSystem unitSystem)
+        private string[] FormatValue(UiSydenorAttribute attribute, double value, global::PeldaRia.Utils.Units.UnitSystem unitSystem)
         {
             var valueParts = new string[0];
             switch (attribute)

@@ -27,7 +27,7 @@ namespace Sydenor.Backend.Network.SignalR.AppState
     public class SignalRAppStateProvider : ISignalRAppStateProvider
     {
 
-        private static readonly ILogger Log = PeldaRia.Logging.SydenorLogger.GetLogger();
+        private static readonly ILogger Log = global::PeldaRia.Logging.SydenorLogger.GetLogger();
 
         private readonly AppTrainingDataFactory trainingDataFactory;
         private readonly ICurrentDateTimeProvider currentDateTimeProvider;

@@ -16,7 +16,7 @@ namespace Sydenor.UI.Common.Content.SwimLane
 	/// Edit-mode layer over a tile: a remove button while unmarked, and an icon, label and undo
 	/// button once marked.
 	/// </summary>
-	public class TileContainerEditOverlay : PeldaRia.UI.UIView
+	public class TileContainerEditOverlay : global::PeldaRia.UI.UIView
 	{
 		public Action<bool> OnSelected { get; set; }
 		private SimpleButton removeButton;
@@ -34,7 +34,7 @@ namespace Sydenor.UI.Common.Content.SwimLane
 
 			this.removeButton = ButtonFactory.Design3.Create(transform, "removeButton", ButtonStyles.Secondary.LargeRoundIcon, null, Resources.Load<Sprite>("Images/Design3/Tiles/icon-trash"), true, RemovePressed);
 
-			this.removedIcon = UIRect.Create<PeldaRia.UI.UIImage>(this.transform, "removedIcon");
+			this.removedIcon = UIRect.Create<global::PeldaRia.UI.UIImage>(this.transform, "removedIcon");
 			this.removedIcon.Sprite = Resources.Load<Sprite>("Images/Design3/Tiles/icon-trash");
 			this.removedIcon.Color = Colors.Design3.Text.Subtle;
 

@@ -2,7 +2,7 @@ namespace Sydenor.UI.Common.Formatting.Views
 {
     using Sydenor.UI.Common.Consts;
     using Sydenor.UI.Common.Factories;
-    using PeldaRia.UI;
+    using global::PeldaRia.UI;
     using UnityEngine;
 
     /// <summary>
@@ -53,7 +53,7 @@ namespace Sydenor.UI.Common.Formatting.Views
             base.LayoutChildren();
             // Stars sit at the left edge, centred vertically; the labels are placed relative to
             // the last star, so the stars must be laid out first.
-            PeldaRia.UI.GridLayout.LayoutGroup(stars, new Vector2(0f, (Height - StarSize) * 0.5f), 0f, 0f);
+            global::PeldaRia.UI.GridLayout.LayoutGroup(stars, new Vector2(0f, (Height - StarSize) * 0.5f), 0f, 0f);
             valueLabel.TrimSize();
             countLabel.TrimSize();
             valueLabel.CenterY = countLabel.CenterY = Height * 0.5f;

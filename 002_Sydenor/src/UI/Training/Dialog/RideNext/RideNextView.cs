@@ -117,7 +117,7 @@ namespace Sydenor.UI.Training.Dialog.RideNext
             MainButton.Right = routeView.CenterX - 9;
         }
 
-        public void Set(Backend.Route.Model.RouteOverview route, PeldaRia.Utils.Units.UnitSystem unitSystem)
+        public void Set(Backend.Route.Model.RouteOverview route, global::PeldaRia.Utils.Units.UnitSystem unitSystem)
         {
             routeView.Set(route, unitSystem);
             NeedsLayoutChildren = true;
@@ -159,7 +159,7 @@ namespace Sydenor.UI.Training.Dialog.RideNext
 
         protected bool IsOnTop()
         {
-            var parentScreen = GetComponentInParent<PeldaRia.UI.UIScreen>();
+            var parentScreen = GetComponentInParent<global::PeldaRia.UI.UIScreen>();
             // No parent screen counts as on top, so the buttons still work.
             return parentScreen == null || parentScreen.IsOnTop;
         }

@@ -11,8 +11,8 @@ using Sydenor.UI.Route.Tiles.Utils;
 
 namespace Sydenor.UI.UIToolkit.Common.Elements
 {
-    using PeldaRia.Utils;
-    using PeldaRia.UI;
+    using global::PeldaRia.Utils;
+    using global::PeldaRia.UI;
     using System.Collections.Generic;
     using UnityEngine;
     using UIToolkit.Common.Elements.CachedImage;

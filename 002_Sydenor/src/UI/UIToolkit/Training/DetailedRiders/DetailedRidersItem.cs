@@ -267,12 +267,12 @@ namespace Sydenor.UI.UIToolkit.Training.DetailedRiders
                 case OtherRidersPowerUnit.PowerPerWeight:
                     // Power per kilogram: 250 W at 70 kg gives about 3.57 W/kg.
                     powerValue.text = Units.FormatWkgValue(power / data.Weight).ToUpper();
-                    powerUnit.text = UnitFormatter.FormatUnit(PeldaRia.Utils.Units.Unit.WattPerKg).ToUpper();
+                    powerUnit.text = UnitFormatter.FormatUnit(global::PeldaRia.Utils.Units.Unit.WattPerKg).ToUpper();
                     break;
                 case OtherRidersPowerUnit.Ftp:
                     // Percent of FTP: 200 W with an FTP of 250 gives 80.
                     powerValue.text = Units.FormatFtpValue(power / data.Ftp * 100).ToUpper();
-                    powerUnit.text = UnitFormatter.FormatUnit(PeldaRia.Utils.Units.Unit.PercentFtp).ToUpper();
+                    powerUnit.text = UnitFormatter.FormatUnit(global::PeldaRia.Utils.Units.Unit.PercentFtp).ToUpper();
                     break;
                 default:
                     // Only the two units above are handled; any other value throws while the row
@@ -286,8 +286,8 @@ namespace Sydenor.UI.UIToolkit.Training.DetailedRiders
             // A finished rider shows the finish time and no unit label.
             if (isFinished)
             {
-                distanceValue.text = PeldaRia.Utils.Formatters.TimeFormatter.Format(rider.FinishTime,
-                    PeldaRia.Utils.Formatters.TimeFormat.Style5);
+                distanceValue.text = global::PeldaRia.Utils.Formatters.TimeFormatter.Format(rider.FinishTime,
+                    global::PeldaRia.Utils.Formatters.TimeFormat.Style5);
                 distanceUnit.SetDisplay(false);
                 return;
             }

@@ -59,7 +59,7 @@ namespace Sydenor.UI.UIToolkit.Training.LiveSegment
             var metersRidden = Units.ConvertDistance(controller.MetersRidden, UnitSystem, true);
             var totalMetersAvailable =
                 Units.ConvertDistance(controller.TotalMetersAvailable, UnitSystem, true);
-            var unit = UnitFormatter.FormatUnit(UnitSystem == PeldaRia.Utils.Units.UnitSystem.Metric
+            var unit = UnitFormatter.FormatUnit(UnitSystem == global::PeldaRia.Utils.Units.UnitSystem.Metric
                 ? Unit.Kilometer
                 : Unit.Miles);
             

@@ -186,13 +186,13 @@ namespace Sydenor.UI.UIToolkit.Training.Main
             // the rider's power is measured below.
             value.text = mainIndicatorType switch
             {
-                TrainingStatsMainIndicatorType.Power => Units.FormatPower(currentPowerTarget, PeldaRia.Utils.Formatters.UnitFormat.Style1),
-                TrainingStatsMainIndicatorType.Power3SecAvg => Units.FormatPower(currentPowerTarget, PeldaRia.Utils.Formatters.UnitFormat.Style1),
+                TrainingStatsMainIndicatorType.Power => Units.FormatPower(currentPowerTarget, global::PeldaRia.Utils.Formatters.UnitFormat.Style1),
+                TrainingStatsMainIndicatorType.Power3SecAvg => Units.FormatPower(currentPowerTarget, global::PeldaRia.Utils.Formatters.UnitFormat.Style1),
                 TrainingStatsMainIndicatorType.PowerPerWeight => Units.FormatWkg(currentPowerTarget / weight),
                 TrainingStatsMainIndicatorType.PowerPerWeight3SecAvg => Units.FormatWkg(currentPowerTarget / weight),
                 TrainingStatsMainIndicatorType.Ftp => Units.FormatFtpValue(currentPowerTarget / ftp * 100) + " %",
                 TrainingStatsMainIndicatorType.Ftp3SecAvg => Units.FormatFtpValue(currentPowerTarget / ftp * 100) + " %",
-                _ => Units.FormatPower(currentPowerTarget, PeldaRia.Utils.Formatters.UnitFormat.Style1)
+                _ => Units.FormatPower(currentPowerTarget, global::PeldaRia.Utils.Formatters.UnitFormat.Style1)
             };
             
             // The colour comes from the interval's primary value, so a ramp keeps one colour for

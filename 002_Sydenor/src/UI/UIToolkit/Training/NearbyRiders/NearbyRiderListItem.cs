@@ -480,12 +480,12 @@ namespace Sydenor.UI.UIToolkit.Training.NearbyRiders
                     // A NaN power shows "-"; a zero weight or FTP is not guarded and gives an
                     // infinite or NaN ratio.
                     powerValue.text = double.IsNaN(power) ? "-" : (power / weight).FormatWkgValue();
-                    powerUnit.text = PeldaRia.Utils.Formatters.UnitFormatter.FormatUnit(PeldaRia.Utils.Units.Unit.WattPerKg);
+                    powerUnit.text = global::PeldaRia.Utils.Formatters.UnitFormatter.FormatUnit(global::PeldaRia.Utils.Units.Unit.WattPerKg);
                     break;
                 case OtherRidersPowerUnit.Ftp:
                     // For example 200 W at an FTP of 160 gives 125%.
                     powerValue.text = double.IsNaN(power) ? "-" : (power / ftp * 100).FormatFtpValue();
-                    powerUnit.text = PeldaRia.Utils.Formatters.UnitFormatter.FormatUnit(PeldaRia.Utils.Units.Unit.PercentFtp);
+                    powerUnit.text = global::PeldaRia.Utils.Formatters.UnitFormatter.FormatUnit(global::PeldaRia.Utils.Units.Unit.PercentFtp);
                     break;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(unit));

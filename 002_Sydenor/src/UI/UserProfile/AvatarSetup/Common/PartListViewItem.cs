@@ -21,7 +21,7 @@ namespace Sydenor.UI.UserProfile.AvatarSetup.Common
 
 #region Protected fields
 
-        protected PeldaRia.UI.UILabel selectedLabel;
+        protected global::PeldaRia.UI.UILabel selectedLabel;
 
 #endregion
 

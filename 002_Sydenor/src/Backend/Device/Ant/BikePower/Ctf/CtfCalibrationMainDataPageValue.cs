@@ -12,7 +12,7 @@ namespace Sydenor.Backend.Device.Ant.BikePower.Ctf
         {
             CheckCalibrationPage(CalibrationPageId.CtfPowerSensorDefinedMessage0X10);
 
-            CtfCalibrationMessageId = (CtfCalibrationMessageId) PeldaRia.Utils.BitConvertHelper.ToUInt8(data, 2);
+            CtfCalibrationMessageId = (CtfCalibrationMessageId) global::PeldaRia.Utils.BitConvertHelper.ToUInt8(data, 2);
         }
 
         /// <summary>

@@ -101,7 +101,7 @@ namespace Sydenor.UI.Common.Content.ContainerViews.Collections
             gridView.NeedsNavigationUpdate += () => NeedsNavigationUpdate = true;
             gridView.RequestMore += controller.RequestLoadMore;
 
-            if (PeldaRia.UI.Util.Platform.IsTvOs == false)
+            if (global::PeldaRia.UI.Util.Platform.IsTvOs == false)
             {
                 backToTopButton =
                     ButtonFactory.Design3.Create(transform, "backToTopButton", ButtonStyles.Close.LargeDark, null,

@@ -441,7 +441,7 @@ namespace Sydenor.UI.Common.Content.ContainerViews.DetailPage
     public abstract class ActionButtonsView<TContainer> : SingleDataContainerView<TContainer>
         where TContainer : IDataContentContainer<IContentData>
     {
-        protected PeldaRia.UI.UIScrollView scrollView;
+        protected global::PeldaRia.UI.UIScrollView scrollView;
         protected List<SimpleButton> buttons;
 
         /// <summary>
@@ -474,7 +474,7 @@ namespace Sydenor.UI.Common.Content.ContainerViews.DetailPage
         protected override void Start()
         {
             base.Start();
-            if (GetParentContentPage() is PeldaRia.UI.UIScrollView contentPageScrollView && scrollView != null)
+            if (GetParentContentPage() is global::PeldaRia.UI.UIScrollView contentPageScrollView && scrollView != null)
             {
                 // Linking to the page's scroll rect lets drags that this horizontal-only view
                 // doesn't handle pass to the vertical page scroll.

@@ -79,7 +79,7 @@ namespace Sydenor.UI.Common.Content.ContainerViews.DetailPage
             
             var left = LeftMargin;
             // Views are placed in rows of 2 with no vertical spacing and 80 between columns.
-            PeldaRia.UI.GridLayout.LayoutGroup(values, new(left, margins.top), 0, 80, 2);
+            global::PeldaRia.UI.GridLayout.LayoutGroup(values, new(left, margins.top), 0, 80, 2);
             Height = GetLowestItemBottom() + margins.bottom;
         }
 

@@ -28,7 +28,7 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Tiles
     /// Scene singleton holding every tile layout; all static getters read the one instance, so they
     /// throw a NullReferenceException if called before Awake has run.
     /// </summary>
-    public class UitkTileAssets : PeldaRia.UI.Controller.MonoBehaviourWithLog
+    public class UitkTileAssets : global::PeldaRia.UI.Controller.MonoBehaviourWithLog
     {
         private static UitkTileAssets instance;
 

@@ -88,7 +88,7 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Utils
 
         public VisualElement Root { get; }
         
-        protected PeldaRia.Utils.Units.UnitSystem UnitSystem { get; private set; }
+        protected global::PeldaRia.Utils.Units.UnitSystem UnitSystem { get; private set; }
         
         private readonly SparseUpdateHelper sparseUpdater = new SparseUpdateHelper();
 
