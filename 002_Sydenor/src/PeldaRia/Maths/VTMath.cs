@@ -30,6 +30,10 @@ namespace PeldaRia.Maths
 
         public static int RoundToInt(double value) => (int)Math.Round(value, MidpointRounding.AwayFromZero);
 
+        public static double Clamp01(double value) => Clamp(value, 0d, 1d);
+
+        public static float Clamp01(float value) => Clamp(value, 0f, 1f);
+
         public static int RountToInt(double value) => RoundToInt(value);
     }
 }

@@ -1,0 +1,10 @@
+using UnityEngine;
+using PeldaRia.UI.Controller;
+using PeldaRia.UI;
+
+namespace PeldaRia.UI.ListView
+{
+    public struct ListViewPath
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+using PeldaRia.UI.Controller;
+
+namespace PeldaRia.UI
+{
+    public class UIRawImage : UIRect
+    {
+    }
+}

@@ -1,0 +1,436 @@
+using System;
+using System.Collections;
+using PeldaRia.UI.Controller;
+using UnityEngine;
+
+namespace PeldaRia.UI
+{
+    /// <summary>
+    /// A rect laid out by code. Coordinates are in the parent rect, from its top-left corner, y going
+    /// down: Left and Top place the rect, Right and Bottom its far edges. Initialize builds the
+    /// children once; LayoutChildren places them whenever NeedsLayoutChildren is set (a change of size
+    /// sets it), at the end of the frame or by LayoutChildrenIfNeeded.
+    /// </summary>
+    public class UIRect : MonoBehaviourWithLog
+    {
+        public enum LayoutChildrenModeType
+        {
+            /// <summary>Any change of size lays the children out again.</summary>
+            Size,
+            /// <summary>Only a change of width lays the children out again.</summary>
+            Width
+        }
+
+        /// <summary>
+        /// A position far outside any screen, for rects that must not be seen.
+        /// </summary>
+        public static readonly Vector2 InactivePosition = new Vector2(-100000, -100000);
+
+        private RectTransform rectTransform;
+        private CanvasGroup canvasGroup;
+        private bool initialized;
+        private bool hidden;
+        private float alpha = 1;
+        private Coroutine alphaAnimation;
+        private Coroutine positionAnimation;
+        private Coroutine sizeAnimation;
+        private Coroutine scaleAnimation;
+
+        public Action SizeChanged;
+
+        public LayoutChildrenModeType LayoutChildrenMode { get; set; } = LayoutChildrenModeType.Size;
+
+        public bool NeedsLayoutChildren { get; set; }
+
+        public static T Create<T>(Transform parent = null, string name = null) where T : UIRect
+        {
+            var go = new GameObject(name ?? typeof(T).Name, typeof(RectTransform));
+            if (parent != null)
+            {
+                go.transform.SetParent(parent, false);
+            }
+            var rect = go.AddComponent<T>();
+            rect.EnsureInitialized();
+            return rect;
+        }
+
+        public static T Create<T>(string name) where T : UIRect => Create<T>(null, name);
+
+        public RectTransform RectTransform
+        {
+            get
+            {
+                if (rectTransform == null)
+                {
+                    rectTransform = transform as RectTransform;
+                    if (rectTransform != null)
+                    {
+                        // Top-left anchor and pivot: anchoredPosition is (Left, -Top).
+                        var size = rectTransform.rect.size;
+                        rectTransform.anchorMin = new Vector2(0, 1);
+                        rectTransform.anchorMax = new Vector2(0, 1);
+                        rectTransform.pivot = new Vector2(0, 1);
+                        rectTransform.sizeDelta = size;
+                    }
+                }
+                return rectTransform;
+            }
+        }
+
+        public T AddComponent<T>() where T : Component => gameObject.AddComponent<T>();
+
+        public Transform Parent
+        {
+            get => transform.parent;
+            set => transform.SetParent(value, false);
+        }
+
+        public UIRect ParentRect => transform.parent != null ? transform.parent.GetComponent<UIRect>() : null;
+
+        public Vector2 ParentSize => transform.parent is RectTransform parent ? parent.rect.size : Vector2.zero;
+
+        public bool Active
+        {
+            get => gameObject.activeSelf;
+            set
+            {
+                if (gameObject.activeSelf != value)
+                {
+                    gameObject.SetActive(value);
+                }
+            }
+        }
+
+        public bool ActiveInHierarchy => gameObject.activeInHierarchy;
+
+        /// <summary>
+        /// A hidden rect keeps its place and size but is not seen and takes no input.
+        /// </summary>
+        public bool Hidden
+        {
+            get => hidden;
+            set
+            {
+                hidden = value;
+                ApplyAlpha();
+            }
+        }
+
+        public float Alpha
+        {
+            get => alpha;
+            set
+            {
+                alpha = value;
+                ApplyAlpha();
+            }
+        }
+
+        public Vector2 Size
+        {
+            get => RectTransform.sizeDelta;
+            set
+            {
+                var old = RectTransform.sizeDelta;
+                if (old == value)
+                {
+                    return;
+                }
+                RectTransform.sizeDelta = value;
+                OnSizeChanged(old, value);
+            }
+        }
+
+        public float Width
+        {
+            get => Size.x;
+            set => Size = new Vector2(value, Size.y);
+        }
+
+        public float Height
+        {
+            get => Size.y;
+            set => Size = new Vector2(Size.x, value);
+        }
+
+        public Vector2 Position
+        {
+            get
+            {
+                var p = RectTransform.anchoredPosition;
+                return new Vector2(p.x, -p.y);
+            }
+            set => RectTransform.anchoredPosition = new Vector2(value.x, -value.y);
+        }
+
+        public float Left
+        {
+            get => Position.x;
+            set => Position = new Vector2(value, Position.y);
+        }
+
+        public float Top
+        {
+            get => Position.y;
+            set => Position = new Vector2(Position.x, value);
+        }
+
+        public float Right
+        {
+            get => Left + Width;
+            set => Left = value - Width;
+        }
+
+        public float Bottom
+        {
+            get => Top + Height;
+            set => Top = value - Height;
+        }
+
+        public float CenterX
+        {
+            get => Left + Width / 2;
+            set => Left = value - Width / 2;
+        }
+
+        public float CenterY
+        {
+            get => Top + Height / 2;
+            set => Top = value - Height / 2;
+        }
+
+        public Vector2 Center
+        {
+            get => new Vector2(CenterX, CenterY);
+            set => Position = value - Size / 2;
+        }
+
+        public float Z
+        {
+            get => transform.localPosition.z;
+            set
+            {
+                var p = transform.localPosition;
+                transform.localPosition = new Vector3(p.x, p.y, value);
+            }
+        }
+
+        public Vector3 Scale
+        {
+            get => transform.localScale;
+            set => transform.localScale = value;
+        }
+
+        /// <summary>
+        /// Places the point (selfX, selfY) of this rect, in fractions of its size, on the point
+        /// (parentX, parentY) of the parent's rect less the insets. Layout() centres the rect.
+        /// </summary>
+        public void Layout(float parentX = 0.5f, float parentY = 0.5f, float selfX = 0.5f, float selfY = 0.5f,
+            float left = 0, float top = 0, float right = 0, float bottom = 0)
+        {
+            var parentSize = ParentSize;
+            var innerWidth = parentSize.x - left - right;
+            var innerHeight = parentSize.y - top - bottom;
+            Position = new Vector2(left + parentX * innerWidth - selfX * Width, top + parentY * innerHeight - selfY * Height);
+        }
+
+        public void StretchToParentSize()
+        {
+            Position = Vector2.zero;
+            Size = ParentSize;
+        }
+
+        /// <summary>
+        /// Fits the size to the content; a plain rect has no content and keeps its size.
+        /// </summary>
+        public virtual void TrimSize()
+        {
+        }
+
+        public void SetAsFirstSibling() => transform.SetAsFirstSibling();
+
+        public void SetAsLastSibling() => transform.SetAsLastSibling();
+
+        public void SetSiblingIndex(int index) => transform.SetSiblingIndex(index);
+
+        public int GetSiblingIndex() => transform.GetSiblingIndex();
+
+        /// <summary>
+        /// The position of this rect's top-left corner in the rect of an ancestor.
+        /// </summary>
+        public bool TryGetPositionInParent(UIRect ancestor, out Vector2 position)
+        {
+            position = Vector2.zero;
+            var current = this;
+            while (current != null && current != ancestor)
+            {
+                position = current.Position + Vector2.Scale(position, current.Scale);
+                current = current.ParentRect;
+            }
+            return current != null && current == ancestor;
+        }
+
+        /// <summary>
+        /// The product of the scales between this rect and an ancestor, the ancestor's own left out.
+        /// </summary>
+        public Vector3 GetScaleInParent(UIRect ancestor)
+        {
+            var scale = Vector3.one;
+            for (var current = this; current != null && current != ancestor; current = current.ParentRect)
+            {
+                scale = Vector3.Scale(scale, current.Scale);
+            }
+            return scale;
+        }
+
+        /// <summary>
+        /// The position of this rect in the screen that holds it.
+        /// </summary>
+        public bool TryGetPositionOnScreen(out Vector2 position, out UIScreen screen)
+        {
+            screen = GetComponentInParent<UIScreen>();
+            position = Vector2.zero;
+            return screen != null && TryGetPositionInParent(screen, out position);
+        }
+
+        public void LayoutChildrenIfNeeded()
+        {
+            if (!NeedsLayoutChildren || !initialized)
+            {
+                return;
+            }
+            NeedsLayoutChildren = false;
+            LayoutChildren();
+        }
+
+        protected virtual void Initialize()
+        {
+        }
+
+        protected virtual void LayoutChildren()
+        {
+        }
+
+        protected virtual void OnRectTransformDimensionsChange()
+        {
+        }
+
+        protected override void Start()
+        {
+            base.Start();
+            EnsureInitialized();
+        }
+
+        protected override void LateUpdate()
+        {
+            base.LateUpdate();
+            LayoutChildrenIfNeeded();
+        }
+
+        public void SetAlphaAnimated(float targetAlpha, float duration = 0.3f, Action optCompletion = null)
+        {
+            StopAlphaAnimation();
+            var from = Alpha;
+            alphaAnimation = Animate(duration, t => Alpha = Mathf.Lerp(from, targetAlpha, t), optCompletion);
+        }
+
+        public void SetPositionAnimated(Vector2 targetPosition, float duration = 0.3f, Action optCompletion = null)
+        {
+            StopPositionAnimation();
+            var from = Position;
+            positionAnimation = Animate(duration, t => Position = Vector2.Lerp(from, targetPosition, t), optCompletion);
+        }
+
+        public void SetSizeAnimated(Vector2 targetSize, float duration = 0.3f, Action optCompletion = null)
+        {
+            StopCoroutineIfAny(ref sizeAnimation);
+            var from = Size;
+            sizeAnimation = Animate(duration, t => Size = Vector2.Lerp(from, targetSize, t), optCompletion);
+        }
+
+        public void SetScaleAnimated(Vector3 targetScale, float duration = 0.3f, Action optCompletion = null)
+        {
+            StopCoroutineIfAny(ref scaleAnimation);
+            var from = Scale;
+            scaleAnimation = Animate(duration, t => Scale = Vector3.Lerp(from, targetScale, t), optCompletion);
+        }
+
+        public void StopAlphaAnimation() => StopCoroutineIfAny(ref alphaAnimation);
+
+        public void StopPositionAnimation() => StopCoroutineIfAny(ref positionAnimation);
+
+        public void StopAllAnimations()
+        {
+            StopAlphaAnimation();
+            StopPositionAnimation();
+            StopCoroutineIfAny(ref sizeAnimation);
+            StopCoroutineIfAny(ref scaleAnimation);
+        }
+
+        internal void EnsureInitialized()
+        {
+            if (initialized)
+            {
+                return;
+            }
+            initialized = true;
+            _ = RectTransform;
+            Initialize();
+            NeedsLayoutChildren = true;
+        }
+
+        private void OnSizeChanged(Vector2 old, Vector2 size)
+        {
+            if (LayoutChildrenMode == LayoutChildrenModeType.Size || !Mathf.Approximately(old.x, size.x))
+            {
+                NeedsLayoutChildren = true;
+            }
+            SizeChanged?.Invoke();
+        }
+
+        private void ApplyAlpha()
+        {
+            if (canvasGroup == null)
+            {
+                if (!hidden && Mathf.Approximately(alpha, 1))
+                {
+                    return;
+                }
+                canvasGroup = GetComponent<CanvasGroup>() ?? gameObject.AddComponent<CanvasGroup>();
+            }
+            canvasGroup.alpha = hidden ? 0 : alpha;
+            canvasGroup.blocksRaycasts = !hidden;
+        }
+
+        private Coroutine Animate(float duration, Action<float> step, Action completion)
+        {
+            if (duration <= 0 || !gameObject.activeInHierarchy)
+            {
+                step(1);
+                completion?.Invoke();
+                return null;
+            }
+            return StartCoroutine(Animation(duration, step, completion));
+        }
+
+        private static IEnumerator Animation(float duration, Action<float> step, Action completion)
+        {
+            for (float elapsed = 0; elapsed < duration; elapsed += Time.unscaledDeltaTime)
+            {
+                step(Mathf.SmoothStep(0, 1, elapsed / duration));
+                yield return null;
+            }
+            step(1);
+            completion?.Invoke();
+        }
+
+        private void StopCoroutineIfAny(ref Coroutine coroutine)
+        {
+            if (coroutine != null)
+            {
+                StopCoroutine(coroutine);
+                coroutine = null;
+            }
+        }
+    }
+}
