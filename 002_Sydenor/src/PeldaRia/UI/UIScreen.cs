@@ -1,9 +1,34 @@
-using UnityEngine;
-using PeldaRia.UI.Controller;
+using PeldaRia.UI.Events;
+using PeldaRia.UI.Util;
 
 namespace PeldaRia.UI
 {
-    public class UIScreen : UIView
+    /// <summary>
+    /// A full-screen view. CreateScreen picks the variant made for the platform.
+    /// </summary>
+    public class UIScreen : UIView, IEscapeHandler
     {
+        public virtual bool BlockEscape => false;
+
+        /// <summary>
+        /// The last screen among its siblings is on top.
+        /// </summary>
+        public bool IsOnTop => transform.parent == null || GetSiblingIndex() == transform.parent.childCount - 1;
+
+        public virtual void OnEscape()
+        {
+        }
+
+        /// <summary>
+        /// TDesktop on desktop and TV, TBase on mobile.
+        /// </summary>
+        public static TBase CreateScreen<TBase, TDesktop>() where TBase : UIScreen where TDesktop : TBase =>
+            Platform.IsMobile ? Create<TBase>() : Create<TDesktop>();
+
+        public static TBase CreateScreen<TBase, TDesktop, TMobile>() where TBase : UIScreen where TDesktop : TBase where TMobile : TBase =>
+            Platform.IsMobile ? Create<TMobile>() : Create<TDesktop>();
+
+        public static TBase CreateScreen<TBase, TDesktop, TMobile, TTvOs>() where TBase : UIScreen where TDesktop : TBase where TMobile : TBase where TTvOs : TBase =>
+            Platform.IsTvOs ? Create<TTvOs>() : Platform.IsMobile ? Create<TMobile>() : Create<TDesktop>();
     }
 }
