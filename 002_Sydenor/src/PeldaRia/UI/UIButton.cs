@@ -10,8 +10,8 @@ namespace PeldaRia.UI
     public class UIButton : UIView, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
     {
         private Button button;
-        private UIImage image;
-        private UILabel label;
+        protected UIImage image;
+        protected UILabel label;
 
         public Button ButtonComponent => button != null ? button : button = GetComponent<Button>() ?? gameObject.AddComponent<Button>();
 
@@ -107,6 +107,9 @@ namespace PeldaRia.UI
             base.Initialize();
             RaycastTarget = true;
             ButtonComponent.targetGraphic = ImageComponent;
+            image ??= CreatePart<UIImage>("image");
+            label ??= CreatePart<UILabel>("label");
+            label.Active = true;
         }
 
         /// <summary>

@@ -39,7 +39,13 @@ namespace PeldaRia.UI
 
         public Insets Insets { get; set; }
 
-        public TMPro.HorizontalAlignmentOptions HorizontalAlignment { get; set; } = TMPro.HorizontalAlignmentOptions.Left;
+        public HorizontalAlignment HorizontalAlignment { get; set; } = HorizontalAlignment.Left;
+
+        public void TrimWidth()
+        {
+            Label.TrimSize();
+            Width = Insets.leftRight + (Image.Active ? Image.Width + Space : 0) + Label.Width;
+        }
 
         public override void TrimSize()
         {
@@ -55,7 +61,7 @@ namespace PeldaRia.UI
             var imageWidth = Image.Active ? Image.Width + Space : 0;
             var contentWidth = imageWidth + Label.Width;
             var free = Width - Insets.leftRight - contentWidth;
-            var x = Insets.left + (HorizontalAlignment == TMPro.HorizontalAlignmentOptions.Center ? free / 2 : HorizontalAlignment == TMPro.HorizontalAlignmentOptions.Right ? free : 0);
+            var x = Insets.left + (HorizontalAlignment == HorizontalAlignment.Center ? free / 2 : HorizontalAlignment == HorizontalAlignment.Right ? free : 0);
             var centerY = Insets.top + (Height - Insets.topBottom) / 2;
             Image.Left = x;
             Image.CenterY = centerY;

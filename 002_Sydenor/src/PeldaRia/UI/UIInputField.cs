@@ -72,6 +72,18 @@ namespace PeldaRia.UI
 
         public Insets Insets { get; set; } = new Insets(8, 0, 8, 0);
 
+        public float LeftInset
+        {
+            get => Insets.left;
+            set => Insets = new Insets(value, Insets.top, Insets.right, Insets.bottom);
+        }
+
+        public float RightInset
+        {
+            get => Insets.right;
+            set => Insets = new Insets(Insets.left, Insets.top, value, Insets.bottom);
+        }
+
         public void ActivateInputField() => InputFieldComponent.ActivateInputField();
 
         protected override void Initialize()

@@ -38,6 +38,8 @@ namespace PeldaRia.UI
 
         private float Aspect => Texture != null && Texture.height > 0 ? (float)Texture.width / Texture.height : 1f;
 
+        public void SetNativeSize() => SetNativeAspect();
+
         public void SetNativeAspect()
         {
             if (Texture != null)

@@ -11,7 +11,7 @@ namespace PeldaRia.UI
     /// children once; LayoutChildren places them whenever NeedsLayoutChildren is set (a change of size
     /// sets it), at the end of the frame or by LayoutChildrenIfNeeded.
     /// </summary>
-    public class UIRect : MonoBehaviourWithLog
+    public class UIRect : UIBehaviourWithLog
     {
         public enum LayoutChildrenModeType
         {
@@ -308,10 +308,6 @@ namespace PeldaRia.UI
         }
 
         protected virtual void LayoutChildren()
-        {
-        }
-
-        protected virtual void OnRectTransformDimensionsChange()
         {
         }
 

@@ -87,6 +87,23 @@ namespace PeldaRia.UI
             Content.SetPositionAnimated(-new Vector2(Mathf.Clamp(offsetX, 0, max.x), ContentOffset.y));
         }
 
+        /// <summary>
+        /// 1 with the content scrolled to its top, 0 at its bottom.
+        /// </summary>
+        public float VerticalNormalizedPosition
+        {
+            get => MaxContentOffset.y > 0 ? 1 - ContentOffsetY / MaxContentOffset.y : 1;
+            set => ContentOffsetY = (1 - value) * MaxContentOffset.y;
+        }
+
+        public float ScrollbarThickness { get; private set; } = 6;
+
+        public virtual void SetScrollbarThickness(float thickness)
+        {
+            ScrollbarThickness = thickness;
+            NeedsLayoutChildren = true;
+        }
+
         public void ScrollToTop() => ContentOffsetY = 0;
 
         public void ScrollToBottom() => ContentOffsetY = MaxContentOffset.y;

@@ -20,6 +20,12 @@ namespace PeldaRia.UI
             set => ImageComponent.color = value;
         }
 
+        public Sprite BackgroundSprite
+        {
+            get => image != null ? image.sprite : null;
+            set => ImageComponent.sprite = value;
+        }
+
         public Vector4 CornerRadius
         {
             get => cornerRadius;

@@ -23,10 +23,6 @@ namespace PeldaRia.UI.ListView
 
         public UIListViewItem[] VisibleItems => visibleItems.Values.ToArray();
 
-        public float ScrollbarThickness { get; private set; } = 6;
-
-        public void SetScrollbarThickness(float thickness) => ScrollbarThickness = thickness;
-
         public UIListViewItem GetRecycledItem(string recycleId)
         {
             var item = recycledItems.FirstOrDefault(i => i != null && i.RecycleId == recycleId);

@@ -19,7 +19,9 @@ namespace PeldaRia.UI.ListView
 
         public IListViewDataSource DataSource { get; set; }
 
-        public bool MultipleSelection { get; set; }
+        public bool AllowsSelection { get; set; } = true;
+
+        public bool AllowsMultipleSelection { get; set; }
 
         /// <summary>
         /// Called with the section and row of an item the user selected.
@@ -33,14 +35,6 @@ namespace PeldaRia.UI.ListView
         UIListViewItem[] IListView.VisibleItems => visibleItems.Values.ToArray();
 
         public IEnumerable<ListViewPath> SelectedPaths => selectedPaths.OrderBy(p => p);
-
-        public float ScrollbarThickness { get; private set; } = 6;
-
-        public void SetScrollbarThickness(float thickness)
-        {
-            ScrollbarThickness = thickness;
-            NeedsLayoutChildren = true;
-        }
 
         /// <summary>
         /// An item put aside for reuse with this id, or null; the caller sets it up for its row.
@@ -74,7 +68,11 @@ namespace PeldaRia.UI.ListView
 
         public void SelectItem(ListViewPath path)
         {
-            if (!MultipleSelection)
+            if (!AllowsSelection)
+            {
+                return;
+            }
+            if (!AllowsMultipleSelection)
             {
                 DeselectAllItems();
             }
@@ -180,7 +178,7 @@ namespace PeldaRia.UI.ListView
             UpdateVisibleItems();
         }
 
-        private void UpdateVisibleItems()
+        protected void UpdateVisibleItems()
         {
             if (DataSource == null)
             {
