@@ -234,6 +234,23 @@ namespace PeldaRia.UI
             Position = new Vector2(left + parentX * innerWidth - selfX * Width, top + parentY * innerHeight - selfY * Height);
         }
 
+        /// <summary>
+        /// The bottom edge of the lowest active child rect, for fitting the height to the children.
+        /// </summary>
+        public float GetLowestItemBottom()
+        {
+            var bottom = 0f;
+            foreach (Transform child in transform)
+            {
+                var rect = child.GetComponent<UIRect>();
+                if (rect != null && rect.Active)
+                {
+                    bottom = Mathf.Max(bottom, rect.Bottom);
+                }
+            }
+            return bottom;
+        }
+
         public void StretchToParentSize()
         {
             Position = Vector2.zero;

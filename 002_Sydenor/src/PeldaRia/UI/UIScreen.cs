@@ -15,9 +15,22 @@ namespace PeldaRia.UI
         /// </summary>
         public bool IsOnTop => transform.parent == null || GetSiblingIndex() == transform.parent.childCount - 1;
 
+        public ScreenStyle Style { get; set; } = ScreenStyle.Plain;
+
+        /// <summary>
+        /// Escape closes the screen.
+        /// </summary>
+        public bool CloseOnEscape { get; set; }
+
         public virtual void OnEscape()
         {
+            if (CloseOnEscape && !BlockEscape)
+            {
+                Close();
+            }
         }
+
+        public virtual void Close() => Destroy(gameObject);
 
         /// <summary>
         /// TDesktop on desktop and TV, TBase on mobile.

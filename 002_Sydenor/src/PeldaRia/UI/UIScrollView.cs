@@ -12,8 +12,8 @@ namespace PeldaRia.UI
         private ScrollRect scrollRect;
         private UIView viewport;
         private UIView content;
-        private UIView verticalScrollBar;
-        private UIView horizontalScrollBar;
+        private UIScrollbar verticalScrollBar;
+        private UIScrollbar horizontalScrollBar;
 
         public ScrollRect ScrollRectComponent => scrollRect != null ? scrollRect : scrollRect = GetComponent<ScrollRect>() ?? gameObject.AddComponent<ScrollRect>();
 
@@ -23,9 +23,9 @@ namespace PeldaRia.UI
 
         public UIView Content => content != null ? content : content = Create<UIView>(Viewport.transform, "content");
 
-        public UIView VerticalScrollBar => verticalScrollBar != null ? verticalScrollBar : verticalScrollBar = Create<UIView>(transform, "verticalScrollBar");
+        public UIScrollbar VerticalScrollBar => verticalScrollBar != null ? verticalScrollBar : verticalScrollBar = Create<UIScrollbar>(transform, "verticalScrollBar");
 
-        public UIView HorizontalScrollBar => horizontalScrollBar != null ? horizontalScrollBar : horizontalScrollBar = Create<UIView>(transform, "horizontalScrollBar");
+        public UIScrollbar HorizontalScrollBar => horizontalScrollBar != null ? horizontalScrollBar : horizontalScrollBar = Create<UIScrollbar>(transform, "horizontalScrollBar");
 
         public ScrollRect.ScrollRectEvent OnValueChanged => ScrollRectComponent.onValueChanged;
 

@@ -1,0 +1,17 @@
+namespace PeldaRia.Utils
+{
+    /// <summary>
+    /// Reads little-endian numbers from byte buffers, as BLE and ANT+ send them.
+    /// </summary>
+    public static class BitConvertHelper
+    {
+        public static byte ToUInt8(byte[] data, int index) => data[index];
+
+        public static ushort ToUInt16(byte[] data, int index) => (ushort)(data[index] | data[index + 1] << 8);
+
+        public static uint ToUInt32(byte[] data, int index) =>
+            (uint)(data[index] | data[index + 1] << 8 | data[index + 2] << 16 | data[index + 3] << 24);
+
+        public static ushort SwapBytes(ushort value) => (ushort)(value >> 8 | value << 8);
+    }
+}
