@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using MPCommon;
 using MPCommon.Messages;
 using PeldaRia.Logging;
-using MPCommon.Utils;
 using NLog;
 using Sydenor.Backend.Kudos;
 using Sydenor.Backend.Multiplayer.DataAdapter;

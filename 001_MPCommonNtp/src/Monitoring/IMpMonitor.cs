@@ -1,0 +1,6 @@
+namespace MPCommon.Monitoring
+{
+    public interface IMpMonitor
+    {
+    }
+}
