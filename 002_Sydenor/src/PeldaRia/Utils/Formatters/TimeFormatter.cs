@@ -15,7 +15,9 @@ namespace PeldaRia.Utils.Formatters
             if (double.IsNaN(seconds) || double.IsInfinity(seconds)) return "--:--";
             var sign = seconds < 0 ? "-" : string.Empty;
             var abs = Math.Abs(seconds);
-            var whole = (long)Math.Floor(abs);
+            // Whole-second styles round to the nearest second; the styles with fractions cut them.
+            var fractions = format is TimeFormat.Style5 or TimeFormat.Style13 or TimeFormat.Style16;
+            var whole = fractions ? (long)Math.Floor(abs) : (long)Math.Round(abs, MidpointRounding.AwayFromZero);
             long h = whole / 3600, m = whole / 60 % 60, s = whole % 60;
             var tenths = (int)Math.Floor((abs - whole) * 10);
             switch (format)
