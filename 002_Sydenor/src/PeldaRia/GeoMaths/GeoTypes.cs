@@ -1,0 +1,107 @@
+using System;
+
+namespace PeldaRia.GeoMaths
+{
+    /// <summary>
+    /// A place on the earth: latitude and longitude in degrees, altitude in metres.
+    /// </summary>
+    public readonly struct GeoPoint
+    {
+        public GeoPoint(double latitude, double longitude, double altitude = 0)
+        {
+            Latitude = latitude;
+            Longitude = longitude;
+            Altitude = altitude;
+        }
+
+        public double Latitude { get; }
+        public double Longitude { get; }
+        public double Altitude { get; }
+
+        public Vector2d LatLon => new Vector2d(Latitude, Longitude);
+
+        public static GeoPoint Lerp(GeoPoint a, GeoPoint b, double t) =>
+            new GeoPoint(a.Latitude + (b.Latitude - a.Latitude) * t, a.Longitude + (b.Longitude - a.Longitude) * t, a.Altitude + (b.Altitude - a.Altitude) * t);
+    }
+
+    public readonly struct Vector2d
+    {
+        public Vector2d(double x, double y)
+        {
+            this.x = x;
+            this.y = y;
+        }
+
+        public readonly double x;
+        public readonly double y;
+
+        public override string ToString() => $"({x}, {y})";
+    }
+
+    public readonly struct Vector3d
+    {
+        public Vector3d(double x, double y, double z)
+        {
+            this.x = x;
+            this.y = y;
+            this.z = z;
+        }
+
+        public readonly double x;
+        public readonly double y;
+        public readonly double z;
+
+        public static double Distance(Vector3d a, Vector3d b) =>
+            Math.Sqrt((a.x - b.x) * (a.x - b.x) + (a.y - b.y) * (a.y - b.y) + (a.z - b.z) * (a.z - b.z));
+    }
+
+    /// <summary>
+    /// The latitudes and longitudes a set of points spans.
+    /// </summary>
+    public readonly struct Vector2dBounds
+    {
+        public Vector2dBounds(double south, double west, double north, double east)
+        {
+            South = south;
+            West = west;
+            North = north;
+            East = east;
+        }
+
+        public double South { get; }
+        public double West { get; }
+        public double North { get; }
+        public double East { get; }
+    }
+
+    public static class GeoMath
+    {
+        public const double EarthRadius = 6371000;
+
+        /// <summary>
+        /// The initial bearing from a to b in degrees, 0 north, clockwise, from 0 to 360.
+        /// </summary>
+        public static double Bearing(GeoPoint a, GeoPoint b)
+        {
+            var lat1 = ToRadians(a.Latitude);
+            var lat2 = ToRadians(b.Latitude);
+            var dLon = ToRadians(b.Longitude - a.Longitude);
+            var y = Math.Sin(dLon) * Math.Cos(lat2);
+            var x = Math.Cos(lat1) * Math.Sin(lat2) - Math.Sin(lat1) * Math.Cos(lat2) * Math.Cos(dLon);
+            return (Math.Atan2(y, x) * 180 / Math.PI + 360) % 360;
+        }
+
+        /// <summary>
+        /// The great-circle distance between a and b in metres.
+        /// </summary>
+        public static double Distance(double lat1, double lon1, double lat2, double lon2)
+        {
+            var dLat = ToRadians(lat2 - lat1);
+            var dLon = ToRadians(lon2 - lon1);
+            var h = Math.Sin(dLat / 2) * Math.Sin(dLat / 2) + Math.Cos(ToRadians(lat1)) * Math.Cos(ToRadians(lat2)) * Math.Sin(dLon / 2) * Math.Sin(dLon / 2);
+            return 2 * EarthRadius * Math.Asin(Math.Min(1, Math.Sqrt(h)));
+        }
+
+        private static double ToRadians(double degrees) => degrees * Math.PI / 180;
+    }
+}

@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using PeldaRia.GeoMaths;
+
+namespace PeldaRia.Trajectories
+{
+    /// <summary>
+    /// A route as points with their distances from the start; values between points are interpolated
+    /// along the segment.
+    /// </summary>
+    public class Trajectory : ITrajectory
+    {
+        /// <summary>
+        /// GetBearingSmooth looks this many metres back and ahead.
+        /// </summary>
+        private const double BearingSmoothingMeters = 25;
+
+        private GeoPoint[] points = Array.Empty<GeoPoint>();
+        private double[] distances = Array.Empty<double>();
+
+        public int PointCount => points.Length;
+
+        public double Length => distances.Length == 0 ? 0 : distances[distances.Length - 1];
+
+        /// <summary>
+        /// The sum of all rises in metres.
+        /// </summary>
+        public double Climb { get; private set; }
+
+        public Vector2dBounds Bounds { get; private set; }
+
+        public GeoPoint this[int index] => points[index];
+
+        public void Load(IEnumerable<GeoPoint> geoPoints, IEnumerable<double> pointDistances)
+        {
+            var newPoints = geoPoints.ToArray();
+            var newDistances = pointDistances.ToArray();
+            if (newPoints.Length != newDistances.Length)
+            {
+                throw new ArgumentException($"{newPoints.Length} points but {newDistances.Length} distances");
+            }
+            points = newPoints;
+            distances = newDistances;
+            Climb = 0;
+            for (var i = 1; i < points.Length; i++)
+            {
+                Climb += Math.Max(0, points[i].Altitude - points[i - 1].Altitude);
+            }
+            Bounds = points.Length == 0
+                ? default
+                : new Vector2dBounds(points.Min(p => p.Latitude), points.Min(p => p.Longitude), points.Max(p => p.Latitude), points.Max(p => p.Longitude));
+        }
+
+        /// <summary>
+        /// The index of the point that starts the segment holding the distance, within 0 and PointCount - 2.
+        /// </summary>
+        public int GetIndex(double distance)
+        {
+            if (points.Length < 2)
+            {
+                return 0;
+            }
+            var index = Array.BinarySearch(distances, distance);
+            if (index < 0)
+            {
+                index = ~index - 1;
+            }
+            return Math.Clamp(index, 0, points.Length - 2);
+        }
+
+        public double GetDistanceAt(int index) => distances[index];
+
+        public GeoPoint GetPoint(double distance)
+        {
+            if (points.Length < 2)
+            {
+                return points.Length == 1 ? points[0] : default;
+            }
+            var index = GetIndex(distance);
+            var span = distances[index + 1] - distances[index];
+            var t = span <= 0 ? 0 : Math.Clamp((distance - distances[index]) / span, 0, 1);
+            return GeoPoint.Lerp(points[index], points[index + 1], t);
+        }
+
+        public GeoPoint GetPointAt(int index) => points[index];
+
+        public Vector2d GetLatLon(double distance) => GetPoint(distance).LatLon;
+
+        public Vector2d GetLatLonAt(int index) => points[index].LatLon;
+
+        public double GetElevation(double distance) => GetPoint(distance).Altitude;
+
+        public double GetElevationAt(int index) => points[index].Altitude;
+
+        /// <summary>
+        /// The bearing of the segment from point segment to the next one, in degrees from north.
+        /// </summary>
+        public double GetBearingAt(int segment)
+        {
+            if (points.Length < 2)
+            {
+                return 0;
+            }
+            segment = Math.Clamp(segment, 0, points.Length - 2);
+            return GeoMath.Bearing(points[segment], points[segment + 1]);
+        }
+
+        /// <summary>
+        /// The bearing from a point a little behind the distance to one a little ahead of it.
+        /// </summary>
+        public double GetBearingSmooth(double distance)
+        {
+            var from = GetPoint(Math.Max(0, distance - BearingSmoothingMeters));
+            var to = GetPoint(Math.Min(Length, distance + BearingSmoothingMeters));
+            return from.Latitude == to.Latitude && from.Longitude == to.Longitude ? GetBearingAt(GetIndex(distance)) : GeoMath.Bearing(from, to);
+        }
+
+        /// <summary>
+        /// The route distance of the place on the route closest to the given one; error is how far
+        /// that place is from it, in metres. NaN without a segment.
+        /// </summary>
+        public double FindClosestPoint(double latitude, double longitude, out double error)
+        {
+            error = double.NaN;
+            var best = double.NaN;
+            // Segments are projected on a plane around the point, metres east and north.
+            var metersPerDegreeLat = Math.PI * GeoMath.EarthRadius / 180;
+            var metersPerDegreeLon = metersPerDegreeLat * Math.Cos(latitude * Math.PI / 180);
+            for (var i = 0; i + 1 < points.Length; i++)
+            {
+                double ax = (points[i].Longitude - longitude) * metersPerDegreeLon, ay = (points[i].Latitude - latitude) * metersPerDegreeLat;
+                double bx = (points[i + 1].Longitude - longitude) * metersPerDegreeLon, by = (points[i + 1].Latitude - latitude) * metersPerDegreeLat;
+                double dx = bx - ax, dy = by - ay;
+                var lengthSquared = dx * dx + dy * dy;
+                var t = lengthSquared <= 0 ? 0 : Math.Clamp(-(ax * dx + ay * dy) / lengthSquared, 0, 1);
+                double px = ax + t * dx, py = ay + t * dy;
+                var d = Math.Sqrt(px * px + py * py);
+                if (double.IsNaN(error) || d < error)
+                {
+                    error = d;
+                    best = distances[i] + t * (distances[i + 1] - distances[i]);
+                }
+            }
+            return best;
+        }
+    }
+}
