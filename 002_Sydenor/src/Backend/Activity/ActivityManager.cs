@@ -28,8 +28,6 @@ using Sydenor.Backend.Http.RequestManager.Exceptions;
 using Sydenor.Backend.Network.Api;
 using Sydenor.Backend.Network.Storage.Api;
 using Sydenor.Backend.Utils;
-using PeldaRia.Common.Exceptions;
-using PeldaRia.Common.Units;
 using Sydenor.Backend.User.DataContainer;
 using Sydenor.MP.Common.Messages;
 using Sydenor.MP.Common.Ride;

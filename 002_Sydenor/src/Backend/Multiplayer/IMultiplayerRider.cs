@@ -1,6 +1,5 @@
 using Sydenor.Backend.Avatar.Model;
 using Sydenor.Backend.User;
-using PeldaRia.Attributes;
 using UnityEngine;
 
 namespace Sydenor.Backend.Multiplayer

@@ -3,7 +3,6 @@ using ArApp.Bff.Model.Response;
 using NLog;
 using PeldaRia.Logging;
 using PeldaRia.Utils;
-using PeldaRia.Utils.Reactive;
 using Sydenor.Backend.Avatar;
 using Sydenor.Backend.Avatar.Model;
 using Sydenor.Backend.Goal;

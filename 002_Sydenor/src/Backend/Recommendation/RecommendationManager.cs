@@ -1,7 +1,6 @@
 using Sydenor.Backend.Common.Enums;
 using NLog;
 using PeldaRia.Logging;
-using PeldaRia.Utils.Reactive;
 using ArApp.Bff.Client;
 using System;
 using System.Threading;

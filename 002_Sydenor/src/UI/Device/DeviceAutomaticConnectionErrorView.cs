@@ -23,8 +23,6 @@ using Sydenor.UI.Training.Command;
 using PeldaRia.Utils;
 using PeldaRia.Utils.Threading;
 
-using PeldaRia.Types;
-using PeldaRia.Utils.Unity;
 
 using System;
 using UnityEngine;

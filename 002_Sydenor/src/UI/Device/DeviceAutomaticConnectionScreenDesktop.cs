@@ -2,7 +2,6 @@ using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Training.Command;
 using PeldaRia.UI;
 using PeldaRia.Utils;
-using PeldaRia.Utils.Formaters;
 using PeldaRia.Utils.Threading;
 using Caliburn.Micro;
 using Sydenor.Backend.DeviceSet;
@@ -13,7 +12,6 @@ using Sydenor.Backend.Device.Api.Device;
 using Sydenor.UI.Common.Buttons;
 using UnityEngine;
 using Sydenor.UI.Common.Navigation;
-using PeldaRia.Navigation;
 
 namespace Sydenor.UI.Device
 {

@@ -1,4 +1,3 @@
-using PeldaRia.Utils.Formaters;
 using PeldaRia.Utils.Formatters;
 using Sydenor.UI.Common.Formatters;
 

@@ -1,5 +1,4 @@
 using PeldaRia.Utils;
-using PeldaRia.Utils.Formaters;
 using PeldaRia.UI;
 using PeldaRia.Utils.Threading;
 
@@ -20,7 +19,6 @@ using Sydenor.Backend.Translation;
 
 using System;
 using UnityEngine;
-using PeldaRia.Utils.Unity;
 
 namespace Sydenor.UI.Device
 {

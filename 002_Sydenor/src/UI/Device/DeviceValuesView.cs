@@ -2,7 +2,6 @@ using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Styles;
 using PeldaRia.UI;
-using PeldaRia.UI.Batch;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -3,7 +3,6 @@ using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Styles;
 using PeldaRia.UI;
-using PeldaRia.UI.EventSystem;
 using TMPro;
 using UnityEngine;
 using System.Linq;

@@ -9,7 +9,6 @@ using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.Search.FilterPanel;
 using Sydenor.UI.Common.Styles;
 using PeldaRia.UI;
-using PeldaRia.UI.Inputs;
 using PeldaRia.UI.Util;
 using PeldaRia.Utils;
 using TMPro;

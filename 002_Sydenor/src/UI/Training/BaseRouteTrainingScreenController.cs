@@ -40,7 +40,6 @@ using static Sydenor.UI.UIToolkit.Training.TrainingScreen;
 using Sydenor.UI.Common.Dialog;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Common.Styles;
-using PeldaRia.Utils.Activity;
 using Sydenor.Backend.Career;
 using Sydenor.Backend.Career.Formats;
 using Sydenor.Backend.Snapshots;

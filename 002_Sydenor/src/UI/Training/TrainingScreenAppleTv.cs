@@ -17,8 +17,6 @@ using Sydenor.UI.Career;
 using Sydenor.Utils;
 using PeldaRia.UI;
 using PeldaRia.UI.Animations;
-using PeldaRia.UI.AspectSizers;
-using PeldaRia.UI.Binding;
 using PeldaRia.Utils.Units;
 using UnityEngine;
 

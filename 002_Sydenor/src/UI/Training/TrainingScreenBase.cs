@@ -1293,7 +1293,7 @@ namespace Sydenor.UI.Training
          
             LiveSegmentProgressView.SetName(segment.SegmentName);
             LiveSegmentProgressView.SetProgress((float) segment.SegmentProgress);
-            var distance = Sydenor.Utils.Units.FormatDistance(segment.RemainingDistance, unitSystem);
+            var distance = Sydenor.Backend.Utils.Units.FormatDistance(segment.RemainingDistance, unitSystem);
             LiveSegmentProgressView.SetDistance(distance);
             var time = TimeFormatter.Format(segment.SegmentTime, TimeFormat.Style16);
             LiveSegmentProgressView.SetTime(time);
@@ -1310,8 +1310,8 @@ namespace Sydenor.UI.Training
         /// </summary>
         private static (string, string, string) FormatWarmupCooldownData(double resistance, double heartRate, double time)
         {
-            var resistanceFormatted = !double.IsNaN(resistance) ? Sydenor.Utils.Units.FormatPowerValue(resistance) : "N/A";
-            var heartRateFormatted = !double.IsNaN(heartRate) ? Sydenor.Utils.Units.FormatHeartRateValue(heartRate) : "N/A";
+            var resistanceFormatted = !double.IsNaN(resistance) ? Sydenor.Backend.Utils.Units.FormatPowerValue(resistance) : "N/A";
+            var heartRateFormatted = !double.IsNaN(heartRate) ? Sydenor.Backend.Utils.Units.FormatHeartRateValue(heartRate) : "N/A";
             var timeFormatted = TimeFormatter.Format(time, TimeFormat.Style1);
 
             return (resistanceFormatted, heartRateFormatted, timeFormatted);

@@ -5,7 +5,6 @@ using NLog;
 using Sydenor.Backend.Auth.Model;
 using Sydenor.Backend.User.Model;
 using PeldaRia.Analytics;
-using PeldaRia.Analytics.Context.Analytics;
 using PeldaRia.Logging;
 
 namespace Sydenor.Backend.Auth.Analytics

@@ -1,5 +1,4 @@
 using Sydenor.Backend.Avatar.Model;
-using PeldaRia.LinearAlgebra;
 using PeldaRia.Logging;
 using PeldaRia.Maths;
 using PeldaRia.Trajectories;

@@ -4,7 +4,6 @@ using Sydenor.Backend.Route;
 using PeldaRia.Logging;
 using PeldaRia.Maths;
 using PeldaRia.Maths.Spline;
-using PeldaRia.Physics;
 using PeldaRia.Trajectories;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using System.Linq;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Model;
 using Sydenor.Backend.Utils;
-using PeldaRia.Helpers;
 using UnityEngine;
 
 namespace Sydenor.Backend.Workout.Model

@@ -2,7 +2,6 @@ using Sydenor.Backend.Challenge.Models;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage.Widgets;
 using Sydenor.UI.Common.Views;
 using PeldaRia.UI;
-using PeldaRia.UI.HotPool;
 using PeldaRia.Utils.Units;
 using System.Linq;
 

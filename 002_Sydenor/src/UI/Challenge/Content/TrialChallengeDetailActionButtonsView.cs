@@ -10,7 +10,6 @@ using Sydenor.UI.Common.Content.ContainerViews.DetailPage;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Common.Views;
-using PeldaRia.UI.Components;
 using UnityEngine;
 
 namespace Sydenor.UI.Challenge.Content

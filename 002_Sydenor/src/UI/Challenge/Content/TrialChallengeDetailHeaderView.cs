@@ -7,7 +7,6 @@ using Sydenor.UI.Challenge.Common;
 using Sydenor.UI.Common.Formatting.ApiFormatters;
 using Sydenor.UI.Common.Tiles.Widgets;
 using PeldaRia.UI;
-using PeldaRia.UI.CachedUI;
 using UnityEngine;
 
 namespace Sydenor.UI.Challenge.Content

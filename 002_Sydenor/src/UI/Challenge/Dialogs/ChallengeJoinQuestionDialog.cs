@@ -17,7 +17,6 @@ using PeldaRia.Analytics;
 using PeldaRia.Logging;
 using PeldaRia.UI;
 using PeldaRia.UI.Dialogs;
-using PeldaRia.UI.Runtime;
 using PeldaRia.Utils.Threading;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using PeldaRia.Audio;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Views;
 using PeldaRia.UI;

@@ -2,7 +2,6 @@ using PeldaRia.UI;
 using UnityEngine;
 using UnityEngine.UI;
 using PeldaRia.UI.ListView;
-using PeldaRia.UI.ScrollView;
 using PeldaRia.UI.Dropdown;
 using Sydenor.UI.Common.Consts;
 using Colors = Sydenor.UI.Common.Consts.Colors;

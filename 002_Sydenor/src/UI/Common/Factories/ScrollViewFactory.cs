@@ -1,5 +1,4 @@
 using PeldaRia.UI;
-using PeldaRia.UI.ScrollView;
 using UnityEngine;
 using Colors = Sydenor.
     UI.Common.Consts.Colors;

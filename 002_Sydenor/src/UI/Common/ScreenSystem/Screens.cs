@@ -5,10 +5,8 @@ using Sydenor.Analytics;
 using Sydenor.Backend.Common.Scheduling;
 using Sydenor.Backend.Logging.Metrics;
 using PeldaRia.Analytics;
-using PeldaRia.Cognito;
 using PeldaRia.UI.Util;
 using PeldaRia.Utils.Extensions;
-using PeldaRia.Utils.Pooling;
 using Newtonsoft.Json.Linq;
 
 namespace Sydenor.UI.Common.ScreenSystem

@@ -1,4 +1,3 @@
-using PeldaRia.Core.Model;
 using TMPro;
 using UnityEngine;
 using Sydenor.UI.Common.Consts;
@@ -8,7 +7,6 @@ using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Common.Tiles.Widgets;
 using Sydenor.UI.UIToolkit;
 using PeldaRia.Configurations;
-using PeldaRia.Lifecycle;
 using PeldaRia.UI;
 using PeldaRia.UI.Util;
 using PeldaRia.Utils;

@@ -3,12 +3,8 @@ using System.Collections.Generic;
 using NLog;
 using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.Settings;
-using Sydenor.PeldaRia.Configurations;
-using Sydenor.PeldaRia.Logging;
-using Sydenor.PeldaRia.UI.Screens;
 using PeldaRia.Video.SXPlayer;
 using Sydenor.UI.Common.Screens;
-using PeldaRia.Localization;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

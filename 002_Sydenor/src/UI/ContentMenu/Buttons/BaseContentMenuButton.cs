@@ -4,7 +4,6 @@ using Sydenor.UI.Common.Buttons;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Navigation;
 using PeldaRia.UI;
-using PeldaRia.UI.Text;
 using UnityEngine;
 
 namespace Sydenor.UI.ContentMenu.Buttons

@@ -2,7 +2,6 @@ using Sydenor.UI.Common;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Responsive;
 using PeldaRia.UI;
-using PeldaRia.UI.Text;
 using UnityEngine;
 
 namespace Sydenor.UI.ContentMenu.Buttons

@@ -3,7 +3,6 @@ using Sydenor.Backend.User.Model;
 using Sydenor.UI.Common.Avatar;
 using Sydenor.UI.Common.Responsive;
 using PeldaRia.UI;
-using PeldaRia.UI.Text;
 using UnityEngine;
 
 namespace Sydenor.UI.ContentMenu.Buttons

@@ -6,7 +6,6 @@ using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Common.Title;
 using Sydenor.UI.Common.Title.Content;
 using PeldaRia.UI;
-using PeldaRia.Utils.Localization;
 using UnityEngine;
 using UnityEngine.UI;
 

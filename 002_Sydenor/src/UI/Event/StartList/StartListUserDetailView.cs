@@ -2,7 +2,6 @@ using Sydenor.UI.Common.Avatar;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using PeldaRia.UI;
-using PeldaRia.Utils.Localization;
 using Sydenor.Backend.Event.Model;
 using Sydenor.Backend.Utils;
 using Sydenor.UI.Common;

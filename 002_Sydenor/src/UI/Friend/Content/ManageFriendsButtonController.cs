@@ -9,7 +9,6 @@ using Sydenor.UI.Common.Dialog.Command;
 using Sydenor.UI.Common.Dialog.QR;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
-using PeldaRia.UI.Dev;
 using UnityEngine;
 using IoC = Caliburn.Micro.IoC;
 

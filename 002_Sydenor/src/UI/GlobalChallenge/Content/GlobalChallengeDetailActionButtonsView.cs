@@ -13,7 +13,6 @@ using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.GlobalChallenge.Content.ControlComponents;
 using PeldaRia.UI;
-using PeldaRia.UI.UILib;
 using UnityEngine;
 
 

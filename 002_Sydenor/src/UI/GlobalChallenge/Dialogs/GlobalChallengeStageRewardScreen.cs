@@ -22,7 +22,6 @@ using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.GlobalChallenge.Content;
 using PeldaRia.Analytics;
 using PeldaRia.UI;
-using PeldaRia.UI.UILib;
 using PeldaRia.Utils;
 using PeldaRia.Utils.Units;
 using UnityEngine;

@@ -10,7 +10,6 @@ using Sydenor.UI.Common.Widget.Parts;
 using Sydenor.UI.Event.Common;
 using Sydenor.Backend.ContentControl.Feature.EventList.EventListOption;
 using Sydenor.UI.Common.Factories;
-using PeldaRia.Cookies;
 using Sydenor.UI.Common.Formatting.ApiBaseFormatters;
 using Sydenor.UI.Common.Formatting;
 using Sydenor.Backend.Event.Model;

@@ -3,7 +3,6 @@ using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Consts;
 using PeldaRia.Utils;
 using PeldaRia.UI;
-using PeldaRia.Netcode;
 
 namespace Sydenor.UI.Menu.Settings
 {

@@ -3,8 +3,6 @@ using PeldaRia.Utils;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Consts;
 using PeldaRia.UI;
-using PeldaRia.Netcode;
-using PeldaRia.App;
 
 namespace Sydenor.UI.Menu.Settings
 {

@@ -13,7 +13,6 @@ using Sydenor.UI.Common.Views;
 using PeldaRia.UI;
 using PeldaRia.UI.Util;
 using PeldaRia.Utils;
-using PeldaRia.Utils.Illustration;
 using PeldaRia.Utils.Units;
 using System;
 using System.Collections.Generic;

@@ -7,7 +7,6 @@ using PeldaRia.Utils.Drawing;
 using PeldaRia.Utils.Threading;
 using PeldaRia.Utils.Units;
 using Sydenor.UI.Common.Tiles;
-using PeldaRia.UI.ImageLoader;
 using UnityEngine;
 using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.Translation;

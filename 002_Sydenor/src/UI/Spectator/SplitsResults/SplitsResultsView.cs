@@ -6,7 +6,6 @@ using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using PeldaRia.UI;
 using PeldaRia.UI.Dropdown;
-using PeldaRia.Utils.Unity;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System;
 using Caliburn.Micro;
-using PeldaRia.UI.Analytics.Basic;
 using UnityEngine;
 
 namespace Sydenor.UI.Sys.RemoteAnalytics {

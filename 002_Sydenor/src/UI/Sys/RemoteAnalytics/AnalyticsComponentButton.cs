@@ -1,6 +1,5 @@
 using System;
 using PeldaRia.Analytics.Model;
-using PeldaRia.UI.Analytics.Basic;
 using PeldaRia.Utils.Threading;
 using UnityEngine;
 using UnityEngine.EventSystems;

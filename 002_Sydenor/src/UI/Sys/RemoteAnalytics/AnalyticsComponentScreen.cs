@@ -1,6 +1,5 @@
 using System;
 using Sydenor.UI.Common.Screens;
-using PeldaRia.UI.Analytics.Basic;
 
 namespace Sydenor.UI.Sys.RemoteAnalytics {
     public class AnalyticsComponentScreen : AnalyticsComponentBase {

@@ -1,6 +1,5 @@
 using System;
 using PeldaRia.UI;
-using PeldaRia.UI.Analytics.Basic;
 
 namespace Sydenor.UI.Sys.RemoteAnalytics {
     public class AnalyticsComponentView : AnalyticsComponentBase {

@@ -1,8 +1,6 @@
 using System;
 using Sydenor.UI.Common.Views;
 using Sydenor.UI.Sys.RemoteAnalytics.Model;
-using PeldaRia.UI.Analytics.Basic;
-using PeldaRia.UI.Controls;
 using UnityEngine;
 
 namespace Sydenor.UI.Sys.RemoteAnalytics

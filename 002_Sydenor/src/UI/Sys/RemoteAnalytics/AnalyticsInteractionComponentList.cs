@@ -3,7 +3,6 @@ using NLog;
 using Sydenor.UI.Common.Views;
 using Sydenor.UI.Sys.RemoteAnalytics.Model;
 using PeldaRia.Logging;
-using PeldaRia.UI.Analytics.Basic;
 using PeldaRia.Utils.Threading;
 using UnityEngine.Events;
 

@@ -1,7 +1,6 @@
 using PeldaRia.Analytics;
 using Sydenor.UI.Common.Content.SwimLane;
 using System.Threading.Tasks;
-using PeldaRia.UI.Analytics.Basic;
 using UnityEngine;
 using UnityEngine.UIElements;
 

@@ -45,7 +45,6 @@ using Sydenor.UI.Training.Command;
 using Sydenor.UI.Workout.Command;
 using PeldaRia.Analytics;
 using PeldaRia.Configurations;
-using PeldaRia.Logging.Extensions;
 using PeldaRia.Utils;
 using PeldaRia.Utils.Threading;
 

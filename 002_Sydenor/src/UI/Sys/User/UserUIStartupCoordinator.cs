@@ -41,7 +41,6 @@ using Sydenor.UI.UIToolkit.TrainingCalendar;
 using Sydenor.UI.Update.New;
 using PeldaRia.Logging;
 using PeldaRia.UI;
-using PeldaRia.UI.Common.Dialog;
 using PeldaRia.Utils;
 using PeldaRia.Utils.Threading;
 

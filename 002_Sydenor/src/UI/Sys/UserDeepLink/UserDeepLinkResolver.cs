@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using NLog;
 using Sydenor.Backend.Http.DeepLink.Messages;
 using PeldaRia.Logging;
-using PeldaRia.Utils.Preconditions;
 
 namespace Sydenor.UI.Sys.UserDeepLink
 {

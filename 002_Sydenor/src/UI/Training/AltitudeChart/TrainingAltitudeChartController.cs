@@ -6,8 +6,6 @@ using Sydenor.Backend.Training.LiveSegment;
 using Sydenor.Backend.Training.Rules;
 using Sydenor.Model.ArenaSegments;
 using Sydenor.UI.Training.AltitudeChart;
-using PeldaRia.Controller;
-using PeldaRia.Routing;
 using PeldaRia.Utils.Units;
 using UnityEngine;
 using Sydenor.UI.Common.AltitudeChart;

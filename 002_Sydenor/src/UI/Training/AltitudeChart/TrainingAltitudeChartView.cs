@@ -14,7 +14,7 @@ using PeldaRia.UI;
 using PeldaRia.Utils;
 using UnityEngine;
 using UnityEngine.UI;
-using Units = Sydenor.Utils.Units;
+using Units = Sydenor.Backend.Utils.Units;
 
 namespace Sydenor.UI.Training.AltitudeChart
 {

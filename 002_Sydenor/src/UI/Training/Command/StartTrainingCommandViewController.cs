@@ -51,10 +51,7 @@ using Sydenor.UI.UIToolkit.Training.Loading;
 using Sydenor.UI.UIToolkit.Training.PrepareScreen;
 using Sydenor.UI.UIToolkit.Toasts;
 using PeldaRia.Analytics;
-using PeldaRia.Analytics.Error;
-using PeldaRia.Core.Init.GameObjectProvider;
 using PeldaRia.UI;
-using PeldaRia.UI.UITK;
 using PeldaRia.Utils.Clocks;
 using PeldaRia.Utils.Threading;
 

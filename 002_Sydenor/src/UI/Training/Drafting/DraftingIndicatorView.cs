@@ -4,7 +4,6 @@ using Sydenor.UI.Common;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using Sydenor.Utils;
-using Sydenor.Utils.Consts;
 using System;
 using UnityEngine;
 

@@ -6,7 +6,6 @@ using Sydenor.UI.Common.Avatar;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using Sydenor.Utils;
-using Sydenor.Utils.Formatters;
 using PeldaRia.UI;
 using PeldaRia.UI.ListView;
 using PeldaRia.Utils.Formatters;

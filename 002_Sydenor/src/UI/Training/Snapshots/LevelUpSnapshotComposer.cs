@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using Sydenor.Backend.Career.Levels;
 using Sydenor.Backend.Career.Session;
-using Sydenor.PeldaRia.Scripts.Utils.Image;
 using Sydenor.UI.Training.Notifications.Basic;
 using PeldaRia.Logging;
 using PeldaRia.UI;

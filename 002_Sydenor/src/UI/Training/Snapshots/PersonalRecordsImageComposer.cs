@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Sydenor.Backend.PersonalRecords.Model;
-using Sydenor.PeldaRia.Scripts.Utils.Image;
 using PeldaRia.Logging;
 using PeldaRia.UI;
 using PeldaRia.Utils.Units;

@@ -4,7 +4,7 @@ using Sydenor.Utils;
 using PeldaRia.UI;
 using PeldaRia.Utils;
 using UnityEngine;
-using Units = Sydenor.Utils.Units;
+using Units = Sydenor.Backend.Utils.Units;
 
 namespace Sydenor.UI.Training.Trial
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Sydenor.Backend.Avatar.Model;
 using Sydenor.Backend.Utils;
-using Sydenor.PeldaRia.UI.ListView;
 using Sydenor.UI.Analytics;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Buttons;

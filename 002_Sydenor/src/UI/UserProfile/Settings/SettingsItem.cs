@@ -4,7 +4,6 @@ using Sydenor.UI.Common.Buttons;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Styles;
-using PeldaRia.Extensions;
 using PeldaRia.Maths;
 using PeldaRia.UI;
 using TMPro;

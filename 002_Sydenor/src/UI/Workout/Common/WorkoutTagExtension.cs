@@ -2,7 +2,6 @@ using Sydenor.Backend.Workout.Model;
 using Sydenor.UI;
 using Sydenor.UI.Common.Consts;
 using PeldaRia.UI;
-using PeldaRia.UI.Rendering;
 using UnityEngine;
 
 namespace Sydenor.UI.Workout.Common

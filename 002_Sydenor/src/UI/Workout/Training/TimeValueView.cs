@@ -339,9 +339,9 @@ namespace Sydenor.UI.Workout.Training
           // string.
           return (TimeFormatter.Format(value, TimeFormat.Style1), string.Empty);
         case TimeValuesViewController.TimeType.Distance:
-          return this.GetPair(Sydenor.Utils.Units.FormatDistanceParts(value, this.unitSystem));
+          return this.GetPair(Sydenor.Backend.Utils.Units.FormatDistanceParts(value, this.unitSystem));
         case TimeValuesViewController.TimeType.Climb:
-          return this.GetPair(Sydenor.Utils.Units.FormatClimbParts(value, this.unitSystem));
+          return this.GetPair(Sydenor.Backend.Utils.Units.FormatClimbParts(value, this.unitSystem));
         default:
           // For an unlisted type this is a pair of nulls, which makes the ToUpper call in
           // UpdateValue throw.

@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.Net.Http;
 using Sydenor.Backend.Api.GraphQL;
-using Sydenor.PeldaRia.Logging.Metric.Common;
 namespace Sydenor.Backend.Logging.Metrics.Common
 {
     /// <summary>

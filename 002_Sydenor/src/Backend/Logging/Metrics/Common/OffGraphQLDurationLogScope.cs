@@ -1,6 +1,5 @@
 using System;
 using Sydenor.Backend.Api.GraphQL;
-using Sydenor.PeldaRia.Logging.Metric.Common;
 
 namespace Sydenor.Backend.Logging.Metrics.Common
 {

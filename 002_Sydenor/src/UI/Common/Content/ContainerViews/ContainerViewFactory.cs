@@ -8,8 +8,6 @@ using Sydenor.UI.GlobalChallenge.Content;
 using Sydenor.UI.LongTermChallenge.Content;
 using Sydenor.UI.Quest.Content;
 using PeldaRia.UI;
-using PeldaRia.UI.Containers;
-using PeldaRia.UI.Filler;
 using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.GlobalChallenge.Content.Container;
 using Sydenor.Backend.GlobalChallenge.Model;

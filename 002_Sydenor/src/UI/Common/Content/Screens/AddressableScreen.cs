@@ -8,7 +8,6 @@ using Sydenor.Backend.Settings;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Common.Screens;
 using PeldaRia.Analytics;
-using PeldaRia.Logger;
 using PeldaRia.Utils;
 using PeldaRia.Utils.Threading;
 using UnityEngine.Events;

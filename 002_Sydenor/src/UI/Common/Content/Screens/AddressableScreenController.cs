@@ -7,7 +7,6 @@ using Sydenor.Backend.ContentProvider.Exceptions;
 using Sydenor.Backend.ContentProvider.Messages;
 using Sydenor.Backend.Settings;
 using Sydenor.UI.Common.Screens;
-using PeldaRia.Logger;
 using PeldaRia.Utils.Threading;
 using UnityEngine.Events;
 

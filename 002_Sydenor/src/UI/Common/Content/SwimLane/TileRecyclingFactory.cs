@@ -42,7 +42,6 @@ using Sydenor.UI.Route.Tiles;
 using Sydenor.UI.Screens.Dashboard;
 using Sydenor.UI.TrainingPlan.Tiles;
 using Sydenor.UI.Workout.Tiles;
-using PeldaRia.Logger;
 using PeldaRia.UI;
 using PeldaRia.Utils;
 using UnityEngine;

@@ -4,7 +4,6 @@ using Sydenor.UI.Common.Avatar;
 using Sydenor.UI.Common.Factories;
 using PeldaRia.UI;
 using PeldaRia.UI.ListView;
-using PeldaRia.UI.ListView.Selection;
 using PeldaRia.Utils.Formatters;
 using PeldaRia.Utils.Units;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using Sydenor.Backend.Route.VirtualPartner;
 using Sydenor.UI.Common.Consts;
 using PeldaRia.UI;
-using PeldaRia.UI.Tweens;
 using UnityEngine;
 using UnityEngine.Events;
 

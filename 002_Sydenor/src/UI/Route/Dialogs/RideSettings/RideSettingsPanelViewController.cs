@@ -18,7 +18,6 @@ using PeldaRia.UI.Controller;
 using Sydenor.UI.Common.Command;
 using Sydenor.UI.Route.Content.ControlComponents;
 using Sydenor.UI.Sys.RemoteAnalytics;
-using Sydenor.Utils.Units;
 using Caliburn.Micro;
 using global::PeldaRia.Utils;
 

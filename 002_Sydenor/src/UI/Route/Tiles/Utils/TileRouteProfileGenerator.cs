@@ -1,4 +1,3 @@
-using PeldaRia.Core;
 using PeldaRia.Logging;
 using PeldaRia.Utils.Drawing;
 using Sydenor.Backend.Route;

@@ -5,7 +5,6 @@ using PeldaRia;
 using PeldaRia.Configurations;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
-using PeldaRia.UI.DataBinding;
 using PeldaRia.Utils.Performance;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using PeldaRia.Logging;
-using PeldaRia.Styling;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
 using Sydenor.UI;

@@ -4,8 +4,6 @@ using JetBrains.Annotations;
 using PeldaRia.Analytics;
 using PeldaRia.Analytics.Common;
 using PeldaRia.Logging;
-using PeldaRia.UI.Video;
-using PeldaRia.Video.Analytics;
 using PeldaRia.Video.SXPlayer;
 using Sydenor.UI.Training.Monitoring;
 

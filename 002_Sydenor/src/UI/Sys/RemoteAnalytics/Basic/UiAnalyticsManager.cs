@@ -5,7 +5,6 @@ using PeldaRia.Analytics;
 using PeldaRia.Analytics.Common;
 using PeldaRia.Analytics.Model;
 using PeldaRia.Logging;
-using PeldaRia.UI.Analytics.Basic;
 using PeldaRia.Utils.Threading;
 using Sydenor.Backend.FeatureFlags;
 using Sydenor.UI.Common.Content.SwimLane;

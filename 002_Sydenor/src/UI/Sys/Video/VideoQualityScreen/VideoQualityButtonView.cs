@@ -2,7 +2,6 @@ using Sydenor.UI.Common;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using PeldaRia.UI;
-using PeldaRia.UI.CircularPanel;
 using UnityEngine;
 
 namespace Sydenor.UI.Sys.Video.VideoQualityScreen {

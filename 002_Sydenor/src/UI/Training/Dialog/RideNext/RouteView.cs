@@ -127,7 +127,7 @@ namespace Sydenor.UI.Training.Dialog.RideNext
         /// </summary>
         public override void SetLength(double routeLength, UnitSystem unitSystem)
         {
-            distanceLabel.Text = Sydenor.Utils.Units.FormatDistance(routeLength, unitSystem);
+            distanceLabel.Text = Sydenor.Backend.Utils.Units.FormatDistance(routeLength, unitSystem);
             NeedsLayoutChildren = true;
         }
 
@@ -139,7 +139,7 @@ namespace Sydenor.UI.Training.Dialog.RideNext
 
         public override void SetClimb(double climb, UnitSystem unitSystem)
         {
-            elevationLabel.Text = Sydenor.Utils.Units.FormatClimb(climb, unitSystem);
+            elevationLabel.Text = Sydenor.Backend.Utils.Units.FormatClimb(climb, unitSystem);
             NeedsLayoutChildren = true;
         }
     }

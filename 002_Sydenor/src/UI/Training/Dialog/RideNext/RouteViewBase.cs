@@ -223,7 +223,7 @@ namespace Sydenor.UI.Training.Dialog.RideNext
 
         public virtual void SetLength(double routeLength, UnitSystem unitSystem)
         {
-            lengthLabel.Text = Sydenor.Utils.Units.FormatDistance(routeLength, unitSystem);
+            lengthLabel.Text = Sydenor.Backend.Utils.Units.FormatDistance(routeLength, unitSystem);
             NeedsLayoutChildren = true;
         }
 
@@ -259,7 +259,7 @@ namespace Sydenor.UI.Training.Dialog.RideNext
 
         public virtual void SetClimb(double climb, UnitSystem unitSystem)
         {
-            climbLabel.Text = Sydenor.Utils.Units.FormatClimb(climb, unitSystem);
+            climbLabel.Text = Sydenor.Backend.Utils.Units.FormatClimb(climb, unitSystem);
             NeedsLayoutChildren = true;
         }
 

@@ -1,5 +1,4 @@
 using PeldaRia.UI;
-using PeldaRia.Unity;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Consts;

@@ -15,7 +15,6 @@ using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using Sydenor.UI.UIToolkit.Search.Selection;
 using Sydenor.UI.Workout.Command;
-using PeldaRia.Domain.Event;
 using PeldaRia.Utils.Threading;
 using UnityEngine;
 using SydenorNLog = PeldaRia.Utils.Logging.SydenorNLog;

@@ -8,7 +8,6 @@ using Sydenor.Backend.Network.SignalR.Hubs.CompApp.Models.IncomingAction;
 using Sydenor.Backend.PersonalRecords.Model;
 using Sydenor.Backend.Training;
 using Sydenor.Backend.Training.FreeRide;
-using PeldaRia.UI.Screens;
 using Sydenor.UI.Training;
 using Sydenor.Backend.Training.FreeStyleWorkout;
 using UnityEngine;

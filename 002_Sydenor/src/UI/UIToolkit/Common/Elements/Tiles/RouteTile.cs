@@ -20,7 +20,6 @@ using Sydenor.UI.UIToolkit.Common.Elements.Result;
 using Sydenor.UI.UIToolkit.Common.Elements.Tiles.Parts;
 using Sydenor.UI.UIToolkit.Common.Elements.Toast;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
-using PeldaRia.UI.ScreenSystem.Layer;
 using System;
 using System.Linq;
 using NLog;

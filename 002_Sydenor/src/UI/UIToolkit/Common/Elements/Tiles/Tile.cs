@@ -5,7 +5,6 @@ using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using UnityEngine;
 using UnityEngine.UIElements;
 using PeldaRia.Utils;
-using PeldaRia.UI.ScreenSystem.Layer;
 using Sydenor.Backend.ContentProvider.Content;
 using Sydenor.Backend.ContentProvider.Container;
 

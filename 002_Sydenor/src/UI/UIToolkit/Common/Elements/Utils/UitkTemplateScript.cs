@@ -8,7 +8,6 @@ using JetBrains.Annotations;
 using NLog;
 using Sydenor.Backend.User;
 using PeldaRia.Logging;
-using PeldaRia.UnitsProviders;
 
 // ReSharper disable MergeCastWithTypeCheck
 
