@@ -34,7 +34,6 @@ using Sydenor.MP.Common.Ride;
 using PeldaRia.Logging;
 using PeldaRia.Utils.Threading;
 using Formatting = Newtonsoft.Json.Formatting;
-using MoreAsyncEx = PeldaRia.Utils.Threading.MoreAsyncEx;
 
 namespace Sydenor.Backend.Activity
 {

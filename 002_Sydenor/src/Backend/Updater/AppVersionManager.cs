@@ -18,7 +18,6 @@ using Sydenor.Backend.Utils;
 using Sydenor.Backend.Utils.DateTimeHelper;
 using Sydenor.Backend.Utils.EventAggregatorHelpers;
 using UnityEngine;
-using ITask = PeldaRia.Utils.Threading.ITask;
 
 namespace Sydenor.Backend.Updater
 {

@@ -3,7 +3,6 @@ using Sydenor.UI.Common.Factories;
 using PeldaRia.UI;
 using PeldaRia.Utils.Formatters;
 using UnityEngine;
-using Color = PeldaRia.UI.Color;
 
 namespace Sydenor.UI.Device {
     /// <summary>

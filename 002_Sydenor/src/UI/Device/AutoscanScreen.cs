@@ -10,7 +10,6 @@ using UnityEngine;
 using PeldaRia.Utils;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Styles;
-using Color = PeldaRia.UI.Color;
 using Sydenor.Backend.Translation;
 
 namespace Sydenor.UI.Device {
