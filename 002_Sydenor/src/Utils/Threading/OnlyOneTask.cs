@@ -4,7 +4,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Sydenor.Utils.Threading
+namespace PeldaRia.Utils.Threading
 {
     /// <summary>
     /// Class used to create task that will be executed only once and will be shared for all simultaneous calls.
