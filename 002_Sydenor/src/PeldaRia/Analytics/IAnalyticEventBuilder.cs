@@ -1,0 +1,8 @@
+using PeldaRia.Analytics.Model;
+
+namespace PeldaRia.Analytics
+{
+    public interface IAnalyticEventBuilder : IAnalyticItemBuilder<AnalyticEvent>
+    {
+    }
+}
