@@ -8,7 +8,6 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using System.Threading.Tasks;
 
 namespace UnityEngine
 {
@@ -24,11 +23,12 @@ namespace UnityEngine
         static readonly List<Invocation> invokes = new();
         static readonly Dictionary<(Type, string, int), MethodInfo> methods = new();
         static readonly Stopwatch clock = new();
-        static MainThreadContext context;
+        static readonly MainThreadContext context = new();
+        static bool initialized;
         static int mainThreadId = -1;
         static bool sceneLoaded;
         internal static bool quitRequested;
-        static float lastFrameReal;
+        static float lastFrameReal, fixedLag;
 
         internal static List<GameObject> Roots => roots;
         public static SynchronizationContext Context => context;
@@ -39,21 +39,42 @@ namespace UnityEngine
         // (argument, else SYDENOR_DATA, else ./data) and runs [RuntimeInitializeOnLoadMethod] methods up to BeforeSceneLoad.
         public static void Init(string dataFolder = null)
         {
-            if (context != null) return;
+            if (initialized) return;
+            initialized = true;
             mainThreadId = Environment.CurrentManagedThreadId;
-            context = new MainThreadContext();
             SynchronizationContext.SetSynchronizationContext(context);
             clock.Start();
             Application.SetDataFolder(dataFolder);
             RunInitializers(t => t != RuntimeInitializeLoadType.AfterSceneLoad);
         }
 
+        // Script assemblies: the program and what it references (loaded here if need be) that build on UnityEngine.
+        static IEnumerable<Assembly> ScriptAssemblies()
+        {
+            var seen = new HashSet<string>();
+            var queue = new Queue<Assembly>(AppDomain.CurrentDomain.GetAssemblies());
+            if (Assembly.GetEntryAssembly() is { } entry) queue.Enqueue(entry);
+            while (queue.Count > 0)
+            {
+                var a = queue.Dequeue();
+                if (a.IsDynamic || !seen.Add(a.FullName)) continue;
+                var refs = a.GetReferencedAssemblies();
+                if (refs.Any(r => r.Name == "UnityEngine")) yield return a;
+                foreach (var r in refs)
+                {
+                    if (seen.Contains(r.FullName) || r.Name is "netstandard" or "mscorlib" || r.Name.StartsWith("System") || r.Name.StartsWith("Microsoft")) continue;
+                    Assembly loaded = null;
+                    try { loaded = Assembly.Load(r); } catch (Exception e) when (e is System.IO.IOException or BadImageFormatException) { }
+                    if (loaded != null) queue.Enqueue(loaded);
+                }
+            }
+        }
+
         static void RunInitializers(Func<RuntimeInitializeLoadType, bool> which)
         {
             var found = new List<(RuntimeInitializeLoadType, MethodInfo)>();
-            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+            foreach (var asm in ScriptAssemblies())
             {
-                if (asm.IsDynamic || asm == typeof(Player).Assembly) continue;
                 Type[] types; try { types = asm.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
                 foreach (var t in types)
                     foreach (var m in t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -71,7 +92,7 @@ namespace UnityEngine
             if (quitRequested) Shutdown();
         }
 
-        // One frame: Start, main-thread work, Invoke, Update, coroutines, LateUpdate, end of frame, destruction; then waits for Application.targetFrameRate.
+        // One frame: Start, FixedUpdate, main-thread work, Invoke, Update, coroutines, LateUpdate, canvases, end of frame, destruction; then waits for Application.targetFrameRate.
         public static void RunFrame()
         {
             Init();
@@ -84,12 +105,19 @@ namespace UnityEngine
             Time.frameCount++;
 
             RunStarts();
+            if (Time.frameCount == 1) foreach (var b in behaviours.ToList()) if (b.started && b.isActiveAndEnabled) CallMessage(b, "OnApplicationFocus", true);
+            for (fixedLag += Time.deltaTime; fixedLag >= Time.fixedDeltaTime && Time.fixedDeltaTime > 0; fixedLag -= Time.fixedDeltaTime)
+            {
+                Time.fixedTime += Time.fixedDeltaTime;
+                Broadcast("FixedUpdate");
+                if (fixedLag > Time.maximumDeltaTime) fixedLag = Time.fixedDeltaTime;
+            }
             context.Drain();
             RunInvokes();
             Broadcast("Update");
             RunCoroutines(false);
-            RunStarts();
             Broadcast("LateUpdate");
+            Canvas.RenderCanvases();
             RunCoroutines(true);
             RunDestroys();
 
@@ -101,7 +129,8 @@ namespace UnityEngine
         internal static float RealTime => (float)clock.Elapsed.TotalSeconds;
         internal static double RealTimeDouble => clock.Elapsed.TotalSeconds;
 
-        static void Shutdown()
+        // Unity's quit: OnApplicationQuit, Application.quitting, every object destroyed, PlayerPrefs saved. Run calls it after Application.Quit().
+        public static void Shutdown()
         {
             foreach (var b in behaviours.ToList()) CallMessage(b, "OnApplicationQuit");
             Application.RaiseQuitting();
@@ -149,19 +178,16 @@ namespace UnityEngine
 
         static void RunStarts()
         {
-            while (pendingStart.Count > 0)
+            for (int round = 0; round < 8 && pendingStart.Count > 0; round++)
             {
                 var list = pendingStart.ToList(); pendingStart.Clear();
                 foreach (var b in list)
                 {
-                    if (b.started || !b.isActiveAndEnabled) { if (!b.started && !b.destroyed) pendingStart.Add(b); continue; }
+                    if (b.started || !b.isActiveAndEnabled) continue;
                     b.started = true;
                     var m = FindMethod(b.GetType(), "Start", 0);
-                    if (m == null) continue;
-                    var r = Call(b, m, null);
-                    if (r is IEnumerator e) StartCoroutine(b, e, null);
+                    if (m != null && Call(b, m, null) is IEnumerator e) StartCoroutine(b, e, null);
                 }
-                if (pendingStart.All(b => !b.isActiveAndEnabled)) break;
             }
         }
 
@@ -216,6 +242,11 @@ namespace UnityEngine
             var m = FindMethod(target.GetType(), name, 0);
             if (m != null) Call(target, m, null);
         }
+        static void CallMessage(object target, string name, object arg)
+        {
+            var m = FindMethod(target.GetType(), name, 1);
+            if (m != null) Call(target, m, arg);
+        }
 
         // ---------- destruction ----------
         internal static void ScheduleDestroy(Object o, float t)
@@ -233,7 +264,9 @@ namespace UnityEngine
             switch (o)
             {
                 case GameObject g:
-                    if (g.activeInHierarchy) ActiveChanged(g, false);
+                    bool was = g.activeInHierarchy;
+                    g.destroying = true;
+                    if (was) ActiveChanged(g, false);
                     foreach (var c in g.transform.children.ToList()) DestroyNow(c.gameObject);
                     foreach (var c in g.components.ToList()) DestroyComponent(c);
                     var p = g.transform.parentValue;
@@ -280,7 +313,7 @@ namespace UnityEngine
                 if (i.repeat > 0) i.at += i.repeat; else invokes.Remove(i);
                 var m = FindMethod(i.target.GetType(), i.name, 0);
                 if (m == null) Debug.LogError($"Trying to Invoke method: {i.target.GetType().Name}.{i.name} couldn't be called.");
-                else if (i.target.isActiveAndEnabled || i.repeat <= 0) Call(i.target, m, null);
+                else Call(i.target, m, null);
             }
         }
 
@@ -306,7 +339,7 @@ namespace UnityEngine
 
         static void Step(Coroutine c)
         {
-            c.lastFrame = Time.frameCount; c.wait = null; c.resumeAt = 0; c.realtime = false; c.endOfFrame = false;
+            c.lastFrame = Time.frameCount; c.wait = null; c.resumeAt = 0; c.endOfFrame = false;
             while (!c.done)
             {
                 var top = c.stack.Peek();
@@ -322,7 +355,6 @@ namespace UnityEngine
                     case WaitForSeconds w: c.resumeAt = Time.time + w.seconds; return;
                     case WaitForEndOfFrame: c.endOfFrame = true; return;
                     case AsyncOperation op: if (op.isDone) continue; c.wait = () => op.isDone; return;
-                    case Task t: if (t.IsCompleted) continue; c.wait = () => t.IsCompleted; return;
                     default: return;
                 }
             }
@@ -341,7 +373,7 @@ namespace UnityEngine
         }
 
         // ---------- main thread ----------
-        internal static void Post(Action a) { Init(); context.Post(_ => a(), null); }
+        internal static void Post(Action a) => context.Post(_ => a(), null);
 
         sealed class MainThreadContext : SynchronizationContext
         {
@@ -377,7 +409,7 @@ namespace UnityEngine
         public static float timeScale { get; set; } = 1;
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime => time;
+        public static float fixedTime { get; internal set; }
         public static float smoothDeltaTime => deltaTime;
         public static float realtimeSinceStartup => Player.RealTime;
         public static double realtimeSinceStartupAsDouble => Player.RealTimeDouble;
@@ -391,7 +423,7 @@ namespace UnityEngine
         internal IEnumerator root;
         internal string methodName;
         internal readonly Stack<IEnumerator> stack = new();
-        internal bool done, endOfFrame, realtime;
+        internal bool done, endOfFrame;
         internal Func<bool> wait;
         internal float resumeAt;
         internal int lastFrame;
@@ -451,37 +483,36 @@ namespace UnityEngine
         public int priority { get; set; }
         // Unity raises 'completed' on the main thread; a handler added after completion runs at once.
         public event Action<AsyncOperation> completed { add { if (isDone) value(this); else onCompleted += value; } remove => onCompleted -= value; }
+        public Awaiter GetAwaiter() => new(this);
+        public readonly struct Awaiter : INotifyCompletion
+        {
+            readonly AsyncOperation op;
+            internal Awaiter(AsyncOperation op) => this.op = op;
+            public bool IsCompleted => op.isDone;
+            public void OnCompleted(Action continuation) => op.completed += _ => continuation();
+            public void GetResult() { }
+        }
         internal void Complete() => Player.Post(() => { isDone = true; onCompleted?.Invoke(this); });
     }
 
-    // Unity 6 Awaitable: continuations run where the awaited step completes (the loop's thread or a pool thread).
+    // Unity 6 Awaitable: MainThreadAsync resumes on the player loop's thread, BackgroundThreadAsync on a pool thread;
+    // each completes at once when already on such a thread.
     public class Awaitable
     {
-        readonly Task task;
-        internal Awaitable(Task task) => this.task = task;
-        public bool IsCompleted => task.IsCompleted;
-        public Awaiter GetAwaiter() => new(task);
-        public static Awaitable MainThreadAsync()
-        {
-            if (Player.IsMainThread) return new Awaitable(Task.CompletedTask);
-            var tcs = new TaskCompletionSource();
-            Player.Post(() => tcs.SetResult());
-            return new Awaitable(tcs.Task);
-        }
-        public static Awaitable BackgroundThreadAsync()
-        {
-            var tcs = new TaskCompletionSource();
-            ThreadPool.UnsafeQueueUserWorkItem(_ => tcs.SetResult(), null);
-            return new Awaitable(tcs.Task);
-        }
+        readonly Action<Action> schedule;
+        Awaitable(Action<Action> schedule) => this.schedule = schedule;
+        public bool IsCompleted => schedule == null;
+        public Awaiter GetAwaiter() => new(this);
+        public static Awaitable MainThreadAsync() => new(Player.IsMainThread ? null : c => Player.Post(c));
+        public static Awaitable BackgroundThreadAsync() => new(Player.IsMainThread ? c => ThreadPool.UnsafeQueueUserWorkItem(_ => c(), null) : null);
         public readonly struct Awaiter : ICriticalNotifyCompletion
         {
-            readonly Task task;
-            internal Awaiter(Task task) => this.task = task;
-            public bool IsCompleted => task.IsCompleted;
-            public void GetResult() => task.GetAwaiter().GetResult();
-            public void OnCompleted(Action continuation) => task.ConfigureAwait(false).GetAwaiter().OnCompleted(continuation);
-            public void UnsafeOnCompleted(Action continuation) => task.ConfigureAwait(false).GetAwaiter().UnsafeOnCompleted(continuation);
+            readonly Awaitable a;
+            internal Awaiter(Awaitable a) => this.a = a;
+            public bool IsCompleted => a.IsCompleted;
+            public void GetResult() { }
+            public void OnCompleted(Action continuation) { if (a.schedule == null) continuation(); else a.schedule(continuation); }
+            public void UnsafeOnCompleted(Action continuation) => OnCompleted(continuation);
         }
     }
 
@@ -495,8 +526,10 @@ namespace UnityEngine
             GameObject srcGo = original as GameObject ?? (original as Component)?.gameObject;
             if (srcGo is null)
             {
-                var copy = (Object)Activator.CreateInstance(original.GetType(), true);
-                CopyFields(original, copy, new Dictionary<Object, Object>(), true, 0);
+                var type = original.GetType();
+                Object copy;
+                if (type.GetConstructor(new[] { type }) is { } copyCtor) copy = (Object)copyCtor.Invoke(new object[] { original });
+                else { copy = (Object)Activator.CreateInstance(type, true); CopyFields(original, copy, new Dictionary<Object, Object>(), true, 0); }
                 copy.name = original.name + "(Clone)";
                 return copy;
             }
@@ -583,7 +616,7 @@ namespace UnityEngine
                     return nl;
             }
             var type = v.GetType();
-            if (type.IsValueType || type.IsPrimitive || depth >= 10 || !type.IsDefined(typeof(SerializableAttribute), false) || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) == null) return v;
+            if (type.IsValueType || type.IsPrimitive || depth >= 10 || type.Assembly == typeof(object).Assembly || !type.IsDefined(typeof(SerializableAttribute), false) || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) == null) return v;
             var copy = Activator.CreateInstance(type, true);
             CopyFields(v, copy, map, false, depth + 1);
             return copy;
