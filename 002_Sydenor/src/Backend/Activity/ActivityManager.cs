@@ -28,15 +28,12 @@ using Sydenor.Backend.Http.RequestManager.Exceptions;
 using Sydenor.Backend.Network.Api;
 using Sydenor.Backend.Network.Storage.Api;
 using Sydenor.Backend.Utils;
-using PeldaRia.Common.Exceptions;
-using PeldaRia.Common.Units;
 using Sydenor.Backend.User.DataContainer;
 using Sydenor.MP.Common.Messages;
 using Sydenor.MP.Common.Ride;
 using PeldaRia.Logging;
 using PeldaRia.Utils.Threading;
 using Formatting = Newtonsoft.Json.Formatting;
-using MoreAsyncEx = PeldaRia.Utils.Threading.MoreAsyncEx;
 
 namespace Sydenor.Backend.Activity
 {

@@ -22,8 +22,6 @@ using Sydenor.UI.Training.Command;
 using PeldaRia.Utils;
 using PeldaRia.Utils.Threading;
 
-using PeldaRia.Types;
-using PeldaRia.Utils.Unity;
 
 using System;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System;
 using Sydenor.UI.Common.Screens;
-using PeldaRia.UI.Analytics.Basic;
 
 namespace Sydenor.UI.Sys.RemoteAnalytics {
     public class AnalyticsComponentScreen : AnalyticsComponentBase {
@@ -18,7 +17,7 @@ namespace Sydenor.UI.Sys.RemoteAnalytics {
 
         public ScreenViewAnalyticsEventDataCollector GetElementDisplayAnalyticEvent(string elementName) {
             var screenDisplayEvent = GetElementDisplayAnalyticCollector();
-            return screenDisplayEvent.WithName(elementName).WithType(PeldaRia.Analytics.Model.AnalyticsComponentType.Screen);
+            return screenDisplayEvent.WithName(elementName).WithType(global::PeldaRia.Analytics.Model.AnalyticsComponentType.Screen);
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using PeldaRia.UI;
-using PeldaRia.UI.Analytics.Basic;
 
 namespace Sydenor.UI.Sys.RemoteAnalytics {
     public class AnalyticsComponentView : AnalyticsComponentBase {
@@ -19,7 +18,7 @@ namespace Sydenor.UI.Sys.RemoteAnalytics {
             // name and type.
             screenDisplayEvent
                 .WithName(viewName)
-                .WithType(PeldaRia.Analytics.Model.AnalyticsComponentType.View);
+                .WithType(global::PeldaRia.Analytics.Model.AnalyticsComponentType.View);
 
             return screenDisplayEvent;
         }

@@ -3,7 +3,6 @@ using NLog;
 using Sydenor.UI.Common.Views;
 using Sydenor.UI.Sys.RemoteAnalytics.Model;
 using PeldaRia.Logging;
-using PeldaRia.UI.Analytics.Basic;
 using PeldaRia.Utils.Threading;
 using UnityEngine.Events;
 
@@ -18,7 +17,7 @@ namespace Sydenor.UI.Sys.RemoteAnalytics
     {
         private static readonly ILogger Log = SydenorLogger.GetLogger();
 
-        private PeldaRia.UI.ListView.UIListView listView;
+        private global::PeldaRia.UI.ListView.UIListView listView;
         private Func<int, int, string> getSelectedItemContentIdFnc;
         /// <summary>
         /// Kept apart from the collector's interaction id because ItemSelected overwrites that on
@@ -60,7 +59,7 @@ namespace Sydenor.UI.Sys.RemoteAnalytics
         protected override void Awake()
         {
             base.Awake();
-            listView = GetComponent<PeldaRia.UI.ListView.UIListView>();
+            listView = GetComponent<global::PeldaRia.UI.ListView.UIListView>();
             // The component is useless without a list view, so a missing one fails at Awake rather
             // than silently sending nothing.
             if (listView == null)

@@ -45,7 +45,6 @@ using Sydenor.UI.Training.Command;
 using Sydenor.UI.Workout.Command;
 using PeldaRia.Analytics;
 using PeldaRia.Configurations;
-using PeldaRia.Logging.Extensions;
 using PeldaRia.Utils;
 using PeldaRia.Utils.Threading;
 
@@ -57,7 +56,7 @@ namespace Sydenor.UI.Sys.User
     /// </summary>
     public class UserUIController : IDisposable
     {
-        private static readonly ILogger Log = PeldaRia.Logging.SydenorLogger.GetLogger();
+        private static readonly ILogger Log = global::PeldaRia.Logging.SydenorLogger.GetLogger();
 
         private readonly ScreenStack screenStack;
         private readonly IAppCommandDispatcher commandDispatcher;

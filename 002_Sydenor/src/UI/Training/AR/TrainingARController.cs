@@ -22,7 +22,6 @@ using Sydenor.Backend.Training.Customization;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
-using PeldaRia.Assets.Avatar;
 using Sydenor.UI.Rider;
 using Sydenor.UI.Sys.Video;
 using Sydenor.UI.Training.AR.RiderTitle;
@@ -34,7 +33,6 @@ using PeldaRia.Assetbundles;
 using PeldaRia.Maths;
 using PeldaRia.Trajectories;
 using PeldaRia.UI.Animations;
-using PeldaRia.UI.Decorators.CircularCrop;
 using PeldaRia.UI.Util;
 using PeldaRia.Utils;
 using UnityEngine;
@@ -1148,7 +1146,7 @@ namespace Sydenor.UI.Training.AR
         private RiderLabelView CreateRiderLabel(IRouteRider rider)
         {
             DestroyRiderLabel(rider.Id);
-            var riderLabel = PeldaRia.UI.UIRect.Create<RiderLabelView>(transform, $"RiderLabel {rider.Id}");
+            var riderLabel = global::PeldaRia.UI.UIRect.Create<RiderLabelView>(transform, $"RiderLabel {rider.Id}");
             riderLabel.RectTransform.pivot = new Vector2(0.5f, 0.0f);
             riderLabel.gameObject.layer = 9;
             riderLabel.Init(rider, GetRiderTitleBackgroundColor(rider), IsFriend(rider), IsGroupLeader(rider), ActivityTrainingType);
@@ -1158,7 +1156,7 @@ namespace Sydenor.UI.Training.AR
         
         private void CreateRiderLabelPlaceholder(IRouteRider rider)
         {
-            var placeholder = PeldaRia.UI.UIRect.Create<RiderLabelPlaceholderView>(transform, $"RiderLabel {rider.Id} (placeholder)");
+            var placeholder = global::PeldaRia.UI.UIRect.Create<RiderLabelPlaceholderView>(transform, $"RiderLabel {rider.Id} (placeholder)");
             placeholder.RectTransform.pivot = new Vector2(0.5f, 0.0f);
             placeholder.gameObject.layer = 9;
             riderLabelViews.Add(rider.Id, placeholder);

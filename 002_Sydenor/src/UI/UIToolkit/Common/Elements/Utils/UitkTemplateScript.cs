@@ -8,7 +8,6 @@ using JetBrains.Annotations;
 using NLog;
 using Sydenor.Backend.User;
 using PeldaRia.Logging;
-using PeldaRia.UnitsProviders;
 
 // ReSharper disable MergeCastWithTypeCheck
 
@@ -88,7 +87,7 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Utils
 
         public VisualElement Root { get; }
         
-        protected PeldaRia.Utils.Units.UnitSystem UnitSystem { get; private set; }
+        protected global::PeldaRia.Utils.Units.UnitSystem UnitSystem { get; private set; }
         
         private readonly SparseUpdateHelper sparseUpdater = new SparseUpdateHelper();
 
