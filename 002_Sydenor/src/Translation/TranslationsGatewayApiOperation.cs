@@ -2,6 +2,7 @@ using System;
 using System.Net.Http;
 using System.Threading;
 using Sydenor.Backend.Http.RequestManager;
+using Sydenor.Backend.Translation;
 
 namespace Sydenor.Translation
 {

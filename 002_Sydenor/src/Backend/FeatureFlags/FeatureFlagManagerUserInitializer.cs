@@ -31,10 +31,7 @@ namespace Sydenor.Backend.FeatureFlags
         {
             try
             {
-                // The user context is set only after InitTask completes.
-                await featureFlagManager.InitTask;
-                
-                await featureFlagManager.SetUserContext(userProfile);
+                await featureFlagManager.InitAsync(userProfile);
             }
             catch (System.Exception ex)
             {

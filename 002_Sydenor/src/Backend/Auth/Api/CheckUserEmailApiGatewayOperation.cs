@@ -1,3 +1,4 @@
+using System.Net.Http;
 using Sydenor.Backend.Auth.Model;
 using Sydenor.Backend.Http.RequestManager;
 
@@ -9,5 +10,10 @@ namespace Sydenor.Backend.Auth.Api
         /// Relative path of the email state check endpoint.
         /// </summary>
         private const string UriPath = "/user/email/check-state";
+
+        public CheckUserEmailApiGatewayOperation(string email) : base(HttpMethod.Post, UriPath)
+        {
+            SetJsonBody(new { email });
+        }
     }
 }

@@ -59,7 +59,7 @@ namespace Sydenor.Backend.Http.RequestManager
 		}
 
 		/// <inheritdoc />
-		public override async Task<T> SendAsync(HttpRequestManager requestManager, QueueId queueId)
+		public override async Task<T> SendAsync(IHttpRequestManager requestManager, QueueId queueId)
 		{
 			try
 			{

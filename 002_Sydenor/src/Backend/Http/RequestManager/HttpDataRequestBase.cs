@@ -26,7 +26,7 @@ namespace Sydenor.Backend.Http.RequestManager
         
         private static bool Debug => Log.IsDebugEnabled && MPCommon.Config.Debug;
 
-        private readonly HttpRequestManager requestManager;
+        private readonly IHttpRequestManager requestManager;
         private readonly HttpMethod httpMethod;
 
         private readonly UriBuilder apiUriBuilder;
@@ -56,7 +56,7 @@ namespace Sydenor.Backend.Http.RequestManager
 
             // The manager is resolved from the Caliburn.Micro container, so the container must be
             // set up before any request object is built.
-            requestManager = IoC.Get<HttpRequestManager>();
+            requestManager = IoC.Get<IHttpRequestManager>();
             if (requestManager == null)
             {
                 throw new ArgumentNullException(nameof(requestManager));
