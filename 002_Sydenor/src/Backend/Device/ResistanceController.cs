@@ -8,6 +8,8 @@ using Sydenor.Backend.Device.Logging;
 using Sydenor.Backend.Device.Shifting;
 using Sydenor.Backend.Device.Shifting.Message;
 using Sydenor.Backend.Device.Shifting.VirtualGearing;
+using IShiftingController = Sydenor.Backend.Device.Shifting.VirtualGearing.IShiftingController;
+using IVirtualGearManager = Sydenor.Backend.Device.Shifting.VirtualGearing.IVirtualGearManager;
 using Sydenor.Backend.Training.Physics;
 using PeldaRia.Logging;
 

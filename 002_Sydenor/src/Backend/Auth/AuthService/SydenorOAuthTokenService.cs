@@ -6,6 +6,7 @@ using NLog;
 using Sydenor.Backend.Api;
 using Sydenor.Backend.Auth.OAuth2;
 using Sydenor.Backend.Jwt;
+using Sydenor.Backend.Refreshing;
 using Sydenor.Backend.Utils.DateTimeHelper;
 using PeldaRia.Logging;
 

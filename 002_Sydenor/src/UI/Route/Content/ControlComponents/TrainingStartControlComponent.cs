@@ -146,7 +146,7 @@ public class TrainingStartControlComponent {
         if (segments.Count != 2 || segments.Any(x => !x.IsProgressable())) return false;
 
         var hasDistance = segments.Any(x => x.SegmentType == ChallengeSegmentType.Distance && x.Unit == "km");
-        var hasElevation = segments.Any(x => x.SegmentType == ChallengeSegmentType.ElevationGain && x.Unit == "m");
+        var hasElevation = segments.Any(x => x.SegmentType == ChallengeSegmentType.Attribute && x.Unit == "m");
 
         return hasDistance && hasElevation;
     }

@@ -1,4 +1,4 @@
-namespace Sydenor.Backend.Career.Achievements
+namespace Sydenor.Backend.Achievement
 {
     /// <summary>
     /// Unknown is the catch-all for unmapped achievement kinds.

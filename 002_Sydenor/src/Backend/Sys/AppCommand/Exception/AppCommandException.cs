@@ -1,6 +1,6 @@
 using System;
 
-namespace Sydenor.UI.Sys.AppCommand.Exception
+namespace Sydenor.Backend.Sys.AppCommand.Exception
 {
     /// <summary>
     /// Base class for command errors. It keeps the failing command so handlers can tell which

@@ -1,4 +1,4 @@
-namespace Sydenor.Backend.Career.Achievements
+namespace Sydenor.Backend.Achievement
 {
     /// <summary>
     /// Unknown is 0, the default for an unset enum field.
