@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using ArApp.Bff.Client;
 using Sydenor.Backend.Auth;
+using Sydenor.Backend.Http;
 using Sydenor.Backend.Translation;
 
 namespace Sydenor.Backend.Http.RequestManager
@@ -79,6 +80,26 @@ namespace Sydenor.Backend.Http.RequestManager
                 next = null;
                 return AddOperation(requestOperation, queueId);
             }, first.CancellationToken);
+        }
+
+        /// <summary>
+        /// A back end client's call, with the user's token and language. A refused token is
+        /// invalidated and the call is sent once more with a fresh one.
+        /// </summary>
+        public async Task<HttpResponseMessage> ExecuteBffOperationAsync(HttpRequestMessage request, CancellationToken ct)
+        {
+            request.Headers.AcceptLanguage.TryParseAdd(I18n.Instance.Lang);
+            var retry = await request.CloneAsync().ConfigureAwait(false);
+            var response = await AddOperation(new HttpRequestOperation(request, cancellationToken: ct) { TokenContainer = tokenContainer }, QueueId.Main).ConfigureAwait(false);
+            if (response.StatusCode != System.Net.HttpStatusCode.Unauthorized || tokenContainer == null)
+            {
+                retry.Dispose();
+                return response;
+            }
+
+            response.Dispose();
+            tokenContainer.InvalidateGrantToken();
+            return await AddOperation(new HttpRequestOperation(retry, cancellationToken: ct) { TokenContainer = tokenContainer }, QueueId.Main).ConfigureAwait(false);
         }
 
         public async Task<HttpResponseMessage> AddOperation(IHttpRequestOperation operation, QueueId queueId)
