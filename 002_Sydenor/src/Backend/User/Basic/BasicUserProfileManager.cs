@@ -143,11 +143,7 @@ namespace Sydenor.Backend.User.Basic
             try
             {
                 var data = await new GetUserZonesApiOperation(ct).SendAsync(requestManager, QueueId.Main);
-                zones = new UserZonesContainer
-                {
-                    Zones = data?.ToDictionary(z => z.Key, z => new UserZoneItemsContainer { Values = z.Value ?? new List<int>() })
-                            ?? new Dictionary<ZoneType, UserZoneItemsContainer>()
-                };
+                zones = new UserZonesContainer { Zones = data ?? new UserZoneItemsContainer[0] };
             }
             catch (Exception e)
             {

@@ -39,7 +39,7 @@ namespace Sydenor.Backend.User.Basic
         }
     }
 
-    public class GetUserZonesApiOperation : BaseAuthApiGatewayOperation<Dictionary<ZoneType, List<int>>>
+    public class GetUserZonesApiOperation : BaseAuthApiGatewayOperation<UserZoneItemsContainer[]>
     {
         public GetUserZonesApiOperation(CancellationToken ct = default) : base(HttpMethod.Get, "/user/zones", ct)
         {

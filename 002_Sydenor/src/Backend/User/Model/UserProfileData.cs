@@ -53,33 +53,56 @@ namespace Sydenor.Backend.User.Model
         }
     }
 
+    public class UserZoneItem : IUserZoneItem
+    {
+        public string Name { get; set; }
+        public string Description { get; set; }
+        public string Color { get; set; }
+        public double PercentMin { get; set; }
+        public double PercentMax { get; set; }
+        public double AbsMin { get; set; }
+        public double AbsMax { get; set; }
+    }
+
     /// <summary>
-    /// The upper bounds of a user's zones of one kind, ascending.
+    /// A user's zones of one kind, in ascending order.
     /// </summary>
     public class UserZoneItemsContainer : IUserZoneItemsContainer
     {
-        public List<int> Values { get; set; } = new List<int>();
+        [JsonConverter(typeof(JsonStringEnumConverter))]
+        public ZoneType Type { get; set; }
 
-        public List<int> GetZoneItemsValue() => Values;
+        public UserZoneItem[] Items { get; set; } = new UserZoneItem[0];
+
+        IUserZoneItem[] IUserZoneItemsContainer.Items => Items;
+
+        public int Count => Items.Length;
 
         /// <summary>
-        /// The index of the first zone whose upper bound is not below value; above all bounds, the
-        /// last zone.
+        /// The zones' upper bounds.
+        /// </summary>
+        public List<int> GetZoneItemsValue() => Items.Select(i => (int)Math.Round(i.AbsMax)).ToList();
+
+        /// <summary>
+        /// The index of the zone that holds value; below the first zone the first, above the last
+        /// zone the last.
         /// </summary>
         public int GetZone(double value)
         {
-            var index = Values.FindIndex(bound => value <= bound);
-            return index < 0 ? Math.Max(0, Values.Count - 1) : index;
+            var index = Array.FindIndex(Items, i => value < i.AbsMax);
+            return index < 0 ? Math.Max(0, Count - 1) : index;
         }
     }
 
     public class UserZonesContainer : IUserZonesContainer
     {
-        public Dictionary<ZoneType, UserZoneItemsContainer> Zones { get; set; } = new Dictionary<ZoneType, UserZoneItemsContainer>();
+        public UserZoneItemsContainer[] Zones { get; set; } = new UserZoneItemsContainer[0];
 
-        public IUserZoneItemsContainer GetZone(ZoneType type) => Zones.TryGetValue(type, out var zone) ? zone : null;
+        IUserZoneItemsContainer[] IUserZonesContainer.Zones => Zones;
 
-        public bool HasZone(ZoneType type) => Zones.TryGetValue(type, out var zone) && zone.Values.Any();
+        public IUserZoneItemsContainer GetZone(ZoneType type) => Zones.FirstOrDefault(z => z.Type == type);
+
+        public bool HasZone(ZoneType type) => Zones.Any(z => z.Type == type && z.Count > 0);
     }
 
     /// <summary>
