@@ -87,7 +87,7 @@ namespace Sydenor.Backend.Auth.AuthService
             }
         }
 
-        private bool IsExpiringWithin(TimeSpan margin) => dateTimeProvider.GetNow().ToUniversalTime() >= expiresAtUtc - margin;
+        private bool IsExpiringWithin(TimeSpan margin) => dateTimeProvider.GetNow().ToUniversalTime() + margin >= expiresAtUtc;
 
         private async Task RefreshTokenAsync(TimeSpan margin, CancellationToken ct)
         {
