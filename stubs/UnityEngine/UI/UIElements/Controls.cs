@@ -177,6 +177,7 @@ namespace UnityEngine.UIElements
     {
         public Texture image { get; set; }
         public Sprite sprite { get; set; }
+        public ScaleMode scaleMode { get; set; } = ScaleMode.ScaleToFit;
         public Color tintColor { get; set; } = Color.white;
         public Rect uv { get; set; } = new(0, 0, 1, 1);
     }
@@ -188,6 +189,7 @@ namespace UnityEngine.UIElements
         public TemplateContainer() { }
         public TemplateContainer(string templateId) { this.templateId = templateId; }
         public string templateId { get; }
+        public VisualTreeAsset templateSource { get; internal set; }
     }
 
     public abstract class BaseField<TValueType> : BindableElement, INotifyValueChanged<TValueType>
@@ -285,8 +287,16 @@ namespace UnityEngine.UIElements
 
     public class Toggle : BaseBoolField
     {
+        public static readonly string ussClassName = "unity-toggle";
+        public static readonly string inputUssClassName = ussClassName + "__input";
         public Toggle() : this(null) { }
-        public Toggle(string label) : base(label) { }
+        public Toggle(string label) : base(label)
+        {
+            AddToClassList(ussClassName);
+            var input = new VisualElement();
+            input.AddToClassList(inputUssClassName);
+            hierarchy.Add(input);
+        }
     }
 
     public enum SliderDirection { Horizontal, Vertical }
@@ -298,7 +308,14 @@ namespace UnityEngine.UIElements
             lowValue = start;
             highValue = end;
             this.direction = direction;
+            dragContainer = new VisualElement { name = "unity-drag-container" };
+            dragContainer.AddToClassList("unity-base-slider__input");
+            dragContainer.hierarchy.Add(new VisualElement { name = "unity-tracker" });
+            dragContainer.hierarchy.Add(new VisualElement { name = "unity-dragger" });
+            hierarchy.Add(dragContainer);
         }
+
+        protected VisualElement dragContainer { get; }
 
         public TValueType lowValue { get; set; }
         public TValueType highValue { get; set; }
@@ -318,7 +335,10 @@ namespace UnityEngine.UIElements
     public class Slider : BaseSlider<float>
     {
         public Slider() : this(null) { }
-        public Slider(string label, float start = 0, float end = 10, SliderDirection direction = SliderDirection.Horizontal) : base(label, start, end, direction) { }
+        public Slider(string label, float start = 0, float end = 10, SliderDirection direction = SliderDirection.Horizontal) : base(label, start, end, direction)
+        {
+            dragContainer.AddToClassList("unity-slider__input");
+        }
         public Slider(float start, float end, SliderDirection direction = SliderDirection.Horizontal) : this(null, start, end, direction) { }
     }
 
@@ -413,7 +433,14 @@ namespace UnityEngine.UIElements
             }
         }
 
-        public Scroller() { hierarchy.Add(slider); slider.lowValue = 0; slider.highValue = 0; }
+        public Scroller(SliderDirection direction = SliderDirection.Vertical)
+        {
+            AddToClassList("unity-scroller");
+            AddToClassList(direction == SliderDirection.Horizontal ? "unity-scroller--horizontal" : "unity-scroller--vertical");
+            hierarchy.Add(slider);
+            slider.lowValue = 0;
+            slider.highValue = 0;
+        }
     }
 
     public class ScrollView : VisualElement
@@ -434,7 +461,7 @@ namespace UnityEngine.UIElements
         public ScrollViewMode mode { get; set; }
         public override VisualElement contentContainer => content;
         public VisualElement contentViewport { get; }
-        public Scroller horizontalScroller { get; } = new();
+        public Scroller horizontalScroller { get; } = new(SliderDirection.Horizontal);
         public Scroller verticalScroller { get; } = new();
         public ScrollerVisibility horizontalScrollerVisibility { get; set; }
         public ScrollerVisibility verticalScrollerVisibility { get; set; }
