@@ -1,6 +1,7 @@
 using System;
+using Sydenor.Backend.User.Settings;
 
-namespace Sydenor.Backend.User.Settings
+namespace Sydenor.Backend.User
 {
     /// <summary>
     /// Reads and writes remote and local user settings separately.

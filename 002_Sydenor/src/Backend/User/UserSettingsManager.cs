@@ -2,9 +2,10 @@ using System;
 using Caliburn.Micro;
 using Sydenor.Backend.DataStore;
 using Sydenor.Backend.User.Model;
+using Sydenor.Backend.User.Settings;
 using PeldaRia.Utils.Threading;
 
-namespace Sydenor.Backend.User.Settings
+namespace Sydenor.Backend.User
 {
     /// <summary>
     /// The user's settings: local ones in this device's storage, remote ones in the user's data
@@ -32,6 +33,15 @@ namespace Sydenor.Backend.User.Settings
         {
             lock (localLock)
                 return local ??= dao.LoadSettings(user.FirebaseUid) ?? new UserSettingsDataLocal { FirebaseUid = user.FirebaseUid };
+        }
+
+        /// <summary>
+        /// The local settings are read from storage again at the next use.
+        /// </summary>
+        public void ClearCachedData()
+        {
+            lock (localLock)
+                local = null;
         }
 
         public UserSettingsDataRemote GetRemoteSettings() => dataStoreManager.GetUserSettings();
@@ -73,26 +83,6 @@ namespace Sydenor.Backend.User.Settings
                 return;
             dataStoreManager.UpdateDataStoreAsync(d => d.UserSettings = new UserSettingsDataRemote(settings)).AsyncCall();
             Messenger?.PublishOnCurrentThread(new UserSettingsRemoteChangedMessage(settings));
-        }
-    }
-
-    public class UserSettingsLocalChangedMessage
-    {
-        public UserSettingsDataLocal Data { get; }
-
-        public UserSettingsLocalChangedMessage(UserSettingsDataLocal data)
-        {
-            Data = data;
-        }
-    }
-
-    public class UserSettingsRemoteChangedMessage
-    {
-        public UserSettingsDataRemote Data { get; }
-
-        public UserSettingsRemoteChangedMessage(UserSettingsDataRemote data)
-        {
-            Data = data;
         }
     }
 }
