@@ -1,3 +1,4 @@
+using Sydenor.Backend.Training.Settings;
 using Sydenor.Backend.Activity.Model;
 using Sydenor.Backend.UserStatus.Model;
 using Sydenor.UI.Training;

@@ -1,3 +1,4 @@
+using Sydenor.Backend.Training.Settings;
 using System;
 using Sydenor.Backend.Activity;
 using Sydenor.Backend.Activity.Model;

@@ -1,3 +1,4 @@
+using Sydenor.Backend.Training.Settings;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

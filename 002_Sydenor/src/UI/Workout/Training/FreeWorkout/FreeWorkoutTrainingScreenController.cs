@@ -1,3 +1,4 @@
+using Sydenor.Backend.Training.Settings;
 using System;
 using System.Threading;
 using Caliburn.Micro;

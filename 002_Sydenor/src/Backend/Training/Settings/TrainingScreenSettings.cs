@@ -14,7 +14,7 @@ using PeldaRia.AR;
 using System;
 using System.Collections.Generic;
 
-namespace Sydenor.UI.Training
+namespace Sydenor.Backend.Training.Settings
 {
     /// <summary>
     /// Describes one ride session to start. The only way to get one is through the Create
