@@ -1,0 +1,10 @@
+namespace Sydenor.Backend.User
+{
+    public enum GenderFilter
+    {
+        None = 0,
+        All,
+        Men,
+        Women
+    }
+}
