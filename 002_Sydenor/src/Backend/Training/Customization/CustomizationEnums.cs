@@ -40,4 +40,51 @@ namespace Sydenor.Backend.Training.Customization
         Calories,
         KJ
     }
+
+    public enum TrainingStatsIndicatorType
+    {
+        None = 0,
+        Power,
+        Power3SecAvg,
+        Power10SecAvg,
+        PowerAvg,
+        PowerMax,
+        NormalizedPower,
+        PowerPerWeight,
+        PowerPerWeightAvg,
+        PowerPerWeightMax,
+        Ftp,
+        Tss,
+        HeartRate,
+        HeartRateAvg,
+        HeartRateMax,
+        Cadence,
+        CadenceAvg,
+        CadenceMax,
+        Speed,
+        SpeedAvg,
+        SpeedMax,
+        Distance,
+        Climb,
+        Grade,
+        AdvancedGrade,
+        AdvancedGradeFocus,
+        Energy,
+        BurnedKcal,
+        LapTime,
+        LapPowerAvg,
+        LapHeartRateAvg,
+        LapCadenceAvg,
+        LapSpeedAvg
+    }
+
+    /// <summary>
+    /// Watts is an older name of Watt.
+    /// </summary>
+    public enum DraftingUnit
+    {
+        Watt = 0,
+        Percent,
+        Watts = Watt
+    }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
+using Sydenor.Backend.Training.Customization;
 using Sydenor.UI.Training.Drafting;
 
 namespace Sydenor.Backend.User.Settings
@@ -37,6 +38,8 @@ namespace Sydenor.Backend.User.Settings
         public string GlobalChallengePreviousStagePopupId { get; set; }
         public (int Kit, float Weight)[] PacePartners { get; set; }
         public Dictionary<string, bool> OneTimeFlags { get; set; } = new Dictionary<string, bool>();
+        public bool JustRideUIVisibility { get; set; } = true;
+        public Dictionary<RideScreenVariant, RideScreenCustomization> RideScreenCustomizations { get; set; }
 
         public bool ShowUserGeneratedContentWarning
         {
