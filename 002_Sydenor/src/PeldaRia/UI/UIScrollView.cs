@@ -12,8 +12,8 @@ namespace PeldaRia.UI
         private ScrollRect scrollRect;
         private UIView viewport;
         private UIView content;
-        private UIView verticalScrollBar;
-        private UIView horizontalScrollBar;
+        private UIScrollbar verticalScrollBar;
+        private UIScrollbar horizontalScrollBar;
 
         public ScrollRect ScrollRectComponent => scrollRect != null ? scrollRect : scrollRect = GetComponent<ScrollRect>() ?? gameObject.AddComponent<ScrollRect>();
 
@@ -23,9 +23,9 @@ namespace PeldaRia.UI
 
         public UIView Content => content != null ? content : content = Create<UIView>(Viewport.transform, "content");
 
-        public UIView VerticalScrollBar => verticalScrollBar != null ? verticalScrollBar : verticalScrollBar = Create<UIView>(transform, "verticalScrollBar");
+        public UIScrollbar VerticalScrollBar => verticalScrollBar != null ? verticalScrollBar : verticalScrollBar = Create<UIScrollbar>(transform, "verticalScrollBar");
 
-        public UIView HorizontalScrollBar => horizontalScrollBar != null ? horizontalScrollBar : horizontalScrollBar = Create<UIView>(transform, "horizontalScrollBar");
+        public UIScrollbar HorizontalScrollBar => horizontalScrollBar != null ? horizontalScrollBar : horizontalScrollBar = Create<UIScrollbar>(transform, "horizontalScrollBar");
 
         public ScrollRect.ScrollRectEvent OnValueChanged => ScrollRectComponent.onValueChanged;
 
@@ -85,6 +85,23 @@ namespace PeldaRia.UI
         {
             var max = MaxContentOffset;
             Content.SetPositionAnimated(-new Vector2(Mathf.Clamp(offsetX, 0, max.x), ContentOffset.y));
+        }
+
+        /// <summary>
+        /// 1 with the content scrolled to its top, 0 at its bottom.
+        /// </summary>
+        public float VerticalNormalizedPosition
+        {
+            get => MaxContentOffset.y > 0 ? 1 - ContentOffsetY / MaxContentOffset.y : 1;
+            set => ContentOffsetY = (1 - value) * MaxContentOffset.y;
+        }
+
+        public float ScrollbarThickness { get; private set; } = 6;
+
+        public virtual void SetScrollbarThickness(float thickness)
+        {
+            ScrollbarThickness = thickness;
+            NeedsLayoutChildren = true;
         }
 
         public void ScrollToTop() => ContentOffsetY = 0;
