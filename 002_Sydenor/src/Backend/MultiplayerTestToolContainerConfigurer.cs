@@ -20,7 +20,6 @@ using Sydenor.Backend.Jwt;
 using Sydenor.Backend.Logging;
 using Sydenor.Backend.Logging.Metrics;
 using Sydenor.Backend.Logging.Metrics.Common;
-using Sydenor.Backend.Logging.Metrics.UnityAnalytics;
 using Sydenor.Backend.PlatformSpecific;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Storage;

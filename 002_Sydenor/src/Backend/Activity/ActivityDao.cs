@@ -6,7 +6,6 @@ using Sydenor.Backend.Activity.Model;
 using Sydenor.Backend.Activity.Model.DataContainer;
 using Sydenor.Backend.Activity.Model.Upload;
 using Sydenor.Backend.Storage;
-using Sydenor.Backend.Storage.Disk;
 using PeldaRia.Common.Units;
 using Sydenor.Backend.User;
 using Sydenor.MP.Common.Ride;

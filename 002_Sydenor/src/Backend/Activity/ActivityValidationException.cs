@@ -1,6 +1,5 @@
 using System;
 using Sydenor.Backend.Activity.Model;
-using Sydenor.Backend.Gym;
 
 namespace Sydenor.Backend.Activity
 {

@@ -1,12 +1,6 @@
 using Sydenor.Backend.ContentProvider.Messages;
-using Sydenor.Backend.MovieProvider;
-using Sydenor.Backend.Module.Messages;
-using Sydenor.Backend.Module.Model;
-using Sydenor.Backend.Rider;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.Messages;
-using Sydenor.Backend.Trainer;
-using Sydenor.Backend.Trainer.Messages;
 using PeldaRia;
 using PeldaRia.Logging;
 using PeldaRia.Utils;

@@ -1,7 +1,6 @@
 using ArApp.Bff.Model.Content;
 using ArApp.Bff.Model.Containers;
 using Sydenor.Backend.Filter.Model;
-using Sydenor.Backend.Sort.SortSettingGroup;
 
 namespace Sydenor.Backend.ContentProvider
 {

@@ -1,4 +1,3 @@
-using Sydenor.Backend.Device.Ble.DeviceInformation;
 
 namespace Sydenor.Backend.Device
 {

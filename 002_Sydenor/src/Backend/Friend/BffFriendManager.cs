@@ -9,7 +9,6 @@ using NLog;
 using Sydenor.Backend.Common.Cancellation;
 using Sydenor.Backend.Friend.Model;
 using Sydenor.Backend.Network.SignalR.Hubs.ServerEvent.Messages.FriendStatusUpdated;
-using Sydenor.Backend.Settings.AppConfig;
 using Sydenor.Backend.UserStatus.Model;
 using Sydenor.Backend.Utils;
 using PeldaRia.Logging;

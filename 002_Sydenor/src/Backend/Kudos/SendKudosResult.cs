@@ -1,6 +1,5 @@
 using ArApp.Bff.Model.Requests;
 using Sydenor.Backend.Device.RemoteControl;
-using Sydenor.Backend.PullData;
 
 namespace Sydenor.Backend.Kudos
 {

@@ -7,7 +7,6 @@ using NLog;
 using Sydenor.Backend.Kudos;
 using Sydenor.Backend.Multiplayer.DataAdapter;
 using Sydenor.Backend.Multiplayer.Metrics;
-using Sydenor.Backend.MultiplayerCommon;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Training.Riders;
 

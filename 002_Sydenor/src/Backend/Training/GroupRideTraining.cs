@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Sydenor.Backend.Training.GroupRide;
-using Sydenor.Backend.Training.GroupRide.MagnetReality;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.Event.Model;
 using Sydenor.Backend.Route.VirtualPartner;

@@ -10,7 +10,6 @@ using Sydenor.Backend.Storage;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Training.Analytics;
 using Sydenor.Backend.Translation;
-using Sydenor.Backend.TrialChallenge.Analytics;
 using Sydenor.Backend.TrialChallenge.Model;
 using PeldaRia.Analytics;
 using PeldaRia.Analytics.AnalyticDataCollectors;

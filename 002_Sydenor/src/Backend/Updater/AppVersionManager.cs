@@ -16,7 +16,6 @@ using Sydenor.Backend.Translation;
 using Sydenor.Backend.Updater.Api;
 using Sydenor.Backend.Utils;
 using Sydenor.Backend.Utils.DateTimeHelper;
-using Sydenor.Backend.Utils.EventAggregatorHelpers;
 using UnityEngine;
 using ITask = PeldaRia.Utils.Threading.ITask;
 

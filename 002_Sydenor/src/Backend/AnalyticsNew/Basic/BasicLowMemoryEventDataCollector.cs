@@ -2,7 +2,6 @@ using System;
 using NLog;
 using UnityEngine;
 using UnityEngine.Profiling;
-using Sydenor.Backend.Logging.Analytics;
 using PeldaRia.Logging;
 
 namespace Sydenor.Backend.AnalyticsNew.Basic

@@ -1,5 +1,4 @@
 using Sydenor.Backend.ContentProvider.Model;
-using Sydenor.Backend.User.Plan;
 
 namespace Sydenor.Backend.ContentProvider.Container
 {

@@ -1,4 +1,3 @@
-using Sydenor.Backend.Device.Ble.HeartRate;
 
 namespace Sydenor.Backend.Device.Ble {
     public static class CharacteristicEnumToString {

@@ -1,6 +1,5 @@
 using Sydenor.Backend.Device.Ble;
 using Sydenor.Backend.Device.Ble.Characteristic;
-using Sydenor.Backend.Device.Ble.Cycplus;
 using Sydenor.Backend.Device.Ble.Service;
 
 namespace Sydenor.Backend.Device.RemoteControl

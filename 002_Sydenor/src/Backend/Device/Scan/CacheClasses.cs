@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Sydenor.Backend.Device.Ant.Scan;
 using Sydenor.Backend.Device.Ble.Scan;
 using Sydenor.Backend.Device.WahooFtnp.Model;
 using PeldaRia.Utils.Clocks;

@@ -4,7 +4,6 @@ using NLog;
 using Sydenor.Backend.Device.WahooFtnp.Model;
 using Sydenor.Backend.Device.WahooFtnp.Tcp;
 using Sydenor.Backend.Network.Retry;
-using Sydenor.Backend.Network.Tcp.Retry;
 using Sydenor.Backend.Network.Zeroconf;
 using Sydenor.Backend.NetworkChecking;
 using Sydenor.Backend.NetworkChecking.Model;

@@ -9,7 +9,6 @@ using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.ContentProvider.LoadMore;
 using Sydenor.Backend.ContentProvider.Model;
-using Sydenor.Backend.ContentProvider.PullFromServer;
 using Sydenor.Backend.Event.Content.Container;
 using Sydenor.Backend.Event.Invitation.Content;
 using Sydenor.Backend.Event.Invitation.Model;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using ArApp.Bff.Model.Response;
-using Sydenor.Backend.Training.Model.SmartTrainer;
 using Sydenor.Backend.Training.Riders.Settings;
 using Sydenor.Backend.Utils;
 using PeldaRia.Utils;

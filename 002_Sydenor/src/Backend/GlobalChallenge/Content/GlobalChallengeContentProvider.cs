@@ -7,7 +7,6 @@ using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.ContentProvider.AddressRegistry;
 using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.ContentProvider.Model;
-using Sydenor.Backend.Features;
 using Sydenor.Backend.FeatureFlags;
 using Sydenor.Backend.FeatureFlags.Messages;
 using Sydenor.Backend.GlobalChallenge.Content.Container;

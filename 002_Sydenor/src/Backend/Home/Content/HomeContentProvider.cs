@@ -22,7 +22,6 @@ using Sydenor.Backend.GlobalChallenge.Model;
 using Sydenor.Backend.QuestLog;
 using Sydenor.Backend.QuestLog.Content.Container;
 using Sydenor.Backend.QuestLog.Model;
-using Sydenor.Backend.QuestLog.Model.Client;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.Content.Container;
 using Sydenor.Backend.Route.Model;

@@ -1,10 +1,8 @@
-using Sydenor.Backend.Avatar.Content;
 using Sydenor.Backend.Challenge.Content;
 using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.Event.Content;
 using Sydenor.Backend.NewContent.Model;
-using Sydenor.Backend.NewContent.Scopes;
 using Sydenor.Backend.Route.Content;
 using Sydenor.Backend.Translation;
 using Sydenor.Backend.Workout.Content;

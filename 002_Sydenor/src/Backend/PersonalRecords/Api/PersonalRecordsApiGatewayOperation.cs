@@ -2,7 +2,6 @@ using System.Net.Http;
 using System.Threading;
 using Sydenor.Backend.Http;
 using Sydenor.Backend.Http.RequestManager;
-using Sydenor.Backend.PersonalRecords.Model.DataContainer;
 
 namespace Sydenor.Backend.PersonalRecords.Api
 {

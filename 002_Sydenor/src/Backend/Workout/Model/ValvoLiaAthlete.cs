@@ -1,6 +1,5 @@
 using System;
 using System.Text.Json.Serialization;
-using Sydenor.Backend.Api.Model.Request;
 using Sydenor.Backend.User;
 using Sydenor.PeldaRia.ThirdParty.SystemTextJson.Converters;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ArApp.Bff.Model.Response;
-using Sydenor.Backend.Common.Abstraction;
 using Sydenor.Backend.Common.Interfaces;
 using Sydenor.Backend.Common.Model;
 using Sydenor.Backend.Route.Detail;

@@ -1,9 +1,7 @@
 using System.Linq;
 using ArApp.Bff.Model.Response;
 using Sydenor.Backend.Activity.Model;
-using Sydenor.Backend.Log;
 using Sydenor.Backend.Route.Detail;
-using Sydenor.Backend.Session.Model;
 using Sydenor.Backend.Workout.Model;
 using Sydenor.UI.Workout.Activity.Chart;
 

@@ -1,4 +1,3 @@
-using Sydenor.Backend.Collection.Container.Builder;
 
 namespace Sydenor.Backend.ContentProvider.Container.Builder
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using PeldaRia.Utils;
 using Sydenor.Backend.Device.Ble.Characteristic;
-using Sydenor.Backend.Device.Ble.Commands;
 using Sydenor.Backend.Device.Ble.HwInterface;
 using Sydenor.Backend.Device.Ble.Service;
 using Sydenor.Backend.Device.Commands;

@@ -4,7 +4,6 @@ using Sydenor.Backend.Device.Ant;
 using Sydenor.Backend.Device.Ant.FitnessEquipment;
 using Sydenor.Backend.Device.Ble.Characteristic;
 using Sydenor.Backend.Device.Ble.Extension;
-using Sydenor.Backend.Device.Tacx;
 using PeldaRia.Utils;
 
 namespace Sydenor.Backend.Device.Ble.Tacx;

@@ -1,6 +1,5 @@
 using System;
 using Sydenor.Backend.Http.DeepLink.Messages;
-using Sydenor.Backend.PlatformSpecific.Windows;
 
 namespace Sydenor.Backend.Http.DeepLink.Receiver
 {

@@ -12,7 +12,6 @@ using Sydenor.Backend.Workout.ControlWorkout;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.Utils.DateTimeHelper;
 using Sydenor.Backend.Utils.Training;
-using Sydenor.Backend.Training.AdaptiveTraining;
 using Sydenor.Backend.Training.Route;
 using Sydenor.Backend.Training.FreeRide;
 using ArApp.Bff.Model.Response;

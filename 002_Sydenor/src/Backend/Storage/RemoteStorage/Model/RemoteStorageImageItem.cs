@@ -1,6 +1,4 @@
 using Newtonsoft.Json;
-using Sydenor.Backend.Extensions;
-using Sydenor.Backend.Notifications;
 using Sydenor.PeldaRia.ThirdParty.SystemTextJson;
 using Sydenor.UI.UnityAdapter.LocalNotification;
 using UnityEngine;
