@@ -68,21 +68,21 @@ namespace Sydenor.UI.Subscription
             purchaseButton = AddButton(dialogAction);
 
             termsButton = ButtonFactory.Design3.Create(transform, "termsButton",
-                ButtonStyles.Tertiary.Large.With(options: new SimpleButtonLayout(SimpleButtonLayout.LayoutType.IconRightOfText)),
+                ButtonStyles.Tertiary.Large.With(layout: new SimpleButtonLayout(SimpleButtonLayout.LayoutType.IconRightOfText)),
                 I18n.Other.Get("termsOfUseLabel"),
                 UnityEngine.Resources.Load<Sprite>("Images/Design3/Dialogs/icon-new-window"),
                 true,
                 () => TermsOfUseAction?.Invoke(this));
 
             privacyButton = ButtonFactory.Design3.Create(transform, "privacyButton",
-                ButtonStyles.Tertiary.Large.With(options: new SimpleButtonLayout(SimpleButtonLayout.LayoutType.IconRightOfText)),
+                ButtonStyles.Tertiary.Large.With(layout: new SimpleButtonLayout(SimpleButtonLayout.LayoutType.IconRightOfText)),
                 I18n.Other.Get("privacyPolicyLabel"),
                 UnityEngine.Resources.Load<Sprite>("Images/Design3/Dialogs/icon-new-window"),
                 true,
                 () => PrivacyPolicyAction?.Invoke(this));
 
             renewButton = ButtonFactory.Design3.Create(transform, "renewButton",
-                ButtonStyles.Accent.Large.With(options: new SimpleButtonLayout(SimpleButtonLayout.LayoutType.IconRightOfText)),
+                ButtonStyles.Accent.Large.With(layout: new SimpleButtonLayout(SimpleButtonLayout.LayoutType.IconRightOfText)),
                 I18n.Get("ResumeSubscriptionTitle"),
                 UnityEngine.Resources.Load<Sprite>("Images/Design3/Dialogs/icon-new-window"));
 

@@ -4,7 +4,6 @@ using Sydenor.Backend.ContentProvider.Model;
 using Sydenor.Backend.Utils;
 using Sydenor.UI.Challenge.Common;
 using Sydenor.UI.Common;
-using Sydenor.UI.Common.Consts.Colors.Design3.Accent;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage;
 using Sydenor.UI.Common.Controller;
 using Sydenor.UI.Common.Formatting;

@@ -501,7 +501,7 @@ namespace Sydenor.UI.Common.Factories
                 button.RightInset = style.Inset;
                 button.LeftInset = style.Inset;
                 button.ButtonLayout = style.ButtonLayout;
-                
+                button.MinWidth = style.MinWidth;
 
                 // A border is created only for a positive size; restyling with zero does not
                 // remove an existing border.

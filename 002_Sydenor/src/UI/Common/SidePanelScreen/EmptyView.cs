@@ -1,4 +1,4 @@
-using Sydenor.UI.Common.Consts.Colors.Design3;
+using static Sydenor.UI.Common.Consts.Colors.Design3;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Styles;
 using PeldaRia.UI;

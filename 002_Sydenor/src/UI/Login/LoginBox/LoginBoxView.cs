@@ -58,7 +58,7 @@ namespace Sydenor.UI.Login.LoginBox
 
         protected void InitForgottenPasswordButton()
         {
-            ForgottenPassword = ButtonFactory.Design3.Create(transform, "ForgottenPassword", ButtonStyles.TextButton.With(buttonLayout: new SimpleButtonLayout(SimpleButtonLayout.LayoutType.IconRightOfText), buttonColors: ButtonStyles.TextButton.ButtonColors.With(stateColors: new StateColors(Colors.Design3.Text.Muted))), Backend.Translation.I18n.Other.Get("loginForgottenPasswordButton").ToUpper(), Resources.Load<Sprite>("Images/Design3/Dialogs/icon-new-window"), true, () =>
+            ForgottenPassword = ButtonFactory.Design3.Create(transform, "ForgottenPassword", ButtonStyles.TextButton.With(layout: new SimpleButtonLayout(SimpleButtonLayout.LayoutType.IconRightOfText), buttonColors: ButtonStyles.TextButton.ButtonColors.With(text: new StateColors(Colors.Design3.Text.Muted))), Backend.Translation.I18n.Other.Get("loginForgottenPasswordButton").ToUpper(), Resources.Load<Sprite>("Images/Design3/Dialogs/icon-new-window"), true, () =>
             {
 				ForgottenPasswordButtonClicked?.Invoke();
             });

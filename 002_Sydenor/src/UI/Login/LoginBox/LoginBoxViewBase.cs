@@ -138,11 +138,11 @@ namespace Sydenor.UI.Login.LoginBox
         {
             LoginButton = ButtonFactory.Design3.Create(topWrapper.transform, "LoginButton", ButtonStyles.Accent.XLarge, Backend.Translation.I18n.General.Get("continueButton").ToUpper(), null, true, () => DoLogin());
 
-            FacebookLoginButton = ButtonFactory.Design3.Create(socialWrapper.transform, "FacebookLoginButton", ButtonStyles.PageViewButton.With(buttonLayout: new SimpleButtonLayout(SimpleButtonLayout.LayoutType.IconOnly)), null, Resources.Load<Sprite>(FacebookLoginIcon));
+            FacebookLoginButton = ButtonFactory.Design3.Create(socialWrapper.transform, "FacebookLoginButton", ButtonStyles.PageViewButton.With(layout: new SimpleButtonLayout(SimpleButtonLayout.LayoutType.IconOnly)), null, Resources.Load<Sprite>(FacebookLoginIcon));
             FacebookLoginButton.Size = new Vector2(IconSize, IconSize);
             FacebookLoginButton.SetCornerRadius(IconSize / 2);
 
-            AppleLoginButton = ButtonFactory.Design3.Create(socialWrapper.transform, "AppleLoginButton", ButtonStyles.PageViewButton.With(buttonLayout: new SimpleButtonLayout(SimpleButtonLayout.LayoutType.IconOnly)), null, Resources.Load<Sprite>(AppleLoginIcon));
+            AppleLoginButton = ButtonFactory.Design3.Create(socialWrapper.transform, "AppleLoginButton", ButtonStyles.PageViewButton.With(layout: new SimpleButtonLayout(SimpleButtonLayout.LayoutType.IconOnly)), null, Resources.Load<Sprite>(AppleLoginIcon));
             AppleLoginButton.name = "AppleLoginButton";
             AppleLoginButton.Size = new Vector2(IconSize, IconSize);
             AppleLoginButton.SetCornerRadius(IconSize / 2);

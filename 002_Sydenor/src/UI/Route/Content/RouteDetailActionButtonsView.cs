@@ -4,7 +4,6 @@ using Sydenor.Backend.Route.Model;
 using Sydenor.Backend.User.Settings;
 using Sydenor.UI.Common.Buttons;
 using Sydenor.UI.Common.Consts;
-using Sydenor.UI.Common.Consts.Colors.Design3;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage.Widgets;
 using Sydenor.UI.Common.Factories;
@@ -117,7 +116,7 @@ namespace Sydenor.UI.Route.Content
         private void FavoritesButtonUpdate(bool isFavorite)
         {
             favoritesButton.HoverColors().ButtonColors =
-                favoritesButton.HoverColors().ButtonColors.With(iconColors: new StateColors(isFavorite
+                favoritesButton.HoverColors().ButtonColors.With(icon: new StateColors(isFavorite
                         ? Consts.Colors.Design3.NonContextual.ElectricViolet.Default
                         : Consts.Colors.Design3.Icon.Active));
             favoritesButton.Icon = isFavorite ? favoriteOnSprite : favoriteOffSprite;

@@ -9,7 +9,6 @@ using Sydenor.Backend.Route.Model;
 using Sydenor.Backend.Route.Video;
 using Sydenor.Backend.Translation;
 using Sydenor.UI.Common.Buttons;
-using Sydenor.UI.Common.Consts.Colors.Design3;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Formatting;
 using Sydenor.UI.Common.Styles;

@@ -6,7 +6,7 @@ using Sydenor.Backend.Route.Models;
 using Sydenor.Backend.Translation;
 using Sydenor.UI.Challenge.Common;
 using Sydenor.UI.Challenge.Content;
-using Sydenor.UI.Common.Consts.Colors;
+using static Sydenor.UI.Common.Consts.Colors;
 using Sydenor.UI.Common.Utils;
 using Sydenor.UI.UIToolkit.Common.Elements;
 using Sydenor.UI.UIToolkit.Common.Elements.Image;

@@ -5,7 +5,7 @@ using Sydenor.Backend.Event.Invitation.Model;
 using Sydenor.Backend.Event.Model;
 using Sydenor.Backend.Translation;
 using Sydenor.Backend.Utils;
-using Sydenor.UI.Common.Consts.Colors;
+using static Sydenor.UI.Common.Consts.Colors;
 using Sydenor.UI.Event.Common;
 using Sydenor.UI.UIToolkit.Common.Elements.Image;
 using Sydenor.UI.UIToolkit.Common.Elements.Tiles.Parts;

@@ -1,6 +1,5 @@
 using System.Linq;
 using Sydenor.Backend.ContentProvider.Container;
-using Sydenor.UI.Common.Consts.Colors.Design3;
 using Sydenor.UI.UIToolkit.Common.Elements;
 using Sydenor.UI.UIToolkit.Common.Elements.Tiles;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;

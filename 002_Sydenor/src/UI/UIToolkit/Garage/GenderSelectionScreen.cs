@@ -5,7 +5,7 @@ using Caliburn.Micro;
 using Sydenor.Backend.Avatar;
 using Sydenor.Backend.Avatar.Model;
 using Sydenor.Backend.ContentProvider;
-using Sydenor.UI.Common.Consts.Colors.Design3;
+using static Sydenor.UI.Common.Consts.Colors;
 using Sydenor.UI.Common.Models;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.UIToolkit.Common;

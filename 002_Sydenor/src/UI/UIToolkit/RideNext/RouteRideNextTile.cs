@@ -1,5 +1,5 @@
 using Sydenor.Backend.Route.Model;
-using Sydenor.UI.Common.Consts.Colors;
+using static Sydenor.UI.Common.Consts.Colors;
 using Sydenor.UI.Route.Content;
 using Sydenor.UI.Route.Tiles.Utils;
 using Sydenor.UI.UIToolkit.Common.Elements;

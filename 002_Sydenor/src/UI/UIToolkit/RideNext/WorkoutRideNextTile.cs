@@ -1,5 +1,5 @@
 using Sydenor.Backend.Workout.Model;
-using Sydenor.UI.Common.Consts.Colors;
+using static Sydenor.UI.Common.Consts.Colors;
 using Sydenor.UI.UIToolkit.Common.Elements.Tiles.Parts;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using Sydenor.UI.Workout.Common;

@@ -123,7 +123,7 @@ namespace Sydenor.UI.Workout.Content {
             
             // Only the icon colour inside the hover colours is replaced, and the other state
             // colours are kept.
-            favoritesButton.HoverColors().ButtonColors = favoritesButton.HoverColors().ButtonColors.With(iconState: colors);
+            favoritesButton.HoverColors().ButtonColors = favoritesButton.HoverColors().ButtonColors.With(icon: colors);
             favoritesButton.Icon = isFavorite ? favoriteOnSprite : favoriteOffSprite;
             buttonTooltip.Register(favoritesButton,
                 isFavorite ? I18n.Get("RouteDetailButtonsRemoveButtonTooltip") : I18n.Get("RouteDetailButtonsFavoritesButtonTooltip"));

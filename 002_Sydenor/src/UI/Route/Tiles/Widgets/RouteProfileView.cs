@@ -1,4 +1,3 @@
-using Sydenor.UI.Common.Consts.Colors.Design3;
 using Sydenor.UI.Route.Tiles.Utils;
 
 using System.Collections.Generic;

@@ -84,9 +84,9 @@ namespace Sydenor.UI.UserProfile.AvatarSetup.Common
                             LabelStyles.Text20Bold, Consts.Colors.Design3.Text.Subtle, I18n.General.Get("owned"));
 
             // Buy button
-            var style = ButtonStyles.Accent.Medium.With(minSize: ContentInset);
+            var style = ButtonStyles.Accent.Medium.With(minWidth: ContentInset);
             // Selected state of the buy button uses white for both colours.
-            style = style.With(buttonColors: style.ButtonColors.With(selected: new StateColors(Color.white, Color.white)));
+            style = style.With(buttonColors: style.ButtonColors.With(icon: new StateColors(Color.white, Color.white)));
             buyButton = ButtonFactory.Design3.Create(contentView.transform, "buyButton",
                                 style, iconSprite: Resources.Load<Sprite>(CoinIconPath),
                                 iconFirst: true);

@@ -60,9 +60,9 @@ namespace Sydenor.UI.Workout.Dialogs.WorkoutSettings
             autoEstimateButton = ButtonFactory.Design3.Create(transform, "autoEstimateButton",
                 ButtonStyles.TextButton.With(ButtonStyles.TextButton.LabelStyle.With(fontSize: 20, fontStyle: FontStyles.Underline),
                     buttonColors: ButtonStyles.TextButton.ButtonColors.With(
-                        normal: new StateColors(Colors.Design3.NonContextual.JeansBlue.Default,
+                        text: new StateColors(Colors.Design3.NonContextual.JeansBlue.Default,
                             Colors.Design3.NonContextual.JeansBlue.Muted)), 
-                    padding: 24),
+                    inset: 24),
                 I18n.Get("WorkoutSettingsAutoEstimateLabel"), action: ShowEstimation);
             ftpOutOfRangeLabel = LabelFactory.Design3.Create(transform, "ftpOutOfRangeLabel",
                 LabelStyles.Text18Bold, Colors.Design3.NonContextual.CrimsonRed.Default,

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using IEVO.UI.uGUIDirectedNavigation;
 using Sydenor.UI.Common.Buttons;
 using Sydenor.UI.Common.Consts;
-using Sydenor.UI.Common.Consts.Colors;
+using static Sydenor.UI.Common.Consts.Colors;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage.Widgets;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Formatting;

@@ -7,7 +7,7 @@ using Sydenor.Backend.GlobalChallenge.Model;
 using Sydenor.Backend.Translation;
 using Sydenor.Backend.User;
 using Sydenor.Backend.Utils;
-using Sydenor.UI.Common.Consts.Colors.Design3.NonContextual;
+using static Sydenor.UI.Common.Consts.Colors.Design3.NonContextual;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.UIToolkit.Common.Elements.Image;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;

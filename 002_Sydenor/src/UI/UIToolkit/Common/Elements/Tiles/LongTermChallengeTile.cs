@@ -5,7 +5,7 @@ using Sydenor.Backend.LongTermChallenge;
 using Sydenor.Backend.LongTermChallenge.Content;
 using Sydenor.Backend.LongTermChallenge.Model;
 using Sydenor.Backend.Translation;
-using Sydenor.UI.Common.Consts.Colors.Design3.NonContextual;
+using static Sydenor.UI.Common.Consts.Colors.Design3.NonContextual;
 using Sydenor.UI.Common.Formatting;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.UIToolkit.Common.Elements.Image;
