@@ -1,7 +1,7 @@
 using Sydenor.Backend.Achievement.Model;
 using Sydenor.Backend.User;
 using Sydenor.UI.Common.Formatting;
-using Sydenor.UI.Common.Formatting.ApiBaseFormatters;
+using static Sydenor.UI.Common.Formatting.ApiBaseFormatters;
 using PeldaRia.Utils.Units;
 
 namespace Sydenor.UI.Achievement.Content

@@ -4,7 +4,7 @@ using Sydenor.Backend.Translation;
 using Sydenor.Backend.TrialChallenge;
 using Sydenor.Backend.TrialChallenge.Model;
 using Sydenor.UI.Challenge.Common;
-using Sydenor.UI.Common.Formatting.ApiFormatters;
+using static Sydenor.UI.Common.Formatting.ApiFormatters;
 using Sydenor.UI.Common.Tiles.Widgets;
 using PeldaRia.UI;
 using PeldaRia.UI.CachedUI;

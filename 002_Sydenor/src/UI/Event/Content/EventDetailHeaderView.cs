@@ -7,7 +7,7 @@ using Sydenor.Backend.Utils;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage;
 using Sydenor.UI.Common.Factories;
-using Sydenor.UI.Common.Formatting.ApiBaseFormatters;
+using static Sydenor.UI.Common.Formatting.ApiBaseFormatters;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Event.Common;
 using PeldaRia.UI;

@@ -5,7 +5,7 @@ using Sydenor.Backend.Utils;
 using Sydenor.UI.Common.Avatar;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
-using Sydenor.UI.Common.Formatting.ApiBaseFormatters;
+using static Sydenor.UI.Common.Formatting.ApiBaseFormatters;
 using Sydenor.UI.Common.Styles;
 using PeldaRia.UI;
 using UnityEngine;

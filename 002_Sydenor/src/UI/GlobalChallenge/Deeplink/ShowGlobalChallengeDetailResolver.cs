@@ -1,7 +1,7 @@
 using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.GlobalChallenge.Content;
 using Sydenor.Backend.GlobalChallenge.DeepLink;
-using Sydenor.UI.Common.ScreenSystem.Screens;
+using static Sydenor.UI.Common.ScreenSystem.Screens;
 using Sydenor.UI.Sys.UserDeepLink;
 
 

@@ -16,7 +16,7 @@ using Sydenor.UI.Common.Content.Screens;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Common.ScreenSystem;
-using Sydenor.UI.Common.ScreenSystem.Screens;
+using static Sydenor.UI.Common.ScreenSystem.Screens;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.GlobalChallenge.Content;

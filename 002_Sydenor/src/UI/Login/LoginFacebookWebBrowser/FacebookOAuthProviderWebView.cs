@@ -11,7 +11,7 @@ using Sydenor.UI.Event.Common;
 using Sydenor.Backend.ContentControl.Feature.EventList.EventListOption;
 using Sydenor.UI.Common.Factories;
 using PeldaRia.Cookies;
-using Sydenor.UI.Common.Formatting.ApiBaseFormatters;
+using static Sydenor.UI.Common.Formatting.ApiBaseFormatters;
 using Sydenor.UI.Common.Formatting;
 using Sydenor.Backend.Event.Model;
 using Sydenor.UI.Common.Content;

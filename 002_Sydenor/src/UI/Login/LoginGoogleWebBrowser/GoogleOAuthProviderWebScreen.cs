@@ -22,7 +22,7 @@ using Sydenor.Backend.ContentControl.Feature.EventList.EventListOption;
 using Sydenor.Backend.ContentProvider.Container.FeatureState;
 using Sydenor.UI.Common.Debugging;
 using Sydenor.UI.Common.Formatting;
-using Sydenor.UI.Common.Formatting.ApiBaseFormatters;
+using static Sydenor.UI.Common.Formatting.ApiBaseFormatters;
 using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.UI.Common.Debugging.TimedTrace;
 using Sydenor.Backend.GoogleOAuthProvider;

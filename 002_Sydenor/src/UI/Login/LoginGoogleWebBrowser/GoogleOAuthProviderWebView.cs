@@ -9,7 +9,7 @@ using Sydenor.UI.Common.Widget.Parts;
 using Sydenor.UI.Event.Common;
 using Sydenor.Backend.ContentControl.Feature.EventList.EventListOption;
 using Sydenor.UI.Common.Factories;
-using Sydenor.UI.Common.Formatting.ApiBaseFormatters;
+using static Sydenor.UI.Common.Formatting.ApiBaseFormatters;
 using Sydenor.UI.Common.Formatting;
 using Facebook.Unity;
 using Facebook.Unity.Settings;

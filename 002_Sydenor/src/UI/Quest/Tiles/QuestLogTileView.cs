@@ -5,7 +5,7 @@ using Sydenor.Backend.Translation;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Formatting;
-using Sydenor.UI.Common.Formatting.ApiFormatters;
+using static Sydenor.UI.Common.Formatting.ApiFormatters;
 using Sydenor.UI.Common.Screens.Controller;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Common.Tiles;

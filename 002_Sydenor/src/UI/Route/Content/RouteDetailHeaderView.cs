@@ -2,7 +2,7 @@ using System.Linq;
 using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.Route.Model;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage;
-using Sydenor.UI.Common.Formatting.ApiFormatters;
+using static Sydenor.UI.Common.Formatting.ApiFormatters;
 using Sydenor.UI.Common.Tiles.Utils;
 
 namespace Sydenor.UI.Route.Content

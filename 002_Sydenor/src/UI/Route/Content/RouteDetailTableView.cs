@@ -1,7 +1,7 @@
 using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.Route.Model;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage;
-using Sydenor.UI.Common.Formatting.ApiFormatters;
+using static Sydenor.UI.Common.Formatting.ApiFormatters;
 
 namespace Sydenor.UI.Route.Content
 {

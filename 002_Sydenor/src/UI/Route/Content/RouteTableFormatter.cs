@@ -1,6 +1,6 @@
 using Sydenor.Backend.Route.Model;
 using Sydenor.UI.Common.Formatting;
-using Sydenor.UI.Common.Formatting.ApiBaseFormatters;
+using static Sydenor.UI.Common.Formatting.ApiBaseFormatters;
 
 namespace Sydenor.UI.Route.Content
 {

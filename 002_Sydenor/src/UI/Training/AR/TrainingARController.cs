@@ -43,7 +43,7 @@ using SydenorAttribute = Sydenor.Backend.SydenorAttribute;
 using VideoPlayer = PeldaRia.Video.SydenorVideoPlayer.SydenorVideoPlayer;
 using VVPAvrVideoPlayer = PeldaRia.Video.SXPlayer.AvrPlayerApp;
 using Sydenor.UI.Common.Consts;
-using Sydenor.UI.Common.ScreenSystem.Scaler;
+using static Sydenor.UI.Common.ScreenSystem.Scaler;
 using Sydenor.UI.Common.Text;
 using PeldaRia.UI.Events.Float;
 

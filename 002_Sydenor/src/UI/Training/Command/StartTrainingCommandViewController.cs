@@ -45,7 +45,7 @@ using Sydenor.UI.Training.Preparation.Controller;
 using Sydenor.UI.UIToolkit;
 using Sydenor.UI.UIToolkit.Common.Dialogs;
 using Sydenor.UI.UIToolkit.Common.Dialogs.QR;
-using Sydenor.UI.UIToolkit.Common.Dialogs.SimpleUitkDialog;
+using static Sydenor.UI.UIToolkit.Common.Dialogs.SimpleUitkDialog;
 using Sydenor.UI.UIToolkit.Training;
 using Sydenor.UI.UIToolkit.Training.Loading;
 using Sydenor.UI.UIToolkit.Training.PrepareScreen;

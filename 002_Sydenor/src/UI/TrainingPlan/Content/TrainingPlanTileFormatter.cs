@@ -1,5 +1,5 @@
 using Sydenor.UI.Common.Formatting;
-using Sydenor.UI.Common.Formatting.ApiBaseFormatters;
+using static Sydenor.UI.Common.Formatting.ApiBaseFormatters;
 using Sydenor.Backend.TrainingPlan.Model;
 
 namespace Sydenor.UI.TrainingPlan.Content

@@ -12,7 +12,7 @@ using Sydenor.UI.UIToolkit.Common;
 using Sydenor.UI.UIToolkit.Common.Elements;
 using Sydenor.UI.UIToolkit.Common.Elements.Image;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
-using Sydenor.UI.UIToolkit.Common.UitkNavigation;
+using static Sydenor.UI.UIToolkit.Common.UitkNavigation;
 using PeldaRia.Utils;
 using PeldaRia.Utils.Threading;
 using UnityEngine;

@@ -1,7 +1,7 @@
 using ArApp.Bff.Model.Content.Response.TrainingPlan;
 using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.Translation;
-using Sydenor.UI.Common.ScreenSystem.Screens;
+using static Sydenor.UI.Common.ScreenSystem.Screens;
 using Sydenor.UI.TrainingPlan.Content.Components;
 using Sydenor.UI.UIToolkit.Common.Dialogs;
 using Sydenor.UI.UIToolkit.Common.Elements;

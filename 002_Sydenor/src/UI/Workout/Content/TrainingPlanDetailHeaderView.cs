@@ -2,7 +2,7 @@ using System.Linq;
 using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.TrainingPlan.Model;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage;
-using Sydenor.UI.Common.Formatting.ApiFormatters;
+using static Sydenor.UI.Common.Formatting.ApiFormatters;
 using Sydenor.UI.Common.Tiles.Widgets;
 
 namespace Sydenor.UI.Workout.Content

@@ -1,6 +1,6 @@
 using Sydenor.Backend.Workout.Model;
 using Sydenor.UI.Common.Formatting;
-using Sydenor.UI.Common.Formatting.ApiBaseFormatters;
+using static Sydenor.UI.Common.Formatting.ApiBaseFormatters;
 
 namespace Sydenor.UI.Workout.Content
 {

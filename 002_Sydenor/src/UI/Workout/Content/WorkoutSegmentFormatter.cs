@@ -1,7 +1,7 @@
 using Sydenor.Backend.Workout;
 using Sydenor.Backend.Workout.Model;
 using Sydenor.UI.Common.Formatting;
-using Sydenor.UI.Common.Formatting.ApiBaseFormatters;
+using static Sydenor.UI.Common.Formatting.ApiBaseFormatters;
 using BffModel = ArApp.Bff.Model.Response;
 
 namespace Sydenor.UI.Workout.Content

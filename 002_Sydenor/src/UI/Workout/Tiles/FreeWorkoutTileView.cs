@@ -2,7 +2,7 @@ using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.Workout.Content.Container;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
-using Sydenor.UI.Common.Formatting.ApiFormatters;
+using static Sydenor.UI.Common.Formatting.ApiFormatters;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Common.Tiles;
 using PeldaRia.UI;

@@ -7,7 +7,7 @@ using Sydenor.Backend.TrainingPlan.Model;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Formatting;
-using Sydenor.UI.Common.Formatting.ApiFormatters;
+using static Sydenor.UI.Common.Formatting.ApiFormatters;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Common.Tiles;
 using Sydenor.UI.Common.Tiles.Widgets;

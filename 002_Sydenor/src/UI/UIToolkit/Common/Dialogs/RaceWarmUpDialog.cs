@@ -6,7 +6,7 @@ using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.Training.Route;
 using Sydenor.Backend.Translation;
 using Sydenor.UI.Common.ScreenSystem;
-using Sydenor.UI.Common.ScreenSystem.Screens;
+using static Sydenor.UI.Common.ScreenSystem.Screens;
 using Sydenor.UI.Device.Cycling;
 using Sydenor.UI.UIToolkit.Common.Elements;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;

@@ -4,7 +4,7 @@ using Sydenor.Backend.Route.Model;
 using Sydenor.Backend.Workout.Model;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Formatting;
-using Sydenor.UI.Common.Formatting.ApiBaseFormatters;
+using static Sydenor.UI.Common.Formatting.ApiBaseFormatters;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Common.Tiles.Utils;
 using Sydenor.UI.Route.Tiles.Utils;

@@ -1,5 +1,5 @@
 using System;
-using Sydenor.UI.Common.Formatting.ApiBaseFormatters;
+using static Sydenor.UI.Common.Formatting.ApiBaseFormatters;
 using UnityEngine;
 
 namespace Sydenor.UI.Workout.Content.Widgets

@@ -3,7 +3,7 @@ using Sydenor.Backend.Achievement;
 using Sydenor.Backend.Achievement.Model;
 using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.Translation;
-using Sydenor.UI.Common.Formatting.ApiBaseFormatters;
+using static Sydenor.UI.Common.Formatting.ApiBaseFormatters;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.UIToolkit.Common.Elements.Image;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;

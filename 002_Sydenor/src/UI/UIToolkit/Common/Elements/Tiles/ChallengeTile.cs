@@ -4,7 +4,7 @@ using Sydenor.Backend.Challenge.Models;
 using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.Translation;
 using Sydenor.UI.Challenge.Common;
-using Sydenor.UI.Common.Formatting.ApiBaseFormatters;
+using static Sydenor.UI.Common.Formatting.ApiBaseFormatters;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.UIToolkit.Common.Elements.Image;
 using Sydenor.UI.UIToolkit.Common.Elements.Parts;

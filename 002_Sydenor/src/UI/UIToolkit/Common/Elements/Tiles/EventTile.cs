@@ -8,7 +8,7 @@ using Sydenor.Backend.ExternalServices.AnalyticsProviders.TrackPoint.Contexts;
 using Sydenor.Backend.Translation;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Common.Consts;
-using Sydenor.UI.Common.Formatting.ApiBaseFormatters;
+using static Sydenor.UI.Common.Formatting.ApiBaseFormatters;
 using Sydenor.UI.Event.Common;
 using Sydenor.UI.UIToolkit.Common.Elements.Image;
 using Sydenor.UI.UIToolkit.Common.Elements.Tiles.Parts;

@@ -4,7 +4,7 @@ using Sydenor.Backend.QuestLog.Content;
 using Sydenor.Backend.QuestLog.Model;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Common.Consts;
-using Sydenor.UI.Common.Formatting.ApiBaseFormatters;
+using static Sydenor.UI.Common.Formatting.ApiBaseFormatters;
 using Sydenor.UI.UIToolkit.Common.Elements.Parts;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using System.Linq;

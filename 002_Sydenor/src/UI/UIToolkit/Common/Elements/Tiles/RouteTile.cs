@@ -12,7 +12,7 @@ using Sydenor.Backend.Route.Video;
 using Sydenor.Backend.Translation;
 using Sydenor.Backend.Utils;
 using Sydenor.UI.Common.Consts;
-using Sydenor.UI.Common.Formatting.ApiBaseFormatters;
+using static Sydenor.UI.Common.Formatting.ApiBaseFormatters;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.UIToolkit.Common.Elements.Image;
 using Sydenor.UI.UIToolkit.Common.Elements.Parts;

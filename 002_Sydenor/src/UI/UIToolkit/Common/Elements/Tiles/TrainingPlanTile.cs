@@ -8,7 +8,7 @@ using Sydenor.Backend.TrainingPlan.Content;
 using Sydenor.Backend.TrainingPlan.Model;
 using Sydenor.Backend.Translation;
 using NonContextual = Sydenor.UI.Common.Consts.Colors.Design3.NonContextual;
-using Sydenor.UI.Common.Formatting.ApiBaseFormatters;
+using static Sydenor.UI.Common.Formatting.ApiBaseFormatters;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.UIToolkit.Common.Elements.Image;
 using Sydenor.UI.UIToolkit.Common.Elements.Parts;

@@ -6,7 +6,7 @@ using Sydenor.Backend.TrialChallenge;
 using Sydenor.Backend.TrialChallenge.Model;
 using Sydenor.UI.Challenge.Common;
 using NonContextual = Sydenor.UI.Common.Consts.Colors.Design3.NonContextual;
-using Sydenor.UI.Common.Formatting.ApiBaseFormatters;
+using static Sydenor.UI.Common.Formatting.ApiBaseFormatters;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.UIToolkit.Common.Elements.Parts;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;

@@ -5,7 +5,7 @@ using Sydenor.Backend.Translation;
 using Sydenor.Backend.WeeklyGoal.Content;
 using Sydenor.Backend.WeeklyGoal.Model;
 using Sydenor.UI.Common.Consts;
-using Sydenor.UI.Common.Formatting.ApiBaseFormatters;
+using static Sydenor.UI.Common.Formatting.ApiBaseFormatters;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.UIToolkit.Common.Elements.Parts;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;

@@ -6,7 +6,7 @@ using Sydenor.Backend.Career.Achievements;
 using Sydenor.Backend.Career.Achievements.Model;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage;
-using Sydenor.UI.Common.Formatting.ApiFormatters;
+using static Sydenor.UI.Common.Formatting.ApiFormatters;
 using Sydenor.UI.Common.UIElement;
 using Sydenor.UI.UserProfile.Career.Achievement.Content.ControlComponents;
 using PeldaRia.Utils.Units;

@@ -5,7 +5,7 @@ using Sydenor.UI.Common;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Formatting;
-using Sydenor.UI.Common.Formatting.ApiFormatters;
+using static Sydenor.UI.Common.Formatting.ApiFormatters;
 using Sydenor.UI.Common.Tiles;
 using Sydenor.UI.Common.Tiles.Utils;
 using Sydenor.UI.Common.Tiles.Widgets;

@@ -1,0 +1,148 @@
+using System;
+using System.Threading.Tasks;
+using NLog;
+using PeldaRia.Logging;
+using Sydenor.UI.UIToolkit.Common.Analytics;
+using UnityEngine;
+using UnityEngine.UIElements;
+
+namespace Sydenor.UI.UIToolkit.Common.Elements.Utils
+{
+    /// <summary>
+    /// Queries, visibility, click and toggle hookups shared by the UI Toolkit screens and widgets.
+    /// </summary>
+    public static class VisualElementExtensions
+    {
+        /// <summary>
+        /// A soft-disabled element keeps its place in navigation and its look is set by this
+        /// class, but its click actions do not run.
+        /// </summary>
+        public const string SoftDisabledClassName = "soft-disabled";
+
+        private static readonly NLog.ILogger Log = SydenorLogger.GetLogger();
+
+        /// <summary>
+        /// Like Q, but a missing element is logged as an error with the path searched from.
+        /// </summary>
+        public static VisualElement AssertQ(this VisualElement me, string name = null, string className = null) =>
+            me.AssertQ<VisualElement>(name, className);
+
+        public static T AssertQ<T>(this VisualElement me, string name = null, string className = null) where T : VisualElement
+        {
+            var result = me.Q<T>(name, className);
+            if (result == null)
+            {
+                Log.Error("Element {Type} name={Name} class={ClassName} not found under {Path}", typeof(T).Name, name, className, me.PrintPath());
+            }
+            return result;
+        }
+
+        public static void SetDisplay(this VisualElement me, bool value) =>
+            me.style.display = value ? DisplayStyle.Flex : DisplayStyle.None;
+
+        public static bool GetDisplay(this VisualElement me) => me.style.display.value != DisplayStyle.None;
+
+        public static void SetTextOrHide(this TextElement me, string text)
+        {
+            me.text = text;
+            me.SetDisplay(!string.IsNullOrEmpty(text));
+        }
+
+        public static void SetSoftEnabled(this VisualElement me, bool enabled) => me.EnableInClassList(SoftDisabledClassName, !enabled);
+
+        public static bool IsSoftEnabled(this VisualElement me) => !me.ClassListContains(SoftDisabledClassName);
+
+        /// <summary>
+        /// True once the layout pass has given the element a size.
+        /// </summary>
+        public static bool IsLayouted(this VisualElement me) => !float.IsNaN(me.layout.width) && !float.IsNaN(me.layout.height);
+
+        /// <summary>
+        /// Descendants stop taking pointer input; the element itself too unless includeSelf is
+        /// false, e.g. when it handles the click for all of them.
+        /// </summary>
+        public static void DeactivateChildrenPicking(this VisualElement me, bool includeSelf = true)
+        {
+            me.Query().ForEach(x =>
+            {
+                if (x != me || includeSelf)
+                {
+                    x.pickingMode = PickingMode.Ignore;
+                }
+            });
+        }
+
+        /// <summary>
+        /// The template a TemplateContainer was cloned from, to clone more of the same.
+        /// </summary>
+        public static VisualTreeAsset GetTemplate(this VisualElement me) => (me as TemplateContainer)?.templateSource;
+
+        public static string PrintPath(this VisualElement me)
+        {
+            var path = me?.name;
+            for (var parent = me?.parent; parent != null; parent = parent.parent)
+            {
+                path = parent.name + "/" + path;
+            }
+            return path;
+        }
+
+        /// <summary>
+        /// Runs the action on a click, a tap or a navigation submit, unless the element is
+        /// soft-disabled; the click is reported to analytics first.
+        /// </summary>
+        public static void Clicked(this VisualElement me, Action action, string analyticsName = null)
+        {
+            void OnClick()
+            {
+                if (!me.IsSoftEnabled())
+                {
+                    return;
+                }
+                me.FireAnalytics(analyticsName);
+                action?.Invoke();
+            }
+
+            me.AddManipulator(Application.isMobilePlatform
+                ? new TouchClickManipulator(OnClick)
+                : new MouseClickManipulator(OnClick));
+        }
+
+        /// <summary>
+        /// Like Clicked; clicks that arrive while the action is still running are ignored.
+        /// </summary>
+        public static void AsyncClicked(this VisualElement me, Func<Task> action, string analyticsName = null)
+        {
+            var running = false;
+            me.Clicked(async () =>
+            {
+                if (running || action == null)
+                {
+                    return;
+                }
+                running = true;
+                try
+                {
+                    await action();
+                }
+                catch (Exception e)
+                {
+                    Log.Error(e, "Click action of {Path} failed", me.PrintPath());
+                }
+                finally
+                {
+                    running = false;
+                }
+            }, analyticsName);
+        }
+
+        public static void Toggled(this Toggle me, Action<bool> action, string analyticsName = null)
+        {
+            me.RegisterValueChangedCallback(evt =>
+            {
+                me.FireAnalytics(evt.newValue, analyticsName);
+                action?.Invoke(evt.newValue);
+            });
+        }
+    }
+}
