@@ -16,6 +16,7 @@ using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
 using Sydenor.Backend.Utils;
+using Sydenor.UI.Training.LiveSegment.Messages;
 using PeldaRia.Event;
 using PeldaRia.GeoMaths;
 using PeldaRia.Logging;

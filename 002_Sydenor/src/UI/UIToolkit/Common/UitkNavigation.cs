@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Sydenor.UI.Sys.Sounds;
-using Sydenor.UI.UIToolkit.Common.Elements.ScrollView;
+using Sydenor.UI.UIToolkit.Common.Elements.Scrollers;
 using UnityEngine;
 using UnityEngine.UIElements;
 

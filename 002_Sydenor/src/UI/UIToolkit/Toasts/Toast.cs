@@ -90,7 +90,10 @@ namespace Sydenor.UI.UIToolkit.Toasts {
 		/// An explicit hideTimeout overrides the style timeout; hideDuplicates removes shown toasts
 		/// with the same Id first.
 		/// </summary>
-		public void Show(TimeSpan? hideTimeout = null, bool hideDuplicates = true) {
+		public void Show(TimeSpan? hideTimeout = null, bool hideDuplicates = true, bool isSilent = false) {
+			// A silent toast is dropped quietly while one with the same Id is on screen, so a
+			// repeated failure does not flash the same notice again.
+			if (isSilent && IsShown(Id)) return;
 			UIController.Instance.ToastController.ShowToast(this, hideTimeout, hideDuplicates);
 		}
 

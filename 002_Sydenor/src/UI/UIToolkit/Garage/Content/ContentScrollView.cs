@@ -347,7 +347,7 @@ namespace Sydenor.UI.UIToolkit.Garage.Content
       }
     }
 
-    public void SetNavigation(UitkNavigation navigation, UitkNavigation.NavTarget up = UitkNavigation.NavTarget.None, UitkNavigation.NavTarget down = UitkNavigation.NavTarget.None, UitkNavigation.NavTarget left = UitkNavigation.NavTarget.None, UitkNavigation.NavTarget right = UitkNavigation.NavTarget.None)
+    public void SetNavigation(UitkNavigation navigation, UitkNavigation.NavTarget up = default, UitkNavigation.NavTarget down = default, UitkNavigation.NavTarget left = default, UitkNavigation.NavTarget right = default)
     {
       // While the filter overlay is open, navigation is handed to it alone, so the tiles behind it
       // cannot be reached.

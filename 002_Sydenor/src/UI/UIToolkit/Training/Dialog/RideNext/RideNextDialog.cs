@@ -2,6 +2,7 @@ using System;
 using Sydenor.UI.Training.Dialog.RideNext;
 using Sydenor.UI.UIToolkit.Common.Dialogs;
 using Sydenor.UI.UIToolkit.Common.Elements;
+using Sydenor.UI.UIToolkit.Common.Elements.Tiles;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using UnityEngine.UIElements;
 

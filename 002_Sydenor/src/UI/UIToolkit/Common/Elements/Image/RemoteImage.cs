@@ -6,7 +6,7 @@ using PeldaRia.Utils;
 using UnityEngine;
 using UnityEngine.UIElements;
 
-namespace Sydenor.UI.UIToolkit.Common.Elements.CachedImage
+namespace Sydenor.UI.UIToolkit.Common.Elements.Image
 {
     /// <summary>
     /// Loads an image resized on the image server to the element's current content size, with

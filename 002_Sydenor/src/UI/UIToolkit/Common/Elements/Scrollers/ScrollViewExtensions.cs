@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UIElements;
 
-namespace Sydenor.UI.UIToolkit.Common.Elements.ScrollView
+namespace Sydenor.UI.UIToolkit.Common.Elements.Scrollers
 {
     public static class ScrollViewExtensions
     {

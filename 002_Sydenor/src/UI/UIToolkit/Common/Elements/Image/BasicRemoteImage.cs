@@ -5,7 +5,7 @@ using PeldaRia.Utils;
 using UnityEngine;
 using UnityEngine.UIElements;
 
-namespace Sydenor.UI.UIToolkit.Common.Elements.CachedImage
+namespace Sydenor.UI.UIToolkit.Common.Elements.Image
 {
     /// <summary>
     /// Image element that loads its picture from MediaCache by URL and shows it as the background;

@@ -5,7 +5,7 @@ using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.UI;
 using UnityEngine.UIElements;
 
-namespace Sydenor.UI.UIToolkit.Common.Elements.ScrollView
+namespace Sydenor.UI.UIToolkit.Common.Elements.Scrollers
 {
     /// <summary>
     /// ScrollView manipulator that adds mouse drag with a mouse-down pressed for the ScrollView and a ScrollView

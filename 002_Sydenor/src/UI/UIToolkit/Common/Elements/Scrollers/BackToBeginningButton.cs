@@ -4,7 +4,7 @@ using PeldaRia.UI.Util;
 using UnityEngine;
 using UnityEngine.UIElements;
 
-namespace Sydenor.UI.UIToolkit.Common.Elements.ScrollView
+namespace Sydenor.UI.UIToolkit.Common.Elements.Scrollers
 {
     /// <summary>
     /// Shows a button that resets the scroll position, and only once the list has moved past the

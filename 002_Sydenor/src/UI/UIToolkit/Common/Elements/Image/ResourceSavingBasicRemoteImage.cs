@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UIElements;
 
-namespace Sydenor.UI.UIToolkit.Common.Elements.CachedImage
+namespace Sydenor.UI.UIToolkit.Common.Elements.Image
 {
     /// <summary>
     /// BasicRemoteImage that, in saving mode, frees its texture and skips downloads until the mode
