@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Sydenor.UI.Sys.Sounds;
 using Sydenor.UI.UIToolkit.Common.Elements.Scrollers;
+using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using UnityEngine;
 using UnityEngine.UIElements;
 
@@ -44,6 +45,8 @@ namespace Sydenor.UI.UIToolkit.Common
             public static implicit operator NavTarget(VisualElement element) => new NavTarget(new[] { element });
 
             public static implicit operator NavTarget(List<VisualElement> elements) => new NavTarget(elements);
+
+            public static implicit operator NavTarget(UitkTemplateScript script) => new NavTarget(new[] { script?.Root });
         }
 
         /// <summary>

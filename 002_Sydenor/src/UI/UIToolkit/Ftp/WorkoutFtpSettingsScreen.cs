@@ -161,7 +161,7 @@ namespace Sydenor.UI.UIToolkit.Ftp
             autoEstimateFtpToggle.Toggled((Action<bool>) (enabled =>
             {
                 autoEstimateFtpValueLabel.SetDisplay(enabled);
-                ftpValueFieldContainer.SetDisplay(enabled: !enabled);
+                ftpValueFieldContainer.SetDisplay(!enabled);
                 ftpValueErrorLabel.SetDisplay(!enabled && !UserConstants.MmdFtp.IsValid(ftpValueFieldContainer.Value.GetValueOrDefault()));
             }), null);
             autoEstimateFtpToggle.value = user.AutoEstimatedFtpMode;

@@ -37,7 +37,7 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Utils
             return result;
         }
 
-        public static void SetDisplay(this VisualElement me, bool value) =>
+        public static void SetDisplay(this VisualElement me, bool value = true) =>
             me.style.display = value ? DisplayStyle.Flex : DisplayStyle.None;
 
         public static bool GetDisplay(this VisualElement me) => me.style.display.value != DisplayStyle.None;
