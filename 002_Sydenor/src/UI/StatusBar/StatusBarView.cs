@@ -372,17 +372,17 @@ namespace Sydenor.UI.StatusBar
                     right: nodes[0],// Left button as right
                     bottom: nodes[0], // For now for bottom
 
-                    entryTopRect: null,
-                    entryLeftRect: null,
-                    entryRightRect: null,
-                    entryBottomRect: null,
+                    edgeRectTop: null,
+                    edgeRectLeft: null,
+                    edgeRectRight: null,
+                    edgeRectBottom: null,
 
-                    defaultFocusNavBox,
+                    topNodes: defaultFocusNavBox,
 
-                    topFocusable: null,
-                    leftFocusable: null,
-                    rightFocusable: null,
-                    bottomFocusable: null);
+                    topNextNodes: null,
+                    leftNodes: null,
+                    rightNodes: null,
+                    bottomNodes: null);
             }
 
             return defaultFocusNavBox;

@@ -18,10 +18,10 @@ namespace Sydenor.UI.Common.Navigation
                 var navigation = GetNavigation();
                 navigation.Add(
                     dropdown.GetItem(i).ToggleComponent,
-                    rect: null,
-                    selectable: false,
-                    color: null,
-                    mode: Node.ModePresetLegacy);
+                    null,
+                    false,
+                    null,
+                    Node.ModePresetLegacy);
             }
         }
     }

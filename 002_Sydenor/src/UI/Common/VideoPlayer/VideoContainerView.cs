@@ -13,7 +13,7 @@ using Sydenor.UI.Common.Content;
 using Sydenor.UI.Common.Content.ContainerViews;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Navigation;
-using Sydenor.UI.Common.Navigation.Node;
+using static Sydenor.UI.Common.Navigation.Node;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Common.Styles;
 using PeldaRia.Extensions;

@@ -1,7 +1,7 @@
 using System;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Navigation;
-using Sydenor.UI.Common.Navigation.Node;
+using static Sydenor.UI.Common.Navigation.Node;
 using Sydenor.UI.Common.Search.FilterPanel;
 using Sydenor.UI.Common.Styles;
 using PeldaRia.UI;

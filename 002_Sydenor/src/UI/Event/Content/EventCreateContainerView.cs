@@ -5,7 +5,7 @@ using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Content.ContainerViews;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Navigation;
-using Sydenor.UI.Common.Navigation.Node;
+using static Sydenor.UI.Common.Navigation.Node;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Event.Content.ControlComponents;
 using PeldaRia.UI;

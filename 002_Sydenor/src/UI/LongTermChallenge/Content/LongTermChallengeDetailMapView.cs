@@ -14,7 +14,7 @@ using Sydenor.UI.Common.Content.ContainerViews;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Formatting;
 using Sydenor.UI.Common.Navigation;
-using Sydenor.UI.Common.Navigation.Node;
+using static Sydenor.UI.Common.Navigation.Node;
 using Sydenor.UI.Common.Renderer;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Common.Tiles;

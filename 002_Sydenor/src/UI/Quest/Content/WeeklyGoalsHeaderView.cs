@@ -7,7 +7,7 @@ using Sydenor.UI.Common.Content.ContainerViews.DetailPage;
 using Sydenor.UI.Common.Dialog.GoalReward;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Navigation;
-using Sydenor.UI.Common.Navigation.Node;
+using static Sydenor.UI.Common.Navigation.Node;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Quest.Content.ControlComponents;
 using Sydenor.UI.Quest.Common;

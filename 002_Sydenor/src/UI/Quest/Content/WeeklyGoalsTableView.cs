@@ -11,7 +11,7 @@ using Sydenor.UI.Common.Content.ContainerViews;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage;
 using Sydenor.UI.Common.Dialog.GoalReward;
 using Sydenor.UI.Common.Navigation;
-using Sydenor.UI.Common.Navigation.Node;
+using static Sydenor.UI.Common.Navigation.Node;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Sys.RemoteAnalytics;
 using Sydenor.UI.UIToolkit.Toasts;
@@ -190,11 +190,10 @@ namespace Sydenor.UI.Quest.Content
             // Entering from the left or from above lands on the first goal; from below-left on the
             // last.
             return new NavBox(
-                Left: goalsNodes.First(),
-                LeftUp: goalsNodes.First(),
-                LeftDown: goalsNodes.Last(),
-                Top: goalsNodes.First(),
-                Parent: nodes);
+                left: goalsNodes.First(),
+                bottom: goalsNodes.Last(),
+                top: goalsNodes.First(),
+                topNodes: nodes);
         }
 
         public override void Navigation(UINavigation navigation, NavBox surroundings)

@@ -6,7 +6,7 @@ using Sydenor.Backend.Utils;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Navigation;
-using Sydenor.UI.Common.Navigation.Node;
+using static Sydenor.UI.Common.Navigation.Node;
 using Sydenor.UI.Common.Styles;
 using PeldaRia.UI;
 using PeldaRia.Utils.Units;

@@ -4,7 +4,7 @@ using Sydenor.Backend.Settings;
 using Sydenor.UI.Common.Content.Layouts;
 using Sydenor.UI.Common.Events.Navigation;
 using Sydenor.UI.Common.Navigation;
-using Sydenor.UI.Common.Navigation.Node;
+using static Sydenor.UI.Common.Navigation.Node;
 using PeldaRia.UI;
 using UnityEngine;
 

@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Navigation;
-using Sydenor.UI.Common.Navigation.Node;
+using static Sydenor.UI.Common.Navigation.Node;
 using PeldaRia.Logging;
 using PeldaRia.UI;
 

@@ -169,7 +169,7 @@ namespace Sydenor.UI.Workout.Dialogs.WorkoutSettings
            (Node ftpInputField, Node autoEstimate, Node ftpPromo) = GetNodes(navigation);
            // Entering from above lands on the input field; leaving downward goes through the promo
            // link.
-           return new Node.NavBox(ftpInputField, down: ftpPromo);
+           return new Node.NavBox(ftpInputField, bottom: ftpPromo);
        }
 
        public void Navigation(Common.Navigation.UINavigation navigation, Node.NavBox neighbours, RectTransform panel, bool last)

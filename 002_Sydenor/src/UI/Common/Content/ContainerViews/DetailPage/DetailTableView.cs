@@ -6,7 +6,7 @@ using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Formatting;
 using Sydenor.UI.Common.Formatting.Views;
 using Sydenor.UI.Common.Navigation;
-using Sydenor.UI.Common.Navigation.Node;
+using static Sydenor.UI.Common.Navigation.Node;
 using PeldaRia.UI;
 using UnityEngine;
 using UnityEngine.UI;
