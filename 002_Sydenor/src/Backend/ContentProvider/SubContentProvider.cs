@@ -12,7 +12,6 @@ using Sydenor.Backend.ContentProvider.Messages;
 using Sydenor.Backend.ContentProvider.Model;
 using Sydenor.Backend.Sys;
 using Sydenor.UI;
-using Sydenor.UI.Screens;
 using PeldaRia.Analytics;
 
 namespace Sydenor.Backend.ContentProvider

@@ -1,6 +1,5 @@
 using UnityEngine;
 using PeldaRia.UI;
-using Sydenor.UI.Common.Status;
 
 namespace Sydenor.UI.Common
 {

@@ -2,7 +2,6 @@ using Sydenor.Backend.AnalyticsNew.Common;
 using PeldaRia.Analytics;
 using PeldaRia.UI;
 using Sydenor.UI.Common.ScreenSystem;
-using Sydenor.UI.Common.Screens.PopupSystem;
 using System.Linq;
 using Sydenor.UI.Common.Consts;
 using Caliburn.Micro;

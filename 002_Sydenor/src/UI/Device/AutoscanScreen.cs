@@ -4,7 +4,6 @@ using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Common.Screens;
-using Sydenor.UI.Common.UserServices;
 using PeldaRia.UI;
 using UnityEngine;
 using PeldaRia.Utils;

@@ -1,13 +1,11 @@
 using PeldaRia.UI;
 using Sydenor.UI.Common.Buttons;
 using Sydenor.UI.Common.Consts;
-using Sydenor.UI.Common.Completers.Action;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Common.Styles;
-using Sydenor.UI.Backend.Images.Icons;
 using Sydenor.UI.Sys.RemoteAnalytics;
 using Sydenor.Backend.FeatureFlags;
 using Sydenor.Backend.DeviceSet;
@@ -16,16 +14,13 @@ using Sydenor.Backend.Device.Autoscan;
 using Sydenor.Backend.Device.Autoscan.Model;
 using Sydenor.Backend.Translation;
 using Sydenor.Backend.Utils.ActionCompleter.Implementation;
-using Sydenor.UI.Workout.Programmed;
 using Sydenor.UI.Training.Command;
 using PeldaRia.Utils;
 using PeldaRia.Utils.Threading;
-using Sydenor.UI.Common.Images;
 using PeldaRia.Types;
 using PeldaRia.Utils.Unity;
 using System;
 using UnityEngine;
-using Sydenor.UI.Onboarding.Utils;
 
 namespace Sydenor.UI.Device
 {

@@ -8,14 +8,12 @@ using Sydenor.Backend.DeviceSet;
 using Sydenor.Backend.Device;
 using Sydenor.Backend.Device.Autoscan;
 using Sydenor.UI.Training.Command;
-using Sydenor.UI.Workout.Programmed;
 using PeldaRia.UI;
 using PeldaRia.UI.Batch;
 using PeldaRia.Utils.Formaters;
 using PeldaRia.Utils.Threading;
 using UnityEngine;
 using Sydenor.UI.Common.Buttons;
-using Sydenor.UI.Onboarding.Utils;
 using PeldaRia.Utils.Unity;
 
 namespace Sydenor.UI.Device

@@ -10,10 +10,8 @@ using Sydenor.Backend.Device.Autoscan;
 using Sydenor.UI.Sys.RemoteAnalytics;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Training.Command;
-using Sydenor.UI.Common.Completers.Action;
 using UnityEngine;
 using Sydenor.Backend.FeatureFlags;
-using Sydenor.UI.Common.Utils;
 using Sydenor.Backend.Device.Autoscan.Permissions;
 
 namespace Sydenor.UI.Device

@@ -1,6 +1,5 @@
 using PeldaRia.Utils.Formaters;
 using PeldaRia.Utils.Formatters;
-using Sydenor.UI.Common.Formatters;
 
 using Sydenor.Backend.Device;
 

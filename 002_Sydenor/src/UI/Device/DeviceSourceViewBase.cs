@@ -3,7 +3,6 @@ using PeldaRia.Utils.Formaters;
 using PeldaRia.UI;
 using PeldaRia.Utils.Threading;
 
-using Sydenor.UI.Common.Images;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Styles;

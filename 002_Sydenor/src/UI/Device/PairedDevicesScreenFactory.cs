@@ -1,5 +1,4 @@
 using Sydenor.UI.Device.Cycling;
-using Sydenor.UI.Device.Standard;
 using Sydenor.UI.Common.Screens;
 using System;
 

@@ -12,7 +12,6 @@ using Sydenor.Backend.DeviceSet;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Training.Sample;
 using Sydenor.Backend.User;
-using Sydenor.UI.Training.Tools;
 using PeldaRia.Logging;
 using PeldaRia.UI.Controller;
 using PeldaRia.Utils.Clocks;

@@ -17,8 +17,6 @@ using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Login.LoginBox;
 using Sydenor.UI.Login.SignUp;
-using Sydenor.UI.Login.Util;
-using Sydenor.UI.Shared.Bindings;
 using Sydenor.UI.Login.User;
 using PeldaRia.UI;
 using PeldaRia.UI.Dropdown;

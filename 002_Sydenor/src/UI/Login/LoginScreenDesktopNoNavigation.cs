@@ -1,6 +1,5 @@
 using PeldaRia.UI;
 using UnityEngine;
-using Sydenor.UI.Common.Scrolling.Positioning;
 using Sydenor.UI.Common;
 
 namespace Sydenor.UI.Login

@@ -9,8 +9,6 @@ using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Common.Title;
-using Sydenor.UI.PlatformSpecific;
-using Sydenor.UI.Sounds;
 using PeldaRia.UI;
 using PeldaRia.UI.Util;
 using UnityEngine;

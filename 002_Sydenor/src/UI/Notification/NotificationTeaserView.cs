@@ -8,7 +8,6 @@ using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.Styles;
-using Sydenor.UI.Home.Pager;
 using PeldaRia.Analytics;
 using PeldaRia.UI;
 using PeldaRia.Utils;

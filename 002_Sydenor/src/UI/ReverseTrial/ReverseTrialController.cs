@@ -5,7 +5,6 @@ using Sydenor.Backend.Training;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.Training.Settings;
 using Sydenor.Backend.User.ReverseTrial;
-using Sydenor.UI.UIToolkit.Common.TrainingScreen.ReverseTrial;
 using PeldaRia.UI.Controller;
 
 namespace Sydenor.UI.ReverseTrial {

@@ -2,9 +2,7 @@ using Caliburn.Micro;
 using Sydenor.Backend.Coins;
 using Sydenor.Backend.Settings;
 using Sydenor.UI.Common;
-using Sydenor.UI.Sys.App;
 using PeldaRia.UI.Controller;
-using Sydenor.UI.Sys.Connection.Command;
 
 namespace Sydenor.UI.StatusBar
 {

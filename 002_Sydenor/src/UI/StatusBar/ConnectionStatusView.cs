@@ -16,7 +16,6 @@ using Sydenor.UI.Common.Dialog.QR;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Responsive;
 using Sydenor.UI.Common.Styles;
-using Sydenor.UI.Sys.AppCommand.Command;
 using PeldaRia.UI;
 using UnityEngine;
 using Colors = Sydenor.UI.Common.Consts.Colors;

@@ -18,7 +18,6 @@ using Sydenor.Backend.User;
 using Sydenor.Backend.User.Level;
 using Sydenor.UI.Subscription.Command;
 using Sydenor.UI.UserProfile.AvatarSetup;
-using Sydenor.UI.UserProfile.AvatarSetup.Overview.Equipments;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

@@ -1,8 +1,6 @@
 using PeldaRia.UI;
 using Sydenor.Logging;
 using Sydenor.UI.Common.Consts;
-using Sydenor.UI.Dashboard.Sensor;
-using Sydenor.UI.Extension;
 using System;
 using UnityEngine;
 

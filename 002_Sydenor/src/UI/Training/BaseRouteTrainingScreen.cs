@@ -2,7 +2,6 @@ using PeldaRia.UI;
 using PeldaRia.UI.Animations;
 using PeldaRia.UI.Dialogs;
 using Sydenor.UI.Common.Consts;
-using Sydenor.UI.Common.Controls;
 using Sydenor.UI.Common.Dialog;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Styles;

@@ -3,9 +3,6 @@ using Sydenor.Backend.PlatformSpecific;
 using Sydenor.Backend.Training.Settings;
 using Sydenor.Backend.Training.Session;
 using Sydenor.UI.Training.AR;
-using Sydenor.UI.UIToolkit.STP;
-using Sydenor.UI.UIToolkit.Effects;
-using Sydenor.UI.Training.Session;
 using Sydenor.UI.Utils;
 using PeldaRia.Video.SXPlayer;
 using System;
@@ -27,14 +24,9 @@ using Sydenor.Backend.SessionHistory.Model;
 using Sydenor.Backend.Utils.DateTimeHelper;
 using Sydenor.Backend.Workout;
 using Sydenor.Backend.Event.Model;
-using Sydenor.UI.Player;
 using Sydenor.UI.UIToolkit;
-using Sydenor.UI.UIToolkit.OnlineRide;
 using Sydenor.UI.UIToolkit.Training;
-using Sydenor.UI.UIToolkit.Training.Dialogs;
 using Sydenor.UI.UIToolkit.Toasts;
-using Sydenor.UI.UIToolkit.Training.TrainingSummary;
-using Sydenor.UI.Workout.UnitDesigner;
 
 using static Sydenor.UI.UIToolkit.Training.TrainingScreen;
 using Sydenor.UI.Common.Dialog;
@@ -57,7 +49,6 @@ using Sydenor.Backend.Workout.Content;
 using PeldaRia.Utils.Threading;
 using PeldaRia.UI;
 using PeldaRia.UI.Util;
-using Sydenor.UI.UIToolkit.Holders.Workout.Holders;
 using Sydenor.UI.Workout;
 
 namespace Sydenor.UI.Training

@@ -62,8 +62,6 @@ using Sydenor.UI.Snapshots;
 using Sydenor.UI.Sys.GraphicQuality;
 using Sydenor.UI.Sys.RemoteAnalytics;
 using Sydenor.UI.Sys.RemoteAnalytics.Basic;
-using Sydenor.UI.Sys.RemoteAnalytics.Training.Activity;
-using Sydenor.UI.Sys.RemoteAnalytics.Training.Video;
 using Sydenor.UI.Sys.Video;
 using Sydenor.UI.Training.AR;
 using Sydenor.UI.Training.Analytics;

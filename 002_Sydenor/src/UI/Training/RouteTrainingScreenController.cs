@@ -69,7 +69,6 @@ using Sydenor.UI.Common;
 using Sydenor.UI.Common.Dialog.QR;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Common.Styles;
-using Sydenor.UI.Common.UIController;
 using Sydenor.UI.ReverseTrial;
 using Sydenor.UI.Sys.RemoteAnalytics;
 using Sydenor.UI.Sys.RemoteAnalytics.Basic;

@@ -1,14 +1,10 @@
 using Sydenor.Backend.Activity.Model;
 using Sydenor.Input.Command;
 using Sydenor.UI.Common;
-using Sydenor.UI.Common.Animations;
 using Sydenor.UI.Common.Dialog;
 using Sydenor.UI.Common.Factories;
-using Sydenor.UI.Common.Layout;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Common.Styles;
-using Sydenor.UI.Coordinator;
-using Sydenor.UI.Menu.MenuSupport;
 using Sydenor.UI.Sys.RemoteAnalytics;
 using Sydenor.UI.Training.Magnet;
 using Sydenor.UI.Training.Notifications;

@@ -82,7 +82,6 @@ using Sydenor.UI.Training.RidersList;
 using Sydenor.UI.Training.Splits;
 using Sydenor.UI.Training.Statistics;
 using Sydenor.UI.Training.TestRiders;
-using Sydenor.UI.Training.VirtualPartner;
 using PeldaRia.Configurations;
 using PeldaRia.UI;
 using PeldaRia.Utils;

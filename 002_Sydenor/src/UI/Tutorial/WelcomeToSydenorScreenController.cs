@@ -8,7 +8,6 @@ using Sydenor.Backend.User;
 using Sydenor.Backend.User.Model;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Training.Command;
-using Sydenor.UI.Training.Models;
 using PeldaRia.Utils.Threading;
 
 namespace Sydenor.UI.Tutorial

@@ -10,7 +10,6 @@ using Sydenor.Backend.Translation;
 using Sydenor.Backend.Translation.Interpolations;
 using Sydenor.Backend.User;
 using Sydenor.UI.Common.ScreenSystem;
-using Sydenor.UI.PlayArea;
 using Sydenor.UI.Sys.RemoteAnalytics;
 using PeldaRia.Logging;
 using PeldaRia.UI.Util;

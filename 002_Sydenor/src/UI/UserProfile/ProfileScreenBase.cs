@@ -8,7 +8,6 @@ using Sydenor.Backend.Translation;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Buttons;
 using Sydenor.UI.Common.Consts;
-using Sydenor.UI.Common.Content;
 using Sydenor.UI.Common.Content.Screens;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.ScreenSystem;

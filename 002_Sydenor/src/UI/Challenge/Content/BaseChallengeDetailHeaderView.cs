@@ -5,7 +5,6 @@ using Sydenor.Backend.Utils;
 using Sydenor.UI.Challenge.Common;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage;
-using Sydenor.UI.Common.Controller;
 using Sydenor.UI.Common.Formatting;
 using static Sydenor.UI.Common.Formatting.ApiBaseFormatters;
 using Sydenor.UI.Common.Tiles.Widgets;

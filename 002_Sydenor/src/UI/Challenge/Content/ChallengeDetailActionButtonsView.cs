@@ -11,7 +11,6 @@ using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Common.Tiles;
-using Sydenor.UI.Common.UIAction;
 using Sydenor.UI.Challenge.Content.ControlComponents;
 using PeldaRia.UI.Dialogs;
 using PeldaRia.UI;

@@ -2,7 +2,6 @@ using Caliburn.Micro;
 using Sydenor.Backend.AnalyticsNew.Common;
 using Sydenor.Backend.Challenge.Models;
 using Sydenor.Backend.Utils.Training;
-using Sydenor.UI.Challenge.Handler;
 using Sydenor.UI.Common.Buttons;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Dialog;

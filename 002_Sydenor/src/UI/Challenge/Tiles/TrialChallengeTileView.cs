@@ -10,12 +10,10 @@ using Sydenor.Backend.TrialChallenge.Content.Container;
 using Sydenor.Backend.Translation;
 using Sydenor.UI.Challenge.Common;
 using static Sydenor.UI.Common.Consts.Colors.Design3.NonContextual;
-using Sydenor.UI.Common.Controller;
 using static Sydenor.UI.Common.Formatting.ApiBaseFormatters;
 using static Sydenor.UI.Common.Formatting.ApiFormatters;
 using Sydenor.UI.Common.Tiles;
 using Sydenor.UI.Common.Tiles.Widgets;
-using Sydenor.UI.Common.Utils;
 using Sydenor.UI.Common.Views;
 using UnityEngine;
 

@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using Sydenor.Backend.Training.Physics.BrakingEstimator;
 using Sydenor.UI.Common.CurrentValues;
-using Sydenor.UI.Common.Extension;
 using Sydenor.UI.Common.Factories;
 using TMPro;
 using UnityEngine;

@@ -6,7 +6,6 @@ using PeldaRia.UI.ScrollView;
 using PeldaRia.UI.Dropdown;
 using Sydenor.UI.Common.Consts;
 using Colors = Sydenor.UI.Common.Consts.Colors;
-using Sydenor.UI.PhysicalTraining.Common.Consts;
 using Sydenor.UI.Common.Styles;
 
 namespace Sydenor.UI.Common.Factories

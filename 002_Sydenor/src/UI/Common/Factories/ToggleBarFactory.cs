@@ -5,7 +5,6 @@ using PeldaRia.UI.ToggleBar;
 using Colors = Sydenor.UI.Common.Consts.Colors;
 using Sydenor.UI.Common.Styles;
 using TMPro;
-using Sydenor.UI.PhysicalTraining;
 
 namespace Sydenor.UI.Common.Factories
 {

@@ -8,7 +8,6 @@ using NLog;
 using Sydenor.UI.Common.Buttons;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Screens;
-using Sydenor.UI.Common.Toast;
 using Sydenor.UI.Sys.Sounds;
 using Sydenor.UI.UIToolkit.Common;
 using Sydenor.UI.Workout.Common;

@@ -1,5 +1,4 @@
 using System;
-using Sydenor.UI.Common.Content.Trainings;
 using PeldaRia.UI;
 
 namespace Sydenor.UI.Common.Responsive

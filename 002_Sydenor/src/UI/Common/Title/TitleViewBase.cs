@@ -1,7 +1,6 @@
 using System;
 using PeldaRia.UI;
 using PeldaRia.UI.Util;
-using Sydenor.UI.UIToolkit.Text;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using UnityEngine;

@@ -9,7 +9,6 @@ using Sydenor.PeldaRia.UI.Manager.Colors;
 using Sydenor.PeldaRia.UI.Screens;
 using Sydenor.PeldaRia.UI.Util;
 using Sydenor.UI.Common.Buttons;
-using Sydenor.UI.Common.Content;
 using Sydenor.UI.Common.Content.ContainerViews;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Navigation;

@@ -4,7 +4,6 @@ using System.Text.RegularExpressions;
 using Sydenor.UI.Common.Buttons;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
-using Sydenor.UI.Common.Initializers;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Common.Screens;

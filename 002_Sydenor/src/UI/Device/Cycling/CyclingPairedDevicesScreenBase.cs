@@ -11,7 +11,6 @@ using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Common.Styles;
-using Sydenor.UI.Common.Utils;
 using Sydenor.UI.Device.Cycling.PlatformSpecific;
 using Sydenor.UI.Sys.RemoteAnalytics;
 using PeldaRia.UI;

@@ -2,7 +2,6 @@ using Sydenor.Backend.User;
 using Sydenor.UI.Common.Buttons;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
-using Sydenor.UI.Common.Highlightable;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Common.Styles;
 using PeldaRia.UI;

@@ -5,7 +5,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using Sydenor.UI.Common.Consts;
-using Sydenor.UI.Common.Labels;
 
 namespace Sydenor.UI.Event.StartList
 {

@@ -8,7 +8,6 @@ using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Avatar;
 using System;
 using UnityEngine;
-using Sydenor.UI.Common.Labels;
 using Sydenor.Backend.Utils;
 
 namespace Sydenor.UI.Event.StartList

@@ -12,7 +12,6 @@ using Sydenor.Backend.Event.Model;
 using PeldaRia.Utils.Clocks;
 using PeldaRia.Utils.Threading;
 using Sydenor.UI.Common.Screens;
-using Sydenor.UI.Common.Title.Content;
 using UnityEngine.Assertions;
 
 namespace Sydenor.UI.Event.StartList

@@ -4,7 +4,6 @@ using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Common.Title;
-using Sydenor.UI.Common.Title.Content;
 using PeldaRia.UI;
 using PeldaRia.Utils.Localization;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using Sydenor.UI.Common.Title;
-using Sydenor.UI.Common.Title.Content;
 
 namespace Sydenor.UI.Event.StartList
 {

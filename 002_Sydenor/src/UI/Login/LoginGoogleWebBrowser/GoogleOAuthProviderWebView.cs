@@ -1,11 +1,7 @@
 using PeldaRia.UI;
 using System;
-using Sydenor.UI.Common.Content.Cards;
-using Sydenor.UI.Common.Scrolling;
-using Sydenor.UI.Common.Tiles.Backend.Event.EventTiles;
 using Sydenor.Backend.ContentProvider.Provider.EventDetail;
 using Sydenor.UI.Event.Content;
-using Sydenor.UI.Common.Widget.Parts;
 using Sydenor.UI.Event.Common;
 using Sydenor.Backend.ContentControl.Feature.EventList.EventListOption;
 using Sydenor.UI.Common.Factories;

@@ -15,7 +15,6 @@ using Sydenor.Backend.LongTermChallenge;
 using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.LongTermChallenge.Model;
 using Sydenor.Backend.Translation;
-using Sydenor.UI.LongTermChallenge.Content.ControlComponents;
 using PeldaRia.Utils.Threading;
 
 namespace Sydenor.UI.LongTermChallenge.Content

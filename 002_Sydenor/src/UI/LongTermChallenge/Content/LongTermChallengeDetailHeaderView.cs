@@ -10,7 +10,6 @@ using static Sydenor.UI.Common.Formatting.ApiFormatters;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.UIToolkit;
-using Sydenor.UI.UIToolkit.LongTermChallenge;
 using UnityEngine;
 
 namespace Sydenor.UI.LongTermChallenge.Content

@@ -9,7 +9,6 @@ using Sydenor.UI.Common.Navigation;
 using static Sydenor.UI.Common.Navigation.Node;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.CompletionScreen;
-using Sydenor.UI.LongTermChallenge.Content.ControlComponents;
 using PeldaRia.UI;
 using PeldaRia.UI.Util;
 using UnityEngine;

@@ -2,7 +2,6 @@ using Caliburn.Micro;
 using Sydenor.Backend.LongTermChallenge.Model;
 using Sydenor.Backend.User;
 using Sydenor.UI.UIToolkit;
-using Sydenor.UI.UIToolkit.LongTermChallenge;
 using PeldaRia.UI.Controller;
 
 namespace Sydenor.UI.LongTermChallenge.Tiles

@@ -13,7 +13,6 @@ using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
 using Sydenor.UI.Common.Dialog;
 using Sydenor.UI.Common.Scaling;
-using Sydenor.UI.Daily.dr;
 using Sydenor.UI.Sys.Sounds;
 using Sydenor.UI.Sys.Video;
 using Sydenor.UI.Training.Drafting;
@@ -23,7 +22,6 @@ using Sydenor.UI.Menu;
 using PeldaRia.UI;
 using PeldaRia.UI.Dialogs;
 using UnityEngine;
-using Sydenor.UI.Common.Widget;
 
 namespace Sydenor.UI.Menu.Settings {
 

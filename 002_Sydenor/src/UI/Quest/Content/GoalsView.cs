@@ -6,7 +6,6 @@ using PeldaRia.Utils;
 using PeldaRia.Utils.Units;
 using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.Goal.Model;
-using Sydenor.UI.Common.Content;
 using Sydenor.UI.Common.Content.ContainerViews;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Quest.Content.ControlComponents;

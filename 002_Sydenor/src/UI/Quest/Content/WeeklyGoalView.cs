@@ -5,7 +5,6 @@ using PeldaRia.Utils.Units;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Styles;
-using Sydenor.UI.StartScreen.Screen;
 using Sydenor.UI.UserProfile;
 using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.Goal.Model;

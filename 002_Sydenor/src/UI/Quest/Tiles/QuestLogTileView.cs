@@ -6,7 +6,6 @@ using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Formatting;
 using static Sydenor.UI.Common.Formatting.ApiFormatters;
-using Sydenor.UI.Common.Screens.Controller;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Common.Tiles;
 using Sydenor.UI.Common.Views;

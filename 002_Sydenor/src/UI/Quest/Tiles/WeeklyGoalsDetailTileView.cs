@@ -9,7 +9,6 @@ using static Sydenor.UI.Common.Formatting.ApiFormatters;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Common.Tiles;
 using Sydenor.UI.Common.Tiles.Widgets;
-using Sydenor.UI.Common.Tiles.Widgets.Design3;
 using Sydenor.UI.Common.Views;
 using Sydenor.UI.Quest.Common;
 using PeldaRia.UI;

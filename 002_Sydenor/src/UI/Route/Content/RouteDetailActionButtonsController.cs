@@ -7,7 +7,6 @@ using Sydenor.Backend.User.Settings;
 using Sydenor.Backend.Utils.Threading;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage.ControlComponents;
 using Sydenor.UI.Route.Content.ControlComponents;
-using Sydenor.UI.Sys.VideoDownload.Messages;
 using PeldaRia.UI.Controller;
 
 namespace Sydenor.UI.Route.Content

@@ -8,7 +8,6 @@ using Sydenor.UI.Common.Content.ContainerViews.DetailPage;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage.Widgets;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Formatting;
-using Sydenor.UI.Common.Layouts.Horizontal;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Route.Content.Widgets;

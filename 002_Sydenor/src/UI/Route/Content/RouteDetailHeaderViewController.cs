@@ -5,7 +5,6 @@ using Sydenor.Backend.Route.Model;
 using Sydenor.Backend.User;
 using Sydenor.UI.Common.Dialog.Command;
 using Sydenor.UI.Common.Dialog.Rating;
-using Sydenor.UI.Rider.Profile.Community.Posts.Tooltips;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Sydenor.Backend.Route.Search.Model;
 using Sydenor.Backend.Search;
-using Sydenor.UI.Common.I18N;
 using Sydenor.UI.Common.Search;
 using PeldaRia.Utils.Formatters;
 using PeldaRia.Utils.Units;

@@ -1,6 +1,5 @@
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Avatar;
-using Sydenor.UI.Common.CloudImageDownloader;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using PeldaRia.UI;

@@ -23,7 +23,6 @@ using Sydenor.UI.Common.Dialog.Command;
 using Sydenor.UI.Common.Dialog.Marketing;
 using Sydenor.UI.Common.Dialog.Marketing.Command;
 using Sydenor.UI.Common.Dialog.TermsOfUse;
-using Sydenor.UI.Common.Dialog.Update;
 using Sydenor.UI.Common.Formatting;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Device;

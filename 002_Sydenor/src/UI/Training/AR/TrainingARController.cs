@@ -23,7 +23,6 @@ using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
 using PeldaRia.Assets.Avatar;
-using Sydenor.UI.Rider;
 using Sydenor.UI.Sys.Video;
 using Sydenor.UI.Training.AR.RiderTitle;
 using Sydenor.UI.Training.RouteSegments;
@@ -44,7 +43,6 @@ using VideoPlayer = PeldaRia.Video.SydenorVideoPlayer.SydenorVideoPlayer;
 using VVPAvrVideoPlayer = PeldaRia.Video.SXPlayer.AvrPlayerApp;
 using Sydenor.UI.Common.Consts;
 using static Sydenor.UI.Common.ScreenSystem.Scaler;
-using Sydenor.UI.Common.Text;
 using PeldaRia.UI.Events.Float;
 
 namespace Sydenor.UI.Training.AR

@@ -1,12 +1,9 @@
 using System.Collections;
 using PeldaRia.UI;
-using Sydenor.UI.Common.Extensions;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Menu;
 using Sydenor.UI.Common.Navigation;
-using Sydenor.UI.Common.Widgets;
 using I18n = Sydenor.Localization.I18n;
-using Sydenor.UI.Menu.Map.Large;
 using Sydenor.UI.Menu.Settings;
 using Sydenor.UI.Device;
 using UnityEngine;

@@ -5,7 +5,6 @@ using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Device;
 using Sydenor.UI.Menu;
 using Sydenor.UI.Menu.Settings;
-using Sydenor.UI.Profile;
 
 using I18n = Sydenor.Localization.I18n;
 

@@ -1,8 +1,6 @@
 using PeldaRia.UI;
-using Sydenor.UI.Common.Extensions;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Menu;
-using Sydenor.UI.Menu.Profile;
 using UnityEngine;
 using UnityEngine.UI;
 using Sydenor.UI.Common.Navigation;

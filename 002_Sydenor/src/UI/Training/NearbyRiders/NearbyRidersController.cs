@@ -9,7 +9,6 @@ using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
 using Sydenor.UI.Common;
-using Sydenor.UI.Training.NearbyRiders.ValueRiderRow;
 using PeldaRia.UI.Controller;
 using PeldaRia.Utils.Units;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System.Collections;
 using Sydenor.UI.Common.Consts;
-using Sydenor.UI.Common.Effects;
 using PeldaRia.UI;
 using UnityEngine;
 using UnityEngine.UI;

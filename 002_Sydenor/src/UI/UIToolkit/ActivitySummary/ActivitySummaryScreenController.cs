@@ -16,7 +16,6 @@ using Sydenor.Backend.Translation;
 using Sydenor.UI.Common;
 using Sydenor.UI.UIToolkit.Common;
 using Sydenor.UI.UIToolkit.Common.Analytics;
-using Sydenor.UI.UIToolkit.Common.Composer;
 using Sydenor.UI.UIToolkit.Common.Dialogs;
 using Sydenor.UI.UIToolkit.Composers;
 using Sydenor.Backend.Settings;

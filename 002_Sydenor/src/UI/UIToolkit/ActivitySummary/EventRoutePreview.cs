@@ -6,7 +6,6 @@ using Sydenor.Backend.Utils.Common.ModelPropertyDecorations;
 using Sydenor.Backend.Utils.Json;
 using Sydenor.UI.UIToolkit.Common.Elements.Image;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
-using Sydenor.UI.UIToolkit.Common.Utils;
 
 namespace Sydenor.UI.UIToolkit.ActivitySummary
 {

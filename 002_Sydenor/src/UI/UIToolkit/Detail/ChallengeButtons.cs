@@ -14,11 +14,9 @@ using Sydenor.Backend.Utils.Training;
 using Sydenor.UI.Challenge.Command;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.ScreenSystem;
-using Sydenor.UI.Common.UiModel.Image;
 using Sydenor.UI.UIToolkit.Common.Dialogs;
 using Sydenor.UI.UIToolkit.Common.Elements;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
-using Sydenor.UI.UIToolkit.Common.ScreenSystem;
 using PeldaRia.UI.Util;
 using UnityEngine.UIElements;
 

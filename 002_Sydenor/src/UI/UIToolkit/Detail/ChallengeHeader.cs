@@ -7,7 +7,6 @@ using Sydenor.Backend.Translation;
 using Sydenor.UI.Challenge.Common;
 using Sydenor.UI.Challenge.Content;
 using static Sydenor.UI.Common.Consts.Colors;
-using Sydenor.UI.Common.Utils;
 using Sydenor.UI.UIToolkit.Common.Elements;
 using Sydenor.UI.UIToolkit.Common.Elements.Image;
 using Sydenor.UI.UIToolkit.Common.Elements.Tiles.Parts;

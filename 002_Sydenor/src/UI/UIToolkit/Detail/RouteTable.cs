@@ -1,17 +1,14 @@
 using NodaTime.Extensions;
 using Sydenor.Backend.ContentProvider.Container;
-using Sydenor.UI.Common.ContentProvider.Detail.Elements.Utils;
 using Sydenor.UI.UIToolkit.Common.Elements.Image;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using MPCommon.Messages;
 using Sydenor.UI.Common;
 using Sydenor.Backend.Utils;
-using Sydenor.UI.Common.Texts.Units;
 using Sydenor.Backend.Translation;
 using Sydenor.Backend.Route.Model;
 using Sydenor.Backend.Route.Detail;
 using System.Collections.Generic;
-using Sydenor.UI.Common.ContentProvider.Detail.Formatters;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UIElements;

@@ -4,7 +4,6 @@ using Sydenor.UI.UIToolkit.Common.Dialogs;
 using Sydenor.UI.UIToolkit.Common.Elements;
 using Sydenor.UI.UIToolkit.Common.Elements.Tiles;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
-using Sydenor.UI.UIToolkit.Common.ScreenSystem;
 using UnityEngine.UIElements;
 using Sydenor.Backend.Translation;
 using Sydenor.UI.Common.ScreenSystem;

@@ -26,7 +26,6 @@ using Sydenor.UI.UIToolkit.Common;
 using Sydenor.UI.UIToolkit.Common.Dialogs;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using Sydenor.UI.UIToolkit.RideNext;
-using Sydenor.UI.UIToolkit.Training.Finished;
 using Sydenor.UI.UIToolkit.Training.FocusMode;
 using Sydenor.UI.UIToolkit.Training.Main;
 using Sydenor.UI.UIToolkit.Training.Menu;

@@ -12,7 +12,6 @@ using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.ContentMenu;
-using Sydenor.UI.NewContent;
 using Sydenor.UI.UserProfile.Career;
 using PeldaRia.UI;
 using UnityEngine;

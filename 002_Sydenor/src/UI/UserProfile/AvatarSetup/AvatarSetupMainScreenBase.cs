@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Sydenor.Backend.Avatar.Model;
 using Sydenor.UI.Sys.RemoteAnalytics;
-using Sydenor.UI.UserProfile.RewriteAvatarSetup.Avatars3D;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Workout.Common;

@@ -6,7 +6,6 @@ using Sydenor.Backend.Workout;
 using Sydenor.Backend.Workout.Model;
 using Sydenor.UI;
 using Sydenor.UI.Common;
-using Sydenor.UI.Common.Extensions;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Formatting;
 using Sydenor.UI.Common.Styles;

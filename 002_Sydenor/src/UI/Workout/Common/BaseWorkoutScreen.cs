@@ -2,7 +2,6 @@ using System;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Common.ScreenSystem;
-using Sydenor.UI.Workout.Common.Extensions;
 using Sydenor.UI.Workout.Common.LoadingIndicator;
 using Sydenor.UI.Workout.Common.TopBar;
 using PeldaRia.UI;

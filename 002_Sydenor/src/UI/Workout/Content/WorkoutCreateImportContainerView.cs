@@ -10,7 +10,6 @@ using Sydenor.UI.Common.Buttons;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Content.ContainerViews;
 using Sydenor.UI.Common.Factories;
-using Sydenor.UI.Common.Factories.ScreenMapping;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Common.Styles;

@@ -19,7 +19,6 @@ using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.UIToolkit;
 using Sydenor.UI.UIToolkit.Search.RouteSearch;
 using Sydenor.UI.Workout.Content.Components;
-using Sydenor.UI.Workout.Detail;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
 using PeldaRia.UI.Dialogs;

@@ -7,7 +7,6 @@ using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.Styles;
-using Sydenor.UI.Common.Views.Page.Detail;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage;
 using Sydenor.UI.Route.Content.Widgets;
 using Sydenor.UI.Workout.Content.Widgets;

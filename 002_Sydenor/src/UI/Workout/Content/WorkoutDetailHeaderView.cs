@@ -3,7 +3,6 @@ using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.Workout.Model;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage;
 using Sydenor.UI.Common.Tiles.Widgets;
-using Sydenor.UI.Common.Views.Page.Detail;
 using Sydenor.UI.Workout.Common;
 using PeldaRia.UI;
 using System.Linq;

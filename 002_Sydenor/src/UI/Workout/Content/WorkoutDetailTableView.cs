@@ -1,7 +1,6 @@
 using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.Workout.Model;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage;
-using Sydenor.UI.Common.Views.Page.Detail;
 
 namespace Sydenor.UI.Workout.Content {
     /// <summary>

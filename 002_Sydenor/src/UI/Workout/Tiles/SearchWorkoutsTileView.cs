@@ -9,7 +9,6 @@ using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Common.Tiles;
-using Sydenor.UI.Common.UIAction;
 using Sydenor.UI.UIToolkit;
 using Sydenor.UI.UIToolkit.Search.WorkoutSearch;
 using PeldaRia.UI;

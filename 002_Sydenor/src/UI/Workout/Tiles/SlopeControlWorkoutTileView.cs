@@ -13,7 +13,6 @@ using PeldaRia.Utils.Units;
 using UnityEngine;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Formatting;
-using Sydenor.UI.Common.UIAction;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage.Widgets;
 using ArApp.Bff.Model;
 

@@ -4,7 +4,6 @@ using Sydenor.Backend.Http.UrlProvider;
 using Sydenor.Backend.Http.UrlProvider.RidersPortal;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Consts;
-using Sydenor.UI.Common.ContainerViews.Advanced.Widgets;
 using Sydenor.UI.Common.Dialog;
 using Sydenor.UI.Common.Dialog.Command;
 using Sydenor.UI.Common.Dialog.QR;

@@ -1,6 +1,5 @@
 using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.Training.Workout;
-using Sydenor.UI.Controller;
 using PeldaRia.UI.Controller;
 
 namespace Sydenor.UI.Workout.Training

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using Sydenor.Backend.Extensions;
 using Sydenor.Backend.Notifications;
 using Sydenor.PeldaRia.ThirdParty.SystemTextJson;
-using Sydenor.UI.UnityAdapter.LocalNotification;
 using UnityEngine;
 
 namespace Sydenor.Backend.Storage.RemoteStorage.Model

@@ -9,7 +9,6 @@ using Sydenor.Backend.Route.EtaRider;
 using Sydenor.Backend.Training.Riders.VirtualPartner;
 using Sydenor.Backend.User;
 using Sydenor.UI.Common.Consts;
-using Sydenor.UI.Core.UIElements.Common.Riders;
 using UnityEngine;
 
 namespace Sydenor.Backend.Training.Riders.Settings

@@ -5,8 +5,6 @@ using Sydenor.Backend.TrialChallenge;
 using Sydenor.Backend.TrialChallenge.Model;
 using Sydenor.Backend.Utils.Training;
 using Sydenor.UI.Common;
-using Sydenor.UI.Common.Controller;
-using Sydenor.UI.Common.Exercises;
 using PeldaRia.UI.Controller;
 
 namespace Sydenor.UI.Challenge.Content.ControlComponents

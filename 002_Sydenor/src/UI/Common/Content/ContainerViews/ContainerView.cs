@@ -2,7 +2,6 @@ using System;
 using Caliburn.Micro;
 using Sydenor.Backend.Settings;
 using Sydenor.UI.Common.Content.Layouts;
-using Sydenor.UI.Common.Events.Navigation;
 using Sydenor.UI.Common.Navigation;
 using static Sydenor.UI.Common.Navigation.Node;
 using PeldaRia.UI;

@@ -10,7 +10,6 @@ using Sydenor.UI.Common.Content.ContainerViews;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Navigation;
-using Sydenor.UI.Common.Nodes;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Common.Views;
 using Sydenor.UI.StatusBar;

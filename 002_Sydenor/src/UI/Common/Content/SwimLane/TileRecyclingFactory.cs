@@ -39,7 +39,6 @@ using Sydenor.UI.LongTermChallenge.Tiles;
 using Sydenor.UI.NewContent.Tiles;
 using Sydenor.UI.Quest.Tiles;
 using Sydenor.UI.Route.Tiles;
-using Sydenor.UI.Screens.Dashboard;
 using Sydenor.UI.TrainingPlan.Tiles;
 using Sydenor.UI.Workout.Tiles;
 using PeldaRia.Logger;

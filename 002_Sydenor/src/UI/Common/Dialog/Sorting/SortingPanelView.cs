@@ -17,7 +17,6 @@ using Sydenor.Backend.Favorites;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.Model;
 using Sydenor.UI.Common.Consts;
-using Sydenor.UI.Common.Content.Dialogs;
 using Sydenor.UI.Common.Dialog;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Formatting;

@@ -2,7 +2,6 @@ using PeldaRia.UI;
 using TMPro;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
-using Sydenor.UI.Common.Formatting.Fromatters.Formatters;
 using Sydenor.UI.Common.Styles;
 using UnityEngine;
 using HorizontalAlignment = PeldaRia.UI.HorizontalAlignment;

@@ -1,4 +1,3 @@
-using Sydenor.UI.Common.Sys;
 using PeldaRia.Utils.Formatters;
 using PeldaRia.Utils.Units;
 using UnityEngine;

@@ -7,8 +7,6 @@ using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Navigation;
 using static Sydenor.UI.Common.Navigation.Node;
-using Sydenor.UI.Common.Search.SearchFilterController;
-using Sydenor.UI.Common.Search.SearchFilterController.Service;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Sys.RemoteAnalytics;
 using PeldaRia.UI;

@@ -1,7 +1,6 @@
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Styles;
-using Sydenor.UI.Common.Utils;
 using PeldaRia.UI;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using Sydenor.UI.Common.Buttons;
 using Sydenor.UI.Common.Consts;
-using Sydenor.UI.Common.Extensions;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Styles;
 using PeldaRia.UI;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Sydenor.UI.Common.Content.Sorter;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.Title;
 using PeldaRia.UI;

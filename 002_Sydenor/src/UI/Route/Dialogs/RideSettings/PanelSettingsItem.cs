@@ -2,7 +2,6 @@ using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Navigation;
 using static Sydenor.UI.Common.Navigation.Node;
 using Sydenor.UI.Common.Search.FilterPanel;
-using Sydenor.UI.Common.Search.FilterPanel.Design3;
 using Sydenor.UI.Common.Styles;
 using PeldaRia.UI;
 using UnityEngine;

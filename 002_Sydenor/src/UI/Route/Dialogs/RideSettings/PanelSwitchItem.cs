@@ -1,7 +1,6 @@
 using System;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Search.FilterPanel;
-using Sydenor.UI.Common.Search.FilterPanel.Design3;
 using Sydenor.UI.Common.Styles;
 using UnityEngine;
 using UnityEngine.UI;

@@ -4,7 +4,6 @@ using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Navigation;
 using static Sydenor.UI.Common.Navigation.Node;
 using Sydenor.UI.Common.Search.FilterPanel;
-using Sydenor.UI.Common.Search.FilterPanel.Design3;
 using Sydenor.UI.Common.Styles;
 using PeldaRia.Logging;
 using PeldaRia.UI;

@@ -5,8 +5,6 @@ using Sydenor.Backend.Utils;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Sys.Debug.DebugBar.Cache;
 using Sydenor.UI.Sys.Debug.DebugBar.DeepLink;
-using Sydenor.UI.Sys.Debug.DebugBar.Garage;
-using Sydenor.UI.Sys.Debug.DebugBar.Quality;
 using Sydenor.UI.Sys.Debug.DebugBar.Scaling;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using PeldaRia.Utils;

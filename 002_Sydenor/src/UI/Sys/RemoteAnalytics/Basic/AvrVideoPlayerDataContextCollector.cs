@@ -5,7 +5,6 @@ using PeldaRia.Analytics.Model;
 
 using JetBrains.Annotations;
 
-using Sydenor.UI.Sys.Events;
 
 namespace Sydenor.UI.Sys.RemoteAnalytics.Basic
 {

@@ -5,7 +5,6 @@ using UnityEngine.Events;
 using Sydenor.UI.Common.Dialog;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Navigation;
-using Sydenor.UI.Common.Utils;
 
 namespace Sydenor.UI.Training.Dialog.RideNext
 {

@@ -5,7 +5,6 @@ using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using PeldaRia.Utils.Formatters;
 using UnityEngine.UIElements;
 using Sydenor.Backend.Activity.Summary.Model;
-using Sydenor.UI.Sys;
 using UnityEngine;
 // ReSharper disable CheckNamespace
 namespace Sydenor.UI.UIToolkit.ActivitySummary.Laps

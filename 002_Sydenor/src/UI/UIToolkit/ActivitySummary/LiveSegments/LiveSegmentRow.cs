@@ -1,4 +1,3 @@
-using Sydenor.UI.ActivityStatistics;
 using Sydenor.UI.Training.LiveSegment;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using PeldaRia.Utils.Formatters;

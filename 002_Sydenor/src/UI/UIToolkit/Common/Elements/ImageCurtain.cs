@@ -1,6 +1,4 @@
 using System.Linq;
-using Sydenor.UI.Common.Elements;
-using Sydenor.UI.Route.Tiles.Elements;
 using Sydenor.UI.UIToolkit.Common.Elements.Image;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using PeldaRia.Utils;

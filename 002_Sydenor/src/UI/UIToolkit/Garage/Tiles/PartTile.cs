@@ -5,7 +5,6 @@ using Sydenor.Backend.Avatar.Model;
 using Sydenor.Backend.Translation;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.UIToolkit.Common.Elements.Image;
-using Sydenor.UI.UIToolkit.Common.Elements.Tag;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using PeldaRia.Utils;
 using UnityEngine;

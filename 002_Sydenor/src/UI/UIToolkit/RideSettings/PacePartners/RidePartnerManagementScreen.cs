@@ -10,18 +10,11 @@ using UnityEngine.UIElements.Experimental;
 using Sydenor.Backend.Route.Event;
 using Sydenor.Backend.Route.VirtualPartner;
 using Sydenor.UI.Common.ScreenSystem;
-using Sydenor.UI.Common.Utils;
-using Sydenor.UI.SydenorMenu;
-using Sydenor.UI.SydenorMenu.Fragments;
-using Sydenor.UI.SydenorMenu.VisualElements;
-using Sydenor.UI.Training.Configurations.RideConfiguration;
 using Sydenor.UI.Training.PacePartnerRiders;
 using Sydenor.UI.UIToolkit.Common;
 using Sydenor.UI.UIToolkit.Common.Elements;
 using Sydenor.UI.UIToolkit.Common.Elements.Image;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
-using Sydenor.UI.UIToolkit.Common.Screens.CommonScreens;
-using Sydenor.UI.VisualElements;
 
 namespace Sydenor.UI.UIToolkit.RideSettings.PacePartners
 {

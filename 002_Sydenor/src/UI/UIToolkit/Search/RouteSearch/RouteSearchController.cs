@@ -13,7 +13,6 @@ using Sydenor.Backend.Search;
 using Sydenor.Backend.Utils;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
-using Sydenor.UI.UIToolkit.Search.Selection;
 using Sydenor.UI.Workout.Command;
 using PeldaRia.Domain.Event;
 using PeldaRia.Utils.Threading;

@@ -14,7 +14,6 @@ using Sydenor.UI.Common.Search.FilterPanel;
 using Sydenor.UI.UIToolkit.Common;
 using Sydenor.UI.UIToolkit.Common.Elements;
 using Sydenor.UI.UIToolkit.Common.Elements.Scrollers;
-using Sydenor.UI.UIToolkit.Common.Elements.Slider;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using Sydenor.UI.UIToolkit.Search.Filters;
 using UnityEngine;

@@ -4,7 +4,6 @@ using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.UIToolkit.Common;
 using Sydenor.UI.UIToolkit.Common.Elements;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
-using Sydenor.UI.UIToolkit.Common.Elements.WorkoutListing;
 using UnityEngine;
 using UnityEngine.UIElements;
 using Button = UnityEngine.UIElements.Button;

@@ -1,7 +1,6 @@
 using System;
 using Sydenor.Backend.Sort;
 using Sydenor.UI.UIToolkit.Common.Elements;
-using Sydenor.UI.UIToolkit.Common.Elements.Buttons;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using UnityEngine;
 using UnityEngine.UIElements;

@@ -9,7 +9,6 @@ using Sydenor.UI.UIToolkit.Common;
 using Sydenor.UI.UIToolkit.Common.Analytics;
 using Sydenor.UI.UIToolkit.Common.Elements;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
-using Sydenor.UI.UIToolkit.Common.Screens;
 using Sydenor.UI.UIToolkit.Training.Customization;
 using Sydenor.UI.UIToolkit.Toasts;
 using System;

@@ -15,7 +15,6 @@ using PeldaRia.Utils;
 using UnityEngine;
 using UnityEngine.UIElements;
 using Sydenor.UI.UIToolkit.Common.Analytics;
-using Sydenor.UI.UIToolkit.Common.Screens;
 
 namespace Sydenor.UI.UIToolkit.Training.Kudos
 {

@@ -13,7 +13,6 @@ using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using Sydenor.UI.UIToolkit.Training.Common;
 using Sydenor.UI.UIToolkit.Training.Customization;
 using Sydenor.UI.UIToolkit.Training.Main.Customize;
-using Sydenor.UI.UIToolkit.Training.RouteRiderInfo;
 using Sydenor.UI.Workout.Training;
 using Sydenor.UnityUtils.Extensions.MathUtils;
 using PeldaRia.Utils;

@@ -1,7 +1,6 @@
 using Sydenor.Backend.Training;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.UI.Common.ScreenSystem;
-using Sydenor.UI.UIToolkit.Menu.LandingPagesMenu;
 using Sydenor.UI.Training.PacePartnerRiders;
 
 namespace Sydenor.UI.UIToolkit.Training.PacePartners

@@ -3,7 +3,6 @@ using Sydenor.Backend.Training.FreeRide;
 using Sydenor.Backend.Training.Workout.ControlWorkout;
 using Sydenor.Backend.Utils;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
-using Sydenor.UI.UIToolkit.Common.Layouts;
 using Sydenor.UI.UIToolkit.Training.Customization;
 using Sydenor.UI.Training.Extensions;
 using UnityEngine;

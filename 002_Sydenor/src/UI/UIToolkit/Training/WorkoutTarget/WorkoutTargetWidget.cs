@@ -6,7 +6,6 @@ using Sydenor.Backend.Training.Extensions;
 using Sydenor.Backend.Workout.Model;
 using Sydenor.UI.Device;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
-using Sydenor.UI.UIToolkit.Common.Layouts;
 using Sydenor.UI.UIToolkit.Training.Customization;
 using Sydenor.UI.Training.Extensions;
 using Sydenor.UI.Workout.Training;

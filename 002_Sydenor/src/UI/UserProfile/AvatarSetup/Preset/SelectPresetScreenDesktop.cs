@@ -1,7 +1,6 @@
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.ScreenSystem;
-using Sydenor.UI.Common.UISelectables;
 using Sydenor.UI.UserProfile.AvatarSetup.ColorSlider;
 using Sydenor.UI.UserProfile.AvatarSetup.Navigation;
 using PeldaRia.UI;

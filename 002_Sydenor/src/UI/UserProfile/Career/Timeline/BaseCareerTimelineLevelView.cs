@@ -3,7 +3,6 @@ using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Workout.Common;
-using Sydenor.UI.Workout.SummaryPage.SummaryFigures;
 using PeldaRia.UI;
 using System;
 using UnityEngine;

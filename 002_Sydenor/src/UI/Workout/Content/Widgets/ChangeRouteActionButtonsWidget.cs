@@ -9,7 +9,6 @@ using Sydenor.UI.Common.Content.ContainerViews.DetailPage.ControlComponents;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage.Widgets;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Styles;
-using Sydenor.UI.Common.Views.Controls;
 using PeldaRia.Utils.Clocks;
 using PeldaRia.UI;
 using UnityEngine;

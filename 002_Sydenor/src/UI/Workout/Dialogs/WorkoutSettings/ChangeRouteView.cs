@@ -8,7 +8,6 @@ using Sydenor.UI.Common.Content.ContainerViews.DetailPage.Widgets;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Formatting;
 using static Sydenor.UI.Common.Formatting.ApiFormatters;
-using Sydenor.UI.Common.Resources;
 using Sydenor.UI.Common.Search.FilterPanel;
 using Sydenor.UI.Common.Styles;
 using PeldaRia.UI;

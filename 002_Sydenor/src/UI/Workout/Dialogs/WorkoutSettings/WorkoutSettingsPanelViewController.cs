@@ -14,7 +14,6 @@ using Sydenor.Backend.Workout;
 using Sydenor.Backend.Workout.Messages;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage.ControlComponents;
 using Sydenor.UI.Common.Dialog;
-using Sydenor.UI.Sys.StatemachineEvent;
 using Sydenor.UI.Training.Command;
 using PeldaRia.UI.Controller;
 

@@ -10,8 +10,6 @@ using Sydenor.UI.Common.Content.ContainerViews.DetailPage;
 using Sydenor.UI.Common.Content.Screens;
 using Sydenor.UI.Common.Content.SwimLane;
 using Sydenor.UI.Common.Views.GridView;
-using Sydenor.UI.Content.Rentals.PickerModal;
-using Sydenor.UI.Screens;
 using PeldaRia.UI.Controller;
 using UnityEngine;
 

@@ -11,7 +11,6 @@ using Sydenor.UI.Common.Command;
 using Sydenor.UI.Common.Content.Screens;
 using Sydenor.UI.Common.Content.SwimLane;
 using Sydenor.UI.Common.ScreenSystem;
-using Sydenor.UI.Common.Sort;
 using Sydenor.UI.Workout.Command;
 using Sydenor.Backend.Route.RouteCollection.Content.Container;
 using Sydenor.Backend.Sort;

@@ -9,7 +9,6 @@ using static Sydenor.UI.Common.Consts.Colors;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage.Widgets;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Formatting;
-using Sydenor.UI.Common.Images;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Common.Styles;

@@ -6,7 +6,6 @@ using Sydenor.Backend.Route.RouteSegments.Model;
 using Sydenor.UI.RouteSegments;
 using Sydenor.UI.UIToolkit.Common.Elements.Tiles.Parts;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
-using Sydenor.UI.UIToolkit.Common.Util;
 using PeldaRia.Utils;
 using PeldaRia.Utils.Threading;
 using UnityEngine;

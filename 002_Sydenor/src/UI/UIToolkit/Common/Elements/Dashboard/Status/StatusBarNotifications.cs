@@ -8,7 +8,6 @@ using Sydenor.Backend.Notification.Messages;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.UIToolkit.Common.Elements.Image;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
-using Sydenor.UI.UIToolkit.Common.Screens.Base;
 
 using UnityEngine.UIElements;
 
