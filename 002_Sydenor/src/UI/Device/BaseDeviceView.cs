@@ -212,7 +212,7 @@ namespace Sydenor.UI.Device {
             NeedsLayoutChildren = true;
         }
 
-        public virtual void SetTrainerData(ClassicTrainerParameters classicTrainer, TireSize tireSize) {
+        public virtual void SetTrainerData(ClassicTrainerParameters classicTrainer, TireSize.TireSize tireSize) {
             // No classic trainer hides the trainer and tire labels and leaves their old text in
             // place.
             if (classicTrainer == null) {

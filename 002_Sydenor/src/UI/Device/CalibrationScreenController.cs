@@ -1,7 +1,7 @@
 using Sydenor.Backend.Device;
 using Sydenor.Backend.Device.Calibration;
 using Sydenor.Backend.Device.Commands;
-using Sydenor.Backend.Utils.Units;
+using static Sydenor.Backend.Utils.Units;
 using Sydenor.UI.Common.Screens;
 using PeldaRia.Utils.Formatters;
 using PeldaRia.Utils.Units;

@@ -3,7 +3,7 @@ using PeldaRia.Utils.Formatters;
 
 using Sydenor.Backend.Device;
 
-using Sydenor.Backend.Utils.Units;
+using static Sydenor.Backend.Utils.Units;
 
 using System;
 

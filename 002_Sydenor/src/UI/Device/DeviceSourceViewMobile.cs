@@ -102,7 +102,7 @@ namespace Sydenor.UI.Device
             typeLabel.TrimSize(416);
         }
 
-        public override void SetTrainerData(ClassicTrainerParameters classicTrainer, TireSize tireSize)
+        public override void SetTrainerData(ClassicTrainerParameters classicTrainer, TireSize.TireSize tireSize)
         {
             base.SetTrainerData(classicTrainer, tireSize);
 

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using Sydenor.Backend.ContentProvider.AddressRegistry;
+using static Sydenor.Backend.ContentProvider.AddressRegistry;
 using Sydenor.Backend.ContentProvider.Model;
 using Sydenor.Backend.Playlist;
 using Sydenor.Backend.Playlist.Content.Container;

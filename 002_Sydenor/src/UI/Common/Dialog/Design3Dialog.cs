@@ -111,7 +111,7 @@ namespace Sydenor.UI.Common.Dialog
             NeedsLayoutChildren = true;
         }
 
-        public SimpleButton AddButton(string text, Func<Task> asyncAction, ButtonStyle style, string iconUrl = null)
+        public SimpleButton AddButton(string text, Func<Task> asyncAction, Styles.ButtonStyle style, string iconUrl = null)
         {
             var button = ButtonFactory.Design3.Create(transform, text + "_button", style, text,
                 iconUrl != null ? Resources.Load<Sprite>(iconUrl) : null, true,

@@ -191,7 +191,7 @@ namespace Sydenor.UI.Common.Tiles
             attributes.Clear();
         }
 
-        protected UIRect AddAttribute(ApiBaseFormatter formatter, bool showIcon = true, IconPosition iconPosition = IconPosition.Top)
+        protected UIRect AddAttribute(ApiBaseFormatter formatter, bool showIcon = true, Formatting.IconPosition iconPosition = Formatting.IconPosition.Top)
         {
             // Attributes the formatter should not show return null and are not added to the list,
             // so callers must check for null.

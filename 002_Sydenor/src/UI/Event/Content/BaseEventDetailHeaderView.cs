@@ -15,7 +15,6 @@ using static Sydenor.UI.Common.Formatting.ApiFormatters;
 using static Sydenor.UI.Common.Formatting.ApiBaseFormatters;
 using Sydenor.Backend.ContentProvider.Provider.EventDetail;
 using PeldaRia.Utils.Extension;
-using Sydenor.UI.Common.Consts.Design3;
 using Sydenor.Backend.Utils;
 using Sydenor.Backend.Utils.Time;
 

@@ -1,6 +1,6 @@
 using System;
 using Caliburn.Micro;
-using Sydenor.Backend.ContentProvider.AddressRegistry;
+using static Sydenor.Backend.ContentProvider.AddressRegistry;
 using Sydenor.Backend.GlobalChallenge.Content.Container;
 using Sydenor.Backend.GlobalChallenge.Model;
 using Sydenor.Backend.Translation;

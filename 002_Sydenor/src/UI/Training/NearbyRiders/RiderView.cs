@@ -8,6 +8,7 @@ using Sydenor.UI.Common.Avatar;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.UserProfile.Career;
+using AvatarView = Sydenor.UI.Common.Avatar.AvatarView;
 using Sydenor.Utils;
 using PeldaRia.UI;
 using PeldaRia.Utils.Clocks;

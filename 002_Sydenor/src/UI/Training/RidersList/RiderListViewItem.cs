@@ -13,7 +13,6 @@ using PeldaRia.Utils.Formatters;
 using PeldaRia.Utils.Units;
 using UnityEngine;
 using UnityEngine.UI;
-using Avatar = Sydenor.UI.Common.Avatar.Avatar;
 using Color = UnityEngine.Color;
 
 namespace Sydenor.UI.Training.RidersList

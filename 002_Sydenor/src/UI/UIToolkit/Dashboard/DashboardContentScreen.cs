@@ -43,8 +43,8 @@ namespace Sydenor.UI.UIToolkit.Dashboard
 
         CancellationTokenSource loadCts;
 
-        ContentMenu contentMenu;
-        StatusBar statusBar;
+        Common.Elements.Dashboard.ContentMenu contentMenu;
+        Common.Elements.Dashboard.Status.StatusBar statusBar;
         VisualElement content, error;
         Button tryAgainButton;
         VisualElement loading;
@@ -96,7 +96,7 @@ namespace Sydenor.UI.UIToolkit.Dashboard
                 return;
             }
 
-            contentMenu.SetDashboardMode(ContentMenu.ButtonFromTabType(tab));
+            contentMenu.SetDashboardMode(Common.Elements.Dashboard.ContentMenu.ButtonFromTabType(tab));
             name = $"{nameof(DashboardContentScreen)}-{tab:G}";
 
             // Cancelling the previous load first makes sure only the newest request can reach Set,

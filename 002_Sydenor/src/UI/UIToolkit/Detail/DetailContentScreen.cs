@@ -35,8 +35,8 @@ namespace Sydenor.UI.UIToolkit.Detail
 
         private readonly List<(IContentContainer Container, DetailContainerScript? Script)> contentContainers = new();
 
-        private ContentMenu contentMenu = null!;
-        private StatusBar statusBar = null!;
+        private Common.Elements.Dashboard.ContentMenu contentMenu = null!;
+        private Common.Elements.Dashboard.Status.StatusBar statusBar = null!;
 
         private VisualElement content = null!;
         private VisualElement error = null!;

@@ -19,7 +19,7 @@ namespace Sydenor.UI.UIToolkit.Settings {
 	/// </summary>
 	public class DashboardSettingsScreen : UitkScreen, IScaling<DashboardScaling> {
 		private SettingsPanel settingsPanel;
-		private ContentMenu contentMenu;
+		private Common.Elements.Dashboard.ContentMenu contentMenu;
 
 		public override string AnalyticName => "settings";
 		protected override bool ApplySafeLeftOffset => true;

@@ -13,7 +13,6 @@ using Sydenor.UI.UIToolkit.Common.Elements;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using Sydenor.UI.UIToolkit.Common;
 using UnityEngine;
-using ButtonExtensions = Sydenor.UI.UIToolkit.Common.Elements.ButtonExtensions;
 using VisualElementExtensions = Sydenor.UI.UIToolkit.Common.Elements.Utils.VisualElementExtensions;
 using ArApp.Bff.Client;
 

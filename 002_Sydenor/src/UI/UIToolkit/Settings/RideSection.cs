@@ -7,8 +7,6 @@ using Sydenor.UI.UIToolkit.Common.Analytics;
 using Sydenor.UI.UIToolkit.Common.Elements;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using UnityEngine.UIElements;
-using ButtonExtensions = Sydenor.UI.UIToolkit.Common.Elements.ButtonExtensions;
-using ToggleExtensions = Sydenor.UI.UIToolkit.Common.Elements.ToggleExtensions;
 using VisualElementExtensions = Sydenor.UI.UIToolkit.Common.Elements.Utils.VisualElementExtensions;
 
 namespace Sydenor.UI.UIToolkit.Settings

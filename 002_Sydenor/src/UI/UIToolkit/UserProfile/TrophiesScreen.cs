@@ -34,8 +34,8 @@ namespace Sydenor.UI.UIToolkit.UserProfile
 
         protected override bool ApplySafeLeftOffset => true;
 
-        ContentMenu contentMenu;
-        StatusBar statusBar;
+        Common.Elements.Dashboard.ContentMenu contentMenu;
+        Common.Elements.Dashboard.Status.StatusBar statusBar;
         VisualElement content;
         VisualElement error;
         Button tryAgainButton;

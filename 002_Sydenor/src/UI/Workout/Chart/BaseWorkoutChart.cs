@@ -7,7 +7,7 @@ using Sydenor.UI.Common.Consts;
 using Sydenor.Common;
 using Sydenor.Backend.Translation;
 using Sydenor.Backend.User;
-using Sydenor.Backend.Utils.Units;
+using static Sydenor.Backend.Utils.Units;
 using Sydenor.Backend.Workout.Model;
 using PeldaRia.Maths;
 using PeldaRia.UI;

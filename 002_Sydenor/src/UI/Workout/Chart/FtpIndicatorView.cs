@@ -1,6 +1,6 @@
 using System;
 using Sydenor.Backend.Translation;
-using Sydenor.Backend.Utils.Units;
+using static Sydenor.Backend.Utils.Units;
 using Sydenor.Backend.User;
 using PeldaRia.UI;
 using PeldaRia.UI.Util;

@@ -10,7 +10,7 @@ using Sydenor.Backend.User;
 using Sydenor.Backend.User.Model;
 using Sydenor.Backend.Utils;
 using Sydenor.Backend.Utils.Training;
-using Sydenor.Backend.Utils.Units;
+using static Sydenor.Backend.Utils.Units;
 using Sydenor.Backend.Workout;
 using Sydenor.Backend.Workout.Model;
 using Sydenor.UI.Challenge.Dialogs;

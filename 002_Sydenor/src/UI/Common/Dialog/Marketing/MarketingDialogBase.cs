@@ -148,7 +148,7 @@ namespace Sydenor.UI.Common.Dialog.Marketing
             AddButton(CreateDialogActionForButton(marketingButtonModel, () => PrimaryButton?.Invoke(this)));
         }
 
-        private void SetButton(UI.Notification.PopUp.PopUpButtonViewModel buttonViewModel, string notificationId, ButtonStyle style)
+        private void SetButton(UI.Notification.PopUp.PopUpButtonViewModel buttonViewModel, string notificationId, Styles.ButtonStyle style)
         {
             // A missing action counts as success and closes the dialog. An action that returns
             // false keeps it open and shows a retry toast.

@@ -10,6 +10,7 @@ using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Rating;
 using Sydenor.UI.Route.Tiles.Widgets;
 using Sydenor.UI.Workout.Common;
+using RatingView = Sydenor.UI.Common.Rating.RatingView;
 using Sydenor.Utils;
 using TMPro;
 using UnityEngine;

@@ -37,8 +37,8 @@ namespace Sydenor.UI.UIToolkit.Detail.Collection
 
 		private CollectionScreenController controller;
 
-		private ContentMenu contentMenu;
-		private StatusBar statusBar;
+		private Common.Elements.Dashboard.ContentMenu contentMenu;
+		private Common.Elements.Dashboard.Status.StatusBar statusBar;
 		
 		private VisualElement error;
 		private Button tryAgainButton;

@@ -24,8 +24,8 @@ namespace Sydenor.UI.UIToolkit.Search.RouteSearch
     public class TrainingPlansScreen : UitkScreen, IScaling<DashboardScaling>
     {
         private TrainingPlansScreenController controller;
-        private ContentMenu contentMenu;
-        private StatusBar statusBar;
+        private Common.Elements.Dashboard.ContentMenu contentMenu;
+        private Common.Elements.Dashboard.Status.StatusBar statusBar;
         private VisualTreeAsset filterButtonTemplate;
         private VisualElement filters;
         private VisualElement results;

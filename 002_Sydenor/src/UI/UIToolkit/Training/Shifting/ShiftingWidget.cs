@@ -1,5 +1,6 @@
 using Sydenor.Backend.Device.Shifting;
 using Sydenor.Backend.Device.Shifting.Message;
+using ShiftingStateMessage = Sydenor.Backend.Device.Shifting.Message.ShiftingStateMessage;
 using Sydenor.UI.Training.Shifting;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using Sydenor.UI.UIToolkit.Training.Customization;

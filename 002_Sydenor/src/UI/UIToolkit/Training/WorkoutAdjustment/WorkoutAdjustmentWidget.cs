@@ -22,7 +22,7 @@ namespace Sydenor.UI.UIToolkit.Training.WorkoutAdjustment
     /// Shows workout resistance adjustment, pause and skip buttons; button availability follows the
     /// training state, or the FTP-test controller during an FTP test.
     /// </summary>
-    public class WorkoutAdjustmentWidget : Common.Elements.Utils.UitkTemplateScript,
+    public class WorkoutAdjustmentWidget : UIToolkit.Common.Elements.Utils.UitkTemplateScript,
         ITrainingScreenWidget, ICustomizableEditation, ICustomizableAffected, ICustomizableMock,
         Caliburn.Micro.IHandle<CompAppActionMessage>
     {

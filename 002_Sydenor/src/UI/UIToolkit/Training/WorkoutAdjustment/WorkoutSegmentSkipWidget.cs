@@ -8,7 +8,7 @@ using UnityEngine.UIElements;
 
 namespace Sydenor.UI.UIToolkit.Training.WorkoutAdjustment
 {
-    public class WorkoutSegmentSkipWidget : Common.Elements.Utils.UitkTemplateScript, ITrainingScreenWidget
+    public class WorkoutSegmentSkipWidget : UIToolkit.Common.Elements.Utils.UitkTemplateScript, ITrainingScreenWidget
     {
         private readonly Button skip;
         private readonly Button widgetToggleButton;

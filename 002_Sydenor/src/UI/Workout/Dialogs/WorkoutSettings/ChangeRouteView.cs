@@ -181,11 +181,11 @@ namespace Sydenor.UI.Workout.Dialogs.WorkoutSettings
             attributes.Clear();
         }
 
-        private (Node downloadButton, Node changeButton) GetNodes(Common.Navigation.UINavigation navigation)
+        private (Node downloadButton, Node changeButton) GetNodes(UI.Common.Navigation.UINavigation navigation)
             => (navigation.Add(downloadButton.ButtonComponent),
                 navigation.Add(changeButton.Active ? changeButton.ButtonComponent : null));
 
-        public Node.NavBox GetBorderNodes(Common.Navigation.UINavigation navigation)
+        public Node.NavBox GetBorderNodes(UI.Common.Navigation.UINavigation navigation)
         {
             // No focusable nodes while loading, since the buttons are hidden.
             if (loadingView.Active)
@@ -199,7 +199,7 @@ namespace Sydenor.UI.Workout.Dialogs.WorkoutSettings
             return new Node.NavBox(changeButton ?? downloadButton);
         }
 
-        public void Navigation(Common.Navigation.UINavigation navigation, Node.NavBox neighbours, RectTransform panel, bool last)
+        public void Navigation(UI.Common.Navigation.UINavigation navigation, Node.NavBox neighbours, RectTransform panel, bool last)
         {
             if (loadingView.Active)
             {

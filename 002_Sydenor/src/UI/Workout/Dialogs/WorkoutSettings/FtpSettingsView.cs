@@ -159,12 +159,12 @@ namespace Sydenor.UI.Workout.Dialogs.WorkoutSettings
             Height = ftpPromoLabel.Bottom;
         }
 
-        private (Node ftpInputField, Node autoEstimate, Node ftpPromo) GetNodes(Common.Navigation.UINavigation navigation) 
+        private (Node ftpInputField, Node autoEstimate, Node ftpPromo) GetNodes(UI.Common.Navigation.UINavigation navigation) 
             => (navigation.Add(ftpInputField.InputFieldComponent), 
                 navigation.Add(autoEstimateButton.ButtonComponent), 
                 navigation.Add(ftpPromoLabel.GetComponent<Button>()));
 
-       public Node.NavBox GetBorderNodes(Common.Navigation.UINavigation navigation)
+       public Node.NavBox GetBorderNodes(UI.Common.Navigation.UINavigation navigation)
        {
            (Node ftpInputField, Node autoEstimate, Node ftpPromo) = GetNodes(navigation);
            // Entering from above lands on the input field; leaving downward goes through the promo
@@ -172,7 +172,7 @@ namespace Sydenor.UI.Workout.Dialogs.WorkoutSettings
            return new Node.NavBox(ftpInputField, bottom: ftpPromo);
        }
 
-       public void Navigation(Common.Navigation.UINavigation navigation, Node.NavBox neighbours, RectTransform panel, bool last)
+       public void Navigation(UI.Common.Navigation.UINavigation navigation, Node.NavBox neighbours, RectTransform panel, bool last)
         {
             (Node ftpInputField, Node autoEstimate, Node ftpPromo) = GetNodes(navigation);
             ftpInputField.Left(neighbours.Left).Right(autoEstimate).Up(neighbours.Top).Down(ftpPromo);

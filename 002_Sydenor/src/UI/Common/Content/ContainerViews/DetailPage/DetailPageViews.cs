@@ -482,7 +482,7 @@ namespace Sydenor.UI.Common.Content.ContainerViews.DetailPage
         }
 
         protected SimpleButton AddButton(string buttonName,
-            ButtonStyle style,
+            Styles.ButtonStyle style,
             string text, Sprite icon,
             Action action = null,
             Func<Task> asyncAction = null)
