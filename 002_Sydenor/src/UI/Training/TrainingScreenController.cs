@@ -1,3 +1,4 @@
+using Sydenor.Backend.Training.Settings;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -5,9 +6,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using ArApp.Bff.Model.Response;
-using Backend.Architecture.Base;
-using Backend.Architecture.Base.BackendActions;
-using Backend.Metadata.Rules;
 using Caliburn.Micro;
 using MPCommon.Loggers;
 using MPCommon.Messages;
