@@ -1,9 +1,8 @@
 using PeldaRia.Utils.Formatters;
-using Sydenor.UI.Common.Formatters;
 
 using Sydenor.Backend.Device;
 
-using Sydenor.Backend.Utils.Units;
+using static Sydenor.Backend.Utils.Units;
 
 using System;
 

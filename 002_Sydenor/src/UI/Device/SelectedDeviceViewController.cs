@@ -12,7 +12,6 @@ using Sydenor.Backend.DeviceSet;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Training.Sample;
 using Sydenor.Backend.User;
-using Sydenor.UI.Training.Tools;
 using PeldaRia.Logging;
 using PeldaRia.UI.Controller;
 using PeldaRia.Utils.Clocks;
@@ -48,7 +47,7 @@ namespace Sydenor.UI.Device
         private AbstractDevice pendingConnectionDevice;
         private TimeSpan updateValuesTimestamp;
         private ClassicTrainerParameters classicTrainer;
-        private TireSize tireSize;
+        private TireSize.TireSize tireSize;
         private bool allowDebugButton = true;
 
         protected override void Awake()

@@ -4,11 +4,9 @@ using Sydenor.Backend.ContentProvider.Model;
 using Sydenor.Backend.Utils;
 using Sydenor.UI.Challenge.Common;
 using Sydenor.UI.Common;
-using Sydenor.UI.Common.Consts.Colors.Design3.Accent;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage;
-using Sydenor.UI.Common.Controller;
 using Sydenor.UI.Common.Formatting;
-using Sydenor.UI.Common.Formatting.ApiBaseFormatters;
+using static Sydenor.UI.Common.Formatting.ApiBaseFormatters;
 using Sydenor.UI.Common.Tiles.Widgets;
 using UnityEngine;
 

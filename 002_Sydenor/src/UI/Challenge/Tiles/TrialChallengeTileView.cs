@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using Sydenor.Backend.ContentProvider.AddressRegistry;
+using static Sydenor.Backend.ContentProvider.AddressRegistry;
 using Sydenor.Backend.ContentProvider.Model;
 using Sydenor.Backend.Playlist;
 using Sydenor.Backend.Playlist.Content.Container;
@@ -9,15 +9,11 @@ using Sydenor.Backend.TrialChallenge;
 using Sydenor.Backend.TrialChallenge.Content.Container;
 using Sydenor.Backend.Translation;
 using Sydenor.UI.Challenge.Common;
-using Sydenor.UI.Common.Consts.Colors.Design3.Accent;
-using Sydenor.UI.Common.Consts.Colors.Design3.Complementary;
-using Sydenor.UI.Common.Consts.Colors.Design3.NonContextual;
-using Sydenor.UI.Common.Controller;
-using Sydenor.UI.Common.Formatting.ApiBaseFormatters;
-using Sydenor.UI.Common.Formatting.ApiFormatters;
+using static Sydenor.UI.Common.Consts.Colors.Design3.NonContextual;
+using static Sydenor.UI.Common.Formatting.ApiBaseFormatters;
+using static Sydenor.UI.Common.Formatting.ApiFormatters;
 using Sydenor.UI.Common.Tiles;
 using Sydenor.UI.Common.Tiles.Widgets;
-using Sydenor.UI.Common.Utils;
 using Sydenor.UI.Common.Views;
 using UnityEngine;
 

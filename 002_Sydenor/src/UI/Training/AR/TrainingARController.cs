@@ -23,6 +23,7 @@ using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
 using Sydenor.UI.Rider;
+using PeldaRia.Assets.Avatar;
 using Sydenor.UI.Sys.Video;
 using Sydenor.UI.Training.AR.RiderTitle;
 using Sydenor.UI.Training.RouteSegments;
@@ -41,8 +42,7 @@ using SydenorAttribute = Sydenor.Backend.SydenorAttribute;
 using VideoPlayer = PeldaRia.Video.SydenorVideoPlayer.SydenorVideoPlayer;
 using VVPAvrVideoPlayer = PeldaRia.Video.SXPlayer.AvrPlayerApp;
 using Sydenor.UI.Common.Consts;
-using Sydenor.UI.Common.ScreenSystem.Scaler;
-using Sydenor.UI.Common.Text;
+using static Sydenor.UI.Common.ScreenSystem.Scaler;
 using PeldaRia.UI.Events.Float;
 
 namespace Sydenor.UI.Training.AR

@@ -18,18 +18,11 @@ using Sydenor.Backend.ContentProvider.Container.Dashboard;
 using Sydenor.Backend.ContentProvider.Messages;
 using Sydenor.Backend.Services.Env;
 using Sydenor.UI.Common.Content.Screens;
-using Sydenor.UI.Common.Content.Screens.Navigation;
-using Sydenor.UI.Common.Content.Screens.Tooltips;
-using Sydenor.UI.Common.Main.Navigation;
-using Sydenor.UI.Common.Profile.Tips;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.UIToolkit.Common;
-using Sydenor.UI.UIToolkit.Common.Elements.Buttons;
 using Sydenor.UI.UIToolkit.Common.Elements.Dashboard;
 using Sydenor.UI.UIToolkit.Common.Elements.Dashboard.Status;
-using Sydenor.UI.UIToolkit.Common.Elements.Overlays;
 using Sydenor.UI.UIToolkit.Common.Elements.Scrollers;
-using Sydenor.UI.UIToolkit.Common.Elements.States;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using Sydenor.UI.UIToolkit.Detail;
 using PeldaRia.Log;
@@ -50,8 +43,8 @@ namespace Sydenor.UI.UIToolkit.Dashboard
 
         CancellationTokenSource loadCts;
 
-        ContentMenu contentMenu;
-        StatusBar statusBar;
+        Common.Elements.Dashboard.ContentMenu contentMenu;
+        Common.Elements.Dashboard.Status.StatusBar statusBar;
         VisualElement content, error;
         Button tryAgainButton;
         VisualElement loading;
@@ -103,7 +96,7 @@ namespace Sydenor.UI.UIToolkit.Dashboard
                 return;
             }
 
-            contentMenu.SetDashboardMode(ContentMenu.ButtonFromTabType(tab));
+            contentMenu.SetDashboardMode(Common.Elements.Dashboard.ContentMenu.ButtonFromTabType(tab));
             name = $"{nameof(DashboardContentScreen)}-{tab:G}";
 
             // Cancelling the previous load first makes sure only the newest request can reach Set,

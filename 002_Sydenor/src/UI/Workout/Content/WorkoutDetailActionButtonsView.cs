@@ -7,7 +7,6 @@ using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.Styles;
-using Sydenor.UI.Common.Views.Page.Detail;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage;
 using Sydenor.UI.Route.Content.Widgets;
 using Sydenor.UI.Workout.Content.Widgets;
@@ -123,7 +122,7 @@ namespace Sydenor.UI.Workout.Content {
             
             // Only the icon colour inside the hover colours is replaced, and the other state
             // colours are kept.
-            favoritesButton.HoverColors().ButtonColors = favoritesButton.HoverColors().ButtonColors.With(iconState: colors);
+            favoritesButton.HoverColors().ButtonColors = favoritesButton.HoverColors().ButtonColors.With(icon: colors);
             favoritesButton.Icon = isFavorite ? favoriteOnSprite : favoriteOffSprite;
             buttonTooltip.Register(favoritesButton,
                 isFavorite ? I18n.Get("RouteDetailButtonsRemoveButtonTooltip") : I18n.Get("RouteDetailButtonsFavoritesButtonTooltip"));

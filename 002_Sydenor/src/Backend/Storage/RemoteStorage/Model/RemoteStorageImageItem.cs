@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Sydenor.PeldaRia.ThirdParty.SystemTextJson;
-using Sydenor.UI.UnityAdapter.LocalNotification;
 using UnityEngine;
 
 namespace Sydenor.Backend.Storage.RemoteStorage.Model

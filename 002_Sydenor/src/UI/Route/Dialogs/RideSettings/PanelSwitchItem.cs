@@ -1,14 +1,13 @@
 using System;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Search.FilterPanel;
-using Sydenor.UI.Common.Search.FilterPanel.Design3;
 using Sydenor.UI.Common.Styles;
 using UnityEngine;
 using UnityEngine.UI;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Navigation;
-using Sydenor.UI.Common.Navigation.Node;
+using static Sydenor.UI.Common.Navigation.Node;
 using PeldaRia.Logging;
 using PeldaRia.UI;
 

@@ -6,14 +6,11 @@ using Sydenor.Backend.ContentProvider.Model;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.UIToolkit.Common;
 using Sydenor.UI.UIToolkit.Common.Elements;
-using Sydenor.UI.UIToolkit.Common.Elements.Collection;
 using Sydenor.UI.UIToolkit.Common.Elements.Dashboard;
 using Sydenor.UI.UIToolkit.Common.Elements.Dashboard.Status;
 using Sydenor.UI.UIToolkit.Common.Elements.Scrollers;
 using Sydenor.UI.UIToolkit.Common.Elements.Tiles;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
-using Sydenor.UI.UIToolkit.Common.Elements.WorkoutListing;
-using Sydenor.UI.UIToolkit.Popups;
 using UnityEngine;
 using UnityEngine.UIElements;
 using Button = UnityEngine.UIElements.Button;
@@ -27,8 +24,8 @@ namespace Sydenor.UI.UIToolkit.Search.RouteSearch
     public class TrainingPlansScreen : UitkScreen, IScaling<DashboardScaling>
     {
         private TrainingPlansScreenController controller;
-        private ContentMenu contentMenu;
-        private StatusBar statusBar;
+        private Common.Elements.Dashboard.ContentMenu contentMenu;
+        private Common.Elements.Dashboard.Status.StatusBar statusBar;
         private VisualTreeAsset filterButtonTemplate;
         private VisualElement filters;
         private VisualElement results;

@@ -59,9 +59,9 @@ namespace Sydenor.UI.Workout.Dialogs.WorkoutSettings
             autoEstimateButton = ButtonFactory.Design3.Create(transform, "autoEstimateButton",
                 ButtonStyles.TextButton.With(ButtonStyles.TextButton.LabelStyle.With(fontSize: 20, fontStyle: FontStyles.Underline),
                     buttonColors: ButtonStyles.TextButton.ButtonColors.With(
-                        normal: new StateColors(Colors.Design3.NonContextual.JeansBlue.Default,
+                        text: new StateColors(Colors.Design3.NonContextual.JeansBlue.Default,
                             Colors.Design3.NonContextual.JeansBlue.Muted)), 
-                    padding: 24),
+                    inset: 24),
                 I18n.Get("WorkoutSettingsAutoEstimateLabel"), action: ShowEstimation);
             ftpOutOfRangeLabel = LabelFactory.Design3.Create(transform, "ftpOutOfRangeLabel",
                 LabelStyles.Text18Bold, Colors.Design3.NonContextual.CrimsonRed.Default,
@@ -158,20 +158,20 @@ namespace Sydenor.UI.Workout.Dialogs.WorkoutSettings
             Height = ftpPromoLabel.Bottom;
         }
 
-        private (Node ftpInputField, Node autoEstimate, Node ftpPromo) GetNodes(Common.Navigation.UINavigation navigation) 
+        private (Node ftpInputField, Node autoEstimate, Node ftpPromo) GetNodes(UI.Common.Navigation.UINavigation navigation) 
             => (navigation.Add(ftpInputField.InputFieldComponent), 
                 navigation.Add(autoEstimateButton.ButtonComponent), 
                 navigation.Add(ftpPromoLabel.GetComponent<Button>()));
 
-       public Node.NavBox GetBorderNodes(Common.Navigation.UINavigation navigation)
+       public Node.NavBox GetBorderNodes(UI.Common.Navigation.UINavigation navigation)
        {
            (Node ftpInputField, Node autoEstimate, Node ftpPromo) = GetNodes(navigation);
            // Entering from above lands on the input field; leaving downward goes through the promo
            // link.
-           return new Node.NavBox(ftpInputField, down: ftpPromo);
+           return new Node.NavBox(ftpInputField, bottom: ftpPromo);
        }
 
-       public void Navigation(Common.Navigation.UINavigation navigation, Node.NavBox neighbours, RectTransform panel, bool last)
+       public void Navigation(UI.Common.Navigation.UINavigation navigation, Node.NavBox neighbours, RectTransform panel, bool last)
         {
             (Node ftpInputField, Node autoEstimate, Node ftpPromo) = GetNodes(navigation);
             ftpInputField.Left(neighbours.Left).Right(autoEstimate).Up(neighbours.Top).Down(ftpPromo);

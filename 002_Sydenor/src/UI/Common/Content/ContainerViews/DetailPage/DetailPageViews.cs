@@ -5,11 +5,10 @@ using System.Threading.Tasks;
 using IEVO.UI.uGUIDirectedNavigation;
 using Sydenor.UI.Common.Buttons;
 using Sydenor.UI.Common.Consts;
-using Sydenor.UI.Common.Consts.Colors;
+using static Sydenor.UI.Common.Consts.Colors;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage.Widgets;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Formatting;
-using Sydenor.UI.Common.Images;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Common.Styles;
@@ -483,7 +482,7 @@ namespace Sydenor.UI.Common.Content.ContainerViews.DetailPage
         }
 
         protected SimpleButton AddButton(string buttonName,
-            ButtonStyle style,
+            Styles.ButtonStyle style,
             string text, Sprite icon,
             Action action = null,
             Func<Task> asyncAction = null)
