@@ -14,7 +14,6 @@ using Sydenor.UI.Common.Completers.Action;
 using UnityEngine;
 using Sydenor.Backend.FeatureFlags;
 using Sydenor.UI.Common.Utils;
-using Sydenor.Backend.Device.Autoscan.Permissions;
 
 namespace Sydenor.UI.Device
 {

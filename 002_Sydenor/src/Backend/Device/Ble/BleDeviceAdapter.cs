@@ -5,8 +5,6 @@ using JetBrains.Annotations;
 using Sydenor.Backend.Device.Ble.HwInterface;
 using Sydenor.Backend.Device.Ble.Scan;
 using Sydenor.Backend.Device.Ble.Zwift;
-using Sydenor.Backend.Device.Enum;
-using Sydenor.Backend.Device.Exception;
 using Sydenor.Backend.Device.Logging;
 using Sydenor.Backend.Device.Messages;
 using Sydenor.Backend.Device.Scan;

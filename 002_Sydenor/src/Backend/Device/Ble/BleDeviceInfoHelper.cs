@@ -3,8 +3,6 @@ using System.Linq;
 using Sydenor.Backend.Device.Ble.Bkool;
 using Sydenor.Backend.Device.Ble.Scan;
 using Sydenor.Backend.Device.Ble.Zwift;
-using Sydenor.Backend.Device.Enum;
-using Sydenor.Backend.Device.Exception;
 using Sydenor.Backend.Device.Logging;
 using Sydenor.Backend.Settings;
 using PeldaRia.Logging;

@@ -1,4 +1,3 @@
-using Sydenor.Backend.Device.Devices;
 
 namespace Sydenor.Backend.Device.Scan
 {

@@ -1,4 +1,4 @@
-namespace Sydenor.UI.Device.TireSize
+namespace Sydenor.Backend.Device.Tire
 {
     /// <summary>
     /// Immutable pair of a display name and a wheel circumference.

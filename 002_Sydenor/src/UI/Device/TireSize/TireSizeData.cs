@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace Sydenor.UI.Device.TireSize
+namespace Sydenor.Backend.Device.Tire
 {
     /// <summary>
     /// Mutable public fields make this the shape used for JSON serialization of a TireSize.

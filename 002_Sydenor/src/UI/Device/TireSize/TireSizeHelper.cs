@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Sydenor.UI.Device.TireSize
+namespace Sydenor.Backend.Device.Tire
 {
     /// <summary>
     /// Fixed list of selectable wheel sizes, exposed read-only so callers cannot change the shared

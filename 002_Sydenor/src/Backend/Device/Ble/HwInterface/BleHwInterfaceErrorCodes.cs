@@ -6,5 +6,6 @@ namespace Sydenor.Backend.Device.Ble.HwInterface
     public enum BleHwInterfaceErrorCodes
     {
         CBErrorConnectionLimitReached = 11,
+        NotAvailable = -1,
     }
 }
