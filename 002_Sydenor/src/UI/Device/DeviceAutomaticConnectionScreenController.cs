@@ -13,6 +13,7 @@ using Sydenor.UI.Training.Command;
 using UnityEngine;
 using Sydenor.Backend.FeatureFlags;
 using Sydenor.Backend.Device.Autoscan.Permissions;
+using Sydenor.UI.Common.Utils;
 
 namespace Sydenor.UI.Device
 {
