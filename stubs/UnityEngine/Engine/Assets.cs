@@ -111,6 +111,8 @@ namespace UnityEngine
         public static RenderTexture active { get; set; }
         public RenderTextureFormat format { get; set; }
         public int depth { get; set; }
+        public bool useMipMap { get; set; }
+        public bool autoGenerateMips { get; set; } = true;
         public int antiAliasing { get; set; } = 1;
         bool created;
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
@@ -312,6 +314,8 @@ namespace UnityEngine
         public float fieldOfView { get; set; } = 60;
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000;
+        public float depth { get; set; }
+        public int cullingMask { get; set; } = -1;
         public float aspect => (float)pixelWidth / pixelHeight;
         public int pixelWidth => targetTexture ? targetTexture.width : Screen.width;
         public int pixelHeight => targetTexture ? targetTexture.height : Screen.height;
@@ -331,6 +335,13 @@ namespace UnityEngine
             set => projection = value;
         }
         public void Render() { }
+        public Vector3 WorldToViewportPoint(Vector3 p)
+        {
+            var l = transform.InverseTransformPoint(p);
+            if (orthographic) return new Vector3(0.5f + l.x / (orthographicSize * aspect) / 2, 0.5f + l.y / orthographicSize / 2, l.z);
+            var t = MathF.Tan(fieldOfView * Mathf.Deg2Rad / 2);
+            return l.z == 0 ? new Vector3(0.5f, 0.5f, 0) : new Vector3(0.5f + l.x / (l.z * t * aspect) / 2, 0.5f + l.y / (l.z * t) / 2, l.z);
+        }
         public Vector3 ScreenToWorldPoint(Vector3 s)
         {
             Vector3 l;

@@ -11,7 +11,7 @@ namespace UnityEngine.Video
         public delegate void EventHandler(VideoPlayer source);
         public delegate void ErrorEventHandler(VideoPlayer source, string message);
         public delegate void FrameReadyEventHandler(VideoPlayer source, long frameIdx);
-        public event EventHandler seekCompleted;
+        public event EventHandler prepareCompleted, seekCompleted;
         public event ErrorEventHandler errorReceived;
         public event FrameReadyEventHandler frameReady;
 
@@ -22,6 +22,7 @@ namespace UnityEngine.Video
         public ushort controlledAudioTrackCount { get; set; }
         public bool playOnAwake { get; set; } = true;
         public bool sendFrameReadyEvents { get; set; }
+        public bool skipOnDrop { get; set; } = true;
         public float playbackSpeed { get; set; } = 1;
         public bool isPrepared { get; private set; }
         public bool isPlaying { get; private set; }
@@ -30,6 +31,8 @@ namespace UnityEngine.Video
         public double time { get; set; }
         public double clockTime => time;
         public float frameRate => 0;
+        public ulong frameCount => 0;
+        public double length => 0;
         public uint width => 0;
         public uint height => 0;
 
