@@ -1,4 +1,5 @@
 using System;
+using Mapbox.Utils;
 
 namespace PeldaRia.GeoMaths
 {
@@ -22,20 +23,6 @@ namespace PeldaRia.GeoMaths
 
         public static GeoPoint Lerp(GeoPoint a, GeoPoint b, double t) =>
             new GeoPoint(a.Latitude + (b.Latitude - a.Latitude) * t, a.Longitude + (b.Longitude - a.Longitude) * t, a.Altitude + (b.Altitude - a.Altitude) * t);
-    }
-
-    public readonly struct Vector2d
-    {
-        public Vector2d(double x, double y)
-        {
-            this.x = x;
-            this.y = y;
-        }
-
-        public readonly double x;
-        public readonly double y;
-
-        public override string ToString() => $"({x}, {y})";
     }
 
     public readonly struct Vector3d

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Mapbox.Utils;
 using PeldaRia.GeoMaths;
 
 namespace PeldaRia.Trajectories

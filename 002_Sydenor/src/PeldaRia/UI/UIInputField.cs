@@ -52,12 +52,6 @@ namespace PeldaRia.UI
             set => InputFieldComponent.contentType = value;
         }
 
-        public TouchScreenKeyboardType KeyboardType
-        {
-            get => InputFieldComponent.keyboardType;
-            set => InputFieldComponent.keyboardType = value;
-        }
-
         public int CaretWidth
         {
             get => InputFieldComponent.caretWidth;
