@@ -10,7 +10,6 @@ using Sydenor.Backend.Auth.OAuth2;
 using Sydenor.PeldaRia.ThirdParty.SystemTextJson;
 using PeldaRia.Logging;
 using PeldaRia.Utils;
-using PeldaRia.Utils.String;
 
 namespace Sydenor.Backend.Api
 {

@@ -13,7 +13,6 @@ using Sydenor.Backend.Translation;
 using Sydenor.Backend.TrialChallenge.Analytics;
 using Sydenor.Backend.TrialChallenge.Model;
 using PeldaRia.Analytics;
-using PeldaRia.Analytics.AnalyticDataCollectors;
 using NLog;
 using PeldaRia.Logging;
 using PeldaRia.Utils.Threading;

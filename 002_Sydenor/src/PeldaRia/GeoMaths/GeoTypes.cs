@@ -8,21 +8,21 @@ namespace PeldaRia.GeoMaths
     /// </summary>
     public readonly struct GeoPoint
     {
-        public GeoPoint(double latitude, double longitude, double altitude = 0)
+        public GeoPoint(double lat, double lon, double alt = 0)
         {
-            Latitude = latitude;
-            Longitude = longitude;
-            Altitude = altitude;
+            this.lat = lat;
+            this.lon = lon;
+            this.alt = alt;
         }
 
-        public double Latitude { get; }
-        public double Longitude { get; }
-        public double Altitude { get; }
+        public readonly double lat;
+        public readonly double lon;
+        public readonly double alt;
 
-        public Vector2d LatLon => new Vector2d(Latitude, Longitude);
+        public Vector2d latLon => new Vector2d(lat, lon);
 
         public static GeoPoint Lerp(GeoPoint a, GeoPoint b, double t) =>
-            new GeoPoint(a.Latitude + (b.Latitude - a.Latitude) * t, a.Longitude + (b.Longitude - a.Longitude) * t, a.Altitude + (b.Altitude - a.Altitude) * t);
+            new GeoPoint(a.lat + (b.lat - a.lat) * t, a.lon + (b.lon - a.lon) * t, a.alt + (b.alt - a.alt) * t);
     }
 
     public readonly struct Vector3d
@@ -70,9 +70,9 @@ namespace PeldaRia.GeoMaths
         /// </summary>
         public static double Bearing(GeoPoint a, GeoPoint b)
         {
-            var lat1 = ToRadians(a.Latitude);
-            var lat2 = ToRadians(b.Latitude);
-            var dLon = ToRadians(b.Longitude - a.Longitude);
+            var lat1 = ToRadians(a.lat);
+            var lat2 = ToRadians(b.lat);
+            var dLon = ToRadians(b.lon - a.lon);
             var y = Math.Sin(dLon) * Math.Cos(lat2);
             var x = Math.Cos(lat1) * Math.Sin(lat2) - Math.Sin(lat1) * Math.Cos(lat2) * Math.Cos(dLon);
             return (Math.Atan2(y, x) * 180 / Math.PI + 360) % 360;

@@ -46,11 +46,11 @@ namespace PeldaRia.Trajectories
             Climb = 0;
             for (var i = 1; i < points.Length; i++)
             {
-                Climb += Math.Max(0, points[i].Altitude - points[i - 1].Altitude);
+                Climb += Math.Max(0, points[i].alt - points[i - 1].alt);
             }
             Bounds = points.Length == 0
                 ? default
-                : new Vector2dBounds(points.Min(p => p.Latitude), points.Min(p => p.Longitude), points.Max(p => p.Latitude), points.Max(p => p.Longitude));
+                : new Vector2dBounds(points.Min(p => p.lat), points.Min(p => p.lon), points.Max(p => p.lat), points.Max(p => p.lon));
         }
 
         /// <summary>
@@ -86,13 +86,34 @@ namespace PeldaRia.Trajectories
 
         public GeoPoint GetPointAt(int index) => points[index];
 
-        public Vector2d GetLatLon(double distance) => GetPoint(distance).LatLon;
+        public Vector2d GetLatLon(double distance) => GetPoint(distance).latLon;
 
-        public Vector2d GetLatLonAt(int index) => points[index].LatLon;
+        public Vector2d GetLatLonAt(int index) => points[index].latLon;
 
-        public double GetElevation(double distance) => GetPoint(distance).Altitude;
+        public double GetElevation(double distance) => GetPoint(distance).alt;
 
-        public double GetElevationAt(int index) => points[index].Altitude;
+        public double GetElevationAt(int index) => points[index].alt;
+
+        /// <summary>
+        /// The slope of the segment from point segment to the next one, in percent.
+        /// </summary>
+        public double GetSlopeAtSegment(int segment)
+        {
+            if (points.Length < 2)
+            {
+                return 0;
+            }
+            segment = Math.Clamp(segment, 0, points.Length - 2);
+            var run = distances[segment + 1] - distances[segment];
+            return run <= 0 ? 0 : (points[segment + 1].alt - points[segment].alt) / run * 100;
+        }
+
+        /// <summary>
+        /// The slope in percent of the segment holding the distance.
+        /// </summary>
+        public double GetSlope(double distance) => GetSlopeAtSegment(GetIndex(distance));
+
+        public double GetSlopeFast(double distance) => GetSlope(distance);
 
         /// <summary>
         /// The bearing of the segment from point segment to the next one, in degrees from north.
@@ -114,7 +135,7 @@ namespace PeldaRia.Trajectories
         {
             var from = GetPoint(Math.Max(0, distance - BearingSmoothingMeters));
             var to = GetPoint(Math.Min(Length, distance + BearingSmoothingMeters));
-            return from.Latitude == to.Latitude && from.Longitude == to.Longitude ? GetBearingAt(GetIndex(distance)) : GeoMath.Bearing(from, to);
+            return from.lat == to.lat && from.lon == to.lon ? GetBearingAt(GetIndex(distance)) : GeoMath.Bearing(from, to);
         }
 
         /// <summary>
@@ -130,8 +151,8 @@ namespace PeldaRia.Trajectories
             var metersPerDegreeLon = metersPerDegreeLat * Math.Cos(latitude * Math.PI / 180);
             for (var i = 0; i + 1 < points.Length; i++)
             {
-                double ax = (points[i].Longitude - longitude) * metersPerDegreeLon, ay = (points[i].Latitude - latitude) * metersPerDegreeLat;
-                double bx = (points[i + 1].Longitude - longitude) * metersPerDegreeLon, by = (points[i + 1].Latitude - latitude) * metersPerDegreeLat;
+                double ax = (points[i].lon - longitude) * metersPerDegreeLon, ay = (points[i].lat - latitude) * metersPerDegreeLat;
+                double bx = (points[i + 1].lon - longitude) * metersPerDegreeLon, by = (points[i + 1].lat - latitude) * metersPerDegreeLat;
                 double dx = bx - ax, dy = by - ay;
                 var lengthSquared = dx * dx + dy * dy;
                 var t = lengthSquared <= 0 ? 0 : Math.Clamp(-(ax * dx + ay * dy) / lengthSquared, 0, 1);

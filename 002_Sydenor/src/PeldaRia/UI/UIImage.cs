@@ -48,6 +48,18 @@ namespace PeldaRia.UI
             set => ImageComponent.fillMethod = value;
         }
 
+        public int FillOrigin
+        {
+            get => ImageComponent.fillOrigin;
+            set => ImageComponent.fillOrigin = value;
+        }
+
+        public bool FillClockwise
+        {
+            get => ImageComponent.fillClockwise;
+            set => ImageComponent.fillClockwise = value;
+        }
+
         public bool RaycastTarget
         {
             get => ImageComponent.raycastTarget;

@@ -1,7 +1,6 @@
 using System;
 using PeldaRia.UI;
 using PeldaRia.Utils;
-using PeldaRia.Utils.ExtensionMethods;
 using UnityEngine;
 using UnityEngine.UI;
 

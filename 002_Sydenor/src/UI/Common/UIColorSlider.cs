@@ -5,7 +5,6 @@ using Sydenor.Backend.Utils;
 using PeldaRia.UI;
 using PeldaRia.Utils;
 using PeldaRia.Utils.Drawing;
-using PeldaRia.Utils.ExtensionMethods;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -35,7 +35,6 @@ using Sydenor.UI.Update.New;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
 using PeldaRia.Utils;
-using PeldaRia.Utils.Extension;
 using PeldaRia.Utils.Threading;
 using UnityEngine;
 using AboutScreenAppleTv = Sydenor.UI.Menu.AboutScreenAppleTv;

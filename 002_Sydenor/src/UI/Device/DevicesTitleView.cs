@@ -9,7 +9,6 @@ using Sydenor.UI.Common.Title;
 using Sydenor.UI.StatusBar;
 using PeldaRia.UI;
 using PeldaRia.UI.Util;
-using PeldaRia.Utils.Extensions;
 using UnityEngine;
 
 namespace Sydenor.UI.Device

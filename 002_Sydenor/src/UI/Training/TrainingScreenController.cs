@@ -84,8 +84,6 @@ using PeldaRia.Configurations;
 using PeldaRia.UI;
 using PeldaRia.Utils;
 using PeldaRia.Utils.Clocks;
-using PeldaRia.Utils.Collections;
-using PeldaRia.Utils.Enumeration;
 using PeldaRia.Utils.Units;
 using UnityEngine;
 

@@ -5,7 +5,6 @@ using Sydenor.Backend.AnalyticsNew.Common;
 using Sydenor.Backend.LiveSegment.Api.Model;
 using Sydenor.Backend.User.Subscription.Model;
 using PeldaRia.Analytics;
-using PeldaRia.DataModel;
 using PeldaRia.UI;
 using UnityEngine;
 

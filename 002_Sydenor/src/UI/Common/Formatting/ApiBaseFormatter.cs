@@ -8,7 +8,6 @@ namespace Sydenor.UI.Common.Formatting
     using Sydenor.Backend.User;
     using global::PeldaRia.UI;
     using global::PeldaRia.Utils.Units;
-    using global::PeldaRia.Utils.UserConfig;
     using Styles;
     using TMPro;
     using Tiles.Widgets;

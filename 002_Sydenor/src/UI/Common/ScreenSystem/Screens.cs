@@ -6,7 +6,6 @@ using Sydenor.Backend.Common.Scheduling;
 using Sydenor.Backend.Logging.Metrics;
 using PeldaRia.Analytics;
 using PeldaRia.UI.Util;
-using PeldaRia.Utils.Extensions;
 using Newtonsoft.Json.Linq;
 
 namespace Sydenor.UI.Common.ScreenSystem

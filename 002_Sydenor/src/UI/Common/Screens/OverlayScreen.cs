@@ -3,7 +3,6 @@ using Sydenor.UI.Common.Buttons;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Navigation;
 using PeldaRia.UI;
-using PeldaRia.Utils.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -8,7 +8,6 @@ using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.Navigation.Node;
 using Sydenor.UI.Common.SidePanelScreen;
 using Sydenor.UI.Common.Styles;
-using PeldaRia.SerializableData;
 using PeldaRia.UI;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using System;
 using PeldaRia.UI;
-using PeldaRia.Mvp;
 using Sydenor.Backend.Event.Model;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage;
 using Sydenor.UI.Common.Overview;
@@ -22,7 +21,6 @@ using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Common.Formatting.ApiFormatters;
 using Sydenor.UI.Common.Formatting.ApiBaseFormatters;
 using Sydenor.Backend.ContentProvider.Provider.EventDetail;
-using PeldaRia.Utils.Extension;
 using Sydenor.UI.Common.Consts.Design3;
 using Sydenor.Backend.Utils;
 using Sydenor.Backend.Utils.Time;

@@ -1,5 +1,4 @@
 using PeldaRia.UI;
-using PeldaRia.Mvp;
 using UnityEngine;
 using UnityEngine.UI;
 using Sydenor.UI.Common.Routing;

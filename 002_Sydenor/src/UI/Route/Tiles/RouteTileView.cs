@@ -17,7 +17,6 @@ using Sydenor.UI.Common.Tiles.Widgets;
 using Sydenor.UI.Route.Content;
 using Sydenor.UI.Route.Tiles.Widgets;
 using PeldaRia.UI;
-using PeldaRia.Utils.Resources;
 using PeldaRia.Utils.Units;
 using UnityEngine;
 

@@ -9,7 +9,6 @@ using PeldaRia.UI.ListView;
 using Sydenor.UI.Sys.RemoteAnalytics.Addressables.Basic;
 using PeldaRia.UI.Controller;
 using PeldaRia.Analytics;
-using PeldaRia.Utils.Extensions;
 using Sydenor.Backend.Settings;
 using Sydenor.UI.Sys.RemoteAnalytics;
 using Sydenor.UI.Sys.RemoteAnalytics.Basic;

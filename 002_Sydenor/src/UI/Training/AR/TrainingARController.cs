@@ -43,7 +43,6 @@ using VVPAvrVideoPlayer = PeldaRia.Video.SXPlayer.AvrPlayerApp;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.ScreenSystem.Scaler;
 using Sydenor.UI.Common.Text;
-using PeldaRia.UI.Events.Float;
 
 namespace Sydenor.UI.Training.AR
 {

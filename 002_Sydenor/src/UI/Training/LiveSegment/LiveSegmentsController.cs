@@ -16,7 +16,6 @@ using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
 using Sydenor.Backend.Utils;
-using PeldaRia.Event;
 using PeldaRia.GeoMaths;
 using PeldaRia.Logging;
 using PeldaRia.Maths;

@@ -1,6 +1,5 @@
 using System;
 
-using PeldaRia.TextUtils;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
 using PeldaRia.UI.ListView;

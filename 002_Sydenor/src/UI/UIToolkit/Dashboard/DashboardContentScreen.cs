@@ -32,7 +32,6 @@ using Sydenor.UI.UIToolkit.Common.Elements.Scrollers;
 using Sydenor.UI.UIToolkit.Common.Elements.States;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using Sydenor.UI.UIToolkit.Detail;
-using PeldaRia.Log;
 using PeldaRia.Utils.Threading;
 using UnityEngine;
 using UnityEngine.UIElements;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using PeldaRia.UI;
-using PeldaRia.UI.Layout;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Styles;

@@ -11,7 +11,6 @@ using Sydenor.Backend.Utils.Units;
 using Sydenor.Backend.Workout.Model;
 using PeldaRia.Maths;
 using PeldaRia.UI;
-using PeldaRia.UI.Layout;
 using PeldaRia.UI.Util;
 using PeldaRia.Utils.Formatters;
 using PeldaRia.Utils.Units;

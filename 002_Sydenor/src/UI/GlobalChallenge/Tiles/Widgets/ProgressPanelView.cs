@@ -1,6 +1,5 @@
 using UnityEngine;
 using PeldaRia.UI;
-using PeldaRia.Mvp;
 using Sydenor.UI.Common.Workout;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Common.Consts;

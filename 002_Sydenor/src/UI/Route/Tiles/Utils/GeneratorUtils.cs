@@ -1,5 +1,4 @@
 using Sydenor.Backend.Route.Model;
-using PeldaRia.Utils.Resources;
 using UnityEngine;
 
 namespace Sydenor.UI.Route.Tiles.Utils

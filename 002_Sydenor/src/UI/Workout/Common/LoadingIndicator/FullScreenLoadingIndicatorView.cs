@@ -3,7 +3,6 @@ using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Styles;
 using PeldaRia.UI;
-using PeldaRia.UI.UITypes;
 using UnityEngine;
 using UnityEngine.Events;
 

@@ -10,7 +10,6 @@ using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Sys.RemoteAnalytics;
 using PeldaRia.UI;
-using PeldaRia.UI.UITypes;
 using PeldaRia.Utils;
 using UnityEngine;
 

@@ -13,7 +13,6 @@ using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Subscription.Command;
 using Sydenor.UI.UserProfile;
 using PeldaRia.UI.Controller;
-using PeldaRia.UI.UITypes;
 using PeldaRia.Utils;
 using PeldaRia.Utils.Threading;
 using UnityEngine;

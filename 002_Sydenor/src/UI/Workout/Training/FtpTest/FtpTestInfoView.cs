@@ -5,7 +5,6 @@ using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Styles;
 using PeldaRia.UI;
 using PeldaRia.UI.Animations;
-using PeldaRia.UI.Layout;
 using PeldaRia.Utils;
 using UnityEngine;
 using Colors = Sydenor.UI.Common.Consts.Colors;

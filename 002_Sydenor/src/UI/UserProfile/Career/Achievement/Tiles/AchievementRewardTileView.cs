@@ -9,7 +9,6 @@ using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Common.Tiles;
 using Sydenor.UI.Common.Tiles.Widgets;
-using PeldaRia.Utils.Extensions;
 using PeldaRia.Utils.Units;
 using System;
 using UnityEngine;

@@ -10,7 +10,6 @@ using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Common.Styles;
 using PeldaRia.UI;
-using PeldaRia.Utils.Extension;
 using UnityEngine;
 
 namespace Sydenor.UI.Common.Content.ContainerViews.Collections.Widgets {
