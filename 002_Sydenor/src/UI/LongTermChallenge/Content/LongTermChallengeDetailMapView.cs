@@ -27,7 +27,6 @@ using UnityEngine.UI;
 using static Sydenor.UI.Common.Consts.Colors;
 using static Sydenor.UI.Common.Consts.Fonts;
 using static Sydenor.UI.Common.Consts.Measures;
-using Timer = PeldaRia.Utils.Timer;
 using Color = UnityEngine.Color;
 
 namespace Sydenor.UI.LongTermChallenge.Content

@@ -16,7 +16,6 @@ using Sydenor.Backend.Utils.DateTimeHelper;
 using Sydenor.Backend.WebApi;
 using Sydenor.UI.Common;
 using PeldaRia.Logging;
-using PeldaRia.Utils.HTTP.KeyValue;
 using JsonSerializer = Sydenor.Backend.Http.RequestManager.Serializer.JsonSerializer;
 
 namespace Sydenor.Backend.Route.Search.Cache

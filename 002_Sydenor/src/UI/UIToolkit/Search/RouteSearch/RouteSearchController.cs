@@ -17,7 +17,6 @@ using Sydenor.UI.UIToolkit.Search.Selection;
 using Sydenor.UI.Workout.Command;
 using PeldaRia.Utils.Threading;
 using UnityEngine;
-using SydenorNLog = PeldaRia.Utils.Logging.SydenorNLog;
 using Screens = Sydenor.UI.Common.ScreenSystem.Screens;
 
 namespace Sydenor.UI.UIToolkit.Search.RouteSearch
