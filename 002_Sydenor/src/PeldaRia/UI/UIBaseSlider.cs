@@ -1,0 +1,119 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace PeldaRia.UI
+{
+    /// <summary>
+    /// A slider: a Background track BackgroundThickness thick, the Fill up to the value, and a Handle
+    /// of HandleSize moving within the HandleSlideArea.
+    /// </summary>
+    public class UIBaseSlider : UIView
+    {
+        private Slider slider;
+        private UIView background;
+        private UIView fill;
+        private UIView handleSlideArea;
+        private UIView handle;
+
+        public Slider SliderComponent => slider != null ? slider : slider = GetComponent<Slider>() ?? gameObject.AddComponent<Slider>();
+
+        public UIView Background => background != null ? background : background = Create<UIView>(transform, "background");
+
+        public UIView Fill => fill != null ? fill : fill = Create<UIView>(Background.transform, "fill");
+
+        public UIView HandleSlideArea => handleSlideArea != null ? handleSlideArea : handleSlideArea = Create<UIView>(transform, "handleSlideArea");
+
+        public UIView Handle => handle != null ? handle : handle = Create<UIView>(HandleSlideArea.transform, "handle");
+
+        public Slider.SliderEvent OnValueChanged => SliderComponent.onValueChanged;
+
+        public float HandleSize { get; set; } = 24;
+
+        public float BackgroundThickness { get; set; } = 4;
+
+        public Slider.Direction Direction
+        {
+            get => SliderComponent.direction;
+            set
+            {
+                SliderComponent.direction = value;
+                NeedsLayoutChildren = true;
+            }
+        }
+
+        public bool Horizontal => Direction is Slider.Direction.LeftToRight or Slider.Direction.RightToLeft;
+
+        public float MinValue
+        {
+            get => SliderComponent.minValue;
+            set => SliderComponent.minValue = value;
+        }
+
+        public float MaxValue
+        {
+            get => SliderComponent.maxValue;
+            set => SliderComponent.maxValue = value;
+        }
+
+        public float Value
+        {
+            get => SliderComponent.value;
+            set
+            {
+                SliderComponent.value = value;
+                NeedsLayoutChildren = true;
+            }
+        }
+
+        public float NormalizedValue
+        {
+            get => SliderComponent.normalizedValue;
+            set
+            {
+                SliderComponent.normalizedValue = value;
+                NeedsLayoutChildren = true;
+            }
+        }
+
+        protected override void Initialize()
+        {
+            base.Initialize();
+            SliderComponent.fillRect = Fill.RectTransform;
+            SliderComponent.handleRect = Handle.RectTransform;
+            OnValueChanged.AddListener(_ => NeedsLayoutChildren = true);
+        }
+
+        protected override void LayoutChildren()
+        {
+            base.LayoutChildren();
+            var reverse = Direction is Slider.Direction.RightToLeft or Slider.Direction.TopToBottom;
+            var t = reverse ? 1 - NormalizedValue : NormalizedValue;
+            if (Horizontal)
+            {
+                Background.Size = new Vector2(Width, BackgroundThickness);
+                Background.Position = new Vector2(0, (Height - BackgroundThickness) / 2);
+                Fill.Size = new Vector2(Width * NormalizedValue, BackgroundThickness);
+                Fill.Position = new Vector2(reverse ? Width - Fill.Width : 0, 0);
+                HandleSlideArea.Size = new Vector2(Width - HandleSize, Height);
+                HandleSlideArea.Position = new Vector2(HandleSize / 2, 0);
+                Handle.Size = new Vector2(HandleSize, HandleSize);
+                Handle.Center = new Vector2(HandleSlideArea.Width * t, Height / 2);
+            }
+            else
+            {
+                Background.Size = new Vector2(BackgroundThickness, Height);
+                Background.Position = new Vector2((Width - BackgroundThickness) / 2, 0);
+                Fill.Size = new Vector2(BackgroundThickness, Height * NormalizedValue);
+                Fill.Position = new Vector2(0, reverse ? 0 : Height - Fill.Height);
+                HandleSlideArea.Size = new Vector2(Width, Height - HandleSize);
+                HandleSlideArea.Position = new Vector2(0, HandleSize / 2);
+                Handle.Size = new Vector2(HandleSize, HandleSize);
+                Handle.Center = new Vector2(Width / 2, HandleSlideArea.Height * (1 - t));
+            }
+        }
+    }
+
+    public class UISlider : UIBaseSlider
+    {
+    }
+}
