@@ -12,7 +12,6 @@ using Sydenor.Backend.Training.Analytics;
 using Sydenor.Backend.Translation;
 using Sydenor.Backend.TrialChallenge.Model;
 using PeldaRia.Analytics;
-using PeldaRia.Analytics.AnalyticDataCollectors;
 using NLog;
 using PeldaRia.Logging;
 using PeldaRia.Utils.Threading;

@@ -1,6 +1,5 @@
 using System;
 using PeldaRia.UI;
-using PeldaRia.Mvp;
 using Sydenor.Backend.Event.Model;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage;
 using Sydenor.Backend.ContentProvider.Container;
@@ -14,7 +13,6 @@ using Sydenor.UI.Common.Styles;
 using static Sydenor.UI.Common.Formatting.ApiFormatters;
 using static Sydenor.UI.Common.Formatting.ApiBaseFormatters;
 using Sydenor.Backend.ContentProvider.Provider.EventDetail;
-using PeldaRia.Utils.Extension;
 using Sydenor.Backend.Utils;
 using Sydenor.Backend.Utils.Time;
 

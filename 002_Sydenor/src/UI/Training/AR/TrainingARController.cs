@@ -43,7 +43,6 @@ using VideoPlayer = PeldaRia.Video.SydenorVideoPlayer.SydenorVideoPlayer;
 using VVPAvrVideoPlayer = PeldaRia.Video.SXPlayer.AvrPlayerApp;
 using Sydenor.UI.Common.Consts;
 using static Sydenor.UI.Common.ScreenSystem.Scaler;
-using PeldaRia.UI.Events.Float;
 
 namespace Sydenor.UI.Training.AR
 {

@@ -17,7 +17,6 @@ using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
 using Sydenor.Backend.Utils;
 using Sydenor.UI.Training.LiveSegment.Messages;
-using PeldaRia.Event;
 using PeldaRia.GeoMaths;
 using PeldaRia.Logging;
 using PeldaRia.Maths;

@@ -25,7 +25,6 @@ using Sydenor.UI.UIToolkit.Common.Elements.Dashboard.Status;
 using Sydenor.UI.UIToolkit.Common.Elements.Scrollers;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using Sydenor.UI.UIToolkit.Detail;
-using PeldaRia.Log;
 using PeldaRia.Utils.Threading;
 using UnityEngine;
 using UnityEngine.UIElements;
