@@ -17,6 +17,12 @@ namespace Sydenor.Player
             var frameIndex = Array.IndexOf(args, "--frames");
             var frames = frameIndex >= 0 ? int.Parse(args[frameIndex + 1]) : int.MaxValue;
 
+            // The app is built for Windows and macOS players, not Linux: the player runs as the Windows one unless told.
+            if (Environment.GetEnvironmentVariable("SYDENOR_PLATFORM") == null)
+            {
+                Environment.SetEnvironmentVariable("SYDENOR_PLATFORM", nameof(RuntimePlatform.WindowsPlayer));
+            }
+
             UnityEngine.Player.Init(dataFolder);
             BuildSplashScene();
             Console.CancelKeyPress += (_, e) =>

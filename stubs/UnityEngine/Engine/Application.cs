@@ -27,7 +27,9 @@ namespace UnityEngine
         public static string temporaryCachePath => Path.Combine(Data, "cache");
         public static string dataPath => Path.Combine(Data, "app");
         public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
+        // SYDENOR_PLATFORM names the player's platform (a RuntimePlatform name); else it follows the OS.
         public static RuntimePlatform platform =>
+            Enum.TryParse<RuntimePlatform>(Environment.GetEnvironmentVariable("SYDENOR_PLATFORM"), out var named) ? named :
             OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : OperatingSystem.IsAndroid() ? RuntimePlatform.Android : OperatingSystem.IsIOS() ? RuntimePlatform.IPhonePlayer : RuntimePlatform.LinuxPlayer;
         public static string version => Environment.GetEnvironmentVariable("SYDENOR_APP_VERSION") ?? Assembly.GetEntryAssembly()?.GetName().Version?.ToString(3) ?? "1.0.0";
         public static string absoluteURL => "";
