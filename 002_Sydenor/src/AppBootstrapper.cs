@@ -1,4 +1,6 @@
 using System;
+using System.Threading;
+using System.Threading.Tasks;
 using Caliburn.Micro;
 using NLog;
 using NLog.Config;
@@ -26,6 +28,11 @@ namespace Sydenor
             ConfigureLogging();
             var log = SydenorLogger.GetLogger(typeof(AppBootstrapper));
             log.Info("Bootstrapping: data folder {DataPath}", Application.persistentDataPath);
+
+            if (SynchronizationContext.Current != null)
+            {
+                PlatformProvider.Current = new MainThreadPlatformProvider(SynchronizationContext.Current);
+            }
 
             container = new SimpleContainer();
             container.Instance(container);
@@ -61,6 +68,60 @@ namespace Sydenor
             foreach (var configurer in configurers)
             {
                 configurer.Quitting(container);
+            }
+        }
+
+        /// <summary>
+        /// Runs Caliburn's UI-thread work on the engine's main thread, whose context Init is called on.
+        /// </summary>
+        private sealed class MainThreadPlatformProvider : IPlatformProvider
+        {
+            private readonly SynchronizationContext context;
+            private readonly int mainThreadId = Environment.CurrentManagedThreadId;
+
+            public MainThreadPlatformProvider(SynchronizationContext context)
+            {
+                this.context = context;
+            }
+
+            private bool OnMainThread => Environment.CurrentManagedThreadId == mainThreadId;
+
+            public void BeginOnUIThread(Action action) => context.Post(_ => action(), null);
+
+            public void OnUIThread(Action action)
+            {
+                if (OnMainThread)
+                {
+                    action();
+                }
+                else
+                {
+                    context.Send(_ => action(), null);
+                }
+            }
+
+            public Task OnUIThreadAsync(Action action)
+            {
+                if (OnMainThread)
+                {
+                    action();
+                    return Task.CompletedTask;
+                }
+
+                var done = new TaskCompletionSource<bool>();
+                context.Post(_ =>
+                {
+                    try
+                    {
+                        action();
+                        done.SetResult(true);
+                    }
+                    catch (Exception e)
+                    {
+                        done.SetException(e);
+                    }
+                }, null);
+                return done.Task;
             }
         }
 
