@@ -17,7 +17,6 @@ using Sydenor.Backend.Updater.Api;
 using Sydenor.Backend.Utils;
 using Sydenor.Backend.Utils.DateTimeHelper;
 using UnityEngine;
-using ITask = PeldaRia.Utils.Threading.ITask;
 
 namespace Sydenor.Backend.Updater
 {

@@ -22,7 +22,6 @@ using Sydenor.Backend.Training.Customization;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
-using PeldaRia.Assets.Avatar;
 using Sydenor.UI.Rider;
 using Sydenor.UI.Sys.Video;
 using Sydenor.UI.Training.AR.RiderTitle;
@@ -34,7 +33,6 @@ using PeldaRia.Assetbundles;
 using PeldaRia.Maths;
 using PeldaRia.Trajectories;
 using PeldaRia.UI.Animations;
-using PeldaRia.UI.Decorators.CircularCrop;
 using PeldaRia.UI.Util;
 using PeldaRia.Utils;
 using UnityEngine;
@@ -45,7 +43,6 @@ using VVPAvrVideoPlayer = PeldaRia.Video.SXPlayer.AvrPlayerApp;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.ScreenSystem.Scaler;
 using Sydenor.UI.Common.Text;
-using PeldaRia.UI.Events.Float;
 
 namespace Sydenor.UI.Training.AR
 {

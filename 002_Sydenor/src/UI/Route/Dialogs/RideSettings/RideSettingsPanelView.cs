@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using global::PeldaRia.Analytics;
-using global::PeldaRia.Localazy;
 using global::PeldaRia.UI;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.User.Settings;
@@ -11,7 +10,6 @@ using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Common.Views;
-using Sydenor.Utils.Units;
 using global::PeldaRia.Utils.Formatters;
 using UnityEngine;
 using UnityEngine.Events;
