@@ -36,6 +36,11 @@ namespace Sydenor.Backend.Http.RequestManager
 
         public IRetryHttpRequestAsyncPolicy RetryPolicy { get; }
 
+        /// <summary>
+        /// ETag and size of the last answer.
+        /// </summary>
+        public ApiOperationResponseMetadata ResponseMetadata { get; private set; }
+
         protected BaseHttpApiOperation(HttpMethod method, Uri baseUri, string endpointPath,
             HttpCompletionOption completionOption = HttpCompletionOption.ResponseContentRead,
             IRetryHttpRequestAsyncPolicy retryPolicy = null, CancellationToken ct = default)
@@ -107,6 +112,7 @@ namespace Sydenor.Backend.Http.RequestManager
         {
             using var response = await send().ConfigureAwait(false);
             await ValidationHandlerBuilder.ValidateResponseAsync(response, cancellationToken).ConfigureAwait(false);
+            ResponseMetadata = new ApiOperationResponseMetadata { ETag = response?.Headers.ETag?.Tag, ContentSize = response?.Content?.Headers.ContentLength };
             return await ParseResponseAsync(response).ConfigureAwait(false);
         }
 
