@@ -413,17 +413,24 @@ namespace ArApp.Bff.Client
     public interface IBffAchievementClient { }
     public interface IBffLoadingScreensClient { }
     public interface IBffCareerClient { }
-    public interface IBffWalletClient { }
     public interface IBffAvatarClient { }
     public interface IBffPersonalRecordsClient { }
     public interface IBffTermsOfServiceClient { }
     public interface IBffSubscriptionClient { }
     public interface IBffTutorialRideClient { }
 
+    public interface IBffWalletClient
+    {
+        Task<WalletBalanceContractData> GetBalanceAsync(CancellationToken ct = default);
+        Task<WalletBalanceContractData> ChargeAsync(string resourceId, string resourceType, CancellationToken ct = default);
+    }
+
     internal class BffClient : BffClientBase, IBffChallengeClient, IBffNotificationsClient, IBffAchievementClient, IBffLoadingScreensClient,
         IBffCareerClient, IBffWalletClient, IBffAvatarClient, IBffPersonalRecordsClient, IBffTermsOfServiceClient, IBffSubscriptionClient, IBffTutorialRideClient
     {
         public BffClient(IBffOperationExecutor e, BffClientOptions o) : base(e, o) { }
+        public Task<WalletBalanceContractData> GetBalanceAsync(CancellationToken ct = default) => Get<WalletBalanceContractData>("wallet/balance", ct);
+        public Task<WalletBalanceContractData> ChargeAsync(string resourceId, string resourceType, CancellationToken ct = default) => Post<WalletBalanceContractData>("wallet/charges", new { resourceId, resourceType }, ct);
     }
 
     public static class BffClientFactory

@@ -6,6 +6,7 @@ using ArApp.Bff.Model.Content;
 namespace ArApp.Bff.Model.Response
 {
     public class BadgeContractData { }
+    public class WalletBalanceContractData { public int Amount { get; set; } }
     public class CareerSubLevelContractData
     {
         public string BadgeUrl { get; set; }

@@ -14,10 +14,10 @@ namespace Sydenor.Backend.Coins
         /// <summary>
         /// Returns the new balance with any exception instead of throwing it.
         /// </summary>
-        Task<(int, Exception)> ChargePartAsync(string id);
+        Task<(int Balance, Exception Exception)> ChargePartAsync(string id);
         /// <summary>
         /// Charges a preset; failures come back in the tuple, not as a throw.
         /// </summary>
-        Task<(int, Exception)> ChargePresetAsync(string id);
+        Task<(int Balance, Exception Exception)> ChargePresetAsync(string id);
     }
 }

@@ -1,0 +1,12 @@
+namespace Sydenor.Backend.Coins
+{
+    public class CoinsUpdatedMessage
+    {
+        public int NewAmount { get; }
+
+        public CoinsUpdatedMessage(int newAmount)
+        {
+            NewAmount = newAmount;
+        }
+    }
+}
