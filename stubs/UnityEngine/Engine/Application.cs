@@ -189,4 +189,13 @@ namespace UnityEngine
     }
 
     public class MissingReferenceException : Exception { public MissingReferenceException() { } public MissingReferenceException(string message) : base(message) { } }
+
+    // Crash reports of earlier sessions: this host records none.
+    public sealed class CrashReport
+    {
+        public DateTime time { get; }
+        public string text { get; }
+        public static CrashReport[] reports => Array.Empty<CrashReport>();
+        public static void RemoveAll() { }
+    }
 }

@@ -9,6 +9,8 @@ namespace Sydenor.Backend.Logging
 
         void SetActivityMetadata(TrainingPrepareSettingsData settings);
 
+        void SetUserMetadata(string key, string value);
+
         void EnableMonitoring(DiagnosticsLevelType level);
 
         void Close();
