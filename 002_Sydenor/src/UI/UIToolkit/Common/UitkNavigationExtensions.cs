@@ -43,7 +43,7 @@ namespace Sydenor.UI.UIToolkit.Common
         public static NavigationSetupHelper Navigation(this VisualElement element, UitkNavigation navigation) =>
             new NavigationSetupHelper(navigation, element);
 
-        public static NavTarget OneOf(params VisualElement[] elements) => new NavTarget(elements);
+        public static NavTarget OneOf(params NavTarget[] targets) => new NavTarget(targets.SelectMany(x => x.Targets ?? new List<VisualElement>()));
 
         public static NavTarget OneOf(this IEnumerable<VisualElement> elements) => new NavTarget(elements);
 
