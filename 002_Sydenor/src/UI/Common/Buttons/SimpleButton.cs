@@ -52,7 +52,7 @@ namespace Sydenor.UI.Common.Buttons
         public void DisableNavigation()
         {
             var nav = this.ButtonComponent.navigation;
-            nav.mode = Navigation.Mode.None;
+            nav.mode = UnityEngine.UI.Navigation.Mode.None;
             this.ButtonComponent.navigation = nav;
         }
 

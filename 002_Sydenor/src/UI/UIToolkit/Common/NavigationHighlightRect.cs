@@ -94,11 +94,12 @@ namespace Sydenor.UI.UIToolkit.Common
             {
                 return;
             }
-            var rect = parent.WorldToLocal(Target.worldBound);
-            style.left = rect.x;
-            style.top = rect.y;
-            style.width = rect.width;
-            style.height = rect.height;
+            var bounds = Target.worldBound;
+            var position = parent.WorldToLocal(bounds.position);
+            style.left = position.x;
+            style.top = position.y;
+            style.width = bounds.width;
+            style.height = bounds.height;
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Sydenor.UI.Sys.Sounds;
 using Sydenor.UI.UIToolkit.Common.Elements.Scrollers;
-using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using UnityEngine;
 using UnityEngine.UIElements;
 
@@ -45,8 +44,6 @@ namespace Sydenor.UI.UIToolkit.Common
             public static implicit operator NavTarget(VisualElement element) => new NavTarget(new[] { element });
 
             public static implicit operator NavTarget(List<VisualElement> elements) => new NavTarget(elements);
-
-            public static implicit operator NavTarget(UitkTemplateScript script) => new NavTarget(new[] { script?.Root });
         }
 
         /// <summary>

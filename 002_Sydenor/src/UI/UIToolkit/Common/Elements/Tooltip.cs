@@ -54,7 +54,8 @@ namespace Sydenor.UI.UIToolkit.Common.Elements
             {
                 return;
             }
-            var bounds = parent.WorldToLocal(target.worldBound);
+            var world = target.worldBound;
+            var bounds = new Rect(parent.WorldToLocal(world.position), world.size);
             var size = layout.size;
             var space = parent.layout.size;
             var x = Mathf.Clamp(bounds.center.x - size.x / 2f, 0f, Mathf.Max(0f, space.x - size.x));

@@ -75,11 +75,11 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Utils
         {
             target.schedule.Execute(() =>
             {
-                target.SetActivePseudoState(true);
+                ButtonExtensions.SetPseudoStateActive(target, true);
             }).ExecuteLater(0);
             target.schedule.Execute(() =>
             {
-                target.SetActivePseudoState(false);
+                ButtonExtensions.SetPseudoStateActive(target, false);
             }).ExecuteLater(100);
         }
     }

@@ -87,6 +87,8 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Utils
         protected ILogger Log => log ?? (log = SydenorLogger.GetLogger(this));
 
         public VisualElement Root { get; }
+
+        public static implicit operator UitkNavigation.NavTarget(UitkTemplateScript script) => script?.Root;
         
         protected global::PeldaRia.Utils.Units.UnitSystem UnitSystem { get; private set; }
         
