@@ -157,6 +157,10 @@ namespace UnityEngine.UIElements
 
         public Vector2 WorldToLocal(Vector2 p) => new(p.x - worldBound.x, p.y - worldBound.y);
 
+        public Rect ChangeCoordinatesTo(VisualElement dest, Rect rect) => new Rect(ChangeCoordinatesTo(dest, rect.position), rect.size);
+
+        public Rect WorldToLocal(Rect r) => new Rect(WorldToLocal(r.position), r.size);
+
         // Hierarchy
         public VisualElement parent { get; private set; }
         public virtual VisualElement contentContainer => this;
