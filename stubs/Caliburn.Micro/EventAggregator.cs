@@ -123,9 +123,4 @@ namespace Caliburn.Micro
         public static void PublishOnUIThread(this IEventAggregator eventAggregator, object message) => eventAggregator.PublishOnUIThread(message);
     }
 
-    // The 3.x static form of the publish calls, as one caller names it.
-    public static class EventAggregatorExtensions
-    {
-        public static void PublishOnUIThread(this IEventAggregator eventAggregator, object message) => eventAggregator.PublishOnUIThread(message);
-    }
 }
