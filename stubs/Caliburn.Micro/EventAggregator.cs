@@ -122,5 +122,4 @@ namespace Caliburn.Micro
     {
         public static void PublishOnUIThread(this IEventAggregator eventAggregator, object message) => eventAggregator.PublishOnUIThread(message);
     }
-
 }
