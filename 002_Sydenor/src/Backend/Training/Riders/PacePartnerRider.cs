@@ -43,7 +43,7 @@ namespace Sydenor.Backend.Training.Riders
         }
 
         public Trajectory Route { get; }
-        public double RouteDistance { get; private set; }
+        public double RouteDistance { get; set; }
 
         private double Power { get; set; }
 

@@ -1,0 +1,10 @@
+namespace Sydenor.Backend.Training.Riders
+{
+    public enum NetRiderTrainerType
+    {
+        Unknown,
+        SmartTrainer,
+        PowerMeter,
+        Classic
+    }
+}
