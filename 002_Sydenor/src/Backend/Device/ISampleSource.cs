@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Sydenor.Backend.DeviceSet;
 using Sydenor.Backend.Training.Sample;
 
 namespace Sydenor.Backend.Device
@@ -36,12 +35,5 @@ namespace Sydenor.Backend.Device
     public interface IDeviceSourceTypeProvider
     {
         DeviceSourceType GetSourceTypesDeviceIsAssignedTo(AbstractDevice device);
-    }
-
-    public interface ISampleSourceFactory
-    {
-        BikeDeviceSet CreateEmptyBikeSet();
-
-        ISampleSource CreateSource(SourceDeviceData deviceData, IDeviceAdapter deviceAdapter);
     }
 }

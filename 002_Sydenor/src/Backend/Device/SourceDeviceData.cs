@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Sydenor.Backend.StateManaging;
 using NodaTime;
 
 namespace Sydenor.Backend.Device

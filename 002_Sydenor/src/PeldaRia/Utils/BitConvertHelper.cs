@@ -5,12 +5,14 @@ namespace PeldaRia.Utils
     /// </summary>
     public static class BitConvertHelper
     {
-        public static byte ToUInt8(byte[] data, int index) => data[index];
+        public static byte ToUInt8(this byte[] data, int index) => data[index];
 
-        public static ushort ToUInt16(byte[] data, int index) => (ushort)(data[index] | data[index + 1] << 8);
+        public static ushort ToUInt16(this byte[] data, int index) => (ushort)(data[index] | data[index + 1] << 8);
 
-        public static uint ToUInt32(byte[] data, int index) =>
+        public static uint ToUInt32(this byte[] data, int index) =>
             (uint)(data[index] | data[index + 1] << 8 | data[index + 2] << 16 | data[index + 3] << 24);
+
+        public static string ToHexString(this byte[] data) => data == null ? string.Empty : System.BitConverter.ToString(data);
 
         public static ushort SwapBytes(ushort value) => (ushort)(value >> 8 | value << 8);
     }

@@ -3,13 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Caliburn.Micro;
 using NLog;
-using Sydenor.Backend.Device.Ble.Bkool;
-using Sydenor.Backend.Device.Ble.Elite;
 using Sydenor.Backend.Device.Ble.HwInterface;
 using Sydenor.Backend.Device.Ble.Service;
-using Sydenor.Backend.Device.Ble.StagesCycling;
-using Sydenor.Backend.Device.Ble.Tacx;
-using Sydenor.Backend.Device.Ble.Wattbike;
 using Sydenor.Backend.Device.Ble.Zwift;
 using Sydenor.Backend.Device.Commands;
 using Sydenor.Backend.Device.Logging;
@@ -21,7 +16,7 @@ namespace Sydenor.Backend.Device.Ble
     /// A BLE device. It connects as soon as it is created, discovers its services and builds the
     /// service objects it knows; their values become its samples and their commands its commands.
     /// </summary>
-    public class BleDevice : BaseDevice
+    public partial class BleDevice : BaseDevice
     {
         private static readonly ILogger Log = SydenorLogger.GetLogger();
 
@@ -142,25 +137,12 @@ namespace Sydenor.Backend.Device.Ble
         /// </summary>
         private BleService CreateService(BleServiceInfo info)
         {
-            var id = info.Id;
-            if (id == BleApi.Services.EliteTrainers)
-                return DeviceInfo.SupportedSourceTypes.HasFlag(DeviceSourceType.RemoteControl)
-                    ? new EliteSquareService(info, EnvironmentSettings, hwInterface, OnServiceStateChanged, OnServiceCapabilitiesUpdated)
-                    : new EliteService(info, EnvironmentSettings, hwInterface, OnServiceStateChanged, OnServiceCapabilitiesUpdated);
-            if (id == BleApi.Services.TaxcTrainingService)
-                return new TacxTrainingService(info, EnvironmentSettings, hwInterface, OnServiceStateChanged, OnServiceCapabilitiesUpdated);
-            if (id == BleApi.Services.StagesConfiguration)
-                return new StagesService(info, EnvironmentSettings, hwInterface, OnServiceStateChanged, OnServiceCapabilitiesUpdated);
-            if (id == BleApi.Services.WattbikeAtom || id == BleApi.Services.WattbikeAtomX || id == BleApi.Services.WattbikeProton)
-                return new WattbikeService(info, EnvironmentSettings, hwInterface, OnServiceStateChanged, OnServiceCapabilitiesUpdated);
-            if (id == BleApi.Services.Bkool)
-                return new BkoolService(info, EnvironmentSettings, hwInterface, OnServiceStateChanged, OnServiceCapabilitiesUpdated);
-            if (id == BleApi.Services.BikeControl)
-                return new ZwiftBikeControlService(info, messenger, EnvironmentSettings, hwInterface, OnServiceStateChanged, OnServiceCapabilitiesUpdated);
-            if (id == BleApi.Services.ZwiftV1 || id == BleApi.Services.ZwiftV2)
-                return new ZwiftService(GetDeviceType(), info, messenger, EnvironmentSettings, hwInterface, OnServiceStateChanged, OnServiceCapabilitiesUpdated);
-            return null;
+            BleService service = null;
+            CreateVendorService(info, ref service);
+            return service;
         }
+
+        partial void CreateVendorService(BleServiceInfo info, ref BleService service);
 
         private void OnServiceStateChanged(BleService service, ServiceState state)
         {

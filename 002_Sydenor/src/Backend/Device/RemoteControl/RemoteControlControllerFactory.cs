@@ -1,6 +1,6 @@
 using Sydenor.Backend.Device.Ble;
 using Sydenor.Backend.Device.Ble.Zwift;
-using Sydenor.Backend.Device.Ble.BleApi;
+using static Sydenor.Backend.Device.Ble.BleApi;
 using Sydenor.Backend.Device.Simulator;
 using System;
 using System.Linq;

@@ -54,6 +54,10 @@ namespace Sydenor.Backend.Device.Ble.HwInterface
 
         void ReadCharacteristic(BleCharacteristicInfo characteristic, CharacteristicReadCallback read);
         void WriteCharacteristic(BleCharacteristicInfo characteristic, byte[] data, BleCharacteristicWriteType type, CharacteristicWroteCallback wrote);
-        void SubscribeCharacteristic(BleCharacteristicInfo characteristic, CharacteristicSubscribedCallback subscribed, CharacteristicReadCallback notified);
+        /// <summary>
+        /// Notified values come to notified; forceNotification asks for notifications where the
+        /// characteristic also offers indications.
+        /// </summary>
+        void SubscribeCharacteristic(BleCharacteristicInfo characteristic, CharacteristicSubscribedCallback subscribed, CharacteristicReadCallback notified, bool forceNotification);
     }
 }

@@ -10,6 +10,27 @@ using PeldaRia.Logging;
 
 namespace Sydenor.Backend.Device.Ble.Service
 {
+    public delegate void ServiceStateChanged(BleService service, ServiceState state);
+
+    public delegate void ServiceCapabilitiesUpdated(BleService service);
+
+    public delegate void CharacteristicChangedCallback(BleService service, BaseCharacteristicValue value);
+
+    /// <summary>
+    /// A command waiting for the device's answer on a characteristic.
+    /// </summary>
+    public class CommandWrapper
+    {
+        public CommandWrapper(Command command, BleCharacteristicInfo characteristic)
+        {
+            Command = command;
+            Characteristic = characteristic;
+        }
+
+        public Command Command { get; }
+        public BleCharacteristicInfo Characteristic { get; }
+    }
+
     /// <summary>
     /// One GATT service of a BLE device. A subclass picks its characteristics once they are
     /// discovered, decodes their values into recorded attributes and turns commands into writes.
@@ -20,23 +41,11 @@ namespace Sydenor.Backend.Device.Ble.Service
     {
         private static readonly ILogger Log = SydenorLogger.GetLogger();
 
-        public class PendingCommand
-        {
-            public PendingCommand(Command command, BleCharacteristicInfo characteristic)
-            {
-                Command = command;
-                Characteristic = characteristic;
-            }
-
-            public Command Command { get; }
-            public BleCharacteristicInfo Characteristic { get; }
-        }
-
         protected readonly IDeviceEnvironment settings;
         protected readonly IBleHwInterface hwInterface;
         private readonly ServiceStateChanged serviceStateChanged;
         private readonly ServiceCapabilitiesUpdated serviceCapabilitiesUpdated;
-        private readonly List<PendingCommand> pendingCommands = new();
+        private readonly List<CommandWrapper> pendingCommands = new();
         private readonly Dictionary<SydenorAttribute, double> values = new();
         private ServiceState state = ServiceState.Discovering;
 
@@ -201,17 +210,17 @@ namespace Sydenor.Backend.Device.Ble.Service
         }
 
         protected void SubscribeCharacteristic(BleCharacteristicInfo characteristic, CharacteristicSubscribedCallback subscribed,
-            CharacteristicReadCallback notified, bool failServiceOnError = false)
+            CharacteristicReadCallback notified, bool forceNotification = false)
         {
-            hwInterface.SubscribeCharacteristic(characteristic, (source, info, response) =>
-            {
-                if (!response.IsSuccess && failServiceOnError)
-                {
-                    State = ServiceState.Failed;
-                }
+            hwInterface.SubscribeCharacteristic(characteristic, subscribed, notified, forceNotification);
+        }
 
-                subscribed?.Invoke(source, info, response);
-            }, notified);
+        /// <summary>
+        /// Fails the waiting command, if any, with the code.
+        /// </summary>
+        protected static void InvokeError(CommandWrapper wrapper, CommandResponseCode code)
+        {
+            wrapper?.Command.InvokeAction(code);
         }
 
         protected bool WriteCharacteristic(BleCharacteristicInfo characteristic, byte[] data, BleCharacteristicWriteType writeType,
@@ -292,7 +301,7 @@ namespace Sydenor.Backend.Device.Ble.Service
             Func<TParam> create, Func<Command, BleCharacteristicInfo, TParam, bool> send)
         {
             command = BleCommandFix.Apply(FixesToApply, command);
-            pendingCommands.Add(new PendingCommand(command, characteristic));
+            pendingCommands.Add(new CommandWrapper(command, characteristic));
             var sent = send(command, characteristic, create());
             if (!sent)
             {
@@ -305,7 +314,7 @@ namespace Sydenor.Backend.Device.Ble.Service
         protected bool ProcessBasicCommand(Command command, BleCharacteristicInfo characteristic,
             Func<BleCharacteristicInfo, bool> send)
         {
-            pendingCommands.Add(new PendingCommand(command, characteristic));
+            pendingCommands.Add(new CommandWrapper(command, characteristic));
             var sent = send(characteristic);
             if (!sent)
             {
@@ -318,7 +327,7 @@ namespace Sydenor.Backend.Device.Ble.Service
         /// <summary>
         /// The oldest command waiting on the characteristic (of the type, when given).
         /// </summary>
-        protected PendingCommand GetAndRemoveCommand(BleCharacteristicInfo characteristic, CommandType? type = null)
+        protected CommandWrapper GetAndRemoveCommand(BleCharacteristicInfo characteristic, CommandType? type = null)
         {
             var pending = pendingCommands.FirstOrDefault(p =>
                 Equals(p.Characteristic, characteristic) && (type == null || p.Command.Type == type));

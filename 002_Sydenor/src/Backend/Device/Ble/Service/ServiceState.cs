@@ -19,10 +19,4 @@ namespace Sydenor.Backend.Device.Ble.Service
         CmdCapSlopeNegativeMinThreshold = 1,
         CmdBhFitnessSlopeLogic = 1 << 1,
     }
-
-    public delegate void ServiceStateChanged(BleService service, ServiceState state);
-
-    public delegate void ServiceCapabilitiesUpdated(BleService service);
-
-    public delegate void CharacteristicChangedCallback(BleService service, Characteristic.BaseCharacteristicValue value);
 }

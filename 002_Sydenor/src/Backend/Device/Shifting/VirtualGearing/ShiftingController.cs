@@ -1,5 +1,4 @@
 using System;
-using Sydenor.Backend.Device.Resistance;
 using PeldaRia.Logging;
 using NLog;
 

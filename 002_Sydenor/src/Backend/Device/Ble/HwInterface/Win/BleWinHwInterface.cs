@@ -59,7 +59,7 @@ namespace Sydenor.Backend.Device.Ble.HwInterface.Win
             wrote?.Invoke(this, characteristic, new BleResponse<BleCharacteristicWriteType>(type, BleHwInterfaceErrorCodes.NotAvailable));
         }
 
-        public void SubscribeCharacteristic(BleCharacteristicInfo characteristic, CharacteristicSubscribedCallback subscribed, CharacteristicReadCallback notified)
+        public void SubscribeCharacteristic(BleCharacteristicInfo characteristic, CharacteristicSubscribedCallback subscribed, CharacteristicReadCallback notified, bool forceNotification)
         {
             subscribed?.Invoke(this, characteristic, new BleResponse(BleHwInterfaceErrorCodes.NotAvailable));
         }

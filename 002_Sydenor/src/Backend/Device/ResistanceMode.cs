@@ -1,4 +1,4 @@
-namespace Sydenor.Backend.Device.Ble.Wahoo
+namespace Sydenor.Backend.Device
 {
     /// <summary>
     /// None is 0 and is the default.
