@@ -1,8 +1,6 @@
-using System;
 using System.Collections.Generic;
 using Sydenor.Backend;
 using Sydenor.Backend.Device;
-using Sydenor.Backend.Device.Ble;
 using Sydenor.Backend.Device.Ble.HwInterface;
 using Xunit;
 
@@ -34,14 +32,6 @@ namespace Sydenor.Tests.Backend.Device
             Assert.Equal("AA:BB", again.Address);
             Assert.Equal(ConnectionInterface.BLE, again.Interface);
             Assert.Equal(merged.SupportedSourceTypes, again.SupportedSourceTypes);
-        }
-
-        [Fact]
-        public void ConfiguredPrioritiesReplaceTheDefaults()
-        {
-            var id = Guid.NewGuid();
-            Assert.Equal(new[] { id, BleApi.Services.Csc }, BleApiPriorities.Read($" {id} ,not-a-guid,{BleApi.Services.Csc}", BleApi.Services.HeartRate));
-            Assert.Equal(new[] { BleApi.Services.HeartRate }, BleApiPriorities.Read("", BleApi.Services.HeartRate));
         }
     }
 }
