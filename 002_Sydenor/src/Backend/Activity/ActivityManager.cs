@@ -8,35 +8,20 @@ using Newtonsoft.Json;
 using NLog;
 using Sydenor.Backend.Activity.Model;
 using Sydenor.Backend.Activity.Model.DataContainer;
-using Sydenor.Backend.Activity.Model.Routes;
 using Sydenor.Backend.Activity.Model.Upload;
-using Sydenor.Backend.Activity.Tracker;
 using Sydenor.Backend.Activity.Upload;
-using Sydenor.Backend.Api.Mapping;
-using Sydenor.Backend.Assets;
-using Sydenor.Backend.Config.Resource;
-using Sydenor.Backend.Config.Resource.Google;
 using Sydenor.Backend.FeatureFlags;
-using Sydenor.Backend.GPS;
 using Sydenor.Backend.Health;
-using Sydenor.Backend.Health.HealthActivity.Api;
-using Sydenor.Backend.Health.HealthActivity.Model;
-using Sydenor.Backend.Health.HealthActivity.Operations;
 using Sydenor.Backend.Http;
 using Sydenor.Backend.Http.RequestManager;
 using Sydenor.Backend.Http.RequestManager.Exceptions;
-using Sydenor.Backend.Network.Api;
 using Sydenor.Backend.Network.Storage.Api;
 using Sydenor.Backend.Utils;
-using PeldaRia.Common.Exceptions;
-using PeldaRia.Common.Units;
-using Sydenor.Backend.User.DataContainer;
 using Sydenor.MP.Common.Messages;
 using Sydenor.MP.Common.Ride;
 using PeldaRia.Logging;
 using PeldaRia.Utils.Threading;
 using Formatting = Newtonsoft.Json.Formatting;
-using MoreAsyncEx = PeldaRia.Utils.Threading.MoreAsyncEx;
 
 namespace Sydenor.Backend.Activity
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ArApp.Bff.Model.Response;
-using Sydenor.Backend.Common.Abstraction;
 using Sydenor.Backend.Common.Interfaces;
 using Sydenor.Backend.Common.Model;
 using Sydenor.Backend.Route.Detail;
@@ -77,7 +76,7 @@ namespace Sydenor.Backend.Workout.Model
 
             Id = container.Id;
             Name = container.Name;
-            WorkoutType = container.WorkoutType;
+            WorkoutType = (WorkoutType)container.WorkoutType;
             Tss = container.Tss;
             
             RecommendedRouteOverview = container.RecommendedRouteOverview == null ? null : new RouteOverview(container.RecommendedRouteOverview);
