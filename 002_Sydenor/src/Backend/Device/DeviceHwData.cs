@@ -1,3 +1,4 @@
+using Sydenor.Backend.Device.Ble.DeviceInformation;
 
 namespace Sydenor.Backend.Device
 {
