@@ -69,6 +69,7 @@ using Sydenor.UI.Sys.RemoteAnalytics;
 using Sydenor.UI.Sys.RemoteAnalytics.Basic;
 using Sydenor.UI.Sys.Video;
 using Sydenor.UI.Training.AltitudeChart;
+using Sydenor.Backend.Training.Command;
 using Sydenor.UI.Training.Command;
 using Sydenor.UI.Training.GhostRiders;
 using Sydenor.UI.Training.LiveSegment;

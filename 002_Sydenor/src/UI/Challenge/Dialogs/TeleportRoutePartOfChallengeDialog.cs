@@ -10,6 +10,7 @@ using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Sys.RemoteAnalytics;
+using Sydenor.Backend.Training.Command;
 using Sydenor.UI.Training.Command;
 using PeldaRia.Analytics;
 using PeldaRia.UI;

@@ -7,6 +7,7 @@ using Sydenor.Backend.Utils.Training;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Event.Dialogs;
 using Sydenor.UI.Sys.RemoteAnalytics;
+using Sydenor.Backend.Training.Command;
 using Sydenor.UI.Training.Command;
 using Sydenor.UI.UIToolkit.Toasts;
 

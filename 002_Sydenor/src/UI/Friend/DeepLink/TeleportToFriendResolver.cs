@@ -5,6 +5,7 @@ using Sydenor.Backend.Sys.AppCommand;
 using Sydenor.UI.Common.Styles;
 using Sydenor.Backend.Translation;
 using Sydenor.UI.Sys.UserDeepLink;
+using Sydenor.Backend.Training.Command;
 using Sydenor.UI.Training.Command;
 using Sydenor.UI.UIToolkit.Toasts;
 

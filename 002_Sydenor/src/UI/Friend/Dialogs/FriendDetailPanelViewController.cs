@@ -12,6 +12,7 @@ using Sydenor.Backend.Sys.FirebaseMessaging.Event;
 using Sydenor.Platform;
 using Sydenor.UI.Common.Dialog;
 using Sydenor.UI.Sys.RemoteAnalytics;
+using Sydenor.Backend.Training.Command;
 using Sydenor.UI.Training.Command;
 using PeldaRia.UI.Controller;
 using PeldaRia.Utils;

@@ -105,7 +105,7 @@ namespace Sydenor.UI.Workout.Content
             }
 
             var settingsData = TrainingPrepareSettingsData.CreateWorkout(workout.Id, workout.RouteId, false);
-            UIController.Instance.AppCommandDispatcher.Dispatch(new Sydenor.UI.Training.Command.StartTrainingCommand(settingsData, null));
+            UIController.Instance.AppCommandDispatcher.Dispatch(new Sydenor.Backend.Training.Command.StartTrainingCommand(settingsData, null));
         }
 
         public void UpdateTargetFtp(int value)

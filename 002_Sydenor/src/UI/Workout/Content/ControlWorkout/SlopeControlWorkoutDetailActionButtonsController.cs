@@ -6,6 +6,7 @@ using Sydenor.Backend.Utils.Training;
 using Sydenor.Backend.Workout.ControlWorkout;
 using Sydenor.Backend.Workout.ControlWorkout.Model;
 using Sydenor.UI.Common.ScreenSystem;
+using Sydenor.Backend.Training.Command;
 using Sydenor.UI.Training.Command;
 using Sydenor.UI.UIToolkit;
 using Sydenor.UI.UIToolkit.Search.RouteSearch;

@@ -7,6 +7,7 @@ using Sydenor.Backend.Route.Messages;
 using Sydenor.Backend.Utils.Training;
 using Sydenor.Backend.Workout.Model;
 using Sydenor.UI.Common.Formatting.ApiBaseFormatters;
+using Sydenor.Backend.Training.Command;
 using Sydenor.UI.Training.Command;
 using PeldaRia.UI.Controller;
 using UnityEngine;

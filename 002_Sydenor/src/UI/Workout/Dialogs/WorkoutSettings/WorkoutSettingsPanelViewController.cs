@@ -15,6 +15,7 @@ using Sydenor.Backend.Workout.Messages;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage.ControlComponents;
 using Sydenor.UI.Common.Dialog;
 using Sydenor.UI.Sys.StatemachineEvent;
+using Sydenor.Backend.Training.Command;
 using Sydenor.UI.Training.Command;
 using PeldaRia.UI.Controller;
 

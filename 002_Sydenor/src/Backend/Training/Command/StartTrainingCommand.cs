@@ -1,9 +1,9 @@
 using System;
 using Sydenor.Backend.Training;
 using Sydenor.Backend.Utils.Training;
-using Sydenor.UI.Sys.AppCommand;
+using Sydenor.Backend.Sys.AppCommand;
 
-namespace Sydenor.UI.Training.Command
+namespace Sydenor.Backend.Training.Command
 {
     /// <summary>
     /// Asks the command system to start a training session with the given settings.

@@ -1,6 +1,6 @@
 using Sydenor.Backend.Sys.AppCommand;
 
-namespace Sydenor.UI.Training.Command
+namespace Sydenor.Backend.Training.Command
 {
     /// <summary>
     /// Which constructor is used decides the type: without an event id it teleports, with one it
