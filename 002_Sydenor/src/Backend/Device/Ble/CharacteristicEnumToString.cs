@@ -1,3 +1,4 @@
+using Sydenor.Backend.Device.Ble.HeartRate;
 
 namespace Sydenor.Backend.Device.Ble {
     public static class CharacteristicEnumToString {

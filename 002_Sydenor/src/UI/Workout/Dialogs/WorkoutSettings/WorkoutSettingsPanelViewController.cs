@@ -14,6 +14,7 @@ using Sydenor.Backend.Workout;
 using Sydenor.Backend.Workout.Messages;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage.ControlComponents;
 using Sydenor.UI.Common.Dialog;
+using Sydenor.Backend.Training.Command;
 using Sydenor.UI.Training.Command;
 using PeldaRia.UI.Controller;
 
