@@ -15,6 +15,8 @@ using System;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using WorkoutSegment = Sydenor.Backend.Workout.Model.WorkoutSegment;
+using WorkoutType = Sydenor.Backend.Workout.WorkoutType;
 
 namespace Sydenor.UI.Workout.Training
 {
