@@ -1,0 +1,8 @@
+namespace Sydenor.Backend.Avatar.Model
+{
+    public enum AvatarBodyType
+    {
+        Male,
+        Female
+    }
+}

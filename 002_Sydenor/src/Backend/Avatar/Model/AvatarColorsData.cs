@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using System.Text.Json.Serialization;
+
+namespace Sydenor.Backend.Avatar.Model
+{
+    /// <summary>
+    /// The colours an item can take, as hex strings.
+    /// </summary>
+    public class AvatarColorsData
+    {
+        [JsonPropertyName("colors")] public List<string> Colors { get; set; } = new List<string>();
+    }
+}
