@@ -27,4 +27,11 @@ namespace Sydenor.Backend.User
             User = user;
         }
     }
+
+    /// <summary>
+    /// The user's local data was cleared; the UI logs out.
+    /// </summary>
+    public class UserManagerDataClearedMessage
+    {
+    }
 }
