@@ -6,7 +6,6 @@ using Sydenor.Backend.Challenge.Models;
 using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.Http.UrlProvider;
 using Sydenor.Backend.Http.UrlProvider.RidersPortal;
-using Sydenor.Backend.Http.UrlProvider.Voyages;
 using Sydenor.Backend.Training.Command;
 using Sydenor.Backend.Translation;
 using Sydenor.Backend.Utils;

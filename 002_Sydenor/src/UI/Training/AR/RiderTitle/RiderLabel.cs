@@ -1,6 +1,5 @@
 using MPCommon.Messages;
 using Sydenor.Backend.Activity.Model;
-using Sydenor.Backend.SydenorAttribute;
 using Sydenor.Backend.Training;
 using Sydenor.Backend.Training.Customization;
 using Sydenor.Backend.Training.Riders;
