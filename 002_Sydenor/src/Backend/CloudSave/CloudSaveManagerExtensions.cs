@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using Caliburn.Micro;
 using Sydenor.Backend.CloudSave.Model;
 using Sydenor.Backend.User.Settings;
-using Sydenor.Backend.Utils.Threading;
+using PeldaRia.Utils.Threading;
 using Sydenor.PeldaRia.ThirdParty.SystemTextJson;
 using PeldaRia.Logging;
 

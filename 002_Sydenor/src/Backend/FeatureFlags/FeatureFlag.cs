@@ -54,5 +54,11 @@ namespace Sydenor.Backend.FeatureFlags
         PacePartnerPowerNoise = 23,
 
         PacePartnerFixedPower = 24,
+
+        AIBuddy = 25,
+
+        FtpTestPromo = 26,
+
+        IronManSwimlanes = 27,
     }
 }

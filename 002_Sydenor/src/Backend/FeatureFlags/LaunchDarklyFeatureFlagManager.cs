@@ -14,7 +14,7 @@ using NLog;
 using Sydenor.Backend.FeatureFlags.Messages;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.User.Model;
-using Sydenor.Backend.Utils.Threading;
+using PeldaRia.Utils.Threading;
 using PeldaRia.Configurations;
 using PeldaRia.Logging;
 using PeldaRia.UI.Util;

@@ -6,7 +6,7 @@ using Sydenor.Backend.Activity;
 using Sydenor.Backend.Activity.Upload;
 using Sydenor.Backend.Network.SignalR.Hubs.ServerEvent.Messages.EntityUpdate;
 using Sydenor.Backend.Route.RouteCollection;
-using Sydenor.Backend.Utils.Threading;
+using PeldaRia.Utils.Threading;
 using PeldaRia.Logging;
 
 namespace Sydenor.Backend.Route

@@ -15,5 +15,16 @@ namespace PeldaRia.Utils
                 action(item);
             }
         }
+
+        public static int IndexOf<T>(this IEnumerable<T> source, T value)
+        {
+            int index = 0;
+            foreach (var item in source)
+            {
+                if (EqualityComparer<T>.Default.Equals(item, value)) return index;
+                index++;
+            }
+            return -1;
+        }
     }
 }

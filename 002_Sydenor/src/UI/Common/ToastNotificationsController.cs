@@ -4,7 +4,7 @@ using System.Linq;
 using NLog;
 using Sydenor.Backend.Enums.Config;
 using Sydenor.Backend.Permissions;
-using Sydenor.Backend.Utils.Threading;
+using PeldaRia.Utils.Threading;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
 using PeldaRia.UI.Util;

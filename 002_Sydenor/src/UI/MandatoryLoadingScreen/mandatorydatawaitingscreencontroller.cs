@@ -5,7 +5,7 @@ using Caliburn.Micro;
 using Sydenor.UI.Common.Screens;
 using Sydenor.Backend.Base.LogManager;
 using Sydenor.Backend.SendPulseNotifications.MessageBox;
-using Sydenor.Backend.Utils.Threading;
+using PeldaRia.Utils.Threading;
 using Sydenor.Backend.UI;
 using Sydenor.Backend.UI.Models.Screens.General;
 using PeldaRia.Utils.Threading;

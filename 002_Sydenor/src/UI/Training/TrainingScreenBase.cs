@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Route.Model;
 using Sydenor.Backend.Training;
-using Sydenor.Backend.Utils.Threading;
+using PeldaRia.Utils.Threading;
 using Sydenor.UI.Career;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.CurrentValues;

@@ -56,7 +56,7 @@ using Sydenor.Backend.TrialChallenge.Model;
 using Sydenor.Backend.UnityCloudServices.ABTesting;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Subscription;
-using Sydenor.Backend.Utils.Threading;
+using PeldaRia.Utils.Threading;
 using Sydenor.Backend.Utils.Training;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Consts;

@@ -30,7 +30,7 @@ using Sydenor.Backend.TrialChallenge.Model;
 using Sydenor.Backend.User.Subscription;
 using Sydenor.Backend.Utils;
 using Sydenor.Backend.Utils.DateTimeHelper;
-using Sydenor.Backend.Utils.Threading;
+using PeldaRia.Utils.Threading;
 using Sydenor.Backend.Workout;
 using Sydenor.Backend.Workout.Content.Container;
 using Sydenor.Backend.Workout.Model;

@@ -22,7 +22,7 @@ using Sydenor.Backend.Route.Video;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Sort;
 using Sydenor.Backend.User;
-using Sydenor.Backend.Utils.Threading;
+using PeldaRia.Utils.Threading;
 using PeldaRia.Logging;
 using PeldaRia.Utils;
 using RouteThumbnails = Sydenor.Backend.Route.Model.RouteThumbnails;

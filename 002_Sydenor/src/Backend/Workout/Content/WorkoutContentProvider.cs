@@ -17,7 +17,7 @@ using Sydenor.Backend.TrainingPlan.Content;
 using Sydenor.Backend.TrainingPlan.Content.Container;
 using Sydenor.Backend.TrainingPlan.Messages;
 using Sydenor.Backend.TrainingPlan.Model;
-using Sydenor.Backend.Utils.Threading;
+using PeldaRia.Utils.Threading;
 using Sydenor.Backend.Workout.Content.Container;
 using Sydenor.Backend.Workout.Messages;
 using Sydenor.Backend.Workout.Model;

@@ -9,6 +9,9 @@ namespace PeldaRia.Utils.Drawing
     /// </summary>
     public static class Graphics2DUtils
     {
+        public static Sprite CreateSprite(this Texture2D texture) =>
+            Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+
         public static float[] GetUniformGradientLocations(int count)
         {
             var locations = new float[count];

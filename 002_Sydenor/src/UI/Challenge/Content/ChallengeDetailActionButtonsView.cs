@@ -2,7 +2,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.Challenge.Models;
-using Sydenor.Backend.Utils.Threading;
+using PeldaRia.Utils.Threading;
 using Sydenor.UI.Common.Buttons;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage;
 using Sydenor.UI.Common.Dialog;

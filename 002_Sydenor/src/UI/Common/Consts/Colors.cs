@@ -55,7 +55,7 @@ namespace Sydenor.UI.Common.Consts
             Rgb(0x4FAAFF), Rgb(0xFCCD00), Rgb(0xC82CF5), Rgb(0x34D49C), Rgb(0xD11638), Rgb(0xFF8A00), Rgb(0x00C7D9), Rgb(0xFF5FA2)
         };
 
-        public static Color WithAlpha(Color color, float alpha) => new Color(color.r, color.g, color.b, alpha);
+        public static Color WithAlpha(this Color color, float alpha) => new Color(color.r, color.g, color.b, alpha);
 
         private static Color Rgb(int hex, float alpha = 1f) =>
             new Color(((hex >> 16) & 0xFF) / 255f, ((hex >> 8) & 0xFF) / 255f, (hex & 0xFF) / 255f, alpha);

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Threading.Tasks;
-using Sydenor.Backend.Utils.Threading;
+using PeldaRia.Utils.Threading;
 using PeldaRia.Logging;
 using Sydenor.PeldaRia.ThirdParty.SystemTextJson;
 using NLog;

@@ -7,7 +7,7 @@ using Sydenor.Backend.Event.Model;
 using Sydenor.Backend.Http.RequestManager.Exceptions;
 using Sydenor.Backend.Route.Video;
 using PeldaRia.Utils.Clocks;
-using Sydenor.Backend.Utils.Threading;
+using PeldaRia.Utils.Threading;
 using Sydenor.Backend.Utils.Training;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage.ControlComponents;

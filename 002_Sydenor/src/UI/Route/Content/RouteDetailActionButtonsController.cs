@@ -4,7 +4,7 @@ using Sydenor.Backend.Route.Model;
 using Sydenor.Backend.Route.RouteCollection;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
-using Sydenor.Backend.Utils.Threading;
+using PeldaRia.Utils.Threading;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage.ControlComponents;
 using Sydenor.UI.Route.Content.ControlComponents;
 using PeldaRia.UI.Controller;

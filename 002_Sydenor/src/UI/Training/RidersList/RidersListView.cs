@@ -13,7 +13,7 @@ using Sydenor.UI.Common;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Sys.RemoteAnalytics;
 using Sydenor.Backend.Training.Riders;
-using Sydenor.Backend.Utils.Threading;
+using PeldaRia.Utils.Threading;
 
 namespace Sydenor.UI.Training.RidersList
 {

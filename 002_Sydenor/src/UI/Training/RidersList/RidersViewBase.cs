@@ -18,7 +18,7 @@ using Sydenor.UI.Sys.RemoteAnalytics;
 
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
-using Sydenor.Backend.Utils.Threading;
+using PeldaRia.Utils.Threading;
 
 namespace Sydenor.UI.Training.RidersList
 {

@@ -1,6 +1,6 @@
 using System;
 using PeldaRia.UI;
-using Sydenor.Backend.Utils.Threading;
+using PeldaRia.Utils.Threading;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Sys.RemoteAnalytics;

@@ -2,7 +2,7 @@ using System;
 using Caliburn.Micro;
 using Sydenor.Backend.Route.Model;
 using Sydenor.Backend.Route.RouteCollection;
-using Sydenor.Backend.Utils.Threading;
+using PeldaRia.Utils.Threading;
 using Sydenor.UI.Sys.RemoteAnalytics;
 using UnityEngine;
 

@@ -12,7 +12,7 @@ using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.Training.Riders.VirtualPartner;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
-using Sydenor.Backend.Utils.Threading;
+using PeldaRia.Utils.Threading;
 using PeldaRia.UI.Controller;
 using Sydenor.UI.Common.Command;
 using Sydenor.UI.Route.Content.ControlComponents;

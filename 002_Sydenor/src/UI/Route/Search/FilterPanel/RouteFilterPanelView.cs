@@ -8,7 +8,7 @@ using NLog;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.Model;
 using Sydenor.Backend.Route.Search.Model;
-using Sydenor.Backend.Utils.Threading;
+using PeldaRia.Utils.Threading;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Search;

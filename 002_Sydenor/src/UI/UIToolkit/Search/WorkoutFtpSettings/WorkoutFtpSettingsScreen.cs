@@ -7,7 +7,7 @@ using Sydenor.Backend.Localization;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Model;
-using Sydenor.Backend.Utils.Threading;
+using PeldaRia.Utils.Threading;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Dialog.QR;
 using Sydenor.UI.Common.ScreenSystem;

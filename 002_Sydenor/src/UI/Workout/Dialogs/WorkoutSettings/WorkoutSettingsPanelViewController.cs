@@ -8,7 +8,7 @@ using Sydenor.Backend.Route.Runtime;
 using Sydenor.Backend.Route.Video;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Model;
-using Sydenor.Backend.Utils.Threading;
+using PeldaRia.Utils.Threading;
 using Sydenor.Backend.Utils.Training;
 using Sydenor.Backend.Workout;
 using Sydenor.Backend.Workout.Messages;

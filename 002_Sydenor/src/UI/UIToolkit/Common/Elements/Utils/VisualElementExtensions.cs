@@ -42,6 +42,23 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Utils
 
         public static bool GetDisplay(this VisualElement me) => me.style.display.value != DisplayStyle.None;
 
+        public static void SetVisible(this VisualElement me, bool value) =>
+            me.style.visibility = value ? Visibility.Visible : Visibility.Hidden;
+
+        public static System.Collections.Generic.List<VisualElement> ChildrenList(this VisualElement me) => new(me.Children());
+
+        /// <summary>Flips the class and returns whether the element has it now.</summary>
+        public static bool ToggleClass(this VisualElement me, string className)
+        {
+            bool enable = !me.ClassListContains(className);
+            me.EnableInClassList(className, enable);
+            return enable;
+        }
+
+        public static bool IsFocused(this VisualElement me) => me.focusController?.focusedElement == me;
+
+        public static void SetTooltip(this VisualElement me, string tooltip) => me.tooltip = tooltip;
+
         public static void SetTextOrHide(this TextElement me, string text)
         {
             me.text = text;
