@@ -416,7 +416,12 @@ namespace ArApp.Bff.Client
     public interface IBffAvatarClient { }
     public interface IBffPersonalRecordsClient { }
     public interface IBffTermsOfServiceClient { }
-    public interface IBffSubscriptionClient { }
+    public interface IBffSubscriptionClient
+    {
+        Task<ReverseTrialContractData> GetReverseTrialAsync(CancellationToken ct = default);
+        Task<ReverseTrialContractData> SendDistanceRiddenAsync(int meters, CancellationToken ct = default);
+        Task<DailyPassContractData> GetDailyPassAsync(CancellationToken ct = default);
+    }
     public interface IBffTutorialRideClient { }
 
     public interface IBffWalletClient
@@ -431,6 +436,9 @@ namespace ArApp.Bff.Client
         public BffClient(IBffOperationExecutor e, BffClientOptions o) : base(e, o) { }
         public Task<WalletBalanceContractData> GetBalanceAsync(CancellationToken ct = default) => Get<WalletBalanceContractData>("wallet/balance", ct);
         public Task<WalletBalanceContractData> ChargeAsync(string resourceId, string resourceType, CancellationToken ct = default) => Post<WalletBalanceContractData>("wallet/charges", new { resourceId, resourceType }, ct);
+        public Task<ReverseTrialContractData> GetReverseTrialAsync(CancellationToken ct = default) => Get<ReverseTrialContractData>("subscription/reverse-trial", ct);
+        public Task<ReverseTrialContractData> SendDistanceRiddenAsync(int meters, CancellationToken ct = default) => Post<ReverseTrialContractData>("subscription/reverse-trial/distance", new { meters }, ct);
+        public Task<DailyPassContractData> GetDailyPassAsync(CancellationToken ct = default) => Get<DailyPassContractData>("subscription/daily-pass", ct);
     }
 
     public static class BffClientFactory

@@ -7,6 +7,16 @@ namespace ArApp.Bff.Model.Response
 {
     public class BadgeContractData { }
     public class WalletBalanceContractData { public int Amount { get; set; } }
+    public class ReverseTrialContractData
+    {
+        public bool IsInFreeMeters { get; set; }
+        public int MetersAvailable { get; set; }
+    }
+    public class DailyPassContractData
+    {
+        public bool IsActive { get; set; }
+        public long RemainingSeconds { get; set; }
+    }
     public class CareerSubLevelContractData
     {
         public string BadgeUrl { get; set; }
