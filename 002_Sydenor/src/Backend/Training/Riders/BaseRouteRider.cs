@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using Sydenor.Backend.Avatar.Model;
+using Sydenor.Backend.Training.Riders.Settings;
+using Sydenor.Backend.Training.Sample;
+using PeldaRia.Trajectories;
+
+namespace Sydenor.Backend.Training.Riders
+{
+    /// <summary>
+    /// The user's rider on a route. Each update turns the power (W) into speed through the physical
+    /// model on the slope under the rider and moves it along the route; ActivityDistance, Climb and
+    /// Descend count only what was ridden, not jumps. With SetMultiLap the route is ridden lapCount
+    /// times; RouteDistance counts over all laps.
+    /// </summary>
+    public abstract class BaseRouteRider : SydenorRider, IRouteRider, IRealRider
+    {
+        private readonly Dictionary<SydenorAttribute, ActivityValuesBuffer> samplesBuffers = new();
+        private readonly List<Lap> laps = new();
+        private int lapCount = 1;
+        private double lapLength;
+        private double routeDistance;
+
+        protected BaseRouteRider(RiderSettings settings, int id) : base(settings)
+        {
+            riderId = id;
+            Route = settings.Route;
+            RouteMaxSpeed = settings.RouteMaxSpeed;
+            lapLength = Route?.Length ?? 0;
+        }
+
+        public int Id => riderId;
+        public Trajectory Route { get; }
+        public UserAvatarSetup AvatarSetup { get; set; }
+        public bool HiddenInRiderListViews { get; set; }
+        public bool UsedSimulators { get; protected set; }
+        public IReadOnlyList<Lap> Laps => laps;
+        public double FinishTime { get; private set; } = double.NaN;
+        public double ActivityDistance { get; private set; }
+        public double Climb { get; private set; }
+        public double Descend { get; private set; }
+        public double Slope { get; private set; }
+        public double Power { get; private set; }
+
+        public double RouteDistance
+        {
+            get => routeDistance;
+            set
+            {
+                var old = routeDistance;
+                routeDistance = value;
+                OnRouteDistanceJump(old, value);
+            }
+        }
+
+        /// <summary>Called when the route distance is set from outside (a jump, not riding).</summary>
+        protected virtual void OnRouteDistanceJump(double oldDistance, double newDistance) { }
+
+        public double LapDistance => lapLength > 0 ? routeDistance % lapLength : routeDistance;
+        public bool IsAtFinish => lapLength > 0 && routeDistance >= lapLength * lapCount;
+
+        /// <summary>Power (W) the rider pushes now.</summary>
+        protected abstract double GetPower();
+
+        protected virtual double DraftingFactor => 0;
+
+        public void SetMultiLap(int count, double length)
+        {
+            lapCount = Math.Max(1, count);
+            lapLength = length;
+        }
+
+        public virtual void BackToStart() => routeDistance = 0;
+
+        public ActivityValuesBuffer GetSamplesBuffer(SydenorAttribute attribute) =>
+            samplesBuffers.TryGetValue(attribute, out var buffer) ? buffer : null;
+
+        public Lap Lap(double movingTime, double elapsedTime)
+        {
+            var last = laps.Count > 0 ? laps[laps.Count - 1] : null;
+            var lap = new Lap($"Lap {laps.Count + 1}", last?.EndOffsetMovingTime ?? 0, last?.EndOffsetElapsedTime ?? 0,
+                movingTime, elapsedTime, last?.EndDistance ?? 0, ActivityDistance, samplesBuffers);
+            laps.Add(lap);
+            return lap;
+        }
+
+        public void Finish(double time)
+        {
+            if (double.IsNaN(FinishTime))
+                FinishTime = time;
+        }
+
+        public override double GetCurrentValue(SydenorAttribute attribute) => attribute switch
+        {
+            SydenorAttribute.Power => Power,
+            SydenorAttribute.Speed => Speed,
+            SydenorAttribute.Distance => ActivityDistance,
+            SydenorAttribute.RouteDistance => RouteDistance,
+            SydenorAttribute.Slope => Slope,
+            SydenorAttribute.Altitude => Route?.GetElevation(LapDistance) ?? double.NaN,
+            SydenorAttribute.Ftp => Ftp,
+            SydenorAttribute.WKG => Weight > 0 ? Power / Weight : double.NaN,
+            _ => double.NaN
+        };
+
+        protected override void UpdateCurrentValues(double deltaTime, double deltaTrainingTime)
+        {
+            if (Route == null || deltaTrainingTime <= 0)
+                return;
+            Power = Math.Max(0, GetPower());
+            Slope = Route.GetSlope(LapDistance);
+            var speed = PhysicalModel.CalculateSpeed(Speed, Power, Slope, DraftingFactor, deltaTrainingTime);
+            Speed = TryApplyBraking(Math.Max(0, speed), LapDistance);
+            var step = Speed * deltaTrainingTime;
+            var startElevation = Route.GetElevation(LapDistance);
+            routeDistance += step;
+            ActivityDistance += step;
+            var rise = Route.GetElevation(LapDistance) - startElevation;
+            // Crossing a lap start jumps the elevation back; that is no climb.
+            if (Math.Abs(rise) < step)
+            {
+                if (rise > 0) Climb += rise; else Descend -= rise;
+            }
+            AddSample(SydenorAttribute.Power, Power);
+            AddSample(SydenorAttribute.Speed, Speed);
+        }
+
+        protected void AddSample(SydenorAttribute attribute, double value)
+        {
+            if (!samplesBuffers.TryGetValue(attribute, out var buffer))
+                samplesBuffers[attribute] = buffer = new ActivityValuesBuffer();
+            buffer.Add(value);
+        }
+    }
+}
