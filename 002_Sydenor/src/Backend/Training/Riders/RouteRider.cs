@@ -1,5 +1,6 @@
 using System;
 using Sydenor.Backend.Device;
+using Sydenor.Backend.Multiplayer;
 using Sydenor.Backend.Training.Riders.Settings;
 
 namespace Sydenor.Backend.Training.Riders
@@ -9,7 +10,7 @@ namespace Sydenor.Backend.Training.Riders
     /// distance or a change of the reality level is told through the actions and marks the ride
     /// as modified.
     /// </summary>
-    public class RouteRider : BaseRouteRider
+    public class RouteRider : BaseRouteRider, IMultiplayerRider
     {
         private readonly ISampleSource source;
         private double realityLevel = 1;
@@ -28,6 +29,8 @@ namespace Sydenor.Backend.Training.Riders
         public override string NameLong => Username;
         public bool RouteDistanceModified { get; private set; }
         public bool RealityLevelModified { get; private set; }
+        public double Distance => ActivityDistance;
+        public bool ReconnectedToEvent { get; set; }
 
         public double RealityLevel
         {
