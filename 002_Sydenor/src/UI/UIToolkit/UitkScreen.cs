@@ -5,7 +5,6 @@ using System.Linq;
 using Caliburn.Micro;
 using NLog;
 using Sydenor.Backend.Translation;
-using Sydenor.Backend.Translation.Interpolations;
 using Sydenor.Backend.User;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.ScreenSystem;

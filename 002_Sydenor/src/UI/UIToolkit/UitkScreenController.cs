@@ -1,13 +1,8 @@
 using Caliburn.Micro;
 using NLog;
-using Sydenor.Backend.Authentication;
-using Sydenor.Backend.Connectivity;
 using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.Logging;
-using Sydenor.Backend.Path;
-using Sydenor.Backend.Repository;
 using Sydenor.Backend.Translation;
-using Sydenor.Backend.Translation.Interpolations;
 using Sydenor.Backend.User;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Sys.RemoteAnalytics;

@@ -1,4 +1,5 @@
 using PeldaRia.Analytics;
+using PeldaRia.UI.Analytics.Basic;
 using Sydenor.UI.Common.Content.SwimLane;
 using System.Threading.Tasks;
 using UnityEngine;

@@ -4,6 +4,7 @@ using JetBrains.Annotations;
 using PeldaRia.Analytics;
 using PeldaRia.Analytics.Common;
 using PeldaRia.Analytics.Model;
+using PeldaRia.UI.Analytics.Basic;
 using PeldaRia.Logging;
 using PeldaRia.Utils.Threading;
 using Sydenor.Backend.FeatureFlags;
