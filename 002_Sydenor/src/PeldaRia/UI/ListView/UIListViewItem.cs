@@ -13,6 +13,6 @@ namespace PeldaRia.UI.ListView
 
         public bool Selected { get; set; }
 
-        public Selectable SelectableComponent => selectable != null ? selectable : selectable = GetComponent<Selectable>() ?? gameObject.AddComponent<Selectable>();
+        public virtual Selectable SelectableComponent => selectable != null ? selectable : selectable = GetComponent<Selectable>() ?? gameObject.AddComponent<Selectable>();
     }
 }

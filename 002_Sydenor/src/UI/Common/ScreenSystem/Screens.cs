@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
 using NLog;
-using Sydenor.Analytics;
-using Sydenor.Backend.Common.Scheduling;
 using Sydenor.Backend.Logging.Metrics;
 using PeldaRia.Analytics;
 using PeldaRia.UI.Util;

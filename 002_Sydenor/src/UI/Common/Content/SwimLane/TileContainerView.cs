@@ -1,6 +1,5 @@
 using System;
 using Caliburn.Micro;
-using Sydenor.Analytics;
 using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.UI.Common.Navigation;
@@ -12,7 +11,6 @@ using PeldaRia.UI.ListView;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using static Sydenor.Analytics.EventTracker;
 
 namespace Sydenor.UI.Common.Content.SwimLane
 {
