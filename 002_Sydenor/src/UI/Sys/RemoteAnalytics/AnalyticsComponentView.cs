@@ -1,3 +1,4 @@
+using PeldaRia.UI.Analytics.Basic;
 using System;
 using PeldaRia.UI;
 

@@ -1,3 +1,4 @@
+using PeldaRia.UI.Analytics.Basic;
 using System;
 using Sydenor.UI.Common.Views;
 using Sydenor.UI.Sys.RemoteAnalytics.Model;
