@@ -2,6 +2,8 @@ using Sydenor.Backend.ContentProvider.Model;
 
 namespace Sydenor.Backend.ContentProvider.Container
 {
+    public interface IDataContentContainer : IContentContainer { }
+
     public interface IDataContentContainer<out T> : IDataContentContainer, IContentContainer where T: IContentData
     {
         /// <summary>
