@@ -412,7 +412,10 @@ namespace ArApp.Bff.Client
     public interface IBffNotificationsClient { }
     public interface IBffAchievementClient { }
     public interface IBffLoadingScreensClient { }
-    public interface IBffCareerClient { }
+    public interface IBffCareerClient
+    {
+        Task<List<string>> GetVisitedCountriesAsync(CancellationToken ct = default);
+    }
     public interface IBffAvatarClient { }
     public interface IBffPersonalRecordsClient { }
     public interface IBffTermsOfServiceClient { }
@@ -430,6 +433,7 @@ namespace ArApp.Bff.Client
     {
         public BffClient(IBffOperationExecutor e, BffClientOptions o) : base(e, o) { }
         public Task<WalletBalanceContractData> GetBalanceAsync(CancellationToken ct = default) => Get<WalletBalanceContractData>("wallet/balance", ct);
+        public Task<List<string>> GetVisitedCountriesAsync(CancellationToken ct = default) => Get<List<string>>("career/visited-countries", ct);
         public Task<WalletBalanceContractData> ChargeAsync(string resourceId, string resourceType, CancellationToken ct = default) => Post<WalletBalanceContractData>("wallet/charges", new { resourceId, resourceType }, ct);
     }
 
