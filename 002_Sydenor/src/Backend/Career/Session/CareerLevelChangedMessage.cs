@@ -1,4 +1,4 @@
-namespace Sydenor.Backend.Career.Levels
+namespace Sydenor.Backend.Career.Session
 {
     public class CareerLevelChangedMessage
     {

@@ -1,4 +1,6 @@
-namespace Sydenor.Backend.Career.Levels
+using Sydenor.Backend.Career.Levels;
+
+namespace Sydenor.Backend.Career.Session
 {
     /// <summary>
     /// A level-up during a ride: the flat sublevel index before and after, and the main level now held.
