@@ -217,7 +217,7 @@ namespace Sydenor.Backend.Career
         public void SaveSession(CareerTrainingSession session)
         {
             if (session == null) return;
-            AddExperience((int)Math.Round(session.Experience));
+            AddExperience(session.Experience.RoundExperience());
         }
 
         public void AddExperience(int experience)
