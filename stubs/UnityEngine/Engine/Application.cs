@@ -198,4 +198,12 @@ namespace UnityEngine
         public static CrashReport[] reports => Array.Empty<CrashReport>();
         public static void RemoveAll() { }
     }
+
+    public enum TouchScreenKeyboardType { Default = 0, NumbersAndPunctuation = 2, DecimalPad = 11 }
+
+    // The on-screen keyboard: this host has none.
+    public static class TouchScreenKeyboard
+    {
+        public static bool visible => false;
+    }
 }

@@ -38,6 +38,12 @@ namespace PeldaRia.UI
         /// </summary>
         public bool AlwaysShowPlaceholder { get; set; }
 
+        public TouchScreenKeyboardType KeyboardType
+        {
+            get => InputFieldComponent.keyboardType;
+            set => InputFieldComponent.keyboardType = value;
+        }
+
         public TMP_InputField.OnChangeEvent OnValueChanged => InputFieldComponent.onValueChanged;
 
         public TMP_InputField.SubmitEvent OnEnterPressed => InputFieldComponent.onSubmit;

@@ -129,6 +129,7 @@ namespace TMPro
     {
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         public enum CharacterValidation { None, Digit, Integer, Decimal, Alphanumeric, Name, Regex, EmailAddress, CustomValidator }
+        public TouchScreenKeyboardType keyboardType { get; set; }
         public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
 
         public class SubmitEvent : UnityEvent<string> { }

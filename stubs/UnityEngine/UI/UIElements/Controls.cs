@@ -219,6 +219,7 @@ namespace UnityEngine.UIElements
     {
         public TextField() : this(null) { }
         public TextField(string label) : base(label) { m_Value = string.Empty; }
+        public TouchScreenKeyboardType keyboardType { get; set; }
         public override void SetValueWithoutNotify(string newValue) =>
             base.SetValueWithoutNotify(maxLength >= 0 && newValue?.Length > maxLength ? newValue.Substring(0, maxLength) : newValue);
     }
