@@ -684,7 +684,7 @@ namespace ArApp.Bff.Model.Response
         public int OnlineFriendsCount { get; set; }
         public int OfflineFriendsCount { get; set; }
     }
-    public class WhatsNewContractData { }
+    public class WhatsNewContractData { public string Name { get; set; } public string Description { get; set; } public string ImageUrl { get; set; } public string ActionTitle { get; set; } public string AppActionUrl { get; set; } }
     public class MultiplayerEndpointContractData
     {
         public string Address { get; set; }

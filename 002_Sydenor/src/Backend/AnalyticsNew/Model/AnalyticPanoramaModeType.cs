@@ -1,0 +1,8 @@
+namespace Sydenor.Backend.AnalyticsNew.Model
+{
+    public enum AnalyticPanoramaModeType
+    {
+        Training,
+        Spectator,
+    }
+}
