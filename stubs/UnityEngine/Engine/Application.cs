@@ -97,7 +97,7 @@ namespace UnityEngine
             }
         }
         public static void SetString(string key, string value) => Set(key, value);
-        public static string GetString(string key, string defaultValue) => Get(key, defaultValue);
+        public static string GetString(string key, string defaultValue = "") => Get(key, defaultValue);
         public static bool HasKey(string key) { lock (gate) return Values.ContainsKey(key); }
         public static void Save()
         {

@@ -5,6 +5,7 @@ namespace Sydenor.Backend.NetworkChecking.Model
         public NetworkCheckingStatusType Status { get; }
 
         public bool IsNetworkReachable => Status == NetworkCheckingStatusType.Connected || Status == NetworkCheckingStatusType.ReachableNotConnected;
+        public bool IsNetworkConnected => Status == NetworkCheckingStatusType.Connected;
 
         public NetworkCheckingStatus(NetworkCheckingStatusType status)
         {
