@@ -215,7 +215,7 @@ namespace Sydenor.Backend.Updater
             };
             DownloaderResult result = await installerDownloader.DownloadAsync(QueueId.Main);
             installerDownloader = null;
-            if (result.Status == DownloaderResultStatus.Ok ||
+            if (result.Status == DownloaderResultStatus.Downloaded ||
                 result.Status == DownloaderResultStatus.NotModified)
             {
                 InstallerDownloadStatus = InstallerFileDownloadStatus.Downloaded;

@@ -93,7 +93,7 @@ namespace Sydenor.Backend.Cache.Provider
     {
         protected ICachedItemDao<T> ItemDao { get; }
 
-        protected BaseFileStorageCacheItemProvider(SydenorCacheSetup setup, ICachedItemDao<T> itemDao) : base(setup)
+        protected BaseFileStorageCacheItemProvider(SydenorCacheSetup setup, ICachedItemDao<T> itemDao = null) : base(setup)
         {
             ItemDao = itemDao ?? CustomCacheItemDao<T>.Create(setup, null);
         }

@@ -57,6 +57,8 @@ namespace Sydenor.Backend.User.Statistics.Cache
             return new UserStatisticsCacheItem(settings, newValue);
         }
 
+        public override void Delete(ISydenorCacheItem<SydenorCacheStringKey> item) => ItemDao.Delete(item.Id);
+
         public override ISydenorCacheItem<SydenorCacheStringKey, UserStatisticsContractData> Load(
             ISydenorCacheItem<SydenorCacheStringKey> itemDef)
         {
