@@ -1,6 +1,7 @@
 using System;
 using PeldaRia.UI;
 using Sydenor.Backend.Device;
+using Sydenor.Backend.Device.ClassicTrainers;
 using Sydenor.Backend.Device.Trainers;
 using Sydenor.UI.Common.Factories;
 using UnityEngine;
@@ -212,7 +213,7 @@ namespace Sydenor.UI.Device {
             NeedsLayoutChildren = true;
         }
 
-        public virtual void SetTrainerData(ClassicTrainerParameters classicTrainer, TireSize.TireSize tireSize) {
+        public virtual void SetTrainerData(ClassicTrainerParameters classicTrainer, TireSize tireSize) {
             // No classic trainer hides the trainer and tire labels and leaves their old text in
             // place.
             if (classicTrainer == null) {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Sydenor.Backend;
+using Sydenor.Backend.Device;
 using PeldaRia.Utils;
 
 namespace Sydenor.UI.Device

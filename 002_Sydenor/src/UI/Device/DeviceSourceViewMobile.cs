@@ -2,6 +2,7 @@ namespace Sydenor.UI.Device
 {
     using Backend.Device;
     using Backend.Device.Tire;
+    using Backend.Device.ClassicTrainers;
     using Backend.Device.Trainers;
     using global::PeldaRia.UI.Util;
     using UnityEngine;
@@ -102,7 +103,7 @@ namespace Sydenor.UI.Device
             typeLabel.TrimSize(416);
         }
 
-        public override void SetTrainerData(ClassicTrainerParameters classicTrainer, TireSize.TireSize tireSize)
+        public override void SetTrainerData(ClassicTrainerParameters classicTrainer, TireSize tireSize)
         {
             base.SetTrainerData(classicTrainer, tireSize);
 

@@ -47,7 +47,7 @@ namespace Sydenor.UI.Device
         private AbstractDevice pendingConnectionDevice;
         private TimeSpan updateValuesTimestamp;
         private ClassicTrainerParameters classicTrainer;
-        private TireSize.TireSize tireSize;
+        private TireSize tireSize;
         private bool allowDebugButton = true;
 
         protected override void Awake()
