@@ -10,6 +10,8 @@ using Sydenor.Backend.Device.Shifting.Message;
 using Sydenor.Backend.Device.Shifting.VirtualGearing;
 using IShiftingController = Sydenor.Backend.Device.Shifting.VirtualGearing.IShiftingController;
 using IVirtualGearManager = Sydenor.Backend.Device.Shifting.VirtualGearing.IVirtualGearManager;
+using ShiftingController = Sydenor.Backend.Device.Shifting.VirtualGearing.ShiftingController;
+using ShiftingStateMessage = Sydenor.Backend.Device.Shifting.Message.ShiftingStateMessage;
 using Sydenor.Backend.Training.Physics;
 using PeldaRia.Logging;
 

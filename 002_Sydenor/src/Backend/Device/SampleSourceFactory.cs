@@ -3,6 +3,7 @@ using System.Linq;
 using ArApp.Bff.Model;
 using ArApp.Bff.Model.Response;
 using Sydenor.Backend.Device.Ble.HwInterface;
+using Sydenor.Backend.Device.ClassicTrainers;
 using Sydenor.Backend.Device.RemoteControl;
 using Sydenor.Backend.Device.Shifting.VirtualGearing;
 using Sydenor.Backend.DeviceSet;

@@ -188,7 +188,7 @@ namespace Sydenor.UI.Device {
         public virtual void SetSignalStrength(SignalStrength signalStrength) {
             SignalStrength = signalStrength;
             // Invalid strength hides the icon but the value is still stored in SignalStrength.
-            if (!signalStrength.IsValid()) {
+            if (!SignalStrength.IsValid(signalStrength)) {
                 signalIcon.Hidden = true;
                 return;
             }

@@ -8,7 +8,6 @@ using Sydenor.Backend.DeviceSet;
 using Sydenor.Backend.Device;
 using Sydenor.Backend.Device.Autoscan.Model;
 using Sydenor.Backend.Device.Autoscan;
-using Sydenor.Backend.Device.Api.Device;
 using Sydenor.UI.Common.Buttons;
 using UnityEngine;
 using Sydenor.UI.Common.Navigation;

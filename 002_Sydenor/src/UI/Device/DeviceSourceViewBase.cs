@@ -8,10 +8,8 @@ using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Common.Buttons;
 
 using Sydenor.Backend.Device;
-using Sydenor.Backend.Device.Api;
 
 
-using Sydenor.Backend.Device.Api.Device;
 
 using Sydenor.Backend.Translation;
 

@@ -4,6 +4,7 @@ using System.Linq;
 using PeldaRia.Analytics;
 using PeldaRia.Analytics.Common;
 using PeldaRia.Analytics.Model;
+using Sydenor.UI.Device;
 
 namespace Sydenor.Backend.Device.Analytics
 {

@@ -71,7 +71,7 @@ namespace Sydenor.Backend.Device.WahooFtnp
             // A browser that is still running is stopped and dropped first, so only one browser
             // feeds discovery at a time.
             if (netServiceBrowser != null &&
-                netServiceBrowser.State != NetServiceBrowserState.NotStarted)
+                netServiceBrowser.State != NetServiceBrowserState.Stopped)
             {
                 Log.Warn("StartScanInternal called but netServiceBrowser is not stopped. Current state: {State}", netServiceBrowser.State);
                 StopScanInternal();
@@ -101,7 +101,7 @@ namespace Sydenor.Backend.Device.WahooFtnp
                 return;
             }
 
-            if (netServiceBrowser.State != NetServiceBrowserState.NotStarted)
+            if (netServiceBrowser.State != NetServiceBrowserState.Stopped)
             {
                 netServiceBrowser.StopBrowsing();
             }

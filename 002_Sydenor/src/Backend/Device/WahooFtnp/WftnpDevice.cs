@@ -56,7 +56,7 @@ namespace Sydenor.Backend.Device.WahooFtnp
                 {
                     // An idle or stopping browser is stopped here; a running one is only logged
                     // before a new browser replaces it in the field.
-                    if (netServiceBrowser.State == NetServiceBrowserState.NotStarted || netServiceBrowser.State == NetServiceBrowserState.Stopping)
+                    if (netServiceBrowser.State == NetServiceBrowserState.Stopped || netServiceBrowser.State == NetServiceBrowserState.Stopping)
                     {
                         StopBrowsingInternal();
                     }
@@ -107,7 +107,7 @@ namespace Sydenor.Backend.Device.WahooFtnp
                 {
                     Log.Debug("Service {ServiceName} was resolved [Ip: {IpAddress}, Port: {Port}]",  netService.Info.Name, netService.IpAddress, netService.Port);
                     // Browsing stops once an endpoint is found; the browser is disposed when it
-                    // reports NotStarted.
+                    // reports Stopped.
                     StopBrowsingInternal();
                     ConnectionStatus = DeviceConnectionStatus.Disconnected;
                     wftnpClient.SetNewEndpoint(netService.IpAddress.ToString(), netService.Port);
@@ -158,12 +158,12 @@ namespace Sydenor.Backend.Device.WahooFtnp
         }
 
         /// <summary>
-        /// The browser is disposed only after it reports NotStarted, so it is not torn down while
+        /// The browser is disposed only after it reports Stopped, so it is not torn down while
         /// still stopping.
         /// </summary>
         public void OnBrowsingStateChanged(NetServiceBrowserState state)
         {
-            if (state == NetServiceBrowserState.NotStarted)
+            if (state == NetServiceBrowserState.Stopped)
             {
                 DisposeServiceBrowser();
             }
