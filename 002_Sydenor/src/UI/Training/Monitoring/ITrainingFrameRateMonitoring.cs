@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Sydenor.Backend.Training.Analytics;
 using Sydenor.UI.Sys.Video;
-using PeldaRia.Utils.FpsMeasurer;
+using static PeldaRia.Utils.FpsMeasurer;
 
 namespace Sydenor.UI.Training.Monitoring
 {

@@ -1,0 +1,8 @@
+namespace PeldaRia.Video
+{
+	public interface IDistanceSource
+	{
+		float LapDistance { get; }
+		float RouteDistance { get; }
+	}
+}
