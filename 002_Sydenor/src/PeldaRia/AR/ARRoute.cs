@@ -52,7 +52,7 @@ namespace PeldaRia.AR
         public double GetFrameAtDistance(double distance)
         {
             if (distances.Length == 0 || distance <= distances[0]) return 0;
-            if (distance >= distances[distances.Length - 1]) return distances.Length - 1;
+            if (distance > distances[distances.Length - 1]) return distances.Length - 1;
             int i = Array.BinarySearch(distances, distance);
             if (i >= 0)
             {
