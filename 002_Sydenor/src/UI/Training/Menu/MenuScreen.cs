@@ -3,7 +3,7 @@ using PeldaRia.UI;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Menu;
 using Sydenor.UI.Common.Navigation;
-using I18n = Sydenor.Localization.I18n;
+using I18n = Sydenor.Backend.Translation.I18n;
 using Sydenor.UI.Menu.Settings;
 using Sydenor.UI.Device;
 using UnityEngine;

@@ -1,12 +1,11 @@
 using System;
 using UnityEngine.UI;
-using Sydenor.Localization;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Device;
 using Sydenor.UI.Menu;
 using Sydenor.UI.Menu.Settings;
 
-using I18n = Sydenor.Localization.I18n;
+using I18n = Sydenor.Backend.Translation.I18n;
 
 namespace Sydenor.UI.Training.Menu
 {

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Sydenor.UI.Common.Navigation;
 
-using I18n = Sydenor.Localization.I18n;
+using I18n = Sydenor.Backend.Translation.I18n;
 
 namespace Sydenor.UI.Training.Menu
 {

@@ -3,7 +3,7 @@ using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using PeldaRia.UI;
 using PeldaRia.Utils.Formatters;
-using I18n = Sydenor.Localization.I18n;
+using I18n = Sydenor.Backend.Translation.I18n;
 using UnityEngine;
 using UnityEngine.UI;
 
