@@ -25,6 +25,7 @@ namespace Sydenor.Tests.PeldaRia
             public bool IsSeeking => false;
             public int CurrentQuality => 0;
             public int StreamFrameCount { get; set; }
+            public bool Omnimode { get; set; }
             public Renderer VideoRenderer => null;
             public void OpenVideo(string videoUrl, int streamFramesCount) { }
             public void UpdateCurrentFrame() { }

@@ -12,6 +12,8 @@ namespace PeldaRia.Video
 		bool IsSeeking { get; }
 		int CurrentQuality { get; }
 		int StreamFrameCount { get; set; }
+		/// <summary> The file holds the front pass and then the rear pass of a 360 video. </summary>
+		bool Omnimode { get; set; }
 		Renderer VideoRenderer { get; }
 
 		void OpenVideo(string videoUrl, int streamFramesCount);

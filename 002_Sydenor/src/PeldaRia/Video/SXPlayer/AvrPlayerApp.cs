@@ -18,6 +18,7 @@ namespace PeldaRia.Video.SXPlayer
         public int CurrentQuality => FrameSize.y;
         public Renderer VideoRenderer { get; private set; }
         public int StreamFrameCount { get; set; }
+        public bool Omnimode { get; set; }
 
         private void Awake()
         {

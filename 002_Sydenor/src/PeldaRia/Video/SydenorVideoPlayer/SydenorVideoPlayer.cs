@@ -28,6 +28,7 @@ namespace PeldaRia.Video.SydenorVideoPlayer
 
         public int PreferedVideoQuality { get; set; }
         public int StreamFrameCount { get; set; }
+        public bool Omnimode { get; set; }
         public bool HWAccelerated => true;
         public int CurrentQuality => FrameProvider?.FrameSize.y ?? 0;
         public float TargetFrame { get; set; }

@@ -1,0 +1,18 @@
+using UnityEngine;
+
+namespace PeldaRia.AR
+{
+    /// <summary> A loaded panorama: its place on the video and its picture. </summary>
+    public class ARPanorama
+    {
+        public ARPanoramaData Data { get; }
+        public Texture Texture { get; }
+        public float Frame => Data.frame;
+
+        public ARPanorama(ARPanoramaData data, Texture texture)
+        {
+            Data = data;
+            Texture = texture;
+        }
+    }
+}
