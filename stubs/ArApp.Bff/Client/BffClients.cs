@@ -22,11 +22,13 @@ namespace ArApp.Bff.Client
         Task<string> GetActivityMediaSignedUrlAsync(string activitySessionId, string snapshotType, CancellationToken ct = default);
         Task<List<string>> GetActivityMediaUrlsAsync(string activitySessionId, CancellationToken ct = default);
         Task PersistActivityMediaAsync(string activityId, string activitySessionId, IEnumerable<string> mediaNames, CancellationToken ct = default);
+        Task<VirtualPartnerActivityContractData> GetVirtualPartnerActivityAsync(string activityId, CancellationToken ct = default);
     }
 
     internal class BffActivityClient : BffClientBase, IBffActivityClient
     {
         public BffActivityClient(IBffOperationExecutor e, BffClientOptions o) : base(e, o) { }
+        public Task<VirtualPartnerActivityContractData> GetVirtualPartnerActivityAsync(string activityId, CancellationToken ct = default) => Get<VirtualPartnerActivityContractData>($"activities/{Seg(activityId)}/virtual-partner", ct);
         public Task<ActivityUploadContractData> GetActivitySignedUrlAsync(DateTime uploadEndTime, CancellationToken ct = default) => Get<ActivityUploadContractData>("activities/signed-url", ct, new { uploadEndTime });
         public Task<string> GetActivityMediaSignedUrlAsync(string activitySessionId, string snapshotType, CancellationToken ct = default) => Get<string>($"activities/{Seg(activitySessionId)}/media/signed-url", ct, new { snapshotType });
         public Task<List<string>> GetActivityMediaUrlsAsync(string activitySessionId, CancellationToken ct = default) => Get<List<string>>($"activities/{Seg(activitySessionId)}/media", ct);
@@ -246,6 +248,7 @@ namespace ArApp.Bff.Client
         Task<RouteSegmentExpectedResultContractData> GetRouteSegmentExpectedResultAsync(string segmentId, double timeOnSegment, bool includeLeaderboards = false, CancellationToken ct = default);
         Task<List<RouteSegmentTrophyContractData>> GetRouteSegmentsTrophiesAsync(int? offset, int? limit, CancellationToken ct = default);
         Task<PacePartnerContractData> GetPacePartnerDataAsync(string routeId, string bikeType, double weight, CancellationToken ct = default);
+        Task<VirtualPartnersContractData> GetVirtualPartnersAsync(string routeId, string searchString, float? weightedPower, bool includePersonalBest, int? limit, int? offset, CancellationToken ct = default);
     }
 
     internal class BffRoutesClient : BffClientBase, IBffRoutesClient
@@ -276,6 +279,7 @@ namespace ArApp.Bff.Client
         public Task<RouteSegmentExpectedResultContractData> GetRouteSegmentExpectedResultAsync(string segmentId, double timeOnSegment, bool includeLeaderboards = false, CancellationToken ct = default) => Get<RouteSegmentExpectedResultContractData>($"routes/segments/{Seg(segmentId)}/expected-result", ct, new { timeOnSegment, includeLeaderboards });
         public Task<List<RouteSegmentTrophyContractData>> GetRouteSegmentsTrophiesAsync(int? offset, int? limit, CancellationToken ct = default) => Get<List<RouteSegmentTrophyContractData>>("routes/segments/trophies", ct, new { offset, limit });
         public Task<PacePartnerContractData> GetPacePartnerDataAsync(string routeId, string bikeType, double weight, CancellationToken ct = default) => Get<PacePartnerContractData>($"routes/{Seg(routeId)}/pace-partners", ct, new { bikeType, weight });
+        public Task<VirtualPartnersContractData> GetVirtualPartnersAsync(string routeId, string searchString, float? weightedPower, bool includePersonalBest, int? limit, int? offset, CancellationToken ct = default) => Get<VirtualPartnersContractData>($"routes/{Seg(routeId)}/virtual-partners", ct, new { searchString, weightedPower, includePersonalBest, limit, offset });
     }
 
     public interface IBffSpotlightClient
@@ -317,12 +321,20 @@ namespace ArApp.Bff.Client
     public interface IBffTrainingPlansClient
     {
         Task<TrainingPlanDetailContractData> GetTrainingPlanDetailAsync(int trainingPlanId, CancellationToken ct = default);
+        Task<List<TrainingPlanContractData>> GetTrainingPlansAsync(string tags, CancellationToken ct = default);
+        Task<List<TagsContractData>> GetTrainingPlanTagsAsync(CancellationToken ct = default);
+        Task<ArApp.Bff.Model.Content.Response.TrainingPlan.TrainingPlanButtonsViewModelContractData> RegisterAsync(int trainingPlanId, CancellationToken ct = default);
+        Task<ArApp.Bff.Model.Content.Response.TrainingPlan.TrainingPlanButtonsViewModelContractData> LeaveAsync(int trainingPlanId, CancellationToken ct = default);
     }
 
     internal class BffTrainingPlansClient : BffClientBase, IBffTrainingPlansClient
     {
         public BffTrainingPlansClient(IBffOperationExecutor e, BffClientOptions o) : base(e, o) { }
         public Task<TrainingPlanDetailContractData> GetTrainingPlanDetailAsync(int trainingPlanId, CancellationToken ct = default) => Get<TrainingPlanDetailContractData>($"training-plans/{trainingPlanId}", ct);
+        public Task<List<TrainingPlanContractData>> GetTrainingPlansAsync(string tags, CancellationToken ct = default) => Get<List<TrainingPlanContractData>>("training-plans", ct, new { tags });
+        public Task<List<TagsContractData>> GetTrainingPlanTagsAsync(CancellationToken ct = default) => Get<List<TagsContractData>>("training-plans/tags", ct);
+        public Task<ArApp.Bff.Model.Content.Response.TrainingPlan.TrainingPlanButtonsViewModelContractData> RegisterAsync(int trainingPlanId, CancellationToken ct = default) => Post<ArApp.Bff.Model.Content.Response.TrainingPlan.TrainingPlanButtonsViewModelContractData>($"training-plans/{trainingPlanId}/registration", null, ct);
+        public Task<ArApp.Bff.Model.Content.Response.TrainingPlan.TrainingPlanButtonsViewModelContractData> LeaveAsync(int trainingPlanId, CancellationToken ct = default) => Delete<ArApp.Bff.Model.Content.Response.TrainingPlan.TrainingPlanButtonsViewModelContractData>($"training-plans/{trainingPlanId}/registration", ct);
     }
 
     public interface IBffTrialChallengeClient
@@ -417,7 +429,10 @@ namespace ArApp.Bff.Client
         Task<List<string>> GetVisitedCountriesAsync(CancellationToken ct = default);
     }
     public interface IBffAvatarClient { }
-    public interface IBffPersonalRecordsClient { }
+    public interface IBffPersonalRecordsClient
+    {
+        Task<List<PersonalRecordContractData>> GetPersonalRecordsAsync(CancellationToken ct = default);
+    }
     public interface IBffTermsOfServiceClient { }
     public interface IBffSubscriptionClient
     {
@@ -443,6 +458,7 @@ namespace ArApp.Bff.Client
         public Task<ReverseTrialContractData> GetReverseTrialAsync(CancellationToken ct = default) => Get<ReverseTrialContractData>("subscription/reverse-trial", ct);
         public Task<ReverseTrialContractData> SendDistanceRiddenAsync(int meters, CancellationToken ct = default) => Post<ReverseTrialContractData>("subscription/reverse-trial/distance", new { meters }, ct);
         public Task<DailyPassContractData> GetDailyPassAsync(CancellationToken ct = default) => Get<DailyPassContractData>("subscription/daily-pass", ct);
+        public Task<List<PersonalRecordContractData>> GetPersonalRecordsAsync(CancellationToken ct = default) => Get<List<PersonalRecordContractData>>("personal-records", ct);
     }
 
     public static class BffClientFactory

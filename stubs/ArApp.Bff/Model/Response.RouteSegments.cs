@@ -19,5 +19,9 @@ namespace ArApp.Bff.Model.Response.RouteSegments
         public ArApp.Bff.Model.Response.RouteSegmentInfoContractData SegmentInfo { get; set; }
     }
     public enum RouteSegmentTrophyType { NewPr, ToplistPosition }
-    public class RouteSegmentExpectedResultContractData { }
+    public class RouteSegmentExpectedResultContractData
+    {
+        public int Position { get; set; }
+        public int TotalRiders { get; set; }
+    }
 }

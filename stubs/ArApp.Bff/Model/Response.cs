@@ -573,6 +573,11 @@ namespace ArApp.Bff.Model.Response
         public List<RewardAvatarPartContractData> AvatarParts { get; set; }
         public Dictionary<string, List<double>> Timeseries { get; set; }
     }
+    public class VirtualPartnersContractData
+    {
+        public VirtualPartnerContractData PersonalBest { get; set; }
+        public List<VirtualPartnerContractData> Friends { get; set; }
+    }
     public class VirtualPartnerContractData
     {
         public string ActivityId { get; set; }
@@ -716,8 +721,41 @@ namespace ArApp.Bff.Model.Response
     public class RewardAvatarPresetContractData { }
     public enum ChallengeContractUserStatus { NotRegistered, Registered }
     public enum ChallengeContractSegmentType { Attribute, Time, Route, SingleDistance, Distance, Workout }
-    public class RouteSegmentInfoContractData { }
-    public class RouteSegmentLeaderboardEntryContractData { }
+    public class RouteSegmentInfoContractData
+    {
+        public string Id { get; set; }
+        public string Name { get; set; }
+        public RouteSegmentType Type { get; set; }
+        public string ClimbCategory { get; set; }
+        public double DistanceMeters { get; set; }
+        public double ElevationMeters { get; set; }
+        public double StartPointDistanceMeters { get; set; }
+        public double EndPointDistanceMeters { get; set; }
+        public List<RouteSegmentEffortContractData> Efforts { get; set; }
+    }
+    public class PersonalRecordContractData
+    {
+        public string Type { get; set; }
+        public string Period { get; set; }
+        public double Value { get; set; }
+        public DateTime? Date { get; set; }
+    }
+    public class RouteSegmentEffortContractData
+    {
+        public RouteSegmentEffortType Type { get; set; }
+        public double TimeInSeconds { get; set; }
+        public string UserName { get; set; }
+        public string ProfileImageUrl { get; set; }
+        public string Gender { get; set; }
+        public double Ftp { get; set; }
+        public double Weight { get; set; }
+    }
+    public class RouteSegmentLeaderboardEntryContractData
+    {
+        public string UserName { get; set; }
+        public string ProfileImageUrl { get; set; }
+        public double TimeSeconds { get; set; }
+    }
     public class VirtualLeaderContractData
     {
         public string AvatarUrl { get; set; }
@@ -744,7 +782,11 @@ namespace ArApp.Bff.Model.Response
     }
     public enum RideNextModeContractData { Default, Challenge }
     public class RouteSplitContractData { }
-    public class TrainingPlanBlockContractData { }
+    public class TrainingPlanBlockContractData
+    {
+        public string Name { get; set; }
+        public List<TrainingPlanUnitContractData> TrainingUnits { get; set; }
+    }
     public enum SegmentType { None=0, Power=1, PowerWeight=2, Ftp=3, Slope=4, Cadence=5 }
     public class RouteLocationContractData
     {

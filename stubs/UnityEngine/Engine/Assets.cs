@@ -75,6 +75,8 @@ namespace UnityEngine
             return true;
         }
         public byte[] EncodeToPNG() => encoded ?? ImageHeader.EmptyPng(w, h);
+        // No pixels are kept, so nothing is re-encoded: the loaded bytes, else a blank image.
+        public byte[] EncodeToJPG(int quality = 75) => encoded ?? ImageHeader.EmptyPng(w, h);
     }
 
     static class ImageHeader

@@ -27,6 +27,7 @@ using Sydenor.Backend.Route.RouteCollection.Cache;
 using Sydenor.Backend.Route.RouteCollection.Model;
 using Sydenor.Backend.Route.RouteSegments.Model;
 using Sydenor.Backend.Route.Search.Model;
+using Sydenor.Backend.Workout.Search;
 using Sydenor.Backend.Route.Video;
 using Sydenor.Backend.Sort;
 using Sydenor.Backend.User.Model;

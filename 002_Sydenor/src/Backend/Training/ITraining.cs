@@ -47,6 +47,7 @@ namespace Sydenor.Backend.Training
     {
         ErgMode = 0,
         SimMode = 1,
+        VirtualGearsMode = 2,
     }
 
     public interface ITraining

@@ -12,6 +12,8 @@ using System.Linq;
 
 namespace Sydenor.Backend.Route.TestRider
 {
+    using TestRider = Sydenor.Backend.Training.Riders.TestRider;
+
     /// <summary>
     /// Places simulated riders on a route and builds their effort curves; all randomness comes from
     /// one shared generator, so results differ run to run.

@@ -20,6 +20,7 @@ namespace Sydenor.Backend.Training.Riders
         private int lapCount = 1;
         private double lapLength;
         private double routeDistance;
+        private double nextSampleTime;
 
         protected BaseRouteRider(RiderSettings settings, int id) : base(settings)
         {
@@ -72,6 +73,8 @@ namespace Sydenor.Backend.Training.Riders
 
         public virtual void BackToStart() => routeDistance = 0;
 
+        public IReadOnlyDictionary<SydenorAttribute, ActivityValuesBuffer> SamplesBuffers => samplesBuffers;
+
         public ActivityValuesBuffer GetSamplesBuffer(SydenorAttribute attribute) =>
             samplesBuffers.TryGetValue(attribute, out var buffer) ? buffer : null;
 
@@ -121,8 +124,14 @@ namespace Sydenor.Backend.Training.Riders
             {
                 if (rise > 0) Climb += rise; else Descend -= rise;
             }
-            AddSample(SydenorAttribute.Power, Power);
-            AddSample(SydenorAttribute.Speed, Speed);
+            // One sample a second of training time, as activities store their time series.
+            if (TrainingTime >= nextSampleTime)
+            {
+                nextSampleTime = Math.Floor(TrainingTime) + 1;
+                AddSample(SydenorAttribute.Power, Power);
+                AddSample(SydenorAttribute.Speed, Speed);
+                AddSample(SydenorAttribute.Distance, ActivityDistance);
+            }
         }
 
         protected void AddSample(SydenorAttribute attribute, double value)

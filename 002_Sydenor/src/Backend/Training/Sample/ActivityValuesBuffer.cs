@@ -1,18 +1,48 @@
+using System.Collections.Generic;
+
 namespace Sydenor.Backend.Training.Sample
 {
     /// <summary>
-    /// The running stats of one attribute over the whole activity.
+    /// The samples of one attribute over the whole activity, one a second, and their running
+    /// stats. A NaN sample (no reading) keeps its place in Samples but counts in no stat.
     /// </summary>
     public class ActivityValuesBuffer
     {
+        private readonly List<double> samples = new();
         private double sum;
 
+        public IReadOnlyList<double> Samples => samples;
         public int Count { get; private set; }
+        public int ValidCount => Count;
         public double Average => Count == 0 ? double.NaN : sum / Count;
         public double Maximum { get; private set; } = double.NaN;
 
+        /// <summary>The best average over any window of the given number of samples (seconds).</summary>
+        public double PeakAverage(int window) => PeakAverage(samples, window);
+
+        /// <summary>
+        /// The best average over any run of window samples, a missing (NaN) sample counting as 0;
+        /// NaN when there are fewer samples than the window.
+        /// </summary>
+        public static double PeakAverage(IReadOnlyList<double> values, int window)
+        {
+            if (window <= 0 || values == null || values.Count < window)
+                return double.NaN;
+            double sum = 0, best = double.MinValue;
+            for (var i = 0; i < values.Count; i++)
+            {
+                sum += double.IsNaN(values[i]) ? 0 : values[i];
+                if (i >= window)
+                    sum -= double.IsNaN(values[i - window]) ? 0 : values[i - window];
+                if (i >= window - 1)
+                    best = System.Math.Max(best, sum / window);
+            }
+            return best;
+        }
+
         public void Add(double value)
         {
+            samples.Add(value);
             if (double.IsNaN(value))
                 return;
             sum += value;

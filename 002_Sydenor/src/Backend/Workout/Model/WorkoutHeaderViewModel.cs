@@ -52,12 +52,12 @@ namespace Sydenor.Backend.Workout.Model
         /// <summary>
         /// Created by view model.
         /// </summary>
-        public Content.Model.CreatedByViewModel CreatedBy { get; }
+        public Backend.Content.Model.CreatedByViewModel CreatedBy { get; }
 
         /// <summary>
         /// Partner view model.
         /// </summary>
-        public Content.Model.PartnerViewModel Partner { get; }
+        public Backend.Content.Model.PartnerViewModel Partner { get; }
 
         /// <summary>
         /// Constructor.
@@ -79,8 +79,8 @@ namespace Sydenor.Backend.Workout.Model
             // slug then name, which is the constructor's parameter order.
             Tags = data.Tags?.Select(tag => new WorkoutTagViewModel(tag.Slug, tag.Name)).ToList();
             // Creator and partner are optional and stay null when absent.
-            CreatedBy = data.CreatedBy != null ? new Content.Model.CreatedByViewModel(data.CreatedBy) : null;
-            Partner = data.Partner != null ? new Content.Model.PartnerViewModel(data.Partner) : null;
+            CreatedBy = data.CreatedBy != null ? new Backend.Content.Model.CreatedByViewModel(data.CreatedBy) : null;
+            Partner = data.Partner != null ? new Backend.Content.Model.PartnerViewModel(data.Partner) : null;
         }
     }
 }

@@ -5,7 +5,7 @@ using Sydenor.Backend.User;
 using System;
 using System.Linq;
 
-namespace Sydenor.UI.Training.RouteSegments
+namespace Sydenor.Backend.Training.Route.RouteSegments
 {
     public class RouteSegmentResult : IComparable<RouteSegmentResult>
     {

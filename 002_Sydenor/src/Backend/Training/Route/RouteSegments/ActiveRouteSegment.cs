@@ -2,7 +2,7 @@ using Sydenor.Backend.Route.RouteSegments.Model;
 using Sydenor.Backend.Training;
 using Sydenor.Backend.Training.Riders;
 
-namespace Sydenor.UI.Training.RouteSegments
+namespace Sydenor.Backend.Training.Route.RouteSegments
 {
     /// <summary>
     /// Progress on one route segment, measured from the time and climb recorded when this object is
