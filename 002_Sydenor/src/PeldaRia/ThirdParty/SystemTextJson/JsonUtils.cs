@@ -20,7 +20,7 @@ namespace Sydenor.PeldaRia.ThirdParty.SystemTextJson
             NumberHandling = JsonNumberHandling.AllowReadingFromString | JsonNumberHandling.AllowNamedFloatingPointLiterals
         };
 
-        public static string ToJSON(object value, JsonSerializerOptions options = null) =>
+        public static string ToJSON(this object value, JsonSerializerOptions options = null) =>
             JsonSerializer.Serialize(value, value?.GetType() ?? typeof(object), options ?? Options);
 
         public static string ToNiceJSON(object value, JsonSerializerOptions options = null) =>
