@@ -3,7 +3,7 @@ using System.Net;
 using Sydenor.Backend.Api;
 using Sydenor.Backend.Http.RequestManager.Model;
 
-namespace Sydenor.Backend.Http.RequestManager
+namespace Sydenor.Backend.Http.RequestManager.Exceptions
 {
 	/// <summary>
 	/// Carries the parsed error body alongside the status code and raw content of the failing

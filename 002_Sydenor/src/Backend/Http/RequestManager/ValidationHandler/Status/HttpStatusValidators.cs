@@ -6,6 +6,7 @@ using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using Sydenor.Backend.Auth.OAuth2;
+using Sydenor.Backend.Http.RequestManager.Exceptions;
 using Sydenor.Backend.Http.RequestManager.Model;
 
 namespace Sydenor.Backend.Http.RequestManager.ValidationHandler.Status
