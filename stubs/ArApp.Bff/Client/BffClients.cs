@@ -408,7 +408,14 @@ namespace ArApp.Bff.Client
     }
 
     // Clients whose calls the app does not make yet: registered in the container and handed on as they are.
-    public interface IBffChallengeClient { }
+    public interface IBffChallengeClient
+    {
+        Task<List<ChallengeContractData>> GetChallengesAsync(List<ChallengeContractStatus> statuses, int? maxDaysBefore, int? maxDaysAfter,
+            bool? isCompleted, bool? isSigned, string orderBy, string orderDirection, int? offset, int? limit, CancellationToken ct = default);
+        Task<ChallengeContractData> GetChallengeAsync(string challengeId, CancellationToken ct = default);
+        Task RegisterToChallengeAsync(string challengeId, CancellationToken ct = default);
+        Task UnregisterFromChallengeAsync(string challengeId, CancellationToken ct = default);
+    }
     public interface IBffNotificationsClient { }
     public interface IBffAchievementClient { }
     public interface IBffLoadingScreensClient { }
@@ -437,6 +444,12 @@ namespace ArApp.Bff.Client
         IBffCareerClient, IBffWalletClient, IBffAvatarClient, IBffPersonalRecordsClient, IBffTermsOfServiceClient, IBffSubscriptionClient, IBffTutorialRideClient
     {
         public BffClient(IBffOperationExecutor e, BffClientOptions o) : base(e, o) { }
+        public Task<List<ChallengeContractData>> GetChallengesAsync(List<ChallengeContractStatus> statuses, int? maxDaysBefore, int? maxDaysAfter,
+            bool? isCompleted, bool? isSigned, string orderBy, string orderDirection, int? offset, int? limit, CancellationToken ct = default) =>
+            Get<List<ChallengeContractData>>("challenges", ct, new { statuses, maxDaysBefore, maxDaysAfter, isCompleted, isSigned, orderBy, orderDirection, offset, limit });
+        public Task<ChallengeContractData> GetChallengeAsync(string challengeId, CancellationToken ct = default) => Get<ChallengeContractData>($"challenges/{Seg(challengeId)}", ct);
+        public Task RegisterToChallengeAsync(string challengeId, CancellationToken ct = default) => Post($"challenges/{Seg(challengeId)}/registration", null, ct);
+        public Task UnregisterFromChallengeAsync(string challengeId, CancellationToken ct = default) => Delete($"challenges/{Seg(challengeId)}/registration", ct);
         public Task<WalletBalanceContractData> GetBalanceAsync(CancellationToken ct = default) => Get<WalletBalanceContractData>("wallet/balance", ct);
         public Task<List<string>> GetVisitedCountriesAsync(CancellationToken ct = default) => Get<List<string>>("career/visited-countries", ct);
         public Task<WalletBalanceContractData> ChargeAsync(string resourceId, string resourceType, CancellationToken ct = default) => Post<WalletBalanceContractData>("wallet/charges", new { resourceId, resourceType }, ct);

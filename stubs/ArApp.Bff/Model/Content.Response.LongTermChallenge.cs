@@ -4,5 +4,10 @@ using System.Collections.Generic;
 
 namespace ArApp.Bff.Model.Content.Response.LongTermChallenge
 {
-    public class LongTermChallengeViewModelContractData { }
+    public class LongTermChallengeViewModelContractData
+    {
+        public ArApp.Bff.Model.Response.LongTermChallengeContractData Data { get; set; }
+        public bool HasYearlySubscription { get; set; }
+        public string CaptionTag { get; set; }
+    }
 }

@@ -34,5 +34,11 @@ namespace ArApp.Bff.Model.Content.Response.TrainingPlan
         public string BackgroundImageUrl { get; set; }
         public List<ArApp.Bff.Model.Response.TrainingPlanTagContractData> Tags { get; set; }
     }
-    public class TrainingPlanButtonsViewModelContractData { }
+    public class TrainingPlanButtonsViewModelContractData
+    {
+        public int Id { get; set; }
+        public TrainingPlanState State { get; set; }
+        public TrainingPlanUnitContractData NextUnit { get; set; }
+        public bool ShouldShowFtpPromo { get; set; }
+    }
 }

@@ -60,6 +60,12 @@ namespace Sydenor.Backend.ContentProvider
 				/// specific challenge.
 				/// </summary>
 				public static readonly IScreenAddress Page = LongTermChallengeDetailScreenAddress.Any;
+
+				public static readonly IAddressable Header = Page.WithComponent("HeaderContainerId");
+				public static readonly IAddressable ActionButtons = Page.WithComponent("ActionButtonsContainerId");
+				public static readonly IAddressable Map = Page.WithComponent(LongTermChallengeContent.MapContainerId);
+				public static readonly IAddressable Progress = Page.WithComponent(LongTermChallengeContent.ProgressContainerId);
+				public static readonly IAddressable Upgrade = Page.WithComponent(LongTermChallengeContent.UpgradeContainerId);
 			}
 
 			public static class QuestLog

@@ -1,7 +1,6 @@
 using System;
 using ArApp.Bff.Model.Content;
 using ArApp.Bff.Model.Containers;
-using Sydenor.Backend.Filter.Model;
 using Sydenor.Backend.Sort;
 
 namespace Sydenor.Backend.ContentProvider

@@ -1,6 +1,5 @@
 using ArApp.Bff.Model.Content;
 using ArApp.Bff.Model.Containers;
-using Sydenor.Backend.Filter.Model;
 
 namespace Sydenor.Backend.ContentProvider
 {

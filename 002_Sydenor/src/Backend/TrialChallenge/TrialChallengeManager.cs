@@ -114,6 +114,7 @@ namespace Sydenor.Backend.TrialChallenge
             {
                 completedTask.IsCompleted = true;
             }
+            messenger?.PublishOnBackgroundThread(new TrialChallengeContractDataRefreshedMessage(trialChallenge));
 
             // Order of this line is important.
             await sendCompleteTaskMessage;

@@ -14,7 +14,7 @@ using Sydenor.Backend.Challenge.Cache;
 using Sydenor.Backend.Challenge.Message;
 using Sydenor.Backend.Challenge.Models;
 using Sydenor.Backend.ContentProvider;
-using Sydenor.Backend.ContentProvider.AddressRegistry;
+using static Sydenor.Backend.ContentProvider.AddressRegistry;
 using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.ContentProvider.Model;
 using Sydenor.Backend.GlobalChallenge;
@@ -47,7 +47,7 @@ namespace Sydenor.Backend.Challenge.Content
         SubContentProvider,
         IHandle<ChallengesRefreshedMessage>,
         IHandle<ChallengeRefreshedMessage>,
-        IHandle<TrialChallengeDataRefreshedMessage>,
+        IHandle<TrialChallengeContractDataRefreshedMessage>,
         IHandle<UserSubscriptionUpdatedMessage>,
         IHandle<ActivityUploadStatusMessage>,
         IHandle<NewNotificationPopUpsMessage>
@@ -654,7 +654,7 @@ namespace Sydenor.Backend.Challenge.Content
         /// Handles incoming message about trial challenge updated.
         /// </summary>
         /// <param name="message">The incoming message.</param>
-        void IHandle<TrialChallengeDataRefreshedMessage>.Handle(TrialChallengeDataRefreshedMessage message)
+        void IHandle<TrialChallengeContractDataRefreshedMessage>.Handle(TrialChallengeContractDataRefreshedMessage message)
         {
             // Trial data affects only rows that show the trial tile: the home row, its detail and
             // the recommended lane.

@@ -5,7 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using Sydenor.Backend.ContentProvider;
-using Sydenor.Backend.ContentProvider.AddressRegistry;
+using static Sydenor.Backend.ContentProvider.AddressRegistry;
 using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.Friend.Content.Container;
 using Sydenor.Backend.Friend.Model;

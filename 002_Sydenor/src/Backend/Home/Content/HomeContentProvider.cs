@@ -42,7 +42,7 @@ using PeldaRia.Utils.Units;
 
 namespace Sydenor.Backend.Home.Content
 {
-    public class HomeContentProvider : SubContentProvider, IHandle<TrialChallengeDataRefreshedMessage>, IHandle<ChallengeRefreshedMessage>, IHandle<UserSubscriptionUpdatedMessage>, IHandle<QuestClaimedMessage>, IHandle<WeeklyGoalClaimedMessage>
+    public class HomeContentProvider : SubContentProvider, IHandle<TrialChallengeContractDataRefreshedMessage>, IHandle<ChallengeRefreshedMessage>, IHandle<UserSubscriptionUpdatedMessage>, IHandle<QuestClaimedMessage>, IHandle<WeeklyGoalClaimedMessage>
     {
         private static readonly IAddressable TopContentSwimlaneAddress = AddressRegistry.DashboardAddress.HomeTab.TopContentSwimlane;
         private bool HasTrial => userSubscriptionManager.UserSubscription?.IsTrialActive ?? false;
@@ -411,7 +411,7 @@ namespace Sydenor.Backend.Home.Content
             PublishContainerUpdateMessage(TopContentSwimlaneAddress);
         }
 
-        void IHandle<TrialChallengeDataRefreshedMessage>.Handle(TrialChallengeDataRefreshedMessage message)
+        void IHandle<TrialChallengeContractDataRefreshedMessage>.Handle(TrialChallengeContractDataRefreshedMessage message)
         {
             PublishContainerUpdateMessage(TopContentSwimlaneAddress);
         }

@@ -11,13 +11,13 @@ namespace Sydenor.Backend.ContentProvider.Api.Parser
     /// </summary>
     public class RouteCollectionContentDataParser : IContentDataParser
     {
-        public ContentEntityType EntityType => ContentEntityType.RouteCollection;
+        public bool CanParse(ContentEntityType entityType) => entityType == ContentEntityType.RouteCollection;
         
         /// <summary>
         /// The caller picks this parser by EntityType, so the returned object is always a route
         /// collection tile model.
         /// </summary>
-        public object Parse(JsonElement dataJson, ContentDataContainerType containerType, JsonSerializerOptions options)
+        public object Parse(JsonElement dataJson, ContentEntityType entityType, ContentDataContainerType containerType, JsonSerializerOptions options)
         {
             var content = containerType switch
             {

@@ -11,9 +11,9 @@ namespace Sydenor.Backend.ContentProvider.Api.Parser
     /// </summary>
     public class WorkoutCreatorContentDataParser : IContentDataParser
     {
-        public ContentEntityType EntityType => ContentEntityType.WorkoutCreator;
+        public bool CanParse(ContentEntityType entityType) => entityType == ContentEntityType.WorkoutCreator;
         
-        public object Parse(JsonElement dataJson, ContentDataContainerType containerType, JsonSerializerOptions options)
+        public object Parse(JsonElement dataJson, ContentEntityType entityType, ContentDataContainerType containerType, JsonSerializerOptions options)
         {
             var content = containerType switch
             {
