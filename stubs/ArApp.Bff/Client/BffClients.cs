@@ -432,7 +432,10 @@ namespace ArApp.Bff.Client
         Task<ReverseTrialContractData> SendDistanceRiddenAsync(int meters, CancellationToken ct = default);
         Task<DailyPassContractData> GetDailyPassAsync(CancellationToken ct = default);
     }
-    public interface IBffTutorialRideClient { }
+    public interface IBffTutorialRideClient
+    {
+        Task<TutorialRideContractData> GetTutorialRideAsync(ArApp.Bff.Model.UnitSystems unitSystem, CancellationToken ct = default);
+    }
 
     public interface IBffWalletClient
     {
@@ -444,6 +447,7 @@ namespace ArApp.Bff.Client
         IBffCareerClient, IBffWalletClient, IBffAvatarClient, IBffPersonalRecordsClient, IBffTermsOfServiceClient, IBffSubscriptionClient, IBffTutorialRideClient
     {
         public BffClient(IBffOperationExecutor e, BffClientOptions o) : base(e, o) { }
+        public Task<TutorialRideContractData> GetTutorialRideAsync(ArApp.Bff.Model.UnitSystems unitSystem, CancellationToken ct = default) => Get<TutorialRideContractData>("tutorial-ride", ct, new { unitSystem });
         public Task<List<ChallengeContractData>> GetChallengesAsync(List<ChallengeContractStatus> statuses, int? maxDaysBefore, int? maxDaysAfter,
             bool? isCompleted, bool? isSigned, string orderBy, string orderDirection, int? offset, int? limit, CancellationToken ct = default) =>
             Get<List<ChallengeContractData>>("challenges", ct, new { statuses, maxDaysBefore, maxDaysAfter, isCompleted, isSigned, orderBy, orderDirection, offset, limit });

@@ -323,6 +323,13 @@ namespace ArApp.Bff.Model.Response
         public bool HasCompleted { get; set; }
         public string Id { get; set; }
     }
+    public class TutorialRideContractData
+    {
+        public string RiderType { get; set; }
+        public string EntityType { get; set; }
+        public string EntityId { get; set; }
+        public System.Text.Json.JsonElement Scenario { get; set; }
+    }
     public class PacePartnerContractData
     {
         public string SignedCookie { get; set; }
@@ -744,7 +751,11 @@ namespace ArApp.Bff.Model.Response
     }
     public enum RideNextModeContractData { Default, Challenge }
     public class RouteSplitContractData { }
-    public class TrainingPlanBlockContractData { }
+    public class TrainingPlanBlockContractData
+    {
+        public string Name { get; set; }
+        public List<TrainingPlanUnitContractData> TrainingUnits { get; set; }
+    }
     public enum SegmentType { None=0, Power=1, PowerWeight=2, Ftp=3, Slope=4, Cadence=5 }
     public class RouteLocationContractData
     {

@@ -8,6 +8,7 @@ using NLog;
 using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.ContentProvider.Exceptions;
 using Sydenor.Backend.ContentProvider.LoadMore;
+using Sydenor.Backend.Http.RequestManager;
 using Sydenor.Backend.Http.RequestManager.Exceptions;
 
 namespace Sydenor.Backend.ContentProvider

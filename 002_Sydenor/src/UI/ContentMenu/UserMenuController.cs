@@ -15,7 +15,6 @@ using Sydenor.Backend.Sort;
 using Sydenor.Backend.Sys.AppCommand;
 using Sydenor.Backend.Updater;
 using Sydenor.Backend.User;
-using Sydenor.Backend.User.Content;
 using Sydenor.Backend.Utils;
 using Sydenor.Backend.WeeklyGoal;
 using Sydenor.Backend.WeeklyGoal.Content;

@@ -18,6 +18,7 @@ namespace Sydenor.Backend.Tutorial.Model
         Adventure, 
         Training, 
         Social, 
-        Triathlon
+        Triathlon,
+        Unknown
     }
 }

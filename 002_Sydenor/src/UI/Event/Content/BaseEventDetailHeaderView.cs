@@ -6,15 +6,12 @@ using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Buttons;
 using Sydenor.UI.Common.Formatting;
-using Sydenor.Backend.ContentProvider.Container.Backend;
 using Sydenor.UI.Event.Common;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Styles;
 using static Sydenor.UI.Common.Formatting.ApiFormatters;
 using static Sydenor.UI.Common.Formatting.ApiBaseFormatters;
-using Sydenor.Backend.ContentProvider.Provider.EventDetail;
 using Sydenor.Backend.Utils;
-using Sydenor.Backend.Utils.Time;
 
 namespace Sydenor.UI.Event.Content
 {

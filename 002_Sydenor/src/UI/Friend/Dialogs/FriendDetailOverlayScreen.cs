@@ -2,8 +2,6 @@ using System;
 using JetBrains.Annotations;
 using Sydenor.Backend.AnalyticsNew.Common;
 using Sydenor.Backend.Challenge.Content;
-using Sydenor.Backend.Challenge.Content.GeoInfo;
-using Sydenor.Backend.Challenge.Messages;
 using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.ContentProvider.Messages;
 using Sydenor.Backend.Event.Content;

@@ -3,7 +3,6 @@ using Caliburn.Micro;
 using Sydenor.Backend.Event;
 using Sydenor.Backend.Event.Model;
 using Sydenor.Backend.Friend;
-using Sydenor.Backend.Friend.Logic;
 using Sydenor.Backend.Friend.Model;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.Detail;

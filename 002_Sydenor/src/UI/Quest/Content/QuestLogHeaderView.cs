@@ -18,7 +18,6 @@ using Sydenor.UI.UserProfile.AvatarSetup;
 using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.Goal.Model;
-using Sydenor.Backend.Navigation;
 using Sydenor.Backend.QuestLog.Model;
 using Sydenor.Backend.Translation;
 using Sydenor.Backend.Utils;

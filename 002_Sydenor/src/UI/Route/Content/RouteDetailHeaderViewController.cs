@@ -1,6 +1,5 @@
 using Caliburn.Micro;
 using Sydenor.Backend.Api;
-using Sydenor.Backend.Constants;
 using Sydenor.Backend.Route.Model;
 using Sydenor.Backend.User;
 using Sydenor.UI.Common.Dialog.Command;

@@ -8,7 +8,6 @@ using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Styles;
 using PeldaRia.UI;
 using UnityEngine;
-using static Sydenor.Backend.Const;
 
 namespace Sydenor.UI.UserProfile.Career {
     /// <summary>

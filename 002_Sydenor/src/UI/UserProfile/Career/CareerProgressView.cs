@@ -6,7 +6,6 @@ using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Workout.Common;
 using PeldaRia.UI;
-using static Sydenor.Backend.Const;
 
 namespace Sydenor.UI.UserProfile.Career {
     /// <summary>

@@ -1,5 +1,5 @@
 using Sydenor.Backend.ContentProvider.Container;
-using Sydenor.Backend.ContentProvider.Content;
+using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.TrainingPlan.Model;
 
 namespace Sydenor.Backend.TrainingPlan.Content.Container

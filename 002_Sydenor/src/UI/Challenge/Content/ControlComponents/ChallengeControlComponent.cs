@@ -1,10 +1,8 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Sydenor.Backend.Challenge.Commands;
 using Sydenor.Backend.Challenge.Models;
 using Sydenor.Backend.Http.UrlProvider;
-using Sydenor.Backend.Priority;
 using Sydenor.Backend.Training.Command;
 using Sydenor.Backend.User;
 using Sydenor.Backend.Utils;

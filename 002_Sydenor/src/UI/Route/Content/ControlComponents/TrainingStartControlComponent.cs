@@ -77,7 +77,7 @@ public class TrainingStartControlComponent {
             Screens.ShowUitkDialog(dialog, true);
             var dialogResult = await dialog.Lifetime.Task;
             // Any other result, including a closed dialog, falls through and allows the ride.
-            if (dialogResult is LongTermChallengeDialog.Result takeMeToDashboardResult && takeMeToDashboardResult == LongTermChallengeDialog.Result.TakeMeToTheLongTermChallengeDashboard) {
+            if (dialogResult is LongTermChallengeDialog.Result takeMeToDashboardResult && takeMeToDashboardResult == LongTermChallengeDialog.Result.JoinChallenge) {
                 Screens.NavigateTo(AddressRegistry.DetailAddress.LongTermChallenge.Page);
                 return false;
             } 
