@@ -1,4 +1,4 @@
-namespace Sydenor.Backend.Achievement
+namespace Sydenor.Backend.Career.Achievements
 {
     /// <summary>
     /// Unknown is the catch-all for unmapped achievement kinds.
