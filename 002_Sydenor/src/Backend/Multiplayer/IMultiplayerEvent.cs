@@ -8,4 +8,12 @@ namespace Sydenor.Backend.Multiplayer
         double EventTime { get; }
         bool IsRunning { get; }
     }
+
+    /// <summary>
+    /// A multiplayer training that is an event (race, group ride) with its own clock.
+    /// </summary>
+    public interface IMultiplayerEvent<out TMainRider> : IMultiplayerTraining<TMainRider>, IMultiplayerEvent
+        where TMainRider : IMultiplayerRider
+    {
+    }
 }

@@ -5,6 +5,7 @@ using Sydenor.Backend.DeviceSet;
 using Sydenor.Backend.Logging.Metrics;
 using Sydenor.Backend.Multiplayer.DataAdapter.Basic;
 using Sydenor.Backend.Multiplayer.Metrics;
+using Sydenor.Backend.Multiplayer.Message;
 using Sydenor.Backend.Multiplayer.Metrics.Dummy;
 using Sydenor.Backend.Multiplayer.Model;
 using Sydenor.Backend.Network;
@@ -153,7 +154,7 @@ namespace Sydenor.Backend.Multiplayer
         public IMultiplayerClientDataManager Build()
         {
             BasicValidate();
-            return clientType switch
+            var manager = clientType switch
             {
                 MultiplayerClientType.RideWatch => BuildRideWatch(),
                 MultiplayerClientType.Ride => BuildRide(),
@@ -164,6 +165,10 @@ namespace Sydenor.Backend.Multiplayer
                 MultiplayerClientType.WorkoutRide => BuildWorkoutRide(),
                 _ => throw new ArgumentOutOfRangeException(nameof(clientType), "Multiplayer data client cannot be built, unsupported client type")
             };
+            // Screens and controllers learn of bans through the messenger.
+            manager.UserBanned += (firebaseUid, userName, isMainRider) =>
+                messenger.PublishOnBackgroundThread(new UserBannedMessage(firebaseUid, userName, isMainRider));
+            return manager;
         }
 
         /// <summary>

@@ -14,5 +14,7 @@ namespace Sydenor.Backend.Route.VirtualPartner
         MyPersonalBest = 1,
         [EnumMember(Value = "virtualLeader")]
         VirtualLeader = 2,
+        [EnumMember(Value = "sydenorVirtualPartner")]
+        SydenorVirtualPartner = 3,
     }
 }
