@@ -6,7 +6,7 @@ using Sydenor.UI.Common.Screens;
 using PeldaRia.Utils.Formatters;
 using PeldaRia.Utils.Units;
 using UnityEngine;
-using Units = Sydenor.Backend.Utils.Units.Units;
+using Units = Sydenor.Backend.Utils.Units;
 
 namespace Sydenor.UI.Device {
     /// <summary>

@@ -8,7 +8,6 @@ using Sydenor.Backend.Device.Extensions;
 using Sydenor.Backend.Device.Trainers;
 using Sydenor.Backend.DeviceSet;
 using Sydenor.Backend.FeatureFlags;
-using Sydenor.Backend.SydenorAttributes.Model.Unit;
 using Sydenor.Backend.Training;
 using Sydenor.Backend.Training.Sample;
 using Sydenor.Backend.Translation;
