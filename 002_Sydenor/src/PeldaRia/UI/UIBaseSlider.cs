@@ -23,7 +23,9 @@ namespace PeldaRia.UI
 
         public UIView HandleSlideArea => handleSlideArea != null ? handleSlideArea : handleSlideArea = Create<UIView>(transform, "handleSlideArea");
 
-        public UIView Handle => handle != null ? handle : handle = Create<UIView>(HandleSlideArea.transform, "handle");
+        public UIView Handle => handle != null ? handle : handle = CreateHandle();
+
+        protected virtual UIView CreateHandle() => Create<UIView>(HandleSlideArea.transform, "handle");
 
         public Slider.SliderEvent OnValueChanged => SliderComponent.onValueChanged;
 

@@ -17,10 +17,33 @@ namespace PeldaRia.UI
             set => RawImage.Texture = value;
         }
 
-        public Color Color
+        private Color color = Color.white;
+        private bool tinted = true;
+
+        /// <summary>
+        /// Multiplies the image while Tinted is on; kept for later when it is off.
+        /// </summary>
+        public virtual Color Color
         {
-            get => RawImage.Color;
-            set => RawImage.Color = value;
+            get => color;
+            set
+            {
+                color = value;
+                RawImage.Color = tinted ? value : Color.white;
+            }
+        }
+
+        /// <summary>
+        /// Off draws the image in its own colours.
+        /// </summary>
+        public virtual bool Tinted
+        {
+            get => tinted;
+            set
+            {
+                tinted = value;
+                RawImage.Color = tinted ? color : Color.white;
+            }
         }
 
         public override void TrimSize()

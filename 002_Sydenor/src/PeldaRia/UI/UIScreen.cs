@@ -1,3 +1,6 @@
+using System;
+using PeldaRia.UI.Controller;
+using PeldaRia.UI.Dialogs;
 using PeldaRia.UI.Events;
 using PeldaRia.UI.Util;
 
@@ -31,6 +34,21 @@ namespace PeldaRia.UI
         }
 
         public virtual void Close() => Destroy(gameObject);
+
+        public ScreenControllerBase GetController() => GetComponent<ScreenControllerBase>();
+
+        public T GetController<T>() where T : ScreenControllerBase => GetComponent<T>();
+
+        private UIDialogsView dialogsView;
+
+        /// <summary>
+        /// Created on first use, on top of the screen's children.
+        /// </summary>
+        protected UIDialogsView DialogsView => dialogsView != null ? dialogsView : dialogsView = CreateDialogsView();
+
+        protected virtual UIDialogsView CreateDialogsView() => Create<UIDialogsView>(transform, "DialogsView");
+
+        public virtual void HideDialog(UIView dialog, Action completed = null) => DialogsView.HideDialog(dialog, completed);
 
         /// <summary>
         /// TDesktop on desktop and TV, TBase on mobile.

@@ -3,11 +3,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using Sydenor.UI.Common.Screens;
-using Sydenor.Backend.Base.LogManager;
-using Sydenor.Backend.SendPulseNotifications.MessageBox;
-using PeldaRia.Utils.Threading;
-using Sydenor.Backend.UI;
-using Sydenor.Backend.UI.Models.Screens.General;
 using PeldaRia.Utils.Threading;
 
 namespace Sydenor.UI.MandatoryLoadingScreen

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Sydenor.Backend.Utils.Condition;
+using Sydenor.Utils;
 
 namespace Sydenor.UI.Utils
 {

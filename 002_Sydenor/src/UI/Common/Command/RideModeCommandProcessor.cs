@@ -1,3 +1,4 @@
+using Sydenor.Backend.Sys.AppCommand;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
 using Sydenor.UI.Sys.AppCommand;

@@ -33,6 +33,8 @@ namespace Sydenor.UI.Common.Screens
         /// </summary>
         public bool HasActiveDialog => dialogsView != null && dialogsView.IsDialogActive;
 
+        public bool KeepActive { get; set; }
+
         public bool IsOverlayScreen
         {
             get => Style == ScreenStyle.Overlay;

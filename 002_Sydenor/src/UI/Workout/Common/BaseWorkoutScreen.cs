@@ -6,7 +6,6 @@ using Sydenor.UI.Workout.Common.LoadingIndicator;
 using Sydenor.UI.Workout.Common.TopBar;
 using PeldaRia.UI;
 using PeldaRia.UI.Dialogs;
-using PeldaRia.UI.Extensions;
 using UnityEngine;
 
 namespace Sydenor.UI.Workout.Common

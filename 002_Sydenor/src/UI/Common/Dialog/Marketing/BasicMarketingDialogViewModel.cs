@@ -2,7 +2,6 @@ using Sydenor.Backend.Settings;
 using Sydenor.Backend.Translation;
 using Sydenor.UI.Sys.RemoteAnalytics.Model;
 using PeldaRia.UI.Dialogs;
-using static Sydenor.Backend.Translation.I18n.Dashboard;
 
 namespace Sydenor.UI.Common.Dialog.Marketing
 {
@@ -24,10 +23,10 @@ namespace Sydenor.UI.Common.Dialog.Marketing
         /// </summary>
         public static BasicMarketingDialogViewModel CreateLimitedAccessDialog(bool isPaused)
         {
-            string buttonTitle = isPaused ? I18n.Get("ResumeSubscriptionTitle") : I18n.Dashboard.Get(nameof(subscriptionButtonUpgradeText));
+            string buttonTitle = isPaused ? I18n.Get("ResumeSubscriptionTitle") : I18n.Dashboard.Get("subscriptionButtonUpgradeText");
             string message = isPaused ? I18n.Get("ResumeSubscriptionMessage") : I18n.Get("BuySubscriptionMessage");
             // The image lives on the CDN under AppConfig.CdnUrl and loads at display time.
-            return new Builder().WithTitle(I18n.Dashboard.Get(nameof(subscriptionLimitedAccessDialogSubscriptionExpired)))
+            return new Builder().WithTitle(I18n.Dashboard.Get("subscriptionLimitedAccessDialogSubscriptionExpired"))
                                 .WithMessage(message)
                                 .WithImageUrl($"{AppConfig.CdnUrl}/AppDialogImages/limited_access_dialog_picture.jpg")
                                 .WithPrimaryButton(new MarketingButtonViewModel(buttonTitle, DialogActionStyle.Default, 
