@@ -102,6 +102,7 @@ namespace Sydenor.UI
 
         public IAppCommandDispatcher AppCommandDispatcher { get; private set; }
         public ScreenStack ScreenStack { get; private set; }
+        public ScreenStack ScreensController => ScreenStack;
         public IBuildConfig BuildConfig { get; private set; }
         
         public GraphicsQualityController GraphicsQualityController { get; private set; }

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using NLog;
-using Sydenor.Backend.Enums.Config;
-using Sydenor.Backend.Permissions;
 using PeldaRia.Utils.Threading;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;

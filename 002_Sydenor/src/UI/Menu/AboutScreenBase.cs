@@ -1,6 +1,4 @@
 using System;
-using Sydenor.Backend.Multiplayer.API;
-using Sydenor.Backend.System;
 using Sydenor.Backend.Translation;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Consts;

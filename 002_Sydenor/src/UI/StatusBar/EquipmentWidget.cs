@@ -1,7 +1,6 @@
 #nullable enable
 
 using System.Linq;
-using Sydenor.Backend.BeFitter.Dto.Sydenor.Bike;
 using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.Route.Content;
 using Sydenor.UI.Common;

@@ -1,5 +1,4 @@
 using PeldaRia.UI;
-using Sydenor.Logging;
 using Sydenor.UI.Common.Consts;
 using System;
 using UnityEngine;

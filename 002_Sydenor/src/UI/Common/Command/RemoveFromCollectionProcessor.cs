@@ -5,7 +5,6 @@ using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.Content.Container;
 using Sydenor.Backend.Route.RouteCollection;
 using Sydenor.Backend.Route.Video;
-using Sydenor.Backend.Sys.Log;
 using Sydenor.Backend.Workout;
 using Sydenor.Backend.Workout.Content.Container;
 using Sydenor.UI.Common.Command;

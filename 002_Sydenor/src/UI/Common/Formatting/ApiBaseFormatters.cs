@@ -11,7 +11,6 @@ using Sydenor.Backend.Translation;
 using Sydenor.Backend.TrialChallenge.Model;
 using Sydenor.Backend.Utils;
 using Sydenor.Backend.WeeklyGoal.Model;
-using Sydenor.Backend.WeeklyGoal.Model.WeeklySummary;
 using Sydenor.UI.Common.Formatting.Views;
 using Sydenor.UI.Common.Styles;
 using PeldaRia.UI;

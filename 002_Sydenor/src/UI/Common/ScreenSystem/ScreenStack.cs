@@ -9,6 +9,7 @@ using Sydenor.UI.UIToolkit;
 using Sydenor.UI.UIToolkit.Common;
 using Sydenor.UI.UIToolkit.Training;
 using PeldaRia.Logging;
+using PeldaRia.UI;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -51,6 +52,15 @@ namespace Sydenor.UI.Common.ScreenSystem
         }
 
         public IScreen TopScreen => Stack.LastOrDefault();
+
+        /// <summary>
+        /// The stack from the bottom up, for callers of the former ScreensController.
+        /// </summary>
+        public List<IScreen> Screens => Stack;
+
+        public UIScreen Top => TopScreen as UIScreen;
+
+        public void Pop() => Pop(TopScreen);
 
         /// <summary>
         /// The screen root is made a child of uiRoot, and the device is forced into landscape

@@ -2,6 +2,7 @@ using Sydenor.Backend.Logging;
 using PeldaRia.UI.Controller;
 using Caliburn.Micro;
 using Sydenor.UI.Sys.RemoteAnalytics;
+using Sydenor.UI.Common.ScreenSystem;
 
 namespace Sydenor.UI.Common.Screens
 {
@@ -15,6 +16,8 @@ namespace Sydenor.UI.Common.Screens
         protected IUiAnalyticsManager uiAnalyticsManager;
 
         string crashHandlerScreenName;
+
+        protected ScreenStack ScreensController => UIController.Instance.ScreenStack;
 
         protected override void Awake()
         {

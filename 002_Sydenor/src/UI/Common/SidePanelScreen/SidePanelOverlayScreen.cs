@@ -1,6 +1,5 @@
 using Caliburn.Micro;
 using Sydenor.Backend.AnalyticsNew.Common;
-using Sydenor.Backend.AnalyticsNew.EventsSchema.Sport;
 using Sydenor.UI.Common.Dialog;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.Screens;

@@ -10,18 +10,10 @@ using PeldaRia.Configurations;
 using PeldaRia.UI;
 using PeldaRia.UI.Util;
 using PeldaRia.Utils;
-using Sydenor.Backend.Analytics;
-using Sydenor.Backend.Common.Api.Comment;
-using Sydenor.Backend.Common.Api.Comment.Model;
 using Sydenor.Backend.Content;
 using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.ContentProvider.Model;
-using Sydenor.Backend.ContentProvider.Source;
-using Sydenor.Backend.Events;
-using Sydenor.Backend.FollowViewModel;
-using Sydenor.Backend.FollowViewModel.Model;
-using Sydenor.Backend.UserViewModel;
 
 namespace Sydenor.UI.Common.Tiles
 {

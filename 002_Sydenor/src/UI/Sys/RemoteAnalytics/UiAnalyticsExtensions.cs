@@ -5,8 +5,6 @@ using Sydenor.UI.Common.Views;
 using Sydenor.UI.Training.Analytics;
 using PeldaRia.UI;
 using PeldaRia.UI.ListView;
-using Sydenor.UI.Sys.RemoteAnalytics.Addressables.Basic;
-using PeldaRia.UI.Analytics.Addressables;
 using PeldaRia.UI.Controller;
 using PeldaRia.Analytics;
 using Sydenor.Backend.Settings;

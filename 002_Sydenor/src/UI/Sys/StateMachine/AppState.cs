@@ -6,6 +6,10 @@ namespace Sydenor.UI.Sys.StateMachine
     /// </summary>
     public enum AppState
     {
+        /// <summary>
+        /// No state of its own: the top screen leaves the choice to the dialogs.
+        /// </summary>
+        Unspecified,
         Idle,
         Busy,
         InTraining

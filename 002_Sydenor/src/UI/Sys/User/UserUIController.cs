@@ -269,11 +269,11 @@ namespace Sydenor.UI.Sys.User
         }
 
         /// <summary>
-        /// Outside UserSerialized any pending deep link is dropped rather than held for later.
+        /// Outside Idle any pending deep link is dropped rather than held for later.
         /// </summary>
         private void PeriodicallyProcessPendingActions(AppState currentState)
         {
-            if (currentState != AppState.UserSerialized)
+            if (currentState != AppState.Idle)
             {
                 TryDiscardPendingDeepLink();
                 return;
@@ -290,7 +290,7 @@ namespace Sydenor.UI.Sys.User
         private void TryDisplayRatebox()
         {
             // Rechecked because the preceding steps in the same frame may have changed the state.
-            if (stateMachine.GetCurrentState() != AppState.UserSerialized)
+            if (stateMachine.GetCurrentState() != AppState.Idle)
             {
                 return;
             }
@@ -306,7 +306,7 @@ namespace Sydenor.UI.Sys.User
 
         private void TryDisplayNotificationPopUp()
         {
-            if (stateMachine.GetCurrentState() != AppState.UserSerialized)
+            if (stateMachine.GetCurrentState() != AppState.Idle)
             {
                 return;
             }
@@ -335,7 +335,7 @@ namespace Sydenor.UI.Sys.User
 
         private void TryDisplayGlobalChallengeReward()
         {
-            if (stateMachine.GetCurrentState() != AppState.UserSerialized)
+            if (stateMachine.GetCurrentState() != AppState.Idle)
             {
                 return;
             }

@@ -10,7 +10,6 @@ using PeldaRia.Utils.Clocks;
 using PeldaRia.Utils.Threading;
 using Sydenor.Backend.Http.UrlProvider;
 using Sydenor.Backend.Http.UrlProvider.RidersPortal;
-using Sydenor.Backend.Molecular.AppScreenId;
 using Sydenor.Backend.Network.SignalR.AppState;
 using Sydenor.Backend.Translation;
 using Sydenor.UI.Common;

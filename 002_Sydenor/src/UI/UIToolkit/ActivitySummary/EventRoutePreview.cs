@@ -2,8 +2,6 @@ using UnityEngine;
 using UnityEngine.UIElements;
 using Sydenor.Backend.Route.Model;
 using Sydenor.Backend.Utils;
-using Sydenor.Backend.Utils.Common.ModelPropertyDecorations;
-using Sydenor.Backend.Utils.Json;
 using Sydenor.UI.UIToolkit.Common.Elements.Image;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 

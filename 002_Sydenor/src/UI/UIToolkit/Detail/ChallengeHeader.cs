@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Sydenor.Backend.Challenge.Models;
 using Sydenor.Backend.ContentProvider.Container;
-using Sydenor.Backend.Route.Models;
 using Sydenor.Backend.Translation;
 using Sydenor.UI.Challenge.Common;
 using Sydenor.UI.Challenge.Content;

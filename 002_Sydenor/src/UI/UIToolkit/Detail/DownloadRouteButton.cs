@@ -1,6 +1,5 @@
 using System;
 using Sydenor.Backend.Route.Video;
-using Sydenor.Common.Runtime.Utils;
 using Sydenor.UI.UIToolkit.Common.Elements;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using Sydenor.UI.UIToolkit.Toasts;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using ArApp.Bff.Model.Content.Response.TrainingPlan;
 using Sydenor.Backend.ContentProvider.Container;
-using Sydenor.Backend.ContentProvider.Model.Formatters;
 using Sydenor.Backend.TrainingPlan.Model;
 using Colors = Sydenor.UI.Common.Consts.Colors.Design3;
 using Sydenor.UI.TrainingPlan.Content;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Caliburn.Micro;
-using Sydenor.Assets.Scripts.UI.UIToolkit.Garage.Tiles;
 using Sydenor.Backend;
 using Sydenor.Backend.Avatar;
 using Sydenor.Backend.Avatar.Model;

@@ -4,7 +4,6 @@ using System.Linq;
 using Caliburn.Micro;
 using PeldaRia.Utils;
 using PeldaRia.Utils.Threading;
-using Sydenor.Backend.Common.Devices;
 using Sydenor.Backend.Common.ScreenSystem;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Translation;

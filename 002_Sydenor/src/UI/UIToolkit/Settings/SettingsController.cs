@@ -3,7 +3,6 @@ using Caliburn.Micro;
 using Sydenor.Backend;
 using Sydenor.Backend.Common.ScreenSystem;
 using Sydenor.Backend.DeviceSet;
-using Sydenor.Backend.Exhibition;
 using Sydenor.Backend.FeatureFlags;
 using Sydenor.Backend.Http.UrlProvider;
 using Sydenor.Backend.Http.UrlProvider.RidersPortal;

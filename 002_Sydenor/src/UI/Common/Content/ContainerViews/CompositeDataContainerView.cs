@@ -6,7 +6,6 @@ using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.ContentProvider.LoadMore;
 using Sydenor.Backend.ContentProvider.Messages;
-using Sydenor.Backend.Utils.Extensions;
 using PeldaRia.UI;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Workout.Common;

@@ -1,7 +1,6 @@
 using System;
 using PeldaRia.UI;
 using Sydenor.Backend.ContentProvider;
-using Sydenor.Backend.User.Content;
 using Sydenor.UI.Common.Content.Layouts;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Device;

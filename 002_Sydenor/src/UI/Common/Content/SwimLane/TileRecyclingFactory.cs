@@ -26,7 +26,6 @@ using Sydenor.Backend.User;
 using Sydenor.Backend.WeeklyGoal.Content;
 using Sydenor.Backend.Workout.Content.Container;
 using Sydenor.Backend.Workout.WorkoutCollection.Content.Container;
-using Sydenor.OneTimeAction;
 using Sydenor.UI.Achievement.Tiles;
 using Sydenor.UI.Challenge.Tiles;
 using Sydenor.UI.Common.ScreenSystem;

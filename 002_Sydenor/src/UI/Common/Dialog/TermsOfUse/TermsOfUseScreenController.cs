@@ -7,7 +7,6 @@ using PeldaRia;
 using Sydenor.UI.Common.Screens;
 using Sydenor.Backend.Tos;
 using Sydenor.UI.Common.Command;
-using Sydenor.Backend.Http.OAuth2.Errors;
 using Sydenor.UI.Common.Dialog.QR;
 using UnityEngine;
 using Sydenor.Backend.Settings;

@@ -4,6 +4,7 @@ using PeldaRia.UI.Controller;
 using Sydenor.UI;
 using Sydenor.UI.Training;
 using Sydenor.UI.Common.Consts;
+using Sydenor.UI.Common.ScreenSystem;
 using PeldaRia.Utils;
 using Sydenor.UI.Workout.Training;
 using Sydenor.UI.Workout.Training.FreeWorkout;
@@ -72,7 +73,7 @@ namespace Sydenor.UI.Sys.Debug.AdminDebugView
     public class CareerFtpViewController : ViewController
     {
         private CareerFtpView view;
-        private ScreensController screensController;
+        private ScreenStack screensController;
         private bool tryFindTrainingScreenController = true;
         private BaseTrainingScreenController trainingScreenController;
 

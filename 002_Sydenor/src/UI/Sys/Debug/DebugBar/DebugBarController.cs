@@ -4,7 +4,6 @@ using Sydenor.Backend.Career;
 using Sydenor.Backend.Career.Levels;
 using Sydenor.Backend.Career.Model;
 using Sydenor.Backend.DeviceSet;
-using Sydenor.Lagcom;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Training;
 using Sydenor.UI.UIToolkit.Toasts;

@@ -1,4 +1,3 @@
-using Sydenor.Backend.MEvents;
 using PeldaRia.Analytics;
 using PeldaRia.Analytics.Common;
 using PeldaRia.Analytics.Model;

@@ -1,5 +1,4 @@
 using Sydenor.Backend.Http.DeepLink.Messages;
-using Sydenor.Backend.User.Content;
 using Sydenor.UI.Common.ScreenSystem;
 
 namespace Sydenor.UI.Sys.UserDeepLink.MessageResolvers

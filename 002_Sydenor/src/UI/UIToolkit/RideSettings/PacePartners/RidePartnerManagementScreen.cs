@@ -6,7 +6,6 @@ using PeldaRia.Utils.Formatters;
 using Sydenor.Backend.Utils;
 using UnityEngine;
 using UnityEngine.UIElements;
-using Sydenor.Backend.Route.Event;
 using Sydenor.Backend.Route.VirtualPartner;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Training.PacePartnerRiders;

@@ -14,7 +14,6 @@ using Sydenor.Backend.Training.Riders.VirtualPartner;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Model;
 using Sydenor.Backend.User.Settings;
-using Sydenor.Backend.User.Settings.UserConfig;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Training.PacePartnerRiders;
 using Sydenor.UI.UIToolkit.RideSettings.VirtualPartners;

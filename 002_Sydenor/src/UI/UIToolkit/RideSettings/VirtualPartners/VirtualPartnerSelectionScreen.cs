@@ -5,7 +5,6 @@ using System.Linq;
 
 using Sydenor;
 using Sydenor.Backend;
-using Sydenor.Backend.Profiles;
 using Sydenor.Backend.Route.VirtualPartner;
 using Sydenor.Backend.Translation;
 using Sydenor.Backend.Utils;

@@ -4,7 +4,6 @@ using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.ContentProvider.LoadMore;
 using Sydenor.Backend.ContentProvider.Messages;
-using Sydenor.Backend.Output;
 using Sydenor.Backend.Settings;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage;
 using Sydenor.UI.Common.Content.Screens;

@@ -1,8 +1,6 @@
 using System;
 using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.ContentProvider.Container;
-using Sydenor.Backend.ContentProvider.Router;
-using Sydenor.Backend.ContentProvider.Sections;
 using Sydenor.UI.Common.Buttons;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage;
 using Sydenor.UI.Common.Content.Screens;

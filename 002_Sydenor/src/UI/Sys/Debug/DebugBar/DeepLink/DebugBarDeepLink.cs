@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Caliburn.Micro;
 using Sydenor.Backend.Http.DeepLink;
-using Sydenor.Backend.Tracking;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using Sydenor.UI.UIToolkit.Toasts;
 using UnityEngine;

@@ -4,7 +4,6 @@ using Sydenor.Backend.Event.Content;
 using Sydenor.Backend.Event.Invitation.Content;
 using Sydenor.Backend.Event.Invitation.Model;
 using Sydenor.Backend.Event.Model;
-using Sydenor.Backend.ExternalServices.AnalyticsProviders.TrackPoint.Contexts;
 using Sydenor.Backend.Translation;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Common.Consts;

@@ -1,5 +1,4 @@
 using Sydenor.Backend.ContentProvider;
-using Sydenor.Backend.ExternalServices.AnalyticsProviders.TrackPoint.Contexts;
 using Sydenor.Backend.QuestLog.Content;
 using Sydenor.Backend.QuestLog.Model;
 using Sydenor.UI.Common.ScreenSystem;

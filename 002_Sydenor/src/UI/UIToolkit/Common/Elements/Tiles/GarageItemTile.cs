@@ -1,8 +1,6 @@
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.Backend.Avatar.Model;
 using Sydenor.Backend.ContentProvider;
-using Sydenor.Backend.ExternalServices.AnalyticsProviders.TrackPoint.Contexts;
-using Sydenor.Backend.Inventory.Model;
 using Sydenor.Backend.NewContent.Model;
 using Sydenor.UI.UIToolkit.Common.Elements.Image;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;

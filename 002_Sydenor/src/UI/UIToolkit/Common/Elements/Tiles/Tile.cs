@@ -5,7 +5,6 @@ using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using UnityEngine;
 using UnityEngine.UIElements;
 using PeldaRia.Utils;
-using Sydenor.Backend.ContentProvider.Content;
 using Sydenor.Backend.ContentProvider.Container;
 
 namespace Sydenor.UI.UIToolkit.Common.Elements.Tiles

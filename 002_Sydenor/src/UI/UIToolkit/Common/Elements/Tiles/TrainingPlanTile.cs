@@ -3,7 +3,6 @@ using System.Linq;
 using ArApp.Bff.Model.Content.Response.TrainingPlan;
 using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.ContentProvider.Model;
-using Sydenor.Backend.ContentProvider.Model.Core.Tag;
 using Sydenor.Backend.TrainingPlan.Content;
 using Sydenor.Backend.TrainingPlan.Model;
 using Sydenor.Backend.Translation;
