@@ -4,6 +4,7 @@ using Sydenor.Backend.Settings;
 using Sydenor.Backend.Tos;
 using Sydenor.UI.Common.Dialog.Command;
 using Sydenor.UI.Common.Dialog.QR;
+using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Common.ScreenSystem;
 using PeldaRia.UI;
