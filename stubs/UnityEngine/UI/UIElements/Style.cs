@@ -211,6 +211,7 @@ namespace UnityEngine.UIElements
         StyleEnum<Visibility> visibility { get; set; }
         StyleEnum<Overflow> overflow { get; set; }
         StyleEnum<FlexDirection> flexDirection { get; set; }
+        StyleEnum<Wrap> flexWrap { get; set; }
         StyleEnum<Justify> justifyContent { get; set; }
         StyleEnum<Align> alignItems { get; set; }
         StyleEnum<WhiteSpace> whiteSpace { get; set; }
@@ -279,6 +280,7 @@ namespace UnityEngine.UIElements
         public StyleEnum<Visibility> visibility { get; set; }
         public StyleEnum<Overflow> overflow { get; set; }
         public StyleEnum<FlexDirection> flexDirection { get; set; }
+        public StyleEnum<Wrap> flexWrap { get; set; }
         public StyleEnum<Justify> justifyContent { get; set; }
         public StyleEnum<Align> alignItems { get; set; } = Align.Stretch;
         public StyleEnum<WhiteSpace> whiteSpace { get; set; }
