@@ -1,4 +1,4 @@
-// Stand-in for Unity's host services (UnityEngine.Application, Debug, PlayerPrefs, Screen, SystemInfo, Random): plain values and files under one data folder.
+// Stand-in for Unity's host services (UnityEngine.Application, Debug, PlayerPrefs, Screen, SystemInfo, Random, FrameTimingManager): plain values and files under one data folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -205,5 +205,19 @@ namespace UnityEngine
     public static class TouchScreenKeyboard
     {
         public static bool visible => false;
+    }
+
+    public struct FrameTiming
+    {
+        public double cpuMainThreadFrameTime;
+        public double cpuRenderThreadFrameTime;
+        public double gpuFrameTime;
+    }
+
+    // The host measures no frames here, so no timings are ever captured.
+    public static class FrameTimingManager
+    {
+        public static void CaptureFrameTimings() { }
+        public static uint GetLatestTimings(uint numFrames, FrameTiming[] timings) => 0;
     }
 }
