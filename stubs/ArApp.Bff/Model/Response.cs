@@ -323,6 +323,13 @@ namespace ArApp.Bff.Model.Response
         public bool HasCompleted { get; set; }
         public string Id { get; set; }
     }
+    public class TutorialRideContractData
+    {
+        public string RiderType { get; set; }
+        public string EntityType { get; set; }
+        public string EntityId { get; set; }
+        public System.Text.Json.JsonElement Scenario { get; set; }
+    }
     public class PacePartnerContractData
     {
         public string SignedCookie { get; set; }
