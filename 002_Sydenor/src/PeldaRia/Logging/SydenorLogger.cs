@@ -48,5 +48,23 @@ namespace PeldaRia.Logging
             var key = logger.Name + "|" + string.Join("|", keys ?? Array.Empty<object>());
             return Logged.TryAdd(key, true) ? logger : Silent;
         }
+
+        /// <summary>
+        /// The logger the first time in the app's run that it is asked with these keys, null after.
+        /// </summary>
+        public static ILogger OncePerApp(this ILogger logger, params object[] keys) =>
+            logger.Once(keys) == Silent ? null : logger;
+
+        /// <summary>
+        /// Logs an error once in the app's run for these keys, or every time while debugging.
+        /// </summary>
+        public static void ErrorOncePerAppOrDebug(this ILogger logger, Exception exception, bool debug, Func<string> message, params object[] keys) =>
+            (debug ? logger : logger.OncePerApp(keys))?.Error(exception, message());
+
+        /// <summary>
+        /// Logs a warning once for these keys while the app runs for its user, or every time while debugging.
+        /// </summary>
+        public static void WarnOncePerUserOrDebug(this ILogger logger, Exception exception, bool debug = false, Func<string> message = null, params object[] domainObjects) =>
+            (debug ? logger : logger.OncePerApp(domainObjects))?.Warn(exception, message?.Invoke());
     }
 }
