@@ -50,6 +50,11 @@ namespace PeldaRia.Logging
         }
 
         /// <summary>
+        /// Forgets what was logged once, so it is logged again.
+        /// </summary>
+        public static void ClearOnce() => Logged.Clear();
+
+        /// <summary>
         /// The logger the first time in the app's run that it is asked with these keys, null after.
         /// </summary>
         public static ILogger OncePerApp(this ILogger logger, params object[] keys) =>
