@@ -9,6 +9,7 @@ using NLog;
 using Sydenor.Backend.Common.Cancellation;
 using Sydenor.Backend.Friend.Model;
 using Sydenor.Backend.Network.SignalR.Hubs.ServerEvent.Messages.FriendStatusUpdated;
+using Sydenor.Backend.Settings;
 using Sydenor.Backend.UserStatus.Model;
 using Sydenor.Backend.Utils;
 using PeldaRia.Logging;

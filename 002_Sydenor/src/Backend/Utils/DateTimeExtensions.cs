@@ -1,0 +1,13 @@
+using System;
+
+namespace Sydenor.Backend.Utils
+{
+    public static class DateTimeExtensions
+    {
+        /// <summary>
+        /// Subtracts without going below DateTime.MinValue (where plain subtraction throws).
+        /// </summary>
+        public static DateTime SafeSubtract(this DateTime value, TimeSpan span) =>
+            value - DateTime.MinValue < span ? DateTime.MinValue : value - span;
+    }
+}
