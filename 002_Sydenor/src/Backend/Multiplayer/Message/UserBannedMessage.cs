@@ -1,17 +1,19 @@
 namespace Sydenor.Backend.Multiplayer.Message
 {
     /// <summary>
-    /// A rider was banned by the anti-cheat; IsMainRider tells whether it is the user himself.
+    /// A rider of the multiplayer session was banned; IsMainRider tells it is the user.
     /// </summary>
     public class UserBannedMessage
     {
-        public string FirebaseUid { get; }
-        public bool IsMainRider { get; }
-
-        public UserBannedMessage(string firebaseUid, bool isMainRider)
+        public UserBannedMessage(string firebaseUid, string userName, bool isMainRider)
         {
             FirebaseUid = firebaseUid;
+            UserName = userName;
             IsMainRider = isMainRider;
         }
+
+        public string FirebaseUid { get; }
+        public string UserName { get; }
+        public bool IsMainRider { get; }
     }
 }
