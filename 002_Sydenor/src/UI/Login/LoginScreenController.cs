@@ -8,7 +8,7 @@ using Sydenor.Backend.Auth.Analytics;
 using Sydenor.Backend.Auth.Model;
 using Sydenor.Backend.Auth.Utils;
 using Sydenor.Backend.Http;
-using Sydenor.Backend.Http.RequestManager;
+using Sydenor.Backend.Http.RequestManager.Exceptions;
 using Sydenor.Backend.Http.UrlProvider;
 using Sydenor.Backend.Http.UrlProvider.AccountPortal;
 using Sydenor.Backend.Settings;

@@ -10,7 +10,7 @@ using Sydenor.Backend.Event.Content;
 using Sydenor.Backend.Event.Invitation;
 using Sydenor.Backend.Event.Invitation.Model;
 using Sydenor.Backend.Event.Model;
-using Sydenor.Backend.Http.RequestManager;
+using Sydenor.Backend.Http.RequestManager.Exceptions;
 using Sydenor.Backend.Training.Command;
 using Sydenor.Backend.Translation;
 using Sydenor.Backend.Utils.Training;
