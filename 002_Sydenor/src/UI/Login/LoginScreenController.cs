@@ -6,7 +6,6 @@ using NLog;
 using Sydenor.Backend.Auth;
 using Sydenor.Backend.Auth.Analytics;
 using Sydenor.Backend.Auth.Model;
-using Sydenor.Backend.Auth.Utils;
 using Sydenor.Backend.Http;
 using Sydenor.Backend.Http.RequestManager.Exceptions;
 using Sydenor.Backend.Http.UrlProvider;

@@ -14,7 +14,6 @@ using Sydenor.Backend.Translation;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Model;
 using Sydenor.Backend.User.Settings;
-using Sydenor.MP.Client.Protocol.Gen;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Dialog.QR;
 using Sydenor.UI.Common.ScreenSystem;

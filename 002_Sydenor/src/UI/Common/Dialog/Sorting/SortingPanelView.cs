@@ -8,7 +8,6 @@ using Sydenor.UI.Common.Content.Screens;
 using Sydenor.UI.Common.Styles;
 using Sydenor.Backend;
 using Sydenor.Backend.Sort;
-using Sydenor.MP.Common.ActivityStatusService.Contracts;
 using PeldaRia.Utils;
 using PeldaRia.UI.ToggleBar;
 using Sydenor.Backend.Event.Model;
