@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Sydenor.Backend.Device.Ble.Zwift.ProtoBuffer;
 
 namespace Sydenor.Backend.Device.Ble.Zwift
 {
@@ -51,5 +52,14 @@ namespace Sydenor.Backend.Device.Ble.Zwift
 
         public static bool IsBikeControlDevice(string name, IEnumerable<Guid> services) =>
             services?.Contains(BleApi.Services.BikeControl) == true;
+
+        public static bool HasFlag(uint buttonMap, RideButtonMask mask) => (buttonMap & (uint)mask) != 0;
+
+        public static bool TryGetAnalogControlValue(IEnumerable<RideAnalogKeyPress> analogButtons, RideAnalogLocation location, out int value)
+        {
+            var press = analogButtons?.FirstOrDefault(p => p.Location == location);
+            value = press?.AnalogValue ?? 0;
+            return press != null;
+        }
     }
 }
