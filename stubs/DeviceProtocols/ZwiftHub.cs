@@ -32,8 +32,58 @@ namespace Sydenor.Backend.Device.Ble.Zwift.ProtoBuffer
         public RideAnalogKeyPress[] AnalogButtons { get; set; }
     }
 
+    public sealed class PhysicalParam
+    {
+        public uint GearRatioX10000 { get; set; }
+        public uint RiderWeightx100 { get; set; }
+        public uint BikeWeightx100 { get; set; }
+    }
+
+    public sealed class SimulationParam
+    {
+        public int Wind { get; set; }
+        public int InclineX100 { get; set; }
+        public uint Crr { get; set; }
+        public uint CWa { get; set; }
+    }
+
     public sealed class HubCommand
     {
+        public PhysicalParam Physical { get; set; }
+        public SimulationParam Simulation { get; set; }
+        public uint PowerTarget { get; set; }
         public byte[] ToByteArray() => throw new NotSupportedException("Zwift message layout is not in the program");
+    }
+
+    public sealed class HubRequest
+    {
+        public uint DataId { get; set; }
+        public byte[] ToByteArray() => throw new NotSupportedException("Zwift message layout is not in the program");
+    }
+
+    public sealed class HubRidingData
+    {
+        public static StandInParser<HubRidingData> Parser { get; } = new();
+        public uint Power { get; set; }
+        public uint Cadence { get; set; }
+        public uint SpeedX100 { get; set; }
+        public uint HR { get; set; }
+    }
+
+    public sealed class DeviceInformationContent
+    {
+        public System.Collections.Generic.List<uint> ReplyData { get; } = new();
+    }
+
+    public sealed class DeviceInformationSubContent
+    {
+        public DeviceInformationContent Content { get; set; }
+    }
+
+    public sealed class DeviceInformation
+    {
+        public static StandInParser<DeviceInformation> Parser { get; } = new();
+        public uint InformationId { get; set; }
+        public DeviceInformationSubContent SubContent { get; set; }
     }
 }

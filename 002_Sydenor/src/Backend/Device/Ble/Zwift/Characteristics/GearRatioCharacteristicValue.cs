@@ -26,7 +26,7 @@ namespace Sydenor.Backend.Device.Ble.Zwift.Characteristics
                     $"Unexpected data flag value. First data item should be {0x3c}, {data[0]} found.");
             }
 
-            var deviceInformation = DeviceInformation.Parser.ParseFrom(data.Skip(1).ToArray());
+            var deviceInformation = ProtoBuffer.DeviceInformation.Parser.ParseFrom(data.Skip(1).ToArray());
 
             var dataInfo = deviceInformation?.SubContent?.Content?.ReplyData;
             // The gear ratio is set only when the info id is 0x208 and reply data is present.
