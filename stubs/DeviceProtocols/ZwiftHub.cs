@@ -3,6 +3,12 @@ using System;
 
 namespace Sydenor.Backend.Device.Ble.Zwift.ProtoBuffer
 {
+    public static class ZwifthubReflection
+    {
+        public static Google.Protobuf.Reflection.FileDescriptor Descriptor =>
+            throw new NotSupportedException("Zwift message layout is not in the program");
+    }
+
     public sealed class StandInParser<T>
     {
         public T ParseFrom(byte[] data) => throw new NotSupportedException("Zwift message layout is not in the program");
