@@ -39,6 +39,12 @@ namespace ArApp.Bff.Client
     {
         Task<IContentContainerContractData> GetContentContainerAsync(ContentAddress address, bool forceLoad = false, CancellationToken ct = default);
         Task<List<IContentContainerContractData>> LoadMoreAsync(ContentAddress address, int limit, int? offset = null, string token = null, CancellationToken ct = default);
+        Task<NewContentContractData<RouteContractData>> GetNewRoutesAsync(int? limit = null, CancellationToken ct = default);
+        Task<NewContentContractData<WorkoutContractData>> GetNewWorkoutsAsync(int? limit = null, CancellationToken ct = default);
+        Task<NewContentContractData<ChallengeContractData>> GetNewChallengesAsync(int? limit = null, CancellationToken ct = default);
+        Task<NewContentContractData<EventContractData>> GetNewEventsAsync(int? limit = null, CancellationToken ct = default);
+        Task<NewContentContractData<string>> GetNewAvatarPartIdsAsync(int? limit = null, CancellationToken ct = default);
+        Task<NewContentContractData<TrainingPlanContractData>> GetNewTrainingPlansAsync(int? limit = null, CancellationToken ct = default);
     }
 
     internal class BffContentClient : BffClientBase, IBffContentClient
@@ -46,6 +52,12 @@ namespace ArApp.Bff.Client
         public BffContentClient(IBffOperationExecutor e, BffClientOptions o) : base(e, o) { }
         public Task<IContentContainerContractData> GetContentContainerAsync(ContentAddress address, bool forceLoad = false, CancellationToken ct = default) => Get<IContentContainerContractData>("content", ct, Query(address, ("forceLoad", forceLoad ? "true" : null)));
         public Task<List<IContentContainerContractData>> LoadMoreAsync(ContentAddress address, int limit, int? offset = null, string token = null, CancellationToken ct = default) => Get<List<IContentContainerContractData>>("content/load-more", ct, Query(address, ("limit", limit.ToString()), ("offset", offset?.ToString()), ("token", token)));
+        public Task<NewContentContractData<RouteContractData>> GetNewRoutesAsync(int? limit = null, CancellationToken ct = default) => Get<NewContentContractData<RouteContractData>>("content/new/routes", ct, new { limit });
+        public Task<NewContentContractData<WorkoutContractData>> GetNewWorkoutsAsync(int? limit = null, CancellationToken ct = default) => Get<NewContentContractData<WorkoutContractData>>("content/new/workouts", ct, new { limit });
+        public Task<NewContentContractData<ChallengeContractData>> GetNewChallengesAsync(int? limit = null, CancellationToken ct = default) => Get<NewContentContractData<ChallengeContractData>>("content/new/challenges", ct, new { limit });
+        public Task<NewContentContractData<EventContractData>> GetNewEventsAsync(int? limit = null, CancellationToken ct = default) => Get<NewContentContractData<EventContractData>>("content/new/events", ct, new { limit });
+        public Task<NewContentContractData<string>> GetNewAvatarPartIdsAsync(int? limit = null, CancellationToken ct = default) => Get<NewContentContractData<string>>("content/new/avatar-parts", ct, new { limit });
+        public Task<NewContentContractData<TrainingPlanContractData>> GetNewTrainingPlansAsync(int? limit = null, CancellationToken ct = default) => Get<NewContentContractData<TrainingPlanContractData>>("content/new/training-plans", ct, new { limit });
 
         private static Dictionary<string, string> Query(ContentAddress address, params (string Key, string Value)[] extra)
         {

@@ -4,5 +4,9 @@ using System.Collections.Generic;
 
 namespace ArApp.Bff.Model.Basic
 {
-    public class RemoteAppActionContractData { }
+    public class RemoteAppActionContractData
+    {
+        public string ActionUrl { get; set; }
+        public string ActionTitle { get; set; }
+    }
 }

@@ -330,6 +330,11 @@ namespace ArApp.Bff.Model.Response
         public string EntityId { get; set; }
         public System.Text.Json.JsonElement Scenario { get; set; }
     }
+    public class NewContentContractData<T>
+    {
+        public List<T> Items { get; set; }
+        public int TotalCount { get; set; }
+    }
     public class PacePartnerContractData
     {
         public string SignedCookie { get; set; }

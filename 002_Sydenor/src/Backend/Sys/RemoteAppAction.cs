@@ -21,6 +21,10 @@ namespace Sydenor.Backend.Sys
             ActionTitle = actionTitle;
         }
 
+        public RemoteAppAction(ArApp.Bff.Model.Basic.RemoteAppActionContractData data) : this(data?.ActionUrl, data?.ActionTitle)
+        {
+        }
+
         public bool IsDeeplink => IsDeepLink(IoC.Get<DeepLinkProcessor>(), ActionUrl);
 
         public Task Process() => Process(IoC.Get<DeepLinkProcessor>(), IoC.Get<IUrlOpener>());
