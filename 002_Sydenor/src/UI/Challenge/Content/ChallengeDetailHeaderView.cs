@@ -9,6 +9,7 @@ using Sydenor.UI.Challenge.Common;
 using Sydenor.UI.Challenge.Content.ControlComponents;
 using PeldaRia.UI;
 using PeldaRia.Utils.Units;
+using Sydenor.Backend.Challenge.Models;
 
 namespace Sydenor.UI.Challenge.Content {
     /// <summary>

@@ -2,6 +2,7 @@ using PeldaRia.UI;
 using PeldaRia.Utils.Units;
 using Sydenor.Backend.TrialChallenge;
 using Sydenor.Backend.TrialChallenge.Content.Container;
+using Sydenor.Backend.TrialChallenge.Model;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Styles;
