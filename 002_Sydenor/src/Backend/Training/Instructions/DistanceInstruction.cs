@@ -8,6 +8,7 @@ namespace Sydenor.Backend.Training.Instructions
         /// Route distance at which the instruction becomes due.
         /// </summary>
         public double ShowAtRouteDistance { get; private set; }
+        public override InRideInstructionType Type => InRideInstructionType.Distance;
 
         public DistanceInstruction(string text, double showAtRouteDistance) : base(text)
         {

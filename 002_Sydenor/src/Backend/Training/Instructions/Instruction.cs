@@ -11,6 +11,7 @@ namespace Sydenor.Backend.Training.Instructions
 
         public string Text { get; protected set; }
         public TimeSpan DisplayDuration { get; protected set; }
+        public abstract InRideInstructionType Type { get; }
         
         public Instruction(string text)
         {
@@ -23,5 +24,12 @@ namespace Sydenor.Backend.Training.Instructions
             this.Text = text;
             this.DisplayDuration = duration;
         }
+    }
+
+    public enum InRideInstructionType
+    {
+        Time,
+        Distance,
+        Interval,
     }
 }

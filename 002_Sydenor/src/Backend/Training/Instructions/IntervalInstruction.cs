@@ -7,6 +7,8 @@ namespace Sydenor.Backend.Training.Instructions
     /// </summary>
     public class IntervalInstruction : Instruction
     {
+        public override InRideInstructionType Type => InRideInstructionType.Interval;
+
         public IntervalInstruction(string text) : base(text)
         {
         }

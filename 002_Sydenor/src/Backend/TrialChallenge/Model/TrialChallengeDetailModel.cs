@@ -94,7 +94,7 @@ namespace Sydenor.Backend.TrialChallenge.Model
     /// </summary>
     public class TrialChallengeTaskInstructionItem
     {
-        public TimeInRideInstruction TimeInstruction { get; }
+        public TimeInstruction TimeInstruction { get; }
 
         public TrialChallengeTaskInstructionItem(TrialChallengeTaskInstructionContractData contractData)
         {
@@ -106,7 +106,7 @@ namespace Sydenor.Backend.TrialChallenge.Model
             var instructionText = contractData.Text;
             var showFor = TimeSpan.FromSeconds(showForSeconds);
             
-            TimeInstruction = new TimeInRideInstruction(instructionText, TimeSpan.FromSeconds(showAt), showFor);
+            TimeInstruction = new TimeInstruction(instructionText, TimeSpan.FromSeconds(showAt), showFor);
         }
     }
 

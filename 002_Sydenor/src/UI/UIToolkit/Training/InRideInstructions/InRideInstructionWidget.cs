@@ -27,7 +27,7 @@ namespace Sydenor.UI.UIToolkit.Training.InRideInstructions
         private readonly VisualElement background;
         private readonly Label instructionLabel;
 
-        private List<InRideInstruction> instructions;
+        private List<Instruction> instructions;
         private ITraining training;
         private bool showing;
         /// <summary>
@@ -61,11 +61,11 @@ namespace Sydenor.UI.UIToolkit.Training.InRideInstructions
             // instructions only for Workout, then AR messages only for Training. If none apply, no
             // update is registered and the widget stays hidden.
             if (!trialInstructions.IsNullOrEmpty())
-                instructions = trialInstructions.Select(i => i.TimeInstruction).Cast<InRideInstruction>().ToList();
+                instructions = trialInstructions.Select(i => i.TimeInstruction).Cast<Instruction>().ToList();
             else if (variant == RideScreenVariant.Workout && !workoutInstructions.IsNullOrEmpty())
-                instructions = workoutInstructions.Select(TimeInRideInstruction.Create).Cast<InRideInstruction>().ToList();
+                instructions = workoutInstructions.Select(TimeInstruction.Create).Cast<Instruction>().ToList();
             else if (variant == RideScreenVariant.Training && !trainingMessages.IsNullOrEmpty())
-                instructions = trainingMessages.Cast<InRideInstruction>().ToList();
+                instructions = trainingMessages.Cast<Instruction>().ToList();
             else
                 return;
 
@@ -134,14 +134,14 @@ namespace Sydenor.UI.UIToolkit.Training.InRideInstructions
             SetInstruction(currentInstruction.Text);
         }
 
-        private bool ShouldBeShown(InRideInstruction instruction) => instruction.Type switch
+        private bool ShouldBeShown(Instruction instruction) => instruction.Type switch
         {
             InRideInstructionType.Time => ShouldShowTimeInstruction(instruction),
             InRideInstructionType.Distance => ShouldShowDistanceInstruction(instruction),
             _ => false
         };
 
-        private bool ShouldShowTimeInstruction(InRideInstruction instruction)
+        private bool ShouldShowTimeInstruction(Instruction instruction)
         {
             var trainingTime = training switch
             {
@@ -153,26 +153,26 @@ namespace Sydenor.UI.UIToolkit.Training.InRideInstructions
             if (double.IsNaN(trainingTime))
                 return false;
 
-            var trainingTimeDifference = trainingTime - ((instruction as TimeInRideInstruction)?.ShowAtTrainingTime.TotalSeconds);
+            var trainingTimeDifference = trainingTime - ((instruction as TimeInstruction)?.ShowAtTrainingTime.TotalSeconds);
             // An instruction is due within ±1 s of its time. With a 500 ms update, each falls
             // inside that window on at least one tick. A Time-type instruction that is not a
-            // TimeInRideInstruction gives a difference of 0, so it is always due.
+            // TimeInstruction gives a difference of 0, so it is always due.
             return Math.Abs(trainingTimeDifference ?? 0) < 1;
         }
 
-        private bool ShouldShowDistanceInstruction(InRideInstruction instruction)
+        private bool ShouldShowDistanceInstruction(Instruction instruction)
         {
             double distance = ((training as RouteTraining)?.MainRider.RouteDistance) ?? double.NaN;
             if (double.IsNaN(distance))
                 return false;
 
-            var trainingDifference = distance - ((instruction as DistanceInRideInstruction)?.ShowAtRouteDistance);
+            var trainingDifference = distance - ((instruction as DistanceInstruction)?.ShowAtRouteDistance);
             // The distance window is ±10 in route distance units, for example 990 to 1010 for
             // 1000. Only route trainings have a distance.
             return Math.Abs(trainingDifference ?? 0) < 10;
         }
 
-        private List<DistanceInRideInstruction> CreateInRideMessages(TrainingScreenSettings settings)
+        private List<DistanceInstruction> CreateInRideMessages(TrainingScreenSettings settings)
         {
             var settingsInRideMessages = settings?.ArData?.InRideMessages;
             if (settingsInRideMessages.IsNullOrEmpty())
@@ -186,12 +186,12 @@ namespace Sydenor.UI.UIToolkit.Training.InRideInstructions
             // distance.
             var videoPointsSync = new VideoPointsSync(videoPoints, 29.97f);
 
-            var result = new List<DistanceInRideInstruction>();
+            var result = new List<DistanceInstruction>();
             foreach (var im in settingsInRideMessages)
             {
                 var distance = videoPointsSync.GetDistanceForVideoFrame(im.Frame);
                 var duration = TimeSpan.FromSeconds(im.Duration);
-                var instruction = new DistanceInRideInstruction(im.Text, distance, duration);
+                var instruction = new DistanceInstruction(im.Text, distance, duration);
                 result.Add(instruction);
             }
 
