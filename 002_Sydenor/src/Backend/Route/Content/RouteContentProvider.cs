@@ -42,10 +42,9 @@ namespace Sydenor.Backend.Route.Content
                 recommendationManager ?? throw new ArgumentNullException(nameof(recommendationManager));
             this.featureFlagManager = featureFlagManager;
 
-            // One hour is expressed in minutes, which is the unit this schedule takes, so the
-            // trending routes refresh at most once per hour.
+            // The schedule takes seconds, so the trending routes refresh at most once per hour.
             trendingRoutesPeriodicRefresh =
-                SchedulePolicyFactory.ClockSchedulePolicyAsync((int) TimeSpan.FromHours(1).TotalMinutes, TryRefreshTrendingRoutes);
+                SchedulePolicyFactory.ClockSchedulePolicyAsync((int) TimeSpan.FromHours(1).TotalSeconds, TryRefreshTrendingRoutes);
         }
 
         async Task IRefreshable.RefreshAsync()
