@@ -446,8 +446,8 @@ namespace Sydenor.Backend.Route.Video
 
             switch (data.Result.Status)
             {
-                case DownloaderResultStatus.Unknown:
-                    // Unknown is the status a completed download leaves here, shown as Done.
+                case DownloaderResultStatus.Downloaded:
+                    // Downloaded is the status a completed download leaves here, shown as Done.
                     return RouteVideoDownloadStatus.Done;
                 // observed after updating to 1.21 Status changed from Unknown to NotModified,  can lead from RequestManager
                 case DownloaderResultStatus.NotModified:
