@@ -23,7 +23,24 @@ namespace MPCommon.Messages
         public TrainerType TrainerType { get; set; }
         public MpRideMode RideMode { get; set; }
         public MpBanReason BanReason { get; set; }
+        public AvatarInfo AvatarInfo { get; set; }
         public bool IsBanned => BanReason != MpBanReason.None;
+    }
+
+    /// <summary>
+    /// A rider's avatar as sent to the room: the preset it started from and one part per category.
+    /// </summary>
+    public class AvatarInfo
+    {
+        public string PresetId { get; set; }
+        public System.Collections.Generic.List<AvatarPartInfo> Parts { get; set; } = new System.Collections.Generic.List<AvatarPartInfo>();
+    }
+
+    public class AvatarPartInfo
+    {
+        public string Id { get; set; }
+        public string Category { get; set; }
+        public string Color { get; set; }
     }
 
     /// <summary>

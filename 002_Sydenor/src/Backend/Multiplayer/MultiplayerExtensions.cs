@@ -1,6 +1,8 @@
 using System;
+using System.Linq;
 using MPCommon.Messages;
 using Sydenor.Backend.Avatar;
+using Sydenor.Backend.Avatar.Model;
 using Sydenor.Backend.DeviceSet;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.Training.Riders.Settings;
@@ -47,6 +49,18 @@ namespace Sydenor.Backend.Multiplayer
         {
             return Math.Round(ri.RealityLevel / 100d, 2);
         }
+
+        public static AvatarInfo ToAvatarInfo(this UserAvatarSetup setup) => setup == null ? null : new AvatarInfo
+        {
+            PresetId = setup.PresetId,
+            Parts = setup.Parts?.Select(p => new AvatarPartInfo { Id = p.Id, Category = p.Category, Color = p.Color }).ToList()
+        };
+
+        public static UserAvatarSetup ToAvatarSetup(this AvatarInfo info) => info == null ? null : new UserAvatarSetup
+        {
+            PresetId = info.PresetId,
+            Parts = info.Parts?.Select(p => new AvatarPart { Id = p.Id, Category = p.Category, Color = p.Color }).ToList()
+        };
 
         public static NetRiderTrainerType ToNetRiderTrainerType(this TrainerType trainerType)
         {

@@ -14,7 +14,7 @@ namespace Sydenor.Backend.Training.Riders
     {
         protected int riderId;
 
-        private double lastClockTime = double.NaN;
+        protected double lastUpdateTime = double.NaN;
 
         protected SydenorRider(RiderSettings settings)
         {
@@ -51,9 +51,9 @@ namespace Sydenor.Backend.Training.Riders
 
         public void Update(double trainingTime, double clockTime)
         {
-            var deltaTime = double.IsNaN(lastClockTime) ? 0 : clockTime - lastClockTime;
+            var deltaTime = double.IsNaN(lastUpdateTime) ? 0 : clockTime - lastUpdateTime;
             var deltaTrainingTime = trainingTime - TrainingTime;
-            lastClockTime = clockTime;
+            lastUpdateTime = clockTime;
             TrainingTime = trainingTime;
             UpdateCurrentValues(deltaTime, deltaTrainingTime);
         }
