@@ -31,7 +31,7 @@ namespace Sydenor.UI.Training.Kudos
 
         private Vector3 invalidPosition = new(-1.0f, -1.0f, -1.0f);
         
-        private bool AreKudosAllowed => kudosManager.AreKudosAllowed && null != trainingScreenController;
+        private bool AreKudosAllowed => kudosManager.AreKudosAllowed() && null != trainingScreenController;
         /// <summary>
         /// Sending is blocked while a dialog or overlay is open, as well as when the manager
         /// forbids it.
