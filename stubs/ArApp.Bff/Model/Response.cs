@@ -819,10 +819,11 @@ namespace ArApp.Bff.Model.Response
     public class NotificationActionContractData
     {
         public string Text { get; set; }
+        public string OnPressText { get; set; }
         public string AppActionUrl { get; set; }
         public NotificationImpressionContractData Impression { get; set; }
     }
-    public enum NotificationImpressionContractData { None }
+    public enum NotificationImpressionContractData { None, Positive, Negative }
     public enum RouteSegmentEffortType { Overall, High, FriendsHigh, PersonalRecord, KOM, QOM, KingOfTheMountain, QueenOfTheMountain, OwnedByUser, BeatMe, ChallengeSegmentEfforts, ChallengeVirtualPartners }
     public enum AchievementType { DistanceType, ClimbType, CaloriesType, MovingTimeType, ActivityType, ChallengeType }
 }

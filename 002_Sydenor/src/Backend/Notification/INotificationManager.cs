@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
+using Sydenor.Backend.Api;
 using Sydenor.Backend.Notification.Model;
 using Sydenor.Backend.Utils;
 

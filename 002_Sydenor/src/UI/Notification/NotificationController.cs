@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Sydenor.Backend.Api;
 using Sydenor.Backend.Http.DeepLink;
 using Sydenor.Backend.Http.UrlProvider;
 using Sydenor.Backend.Notification;
