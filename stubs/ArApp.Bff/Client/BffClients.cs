@@ -440,7 +440,12 @@ namespace ArApp.Bff.Client
         Task RegisterToChallengeAsync(string challengeId, CancellationToken ct = default);
         Task UnregisterFromChallengeAsync(string challengeId, CancellationToken ct = default);
     }
-    public interface IBffNotificationsClient { }
+    public interface IBffNotificationsClient
+    {
+        Task<List<NotificationContractData>> GetNotificationCenterAsync(DateTime createdBefore, int offset, int limit, CancellationToken ct = default);
+        Task SetNotificationsSeenAsync(string[] notificationIds, CancellationToken ct = default);
+        Task SetNotificationImpressionAsync(string notificationId, NotificationImpressionContractData impression, CancellationToken ct = default);
+    }
     public interface IBffAchievementClient { }
     public interface IBffLoadingScreensClient { }
     public interface IBffCareerClient
@@ -488,6 +493,11 @@ namespace ArApp.Bff.Client
         public Task<ReverseTrialContractData> SendDistanceRiddenAsync(int meters, CancellationToken ct = default) => Post<ReverseTrialContractData>("subscription/reverse-trial/distance", new { meters }, ct);
         public Task<DailyPassContractData> GetDailyPassAsync(CancellationToken ct = default) => Get<DailyPassContractData>("subscription/daily-pass", ct);
         public Task<List<PersonalRecordContractData>> GetPersonalRecordsAsync(CancellationToken ct = default) => Get<List<PersonalRecordContractData>>("personal-records", ct);
+        public Task<List<NotificationContractData>> GetNotificationCenterAsync(DateTime createdBefore, int offset, int limit, CancellationToken ct = default) =>
+            Get<List<NotificationContractData>>("notifications", ct, new { createdBefore, offset, limit });
+        public Task SetNotificationsSeenAsync(string[] notificationIds, CancellationToken ct = default) => Post("notifications/seen", new { notificationIds }, ct);
+        public Task SetNotificationImpressionAsync(string notificationId, NotificationImpressionContractData impression, CancellationToken ct = default) =>
+            Post($"notifications/{Seg(notificationId)}/impression", new { impression }, ct);
     }
 
     public static class BffClientFactory

@@ -824,6 +824,54 @@ namespace ArApp.Bff.Model.Response
         public NotificationImpressionContractData Impression { get; set; }
     }
     public enum NotificationImpressionContractData { None, Positive, Negative }
+    public class NotificationContractData
+    {
+        public string Id { get; set; }
+        public int Type { get; set; }
+        public int Status { get; set; }
+        public NotificationImpressionContractData UserImpression { get; set; }
+        public NotificationCenterContentContractData NotificationCenter { get; set; }
+        public NotificationPopUpContentContractData PopUp { get; set; }
+    }
+    public class NotificationCenterContentContractData
+    {
+        public string Message { get; set; }
+        public string ImageUrl { get; set; }
+        public string SubImageUrl { get; set; }
+        public NotificationTeaserContractData Teaser { get; set; }
+        public List<NotificationActionContractData> Actions { get; set; }
+        public NotificationUserStatsPayloadContractData UserStats { get; set; }
+    }
+    public class NotificationTeaserContractData
+    {
+        public string Title { get; set; }
+        public string ImageUrl { get; set; }
+        public List<NotificationActionContractData> Actions { get; set; }
+    }
+    public class NotificationPopUpContentContractData
+    {
+        public string Title { get; set; }
+        public string SubTitle { get; set; }
+        public string ImageUrl { get; set; }
+        public List<NotificationActionContractData> Actions { get; set; }
+        public NotificationEntityCompletedPayloadContractData EntityCompleted { get; set; }
+    }
+    public class NotificationUserStatsPayloadContractData
+    {
+        public string Distance { get; set; }
+        public string Elevation { get; set; }
+        public string Duration { get; set; }
+        public string CompanionAppPromoText { get; set; }
+        public string CompanionAppButtonText { get; set; }
+        public string CompanionAppPromoUrl { get; set; }
+    }
+    public class NotificationEntityCompletedPayloadContractData
+    {
+        public int? Coins { get; set; }
+        public int? Experience { get; set; }
+        public List<string> PartIds { get; set; }
+        public List<string> PresetIds { get; set; }
+    }
     public enum RouteSegmentEffortType { Overall, High, FriendsHigh, PersonalRecord, KOM, QOM, KingOfTheMountain, QueenOfTheMountain, OwnedByUser, BeatMe, ChallengeSegmentEfforts, ChallengeVirtualPartners }
     public enum AchievementType { DistanceType, ClimbType, CaloriesType, MovingTimeType, ActivityType, ChallengeType }
 }
