@@ -1,0 +1,7 @@
+namespace Sydenor.Backend.Activity.Model
+{
+    public interface ITimeseriesStats
+    {
+        double Avg { get; }
+    }
+}
