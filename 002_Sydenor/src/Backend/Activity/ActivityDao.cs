@@ -7,7 +7,6 @@ using Sydenor.Backend.Activity.Model.DataContainer;
 using Sydenor.Backend.Activity.Model.Upload;
 using Sydenor.Backend.Storage;
 using Sydenor.Backend.User;
-using Sydenor.MP.Common.Ride;
 using PeldaRia.Logging;
 using NLog;
 

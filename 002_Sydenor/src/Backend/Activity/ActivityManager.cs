@@ -17,8 +17,6 @@ using Sydenor.Backend.Http.RequestManager;
 using Sydenor.Backend.Http.RequestManager.Exceptions;
 using Sydenor.Backend.Network.Storage.Api;
 using Sydenor.Backend.Utils;
-using Sydenor.MP.Common.Messages;
-using Sydenor.MP.Common.Ride;
 using PeldaRia.Logging;
 using PeldaRia.Utils.Threading;
 using Formatting = Newtonsoft.Json.Formatting;
