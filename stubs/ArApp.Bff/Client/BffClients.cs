@@ -452,7 +452,11 @@ namespace ArApp.Bff.Client
     {
         Task<List<PersonalRecordContractData>> GetPersonalRecordsAsync(CancellationToken ct = default);
     }
-    public interface IBffTermsOfServiceClient { }
+    public interface IBffTermsOfServiceClient
+    {
+        Task<TermsOfServiceOverviewContractData> GetLatestConsentOverviewAsync(CancellationToken ct = default);
+        Task ConfirmConsentAsync(int termId, CancellationToken ct = default);
+    }
     public interface IBffSubscriptionClient
     {
         Task<ReverseTrialContractData> GetReverseTrialAsync(CancellationToken ct = default);
@@ -488,6 +492,8 @@ namespace ArApp.Bff.Client
         public Task<ReverseTrialContractData> SendDistanceRiddenAsync(int meters, CancellationToken ct = default) => Post<ReverseTrialContractData>("subscription/reverse-trial/distance", new { meters }, ct);
         public Task<DailyPassContractData> GetDailyPassAsync(CancellationToken ct = default) => Get<DailyPassContractData>("subscription/daily-pass", ct);
         public Task<List<PersonalRecordContractData>> GetPersonalRecordsAsync(CancellationToken ct = default) => Get<List<PersonalRecordContractData>>("personal-records", ct);
+        public Task<TermsOfServiceOverviewContractData> GetLatestConsentOverviewAsync(CancellationToken ct = default) => Get<TermsOfServiceOverviewContractData>("terms-of-service/latest-consent-overview", ct);
+        public Task ConfirmConsentAsync(int termId, CancellationToken ct = default) => Put("terms-of-service/consents/confirm", new { termId }, ct);
     }
 
     public static class BffClientFactory

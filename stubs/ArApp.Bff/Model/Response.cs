@@ -6,6 +6,11 @@ using ArApp.Bff.Model.Content;
 namespace ArApp.Bff.Model.Response
 {
     public class BadgeContractData { }
+    public class TermsOfServiceOverviewContractData
+    {
+        public string Status { get; set; }
+        public int LatestEffectiveTermId { get; set; }
+    }
     public class WalletBalanceContractData { public int Amount { get; set; } }
     public class ReverseTrialContractData
     {
