@@ -378,6 +378,9 @@ namespace ArApp.Bff.Model.Response
     public class RewardAvatarPartContractData
     {
         public string ImageUrl { get; set; }
+        public string Id { get; set; }
+        public string Category { get; set; }
+        public string Color { get; set; }
     }
     public class RideNextRecommendationContractData
     {
