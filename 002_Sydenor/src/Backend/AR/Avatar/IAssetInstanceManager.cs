@@ -37,6 +37,10 @@ namespace Sydenor.Backend.AR.Avatar
         /// </summary>
         bool TryLoadPart(string category, string partId, out GameObject part);
         (GameObject part, Color color) LoadDefaultPart(string gender, string category);
+        /// <summary>
+        /// Puts every part of the setup on the avatar model, in the part's color.
+        /// </summary>
+        Task SetupAvatarAsync(global::PeldaRia.AR.ARAvatarSetup avatar, UserAvatarSetup setup, CancellationToken ct = default);
         void UpdateAssetsUnloadingStrategy();
         void UnloadUnusedAssets();
     }

@@ -1,0 +1,27 @@
+using UnityEngine;
+
+namespace PeldaRia.AR
+{
+    /// <summary>
+    /// The biker model prefabs from Resources; without the art an empty placeholder object stands in.
+    /// </summary>
+    public static class ARModelLoader
+    {
+        private const string BikerMalePath = "Avatar/BikerMale";
+        private const string BikerFemalePath = "Avatar/BikerFemale";
+
+        private static GameObject bikerMale;
+        private static GameObject bikerFemale;
+
+        public static GameObject GetBikerMalePrefab() => Load(ref bikerMale, BikerMalePath);
+
+        public static GameObject GetBikerFemalePrefab() => Load(ref bikerFemale, BikerFemalePath);
+
+        private static GameObject Load(ref GameObject cached, string path)
+        {
+            if (cached == null)
+                cached = Resources.Load<GameObject>(path) ?? new GameObject(path);
+            return cached;
+        }
+    }
+}
