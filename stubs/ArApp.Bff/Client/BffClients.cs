@@ -457,7 +457,11 @@ namespace ArApp.Bff.Client
     {
         Task<List<PersonalRecordContractData>> GetPersonalRecordsAsync(CancellationToken ct = default);
     }
-    public interface IBffTermsOfServiceClient { }
+    public interface IBffTermsOfServiceClient
+    {
+        Task<TermsOfServiceOverviewContractData> GetLatestConsentOverviewAsync(CancellationToken ct = default);
+        Task ConfirmConsentAsync(int termId, CancellationToken ct = default);
+    }
     public interface IBffSubscriptionClient
     {
         Task<ReverseTrialContractData> GetReverseTrialAsync(CancellationToken ct = default);
@@ -498,6 +502,8 @@ namespace ArApp.Bff.Client
         public Task SetNotificationsSeenAsync(string[] notificationIds, CancellationToken ct = default) => Post("notifications/seen", new { notificationIds }, ct);
         public Task SetNotificationImpressionAsync(string notificationId, NotificationImpressionContractData impression, CancellationToken ct = default) =>
             Post($"notifications/{Seg(notificationId)}/impression", new { impression }, ct);
+        public Task<TermsOfServiceOverviewContractData> GetLatestConsentOverviewAsync(CancellationToken ct = default) => Get<TermsOfServiceOverviewContractData>("terms-of-service/latest-consent-overview", ct);
+        public Task ConfirmConsentAsync(int termId, CancellationToken ct = default) => Put("terms-of-service/consents/confirm", new { termId }, ct);
     }
 
     public static class BffClientFactory
