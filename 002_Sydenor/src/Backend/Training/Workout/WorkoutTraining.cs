@@ -3,11 +3,12 @@ using System.Collections.Generic;
 using Sydenor.Backend.Activity.Model;
 using Sydenor.Backend.Device;
 using Sydenor.Backend.Route.Detail;
+using Sydenor.Backend.Training.Workout;
 using Sydenor.Backend.Training.Workout.FtpTest;
 using Sydenor.Backend.Workout;
 using Sydenor.Backend.Workout.Model;
 
-namespace Sydenor.Backend.Training.Workout
+namespace Sydenor.Backend.Training
 {
     /// <summary>
     /// A structured workout: a list of intervals, each with a target. In ERG mode the trainer holds
