@@ -25,7 +25,7 @@ namespace MPCommon.Tests
 
             var details = sync.GetResponseDetails();
             Assert.Equal(3, details.Count);
-            Assert.Equal(new BasicNtpDataProcessor().Process(details), offset.TotalMilliseconds, 3);
+            Assert.Equal(new BasicNtpDataProcessor().Process(details), offset.TotalMilliseconds, tolerance: 0.001); // the offset is held in whole ticks
             Assert.True(Math.Abs(offset.TotalSeconds) < 1, $"offset {offset} from the machine's own clock");
             Assert.All(details, d => Assert.NotNull(d.ReceiveTimestamp));
             Assert.Equal(NtpSyncStatus.FinishedSuccess, sync.Status);
