@@ -1,6 +1,7 @@
 using System;
 using Caliburn.Micro;
 using MPCommon.Messages;
+using Sydenor.Backend.Network;
 using Sydenor.Backend.Network.SignalR.AppState;
 using Sydenor.Backend.User;
 using PeldaRia.Utils.Clocks;
@@ -10,9 +11,9 @@ namespace Sydenor.Backend.Kudos
     /// <summary>
     /// Kudos of the current multiplayer session: whether they are allowed, sending them at most
     /// once per cooldown, and handing received ones on as KudosReceivedMessage. The session is set
-    /// in KudosManager.2.cs; without one no kudos are allowed.
+    /// in SetNewSession; without one no kudos are allowed.
     /// </summary>
-    public partial class KudosManager
+    public class KudosManager
     {
         private static readonly TimeSpan SendCooldown = TimeSpan.FromSeconds(3);
 
@@ -65,5 +66,20 @@ namespace Sydenor.Backend.Kudos
 
         private static void OnKudosReceived(KudosReceivedMessage message)
             => IoC.Get<IEventAggregator>()?.PublishOnUIThread(message);
+
+        private NetworkControllerWatch networkController;
+
+        /// <summary>
+        /// Starts kudos for the session of the given network controller; null ends them.
+        /// </summary>
+        public void SetNewSession(NetworkControllerWatch controller)
+        {
+            if (networkController?.MultiplayerClientDataManager != null)
+                networkController.MultiplayerClientDataManager.KudosReceived -= OnKudosReceived;
+            networkController = controller;
+            if (controller?.MultiplayerClientDataManager != null)
+                controller.MultiplayerClientDataManager.KudosReceived += OnKudosReceived;
+            SetSender(controller == null ? null : controller.SendKudos);
+        }
     }
 }
