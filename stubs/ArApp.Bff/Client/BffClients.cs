@@ -367,6 +367,7 @@ namespace ArApp.Bff.Client
         Task<string> GetUserDataStoreAsync(CancellationToken ct = default);
         Task UpdateUserDataStoreAsync(string json, CancellationToken ct = default);
         Task<BffResponse<UserStatisticsContractData>> GetUserStatisticsAsync(CancellationToken ct = default);
+        Task UpdateUserStatusAsync(string status, string dataId, CancellationToken ct = default);
     }
 
     internal class BffUserClient : BffClientBase, IBffUserClient
@@ -375,6 +376,7 @@ namespace ArApp.Bff.Client
         public Task<string> GetUserDataStoreAsync(CancellationToken ct = default) => Get<string>("user/data-store", ct);
         public Task UpdateUserDataStoreAsync(string json, CancellationToken ct = default) => Put("user/data-store", new RawJson(json), ct);
         public Task<BffResponse<UserStatisticsContractData>> GetUserStatisticsAsync(CancellationToken ct = default) => GetWithMetadata<UserStatisticsContractData>("user/statistics", ct);
+        public Task UpdateUserStatusAsync(string status, string dataId, CancellationToken ct = default) => Put("user/status", new { status, dataId }, ct);
     }
 
     public interface IBffWeeklyGoalsClient

@@ -13,7 +13,6 @@ using Sydenor.Backend.Device;
 using Sydenor.Backend.Device.Autoscan;
 using Sydenor.Backend.Device.Autoscan.Model;
 using Sydenor.Backend.Translation;
-using Sydenor.Backend.Utils.ActionCompleter.Implementation;
 using Sydenor.UI.Training.Command;
 using PeldaRia.Utils;
 using PeldaRia.Utils.Threading;

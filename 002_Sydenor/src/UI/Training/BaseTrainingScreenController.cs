@@ -34,7 +34,6 @@ using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Route.PerformanceTest;
 using Sydenor.Backend.Route.Video;
 using Sydenor.Backend.Settings;
-using Sydenor.Backend.Settings.Model;
 using Sydenor.Backend.Snapshots;
 using Sydenor.Backend.Snapshots.Model;
 using Sydenor.Backend.Training;

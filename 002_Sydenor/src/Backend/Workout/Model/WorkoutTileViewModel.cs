@@ -4,7 +4,6 @@ using System.Linq;
 using ArApp.Bff.Model.Content.Response.Workout;
 using Sydenor.Backend.AnalyticsNew.Common;
 using Sydenor.Backend.Content.Model;
-using Sydenor.Backend.Content.Model.Enums;
 using Sydenor.Backend.ContentProvider.Model;
 using Sydenor.Backend.Route.Api;
 using Sydenor.Backend.Route.Model;

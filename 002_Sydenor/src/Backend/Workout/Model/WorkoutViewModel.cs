@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Sydenor.Backend.AnalyticsNew.Common;
 using Sydenor.Backend.Content.Model;
-using Sydenor.Backend.Content.Model.Enums;
 using Sydenor.Backend.ContentProvider.Model;
 using PeldaRia.Analytics;
 

@@ -6,8 +6,6 @@ using Sydenor.Backend.Friend;
 using Sydenor.Backend.Friend.Model;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.Detail;
-using Sydenor.Backend.Sys.FirebaseMessaging;
-using Sydenor.Backend.Sys.FirebaseMessaging.Event;
 using Sydenor.Platform;
 using Sydenor.UI.Common.Dialog;
 using Sydenor.UI.Sys.RemoteAnalytics;

@@ -1,10 +1,8 @@
 using PeldaRia.UI;
 using System;
 using Sydenor.UI.Sys.OAuthProviders;
-using Sydenor.Backend.ContentProvider.Provider.EventDetail;
 using Sydenor.UI.Event.Content;
 using Sydenor.UI.Event.Common;
-using Sydenor.Backend.ContentControl.Feature.EventList.EventListOption;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Formatting.ApiBaseFormatters;
 using PeldaRia.Cookies;

@@ -1,16 +1,13 @@
 using PeldaRia.UI;
 using System;
-using Sydenor.Backend.ContentProvider.Provider.EventDetail;
 using Sydenor.UI.Event.Content;
 using Sydenor.UI.Event.Common;
-using Sydenor.Backend.ContentControl.Feature.EventList.EventListOption;
 using Sydenor.UI.Common.Factories;
 using static Sydenor.UI.Common.Formatting.ApiBaseFormatters;
 using Sydenor.UI.Common.Formatting;
 using UnityEngine.UI;
 using UnityEngine;
 using Sydenor.UI.Common.Consts;
-using Sydenor.Backend.Services.VRLottery;
 using Sydenor.UI.Sys.OAuthProviders;
 using PeldaRia.Utils;
 using Sydenor.Backend.Settings;

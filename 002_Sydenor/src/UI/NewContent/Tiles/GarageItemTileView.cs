@@ -1,5 +1,4 @@
 using System;
-using Sydenor.Backend.AR.Asset;
 using Sydenor.Backend.Avatar;
 using Sydenor.Backend.Avatar.Model;
 using Sydenor.Backend.NewContent.Content.Container;

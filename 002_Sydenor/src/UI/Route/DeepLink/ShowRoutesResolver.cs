@@ -1,6 +1,5 @@
 using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.Route.DeepLink;
-using Sydenor.Backend.Sys.ApplicationLifetime;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Sys.UserDeepLink;
 

@@ -1,6 +1,5 @@
 using System;
 using Sydenor.Backend.Route.DeepLink;
-using Sydenor.Backend.Sys.ApplicationLifetime;
 using Sydenor.Backend.Sys.AppCommand;
 using Sydenor.Backend.Training.Command;
 using Sydenor.Backend.Utils.Training;

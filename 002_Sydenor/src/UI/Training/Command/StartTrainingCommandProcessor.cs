@@ -26,7 +26,6 @@ using Sydenor.Backend.UserStatus;
 using Sydenor.Backend.UserStatus.Model;
 using Sydenor.Backend.Utils;
 using Sydenor.Backend.Utils.DateTimeHelper;
-using Sydenor.Backend.Utils.Tasks;
 using Sydenor.Backend.Utils.Training;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Sys.AppCommand;

@@ -5,7 +5,6 @@ using Caliburn.Micro;
 using Sydenor.Backend;
 using Sydenor.Backend.AR.Avatar;
 using Sydenor.Backend.Avatar;
-using Sydenor.Backend.SydenorMP.GhostRidersMP;
 using Sydenor.Backend.Training;
 using Sydenor.Backend.Training.Riders;
 using PeldaRia.Maths;

@@ -7,7 +7,6 @@ using Sydenor.Backend;
 using Sydenor.Backend.AR.Avatar;
 using Sydenor.Backend.LiveSegment;
 using Sydenor.Backend.LiveSegment.Model;
-using Sydenor.Backend.Model;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Training;
 using Sydenor.Backend.Training.LiveSegment;

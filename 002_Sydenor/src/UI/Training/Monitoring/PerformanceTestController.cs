@@ -12,7 +12,6 @@ using PeldaRia.Utils;
 using PeldaRia.Utils.Units;
 using Sydenor.Backend.DeviceSet;
 using Sydenor.Backend.Logging;
-using Sydenor.Backend.Logging.Common;
 using Sydenor.Backend.Logging.Metrics.Common;
 using Sydenor.Backend.Logging.Metrics.PerformanceTest;
 using Sydenor.Backend.Utils;

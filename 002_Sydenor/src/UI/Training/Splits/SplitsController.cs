@@ -6,7 +6,6 @@ using NLog;
 using NLog.Filters;
 using Sydenor.Backend.Activity.Model;
 using Sydenor.Backend.Event.Model;
-using Sydenor.Backend.Event.Model.Training;
 using Sydenor.Backend.Network;
 using Sydenor.Backend.Network.SignalR.AppState;
 using Sydenor.Backend.Route;

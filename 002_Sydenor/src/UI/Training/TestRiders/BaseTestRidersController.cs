@@ -19,7 +19,6 @@ using PeldaRia.Trajectories;
 using PeldaRia.Maths.Spline;
 using PeldaRia.Utils;
 using PeldaRia.Utils.Units;
-using Sydenor.Backend.Workout.Step;
 
 namespace Sydenor.UI.Training.TestRiders
 {

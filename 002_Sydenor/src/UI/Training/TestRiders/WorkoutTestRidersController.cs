@@ -8,7 +8,6 @@ using Sydenor.Backend.Training.Physics;
 using Sydenor.Backend.User.Settings;
 using PeldaRia.Maths.Spline;
 using PeldaRia.Trajectories;
-using Sydenor.Backend.Workout.Step;
 using NLog;
 
 namespace Sydenor.UI.Training.TestRiders

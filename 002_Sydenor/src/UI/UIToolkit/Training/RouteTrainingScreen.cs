@@ -11,7 +11,6 @@ using Sydenor.Backend.Friend.Model;
 using Sydenor.Backend.Kudos;
 using Sydenor.Backend.Recommendation.Model;
 using Sydenor.Backend.Route;
-using Sydenor.Backend.Statistics.Model;
 using Sydenor.Backend.Training;
 using Sydenor.Backend.Training.Customization;
 using Sydenor.Backend.Training.Riders;

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Sydenor.Backend.Services;
 using ArApp.Bff.Model.Response;
 using Caliburn.Micro;
 using Sydenor.UI.Common.Consts;

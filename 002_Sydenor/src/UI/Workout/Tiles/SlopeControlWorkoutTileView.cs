@@ -1,5 +1,4 @@
 using Sydenor.Backend.ContentProvider;
-using Sydenor.Backend.Server.Repository;
 using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.Workout.ControlWorkout.Content.Container;
 using Sydenor.Backend.Workout.Model;

@@ -11,7 +11,6 @@ using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Common.Tiles;
 using Sydenor.UI.Workout.Common;
-using Sydenor.Backend.Server.Repository;
 using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.Workout.Content.Container;
 using Sydenor.Backend.Workout.Model;

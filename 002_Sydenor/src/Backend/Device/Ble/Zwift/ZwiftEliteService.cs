@@ -1,7 +1,6 @@
 using Sydenor.Backend.Device.Ble.HwInterface;
 using Sydenor.Backend.Device.Ble.Zwift.Crypto;
 using Sydenor.Backend.Device.Ble.Zwift.ProtoBuffer;
-using Sydenor.Backend.Utils.Extensions;
 using Sydenor.Common.Data.Services;
 using Sydenor.Device.Common;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Sydenor.Backend.ContentProvider;
-using Sydenor.Backend.ContentProvider.AddressRegistry;
+using static Sydenor.Backend.ContentProvider.AddressRegistry;
 using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.ContentProvider.LoadMore;
 using Sydenor.Backend.Route.Content;

@@ -1,6 +1,5 @@
-using Sydenor.Analytics;
 using Sydenor.Backend.AnalyticsNew.Common;
-using Sydenor.Backend.ContentProvider.AddressRegistry;
+using static Sydenor.Backend.ContentProvider.AddressRegistry;
 using Sydenor.Backend.ContentProvider.Model;
 using Sydenor.Backend.Route.Model;
 using PeldaRia.Analytics;

@@ -1,6 +1,5 @@
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
-using Sydenor.Backend.LiveSegments.Achievements;
 using PeldaRia.UI;
 using System;
 using UnityEngine;

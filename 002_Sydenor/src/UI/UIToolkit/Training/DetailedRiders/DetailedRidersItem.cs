@@ -3,7 +3,6 @@ using ArApp.Bff.Model.Response;
 using Sydenor.Backend;
 using Sydenor.Backend.Career;
 using Sydenor.Backend.Career.Model;
-using Sydenor.Backend.GameController.ServerCommunication;
 using Sydenor.Backend.Training.Customization;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.User;

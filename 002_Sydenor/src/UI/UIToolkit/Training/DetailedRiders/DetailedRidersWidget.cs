@@ -4,7 +4,6 @@ using System.Linq;
 using ArApp.Bff.Model.Response;
 using Sydenor.Backend.Career;
 using Sydenor.Backend.Friend.Model;
-using Sydenor.Backend.IEVOMenu.Util;
 using Sydenor.Backend.Network;
 using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Training;

@@ -4,7 +4,6 @@ using Caliburn.Micro;
 using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.Messages;
-using Sydenor.Backend.Route.Runtime;
 using Sydenor.Backend.Route.Video;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Model;

@@ -1,7 +1,6 @@
 using System;
 using Sydenor.Backend.Workout.Model;
 using Sydenor.Backend.Workout.Search;
-using Sydenor.Backend.Workout.Search.Data;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;

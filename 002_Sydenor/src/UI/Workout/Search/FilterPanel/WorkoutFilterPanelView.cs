@@ -5,8 +5,6 @@ using JetBrains.Annotations;
 using Sydenor.Backend.Translation;
 using Sydenor.Backend.Workout.Model;
 using Sydenor.Backend.Workout.Search;
-using Sydenor.Backend.Workout.Search.Data;
-using Sydenor.Backend.Workout.Search.Data.Filters;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Search;
 using Sydenor.UI.Common.Search.FilterPanel;

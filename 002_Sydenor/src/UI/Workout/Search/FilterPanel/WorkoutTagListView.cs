@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Sydenor.Backend.Workout.Model;
 using Sydenor.UI.Common.Search.FilterPanel;
 using PeldaRia.UI;
-using Sydenor.Backend.Workout.Search.Data;
 using PeldaRia.Utils;
 
 namespace Sydenor.UI.Workout.Search.FilterPanel

@@ -1,6 +1,5 @@
 using System;
 using Sydenor.Backend.Activity.Summary.Model;
-using Sydenor.Backend.Analytics;
 using Sydenor.Backend.Training;
 using Sydenor.Backend.Training.Checkers;
 using Sydenor.Backend.Training.Customization;
@@ -16,7 +15,6 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using Sydenor.Backend.Training.Settings;
 using Sydenor.Backend.Training.VirtualInteraction.Controller;
-using Sydenor.Backend.Analytics.Model;
 
 namespace Sydenor.UI.Workout.Training.ControlWorkout
 {
