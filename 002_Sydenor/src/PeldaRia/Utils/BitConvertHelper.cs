@@ -15,5 +15,8 @@ namespace PeldaRia.Utils
         public static string ToHexString(this byte[] data) => data == null ? string.Empty : System.BitConverter.ToString(data);
 
         public static ushort SwapBytes(ushort value) => (ushort)(value >> 8 | value << 8);
+
+        public static uint SwapBytes(uint value) =>
+            value >> 24 | (value >> 8 & 0xFF00) | (value << 8 & 0xFF0000) | value << 24;
     }
 }

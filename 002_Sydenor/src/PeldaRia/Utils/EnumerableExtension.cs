@@ -26,5 +26,15 @@ namespace PeldaRia.Utils
             }
             return -1;
         }
+
+        public static bool StartWith<T>(this IEnumerable<T> source, IEnumerable<T> prefix)
+        {
+            using var items = source.GetEnumerator();
+            foreach (var item in prefix)
+            {
+                if (!items.MoveNext() || !EqualityComparer<T>.Default.Equals(items.Current, item)) return false;
+            }
+            return true;
+        }
     }
 }

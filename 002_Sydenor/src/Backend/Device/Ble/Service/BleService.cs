@@ -224,7 +224,7 @@ namespace Sydenor.Backend.Device.Ble.Service
         }
 
         protected bool WriteCharacteristic(BleCharacteristicInfo characteristic, byte[] data, BleCharacteristicWriteType writeType,
-            CharacteristicWroteCallback wrote)
+            CharacteristicWroteCallback wrote = null)
         {
             if (characteristic == null || data == null || State == ServiceState.Failed)
             {

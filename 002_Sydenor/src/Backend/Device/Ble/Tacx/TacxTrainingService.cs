@@ -11,6 +11,7 @@ using Sydenor.Backend.Device.Shifting;
 using Sydenor.Backend.Logging;
 using Sydenor.Backend.Utils.IO;
 using PeldaRia.Logging;
+using PeldaRia.Utils;
 using Unity.VisualScripting;
 
 namespace Sydenor.Backend.Device.Ble.Tacx;

@@ -1,8 +1,6 @@
 using Sydenor.Backend.Device.Ble.HwInterface;
 using Sydenor.Backend.Device.Ble.Zwift.Crypto;
 using Sydenor.Backend.Device.Ble.Zwift.ProtoBuffer;
-using Sydenor.Common.Data.Services;
-using Sydenor.Device.Common;
 
 namespace Sydenor.Backend.Device.Ble.Zwift
 {

@@ -2,7 +2,6 @@ using Google.Protobuf;
 using Sydenor.Backend.Device.Ble.Zwift.Crypto;
 using Sydenor.Backend.Device.Ble.Zwift.ProtoBuffer;
 using Sydenor.Backend.Utils.IO;
-using Sydenor.Common.Data.Services;
 
 namespace Sydenor.Backend.Device.Ble.Zwift
 {

@@ -1,0 +1,7 @@
+namespace Sydenor.Backend.Device.Ble.Wattbike;
+
+public enum ShifterSide
+{
+    Left,
+    Right
+}
