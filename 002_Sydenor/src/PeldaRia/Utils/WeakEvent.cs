@@ -52,6 +52,14 @@ namespace PeldaRia.Utils
         /// <summary>
         /// The handlers whose targets are alive, in the order they were added.
         /// </summary>
+        public void RemoveAllHandlers()
+        {
+            lock (handlers)
+            {
+                handlers.Clear();
+            }
+        }
+
         public Delegate[] GetInvocationList()
         {
             lock (handlers)
