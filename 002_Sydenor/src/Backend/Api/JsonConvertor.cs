@@ -41,7 +41,7 @@ namespace Sydenor.Backend.Api
 			{
 				return null;
 			}
-			return json.GetValueOrDefault(key);
+			return json.TryGetValue(key, out var value) ? value : null;
 		}
 
 		public static IDictionary<string, object> GetJsonObject(IDictionary<string, object> json, string key)

@@ -1,0 +1,26 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Text;
+
+namespace Sydenor.Backend.Utils
+{
+    public static class EncoderUtils
+    {
+        /// <summary>
+        /// Decodes base64, then unpacks the gzip data to UTF-8 text; null stays null.
+        /// </summary>
+        public static string FromBase64GzipString(string base64)
+        {
+            if (base64 == null)
+            {
+                return null;
+            }
+
+            using var input = new MemoryStream(Convert.FromBase64String(base64));
+            using var gzip = new GZipStream(input, CompressionMode.Decompress);
+            using var reader = new StreamReader(gzip, Encoding.UTF8);
+            return reader.ReadToEnd();
+        }
+    }
+}
