@@ -8,6 +8,7 @@ using Sydenor.Backend.Auth.Model;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.User.Subscription.Model;
 using Sydenor.Backend.Training.Analytics;
+using Sydenor.Backend.TrialChallenge.Model;
 
 #endregion
 
@@ -100,9 +101,9 @@ namespace Sydenor.Backend.AnalyticsNew
         {
             return type switch
             {
-                TrialChallengeTaskType.DO_WORKOUT => "do_workout",
-                TrialChallengeTaskType.RIDE_ROUTE => "ride_route",
-                TrialChallengeTaskType.RIDE_TIME_TRIAL => "ride_time_trial",
+                TrialChallengeTaskType.DoWorkout => "do_workout",
+                TrialChallengeTaskType.RideRoute => "ride_route",
+                TrialChallengeTaskType.RideTimeTrial => "ride_time_trial",
                 _ => type.ToString(),
             };
         }

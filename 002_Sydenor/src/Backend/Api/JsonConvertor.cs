@@ -50,7 +50,7 @@ namespace Sydenor.Backend.Api
 			return GetValue(json, key) as IDictionary<string, object>;
 		}
 
-		public static IList<object> GetJsonArray(IDictionary<string, object> json, string key)
+		public static IList<object> GetJsonArray(this IDictionary<string, object> json, string key)
 		{
 			return GetValue(json, key) as IList<object>;
 		}
@@ -104,7 +104,7 @@ namespace Sydenor.Backend.Api
 			return Convert.ToDouble(value, CultureInfo.InvariantCulture);
 		}
 
-		public static double GetDouble(IDictionary<string, object> json, string key, double defVal = 0d)
+		public static double GetDouble(this IDictionary<string, object> json, string key, double defVal = 0d)
 		{
 			return GetParsedValue(json, key, ParseDouble, defVal);
 		}
@@ -179,7 +179,7 @@ namespace Sydenor.Backend.Api
 			return targetList;
 		}
 		
-		public static List<T> ParseList<T>(IEnumerable<object> jsonArray, Func<IDictionary<string, object>, T> parseFunc) =>
+		public static List<T> ParseList<T>(this IEnumerable<object> jsonArray, Func<IDictionary<string, object>, T> parseFunc) =>
 			ParseList<IDictionary<string, object>, T>(jsonArray, parseFunc);
 
 		public static SortedSet<TTargetType> ParseToSortedSet<TSourceType, TTargetType>(IEnumerable<TSourceType> jsonArray, Func<TSourceType, TTargetType> parseFunc, IComparer<TTargetType> comparer = null)

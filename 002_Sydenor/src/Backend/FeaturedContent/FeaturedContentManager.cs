@@ -9,6 +9,7 @@ using Sydenor.Backend.Cache.Model;
 using Sydenor.Backend.FeaturedContent.Cache;
 using Sydenor.Backend.FeaturedContent.Model;
 using Sydenor.Backend.Settings;
+using Sydenor.Backend.Translation;
 using Sydenor.Backend.Utils.DateTimeHelper;
 using Sydenor.Translation;
 

@@ -3,7 +3,6 @@ using System.Net.Http;
 using System.Threading;
 using Sydenor.Backend.Http;
 using Sydenor.Backend.Http.RequestManager;
-using PeldaRia.Utils.HTTP;
 
 namespace Sydenor.Backend.Route
 {

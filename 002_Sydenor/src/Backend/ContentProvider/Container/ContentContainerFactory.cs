@@ -217,6 +217,11 @@ namespace Sydenor.Backend.ContentProvider.Container
             }
         }
 
+        public static SwimLanePresentationStyle ToPresentationStyle(this CompositeContainerMetaData metaData)
+        {
+            return metaData?.PresentationStyle.ToPresentationStyle() ?? SwimLanePresentationStyle.Regular;
+        }
+
         /// <summary>
         /// A null input gives null metadata, and a missing background URL gives no background.
         /// </summary>

@@ -13,6 +13,7 @@ namespace Sydenor.Backend.ContentProvider.Container
         SmallSquare, // 1:1 used for tiles with logo eg. Swimlane collection
         Medium, // 16:9 
         MediumSquare, // 1:1 used for squared promo tiles
-        Large // 16.:10 aspect ratio and longest width
+        Large, // 16.:10 aspect ratio and longest width
+        Regular = Medium // the lane style when the server sends none
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using ArApp.Bff.Client;
+using Sydenor.Backend.Api;
 using ArApp.Bff.Model.Requests;
 using ArApp.Bff.Model.Response;
 using JetBrains.Annotations;

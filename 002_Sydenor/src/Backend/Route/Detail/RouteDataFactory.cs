@@ -1,4 +1,5 @@
 using ArApp.Bff.Model.Response;
+using Sydenor.Backend.Api;
 using Sydenor.Backend.Route.Model;
 using Sydenor.Backend.Utils;
 using Sydenor.PeldaRia.ThirdParty.SystemTextJson;

@@ -34,7 +34,7 @@ namespace Sydenor.Backend.Workout.Model
         
         public override IAddressableViewAnalyticsData Analytics { get; }
 
-        public override string ContentId { get; }
-        public override ContentDataType DataType { get; }
+        public string ContentId { get; }
+        public ContentDataType DataType { get; }
     }
 }

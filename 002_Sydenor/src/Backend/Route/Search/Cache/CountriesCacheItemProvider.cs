@@ -12,7 +12,6 @@ using Sydenor.Backend.Http.RequestManager;
 using Sydenor.Backend.Utils.DateTimeHelper;
 using Sydenor.UI.Common;
 using PeldaRia.Logging;
-using JsonSerializer = Sydenor.Backend.Http.RequestManager.Serializer.JsonSerializer;
 
 namespace Sydenor.Backend.Route.Search.Cache
 {

@@ -8,6 +8,7 @@ using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.ContentProvider.LoadMore;
 using Sydenor.Backend.Route.Content;
 using Sydenor.Backend.Route.Content.Container;
+using Sydenor.Backend.Route.Content.Container.Sydenor.Backend.Workout.Content.Container;
 using Sydenor.Backend.Route.Model;
 using Sydenor.Backend.Route.Search.Model;
 using Sydenor.Backend.Workout.Content.Container;
