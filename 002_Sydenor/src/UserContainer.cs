@@ -534,7 +534,7 @@ namespace Sydenor
             var sampleSourceFactory = new SampleSourceFactory(virtualGearManager, IoC.Get<IRemoteControlControllerFactory>());
             Set<ISampleSourceFactory>(sampleSourceFactory);
             var deviceSetManager = new DeviceSetManager(userDeviceSetsDao, DeviceEnvironment.GetInstance(),
-                mainDeviceAdapter, userProfileManager, sampleSourceFactory);
+                mainDeviceAdapter, userProfileManager, sampleSourceFactory, messenger);
             // Only forces simulators on. When the flag is false, the manager's default is left
             // untouched.
             if (AppConfig.ForceSimulatorEnabledOnStartUp)

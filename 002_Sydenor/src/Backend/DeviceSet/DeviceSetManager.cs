@@ -23,12 +23,14 @@ namespace Sydenor.Backend.DeviceSet
         private readonly IDeviceEnvironment environment;
         private readonly IUserProfileManager userProfileManager;
         private readonly ISampleSourceFactory sampleSourceFactory;
+        private readonly IEventAggregator messenger;
         private IDeviceSetsDao dao;
         private DeviceSetData data;
 
         public DeviceSetManager(IDeviceSetsDao dao, IDeviceEnvironment environment, MainDeviceAdapter deviceAdapter,
-            IUserProfileManager userProfileManager, ISampleSourceFactory sampleSourceFactory)
+            IUserProfileManager userProfileManager, ISampleSourceFactory sampleSourceFactory, IEventAggregator messenger = null)
         {
+            this.messenger = messenger;
             this.dao = dao ?? throw new ArgumentNullException(nameof(dao));
             this.environment = environment;
             DeviceAdapter = deviceAdapter ?? throw new ArgumentNullException(nameof(deviceAdapter));
@@ -247,6 +249,8 @@ namespace Sydenor.Backend.DeviceSet
             {
                 Log.Error(e, "Unable to save the device set: {Message}", e.Message);
             }
+
+            messenger?.PublishOnCurrentThread(new DeviceSetDataChangedMessage(data));
         }
 
         public void Dispose()

@@ -16,7 +16,6 @@ using Sydenor.Backend.Career.Model;
 using Sydenor.Backend.Career.Session;
 using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.Device;
-using Sydenor.Backend.Device.DeviceSet;
 using Sydenor.Backend.Device.RemoteControl;
 using Sydenor.Backend.Device.Shifting.Message;
 using Sydenor.Backend.DeviceSet;
