@@ -12,7 +12,6 @@ using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Training.Command;
 using UnityEngine;
 using Sydenor.Backend.FeatureFlags;
-using Sydenor.UI.Common.Utils;
 
 namespace Sydenor.UI.Device
 {
