@@ -192,7 +192,7 @@ namespace Sydenor.Backend.Network.SignalR.AppState
 
             // Send State is limited by 'delay' value to avoid constantly changing overload
             // Also Ride Data updated only for games with at least one running ride
-            if (lastSendState + delay > now || AppState.State != AppStateType.TrainingSession || !training.IsRunning )
+            if (lastSendState + delay > now || AppState.State != AppStateType.Ride || !training.IsRunning )
                 return;
 
             // Training may take it's state values from different types of training
@@ -217,7 +217,7 @@ namespace Sydenor.Backend.Network.SignalR.AppState
             // Also Ride Data updated only for games with at least one running ride
             var now = currentDateTimeProvider.GetNow();
             // Unlike the ITraining overload, this one does not check that a ride is running.
-            if (lastSendState + delay > now || AppState.State != AppStateType.TrainingSession )
+            if (lastSendState + delay > now || AppState.State != AppStateType.Ride )
                 return;
 
             var data = trainingDataFactory.CreateRideData(main, all);

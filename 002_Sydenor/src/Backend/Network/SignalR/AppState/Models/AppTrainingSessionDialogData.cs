@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
+using Sydenor.Backend.Network.SignalR.AppState.Models.Dialog;
 using Sydenor.Backend.Utils;
 
 namespace Sydenor.Backend.Network.SignalR.AppState.Models
@@ -8,7 +9,7 @@ namespace Sydenor.Backend.Network.SignalR.AppState.Models
     /// Dialog state after a session, compared by value so repeated identical states can be
     /// recognised.
     /// </summary>
-    public class AppTrainingSessionDialogData
+    public class AppTrainingSessionDialogData : IDialogData
     {
         /// <summary>
         /// Key names used inside ExtraParams.
@@ -16,6 +17,12 @@ namespace Sydenor.Backend.Network.SignalR.AppState.Models
         public static string IsFavourite => "isFavourite";
         public static string RatingSent => "ratingSent";
         public static string UserRating => "userRating";
+
+        [JsonPropertyName("type")]
+        public AppTrainingSessionDialogType Type { get; set; }
+
+        [JsonPropertyName("data")]
+        public IDialogData Data { get; set; }
 
         [JsonPropertyName("routeId")]
         public int RouteId { get; set; }
@@ -41,6 +48,8 @@ namespace Sydenor.Backend.Network.SignalR.AppState.Models
             }
 
             return
+                Type == otherObj.Type &&
+                DataJson() == otherObj.DataJson() &&
                 RouteId == otherObj.RouteId &&
                 ItemId == otherObj.ItemId &&
                 PersonalRecordQty == otherObj.PersonalRecordQty &&
@@ -51,6 +60,17 @@ namespace Sydenor.Backend.Network.SignalR.AppState.Models
         /// The dictionary is hashed by reference, not by content, so two equal instances can give
         /// different hash codes when their dictionaries are separate objects.
         /// </summary>
+        // Dialog payloads are compared and copied by their JSON, the form the companion app gets.
+        private string DataJson() => Data == null ? null : System.Text.Json.JsonSerializer.Serialize(Data, Data.GetType());
+
+        public AppTrainingSessionDialogData Clone()
+        {
+            var copy = (AppTrainingSessionDialogData)MemberwiseClone();
+            copy.ExtraParams = ExtraParams == null ? null : new Dictionary<string, object>(ExtraParams);
+            copy.Data = Data == null ? null : (IDialogData)System.Text.Json.JsonSerializer.Deserialize(DataJson(), Data.GetType());
+            return copy;
+        }
+
         public override int GetHashCode()
         {
             unchecked

@@ -19,6 +19,7 @@ namespace Sydenor.Backend.Network.SignalR.AppState.Models
 		/// <summary>
 		/// Serialized in camel case, like the other entries.
 		/// </summary>
-		NewFtpDialog
+		NewFtpDialog,
+		RideNextDialogJustRide
 	}
 }
