@@ -91,7 +91,7 @@ namespace Sydenor.Backend.Activity
 
             // The type argument picks the directory: ActivityData reads the legacy directory and
             // every other type reads the newer one.
-            List<string>? keys = typeof(T) == typeof(ActivityData)
+            IEnumerable<string>? keys = typeof(T) == typeof(ActivityData)
                 ? storage.GetSubKeys(LegacyActivitiesUserDirectoryKey)
                 : storage.GetSubKeys(ActivitiesUserDirectoryKey); 
             foreach (string key in keys)

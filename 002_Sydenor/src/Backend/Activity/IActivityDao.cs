@@ -13,5 +13,7 @@ namespace Sydenor.Backend.Activity
         List<T> LoadAll<T>() where T : class, IActivityData;
 
         void Delete(Guid id);
+
+        void RemoveAll();
     }
 }

@@ -183,6 +183,19 @@ namespace Sydenor.Backend.Career {
         }
         
         /// <summary>
+        /// A record stored for another user is moved aside, as ActivityDao does, so it is not read
+        /// again; a record without an owner passes.
+        /// </summary>
+        private bool CheckFirebaseUid(CareerInfoData data, string firebaseUid, string key) {
+            if (data == null || string.IsNullOrEmpty(data.FirebaseUid) || data.FirebaseUid == firebaseUid) {
+                return true;
+            }
+
+            storage.MoveError(key);
+            return false;
+        }
+
+        /// <summary>
         /// Migrates career info from the user's career root key to its nested key. Save runs first,
         /// so a uid mismatch throws before the old entry is deleted.
         /// </summary>

@@ -31,7 +31,7 @@ namespace Sydenor.Backend.Activity.Upload
                 {
                     if (int.TryParse(k, out int parsedK))
                     {
-                        if (!EnumUtils<SydenorAttribute>.TryConvert(parsedK, out var attribute) || attribute == SydenorAttribute.Distance)
+                        if (!EnumUtils<SydenorAttribute>.TryConvert(k, out var attribute) || attribute == SydenorAttribute.Distance)
                         {
                             trainingActivity.Timeseries.Remove(k);
                         }
@@ -57,10 +57,10 @@ namespace Sydenor.Backend.Activity.Upload
             // dictionary, or there is no "activityId".
             if (response != null && response.Content != null)
             {
-                var dict = (await response.Content.ReadAsStringAsync()).ToDictionary();
+                var dict = JsonUtils.ToDictionary(await response.Content.ReadAsStringAsync());
                 if (dict != null)
                 {
-                    return Backend.Utils.JsonConvertor.GetString(dict, "activityId");
+                    return Backend.Api.JsonConvertor.GetString(dict, "activityId");
                 }
             }
 

@@ -13,10 +13,8 @@ namespace Sydenor.Backend.Training.Riders
     /// Descend count only what was ridden, not jumps. With SetMultiLap the route is ridden lapCount
     /// times; RouteDistance counts over all laps.
     /// </summary>
-    public abstract class BaseRouteRider : SydenorRider, IRouteRider, IRealRider
+    public abstract class BaseRouteRider : RealRider, IRouteRider
     {
-        private readonly Dictionary<SydenorAttribute, ActivityValuesBuffer> samplesBuffers = new();
-        private readonly List<Lap> laps = new();
         private int lapCount = 1;
         private double lapLength;
         private double routeDistance;
@@ -30,14 +28,10 @@ namespace Sydenor.Backend.Training.Riders
             lapLength = Route?.Length ?? 0;
         }
 
-        public int Id => riderId;
+        public override int Id => riderId;
         public Trajectory Route { get; }
         public UserAvatarSetup AvatarSetup { get; set; }
         public bool HiddenInRiderListViews { get; set; }
-        public bool UsedSimulators { get; protected set; }
-        public IReadOnlyList<Lap> Laps => laps;
-        public double FinishTime { get; private set; } = double.NaN;
-        public double ActivityDistance { get; private set; }
         public double Climb { get; private set; }
         public double Descend { get; private set; }
         public double Slope { get; private set; }
@@ -63,7 +57,7 @@ namespace Sydenor.Backend.Training.Riders
         /// <summary>Power (W) the rider pushes now.</summary>
         protected abstract double GetPower();
 
-        protected virtual double DraftingFactor => 0;
+        protected virtual double DraftingFactor => DraftingController?.AirSaving ?? 0;
 
         public void SetMultiLap(int count, double length)
         {
@@ -72,26 +66,6 @@ namespace Sydenor.Backend.Training.Riders
         }
 
         public virtual void BackToStart() => routeDistance = 0;
-
-        public IReadOnlyDictionary<SydenorAttribute, ActivityValuesBuffer> SamplesBuffers => samplesBuffers;
-
-        public ActivityValuesBuffer GetSamplesBuffer(SydenorAttribute attribute) =>
-            samplesBuffers.TryGetValue(attribute, out var buffer) ? buffer : null;
-
-        public Lap Lap(double movingTime, double elapsedTime)
-        {
-            var last = laps.Count > 0 ? laps[laps.Count - 1] : null;
-            var lap = new Lap($"Lap {laps.Count + 1}", last?.EndOffsetMovingTime ?? 0, last?.EndOffsetElapsedTime ?? 0,
-                movingTime, elapsedTime, last?.EndDistance ?? 0, ActivityDistance, samplesBuffers);
-            laps.Add(lap);
-            return lap;
-        }
-
-        public void Finish(double time)
-        {
-            if (double.IsNaN(FinishTime))
-                FinishTime = time;
-        }
 
         public override double GetCurrentValue(SydenorAttribute attribute) => attribute switch
         {
@@ -124,6 +98,7 @@ namespace Sydenor.Backend.Training.Riders
             {
                 if (rise > 0) Climb += rise; else Descend -= rise;
             }
+            OnRidden(Power, deltaTrainingTime, LapDistance);
             // One sample a second of training time, as activities store their time series.
             if (TrainingTime >= nextSampleTime)
             {
@@ -132,13 +107,6 @@ namespace Sydenor.Backend.Training.Riders
                 AddSample(SydenorAttribute.Speed, Speed);
                 AddSample(SydenorAttribute.Distance, ActivityDistance);
             }
-        }
-
-        protected void AddSample(SydenorAttribute attribute, double value)
-        {
-            if (!samplesBuffers.TryGetValue(attribute, out var buffer))
-                samplesBuffers[attribute] = buffer = new ActivityValuesBuffer();
-            buffer.Add(value);
         }
     }
 }

@@ -29,7 +29,6 @@ namespace Sydenor.Backend.Training.Riders
         public override string NameLong => Username;
         public bool RouteDistanceModified { get; private set; }
         public bool RealityLevelModified { get; private set; }
-        public double Distance => ActivityDistance;
         public bool ReconnectedToEvent { get; set; }
 
         public double RealityLevel
