@@ -59,6 +59,12 @@ namespace Sydenor.Backend.Training.Riders
 
         protected virtual double DraftingFactor => DraftingController?.AirSaving ?? 0;
 
+        /// <summary>Scale of the forces the rider rides against (a group ride's magnet).</summary>
+        protected virtual double ForceReduction => 1;
+
+        /// <summary>Called once a second of training time, after the base samples are added.</summary>
+        protected virtual void OnSample() { }
+
         public void SetMultiLap(int count, double length)
         {
             lapCount = Math.Max(1, count);
@@ -86,7 +92,7 @@ namespace Sydenor.Backend.Training.Riders
                 return;
             Power = Math.Max(0, GetPower());
             Slope = Route.GetSlope(LapDistance);
-            var speed = PhysicalModel.CalculateSpeed(Speed, Power, Slope, DraftingFactor, deltaTrainingTime);
+            var speed = PhysicalModel.CalculateSpeed(Speed, Power / ForceReduction, Slope, DraftingFactor, deltaTrainingTime);
             Speed = TryApplyBraking(Math.Max(0, speed), LapDistance);
             var step = Speed * deltaTrainingTime;
             var startElevation = Route.GetElevation(LapDistance);
@@ -106,6 +112,7 @@ namespace Sydenor.Backend.Training.Riders
                 AddSample(SydenorAttribute.Power, Power);
                 AddSample(SydenorAttribute.Speed, Speed);
                 AddSample(SydenorAttribute.Distance, ActivityDistance);
+                OnSample();
             }
         }
     }

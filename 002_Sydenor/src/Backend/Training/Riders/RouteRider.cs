@@ -1,6 +1,7 @@
 using System;
 using Sydenor.Backend.Device;
 using Sydenor.Backend.Multiplayer;
+using Sydenor.Backend.Training.GroupRide;
 using Sydenor.Backend.Training.Riders.Settings;
 
 namespace Sydenor.Backend.Training.Riders
@@ -30,6 +31,18 @@ namespace Sydenor.Backend.Training.Riders
         public bool RouteDistanceModified { get; private set; }
         public bool RealityLevelModified { get; private set; }
         public bool ReconnectedToEvent { get; set; }
+
+        /// <summary>Set by a group ride's magnet; null outside one.</summary>
+        public GroupRideReality RideReality { get; set; }
+
+        protected override double ForceReduction => RideReality?.ForceReductionCoefficient > 0 ? RideReality.ForceReductionCoefficient : 1;
+
+        // The group ride's power saving is read from these samples.
+        protected override void OnSample()
+        {
+            if (RideReality != null)
+                AddSample(SydenorAttribute.RealityLevel, RideReality.RealityLevel / 100);
+        }
 
         public double RealityLevel
         {
