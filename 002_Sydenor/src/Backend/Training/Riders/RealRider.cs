@@ -52,6 +52,7 @@ namespace Sydenor.Backend.Training.Riders
         public string SelectedWheelsId { get; set; }
 
         public DraftingController DraftingController { get; private set; }
+        public bool IsBrakingEnabled => RouteMaxSpeed != null;
         public BrakingEstimator.BrakingEvent BrakingEvent => brakingEstimator?.Event ?? BrakingEstimator.BrakingEvent.None;
         public double BrakingEventTime => brakingEstimator?.EventTime ?? 0;
 

@@ -1,0 +1,52 @@
+using System;
+using Sydenor.Backend.Training.Route;
+using PeldaRia.Video;
+
+namespace Sydenor.Backend.Training.Physics
+{
+    /// <summary>
+    /// The route's max speed from the curvature (1/m) of its trajectory, given per video frame: a
+    /// curve of radius r is ridden at most at √(g·r·tan(lean)), and the speed drops towards a curve
+    /// ahead at no more than the braking deceleration, so the rider brakes before the curve.
+    /// </summary>
+    public class BrakingController : IRouteMaxSpeed
+    {
+        private const double MaxLeanTangent = 0.47;
+        private const double BrakingDeceleration = 2.5;
+        private const double LookAheadDistance = 60;
+        private const double Step = 1;
+
+        private readonly float[] curvatures;
+        private readonly IVideoSync videoSync;
+
+        public BrakingController(float[] curvatures, IVideoSync videoSync)
+        {
+            this.curvatures = curvatures ?? Array.Empty<float>();
+            this.videoSync = videoSync;
+        }
+
+        public double GetMaxSpeedAtDistance(double distance)
+        {
+            var max = double.PositiveInfinity;
+            for (double ahead = 0; ahead <= LookAheadDistance; ahead += Step)
+            {
+                var curveSpeed = GetCurveSpeed(distance + ahead);
+                if (double.IsInfinity(curveSpeed))
+                    continue;
+                max = Math.Min(max, Math.Sqrt(curveSpeed * curveSpeed + 2 * BrakingDeceleration * ahead));
+            }
+
+            return max;
+        }
+
+        /// <summary>Highest speed (m/s) through the curve at the distance; infinite on a straight.</summary>
+        public double GetCurveSpeed(double distance)
+        {
+            if (curvatures.Length == 0 || videoSync == null)
+                return double.PositiveInfinity;
+            var frame = (int)Math.Round(videoSync.GetVideoFrameAtDistance((float)distance));
+            var curvature = Math.Abs(curvatures[Math.Clamp(frame, 0, curvatures.Length - 1)]);
+            return curvature > 0 ? Math.Sqrt(RiderPhysics.Gravity * MaxLeanTangent / curvature) : double.PositiveInfinity;
+        }
+    }
+}
