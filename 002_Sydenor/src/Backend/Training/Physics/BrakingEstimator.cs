@@ -50,7 +50,7 @@ namespace Sydenor.Backend.Training.Physics
                 if (double.IsNaN(brakingStartTime))
                     brakingStartTime = time;
                 brakingStopTime = double.NaN;
-                var free = FindAhead(distance, speed, maxSpeed => maxSpeed >= speed);
+                var free = FindAhead(distance, speed, maxSpeed => maxSpeed > speed);
                 if (free.HasValue)
                     Set(BrakingEvent.WillStopBraking, free.Value);
                 else
