@@ -1,3 +1,5 @@
+using System;
+using Sydenor.Backend.Http.RequestManager;
 using Sydenor.Backend.Cache.Model;
 using Sydenor.Backend.Utils.DateTimeHelper;
 
@@ -11,6 +13,23 @@ namespace Sydenor.Backend.Cache.Provider.Advanced
         protected BaseBffDetailCacheItemProvider(ICurrentDateTimeProvider currentDateTimeProvider, SydenorCacheSetup setup)
             : base(currentDateTimeProvider, setup)
         {
+        }
+
+        /// <summary>Raised with the new value whenever an entry is added or updated.</summary>
+        public event Action<T> OnCacheChanged;
+
+        public override ISydenorCacheItem<SydenorCacheStringKey, T> Update(T newValue, ISydenorCacheItem<SydenorCacheStringKey> oldCacheItem)
+        {
+            var item = base.Update(newValue, oldCacheItem);
+            OnCacheChanged?.Invoke(newValue);
+            return item;
+        }
+
+        public override ISydenorCacheItem<SydenorCacheStringKey, T> Add(SydenorCacheStringKey id, T newValue, ApiOperationResponseMetadata apiMetadata = null)
+        {
+            var item = base.Add(id, newValue, apiMetadata);
+            OnCacheChanged?.Invoke(newValue);
+            return item;
         }
     }
 }

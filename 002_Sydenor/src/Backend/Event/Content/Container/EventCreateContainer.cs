@@ -11,7 +11,7 @@ namespace Sydenor.Backend.Event.Content.Container
     /// </summary>
     public class EventCreateContainer : BaseDataContentContainer<IContentData>
     {
-        public EventCreateContainer([NotNull] IAddressable address) : base(address)
+        public EventCreateContainer([NotNull] IAddressable address) : base(address, null)
         {
         }
     }

@@ -3,7 +3,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Text;
 
-namespace Sydenor.Backend.Utils
+namespace PeldaRia.Utils
 {
     public static class EncoderUtils
     {
