@@ -382,12 +382,14 @@ namespace ArApp.Bff.Client
     public interface IBffWeeklyGoalsClient
     {
         Task ClaimWeeklyGoalAsync(string weeklyGoalId, CancellationToken ct = default);
+        Task<WeeklyGoalsContractData> GetWeeklyGoalsAsync(CancellationToken ct = default);
     }
 
     internal class BffWeeklyGoalsClient : BffClientBase, IBffWeeklyGoalsClient
     {
         public BffWeeklyGoalsClient(IBffOperationExecutor e, BffClientOptions o) : base(e, o) { }
         public Task ClaimWeeklyGoalAsync(string weeklyGoalId, CancellationToken ct = default) => Post($"weekly-goals/{Seg(weeklyGoalId)}/claim", null, ct);
+        public Task<WeeklyGoalsContractData> GetWeeklyGoalsAsync(CancellationToken ct = default) => Get<WeeklyGoalsContractData>("weekly-goals", ct);
     }
 
     public interface IBffWorkoutsClient

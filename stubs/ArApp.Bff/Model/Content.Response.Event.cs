@@ -45,7 +45,7 @@ namespace ArApp.Bff.Model.Content.Response.Event
         public string SessionId { get; set; }
     }
     public class EventInvitationHeaderViewModelContractData : EventHeaderViewModelContractData { }
-    public class EventInvitationTileViewModelContractData
+    public class EventInvitationTileViewModelContractData : EventTileViewModelContractData
     {
         public string InvitationId { get; set; }
     }

@@ -97,5 +97,13 @@ namespace Sydenor.Backend.Cache.Provider
         {
             ItemDao = itemDao ?? CustomCacheItemDao<T>.Create(setup, null);
         }
+
+        /// <summary>
+        /// A response is newer than the stored item unless both carry the same ETag.
+        /// </summary>
+        protected static bool IsNewer(ApiOperationResponseMetadata metadata, ISydenorCacheItem<K> item)
+        {
+            return metadata?.ETag == null || item?.ETag == null || metadata.ETag != item.ETag;
+        }
     }
 }

@@ -72,16 +72,16 @@ namespace Sydenor.Backend.TrainingPlan.Model
         private static TrainingPlanState TrainingStateFromSession(TrainingPlanSession session)
         {
             if (session == null)
-                return TrainingPlanState.Available;
+                return TrainingPlanState.NotRegistered;
 
             switch (session.State)
             {
                 case TrainingPlanSessionState.Active:
-                    return TrainingPlanState.Active;
+                    return TrainingPlanState.InProgress;
                 case TrainingPlanSessionState.Completed:
                     return TrainingPlanState.Completed;
                 case TrainingPlanSessionState.Cancelled:
-                    return TrainingPlanState.Available;
+                    return TrainingPlanState.NotRegistered;
                 // Any session state not listed here throws, so new states need a case here.
                 default:
                     throw new AggregateException("Unknown TrainingPlanSessionState");
