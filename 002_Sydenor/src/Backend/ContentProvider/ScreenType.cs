@@ -55,5 +55,9 @@ namespace Sydenor.Backend.ContentProvider
         Garage,
         Achievements,
         TrainingPlansScreen,
+        FreeWorkoutDetailScreen,
+        RideSettingsScreen,
+        RouteSearchFilterScreen,
+        SpotlightDetailScreen,
     }
 }

@@ -11,6 +11,11 @@ namespace Sydenor.Backend.ContentProvider
         {
         }
 
+        protected SearchRoutesScreenAddress(AddressParameters parameters)
+            : base(ScreenType.SearchRoutesScreen, parameters)
+        {
+        }
+
         /// <summary>
         /// Every instance holds the same empty parameters, so Any is equal to any new instance.
         /// </summary>
