@@ -379,6 +379,7 @@ namespace ArApp.Bff.Model.Response
     {
         public string ImageUrl { get; set; }
         public string Id { get; set; }
+        public string Title { get; set; }
         public string Category { get; set; }
         public string Color { get; set; }
     }
@@ -738,7 +739,12 @@ namespace ArApp.Bff.Model.Response
         public List<string> Metadata { get; set; }
         public string ResultsHeaderTitle { get; set; }
     }
-    public class RewardAvatarPresetContractData { }
+    public class RewardAvatarPresetContractData
+    {
+        public string Id { get; set; }
+        public string Title { get; set; }
+        public string ImageUrl { get; set; }
+    }
     public enum ChallengeContractUserStatus { NotRegistered, Registered }
     public enum ChallengeContractSegmentType { Attribute, Time, Route, SingleDistance, Distance, Workout }
     public class RouteSegmentInfoContractData
