@@ -20,7 +20,7 @@ namespace Sydenor.Backend.Http.RequestManager
         private static readonly JsonSerializerOptions DefaultJsonOptions = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };
 
         private readonly HttpMethod method;
-        private readonly Uri uri;
+        private Uri uri;
         private readonly HttpCompletionOption completionOption;
         private CancellationToken cancellationToken;
         private Func<HttpContent> contentFactory;
@@ -63,6 +63,23 @@ namespace Sydenor.Backend.Http.RequestManager
             string.IsNullOrEmpty(path) ? baseUri : new Uri(baseUri.ToString().TrimEnd('/') + "/" + path.TrimStart('/'));
 
         public string GetRequestId() => $"{method} {uri}";
+
+        /// <summary>
+        /// Adds name=value to the query, both escaped and the value in the invariant culture; a
+        /// null value is left out.
+        /// </summary>
+        protected void AppendQueryParam(string name, object value)
+        {
+            if (value == null)
+            {
+                return;
+            }
+
+            var builder = new UriBuilder(uri);
+            var pair = Uri.EscapeDataString(name) + "=" + Uri.EscapeDataString(Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture));
+            builder.Query = string.IsNullOrEmpty(builder.Query) ? pair : builder.Query.TrimStart('?') + "&" + pair;
+            uri = builder.Uri;
+        }
 
         public void SetCancellationToken(CancellationToken ct) => cancellationToken = ct;
 
