@@ -97,7 +97,7 @@ namespace Sydenor.Backend.Recommendation
         /// <summary>
         /// Builds ids such as "route-42" or "workout-7". Any other entity type throws.
         /// </summary>
-        public static string GetRecombeeItemId(int itemId, EntityType entityType)
+        public static string GetRecombeeItemId(this int itemId, EntityType entityType)
         {
             return entityType switch
             {

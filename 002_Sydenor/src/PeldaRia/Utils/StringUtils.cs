@@ -5,9 +5,9 @@ namespace PeldaRia.Utils
     public static class StringUtils
     {
         /// <summary>
-        /// The text cut to at most maxLength characters.
+        /// The text cut to at most maxLength characters (1000 when not given, as for log lines).
         /// </summary>
-        public static string SubstringMax(string text, int maxLength) =>
+        public static string SubstringMax(string text, int maxLength = 1000) =>
             text == null || text.Length <= maxLength ? text : text.Substring(0, maxLength);
 
         /// <summary>

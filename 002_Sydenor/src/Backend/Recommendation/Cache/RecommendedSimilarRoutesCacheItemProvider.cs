@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Sydenor.Backend.Cache.Model;
 using Sydenor.Backend.Common.Enums;
 using Sydenor.Backend.Http.RequestManager;
+using Sydenor.Backend.Recommendation;
 using Sydenor.Backend.Recommendation.Api;
 using Sydenor.Backend.Route.Model;
 using Sydenor.Backend.Utils;

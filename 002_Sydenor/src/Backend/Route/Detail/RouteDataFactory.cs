@@ -1,5 +1,6 @@
 using ArApp.Bff.Model.Response;
 using Sydenor.Backend.Api;
+using Sydenor.Backend.Recommendation.Model;
 using Sydenor.Backend.Route.Model;
 using Sydenor.Backend.Utils;
 using Sydenor.PeldaRia.ThirdParty.SystemTextJson;
@@ -28,6 +29,12 @@ namespace Sydenor.Backend.Route.Detail
         private const string Altitude = "altitude";
 
         #endregion
+
+        public static RecommendRoutesResponseData ParseRecommendRoutes(string json) =>
+            JsonUtils.ToObject<RecommendRoutesResponseData>(json);
+
+        public static RouteOverviewData[] ParseRouteOverviewList(string json) =>
+            JsonUtils.ToObject<RouteOverviewData[]>(json);
 
         /// <summary>
         /// A missing geometry or video_points key depends on how GetJsonArray handles it.

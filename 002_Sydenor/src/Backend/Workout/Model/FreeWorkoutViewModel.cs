@@ -29,7 +29,7 @@ namespace Sydenor.Backend.Workout.Model
             // The ID depends only on the route, so two tiles on the same route share a ContentId.
             ContentId = $"{nameof(FreeWorkoutViewModel)}-{RouteId}";
             DataType = ContentDataType.FreeWorkoutDetail;
-            Analytics = new TileAddressableAnalyticsData(DataType, RouteId.ToString());
+            Analytics = new TileAddressableAnalyticsData(DataType.ToString(), RouteId.ToString());
         }
         
         public override IAddressableViewAnalyticsData Analytics { get; }
