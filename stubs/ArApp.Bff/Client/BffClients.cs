@@ -367,6 +367,7 @@ namespace ArApp.Bff.Client
         Task<string> GetUserDataStoreAsync(CancellationToken ct = default);
         Task UpdateUserDataStoreAsync(string json, CancellationToken ct = default);
         Task<BffResponse<UserStatisticsContractData>> GetUserStatisticsAsync(CancellationToken ct = default);
+        Task UpdateUserStatusAsync(string status, string dataId, CancellationToken ct = default);
     }
 
     internal class BffUserClient : BffClientBase, IBffUserClient
@@ -375,17 +376,20 @@ namespace ArApp.Bff.Client
         public Task<string> GetUserDataStoreAsync(CancellationToken ct = default) => Get<string>("user/data-store", ct);
         public Task UpdateUserDataStoreAsync(string json, CancellationToken ct = default) => Put("user/data-store", new RawJson(json), ct);
         public Task<BffResponse<UserStatisticsContractData>> GetUserStatisticsAsync(CancellationToken ct = default) => GetWithMetadata<UserStatisticsContractData>("user/statistics", ct);
+        public Task UpdateUserStatusAsync(string status, string dataId, CancellationToken ct = default) => Put("user/status", new { status, dataId }, ct);
     }
 
     public interface IBffWeeklyGoalsClient
     {
         Task ClaimWeeklyGoalAsync(string weeklyGoalId, CancellationToken ct = default);
+        Task<WeeklyGoalsContractData> GetWeeklyGoalsAsync(CancellationToken ct = default);
     }
 
     internal class BffWeeklyGoalsClient : BffClientBase, IBffWeeklyGoalsClient
     {
         public BffWeeklyGoalsClient(IBffOperationExecutor e, BffClientOptions o) : base(e, o) { }
         public Task ClaimWeeklyGoalAsync(string weeklyGoalId, CancellationToken ct = default) => Post($"weekly-goals/{Seg(weeklyGoalId)}/claim", null, ct);
+        public Task<WeeklyGoalsContractData> GetWeeklyGoalsAsync(CancellationToken ct = default) => Get<WeeklyGoalsContractData>("weekly-goals", ct);
     }
 
     public interface IBffWorkoutsClient
