@@ -13,10 +13,8 @@ namespace Sydenor.Backend.Training.Riders
     /// Descend count only what was ridden, not jumps. With SetMultiLap the route is ridden lapCount
     /// times; RouteDistance counts over all laps.
     /// </summary>
-    public abstract class BaseRouteRider : SydenorRider, IRouteRider, IRealRider
+    public abstract class BaseRouteRider : RealRider, IRouteRider
     {
-        private readonly Dictionary<SydenorAttribute, ActivityValuesBuffer> samplesBuffers = new();
-        private readonly List<Lap> laps = new();
         private int lapCount = 1;
         private double lapLength;
         private double routeDistance;
@@ -30,14 +28,10 @@ namespace Sydenor.Backend.Training.Riders
             lapLength = Route?.Length ?? 0;
         }
 
-        public int Id => riderId;
+        public override int Id => riderId;
         public Trajectory Route { get; }
         public UserAvatarSetup AvatarSetup { get; set; }
         public bool HiddenInRiderListViews { get; set; }
-        public bool UsedSimulators { get; protected set; }
-        public IReadOnlyList<Lap> Laps => laps;
-        public double FinishTime { get; private set; } = double.NaN;
-        public double ActivityDistance { get; private set; }
         public double Climb { get; private set; }
         public double Descend { get; private set; }
         public double Slope { get; private set; }
@@ -63,7 +57,13 @@ namespace Sydenor.Backend.Training.Riders
         /// <summary>Power (W) the rider pushes now.</summary>
         protected abstract double GetPower();
 
-        protected virtual double DraftingFactor => 0;
+        protected virtual double DraftingFactor => DraftingController?.AirSaving ?? 0;
+
+        /// <summary>Scale of the forces the rider rides against (a group ride's magnet).</summary>
+        protected virtual double ForceReduction => 1;
+
+        /// <summary>Called once a second of training time, after the base samples are added.</summary>
+        protected virtual void OnSample() { }
 
         public void SetMultiLap(int count, double length)
         {
@@ -72,26 +72,6 @@ namespace Sydenor.Backend.Training.Riders
         }
 
         public virtual void BackToStart() => routeDistance = 0;
-
-        public IReadOnlyDictionary<SydenorAttribute, ActivityValuesBuffer> SamplesBuffers => samplesBuffers;
-
-        public ActivityValuesBuffer GetSamplesBuffer(SydenorAttribute attribute) =>
-            samplesBuffers.TryGetValue(attribute, out var buffer) ? buffer : null;
-
-        public Lap Lap(double movingTime, double elapsedTime)
-        {
-            var last = laps.Count > 0 ? laps[laps.Count - 1] : null;
-            var lap = new Lap($"Lap {laps.Count + 1}", last?.EndOffsetMovingTime ?? 0, last?.EndOffsetElapsedTime ?? 0,
-                movingTime, elapsedTime, last?.EndDistance ?? 0, ActivityDistance, samplesBuffers);
-            laps.Add(lap);
-            return lap;
-        }
-
-        public void Finish(double time)
-        {
-            if (double.IsNaN(FinishTime))
-                FinishTime = time;
-        }
 
         public override double GetCurrentValue(SydenorAttribute attribute) => attribute switch
         {
@@ -112,7 +92,7 @@ namespace Sydenor.Backend.Training.Riders
                 return;
             Power = Math.Max(0, GetPower());
             Slope = Route.GetSlope(LapDistance);
-            var speed = PhysicalModel.CalculateSpeed(Speed, Power, Slope, DraftingFactor, deltaTrainingTime);
+            var speed = PhysicalModel.CalculateSpeed(Speed, Power / ForceReduction, Slope, DraftingFactor, deltaTrainingTime);
             Speed = TryApplyBraking(Math.Max(0, speed), LapDistance);
             var step = Speed * deltaTrainingTime;
             var startElevation = Route.GetElevation(LapDistance);
@@ -124,6 +104,7 @@ namespace Sydenor.Backend.Training.Riders
             {
                 if (rise > 0) Climb += rise; else Descend -= rise;
             }
+            OnRidden(Power, deltaTrainingTime, LapDistance);
             // One sample a second of training time, as activities store their time series.
             if (TrainingTime >= nextSampleTime)
             {
@@ -131,14 +112,8 @@ namespace Sydenor.Backend.Training.Riders
                 AddSample(SydenorAttribute.Power, Power);
                 AddSample(SydenorAttribute.Speed, Speed);
                 AddSample(SydenorAttribute.Distance, ActivityDistance);
+                OnSample();
             }
-        }
-
-        protected void AddSample(SydenorAttribute attribute, double value)
-        {
-            if (!samplesBuffers.TryGetValue(attribute, out var buffer))
-                samplesBuffers[attribute] = buffer = new ActivityValuesBuffer();
-            buffer.Add(value);
         }
     }
 }
