@@ -5,9 +5,11 @@ using System.Reflection;
 using System.Threading.Tasks;
 using Sydenor.Backend.Training;
 using Sydenor.Backend.Training.Riders;
+using Sydenor.Backend.Training.Settings;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Training;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
+using Sydenor.UI.UIToolkit.Settings;
 using Sydenor.UI.UIToolkit.Training.Customization;
 using UnityEngine;
 
@@ -25,6 +27,12 @@ namespace Sydenor.UI.UIToolkit.Training
 
         protected bool uiHidden;
         protected bool widgetsInactive;
+        protected bool mockMode;
+        protected TrainingScreenSettings trainingScreenSettings;
+        protected UitkScreenController baseController;
+
+        /// <summary>Whether the widgets are inactive now (no training ridden), for re-applying visibility.</summary>
+        public bool TrainingUiInactive => widgetsInactive;
 
         public new BaseTrainingScreenController BaseController => base.BaseController as BaseTrainingScreenController;
 
@@ -64,6 +72,14 @@ namespace Sydenor.UI.UIToolkit.Training
         {
         }
 
+        /// <summary>The controllers hand on a plain action to run once the pop-up is done.</summary>
+        public void ShowFinishedPopUp(Action finishedAction) =>
+            ShowFinishedPopUp(() =>
+            {
+                finishedAction?.Invoke();
+                return Task.CompletedTask;
+            });
+
         public virtual void HandleUserBanned(string userName, bool isMainRider)
         {
         }
@@ -74,6 +90,16 @@ namespace Sydenor.UI.UIToolkit.Training
 
         public virtual void HideStartTrainingDialog()
         {
+        }
+
+        /// <summary>
+        /// Opens the in-ride settings for this ride on top of the screen.
+        /// </summary>
+        protected void OpenSettingsScreen(bool realityLevelModified)
+        {
+            var settingsScreen = UitkScreensManager.Instance.InstantiateScreen<InRideSettingsScreen>();
+            settingsScreen.Set(trainingScreenSettings, realityLevelModified);
+            Screens.Push(settingsScreen);
         }
 
         public virtual void SetHideUI(bool hide)
