@@ -18,7 +18,7 @@ namespace Sydenor.UI.UIToolkit.Training.Drafting
     /// Shows the drafting quality band and the power saved, refreshed every 500 ms while drafting
     /// is active and the widget is enabled.
     /// </summary>
-    public class DraftingWidget : UitkTemplateScript, ITrainingScreenWidget, ICustomizableEditation
+    public class DraftingWidget : UitkTemplateScript, ITrainingScreenWidget, ICustomizableEditation, ICustomizableMock
     {
         private const float DraftingFactorPoorThreshold = 0.2f;
         private const float DraftingFactorGoodThreshold = 0.6f;

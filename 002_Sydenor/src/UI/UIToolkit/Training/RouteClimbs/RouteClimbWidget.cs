@@ -19,7 +19,7 @@ namespace Sydenor.UI.UIToolkit.Training.RouteClimbs
     /// the progress bar marking the profile detail range. It stays hidden unless the customization
     /// allows it, it is not suppressed and a climb is active.
     /// </summary>
-    public class RouteClimbWidget : UitkTemplateScript, ITrainingScreenWidget
+    public class RouteClimbWidget : UitkTemplateScript, ITrainingScreenWidget, ICustomizableAffected
     {
         private RouteClimbsController climbController;
 
