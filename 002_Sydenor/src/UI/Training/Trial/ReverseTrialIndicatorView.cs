@@ -73,7 +73,7 @@ namespace Sydenor.UI.Training.Trial
             titleLabel.Left = 24;
         }
 
-        public void SetElapsedKm(int elapsed, int max, PeldaRia.Utils.Units.UnitSystem unitSystem)
+        public void SetElapsedKm(int elapsed, int max, global::PeldaRia.Utils.Units.UnitSystem unitSystem)
         {
             var elapsedSize = Units.FormatDistance(elapsed, unitSystem);
             var maxSize = Units.FormatDistance(max, unitSystem);

@@ -4,8 +4,6 @@ using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Consts;
 using UnityEngine;
 
-using Logger = Sydenor.Util.Logging.Logger;
-
 namespace Sydenor.UI.Training.Notifications.Basic
 {
     /// <summary>
