@@ -32,7 +32,7 @@ namespace Sydenor.UI.Workout.Chart
         /// Splits the pixel columns [startX, endX) into runs of one zone colour; returns an empty
         /// list when there is no segment or no zones.
         /// </summary>
-        public static List<SubsegmentData> GetSubsegments(WorkoutSegment segment, float ftp, float weight, int startX, int endX)
+        public static List<SubsegmentData> GetSubsegments(this WorkoutSegment segment, float ftp, float weight, int startX, int endX)
         {
             // Zones are sorted by threshold so the first zone at or above a value is its zone.
             var zones = FtpZoneInfo.GetAllUserPowerZoneItems()?.Select(item => new FtpZoneInfo(item)).OrderBy(zone => zone.Threshold).ToList();
