@@ -49,7 +49,6 @@ using Sydenor.Backend.Network.SignalR.Messages;
 using Sydenor.Backend.Training.Analytics;
 using Sydenor.Backend.Training.Customization;
 using Sydenor.Backend.Translation;
-using Sydenor.Common.Utils;
 using Sydenor.UI.UIToolkit;
 using Sydenor.UI.UIToolkit.Toasts;
 using Sydenor.UI.Utils;

@@ -1,13 +1,10 @@
 using System;
 using Sydenor.Backend.Activity.Summary.Model;
-using Sydenor.Backend.Analytics;
 using Sydenor.Backend.Training;
-using Sydenor.Backend.Training.Checkers;
 using Sydenor.Backend.Training.Customization;
 using Sydenor.Backend.Training.FreeRide;
 using Sydenor.Backend.Training.Menu.Model;
 using Sydenor.Backend.Training.Riders.Checkers;
-using Sydenor.Backend.Training.Video;
 using Sydenor.Backend.Training.Workout.ControlWorkout;
 using Sydenor.UI.Training;
 using Sydenor.UI.UIToolkit.Training;
@@ -15,8 +12,6 @@ using Sydenor.UI.UIToolkit.Training.RideAlert;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Sydenor.Backend.Training.Settings;
-using Sydenor.Backend.Training.VirtualInteraction.Controller;
-using Sydenor.Backend.Analytics.Model;
 
 namespace Sydenor.UI.Workout.Training.ControlWorkout
 {
