@@ -5,7 +5,7 @@ using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.User;
 using UnityEngine;
 
-namespace Sydenor.UI.Training.Settings
+namespace Sydenor.Backend.Training.Settings
 {
     public static class TrainingScreenSettingsExtensions
     {
@@ -270,5 +270,15 @@ namespace Sydenor.UI.Training.Settings
 
             return true;
         }
+
+        /// <summary>
+        /// Bot riders (ghost riders, pace partners, virtual partners) ride along only where both
+        /// ghost riders and virtual partners are allowed.
+        /// </summary>
+        public static bool AllowsInRideBotPartners(this TrainingScreenSettings settings) =>
+            settings.CanHaveGhostRiders() && settings.CanHaveVirtualPartners();
+
+        /// <summary>The session is connected to a multiplayer server, so other riders can be there.</summary>
+        public static bool CanMultiplayer(this TrainingScreenSettings settings) => settings.MultiplayerServerInfo != null;
     }
 }
