@@ -109,6 +109,8 @@ namespace Sydenor.UI.Training.AR
         public                 bool                               RiderLabelsEnabled         { get; private set; }
         public                 bool?                              ForceRiderLabelsVisibility { get; private set; }
         public                 bool                               HasPanorama                => panoramas.Count > 0;
+        /// <summary>The riders shown in the video scene, by rider id.</summary>
+        public                 IReadOnlyDictionary<int, IRouteRider> ArRiders             => riders;
 
         public                 string                             GroupLeaderFirebaseUid     { get; set; }
         public                 bool                               LockIdleAnimations         { get; set; }

@@ -40,6 +40,7 @@ using Sydenor.UI.UIToolkit.Common.Dialogs;
 using Sydenor.UI.Workout.Training.ControlWorkout;
 using UnityEngine;
 using UnityEngine.UIElements;
+using ScreenSystem = Sydenor.UI.Common.ScreenSystem;
 
 namespace Sydenor.UI.UIToolkit.Training
 {

@@ -38,6 +38,7 @@ using Sydenor.UI.Workout.Training;
 using Sydenor.UI.Workout.Training.FtpTest;
 using UnityEngine;
 using UnityEngine.UIElements;
+using ScreenSystem = Sydenor.UI.Common.ScreenSystem;
 
 namespace Sydenor.UI.UIToolkit.Training
 {

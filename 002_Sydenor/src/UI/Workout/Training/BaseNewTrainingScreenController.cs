@@ -177,7 +177,7 @@ namespace Sydenor.UI.Workout.Training
                 StartTrainingInternal();
             }
 
-            training.Update();
+            RouteTraining.Update();
             updateResolver.Update(RouteTraining.MainRider.Id, -1, false, arController ? arController.ArRiders.Keys : null);
             CheckAndPerformAutoPause();
         }

@@ -11,6 +11,7 @@ using Sydenor.UI.UIToolkit.Training.Customization;
 using Sydenor.UI.UIToolkit.Training.Drafting.Customization;
 using PeldaRia.Utils.Formatters;
 using UnityEngine.UIElements;
+using ScreenSystem = Sydenor.UI.Common.ScreenSystem;
 
 namespace Sydenor.UI.UIToolkit.Training.Drafting
 {

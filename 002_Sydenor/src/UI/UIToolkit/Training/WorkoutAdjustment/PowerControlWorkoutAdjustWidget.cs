@@ -15,6 +15,7 @@ using Sydenor.UI.UIToolkit.Training.Customization;
 using PeldaRia.Utils;
 using UnityEngine;
 using UnityEngine.UIElements;
+using ScreenSystem = Sydenor.UI.Common.ScreenSystem;
 
 namespace Sydenor.UI.UIToolkit.Training.WorkoutAdjustment
 {
