@@ -4,6 +4,7 @@ using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Model;
 using Sydenor.Backend.Workout;
+using Sydenor.Backend.Workout.Model;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Content.ContainerViews;
 using Sydenor.UI.Common.Navigation;

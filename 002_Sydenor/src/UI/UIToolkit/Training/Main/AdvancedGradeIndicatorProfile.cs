@@ -11,6 +11,7 @@ using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.Workout.ControlWorkout;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using Sydenor.UI.UIToolkit.Common.Graph;
+using Sydenor.UI.UIToolkit.Training.Customization;
 using PeldaRia.Maths;
 using UnityEngine;
 using UnityEngine.UIElements;
