@@ -15,6 +15,7 @@ using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.UIToolkit;
 using Sydenor.UI.UIToolkit.WorkoutImport;
+using PeldaRia.UI;
 using UnityEngine;
 
 namespace Sydenor.UI.Workout.Content
