@@ -6,12 +6,16 @@ using System.Threading.Tasks;
 using Sydenor.Backend.Training;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.Training.Settings;
+using Sydenor.Backend.Translation;
 using Sydenor.UI.Common.ScreenSystem;
+using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Training;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using Sydenor.UI.UIToolkit.Settings;
+using Sydenor.UI.UIToolkit.Toasts;
 using Sydenor.UI.UIToolkit.Training.Customization;
 using UnityEngine;
+using UnityEngine.UIElements;
 
 namespace Sydenor.UI.UIToolkit.Training
 {
@@ -100,6 +104,18 @@ namespace Sydenor.UI.UIToolkit.Training
             var settingsScreen = UitkScreensManager.Instance.InstantiateScreen<InRideSettingsScreen>();
             settingsScreen.Set(trainingScreenSettings, realityLevelModified);
             Screens.Push(settingsScreen);
+        }
+
+        protected void ShowRiderBannedToast(string userName) =>
+            new Toast($"{userName}: {I18n.Other.Get("netUserBannedInRoom")}", ToastStyle.Warning).Show();
+
+        /// <summary>In the customization preview, hides an element the preview has no use for.</summary>
+        protected void TryHideMockWidget(VisualElement element)
+        {
+            if (mockMode)
+            {
+                element?.SetDisplay(false);
+            }
         }
 
         public virtual void SetHideUI(bool hide)
