@@ -23,13 +23,11 @@ using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
 using Sydenor.UI.Rider;
-using PeldaRia.Assets.Avatar;
 using Sydenor.UI.Sys.Video;
 using Sydenor.UI.Training.AR.RiderTitle;
 using Sydenor.UI.Training.RouteSegments;
 using Sydenor.UI.Utils;
 using PeldaRia.AR;
-using PeldaRia.AR.Objects;
 using PeldaRia.Assetbundles;
 using PeldaRia.Maths;
 using PeldaRia.Trajectories;
@@ -111,6 +109,8 @@ namespace Sydenor.UI.Training.AR
         public                 bool                               RiderLabelsEnabled         { get; private set; }
         public                 bool?                              ForceRiderLabelsVisibility { get; private set; }
         public                 bool                               HasPanorama                => panoramas.Count > 0;
+        /// <summary>The riders shown in the video scene, by rider id.</summary>
+        public                 IReadOnlyDictionary<int, IRouteRider> ArRiders             => riders;
 
         public                 string                             GroupLeaderFirebaseUid     { get; set; }
         public                 bool                               LockIdleAnimations         { get; set; }

@@ -17,9 +17,9 @@ using Sydenor.Backend.Translation;
 using Sydenor.Backend.User;
 using Sydenor.Backend.Workout;
 using Sydenor.Backend.Workout.Model;
-using Sydenor.CyclingSensorManager.DataContext.DeviceControlConfigService.Model;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Device.Cycling;
+using Sydenor.UI.UIToolkit.Common;
 using Sydenor.UI.UIToolkit.Common.Elements;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using Sydenor.UI.UIToolkit.Training.Career;
@@ -40,6 +40,7 @@ using Sydenor.UI.UIToolkit.Common.Dialogs;
 using Sydenor.UI.Workout.Training.ControlWorkout;
 using UnityEngine;
 using UnityEngine.UIElements;
+using ScreenSystem = Sydenor.UI.Common.ScreenSystem;
 
 namespace Sydenor.UI.UIToolkit.Training
 {

@@ -11,6 +11,7 @@ using Sydenor.UI.UIToolkit.Training.Customization;
 using Sydenor.UI.UIToolkit.Training.Drafting.Customization;
 using PeldaRia.Utils.Formatters;
 using UnityEngine.UIElements;
+using ScreenSystem = Sydenor.UI.Common.ScreenSystem;
 
 namespace Sydenor.UI.UIToolkit.Training.Drafting
 {
@@ -18,7 +19,7 @@ namespace Sydenor.UI.UIToolkit.Training.Drafting
     /// Shows the drafting quality band and the power saved, refreshed every 500 ms while drafting
     /// is active and the widget is enabled.
     /// </summary>
-    public class DraftingWidget : UitkTemplateScript, ITrainingScreenWidget, ICustomizableEditation
+    public class DraftingWidget : UitkTemplateScript, ITrainingScreenWidget, ICustomizableEditation, ICustomizableMock
     {
         private const float DraftingFactorPoorThreshold = 0.2f;
         private const float DraftingFactorGoodThreshold = 0.6f;
