@@ -17,6 +17,12 @@ namespace PeldaRia.UI
             set => RawImage.Texture = value;
         }
 
+        public Rect UvRect
+        {
+            get => RawImage.UvRect;
+            set => RawImage.UvRect = value;
+        }
+
         private Color color = Color.white;
         private bool tinted = true;
 

@@ -1,3 +1,5 @@
+using Sydenor.Backend.Translation;
+using Sydenor.UI.Utils;
 using Caliburn.Micro;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.User.Subscription;

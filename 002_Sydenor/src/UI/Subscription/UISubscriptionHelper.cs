@@ -1,3 +1,4 @@
+using Sydenor.Backend.Translation;
 using Sydenor.Backend.User.Subscription.Store.Exceptions;
 using UnityEngine.Purchasing;
 

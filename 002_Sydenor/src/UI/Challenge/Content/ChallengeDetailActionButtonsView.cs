@@ -1,3 +1,4 @@
+using Sydenor.Backend.Translation;
 using System.Linq;
 using System.Threading.Tasks;
 using Sydenor.Backend.ContentProvider.Container;

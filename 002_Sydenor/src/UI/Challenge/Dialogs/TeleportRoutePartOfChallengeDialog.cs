@@ -1,3 +1,5 @@
+using Sydenor.Backend.Translation;
+using Sydenor.UI.Common;
 using Caliburn.Micro;
 using Sydenor.Backend.AnalyticsNew.Common;
 using Sydenor.Backend.Challenge.Models;

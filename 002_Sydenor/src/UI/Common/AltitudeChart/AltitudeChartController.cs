@@ -1,3 +1,4 @@
+using Sydenor.Backend.Translation;
 using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;

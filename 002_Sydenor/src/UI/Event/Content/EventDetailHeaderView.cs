@@ -1,3 +1,4 @@
+using Sydenor.Backend.Translation;
 using Sydenor.Backend;
 using Sydenor.Backend.Content.Model;
 using Sydenor.Backend.ContentProvider.Container;

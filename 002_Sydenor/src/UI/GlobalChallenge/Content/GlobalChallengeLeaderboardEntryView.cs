@@ -1,3 +1,4 @@
+using Sydenor.Backend.User;
 using PeldaRia.Utils.Units;
 using Sydenor.Backend.GlobalChallenge.Model;
 using Sydenor.Backend.Translation;

@@ -1,3 +1,4 @@
+using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.GlobalChallenge.Content;
 using Sydenor.Backend.GlobalChallenge.DeepLink;

@@ -1,3 +1,4 @@
+using Sydenor.Backend.Translation;
 using System;
 using Sydenor.Backend.WeeklyGoal.Model;
 using Sydenor.UI.Common.Dialog.GoalReward;

@@ -1,3 +1,4 @@
+using Sydenor.Backend.Utils;
 using System;
 using System.Linq;
 using Sydenor.Backend.WeeklyGoal.Content;

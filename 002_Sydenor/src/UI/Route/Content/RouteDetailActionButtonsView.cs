@@ -1,3 +1,4 @@
+using Sydenor.Backend.Translation;
 using System.Linq;
 using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.Route.Model;

@@ -1,3 +1,4 @@
+using Sydenor.Backend.Translation;
 using System.Linq;
 using MPCommon.Messages;
 using Sydenor.Backend.ContentProvider;

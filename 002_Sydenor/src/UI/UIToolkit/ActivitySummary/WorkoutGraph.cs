@@ -1,3 +1,4 @@
+using PeldaRia.Utils.Formatters;
 using System;
 using System.Linq;
 using PeldaRia.Utils;

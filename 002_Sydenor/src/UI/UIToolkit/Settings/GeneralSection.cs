@@ -1,3 +1,4 @@
+using Sydenor.UI.Workout.Training;
 using System;
 using System.IO;
 using System.Linq;

@@ -1,3 +1,5 @@
+using Sydenor.Backend.Translation;
+using Sydenor.UI.Common.ScreenSystem;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,3 +1,4 @@
+using Sydenor.Backend.Translation;
 using Caliburn.Micro;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;

@@ -1,3 +1,4 @@
+using Sydenor.Backend.Translation;
 using Sydenor.Backend;
 using Sydenor.Backend.AnalyticsNew.Common;
 using Sydenor.Backend.ContentProvider;

@@ -1,3 +1,4 @@
+using Sydenor.Backend.Translation;
 using System;
 using Sydenor.Backend.Content.Model;
 using Sydenor.Backend.ContentProvider.Container;

@@ -1,3 +1,4 @@
+using Sydenor.Backend.Translation;
 using Sydenor.Backend.User.Settings;
 using Sydenor.UI.Common.Buttons;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage.Widgets;

@@ -1,3 +1,4 @@
+using Sydenor.Backend.Translation;
 using System;
 using Sydenor.UI.Common.Buttons;
 using Sydenor.UI.Common.Factories;

@@ -1,3 +1,4 @@
+using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Route.Tiles.Utils;
 
 using System.Collections.Generic;

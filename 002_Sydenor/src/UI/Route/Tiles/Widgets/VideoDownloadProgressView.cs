@@ -1,3 +1,4 @@
+using Sydenor.UI.Common.Consts;
 using Sydenor.Backend.Route.Video;
 using Sydenor.Backend.Translation;
 using Sydenor.Backend.Utils;

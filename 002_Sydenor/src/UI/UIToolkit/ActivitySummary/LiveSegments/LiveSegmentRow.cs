@@ -1,3 +1,4 @@
+using Sydenor.Backend.Utils;
 using Sydenor.UI.Training.LiveSegment;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using PeldaRia.Utils.Formatters;

@@ -1,3 +1,4 @@
+using Sydenor.Backend.Translation;
 using Sydenor.Backend.Activity.Summary.Model;
 using Sydenor.Backend.LiveSegment.Model;
 using Sydenor.UI.Training.LiveSegment;

@@ -1,3 +1,5 @@
+using Sydenor.Backend.Api;
+using Sydenor.Backend.Workout.Search;
 using System;
 using System.Collections.Generic;
 using System.Linq;

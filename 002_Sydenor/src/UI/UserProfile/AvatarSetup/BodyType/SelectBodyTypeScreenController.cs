@@ -1,5 +1,6 @@
 #region
 
+using Sydenor.Backend.Translation;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -137,13 +137,13 @@ namespace Sydenor.UI.Common.Content.ContainerViews.DetailPage
                     // Any RouteSearchScreen already on the stack, plus every screen above it, is
                     // popped before the new one is pushed, so only one route search stays on the
                     // stack.
-                    var existedPage = Screens.GetScreen<RouteSearchScreen>();
+                    var existedPage = ScreenSystem.Screens.GetScreen<RouteSearchScreen>();
                     if (existedPage != null)
                     {
-                        Screens.PopAbove(existedPage);
-                        Screens.Pop(existedPage);
+                        ScreenSystem.Screens.PopAbove(existedPage);
+                        ScreenSystem.Screens.Pop(existedPage);
                     }
-                    Screens.Push(page);
+                    ScreenSystem.Screens.Push(page);
                 });
 
             }

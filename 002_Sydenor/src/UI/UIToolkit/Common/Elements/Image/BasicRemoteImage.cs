@@ -1,3 +1,4 @@
+using Sydenor.UI.Common;
 using System;
 using NLog;
 using Sydenor.Backend.Http;
@@ -58,12 +59,12 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Image
                 // dimension so the box already has the image's aspect ratio.
                 style.unityBackgroundScaleMode = value switch
                 {
-                    ScalingMode.Stretch => ScaleMode.StretchToFill,
-                    ScalingMode.Fill => ScaleMode.ScaleAndCrop,
-                    ScalingMode.Fit => ScaleMode.ScaleToFit,
-                    ScalingMode.DynamicHeight => ScaleMode.StretchToFill,
-                    ScalingMode.DynamicWidth => ScaleMode.StretchToFill,
-                    _ => ScaleMode.StretchToFill
+                    ScalingMode.Stretch => UnityEngine.ScaleMode.StretchToFill,
+                    ScalingMode.Fill => UnityEngine.ScaleMode.ScaleAndCrop,
+                    ScalingMode.Fit => UnityEngine.ScaleMode.ScaleToFit,
+                    ScalingMode.DynamicHeight => UnityEngine.ScaleMode.StretchToFill,
+                    ScalingMode.DynamicWidth => UnityEngine.ScaleMode.StretchToFill,
+                    _ => UnityEngine.ScaleMode.StretchToFill
                 };
             }
         }

@@ -1,3 +1,4 @@
+using Sydenor.UI.Common;
 using System;
 using NetCoreThumbor;
 using Sydenor.Backend.Http;

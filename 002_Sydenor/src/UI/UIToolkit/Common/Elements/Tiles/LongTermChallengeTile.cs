@@ -1,3 +1,4 @@
+using Sydenor.UI.Common;
 using System;
 using System.Linq;
 using Sydenor.Backend.ContentProvider;

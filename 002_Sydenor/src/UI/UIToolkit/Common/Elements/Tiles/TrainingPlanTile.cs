@@ -1,3 +1,4 @@
+using Sydenor.UI.Common;
 using System;
 using System.Linq;
 using ArApp.Bff.Model.Content.Response.TrainingPlan;

@@ -1,3 +1,4 @@
+using Sydenor.UI.Common;
 using System.Linq;
 using Caliburn.Micro;
 using Sydenor.Backend.ContentProvider;

@@ -1,3 +1,4 @@
+using Sydenor.Backend.Translation;
 using System;
 using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.Sort;
@@ -44,7 +45,7 @@ namespace Sydenor.UI.Common.Content.ContainerViews.Collections.Widgets {
         public void ShowSortingOptions() {
             // The cast yields null if the pushed screen is not a SortingOverlayScreen, and the
             // next line would then throw.
-            var sortScreen = Screens.Push(new SortingScreenAddress(ScreenType.CollectionSortingScreen)) as SortingOverlayScreen;
+            var sortScreen = ScreenSystem.Screens.Push(new SortingScreenAddress(ScreenType.CollectionSortingScreen)) as SortingOverlayScreen;
             // The callback is attached before SetSort so the overlay starts from the current
             // settings and reports back through SortSet.
             sortScreen.OnSortApply = SortSet;
