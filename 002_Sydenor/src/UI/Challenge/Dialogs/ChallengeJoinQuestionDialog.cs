@@ -1,3 +1,4 @@
+using Consts = Sydenor.UI.Common.Consts;
 using System;
 using Sydenor.Backend.Challenge.Models;
 using Sydenor.Backend.Route.Content.Container;

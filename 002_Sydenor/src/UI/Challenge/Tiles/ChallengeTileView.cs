@@ -1,3 +1,4 @@
+using IconPosition = Sydenor.UI.Common.Formatting.IconPosition;
 using Sydenor.Backend.Challenge.Content;
 using Sydenor.Backend.Challenge.Content.Container;
 using Sydenor.Backend.Challenge.Models;

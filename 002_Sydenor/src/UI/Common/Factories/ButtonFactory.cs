@@ -461,8 +461,9 @@ namespace Sydenor.UI.Common.Factories
             /// </summary>
             public static SimpleButton Create(Transform parent, string name, Styles.ButtonStyle style,
                 string text = null, Sprite icon = null, bool analytics = true, Action action = null,
-                Func<Task> asyncAction = null)
+                Func<Task> asyncAction = null, Action onClick = null)
             {
+                action += onClick;
                 var button = UIRect.Create<SimpleButton>(parent, name);
                 button.ButtonLayout = style.ButtonLayout;
                 // A null text becomes empty so the label never holds null.

@@ -76,6 +76,9 @@ namespace Sydenor.UI.Common.Factories
         
         public static class Design3
         {
+            public static UILabel Create(Transform parent, string name, LabelStyle style, string text = null) =>
+                Create(parent, name, style, Consts.Colors.Design3.Text.Default, text);
+
             public static UILabel Create(Transform parent, string name, 
                 LabelStyle style, Color color, string text = null)
             {

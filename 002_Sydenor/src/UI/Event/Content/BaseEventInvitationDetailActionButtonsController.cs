@@ -1,3 +1,4 @@
+using ScreenSystem = Sydenor.UI.Common.ScreenSystem;
 using Sydenor.Backend.Translation;
 using System;
 using System.Threading;

@@ -1,3 +1,4 @@
+using EventRoute = Sydenor.UI.Common.Formatting.ApiBaseFormatters.EventRoute;
 using Sydenor.Backend.Event.Model;
 using Sydenor.UI.Common.Formatting;
 using static Sydenor.UI.Common.Formatting.ApiBaseFormatters;

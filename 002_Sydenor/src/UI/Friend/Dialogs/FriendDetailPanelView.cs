@@ -1,3 +1,4 @@
+using IconPosition = Sydenor.UI.Common.Formatting.IconPosition;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,3 +1,4 @@
+using Consts = Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Buttons;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage;

@@ -1,3 +1,4 @@
+using IconPosition = Sydenor.UI.Common.Formatting.IconPosition;
 using Sydenor.Backend.QuestLog.Content;
 using Sydenor.Backend.QuestLog.Content.Container;
 using Sydenor.Backend.QuestLog.Model;

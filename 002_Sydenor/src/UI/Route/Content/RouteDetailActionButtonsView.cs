@@ -1,3 +1,4 @@
+using Consts = Sydenor.UI.Common.Consts;
 using Sydenor.Backend.Translation;
 using System.Linq;
 using Sydenor.Backend.ContentProvider.Container;

@@ -1,3 +1,4 @@
+using Consts = Sydenor.UI.Common.Consts;
 using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.Route.Model;
 using Sydenor.UI.Common.Consts;

@@ -1,3 +1,4 @@
+using QRDialog = Sydenor.UI.UIToolkit.Common.Dialogs.QRDialog;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,3 +1,4 @@
+using TrainingPlanState = ArApp.Bff.Model.Content.Response.TrainingPlan.TrainingPlanState;
 using Sydenor.UI.Common.ScreenSystem;
 using ArApp.Bff.Model.Content.Response.TrainingPlan;
 using Sydenor.Backend.ContentProvider.Container;

@@ -1,3 +1,4 @@
+using TrainingPlanState = Sydenor.Backend.TrainingPlan.Model.TrainingPlanState;
 using System;
 using System.Linq;
 using ArApp.Bff.Model.Content.Response.TrainingPlan;

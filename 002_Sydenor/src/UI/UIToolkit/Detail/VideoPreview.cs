@@ -1,3 +1,4 @@
+using ScreenSystem = Sydenor.UI.Common.ScreenSystem;
 using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.Route.Model;

@@ -1,3 +1,4 @@
+using ScreenSystem = Sydenor.UI.Common.ScreenSystem;
 using System.Linq;
 using Sydenor.Backend.Challenge;
 using Sydenor.Backend.ContentProvider.Container;

@@ -1,3 +1,4 @@
+using QRDialog = Sydenor.UI.UIToolkit.Common.Dialogs.QRDialog;
 using ArApp.Bff.Client;
 using Caliburn.Micro;
 using Sydenor.Backend;

@@ -1,3 +1,4 @@
+using WelcomeToSydenorScreen = Sydenor.UI.UIToolkit.Tutorial.WelcomeToSydenorScreen;
 using System;
 using PeldaRia.UI;
 using Sydenor.Backend.ContentProvider;

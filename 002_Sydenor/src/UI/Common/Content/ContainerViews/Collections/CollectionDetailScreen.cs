@@ -58,7 +58,7 @@ namespace Sydenor.UI.Common.Content.ContainerViews.Collections
             externalSyncButton = ButtonFactory.Design3.Create(ContentTransform, "externalSyncButton",
                 ButtonStyles.Tertiary.Large, I18n.Get("SyncContentButton"),
                 UnityEngine.Resources.Load<UnityEngine.Sprite>("Images/Design3/Collections/icon-refresh"),
-                onExternalClick: Controller.ExternalSync);
+                asyncAction: Controller.ExternalSync);
             externalSyncButton.Active = false;
 
             sortingBarView = UIRect.Create<SortingBarView>(ContentTransform, "sortingBarView");

@@ -1,3 +1,4 @@
+using ScreenSystem = Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Common;
 using System;
 using System.Linq;

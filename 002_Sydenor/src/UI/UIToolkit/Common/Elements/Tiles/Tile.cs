@@ -1,3 +1,4 @@
+using Attribute = Sydenor.UI.UIToolkit.Common.Elements.Tiles.Parts.Attribute;
 using System;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.UIToolkit.Common.Elements.Tiles.Parts;

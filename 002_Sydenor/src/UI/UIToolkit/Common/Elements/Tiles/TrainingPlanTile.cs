@@ -1,3 +1,5 @@
+using TrainingPlanState = Sydenor.Backend.TrainingPlan.Model.TrainingPlanState;
+using ScreenSystem = Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Common;
 using System;
 using System.Linq;

@@ -1,3 +1,4 @@
+using QRDialog = Sydenor.UI.UIToolkit.Common.Dialogs.QRDialog;
 using System.Collections.Generic;
 using Caliburn.Micro;
 using Sydenor.Backend.CompApp;
