@@ -47,6 +47,12 @@ namespace Sydenor.UI.Common
 
         public bool IsLoaded { get; private set; }
 
+        public bool PreserveAspect
+        {
+            get => Image.PreserveAspect;
+            set => Image.PreserveAspect = value;
+        }
+
         public new Sprite Sprite
         {
             get { return base.Sprite; }

@@ -107,7 +107,67 @@ namespace Sydenor.UI.Common
             {
                 DestroyTexture();
                 base.Texture = value;
+                ApplyPreservedAspect();
             }
+        }
+
+        private Texture2D defaultTexture;
+
+        /// <summary>
+        /// Shown while no image of the URL is loaded.
+        /// </summary>
+        public Texture2D DefaultTexture
+        {
+            get => defaultTexture;
+            set
+            {
+                defaultTexture = value;
+                if (!IsLoaded)
+                    Texture = value;
+            }
+        }
+
+        /// <summary>
+        /// Shows a texture loaded from the app's resources instead of a URL image; the view does
+        /// not own it, so it is never destroyed here.
+        /// </summary>
+        public void SetTextureFromResource(Texture2D texture)
+        {
+            Url = null;
+            Texture = texture;
+            IsLoaded = texture != null;
+        }
+
+        private float? preservedWidth, preservedHeight;
+
+        /// <summary>
+        /// Fixes the width and keeps the height at the texture's aspect, now and for every later
+        /// texture.
+        /// </summary>
+        public void SetWidthPreserveAspect(float width)
+        {
+            preservedWidth = width;
+            preservedHeight = null;
+            Width = width;
+            ApplyPreservedAspect();
+        }
+
+        public void SetHeightPreserveAspect(float height)
+        {
+            preservedHeight = height;
+            preservedWidth = null;
+            Height = height;
+            ApplyPreservedAspect();
+        }
+
+        void ApplyPreservedAspect()
+        {
+            if (Texture == null || Texture.width <= 0 || Texture.height <= 0)
+                return;
+            if (preservedWidth != null)
+                Height = preservedWidth.Value * Texture.height / Texture.width;
+            else if (preservedHeight != null)
+                Width = preservedHeight.Value * Texture.width / Texture.height;
         }
 
         void UpdateUrlAndReload()

@@ -26,7 +26,7 @@ namespace Sydenor.UI.Common {
         /// Both sliders always get the same bounds, so reading the range from the lower slider
         /// alone is enough.
         /// </summary>
-        public (float, float) ValueRange {
+        public (float min, float max) ValueRange {
             get => (sliderLower.MinValue, sliderLower.MaxValue);
             set {
                 sliderLower.MinValue = sliderUpper.MinValue = value.Item1;

@@ -96,7 +96,7 @@ namespace Sydenor.UI.Common.Content.ContainerViews
             
             // A cancelled or destroyed loader returns null, which Update drops without raising
             // Reloaded.
-            if (ct.IsCancellationRequested || this.IsDestroyed())
+            if (ct.IsCancellationRequested || this.IsDestroyed)
             {
                 return null;
             }

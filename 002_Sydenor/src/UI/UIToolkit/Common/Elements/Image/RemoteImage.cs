@@ -197,6 +197,28 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Image
             Url = null;
         }
 
+        /// <summary>
+        /// Shows the image at the URL, or, without a URL, the given local texture; with neither,
+        /// the style's own background comes back.
+        /// </summary>
+        public void SetImageSource(string imageUrl, Texture2D texture = null)
+        {
+            Url = imageUrl;
+            if (!string.IsNullOrEmpty(imageUrl))
+            {
+                return;
+            }
+
+            IsLoaded = texture != null;
+            style.backgroundImage = texture != null ? new StyleBackground(texture) : new StyleBackground(StyleKeyword.Null);
+            if (texture != null)
+            {
+                ImageLoaded?.Invoke();
+            }
+        }
+
+        public void ResetToDefault() => SetImageSource(null);
+
         void ReloadUrl()
         {
             if (IsLoaded)
