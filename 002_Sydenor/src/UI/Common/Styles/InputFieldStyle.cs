@@ -42,5 +42,10 @@ namespace Sydenor.UI.Common.Styles
 
 		public static InputFieldStyle CompactBold => new InputFieldStyle(64f, 16f, Colors.Design3.Background.Default,
 			LabelStyles.Text20Bold, Colors.Design3.Text.Default, Colors.Design3.Text.Subtle, 2);
+
+		// The search bar's field has the normal size, the side panel's the compact one.
+		public static InputFieldStyle Large => NormalBold;
+
+		public static InputFieldStyle SidePanel => CompactBold;
 	}
 }

@@ -9,6 +9,7 @@ namespace Sydenor.UI.Common.Content.ContainerViews
         Error,
         Loading,
         LoadingMore,
-        Ready
+        Ready,
+        Initializing
     }
 }

@@ -106,7 +106,7 @@ public class TrainingStartControlComponent {
             var overrideTrainingDialog = new OngoingChallengeDialog(shortestMonthlyChallenge, true);
             Screens.ShowUitkDialog(overrideTrainingDialog, true);
             var userResult = await overrideTrainingDialog.Lifetime.Task;
-            if (userResult is OngoingChallengeDialog.Result okMonthlyChallenge && okMonthlyChallenge == OngoingChallengeDialog.Result.Ok) {
+            if (userResult is OngoingChallengeDialog.Result okMonthlyChallenge && okMonthlyChallenge == OngoingChallengeDialog.Result.JoinChallenge) {
                 await challengeManager.RegisterToChallengeAsync(shortestMonthlyChallenge.Id);
                 // After joining, the user is offered a reset only when their reality level differs
                 // from the default.
@@ -124,7 +124,7 @@ public class TrainingStartControlComponent {
             var signChallengeDialog = new OngoingChallengeDialog(otherChallenge, false);
             Screens.ShowUitkDialog(signChallengeDialog, true);
             var userResult = await signChallengeDialog.Lifetime.Task;
-            if (userResult is OngoingChallengeDialog.Result okOtherChallenge && okOtherChallenge == OngoingChallengeDialog.Result.Ok) {
+            if (userResult is OngoingChallengeDialog.Result okOtherChallenge && okOtherChallenge == OngoingChallengeDialog.Result.JoinChallenge) {
                 await challengeManager.RegisterToChallengeAsync(otherChallenge.Id);
                 if (!userSettingsManager.GetRemoteSettings().HasDefaultRealityLevel())
                     await ShowRealityLevelModifiedDialog();

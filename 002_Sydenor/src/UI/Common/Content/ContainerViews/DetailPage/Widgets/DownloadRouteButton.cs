@@ -83,7 +83,7 @@ namespace Sydenor.UI.Common.Content.ContainerViews.DetailPage.Widgets
                 _ => throw new NotImplementedException(),
             };
             // None has no text, so the button shows its icon only.
-            ButtonLayout = string.IsNullOrEmpty(Text) ? SimpleButtonLayout.LayoutType.Icon : SimpleButtonLayout.LayoutType.IconLeft;
+            ButtonLayout = string.IsNullOrEmpty(Text) ? SimpleButtonLayout.LayoutType.IconOnly : SimpleButtonLayout.LayoutType.IconLeftOfText;
 
             SetTooltipText?.Invoke(status switch
             {
