@@ -1,3 +1,4 @@
+using PeldaRia.Utils;
 using Design3 = Sydenor.UI.Common.Consts.Colors.Design3;
 using System;
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using Sydenor.Backend.Event.Content.Container;
 using Sydenor.Backend.Http.UrlProvider;
 using Sydenor.Backend.Http.UrlProvider.RidersPortal;

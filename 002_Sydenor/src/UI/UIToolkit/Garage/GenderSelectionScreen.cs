@@ -1,3 +1,4 @@
+using PeldaRia.Utils.Threading;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

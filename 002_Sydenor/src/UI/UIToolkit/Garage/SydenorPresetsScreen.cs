@@ -18,6 +18,7 @@ using Sydenor.UI.UIToolkit.Common.Elements;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using Sydenor.UI.UIToolkit.Garage.Common;
 using Sydenor.UI.UIToolkit.Garage.Menu;
+using Sydenor.UI.UIToolkit.Garage.Tiles;
 using Sydenor.UI.UserProfile.AvatarSetup;
 using PeldaRia.Utils.Threading;
 using UnityEngine;

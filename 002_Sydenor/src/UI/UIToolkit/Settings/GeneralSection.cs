@@ -1,3 +1,4 @@
+using Sydenor.UI.Training.Settings;
 using Sydenor.UI.Workout.Training;
 using System;
 using System.IO;

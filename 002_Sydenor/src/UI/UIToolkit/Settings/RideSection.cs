@@ -1,3 +1,4 @@
+using Sydenor.UI.Training.Settings;
 using System.Linq;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Training.Settings;

@@ -1,3 +1,4 @@
+using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using System;
 using Sydenor.UI.UIToolkit.Common.Elements;
 using UnityEngine;

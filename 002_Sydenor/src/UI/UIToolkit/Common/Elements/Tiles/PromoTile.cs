@@ -1,3 +1,4 @@
+using PeldaRia.Utils.Threading;
 using Sydenor.UI.UIToolkit.Common.Elements.Image;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using UnityEngine.UIElements;
