@@ -107,7 +107,7 @@ namespace Sydenor.UI.UIToolkit.Detail {
         lateWatchButton.parent.SetDisplay(false);
         watchButton.SetDisplay(false);
       }
-      else if (buttonState == EventButtonsController.EventDetailState.Invitable) {
+      else if (buttonState == EventButtonsController.EventDetailState.Invited) {
         mainButton.SetDisplay(false);
         lateWatchButton.parent.SetDisplay(false);
         watchButton.SetDisplay(false);
