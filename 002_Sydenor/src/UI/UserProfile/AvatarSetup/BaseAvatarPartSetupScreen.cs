@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Sydenor.Backend.Avatar.Model;
 using Sydenor.Backend.Utils;
 using Sydenor.UI.Analytics;
-using Sydenor.PeldaRia.UI.ListView;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Buttons;
 using Sydenor.UI.Common.Dialog;
