@@ -25,6 +25,21 @@ namespace Sydenor.UI.Common
 
         public Action<Color> ColorChanged { get; set; }
 
+        /// <summary>
+        /// The size along the slider's direction.
+        /// </summary>
+        public float Length
+        {
+            get => Horizontal ? Width : Height;
+            set
+            {
+                if (Horizontal)
+                    Width = value;
+                else
+                    Height = value;
+            }
+        }
+
         protected float HandleSlideAreaLength => Horizontal ? HandleSlideArea.Width : HandleSlideArea.Height;
 
         public Color ColorValue
@@ -76,7 +91,7 @@ namespace Sydenor.UI.Common
         /// <summary>
         /// Set individual colors of a color slider.
         /// </summary>
-        public void SetColors(Color[] colors)
+        public void SetColors(params Color[] colors)
         {
             // Without positions every given colour becomes one discrete step, with one sampled
             // entry per colour.

@@ -141,9 +141,9 @@ namespace Sydenor.UI.Common.Dialog
             return button;
         }
 
-        public SimpleButton AddButton(string buttonText, DialogActionStyle style, Action action, string name = null)
+        public SimpleButton AddButton(string buttonText, DialogActionStyle style = DialogActionStyle.Default, Action action = null, string id = null)
         {
-            return AddButton(new DialogAction(buttonText, style, action, name));
+            return AddButton(new DialogAction(buttonText, style, action, id));
         }
 
         public SimpleButton AddCancelButton(string text, Action customCancelAction = null)

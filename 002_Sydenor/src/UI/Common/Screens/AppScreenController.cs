@@ -14,6 +14,7 @@ namespace Sydenor.UI.Common.Screens
     {
         protected ILoggingManager loggingManager;
         protected IUiAnalyticsManager uiAnalyticsManager;
+        protected IEventAggregator messenger;
 
         string crashHandlerScreenName;
 
@@ -24,6 +25,7 @@ namespace Sydenor.UI.Common.Screens
             base.Awake();
             loggingManager = IoC.Get<ILoggingManager>();
             uiAnalyticsManager = IoC.Get<IUiAnalyticsManager>();
+            messenger = IoC.Get<IEventAggregator>();
             // Starts as the GameObject name until SetCrashHandlerScreenName replaces it.
             crashHandlerScreenName = name;
         }

@@ -106,7 +106,7 @@ namespace Sydenor.UI.UserProfile.AvatarSetup
             confirmPurchaseDialog.AddCancelButton(I18n.General.Get("cancelButton"));
 
             var buyButton = confirmPurchaseDialog.AddButton(I18n.Other.Get("profileConfirmPurchaseButton"),
-                action: null, identifier: "confirmPurchase");
+                action: null, id: "confirmPurchase");
             // The dialog is hidden before the purchase awaits, so it cannot be confirmed a second
             // time while the request is running; the result is reported only through a toast.
             buyButton.AsyncAction = async () =>

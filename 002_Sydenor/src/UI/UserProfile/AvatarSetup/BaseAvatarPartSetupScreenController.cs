@@ -22,7 +22,6 @@ namespace Sydenor.UI.UserProfile.AvatarSetup
         protected IUserAvatarManager userAvatarManager;
         protected IAvatarInfoManager avatarInfoManager;
         protected ICoinsManager coinsManager;
-        protected IEventAggregator messenger;
 
         protected string category;
         protected string currentSelectedItemId;
@@ -59,7 +58,6 @@ namespace Sydenor.UI.UserProfile.AvatarSetup
             userAvatarManager = IoC.Get<IUserAvatarManager>();
             avatarInfoManager = IoC.Get<IAvatarInfoManager>();
             coinsManager = IoC.Get<ICoinsManager>();
-            messenger = IoC.Get<IEventAggregator>();
             screen = GetComponent<BaseAvatarPartSetupScreen<T>>();
         }
 
