@@ -60,6 +60,25 @@ namespace PeldaRia.UI
             }
         }
 
+        /// <summary>
+        /// Sizes the view to the texture's aspect within the bounds: with trimHeight the width is
+        /// the maximum and the height follows (up to its maximum), else the other way round.
+        /// Without a texture the view takes the whole bounds.
+        /// </summary>
+        public void TrimSize(float maxWidth, float maxHeight, bool trimHeight)
+        {
+            if (Texture == null || Texture.width <= 0 || Texture.height <= 0)
+            {
+                Size = new Vector2(maxWidth, maxHeight);
+                return;
+            }
+
+            float aspect = Texture.width / (float)Texture.height;
+            Size = trimHeight
+                ? new Vector2(maxWidth, Mathf.Min(maxHeight, maxWidth / aspect))
+                : new Vector2(Mathf.Min(maxWidth, maxHeight * aspect), maxHeight);
+        }
+
         protected override void LayoutChildren()
         {
             base.LayoutChildren();

@@ -159,7 +159,7 @@ namespace Sydenor.UI.Common.Factories
                 Transform parent,
                 string name,
                 InputFieldStyle style,
-                UnityAction<string> onValueChanged,
+                UnityAction<string> onValueChanged = null,
                 string placeholder = null,
                 float debounceSeconds = 0)
             {

@@ -80,8 +80,8 @@ namespace Sydenor.UI.Common.Dialog.Rating
             ratingView.SetIconSize(new Vector2(80f, 80f));
             ratingView.RatingChangedAction = RatingChangedAction;
 
-            veryBadLabel = LabelFactory.Design3.Create(transform, "veryBadLabel", LabelStyles.Text24Bold.With(textAlignment: TextAnchor.MiddleCenter), Consts.Colors.Design3.Text.Muted, I18n.Get("RatingVeryBad"));
-            veryGoodLabel = LabelFactory.Design3.Create(transform, "veryGoodLabel", LabelStyles.Text24Bold.With(textAlignment: TextAnchor.MiddleCenter), Consts.Colors.Design3.Text.Muted, I18n.Get("RatingVeryGood"));
+            veryBadLabel = LabelFactory.Design3.Create(transform, "veryBadLabel", LabelStyles.Text24Bold.With(alignment: TextAnchor.MiddleCenter), Consts.Colors.Design3.Text.Muted, I18n.Get("RatingVeryBad"));
+            veryGoodLabel = LabelFactory.Design3.Create(transform, "veryGoodLabel", LabelStyles.Text24Bold.With(alignment: TextAnchor.MiddleCenter), Consts.Colors.Design3.Text.Muted, I18n.Get("RatingVeryGood"));
 
             declineButton = AddButton(I18n.Get("RatingNotNow"), action: () => controller.NotNow(this), style: DialogActionStyle.Cancel, id: CloseInteractionName);
             ButtonFactory.Design3.Style(declineButton, ButtonStyles.Tertiary.XLarge);

@@ -205,7 +205,7 @@ namespace Sydenor.UI.Common.Dialog.Sorting
         
         protected float GetGroupHeight()
         {
-            return GetGroupHeight<SimpleButton>(orderTypeButtons.Values);
+            return GetGroupHeight<SimpleButton>(orderTypeButtons.Values, layout.spacing);
         }
 
         protected List<Node> GetNodes(UINavigation navigation)

@@ -37,7 +37,7 @@ namespace Sydenor.UI.Common.Dialog.TermsOfUse
 
 
             termsOfUseRead = LabelFactory.Design3.Create(transform, "termsOfUseRead", LabelStyles.Text24Bold, Consts.Colors.Design3.Text.Muted, I18n.Get("TermsOfUseReadTheNew"));
-            termsOfUseLink = ButtonFactory.Design3.Create(transform, "termsOfUseLink", ButtonStyles.TextLinkButton, I18n.Get("TermsOfUseLinkTitle"), click: () => VisitLinkAction?.Invoke());
+            termsOfUseLink = ButtonFactory.Design3.Create(transform, "termsOfUseLink", ButtonStyles.TextLinkButton, I18n.Get("TermsOfUseLinkTitle"), action: () => VisitLinkAction?.Invoke());
 
 
             // Added first so it is the first entry in Buttons. Its text is swapped by
