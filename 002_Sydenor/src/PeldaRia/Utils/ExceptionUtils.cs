@@ -25,9 +25,9 @@ namespace PeldaRia.Utils
         /// <summary>
         /// Calls each subscriber of the handler in turn; one that throws is logged and the rest still run.
         /// </summary>
-        public static void SafeInvoke(Delegate handler, object[] args, ILogger log) => SafeInvoke(handler?.GetInvocationList(), args, log);
+        public static void SafeInvoke(this Delegate handler, object[] args, ILogger log) => SafeInvoke(handler?.GetInvocationList(), args, log);
 
-        public static void SafeInvoke<T>(WeakEvent<T> handler, object[] args, ILogger log) where T : Delegate => SafeInvoke(handler?.GetInvocationList(), args, log);
+        public static void SafeInvoke<T>(this WeakEvent<T> handler, object[] args, ILogger log) where T : Delegate => SafeInvoke(handler?.GetInvocationList(), args, log);
 
         private static void SafeInvoke(Delegate[] subscribers, object[] args, ILogger log)
         {

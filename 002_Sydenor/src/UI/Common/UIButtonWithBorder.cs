@@ -17,7 +17,7 @@ namespace Sydenor.UI.Common
             {
                 if (border != null) return border;
                 border = UIRect.Create<UIImage>(transform, "border");
-                border.ImageComponent.type = Image.Type.Sliced;
+                border.ImageComponent.type = UnityEngine.UI.Image.Type.Sliced;
                 return border;
             }
         }

@@ -83,7 +83,7 @@ namespace Sydenor.UI.Common.Factories
             // Navigation is turned off and the colour tint is set through the ColorBlock, so the
             // white background is shown tinted black at rest and blue when highlighted or
             // selected.
-            button.ButtonComponent.navigation = new Navigation(){ mode = Navigation.Mode.None };
+            button.ButtonComponent.navigation = new UnityEngine.UI.Navigation(){ mode = UnityEngine.UI.Navigation.Mode.None };
             button.ButtonComponent.colors = new ColorBlock
             {
                 normalColor = Colors.Black,
@@ -509,7 +509,7 @@ namespace Sydenor.UI.Common.Factories
                 if (style.BorderSize > 0)
                 {
                     var border = button.Border();
-                    border.BorderThickness = style.BorderSize;
+                    border.BorderThickness = (int)style.BorderSize;
                     border.Color = style.ButtonColors.Border.Rest;
                 }
 

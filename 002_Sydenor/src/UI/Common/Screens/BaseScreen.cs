@@ -38,7 +38,7 @@ namespace Sydenor.UI.Common.Screens
         public bool IsOverlayScreen
         {
             get => Style == ScreenStyle.Overlay;
-            set => Style = value ? ScreenStyle.Overlay : ScreenStyle.Fullscreen;
+            set => Style = value ? ScreenStyle.Overlay : ScreenStyle.Plain;
         }
         
         /// <summary>

@@ -85,7 +85,7 @@ namespace Sydenor.UI.Common.Content.SwimLane
 			this.buttonComponent = this.AddComponent<Button>();
 			this.buttonComponent.onClick.AddListener(ButtonClick);
 			// Navigation mode None because the lane wires navigation links itself.
-			UINavigation.SetNavigation(this.buttonComponent, Navigation.Mode.None);
+			UINavigation.SetNavigation(this.buttonComponent, UnityEngine.UI.Navigation.Mode.None);
 
 			this.editOverlay = UIRect.Create<TileContainerEditOverlay>(transform, "editOverlay");
 			this.editOverlay.Hidden = true;

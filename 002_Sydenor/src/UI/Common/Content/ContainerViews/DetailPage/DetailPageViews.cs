@@ -212,25 +212,25 @@ namespace Sydenor.UI.Common.Content.ContainerViews.DetailPage
 
         protected void AddDoneTag()
         {
-            AddTag("Images/Design3/RouteDetail/icon-yes-bold", "DoneTag".Get(), Design3.NonContextual.JonquilYellow.Default,
+            AddTag("Images/Design3/RouteDetail/icon-yes-bold", I18n.Get("DoneTag"), Design3.NonContextual.JonquilYellow.Default,
                 Design3.Text.OnColor, Design3.Icon.OnColor);
         }
 
         protected void AddJoinedTag()
         {
-            AddTag("Images/Design3/RouteDetail/icon-yes-bold", "JoinedTag".Get(), Design3.NonContextual.Eucalyptus.Default,
+            AddTag("Images/Design3/RouteDetail/icon-yes-bold", I18n.Get("JoinedTag"), Design3.NonContextual.Eucalyptus.Default,
                 Design3.Text.OnColor, Design3.Icon.OnColor);
         }
 
         protected void AddOfficialTag()
         {
-            AddTag("Images/Design3/RouteDetail/icon-official", "OfficialTag".Get(), Design3.Background.Canvas,
+            AddTag("Images/Design3/RouteDetail/icon-official", I18n.Get("OfficialTag"), Design3.Background.Canvas,
                 Design3.NonContextual.JonquilYellow.Default);
         }
 
         protected void AddPrivateTag()
         {
-            AddTag("Images/Design3/RouteDetail/icon-lock", "EventDetailHeaderPrivateTitle".Get(), Design3.Background.Canvas);
+            AddTag("Images/Design3/RouteDetail/icon-lock", I18n.Get("EventDetailHeaderPrivateTitle"), Design3.Background.Canvas);
         }
         
         protected void ClearTags()
