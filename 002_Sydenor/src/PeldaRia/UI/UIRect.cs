@@ -378,6 +378,34 @@ namespace PeldaRia.UI
             StopPositionAnimation();
             StopCoroutineIfAny(ref sizeAnimation);
             StopCoroutineIfAny(ref scaleAnimation);
+            foreach (var name in new System.Collections.Generic.List<string>(namedAnimations.Keys))
+            {
+                StopAnimation(name);
+            }
+        }
+
+        private readonly System.Collections.Generic.Dictionary<string, Coroutine> namedAnimations = new();
+
+        /// <summary>
+        /// Runs an animation of a property kept under its name, replacing one of the same name.
+        /// </summary>
+        protected void AnimateNamed(string name, float duration, Action<float> step, Action completion = null)
+        {
+            StopAnimation(name);
+            var coroutine = Animate(duration, step, completion);
+            if (coroutine != null)
+            {
+                namedAnimations[name] = coroutine;
+            }
+        }
+
+        public void StopAnimation(string name)
+        {
+            if (namedAnimations.TryGetValue(name, out var coroutine))
+            {
+                StopCoroutineIfAny(ref coroutine);
+                namedAnimations.Remove(name);
+            }
         }
 
         internal void EnsureInitialized()

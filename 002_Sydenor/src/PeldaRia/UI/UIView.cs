@@ -20,6 +20,12 @@ namespace PeldaRia.UI
             set => ImageComponent.color = value;
         }
 
+        public void SetBackgroundColorAnimated(Color targetColor, float duration = 0.3f, System.Action optCompletion = null)
+        {
+            var from = BackgroundColor;
+            AnimateNamed(nameof(BackgroundColor), duration, t => BackgroundColor = Color.Lerp(from, targetColor, t), optCompletion);
+        }
+
         public Sprite BackgroundSprite
         {
             get => image != null ? image.sprite : null;
