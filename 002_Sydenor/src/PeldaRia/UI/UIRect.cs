@@ -368,6 +368,8 @@ namespace PeldaRia.UI
             scaleAnimation = Animate(duration, t => Scale = Vector3.Lerp(from, targetScale, t), optCompletion);
         }
 
+        public Coroutine GetAlphaAnimation() => alphaAnimation;
+
         public void StopAlphaAnimation() => StopCoroutineIfAny(ref alphaAnimation);
 
         public void StopPositionAnimation() => StopCoroutineIfAny(ref positionAnimation);

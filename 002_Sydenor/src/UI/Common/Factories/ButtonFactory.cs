@@ -461,7 +461,7 @@ namespace Sydenor.UI.Common.Factories
             /// </summary>
             public static SimpleButton Create(Transform parent, string name, Styles.ButtonStyle style,
                 string text = null, Sprite icon = null, bool analytics = true, Action action = null,
-                Func<Task> asyncAction = null, Action onClick = null)
+                Func<Task> asyncAction = null, Action onClick = null, bool sizeToContent = true)
             {
                 action += onClick;
                 var button = UIRect.Create<SimpleButton>(parent, name);
@@ -474,7 +474,8 @@ namespace Sydenor.UI.Common.Factories
                 Style(button, style);
                 // Sized after styling so the measured size uses the styled font, insets and icon
                 // size.
-                button.SetPreferredSize();
+                if (sizeToContent)
+                    button.SetPreferredSize();
                 if (analytics)
                 {
                     button.AddAddressableButtonAnalytics();

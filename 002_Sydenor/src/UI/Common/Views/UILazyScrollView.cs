@@ -266,6 +266,20 @@ namespace Sydenor.UI.Common.Views
             Content.Height += Margins.bottom;
         }
 
+        /// <summary>
+        /// The offset that shows the span start..end (widened by the margins before and after)
+        /// in a viewport of the given size, moving as little as possible; true when it differs
+        /// from the current offset.
+        /// </summary>
+        protected static bool NeedsAdjustContentOffset(float offset, float visible, float start, float end,
+            Vector2 margins, out float newOffset)
+        {
+            start -= margins.x;
+            end += margins.y;
+            newOffset = start < offset ? start : end > offset + visible ? end - visible : offset;
+            return !Mathf.Approximately(newOffset, offset);
+        }
+
         public override void EnsureVisible(UIRect item)
         {
             if (!item.TryGetPositionInParent(Content, out var itemPos))
