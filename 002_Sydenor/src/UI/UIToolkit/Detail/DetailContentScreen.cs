@@ -268,8 +268,8 @@ namespace Sydenor.UI.UIToolkit.Detail
         protected override void LoadViews()
         {
             base.LoadViews();
-            contentMenu = new ContentMenu(root.AssertQ("ContentMenu"), Close);
-            statusBar = new StatusBar(root.AssertQ("StatusBar"));
+            contentMenu = new Common.Elements.Dashboard.ContentMenu(root.AssertQ("ContentMenu"), Close);
+            statusBar = new Common.Elements.Dashboard.Status.StatusBar(root.AssertQ("StatusBar"));
             content = root.AssertQ(null, "dynamic-content");
             error = root.AssertQ(null, "dynamic-error-view");
             tryAgainButton = error.AssertQ<Button>();

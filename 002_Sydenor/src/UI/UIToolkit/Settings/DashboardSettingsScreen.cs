@@ -31,7 +31,7 @@ namespace Sydenor.UI.UIToolkit.Settings {
 		protected override void LoadViews() {
 			base.LoadViews();
 
-			contentMenu = new ContentMenu(root.AssertQ("ContentMenu"));
+			contentMenu = new Common.Elements.Dashboard.ContentMenu(root.AssertQ("ContentMenu"));
 			// In compact mode the menu uses Close as its back action, matching OnEscape.
 			contentMenu.SetCompactMode(Close);
 

@@ -97,8 +97,8 @@ namespace Sydenor.UI.UIToolkit.Detail.Collection
 			{
 			base.LoadViews();
 			
-			contentMenu = new ContentMenu(root.AssertQ("ContentMenu"), Close);
-			statusBar = new StatusBar(root.AssertQ("StatusBar"));
+			contentMenu = new Common.Elements.Dashboard.ContentMenu(root.AssertQ("ContentMenu"), Close);
+			statusBar = new Common.Elements.Dashboard.Status.StatusBar(root.AssertQ("StatusBar"));
 			
 			error = root.AssertQ(null, "dynamic-error-view");
 			tryAgainButton = error.AssertQ<Button>(null);

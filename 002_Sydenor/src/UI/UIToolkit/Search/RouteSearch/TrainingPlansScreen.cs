@@ -57,8 +57,8 @@ namespace Sydenor.UI.UIToolkit.Search.RouteSearch
         protected override void LoadViews()
         {
             base.LoadViews();
-            contentMenu = new ContentMenu(root.AssertQ("ContentMenu"), Close);
-            statusBar = new StatusBar(root.AssertQ("StatusBar"));
+            contentMenu = new Common.Elements.Dashboard.ContentMenu(root.AssertQ("ContentMenu"), Close);
+            statusBar = new Common.Elements.Dashboard.Status.StatusBar(root.AssertQ("StatusBar"));
 
             var content = root.AssertQ("Content");
             results = content.AssertQ("Results");
