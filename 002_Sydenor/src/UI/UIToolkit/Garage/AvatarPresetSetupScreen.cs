@@ -347,10 +347,10 @@ namespace Sydenor.UI.UIToolkit.Garage
             foreach (VisualElement focusableElement in focusable)
             {
                 focusableElement.Navigation(dng)
-                    .Left(root, null)
-                    .Right(root, null)
-                    .Up(root, null)
-                    .Down(root, null);
+                    .Left(root, default)
+                    .Right(root, default)
+                    .Up(root, default)
+                    .Down(root, default);
             }
         }
 

@@ -42,6 +42,19 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Utils
 
         public static bool GetDisplay(this VisualElement me) => me.style.display.value != DisplayStyle.None;
 
+        /// <summary>
+        /// True when neither the element nor any of its ancestors is hidden by its display style.
+        /// </summary>
+        public static bool GetDisplayInHierarchy(this VisualElement me)
+        {
+            for (var element = me; element != null; element = element.parent)
+            {
+                if (!element.GetDisplay())
+                    return false;
+            }
+            return true;
+        }
+
         public static void SetVisible(this VisualElement me, bool value) =>
             me.style.visibility = value ? Visibility.Visible : Visibility.Hidden;
 
