@@ -83,7 +83,7 @@ namespace Sydenor.UI.Common.Factories
             // Navigation is turned off and the colour tint is set through the ColorBlock, so the
             // white background is shown tinted black at rest and blue when highlighted or
             // selected.
-            button.ButtonComponent.navigation = new Navigation(){ mode = Navigation.Mode.None };
+            button.ButtonComponent.navigation = new UnityEngine.UI.Navigation(){ mode = UnityEngine.UI.Navigation.Mode.None };
             button.ButtonComponent.colors = new ColorBlock
             {
                 normalColor = Colors.Black,
@@ -461,8 +461,9 @@ namespace Sydenor.UI.Common.Factories
             /// </summary>
             public static SimpleButton Create(Transform parent, string name, Styles.ButtonStyle style,
                 string text = null, Sprite icon = null, bool analytics = true, Action action = null,
-                Func<Task> asyncAction = null)
+                Func<Task> asyncAction = null, Action onClick = null, bool sizeToContent = true)
             {
+                action += onClick;
                 var button = UIRect.Create<SimpleButton>(parent, name);
                 button.ButtonLayout = style.ButtonLayout;
                 // A null text becomes empty so the label never holds null.
@@ -473,7 +474,8 @@ namespace Sydenor.UI.Common.Factories
                 Style(button, style);
                 // Sized after styling so the measured size uses the styled font, insets and icon
                 // size.
-                button.SetPreferredSize();
+                if (sizeToContent)
+                    button.SetPreferredSize();
                 if (analytics)
                 {
                     button.AddAddressableButtonAnalytics();
@@ -508,7 +510,7 @@ namespace Sydenor.UI.Common.Factories
                 if (style.BorderSize > 0)
                 {
                     var border = button.Border();
-                    border.BorderThickness = style.BorderSize;
+                    border.BorderThickness = (int)style.BorderSize;
                     border.Color = style.ButtonColors.Border.Rest;
                 }
 

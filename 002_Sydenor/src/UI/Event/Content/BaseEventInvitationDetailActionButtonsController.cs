@@ -1,3 +1,5 @@
+using ScreenSystem = Sydenor.UI.Common.ScreenSystem;
+using Sydenor.Backend.Translation;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

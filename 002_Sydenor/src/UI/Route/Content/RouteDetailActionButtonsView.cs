@@ -1,3 +1,5 @@
+using Consts = Sydenor.UI.Common.Consts;
+using Sydenor.Backend.Translation;
 using System.Linq;
 using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.Route.Model;

@@ -1,3 +1,5 @@
+using TrainingPlanState = ArApp.Bff.Model.Content.Response.TrainingPlan.TrainingPlanState;
+using Sydenor.UI.Common.ScreenSystem;
 using ArApp.Bff.Model.Content.Response.TrainingPlan;
 using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.Translation;

@@ -1,14 +1,13 @@
+using Sydenor.Backend.Translation;
+using Sydenor.UI.Common.ScreenSystem;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Caliburn.Micro;
-using Sydenor.Application;
 using Sydenor.Backend.AR.Avatar;
 using Sydenor.Backend.Avatar;
 using Sydenor.Backend.Avatar.Model;
-using Sydenor.Common;
-using Sydenor.Common.Analytics.Screens;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.UserProfile.AvatarSetup.BodyType;
 using Sydenor.UI.UserProfile.AvatarSetup.Part;

@@ -1,10 +1,10 @@
+using Sydenor.Backend.Translation;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Sydenor.Backend.Avatar.Model;
 using Sydenor.Backend.Utils;
 using Sydenor.UI.Analytics;
-using Sydenor.PeldaRia.UI.ListView;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Buttons;
 using Sydenor.UI.Common.Dialog;
@@ -106,7 +106,7 @@ namespace Sydenor.UI.UserProfile.AvatarSetup
             confirmPurchaseDialog.AddCancelButton(I18n.General.Get("cancelButton"));
 
             var buyButton = confirmPurchaseDialog.AddButton(I18n.Other.Get("profileConfirmPurchaseButton"),
-                action: null, identifier: "confirmPurchase");
+                action: null, id: "confirmPurchase");
             // The dialog is hidden before the purchase awaits, so it cannot be confirmed a second
             // time while the request is running; the result is reported only through a toast.
             buyButton.AsyncAction = async () =>

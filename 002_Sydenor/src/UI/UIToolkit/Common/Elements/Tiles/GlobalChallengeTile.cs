@@ -1,3 +1,5 @@
+using ScreenSystem = Sydenor.UI.Common.ScreenSystem;
+using Sydenor.UI.Common;
 using System;
 using System.Linq;
 using Caliburn.Micro;

@@ -1,3 +1,6 @@
+using TrainingPlanState = Sydenor.Backend.TrainingPlan.Model.TrainingPlanState;
+using ScreenSystem = Sydenor.UI.Common.ScreenSystem;
+using Sydenor.UI.Common;
 using System;
 using System.Linq;
 using ArApp.Bff.Model.Content.Response.TrainingPlan;
