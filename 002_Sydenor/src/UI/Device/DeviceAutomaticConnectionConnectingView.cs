@@ -18,8 +18,6 @@ using Sydenor.UI.Training.Command;
 using PeldaRia.Utils;
 using PeldaRia.Utils.Threading;
 using Sydenor.UI.Common.Images;
-using PeldaRia.Types;
-using PeldaRia.Utils.Unity;
 using System;
 using UnityEngine;
 

@@ -13,7 +13,6 @@ using PeldaRia.Utils.Threading;
 using UnityEngine;
 using Sydenor.UI.Common.Buttons;
 using Sydenor.UI.Onboarding.Utils;
-using PeldaRia.Utils.Unity;
 
 namespace Sydenor.UI.Device
 {

@@ -1,5 +1,5 @@
 using System.Threading.Tasks;
-using Sydenor.Platform;
+using PeldaRia.UI.Util;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Dialog;
 using Sydenor.Backend.Http.UrlProvider;

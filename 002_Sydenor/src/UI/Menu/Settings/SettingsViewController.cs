@@ -17,7 +17,7 @@ using Sydenor.UI.Sys.Sounds;
 using Sydenor.UI.Sys.Video;
 using Sydenor.UI.Training.Drafting;
 using Sydenor.UI.Utils;
-using Sydenor.Translation;
+using Sydenor.Backend.Translation;
 using Sydenor.UI.Menu;
 using PeldaRia.UI;
 using PeldaRia.UI.Dialogs;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Sydenor.Backend.Training;
 using Sydenor.Backend.Training.Instructions;
-using Sydenor.MP.Common.Training.Instructions;
 using JetBrains.Annotations;
 using Sydenor.UI.Common;
 using PeldaRia.UI;

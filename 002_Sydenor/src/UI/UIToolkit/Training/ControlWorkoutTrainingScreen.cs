@@ -17,7 +17,6 @@ using Sydenor.Backend.Translation;
 using Sydenor.Backend.User;
 using Sydenor.Backend.Workout;
 using Sydenor.Backend.Workout.Model;
-using Sydenor.CyclingSensorManager.DataContext.DeviceControlConfigService.Model;
 using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Device.Cycling;
 using Sydenor.UI.UIToolkit.Common.Elements;

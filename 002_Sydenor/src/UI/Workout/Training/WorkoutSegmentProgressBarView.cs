@@ -4,7 +4,6 @@ using Sydenor.Backend.Translation;
 using Sydenor.Backend.User;
 using Sydenor.Backend.Workout;
 using Sydenor.Backend.Workout.Model;
-using Sydenor.Model;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using Sydenor.Utils;

@@ -1,7 +1,6 @@
 using System;
 using Sydenor.Backend.Workout;
 using Sydenor.Backend.Workout.Model;
-using Sydenor.Model.Workout;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using PeldaRia.UI;

@@ -14,7 +14,6 @@ using Sydenor.UI.UIToolkit.Training.Common;
 using Sydenor.UI.UIToolkit.Training.Customization;
 using Sydenor.UI.UIToolkit.Training.Main.Customize;
 using Sydenor.UI.Workout.Training;
-using Sydenor.UnityUtils.Extensions.MathUtils;
 using PeldaRia.Utils;
 using UnityEngine;
 using UnityEngine.UIElements;
