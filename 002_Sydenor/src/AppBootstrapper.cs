@@ -9,6 +9,7 @@ using PeldaRia.Configurations;
 using PeldaRia.Logging;
 using Sydenor.Backend.Logging;
 using Sydenor.Backend.Settings;
+using Sydenor.Backend.Storage;
 using UnityEngine;
 
 namespace Sydenor

@@ -7,6 +7,7 @@
 #region usings
 
 using System;
+using Sydenor.Backend.Settings;
 using Sydenor.Backend.Translation;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Buttons;
@@ -193,8 +194,8 @@ namespace Sydenor.UI.Login
             VersionLabel.TrimSize();
             VersionLabel.CenterY = LanguageDropdown.CenterY;
             VersionLabel.Right = Splitter.Left - 14;
-            Logo.CenterY = VersionLabel.CenterY;
-            Logo.Left = 40;
+            eeu.CenterY = VersionLabel.CenterY;
+            eeu.Left = 40;
             VersionLabel.Hidden = currentState != LoginViewState.Login;
 
             UserList.Top = LogInToSydenorSubTitle.Bottom + 64;

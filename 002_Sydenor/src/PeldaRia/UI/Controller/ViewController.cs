@@ -1,3 +1,5 @@
+using Caliburn.Micro;
+
 namespace PeldaRia.UI.Controller
 {
     /// <summary>
@@ -5,5 +7,15 @@ namespace PeldaRia.UI.Controller
     /// </summary>
     public class ViewController : MonoBehaviourWithLog
     {
+        private IEventAggregator eventAggregator;
+
+        /// <summary>
+        /// The app's messenger; subclasses may set another one.
+        /// </summary>
+        protected IEventAggregator messenger
+        {
+            get => eventAggregator ??= IoC.Get<IEventAggregator>();
+            set => eventAggregator = value;
+        }
     }
 }

@@ -4,7 +4,7 @@ using UnityEngine;
 namespace PeldaRia.UI.PageView
 {
     /// <summary>
-    /// Pages side by side, each as large as the view; one is shown at a time.
+    /// Pages side by side; VisiblePageCount of them share the view's width, each inset by PageInsets.
     /// </summary>
     public class UIPageView : UIView
     {
@@ -14,6 +14,17 @@ namespace PeldaRia.UI.PageView
         public int PageCount => pages.Count;
 
         public int CurrentPage { get; private set; }
+
+        public int VisiblePageCount { get; set; } = 1;
+
+        public Insets PageInsets { get; set; } = Insets.zero;
+
+        /// <summary>
+        /// Paging snaps at once; kept for callers that turn a swipe's damping off.
+        /// </summary>
+        public bool IsDampingDisabled { get; set; }
+
+        private float PageWidth => Width / Mathf.Max(1, VisiblePageCount);
 
         private UIView Content => content != null ? content : content = Create<UIView>(transform, "content");
 
@@ -67,12 +78,13 @@ namespace PeldaRia.UI.PageView
         protected override void LayoutChildren()
         {
             base.LayoutChildren();
-            Content.Position = new Vector2(-CurrentPage * Width, 0);
-            Content.Size = new Vector2(Width * pages.Count, Height);
+            var first = Mathf.Clamp(CurrentPage, 0, Mathf.Max(0, pages.Count - Mathf.Max(1, VisiblePageCount)));
+            Content.Position = new Vector2(-first * PageWidth, 0);
+            Content.Size = new Vector2(PageWidth * pages.Count, Height);
             for (var i = 0; i < pages.Count; i++)
             {
-                pages[i].Position = new Vector2(i * Width, 0);
-                pages[i].Size = Size;
+                pages[i].Position = new Vector2(i * PageWidth + PageInsets.left, PageInsets.top);
+                pages[i].Size = new Vector2(PageWidth - PageInsets.leftRight, Height - PageInsets.topBottom);
             }
         }
     }
