@@ -561,16 +561,16 @@ namespace Sydenor.UI
                     SimpleUitkDialog.ButtonStyle.Highlight,
                     I18n.General.Get("updateButton"),
                     OpenUpdateScreenOrStore,
-                    closeOnClick: true));
+                    closeDialog: true));
 
                 // On desktop and mobile the toast carries an update button and, with zero
                 // duration, stays until dismissed. Other platforms show it for 15 seconds with no
                 // button.
-                updateNotification.Show(duration: TimeSpan.Zero);
+                updateNotification.Show(hideTimeout: TimeSpan.Zero);
             }
             else
             {
-                updateNotification.Show(duration: TimeSpan.FromSeconds(15));
+                updateNotification.Show(hideTimeout: TimeSpan.FromSeconds(15));
             }
         }
 

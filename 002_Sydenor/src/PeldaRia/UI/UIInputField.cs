@@ -1,5 +1,6 @@
 using TMPro;
 using UnityEngine;
+using UnityEngine.Events;
 
 namespace PeldaRia.UI
 {
@@ -12,6 +13,7 @@ namespace PeldaRia.UI
         private UIView textArea;
         private UILabel label;
         private UILabel placeholder;
+        private UnityEvent<bool> onEnterPressed;
 
         public TMP_InputField InputFieldComponent => inputField != null ? inputField : inputField = GetComponent<TMP_InputField>() ?? gameObject.AddComponent<TMP_InputField>();
 
@@ -46,7 +48,21 @@ namespace PeldaRia.UI
 
         public TMP_InputField.OnChangeEvent OnValueChanged => InputFieldComponent.onValueChanged;
 
-        public TMP_InputField.SubmitEvent OnEnterPressed => InputFieldComponent.onSubmit;
+        /// <summary>
+        /// Enter was pressed; the argument tells whether the field still had the focus.
+        /// </summary>
+        public UnityEvent<bool> OnEnterPressed
+        {
+            get
+            {
+                if (onEnterPressed == null)
+                {
+                    onEnterPressed = new UnityEvent<bool>();
+                    InputFieldComponent.onSubmit.AddListener(_ => onEnterPressed.Invoke(InputFieldComponent.isFocused));
+                }
+                return onEnterPressed;
+            }
+        }
 
         public TMP_InputField.SelectionEvent OnSelected => InputFieldComponent.onSelect;
 

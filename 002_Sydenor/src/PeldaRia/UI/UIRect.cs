@@ -344,8 +344,17 @@ namespace PeldaRia.UI
         {
             StopAlphaAnimation();
             var from = Alpha;
-            alphaAnimation = Animate(duration, t => Alpha = Mathf.Lerp(from, targetAlpha, t), optCompletion);
+            alphaAnimation = Animate(duration, t => Alpha = Mathf.Lerp(from, targetAlpha, t), () =>
+            {
+                alphaAnimation = null;
+                optCompletion?.Invoke();
+            });
         }
+
+        /// <summary>
+        /// The running alpha animation, or null.
+        /// </summary>
+        public Coroutine GetAlphaAnimation() => alphaAnimation;
 
         public void SetPositionAnimated(Vector2 targetPosition, float duration = 0.3f, Action optCompletion = null)
         {

@@ -51,6 +51,11 @@ namespace PeldaRia.UI
         public virtual void HideDialog(UIView dialog, Action completed = null) => DialogsView.HideDialog(dialog, completed);
 
         /// <summary>
+        /// In the editor, the platform family the app lays out for (setting EditorPlatformType).
+        /// </summary>
+        public static PlatformType EditorPlatformType { get; set; } = PlatformType.Desktop;
+
+        /// <summary>
         /// TDesktop on desktop and TV, TBase on mobile.
         /// </summary>
         public static TBase CreateScreen<TBase, TDesktop>() where TBase : UIScreen where TDesktop : TBase =>

@@ -71,7 +71,7 @@ namespace Sydenor.UI.Common
             Image.Size = new Vector2(48, 48);
 
             Label = LabelFactory.Design3.Create(transform, nameof(Label), LabelStyles.Text24Bold, Colors.Design3.Text.Default);
-            closeButton = ButtonFactory.Design3.Create(transform, "closeButton", ButtonStyles.ToastCloseIcon, icon: Resources.Load<Sprite>("Images/Design3/Toast/icon-no"), sizeToContent: true, onClick: Hide);
+            closeButton = ButtonFactory.Design3.Create(transform, "closeButton", ButtonStyles.ToastCloseIcon, icon: Resources.Load<Sprite>("Images/Design3/Toast/icon-no"), action: Hide);
             CloseButtonActive = true;
 
             actionButton = ButtonFactory.Design3.Create(transform, "actionButton", ButtonStyles.Accent.Large);

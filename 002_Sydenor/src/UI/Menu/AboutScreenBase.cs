@@ -6,6 +6,7 @@ using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Common.Styles;
+using ButtonStyle = Sydenor.UI.Common.Factories.ButtonStyle;
 using Sydenor.UI.Common.Title;
 using PeldaRia.UI;
 using PeldaRia.UI.Util;

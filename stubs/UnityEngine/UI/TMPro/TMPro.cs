@@ -138,7 +138,7 @@ namespace TMPro
 
         private string m_Text = string.Empty;
         private ContentType m_ContentType;
-        private bool isFocused;
+        public bool isFocused { get; private set; }
 
         public RectTransform textViewport { get; set; }
         public TMP_Text textComponent { get; set; }

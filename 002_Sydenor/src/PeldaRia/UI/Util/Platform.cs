@@ -49,7 +49,7 @@ namespace PeldaRia.UI.Util
 
         public static Rect SafeArea => Screen.safeArea;
 
-        public static PlatformType Type() => IsTvOs ? PlatformType.TvOS : IsMobile ? PlatformType.Mobile : PlatformType.Desktop;
+        public static PlatformType Type() => IsEditor ? UIScreen.EditorPlatformType : IsTvOs ? PlatformType.TvOS : IsMobile ? PlatformType.Mobile : PlatformType.Desktop;
 
         private static float DiagonalInches => NativeScreenResolution.magnitude / Dpi;
     }

@@ -2,6 +2,7 @@ using PeldaRia.UI;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
+using Sydenor.UI.Common.Styles;
 using UnityEngine;
 
 namespace Sydenor.UI.Login.Segmentation

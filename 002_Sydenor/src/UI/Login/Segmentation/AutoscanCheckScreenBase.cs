@@ -66,8 +66,8 @@ namespace Sydenor.UI.Login.Segmentation
                 transform,
                 "CloseButton",
                 ButtonStyles.Close.LargeDark,
-                sprite: Resources.Load<Sprite>("Images/Design3/MainScreen/ContentMenu/icon-close"),
-                onClick: Close
+                icon: Resources.Load<Sprite>("Images/Design3/MainScreen/ContentMenu/icon-close"),
+                action: Close
             );
             
             CloseButton.GetAnalytics().Init("ConnectTrainer_ExitScreen", "AutoscanCheckScreen_CloseButton");
@@ -108,7 +108,7 @@ namespace Sydenor.UI.Login.Segmentation
                 "StartScanButton",
                 ButtonStyles.Accent.Large,
                 I18n.Get("AutoscanCheckStartScanButton"),
-                onClick:controller.StartAutoscan
+                action: controller.StartAutoscan
             );
             
             StartScanButton.GetAnalytics().Init("ConnectTrainer_StartLookingForTrainer", "AutoscanCheckScreen_StartScanButton");
@@ -118,7 +118,7 @@ namespace Sydenor.UI.Login.Segmentation
                 "ConnectManuallyButton",
                 ButtonStyles.TextButton,
                 I18n.Other.Get("autoscanCheckManualScanButton",true).ToUpper(),
-                onClick:controller.StartManualConnection
+                action: controller.StartManualConnection
             );
             
             ConnectManuallyButton.GetAnalytics().Init("ConnectTrainer_ConnectTrainerManually", "AutoscanCheckScreen_ConnectManuallyButton");

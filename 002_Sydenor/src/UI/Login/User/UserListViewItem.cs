@@ -5,6 +5,7 @@ using UnityEngine;
 using static UnityEngine.Resources;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Styles;
+using ButtonStyle = Sydenor.UI.Common.Factories.ButtonStyle;
 using Sydenor.UI.Common.Consts;
 
 namespace Sydenor.UI.Login.User
