@@ -1,5 +1,6 @@
 using Sydenor.Backend.ContentProvider;
 using Sydenor.UI.Common;
+using ScreenSystem = Sydenor.UI.Common.ScreenSystem;
 
 namespace Sydenor.UI.Tutorial {
     /// <summary>

@@ -31,6 +31,7 @@ namespace UnityEngine.UI
 
         public virtual void SetVerticesDirty() => verticesDirty = true;
         public virtual void SetNativeSize() { }
+        protected virtual void UpdateGeometry() => SetVerticesDirty();
 
         // Rebuilt when canvases render, as the canvas update registry does.
         private void Rebuild()
@@ -87,6 +88,7 @@ namespace UnityEngine.UI
         public Sprite sprite { get => m_Sprite; set { if (m_Sprite == value) return; m_Sprite = value; SetVerticesDirty(); } }
         public Type type { get; set; }
         public bool preserveAspect { get; set; }
+        public bool useSpriteMesh { get; set; }
         public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
         public float fillAmount { get => m_FillAmount; set { m_FillAmount = Mathf.Clamp01(value); SetVerticesDirty(); } }
         public bool fillClockwise { get; set; } = true;

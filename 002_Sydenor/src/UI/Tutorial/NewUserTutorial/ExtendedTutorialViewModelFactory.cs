@@ -12,6 +12,7 @@ using Sydenor.UI.Workout.Common;
 using PeldaRia.UI;
 using UnityEngine;
 using UnityEngine.UIElements;
+using ScreenSystem = Sydenor.UI.Common.ScreenSystem;
 
 namespace Sydenor.UI.Tutorial.NewUserTutorial {
     /// <summary>

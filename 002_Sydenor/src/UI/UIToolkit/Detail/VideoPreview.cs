@@ -7,6 +7,7 @@ using Sydenor.UI.UIToolkit.Common.Elements;
 using Sydenor.UI.UIToolkit.Common.Elements.Image;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using UnityEngine.UIElements;
+using ScreenSystem = Sydenor.UI.Common.ScreenSystem;
 
 
 namespace Sydenor.UI.UIToolkit.Detail
