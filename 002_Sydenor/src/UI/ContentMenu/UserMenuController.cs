@@ -7,7 +7,6 @@ using Sydenor.Backend.Content;
 using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.Device;
 using Sydenor.Backend.Friend.Content;
-using Sydenor.Backend.Http.Url;
 using Sydenor.Backend.Http.UrlProvider;
 using Sydenor.Backend.Http.UrlProvider.RidersPortal;
 using Sydenor.Backend.Settings;

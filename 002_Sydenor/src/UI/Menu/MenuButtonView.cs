@@ -25,7 +25,7 @@ namespace Sydenor.UI.Menu
         {
             base.Initialize();
 
-            Button = ButtonFactory.CreateWhite(transform);
+            Button = ButtonFactory.CreateWhite(transform, null);
             // The listener reads ButtonClickAction at click time, so the action can be set or
             // replaced after Initialize.
             Button.OnClick.AddListener(() => { ButtonClickAction?.Invoke(); });

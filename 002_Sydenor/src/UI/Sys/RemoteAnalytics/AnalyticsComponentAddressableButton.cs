@@ -1,4 +1,5 @@
 using PeldaRia.Analytics;
+using PeldaRia.Analytics.Model;
 using UnityEngine;
 
 namespace Sydenor.UI.Sys.RemoteAnalytics {
@@ -42,7 +43,7 @@ namespace Sydenor.UI.Sys.RemoteAnalytics {
                                                           button.transform.GetParentAnalyticsPath(3));
             // if addressable's view is not root element, need to update also parent addressable object for analytic event
             if (addressableAnalyticView.AnalyticPath.AnalyticViewType !=
-                AnalyticViews.AnalyticViewType.UndefinedViewType) {
+                AnalyticsComponentType.Screen) {
                 // Assumes the analytic view is a MonoBehaviour; any other implementation makes
                 // this cast throw.
                 var parentAddressable = ((MonoBehaviour) addressableAnalyticView).GetParentAddressableAnalyticsView();

@@ -26,7 +26,7 @@ namespace Sydenor.UI.Sys.Url {
             if (!AppConfig.CanUseExternalBrowser) {
                 var dialog = UIRect.Create<QRDialog>();
                 UIController.Instance.AppCommandDispatcher.Dispatch(new ShowDialogCommand(dialog, () =>
-                    dialog.SetData(QRDialogViewModelFactory.CreateFromStringUrl(actionUrl))));
+                    dialog.SetData(QRDialogViewModelFactory.CreateFromStringUrl(actionUrl, null))));
                 return;
             }
 

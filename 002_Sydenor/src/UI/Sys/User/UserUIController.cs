@@ -325,7 +325,7 @@ namespace Sydenor.UI.Sys.User
             {
                 MarketingDialogBase marketingDialog = MarketingDialogFactory.Create();
                 marketingDialog.SetPopUpData(notification);
-                commandDispatcher.Dispatch(new ShowMarketingDialogCommand(marketingDialog));
+                commandDispatcher.Dispatch(new ShowMarketingDialogCommand(marketingDialog, null));
             }
 
             // Marked seen after showing either kind of pop-up; a pop-up without an id is never

@@ -270,9 +270,10 @@ namespace Sydenor.UI.Sys.User {
 
             // Unknown rider type, a Workout entity or a non-numeric entity id all fall back to the
             // dynamic tutorial instead of the welcome screen.
-            bool error = tutorialData.RiderType == RiderType.Unknown ||
+            int entityId = 0;
+            bool error = tutorialData.RiderType == RideTutorialRiderType.Unknown ||
                      tutorialData.EntityType == RideTutorialEntityType.Workout ||
-                     !int.TryParse(tutorialData.EntityId, out int entityId);
+                     !int.TryParse(tutorialData.EntityId, out entityId);
 
             // Dynamic tutorial - just run it
             if (error) {
@@ -282,7 +283,7 @@ namespace Sydenor.UI.Sys.User {
 
             // Screen tutorial
             var address = new WelcomeToSydenorScreenAddress();
-            ((WelcomeToSydenorScreen) Screens.NavigateTo(address)).SetTutorialData(tutorialData.RiderType, entityId);
+            ((UIToolkit.Tutorial.WelcomeToSydenorScreen) Screens.NavigateTo(address)).SetTutorialData(tutorialData.RiderType, entityId);
         }
 
         private void ShowReverseTrialScreen() {
@@ -319,9 +320,9 @@ namespace Sydenor.UI.Sys.User {
             string formattedTimespan = TimeTextHelper.Abbreviate(timeSpan);
             var labelText = I18n.Get("ReverseTrialDailyPassToast", formattedTimespan);
             var toast = new Toast(labelText);
-            // forceToShow, because a toast does not leave the Idle state and the next queued
-            // screen may open right after it.
-            toast.Show(forceToShow: true);
+            // Shown at once: a toast does not leave the Idle state and the next queued screen may
+            // open right after it.
+            toast.Show();
         }
 
         private void ShowGlobalChallengeStageStarted() {

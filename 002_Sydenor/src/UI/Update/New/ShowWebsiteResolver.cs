@@ -20,7 +20,7 @@ namespace Sydenor.UI.Update.New {
             }
             
             if (!AppConfig.CanUseExternalBrowser) {
-                QRDialog dialog = Create<QRDialog>(null);
+                QRDialog dialog = UIRect.Create<QRDialog>();
                 // Data is set in the dispatch callback, so the dialog is filled only when the
                 // command shows it.
                 UIController.Instance.AppCommandDispatcher.Dispatch(new ShowDialogCommand(dialog, () => {
