@@ -30,11 +30,25 @@ namespace PeldaRia.Video.SXPlayer
     public class AvrPlayerPlaybackStats : SXPlayerPlaybackStats
     {
         public int TrackCount = 0;
+        public double[] PlaybackTimes = new double[0];
+        public int TrackSwitchCount = 0;
+        public int IncreaseQualityPacketCountFailedCount = 0;
+        public int IncreaseQualityPacketLoadingSpeedFailedCount = 0;
+        public int ChangeQualityReadFrameFailedCount = 0;
+        public int ChangeQualitySendPacketFailedCount = 0;
+        public int ChangeQualityReceiveFrameFailedCount = 0;
 
         public override void Reset()
         {
             base.Reset();
             TrackCount = 0;
+            PlaybackTimes = new double[0];
+            TrackSwitchCount = 0;
+            IncreaseQualityPacketCountFailedCount = 0;
+            IncreaseQualityPacketLoadingSpeedFailedCount = 0;
+            ChangeQualityReadFrameFailedCount = 0;
+            ChangeQualitySendPacketFailedCount = 0;
+            ChangeQualityReceiveFrameFailedCount = 0;
         }
     }
 
@@ -57,6 +71,8 @@ namespace PeldaRia.Video.SXPlayer
         public Vector2Int FrameSize => Vector2Int.zero;
         public bool IsFrameRendered { get; protected set; }
         public float TargetFrame { get; set; }
+        public float CurrentFrame => IsFrameRendered ? TargetFrame : 0;
+        public float PlaybackSpeed { get; set; } = 1f;
         public int TrackCount => tracks.Count;
         public int MaxTrackIndex { get; set; } = int.MaxValue;
         public int CurrentTrackIndex { get; protected set; }
@@ -81,6 +97,19 @@ namespace PeldaRia.Video.SXPlayer
             CurrentTrackIndex = Math.Max(0, defaultTrackIndex);
             IsFrameRendered = false;
             VideoOpenCompleted?.Invoke(tracks.Count > 0);
+        }
+
+        /// <summary>Manual quality: one track down (a higher track index is a higher quality, up to MaxTrackIndex).</summary>
+        public void DecreaseQuality() => SwitchTrack(CurrentTrackIndex - 1);
+
+        public void IncreaseQuality() => SwitchTrack(CurrentTrackIndex + 1);
+
+        private void SwitchTrack(int index)
+        {
+            index = Math.Clamp(index, 0, Math.Max(0, Math.Min(tracks.Count - 1, MaxTrackIndex)));
+            if (index == CurrentTrackIndex) return;
+            CurrentTrackIndex = index;
+            PlaybackStats.TrackSwitchCount++;
         }
 
         public void SetTargetFrame(float frame, bool smooth = true)

@@ -7,6 +7,7 @@ using PeldaRia.UI;
 using PeldaRia.UI.Controller;
 using PeldaRia.Utils.Performance;
 using UnityEngine;
+using Sydenor.Backend.Route.PerformanceTest;
 
 namespace Sydenor.UI.Sys.Debug.AdminDebugView
 {
@@ -146,7 +147,7 @@ namespace Sydenor.UI.Sys.Debug.AdminDebugView
 
             // The overlays also appear during a performance test, even when debug views are
             // switched off.
-            return settings.ShowDebugViews || settings.PerformanceTestMode != PerformanceTestMode.Off;
+            return settings.ShowDebugViews || settings.PerformanceTestMode != PerformanceTestMode.None;
         }
 
         void IHandle<UserSettingsLocalChangedMessage>.Handle(UserSettingsLocalChangedMessage message)

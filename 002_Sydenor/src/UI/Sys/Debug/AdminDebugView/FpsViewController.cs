@@ -4,6 +4,7 @@ using Sydenor.Backend.User.Settings;
 using PeldaRia.UI.Controller;
 using PeldaRia.Utils.Performance;
 using UnityEngine;
+using Sydenor.Backend.Route.PerformanceTest;
 
 namespace Sydenor.UI.Sys.Debug.AdminDebugView
 {
@@ -82,7 +83,7 @@ namespace Sydenor.UI.Sys.Debug.AdminDebugView
                 return false;
             }
 
-            return settings.PerformanceTestMode != PerformanceTestMode.Off;
+            return settings.PerformanceTestMode != PerformanceTestMode.None;
         }
 
         void IHandle<UserSettingsLocalChangedMessage>.Handle(UserSettingsLocalChangedMessage message)

@@ -54,7 +54,7 @@ namespace Sydenor.UI.Sys.Debug.AdminDebugView
 
 			// In auto mode a QualityLevel of 5 shows the automatically chosen level with an "A"
 			// suffix; any non-auto mode shows "-".
-			if (gfx.QualityMode == GraphicsQualityMode.Auto)
+			if (gfx.QualityMode == GraphicsQualityController.QualityModeEnum.NewQuality)
 			{
 				if (gfx.QualityLevel == 5)
 				{
