@@ -7,6 +7,7 @@ using PeldaRia.UI;
 using PeldaRia.UI.ListView;
 using PeldaRia.UI.Controller;
 using PeldaRia.Analytics;
+using Sydenor.Backend.AnalyticsNew.Model;
 using Sydenor.Backend.Settings;
 using Sydenor.UI.Sys.RemoteAnalytics;
 using Sydenor.UI.Sys.RemoteAnalytics.Basic;
@@ -32,6 +33,19 @@ namespace Sydenor.UI.Sys.RemoteAnalytics
                 _ => type.ToString()
             };
         }
+
+        public static string ToAnalyticValue(this VideoPlayerPreference preference)
+        {
+            return preference switch
+            {
+                VideoPlayerPreference.None => "none",
+                VideoPlayerPreference.Compatibility => "compatibility",
+                VideoPlayerPreference.HighQuality => "high_quality",
+                _ => preference.ToString().ToLower()
+            };
+        }
+
+        public static string ToAnalyticValue(this AnalyticPanoramaModeType mode) => mode.ToString().ToLower();
 
         public static string ToAnalyticValue(this EventButtonsController.EventDetailState type)
         {

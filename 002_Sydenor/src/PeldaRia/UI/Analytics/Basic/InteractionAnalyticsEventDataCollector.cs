@@ -47,6 +47,16 @@ namespace PeldaRia.UI.Analytics.Basic
             return this;
         }
 
+        public InteractionAnalyticsEventDataCollector WithElementType(string elementType)
+        {
+            DataCollector.WithParameterValue(BaseAnalyticsConstants.BaseInteractionAndViewParam.InteractionElementType, elementType);
+            return this;
+        }
+
+        public InteractionAnalyticsEventDataCollector WithTileElementType() => WithElementType(BaseAnalyticsConstants.AnalyticsComponentAnalyticValue.Tile);
+
+        public InteractionAnalyticsEventDataCollector WithButtonElementType() => WithElementType("button");
+
         public InteractionAnalyticsEventDataCollector WithButtonStatus(string status)
         {
             DataCollector.WithParameterValue("button_status", status);

@@ -1,4 +1,5 @@
 using System;
+using PeldaRia.Analytics;
 using PeldaRia.Analytics.Common;
 using PeldaRia.Analytics.Model;
 
@@ -38,6 +39,21 @@ namespace PeldaRia.UI.Analytics.Basic
         public ScreenViewAnalyticsEventDataCollector WithParentScreenPath(string path)
         {
             DataCollector.WithParameterValue("parent_screen_name", path);
+            return this;
+        }
+
+        /// <summary>
+        /// The row of a component within a grid or list.
+        /// </summary>
+        public ScreenViewAnalyticsEventDataCollector WithRowIndex(int rowIndex)
+        {
+            DataCollector.WithParameterValue(BaseAnalyticsConstants.BaseInteractionAndViewParam.ComponentRowIndex, rowIndex);
+            return this;
+        }
+
+        public ScreenViewAnalyticsEventDataCollector WithColumnIndex(int columnIndex)
+        {
+            DataCollector.WithParameterValue(BaseAnalyticsConstants.BaseInteractionAndViewParam.ComponentColumnIndex, columnIndex);
             return this;
         }
     }
