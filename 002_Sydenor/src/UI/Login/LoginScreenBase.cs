@@ -132,13 +132,13 @@ namespace Sydenor.UI.Login
             if (Platform.IsMobile)
             {
                 LoginBox.FacebookLoginButton.Hidden = false;
-                LoginBox.FacebookLoginButton.OnClick.AddListener(OnSocialButtonClicked);
+                LoginBox.FacebookLoginButton.OnClick.AddListener(ScreenController.OpenSocialsLoginPage);
             }
             
             if (Platform.IsIos)
             {
                 LoginBox.AppleLoginButton.Hidden = false;
-                LoginBox.AppleLoginButton.OnClick.AddListener(OnSocialButtonClicked);
+                LoginBox.AppleLoginButton.OnClick.AddListener(ScreenController.OpenSocialsLoginPage);
             }
 
             LoginBox.Width = 984;
