@@ -1,3 +1,4 @@
+using Sydenor.Backend.Translation;
 using System.Collections;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Title;

@@ -1,3 +1,4 @@
+using Sydenor.Backend.Translation;
 using Sydenor.Backend.User.Settings;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;

@@ -46,7 +46,7 @@ namespace Sydenor.UI.Menu.Settings {
     public SettingsScreenController ScreenController { get; set; }
 
     public string[] SupportedLanguages => I18n.Instance.SupportedLangs;
-    public string[] SupportedLanguagesLong => I18n.Instance.SupportedLangLongs;
+    public string[] SupportedLanguagesLong => I18n.Instance.SupportedLangLongs.ToArray();
     public bool CanChangeBikeSource => featureManager.CanChangeBikeSource();
     public bool CanUseSimulators => featureManager.CanUseSimulators();
     public bool CanShowRouteHash => featureManager.CanShowRouteHash();
@@ -167,7 +167,7 @@ namespace Sydenor.UI.Menu.Settings {
 
     private void InitializeRealityLevel(float realityLevel) {
       view.SetRealityLevelItems(GetRealityLevelItems());
-      int realityLevelIndex = Array.IndexOf(UserSettingsDataRemote.RealityLevels, realityLevel);
+      int realityLevelIndex = UserSettingsDataRemote.RealityLevels.IndexOf(realityLevel);
       view.SetRealityLevelSelectedItem(realityLevelIndex);
     }
 
@@ -326,7 +326,7 @@ namespace Sydenor.UI.Menu.Settings {
     public void UpdateMenuScale(int index) {
       // The index is cast straight to the enum, so the dropdown order must match the order of
       // ScalingModifier names used to build the items.
-      var newScaling = (ScalingUtils.ScalingModifier) index;
+      var newScaling = (Backend.Common.ScreenSystem.ScalingModifier) index;
 
       log.Info("Design3 Scaling settings change from {oldScaling} to {newScaling}", userSettingsManager.GetLocalSettings().ScalingModifier, newScaling);
 
@@ -362,7 +362,7 @@ namespace Sydenor.UI.Menu.Settings {
       languageChangeDialog.AddCancelButton(I18n.General.Get("noButton", true));
       // The dialog is hidden before the language is applied, so the change only takes effect once
       // the user confirms.
-      languageChangeDialog.AddButton(text: I18n.General.Get("okButton", true),
+      languageChangeDialog.AddButton(buttonText: I18n.General.Get("okButton", true),
          style: DialogActionStyle.Default,action:() => {
         languageChangeDialog.HideDialog();
         UpdateLanguage(index);
