@@ -312,7 +312,7 @@ namespace Sydenor.UI.ContentMenu
             // only button is destroyed.
             if (nodes.Count == 1 && buttons.First())
             {
-                nodes[0].Down(rightList, false, 0.5f, false, false);
+                nodes[0].Down(rightList, false);
             }
         }
 
