@@ -351,11 +351,6 @@ namespace PeldaRia.UI
             });
         }
 
-        /// <summary>
-        /// The running alpha animation, or null.
-        /// </summary>
-        public Coroutine GetAlphaAnimation() => alphaAnimation;
-
         public void SetPositionAnimated(Vector2 targetPosition, float duration = 0.3f, Action optCompletion = null)
         {
             StopPositionAnimation();

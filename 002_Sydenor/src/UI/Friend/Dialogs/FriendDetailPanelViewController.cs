@@ -8,7 +8,7 @@ using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Sys.FirebaseMessaging;
 using Sydenor.Backend.Sys.FirebaseMessaging.Event;
-using PeldaRia.UI.Util;
+using Sydenor.Platform;
 using Sydenor.UI.Common.Dialog;
 using Sydenor.UI.Sys.RemoteAnalytics;
 using Sydenor.Backend.Training.Command;

@@ -4,7 +4,7 @@ using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Consts;
 using UnityEngine;
 
-using Logger = NLog.Logger;
+using Logger = Sydenor.Util.Logging.Logger;
 
 namespace Sydenor.UI.Training.Notifications.Basic
 {
