@@ -7,7 +7,6 @@ using Sydenor.UI.UIToolkit.Common.Elements;
 using Sydenor.UI.UIToolkit.Common.Elements.Image;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using UnityEngine.UIElements;
-using ScreenSystem = Sydenor.UI.Common.ScreenSystem;
 
 
 namespace Sydenor.UI.UIToolkit.Detail
