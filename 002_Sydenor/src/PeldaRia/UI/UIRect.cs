@@ -344,7 +344,11 @@ namespace PeldaRia.UI
         {
             StopAlphaAnimation();
             var from = Alpha;
-            alphaAnimation = Animate(duration, t => Alpha = Mathf.Lerp(from, targetAlpha, t), optCompletion);
+            alphaAnimation = Animate(duration, t => Alpha = Mathf.Lerp(from, targetAlpha, t), () =>
+            {
+                alphaAnimation = null;
+                optCompletion?.Invoke();
+            });
         }
 
         public void SetPositionAnimated(Vector2 targetPosition, float duration = 0.3f, Action optCompletion = null)

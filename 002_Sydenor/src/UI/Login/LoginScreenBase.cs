@@ -7,6 +7,7 @@
 #region usings
 
 using System;
+using Sydenor.Backend.Settings;
 using Sydenor.Backend.Translation;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Buttons;
@@ -131,13 +132,13 @@ namespace Sydenor.UI.Login
             if (Platform.IsMobile)
             {
                 LoginBox.FacebookLoginButton.Hidden = false;
-                LoginBox.FacebookLoginButton.OnClick.AddListener(OnSocialButtonClicked);
+                LoginBox.FacebookLoginButton.OnClick.AddListener(ScreenController.OpenSocialsLoginPage);
             }
             
             if (Platform.IsIos)
             {
                 LoginBox.AppleLoginButton.Hidden = false;
-                LoginBox.AppleLoginButton.OnClick.AddListener(OnSocialButtonClicked);
+                LoginBox.AppleLoginButton.OnClick.AddListener(ScreenController.OpenSocialsLoginPage);
             }
 
             LoginBox.Width = 984;
@@ -193,8 +194,8 @@ namespace Sydenor.UI.Login
             VersionLabel.TrimSize();
             VersionLabel.CenterY = LanguageDropdown.CenterY;
             VersionLabel.Right = Splitter.Left - 14;
-            Logo.CenterY = VersionLabel.CenterY;
-            Logo.Left = 40;
+            eeu.CenterY = VersionLabel.CenterY;
+            eeu.Left = 40;
             VersionLabel.Hidden = currentState != LoginViewState.Login;
 
             UserList.Top = LogInToSydenorSubTitle.Bottom + 64;
