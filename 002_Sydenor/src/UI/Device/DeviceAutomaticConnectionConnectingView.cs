@@ -16,7 +16,6 @@ using Sydenor.Backend.Translation;
 using Sydenor.UI.Training.Command;
 using PeldaRia.Utils;
 using PeldaRia.Utils.Threading;
-using Sydenor.UI.Common.Images;
 using System;
 using UnityEngine;
 

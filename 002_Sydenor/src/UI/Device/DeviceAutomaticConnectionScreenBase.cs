@@ -12,7 +12,6 @@ using PeldaRia.UI;
 using PeldaRia.Utils.Threading;
 using UnityEngine;
 using Sydenor.UI.Common.Buttons;
-using Sydenor.UI.Onboarding.Utils;
 
 namespace Sydenor.UI.Device
 {
