@@ -38,10 +38,13 @@ namespace PeldaRia.AR
         [SerializeField] protected GameObject BikerAmbientShadow;
 
         protected readonly List<StaticObject> staticObjects = new List<StaticObject>();
+        protected readonly Dictionary<int, ARLaneObject> riderObjects = new Dictionary<int, ARLaneObject>();
         protected IVideoPlayer videoPlayer;
         protected IVideoSync videoSync;
         protected double lapLength;
 
+        /// <summary> The riders' models by rider id. </summary>
+        public IReadOnlyDictionary<int, ARLaneObject> RiderObjects => riderObjects;
         public ARRoute Route { get; private set; }
         public Camera UnityCamera { get; set; }
         public Camera PanoramaCamera { get; private set; }

@@ -22,5 +22,20 @@ namespace PeldaRia.Utils
             using var reader = new StreamReader(gzip, Encoding.UTF8);
             return reader.ReadToEnd();
         }
+
+        /// <summary>
+        /// Packs the UTF-8 text with gzip, then encodes it as base64.
+        /// </summary>
+        public static string ToBase64GzipString(this string text)
+        {
+            using var output = new MemoryStream();
+            using (var gzip = new GZipStream(output, CompressionLevel.Optimal))
+            {
+                var bytes = Encoding.UTF8.GetBytes(text);
+                gzip.Write(bytes, 0, bytes.Length);
+            }
+
+            return Convert.ToBase64String(output.ToArray());
+        }
     }
 }

@@ -6,7 +6,7 @@ using PeldaRia.Utils.Formatters;
 using PeldaRia.Utils.Units;
 using System;
 using System.Collections.Generic;
-using Sydenor.Backend.Training.Physics.BrakingEstimator;
+using Sydenor.Backend.Training.Physics;
 using Sydenor.UI.Common.CurrentValues;
 using Sydenor.UI.Common.Factories;
 using TMPro;

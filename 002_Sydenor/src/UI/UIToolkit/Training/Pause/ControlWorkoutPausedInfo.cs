@@ -50,7 +50,7 @@ namespace Sydenor.UI.UIToolkit.Training.Pause
             // An invalid snapshot leaves the career widgets as they were.
             if (!careerSnapshot.Invalid)
             {
-                if (careerSnapshot.IsinLastLevel) // player is in last level
+                if (careerSnapshot.IsInLastLevel) // player is in last level
                 {
                     // At the last level there is no next level, so the bar and the next badge are
                     // hidden.
