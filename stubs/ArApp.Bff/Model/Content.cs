@@ -44,7 +44,7 @@ namespace ArApp.Bff.Model.Content
         public ContentAddress Address { get; set; }
         public object Data { get; set; }
     }
-    public enum ContentDataContainerType { Button, Buttons, Chart, CreateEvent, Header, LongTermChallengeButtons, LongTermChallengeHeader, LongTermChallengeMap, LongTermChallengeProgress, LongTermChallengeTile, LongTermChallengeUpgrade, Overview, Progress, ShowMoreTile, Table, Tile, Upload, Video }
+    public enum ContentDataContainerType { Button, Buttons, Chart, CreateEvent, Header, LongTermChallengeButtons, LongTermChallengeHeader, LongTermChallengeMap, LongTermChallengeProgress, LongTermChallengeTile, LongTermChallengeUpgrade, Overview, ShowMoreTile, Table, Tile, Upload, Video, Progress }
     public enum ContentEntityType { Achievement, AchievementReward, Achievements, AchievementsScreenHeader, Address, AddressRedirection, CalendarEvent, CalendarEventInvitation, Challenge, ControlWorkout, CustomTile, Friend, GlobalChallenge, GlobalChallengeChevronStage, GlobalChallengeHighlightStage, GlobalChallengeLeaderboard, GlobalChallengeSpecialReward, LongTermChallenge, PowerControlWorkout, PromoTile, QuestLog, Reward, Route, RouteCollection, RouteCollectionTile, RouteSegmentLeaderboardTile, SlopeControlWorkout, TrainingPlan, TrialChallenge, TrialChallengeReward, TrialChallengeTask, TrialChallengeTaskTile, TrialChallengeTile, WeeklyGoals, WeeklyGoalsView, Workout, WorkoutCollection, WorkoutCreator }
     public interface IContentContainerContractData { }
     public class CollectionMetaDataContractData
