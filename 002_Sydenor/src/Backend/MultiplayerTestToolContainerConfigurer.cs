@@ -191,7 +191,7 @@ namespace Sydenor.Backend
             AddHandler<IUserSettingsManager>(container);
         }
 
-        public void Configure(IUserProfile user, IFeatureManager featureManager = null)
+        public void Configure(IUserProfile user, IFeatureFlagManager featureFlagManager = null)
         {
             // One cloud save manager is shared by its own entry and by the settings manager.
             var cloudSaveManager = new CloudSaveManager(IoC.Get<IBffUserClient>());
