@@ -60,7 +60,7 @@ namespace Sydenor.UI.UIToolkit.Common
 
             public IReadOnlyList<NavTarget> Targets => targets ?? Array.Empty<NavTarget>();
 
-            public NavInstruction Prepend(NavTarget target) => new NavInstruction(Targets.Prepend(target).ToArray());
+            public NavInstruction Prepend(params NavTarget[] prepended) => new NavInstruction(prepended.Concat(Targets).ToArray());
 
             public static implicit operator NavInstruction(NavTarget target) => new NavInstruction(target);
 

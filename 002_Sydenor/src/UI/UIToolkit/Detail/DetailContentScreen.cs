@@ -333,7 +333,7 @@ namespace Sydenor.UI.UIToolkit.Detail
             if (loading.GetDisplay())
             {
                 statusBar.NestedNavigation(navigation,
-                    below: contentMenu.Root);
+                    down: contentMenu.Root);
 
                 contentMenu.NestedNavigation(navigation,
                     right: statusBar);
@@ -343,7 +343,7 @@ namespace Sydenor.UI.UIToolkit.Detail
             else if (error.GetDisplay())
             {
                 statusBar.NestedNavigation(navigation,
-                    below: contentMenu.Root,
+                    down: contentMenu.Root,
                     right: tryAgainButton);
 
                 contentMenu.NestedNavigation(navigation,
@@ -384,7 +384,7 @@ namespace Sydenor.UI.UIToolkit.Detail
                 }
 
                 statusBar.NestedNavigation(navigation,
-                    below: contentMenu.Root,
+                    down: contentMenu.Root,
                     right: content);
 
                 contentMenu.NestedNavigation(navigation,

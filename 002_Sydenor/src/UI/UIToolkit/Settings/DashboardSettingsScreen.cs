@@ -65,9 +65,9 @@ namespace Sydenor.UI.UIToolkit.Settings {
 			// the menu.
 			dng.Default = contentMenu;
 
-			contentMenu.NestedNavigation(navigationToSet, nextR: settingsPanel);
+			contentMenu.NestedNavigation(navigationToSet, right: settingsPanel);
 
-			settingsPanel.NestedNavigation(navigationToSet, nextL: contentMenu);
+			settingsPanel.NestedNavigation(navigationToSet, left: contentMenu);
 		}
 	}
 }

@@ -118,7 +118,7 @@ namespace Sydenor.UI.UIToolkit.Search.Filters
             icon.SetDisplay(sprite != null);
         }
         
-        public SearchFilterButton(string name, string text, string slug, string icon = null) : this()
+        public SearchFilterButton(string name, string text, string slug = null, string icon = null) : this()
         {
             Name = name;
             Slug = slug;

@@ -121,7 +121,14 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Utils
         /// Runs the action on a click, a tap or a navigation submit, unless the element is
         /// soft-disabled; the click is reported to analytics first.
         /// </summary>
-        public static void Clicked(this VisualElement me, Action action, string analyticsName = null)
+        public static void Clicked(this VisualElement me, Action action, string analyticsName = null) =>
+            me.Clicked(action, () => analyticsName);
+
+        /// <summary>
+        /// Like Clicked, with the analytics name read at each click (it may follow the element's
+        /// state).
+        /// </summary>
+        public static void Clicked(this VisualElement me, Action action, Func<string> analyticsName)
         {
             void OnClick()
             {
@@ -129,13 +136,59 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Utils
                 {
                     return;
                 }
-                me.FireAnalytics(analyticsName);
+                me.FireAnalytics(analyticsName?.Invoke());
                 action?.Invoke();
             }
 
             me.AddManipulator(Application.isMobilePlatform
                 ? new TouchClickManipulator(OnClick)
                 : new MouseClickManipulator(OnClick));
+        }
+
+        /// <summary>
+        /// Runs the action on a press, and again every interval while the press is held past the
+        /// delay.
+        /// </summary>
+        public static void Clicked(this VisualElement me, Action action, TimeSpan delay, TimeSpan interval) =>
+            me.Clicked(action, action, delay, interval);
+
+        /// <summary>
+        /// A short press runs the click action on release; a press held past the delay runs the
+        /// hold action instead, at once and then every interval until released.
+        /// </summary>
+        public static void Clicked(this VisualElement me, Action click, Action hold, TimeSpan delay, TimeSpan interval)
+        {
+            IVisualElementScheduledItem repeat = null;
+            bool held = false;
+
+            me.RegisterCallback<PointerDownEvent>(_ =>
+            {
+                if (!me.IsSoftEnabled())
+                {
+                    return;
+                }
+                held = false;
+                repeat?.Pause();
+                repeat = me.schedule.Execute(() =>
+                {
+                    held = true;
+                    hold?.Invoke();
+                }).StartingIn((long)delay.TotalMilliseconds).Every((long)interval.TotalMilliseconds);
+            });
+            me.RegisterCallback<PointerUpEvent>(_ =>
+            {
+                repeat?.Pause();
+                repeat = null;
+                if (!held && me.IsSoftEnabled())
+                {
+                    click?.Invoke();
+                }
+            });
+            me.RegisterCallback<PointerLeaveEvent>(_ =>
+            {
+                repeat?.Pause();
+                repeat = null;
+            });
         }
 
         /// <summary>
