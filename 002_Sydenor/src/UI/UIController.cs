@@ -518,7 +518,7 @@ namespace Sydenor.UI
             
             if (message.InvalidClient)
             {
-                Analytics.CustomEvent("NotSupportedClient");
+                UnityEngine.Analytics.Analytics.CustomEvent("NotSupportedClient");
                 // An unsupported client always logs out and loses its remember-me entry. A plain
                 // API logout applies only when it targets the currently logged-in Firebase user.
                 loginManager.RemoveRememberMe(message.FirebaseUid);
@@ -528,7 +528,7 @@ namespace Sydenor.UI
             }
             else
             {
-                Analytics.CustomEvent("ApiLogout");
+                UnityEngine.Analytics.Analytics.CustomEvent("ApiLogout");
                 if (loginManager.LoggedUserFirebaseUid != message.FirebaseUid) return;
                 
                 Logout();
