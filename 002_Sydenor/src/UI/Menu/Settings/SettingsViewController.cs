@@ -108,7 +108,7 @@ namespace Sydenor.UI.Menu.Settings {
     private void Initialize(AppSettingsData settings) {
       SetSelectedLanguage(settings);
 
-      videoQualities = RouteVideoSetData.StreamingQualities();
+      videoQualities = RouteVideoSetData.StreamingQualities(false);
 
       var hasVideoAutoQuality = CanShowVideoAutoQuality;
       var videoQualityItems = GetVideoQualityItems(hasVideoAutoQuality);
@@ -422,7 +422,7 @@ namespace Sydenor.UI.Menu.Settings {
     public void UpdateShowRiderLabels(bool enable) {
       userSettingsManager.SaveLocalSettings(s => {
         // The toggle only has two states. Any other visibility level is replaced when it is saved.
-        s.RiderLabelsVisibility = enable ? RiderLabelsVisibility.ShowAlways : RiderLabelsVisibility.NotShow;
+        s.RiderLabelsVisibility = enable ? RiderLabelsVisibility.Show : RiderLabelsVisibility.Hide;
       });
     }
 
