@@ -11,7 +11,6 @@ using Sydenor.Backend.Multiplayer;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Training.Riders.Settings;
 using Sydenor.Backend.User;
-using Sydenor.Backend.Utils.Maths;
 using PeldaRia.Logging;
 using PeldaRia.Trajectories;
 using PeldaRia.Utils.Clocks;

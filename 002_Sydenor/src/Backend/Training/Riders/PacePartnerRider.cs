@@ -7,7 +7,6 @@ using Sydenor.Backend.Avatar.Model;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.PacePartner.Model;
 using Sydenor.Backend.Training.Riders.Settings;
-using Sydenor.Backend.Utils.Maths;
 using PeldaRia.Maths.Spline;
 using PeldaRia.Trajectories;
 using PeldaRia.Utils.Threading;
