@@ -17,7 +17,10 @@ namespace Sydenor.Backend.Training.Command
         {
             TrainingSettings = trainingSettings;
             // The callback may be null when the caller does not need to know when training ends.
-            OnEndTrainingAction = onEndTrainingAction;
+            OnEndTrainingAction = () => OnEndOfTraining(onEndTrainingAction);
         }
+
+        /// <summary>Runs when the training ends; a subclass may do more around the caller's callback.</summary>
+        protected virtual void OnEndOfTraining(Action onEndTrainingAction) => onEndTrainingAction?.Invoke();
     }
 }

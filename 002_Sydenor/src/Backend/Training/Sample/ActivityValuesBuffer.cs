@@ -40,6 +40,24 @@ namespace Sydenor.Backend.Training.Sample
             return best;
         }
 
+        /// <summary>
+        /// The average of the valid samples among the last timeSpan seconds (fewer at the start);
+        /// NaN when none of them is valid.
+        /// </summary>
+        public double GetMovingAverage(ValuesBufferStatsTimeSpan timeSpan)
+        {
+            double sum = 0;
+            var count = 0;
+            for (var i = System.Math.Max(0, samples.Count - (int)timeSpan); i < samples.Count; i++)
+            {
+                if (double.IsNaN(samples[i]))
+                    continue;
+                sum += samples[i];
+                count++;
+            }
+            return count == 0 ? double.NaN : sum / count;
+        }
+
         public void Add(double value)
         {
             samples.Add(value);

@@ -1,7 +1,9 @@
 using System;
 using Sydenor.Backend.ContentProvider;
+using Sydenor.Backend.Route;
 using Sydenor.Backend.Training.Command;
 using Sydenor.Backend.Utils;
+using Sydenor.Backend.Utils.Training;
 using Sydenor.UI.Common.ScreenSystem;
 
 namespace Sydenor.UI.Training.Command
@@ -12,6 +14,11 @@ namespace Sydenor.UI.Training.Command
     /// </summary>
     public class StartTutorialCommand : StartTrainingCommand
     {
+        public StartTutorialCommand(Action onEndTrainingAction = null, int routeId = DefaultRoute.TutorialRouteId)
+            : base(new TrainingPrepareSettingsData { RouteId = routeId, Tutorial = true }, onEndTrainingAction)
+        {
+        }
+
         protected override void OnEndOfTraining(Action onEndTrainingAction)
         {
             Screens.NavigateTo(new DashboardScreenAddress(DashboardScreenTab.HomeTab));
