@@ -19,6 +19,25 @@ namespace Sydenor.Utils
         [DllImport("user32.dll", EntryPoint = "ShowWindow")]
         private static extern bool ShowWindow(IntPtr hWnd, int nCmdShow);
 
+        /// reference - https://learn.microsoft.com/en-us/windows/win32/api/winbase/nf-winbase-setthreadexecutionstate
+        [DllImport("kernel32.dll")]
+        private static extern uint SetThreadExecutionState(uint esFlags);
+
+        const uint EsContinuous = 0x80000000, EsSystemRequired = 0x1, EsDisplayRequired = 0x2;
+
+        /// <summary>Keeps the system and the display awake (during a ride) until AllowEnergySaving; nothing off Windows.</summary>
+        public static void PreventEnergySaving()
+        {
+            if (OperatingSystem.IsWindows())
+                SetThreadExecutionState(EsContinuous | EsSystemRequired | EsDisplayRequired);
+        }
+
+        public static void AllowEnergySaving()
+        {
+            if (OperatingSystem.IsWindows())
+                SetThreadExecutionState(EsContinuous);
+        }
+
         public static void HideUnityMainWindow()
         {
             var handle = GetActiveWindow();

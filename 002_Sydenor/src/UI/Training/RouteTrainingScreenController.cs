@@ -83,7 +83,7 @@ using Sydenor.UI.UIToolkit.Training;
 using Sydenor.UI.UIToolkit.Training.RideAlert;
 using Sydenor.UI.Utils;
 using PersonalRecordItem = Sydenor.Backend.PersonalRecords.Model.PersonalRecordItem;
-using UnitSystem = Sydenor.Backend.Settings.UnitSystem;
+using UnitSystem = PeldaRia.Utils.Units.UnitSystem;
 using RouteSegmentResult = Sydenor.Backend.Training.Route.RouteSegments.RouteSegmentResult;
 using MPCommon.Loggers;
 using MPCommon.Messages;

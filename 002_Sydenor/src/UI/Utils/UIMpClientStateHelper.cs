@@ -75,12 +75,12 @@ namespace Sydenor.UI.Utils
             }
         }
 
-        public static bool ShouldLogStateChange(ConnectionStateChangeEventArgs state)
+        public static bool ShouldLogStateChange(this ConnectionStateChangeEventArgs state)
         {
             return state.ConnectionState == ConnectionStateType.Disconnected;
         }
 
-        public static bool ShouldShowToastNotification(ConnectionStateChangeEventArgs state)
+        public static bool ShouldShowToastNotification(this ConnectionStateChangeEventArgs state)
         {
             // A disconnect the client started itself produces no toast.
             return state.ConnectionState == ConnectionStateType.Disconnected &&
