@@ -71,5 +71,10 @@ namespace ArApp.Bff.Model.Content.Response.Workout
         public List<ArApp.Bff.Model.Response.RouteGeometryPointContractData> SimpleRouteGeometry { get; set; }
         public List<ArApp.Bff.Model.Response.TagContractData> Tags { get; set; }
     }
-    public class WorkoutCreatorTileViewModelContractData { }
+    public class WorkoutCreatorTileViewModelContractData
+    {
+        public string Title { get; set; }
+        public string Description { get; set; }
+        public string LinkText { get; set; }
+    }
 }
