@@ -26,6 +26,6 @@ namespace Sydenor.Backend.Utils.DateTimeHelper
         /// Returns a double; the unit is not shown by the signature.
         /// </summary>
         double GetServerTimeSince(DateTime time);
-        Task SyncTimeIfNeeded(CancellationToken cancellationToken);
+        Task SyncTimeIfNeeded(CancellationToken cancellationToken = default);
     }
 }

@@ -173,11 +173,11 @@ namespace Sydenor.UI.Training.Command
 
                 var trainingScreen = viewController.InitTrainingScreen(
                     watchMode: settings.WatchMode,
-                    trainingScreenSettings: trainingScreenSettings,
-                    ScreenSwitchCancellationToken: startCancellationToken,
-                    onPrepareFinishedCallback: OnPrepareFinished,
+                    settings: trainingScreenSettings,
+                    ct: startCancellationToken,
+                    prepareFinished: OnPrepareFinished,
                     startTimestamp: startTimestamp,
-                    bikeToggledInEvent: shouldToggleBike
+                    bikeToggled: shouldToggleBike
                 );
                 
                 WindowsSysCall.PreventEnergySaving();

@@ -59,6 +59,17 @@ namespace Sydenor.UI.UIToolkit.Training
 
         public abstract void SetNewTraining(IRealRiderTraining<BaseRouteRider> training);
 
+        /// <summary>Raised once the screen has closed; the training start ends the training on it.</summary>
+        public event Action OnTrainingScreenClosed;
+
+        public override void Close()
+        {
+            if (this == null)
+                return;
+            base.Close();
+            OnTrainingScreenClosed?.Invoke();
+        }
+
         public virtual void PauseRide()
         {
         }
