@@ -91,7 +91,7 @@ namespace Sydenor.UI.Training.Command
             if (stateMachine.GetCurrentState() == AppState.InTraining)
             {
                 new Toast(I18n.Get("StartTrainingAlreadyInProgressErrorMessage"), ToastStyle.Error)
-                    .Show(show: true);
+                    .Show();
                 return;
             }
 
@@ -227,11 +227,11 @@ namespace Sydenor.UI.Training.Command
                         UnityEngine.Debug.LogException(e);
                         Log.Error(e, "Ride start error [Settings: {@Settings}]", settings);
                         new Toast(TrainingStartUtils.ToUserMessage(e) ?? e.Message, ToastStyle.Error)
-                            .Show(show: true);
+                            .Show();
                         break;
                     default:
                         new Toast(TrainingStartUtils.ToUserMessage(e) ?? e.Message, ToastStyle.Error)
-                            .Show(show: true);
+                            .Show();
                         break;
                 }
 
@@ -258,7 +258,7 @@ namespace Sydenor.UI.Training.Command
                 CleanUpLoadingProgress(animated: false, endSessionState: true);
                 EndTraining();
                 new Toast(I18n.Get("TrainingStartFailureUnknown"), ToastStyle.Error)
-                    .Show(show: true);
+                    .Show();
             }
         }
 
@@ -298,7 +298,7 @@ namespace Sydenor.UI.Training.Command
                     CleanUpLoadingProgress(animated: false, endSessionState: true);
                     EndTraining();
                     new Toast(I18n.Get("TrainingStartFailureVideoTimeout"), ToastStyle.Error)
-                        .Show(show: true);
+                        .Show();
                     break;
                 }
                 case TrainingPreparedResult.ARTimeout:
@@ -307,7 +307,7 @@ namespace Sydenor.UI.Training.Command
                     CleanUpLoadingProgress(animated: false, endSessionState: true);
                     EndTraining();
                     new Toast(I18n.Get("TrainingStartFailureARTimeout"), ToastStyle.Error)
-                        .Show(show: true);
+                        .Show();
                     break;
                 }
                 case TrainingPreparedResult.MapTimeout:
@@ -316,7 +316,7 @@ namespace Sydenor.UI.Training.Command
                     CleanUpLoadingProgress(animated: false, endSessionState: true);
                     EndTraining();
                     new Toast(I18n.Get("TrainingStartFailureMapTimeout"), ToastStyle.Error)
-                        .Show(show: true);
+                        .Show();
                     break;
                 }
             }
@@ -452,8 +452,8 @@ namespace Sydenor.UI.Training.Command
                     Log.Info($"Video open duration: {openMs:0.0} ms");
                     
                     start = Clock.Now;
-                    // The check is limited by maxTime: 500.
-                    bool isValid = sxPlayerVideoChecker.Check(maxTime: 500, cancellationToken: token);
+                    // Every 500th frame is checked.
+                    bool isValid = sxPlayerVideoChecker.Check(seekStep: 500, ct: token);
                     double checkMs = 1000d * Clock.SecondsSince(start);
                     Log.Info($"Video check duration: {checkMs:0.0} ms");
                     
@@ -484,7 +484,7 @@ namespace Sydenor.UI.Training.Command
                 case VideoCheckResult.Valid:
                     // A valid result is stored, so later starts skip the decode check for this
                     // route.
-                    routeVideoManager.SetVideoChecked(routeId, isChecked: true);
+                    routeVideoManager.SetVideoChecked(routeId, value: true);
                     break;
                 case VideoCheckResult.Corrupted:
                     DeleteCorruptedVideo(routeId);
@@ -499,7 +499,7 @@ namespace Sydenor.UI.Training.Command
             if (routeVideoManager.DeleteVideo(routeId))
             {
                 new Toast(I18n.Training.Get("downloadedVideoPlaybackFailed", true), ToastStyle.Warning)
-                    .Show(show: true);
+                    .Show();
             }
         }
 

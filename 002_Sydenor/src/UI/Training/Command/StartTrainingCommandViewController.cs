@@ -186,7 +186,7 @@ namespace Sydenor.UI.Training.Command
             // Shown after the push so the warning appears over the ride screen.
             if (bikeToggled)
             {
-                new Toast(I18n.Training.Get("timeTrialBikeNotAllowedForRace"), Styles.ToastStyle.Warning).Show();
+                new Toast(I18n.Training.Get("timeTrialBikeNotAllowedForRace"), Common.Styles.ToastStyle.Warning).Show();
             }
             
             return trainingScreen;
@@ -283,7 +283,7 @@ namespace Sydenor.UI.Training.Command
         {
             if (AppConfig.CanUseExternalBrowser)
             {
-                var toast = new Toast(I18n.Dashboard.Get("subscriptionLimitedAccessDeviceNotAllowedMessage"), Styles.ToastStyle.Error);
+                var toast = new Toast(I18n.Dashboard.Get("subscriptionLimitedAccessDeviceNotAllowedMessage"), Common.Styles.ToastStyle.Error);
                 toast.AddButton(new ButtonDefinition(ButtonStyle.Highlight, I18n.General.Get("help"), () => OpenSignedInDevicesUrl().AsyncCall()));
                 toast.Show();
             }
@@ -377,7 +377,7 @@ namespace Sydenor.UI.Training.Command
             if (AppConfig.CanUseExternalBrowser)
             {
                 var remoteAction = new RemoteAppAction("https://bit.ly/KB-time-sync");
-                var toast = new Toast(message, Styles.ToastStyle.Error);
+                var toast = new Toast(message, Common.Styles.ToastStyle.Error);
                 toast.AddButton(new ButtonDefinition(ButtonStyle.Highlight, I18n.General.Get("help"), () => remoteAction.Process().AsyncCall()));
                 toast.Show();
             }
