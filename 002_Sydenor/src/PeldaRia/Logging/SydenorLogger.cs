@@ -54,6 +54,10 @@ namespace PeldaRia.Logging
         /// </summary>
         public static void ClearOnce() => Logged.Clear();
 
+        /// <summary>Adds how long the logged step took, as the event's Duration property.</summary>
+        public static LogEventBuilder WithDuration(this LogEventBuilder builder, TimeSpan duration) =>
+            builder.Property("Duration", duration);
+
         /// <summary>
         /// The logger the first time in the app's run that it is asked with these keys, null after.
         /// </summary>

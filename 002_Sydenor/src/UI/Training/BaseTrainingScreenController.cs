@@ -75,11 +75,13 @@ using Sydenor.UI.UIToolkit.Training;
 using Sydenor.UI.UIToolkit.Training.RideAlert;
 using PeldaRia.AR;
 using PeldaRia.Analytics;
+using PeldaRia.Logging;
 using PeldaRia.Trajectories;
 using PeldaRia.Utils;
 using PeldaRia.Utils.Clocks;
 using PeldaRia.Utils.Threading;
 using PeldaRia.Utils.Units;
+using PeldaRia.Video;
 using PeldaRia.Video.SXPlayer;
 using UnityEngine;
 using UnityEngine.UIElements;
@@ -643,8 +645,8 @@ namespace Sydenor.UI.Training
       {
         foreach (var url in urls)
         {
-          SXPlayer.MediaCdnCacheStatus.Remove(url);
-          SXPlayer.MediaCdnStorageClass.Remove(url);
+          SXPlayer.MediaCdnCacheStatus.TryRemove(url, out _);
+          SXPlayer.MediaCdnStorageClass.TryRemove(url, out _);
         }
 
         Log.Warn("Video HTTP response headers check failed: {Message}", e.Message);
