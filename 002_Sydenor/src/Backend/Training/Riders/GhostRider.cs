@@ -18,6 +18,7 @@ namespace Sydenor.Backend.Training.Riders
         }
 
         public double DefaultCadence { get; }
+        public bool IsTutorialDraftingRider { get; set; }
         public override string NameShort => Username;
         public override string NameLong => Username;
     }
