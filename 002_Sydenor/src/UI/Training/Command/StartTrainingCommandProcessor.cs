@@ -8,6 +8,7 @@ using PeldaRia.Utils.Threading;
 using PeldaRia.Video.SXPlayer;
 using Sydenor.Backend.Avatar;
 using Sydenor.Backend.DeviceSet;
+using Sydenor.Backend.Event.ServerTimeSynchronization;
 using Sydenor.Backend.Event.Model;
 using Sydenor.Backend.FeatureFlags;
 using Sydenor.Backend.Http.UrlProvider;
@@ -30,10 +31,12 @@ using Sydenor.Backend.Utils.Training;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Sys.AppCommand;
 using Sydenor.UI.Sys.StateMachine;
+using Sydenor.UI.Training.Loading;
 using Sydenor.UI.Training.Settings;
 using Sydenor.UI.UIToolkit.Toasts;
 using Sydenor.UI.UIToolkit.Training;
 using Sydenor.UI.Utils;
+using Sydenor.Utils;
 using UnityEngine;
 using Logger=global::PeldaRia.Logging.SydenorLogger;
 
@@ -88,7 +91,7 @@ namespace Sydenor.UI.Training.Command
             if (stateMachine.GetCurrentState() == AppState.InTraining)
             {
                 new Toast(I18n.Get("StartTrainingAlreadyInProgressErrorMessage"), ToastStyle.Error)
-                    .Show(show: true);
+                    .Show();
                 return;
             }
 
@@ -170,11 +173,11 @@ namespace Sydenor.UI.Training.Command
 
                 var trainingScreen = viewController.InitTrainingScreen(
                     watchMode: settings.WatchMode,
-                    trainingScreenSettings: trainingScreenSettings,
-                    ScreenSwitchCancellationToken: startCancellationToken,
-                    onPrepareFinishedCallback: OnPrepareFinished,
+                    settings: trainingScreenSettings,
+                    ct: startCancellationToken,
+                    prepareFinished: OnPrepareFinished,
                     startTimestamp: startTimestamp,
-                    bikeToggledInEvent: shouldToggleBike
+                    bikeToggled: shouldToggleBike
                 );
                 
                 WindowsSysCall.PreventEnergySaving();
@@ -224,11 +227,11 @@ namespace Sydenor.UI.Training.Command
                         UnityEngine.Debug.LogException(e);
                         Log.Error(e, "Ride start error [Settings: {@Settings}]", settings);
                         new Toast(TrainingStartUtils.ToUserMessage(e) ?? e.Message, ToastStyle.Error)
-                            .Show(show: true);
+                            .Show();
                         break;
                     default:
                         new Toast(TrainingStartUtils.ToUserMessage(e) ?? e.Message, ToastStyle.Error)
-                            .Show(show: true);
+                            .Show();
                         break;
                 }
 
@@ -255,7 +258,7 @@ namespace Sydenor.UI.Training.Command
                 CleanUpLoadingProgress(animated: false, endSessionState: true);
                 EndTraining();
                 new Toast(I18n.Get("TrainingStartFailureUnknown"), ToastStyle.Error)
-                    .Show(show: true);
+                    .Show();
             }
         }
 
@@ -295,7 +298,7 @@ namespace Sydenor.UI.Training.Command
                     CleanUpLoadingProgress(animated: false, endSessionState: true);
                     EndTraining();
                     new Toast(I18n.Get("TrainingStartFailureVideoTimeout"), ToastStyle.Error)
-                        .Show(show: true);
+                        .Show();
                     break;
                 }
                 case TrainingPreparedResult.ARTimeout:
@@ -304,7 +307,7 @@ namespace Sydenor.UI.Training.Command
                     CleanUpLoadingProgress(animated: false, endSessionState: true);
                     EndTraining();
                     new Toast(I18n.Get("TrainingStartFailureARTimeout"), ToastStyle.Error)
-                        .Show(show: true);
+                        .Show();
                     break;
                 }
                 case TrainingPreparedResult.MapTimeout:
@@ -313,7 +316,7 @@ namespace Sydenor.UI.Training.Command
                     CleanUpLoadingProgress(animated: false, endSessionState: true);
                     EndTraining();
                     new Toast(I18n.Get("TrainingStartFailureMapTimeout"), ToastStyle.Error)
-                        .Show(show: true);
+                        .Show();
                     break;
                 }
             }
@@ -449,8 +452,8 @@ namespace Sydenor.UI.Training.Command
                     Log.Info($"Video open duration: {openMs:0.0} ms");
                     
                     start = Clock.Now;
-                    // The check is limited by maxTime: 500.
-                    bool isValid = sxPlayerVideoChecker.Check(maxTime: 500, cancellationToken: token);
+                    // Every 500th frame is checked.
+                    bool isValid = sxPlayerVideoChecker.Check(seekStep: 500, ct: token);
                     double checkMs = 1000d * Clock.SecondsSince(start);
                     Log.Info($"Video check duration: {checkMs:0.0} ms");
                     
@@ -481,7 +484,7 @@ namespace Sydenor.UI.Training.Command
                 case VideoCheckResult.Valid:
                     // A valid result is stored, so later starts skip the decode check for this
                     // route.
-                    routeVideoManager.SetVideoChecked(routeId, isChecked: true);
+                    routeVideoManager.SetVideoChecked(routeId, value: true);
                     break;
                 case VideoCheckResult.Corrupted:
                     DeleteCorruptedVideo(routeId);
@@ -496,7 +499,7 @@ namespace Sydenor.UI.Training.Command
             if (routeVideoManager.DeleteVideo(routeId))
             {
                 new Toast(I18n.Training.Get("downloadedVideoPlaybackFailed", true), ToastStyle.Warning)
-                    .Show(show: true);
+                    .Show();
             }
         }
 

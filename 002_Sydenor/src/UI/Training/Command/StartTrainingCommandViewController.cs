@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using JetBrains.Annotations;
 using NodaTime;
-using Sydenor.Backend.Activity.Analytics;
 using Sydenor.Backend.Activity.Model;
 using Sydenor.Backend.Device.Autoscan.Model;
 using Sydenor.Backend.DeviceSet;
@@ -17,7 +16,6 @@ using Sydenor.Backend.Sys.AppCommand;
 using Sydenor.Backend.Training;
 using Sydenor.Backend.Training.Analytics;
 using Sydenor.Backend.Training.Command;
-using Sydenor.Backend.Training.Coordinator;
 using Sydenor.Backend.Training.Settings;
 using Sydenor.Backend.Translation;
 using Sydenor.Backend.User.Subscription;
@@ -188,7 +186,7 @@ namespace Sydenor.UI.Training.Command
             // Shown after the push so the warning appears over the ride screen.
             if (bikeToggled)
             {
-                new Toast(I18n.Training.Get("timeTrialBikeNotAllowedForRace"), Styles.ToastStyle.Warning).Show();
+                new Toast(I18n.Training.Get("timeTrialBikeNotAllowedForRace"), Common.Styles.ToastStyle.Warning).Show();
             }
             
             return trainingScreen;
@@ -285,7 +283,7 @@ namespace Sydenor.UI.Training.Command
         {
             if (AppConfig.CanUseExternalBrowser)
             {
-                var toast = new Toast(I18n.Dashboard.Get("subscriptionLimitedAccessDeviceNotAllowedMessage"), Styles.ToastStyle.Error);
+                var toast = new Toast(I18n.Dashboard.Get("subscriptionLimitedAccessDeviceNotAllowedMessage"), Common.Styles.ToastStyle.Error);
                 toast.AddButton(new ButtonDefinition(ButtonStyle.Highlight, I18n.General.Get("help"), () => OpenSignedInDevicesUrl().AsyncCall()));
                 toast.Show();
             }
@@ -379,7 +377,7 @@ namespace Sydenor.UI.Training.Command
             if (AppConfig.CanUseExternalBrowser)
             {
                 var remoteAction = new RemoteAppAction("https://bit.ly/KB-time-sync");
-                var toast = new Toast(message, Styles.ToastStyle.Error);
+                var toast = new Toast(message, Common.Styles.ToastStyle.Error);
                 toast.AddButton(new ButtonDefinition(ButtonStyle.Highlight, I18n.General.Get("help"), () => remoteAction.Process().AsyncCall()));
                 toast.Show();
             }
