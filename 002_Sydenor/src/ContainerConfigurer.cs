@@ -20,6 +20,7 @@ using Sydenor.Backend.Device.RemoteControl;
 using Sydenor.Backend.Device.Trainers;
 using Sydenor.Backend.DeviceSet;
 using Sydenor.Backend.Event.Api;
+using Sydenor.Backend.Notification.Api;
 using Sydenor.Backend.Event.ServerTimeSynchronization;
 using Sydenor.Backend.FeatureFlags;
 using Sydenor.Backend.Health;

@@ -206,6 +206,7 @@ namespace Sydenor
             AddHandler<IDeviceRemoteAuthManager>(container);
             AddHandler<UserDeviceSetsDao>(container);
             AddHandler<IOnboardingManager>(container);
+            AddHandler<IOnboardingManger>(container);
             AddHandler<ITrialChallengeManager>(container);
             AddHandler<ITrainingPlanManager>(container);
             AddHandler<IActivityManager>(container);
@@ -484,7 +485,9 @@ namespace Sydenor
             var recommendationManager = new RecommendationManager(IoC.Get<IBffRecommendationClient>());
             Set(recommendationManager);
 
-            Set<IOnboardingManager>(new OnboardingManger(userSettingsManager));
+            var onboardingManger = new OnboardingManger(userSettingsManager);
+            Set<IOnboardingManager>(onboardingManger);
+            Set<IOnboardingManger>(onboardingManger);
 
             var avatarInfoManager = new AvatarInfoManager(IoC.Get<IBffAvatarClient>(), dateTimeProvider,
                 user.FirebaseUid, cacheBuilderFactory);
