@@ -43,5 +43,9 @@ namespace Sydenor.Backend.AR.Avatar
         Task SetupAvatarAsync(global::PeldaRia.AR.ARAvatarSetup avatar, UserAvatarSetup setup, CancellationToken ct = default);
         void UpdateAssetsUnloadingStrategy();
         void UnloadUnusedAssets();
+        /// <summary>
+        /// Drops every loaded part, used or not; called when the user container is torn down.
+        /// </summary>
+        void ForceUnloadAll();
     }
 }
