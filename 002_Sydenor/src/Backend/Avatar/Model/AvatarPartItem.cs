@@ -20,6 +20,7 @@ namespace Sydenor.Backend.Avatar.Model
         [JsonPropertyName("price")] public int? Price { get; set; }
         [JsonPropertyName("availableColors")] public AvatarColorsData AvailableColors { get; set; }
         [JsonPropertyName("isFavourite")] public bool IsFavourite { get; set; }
+        [JsonPropertyName("subcategory")] public string Subcategory { get; set; }
         [JsonPropertyName("weightRank")] public int WeightRank { get; set; }
         [JsonPropertyName("aeroRank")] public int AeroRank { get; set; }
         [JsonPropertyName("hasPhysicalProperties")] public bool HasPhysicalProperties { get; set; }

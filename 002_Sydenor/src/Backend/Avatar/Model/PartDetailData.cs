@@ -14,5 +14,6 @@ namespace Sydenor.Backend.Avatar.Model
         [JsonPropertyName("previewImageUrl")] public string PreviewImageUrl { get; set; }
         [JsonPropertyName("availableColors")] public AvatarColorsData AvailableColors { get; set; }
         [JsonPropertyName("weight")] public double? Weight { get; set; }
+        [JsonPropertyName("subcategory")] public string Subcategory { get; set; }
     }
 }
