@@ -1,3 +1,4 @@
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace PeldaRia.UI.ListView
@@ -5,7 +6,7 @@ namespace PeldaRia.UI.ListView
     /// <summary>
     /// A row of a list view. Items with the same RecycleId are reused for rows scrolled into view.
     /// </summary>
-    public class UIListViewItem : UIView
+    public class UIListViewItem : UIView, IPointerClickHandler, ISubmitHandler
     {
         private Selectable selectable;
 
@@ -14,5 +15,20 @@ namespace PeldaRia.UI.ListView
         public bool Selected { get; set; }
 
         public virtual Selectable SelectableComponent => selectable != null ? selectable : selectable = GetComponent<Selectable>() ?? gameObject.AddComponent<Selectable>();
+
+        public virtual void OnPointerClick(PointerEventData eventData) => SelectInList();
+
+        public virtual void OnSubmit(BaseEventData eventData) => SelectInList();
+
+        // A click or submit selects this row in the list view that holds it.
+        private void SelectInList()
+        {
+            var listView = GetComponentInParent<UIListView>();
+            var path = listView != null ? listView.GetPath(this) : null;
+            if (path != null)
+            {
+                listView.SelectItem(path.Value);
+            }
+        }
     }
 }

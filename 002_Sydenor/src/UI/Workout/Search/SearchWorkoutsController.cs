@@ -1,6 +1,7 @@
 using System.Linq;
 using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.ContentProvider.Container;
+using Sydenor.Backend.Search;
 using Sydenor.Backend.ContentProvider.LoadMore;
 using Sydenor.Backend.Workout.Content.Container;
 using Sydenor.Backend.Workout.Search;
