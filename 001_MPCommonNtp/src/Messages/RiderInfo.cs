@@ -5,6 +5,8 @@ namespace MPCommon.Messages
     /// </summary>
     public class RiderInfo
     {
+        /// <summary>The rider's peer id in the room, as in RiderRuntimeData.Id.</summary>
+        public int Id { get; set; }
         public string FirebaseUid { get; set; }
         public string Username { get; set; }
         public string Firstname { get; set; }

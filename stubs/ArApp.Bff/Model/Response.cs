@@ -582,7 +582,7 @@ namespace ArApp.Bff.Model.Response
         public int Position { get; set; }
         public string TeamName { get; set; }
         public TimeSpan Time { get; set; }
-        public int TimeMilliseconds { get; set; }
+        public long TimeMilliseconds { get; set; }
         public string UserAvatarUrl { get; set; }
         public string UserName { get; set; }
         public int Gender { get; set; }
