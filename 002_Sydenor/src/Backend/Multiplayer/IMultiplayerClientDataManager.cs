@@ -36,6 +36,7 @@ namespace Sydenor.Backend.Multiplayer
         bool RemoveInactiveUsers();
         string MainRiderFirebaseUid { get; }
         MultiplayerClientType ClientType { get; }
+        MPCommon.Messages.ConnectionLimitationStatus ConnectionLimitation { get; }
         void SetClientPeerId(int peerId);
         /// <summary>
         /// Split indexes are short here but int in the change event.
