@@ -17,8 +17,6 @@ using UnityEngine;
 using UnityEngine.Profiling;
 using Sydenor.Backend.Multiplayer.Model;
 using Sydenor.Backend.Network;
-using Sydenor.Backend.Multiplayer.Constants;
-using Sydenor.Backend.Network.Telemetry;
 using Sydenor.Backend.Network.SignalR.AppState;
 using Sydenor.Backend.Utils.DateTimeHelper;
 using Sydenor.Backend.Workout;
