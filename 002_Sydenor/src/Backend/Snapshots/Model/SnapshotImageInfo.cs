@@ -82,7 +82,7 @@ namespace Sydenor.Backend.Snapshots.Model
             MediaNames = mediaNames ?? new List<string>();
         }
 
-        public string ActivityId { get; }
+        public string ActivityId { get; set; }
         public Guid ActivityLocalId { get; }
         public Guid ActivitySessionId { get; }
         public List<string> MediaNames { get; }

@@ -1,9 +1,11 @@
 using System;
 using System.Net.Http;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Sydenor.Backend.Http;
 using Sydenor.Backend.Http.RequestManager;
+using Sydenor.Backend.Http.RequestManager.ContentSetup;
 
 namespace Sydenor.Backend.Network.Storage.Api
 {
@@ -22,6 +24,12 @@ namespace Sydenor.Backend.Network.Storage.Api
 		{
 		}
 		
+		/// <summary>
+		/// A JSON body whose content type is plain application/json, with no charset.
+		/// </summary>
+		protected void SetJsonBodyNoCharset(string json) =>
+			SetByteArrayBody(new OperationByteArrayContentSetup(Encoding.UTF8.GetBytes(json ?? string.Empty), "application/json"));
+
 		protected override async Task<bool> ParseResponseAsync(HttpResponseMessage response)
 		{
 			var body = response.Content != null ? await response.Content.ReadAsStringAsync() : string.Empty;

@@ -308,7 +308,7 @@ namespace Sydenor.Backend.Network.SignalR.Hubs.CompApp
       // states.
       appChangeStateQueue.Enqueue(appState.AppState);
 
-      _ = ProcessAppChangeStateQueue().AsyncCall(); // Ensures the sequence of incoming calls.
+      ProcessAppChangeStateQueue().AsyncCall(); // Ensures the sequence of incoming calls.
     }
 
     private async Task ProcessAppChangeStateQueue()
@@ -337,7 +337,7 @@ namespace Sydenor.Backend.Network.SignalR.Hubs.CompApp
         return;
       }
 
-      _ = RideDataUpdateAsync(rideData.RideData).AsyncCall();
+      RideDataUpdateAsync(rideData.RideData).AsyncCall();
     }
 
     private void OnSendAction(object sender, SendActionEventArgs sendAction)

@@ -29,7 +29,7 @@ namespace Sydenor.Backend.Network.SignalR.AppState.Models.Training
         /// A free-style workout also sends the power target the user set.
         /// </summary>
         public AppTrainingData CreateRideData(FreeRideTraining training) =>
-            Fill(training is FreeStyleWorkout.FreeStyleWorkoutTraining ? new AppTrainingFreeWorkoutData { TargetValue = training.TargetPower } : new AppTrainingData(),
+            Fill(training is Backend.Training.FreeStyleWorkout.FreeStyleWorkoutTraining ? new AppTrainingFreeWorkoutData { TargetValue = training.TargetPower } : new AppTrainingData(),
                 training.MainRider, null, training.Time);
 
         public AppTrainingData CreateRideData(IRouteRider mainRider, IReadOnlyList<IRouteRider> sortedRiders) =>
