@@ -11,6 +11,7 @@ using Sydenor.UI.Training.Notifications;
 using Sydenor.UI.Workout.Career;
 using Sydenor.UI.Career;
 using Sydenor.Utils;
+using Sydenor.UI.Utils;
 using PeldaRia.UI;
 using PeldaRia.Utils.Units;
 using UnityEngine;
