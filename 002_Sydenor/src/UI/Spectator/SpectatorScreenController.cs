@@ -4,16 +4,12 @@ using System.Linq;
 using NLog;
 using Sydenor.Backend.Logging.Metrics;
 using Sydenor.Backend.Network;
-using Sydenor.Backend.Network.Client.Multiplayer;
-using Sydenor.Backend.Network.SignalR.App;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Route.Model;
 using Sydenor.Backend.Route.Video;
 using Sydenor.Backend.Training.Riders;
-using Sydenor.Backend.Training.Riders.AR;
 using Sydenor.Backend.Training.Riders.Settings;
-using Sydenor.Backend.Training.Riders.Test;
 using Sydenor.Backend.Training.Settings;
 using Sydenor.Backend.User.Settings;
 using Sydenor.Backend.Utils;
@@ -37,7 +33,6 @@ using Sydenor.Backend.Multiplayer.Model;
 using Sydenor.Backend.Network.SignalR.AppState.Models;
 using Sydenor.Backend.Network.SignalR.Hubs.CompApp;
 using Sydenor.Backend.Network.SignalR.Hubs.CompApp.Messages;
-using Sydenor.Backend.Network.SignalR.Messages;
 using Sydenor.Backend.Training.Analytics;
 using Sydenor.Backend.Training.Customization;
 using Sydenor.Backend.Translation;
@@ -50,7 +45,6 @@ using PeldaRia.Utils;
 using PeldaRia.Utils.Clocks;
 using PeldaRia.Utils.Threading;
 using UnityEngine.EventSystems;
-using AnalyticEvents = Sydenor.Backend.Network.Client.Analytics.AnalyticEvents;
 
 namespace Sydenor.UI.Spectator
 {

@@ -2,6 +2,7 @@ using System.Linq;
 using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.ContentProvider.LoadMore;
+using Sydenor.Backend.Search;
 using Sydenor.Backend.Workout.Content.Container;
 using Sydenor.Backend.Workout.Search;
 using Sydenor.UI.Common.Content.ContainerViews.Collections;
