@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Sydenor.UI.Common.Consts;
+using Sydenor.Backend.Utils;
 using Sydenor.UI.Device;
 using Sydenor.UI.Training.Extensions;
 using Sydenor.Utils;

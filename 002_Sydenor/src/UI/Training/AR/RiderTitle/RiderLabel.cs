@@ -1,4 +1,5 @@
 using MPCommon.Messages;
+using Sydenor.Backend;
 using Sydenor.Backend.Activity.Model;
 using Sydenor.Backend.Training;
 using Sydenor.Backend.Training.Customization;

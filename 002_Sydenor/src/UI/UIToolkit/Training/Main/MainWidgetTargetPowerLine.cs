@@ -14,6 +14,7 @@ using Sydenor.UI.Workout.Training;
 using UnityEngine;
 using UnityEngine.UIElements;
 using PeldaRia.Maths;
+using Consts = Sydenor.UI.Common.Consts;
 using static Sydenor.Backend.Training.Customization.TrainingStatsMainIndicatorTypeExtensions;
 
 
