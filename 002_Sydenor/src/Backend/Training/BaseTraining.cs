@@ -432,7 +432,7 @@ namespace Sydenor.Backend.Training
         /// <summary>
         /// Creates a new cluster of riders.
         /// </summary>
-        public RidersCluster(int count, double minDistance, double maxDistance, IRouteRider firstRider)
+        public RidersCluster(int count, double minDistance, double maxDistance, IRouteRider firstRider = null)
         {
             RidersCount = count;
             MinDistance = minDistance;

@@ -381,7 +381,7 @@ namespace Sydenor.UI.UIToolkit
             if (IsOnTop)
                 SetNavigationActive();
             
-            Analytics.AnalyticsExtensions.Fire($"{AnalyticName}/show-dropdown", $"dropdown-name/{dropDown.Element.name}");
+            Common.Analytics.AnalyticsExtensions.Fire($"{AnalyticName}/show-dropdown", $"dropdown-name/{dropDown.Element.name}");
         }
 
         public void HideDropdown()

@@ -8,7 +8,7 @@ namespace Sydenor.UI.UIToolkit.Common.Analytics {
   /// Sends UI analytics events without waiting for them to complete.
   /// </summary>
   public static class AnalyticsExtensions {
-    public static void Fire(string uiId, string interactionId) {
+    public static void Fire(this string uiId, string interactionId) {
       IoC.Get<IUiAnalyticsManager>()
         .Fire(uiId, interactionId)
         .AsyncCall();
