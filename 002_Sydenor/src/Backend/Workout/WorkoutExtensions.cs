@@ -8,12 +8,12 @@ namespace Sydenor.Backend.Workout
     /// </summary>
     public static class WorkoutExtensions
     {
-        public static double ConvertWorkoutUnitsToWatts(this SegmentType type, double value, double weight, double ftp) => type switch
+        public static float ConvertWorkoutUnitsToWatts(this SegmentType type, double value, double weight, double ftp) => type switch
         {
-            SegmentType.Power => value,
-            SegmentType.PowerWeight => value * weight,
-            SegmentType.Ftp => value / 100d * ftp,
-            _ => double.NaN
+            SegmentType.Power => (float)value,
+            SegmentType.PowerWeight => (float)(value * weight),
+            SegmentType.Ftp => (float)(value / 100d * ftp),
+            _ => float.NaN
         };
 
         public static float ConvertWattsToWorkoutUnits(this SegmentType type, double watts, double weight, double ftp) => type switch

@@ -11,7 +11,7 @@ namespace Sydenor.Backend.Workout.Search
     public readonly struct WorkoutFilterData : ISearchFilterData, IEquatable<WorkoutFilterData>
     {
         // use null if value is not set
-        public (int? Min, int? Max) Duration { get; }
+        public (int? min, int? max) Duration { get; }
         public string SearchedText { get; }
         public List<string> SelectedTags { get; }
         public bool AllPublic { get; }
