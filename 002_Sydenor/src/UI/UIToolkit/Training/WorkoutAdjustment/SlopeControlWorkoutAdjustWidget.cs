@@ -263,7 +263,7 @@ namespace Sydenor.UI.UIToolkit.Training.WorkoutAdjustment
             customizationManager.SetPauseButtonWidget(rideScreenVariant, _ => PauseButtonWidgetCustomization.CreateDefault(rideScreenVariant));
         }
 
-        void ICustomizableAffected.OnCustomizeUpdate()
+        public void OnCustomizeUpdate()
         {
             
         }

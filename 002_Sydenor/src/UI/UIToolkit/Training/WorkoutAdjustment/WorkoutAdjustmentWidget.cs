@@ -208,7 +208,7 @@ namespace Sydenor.UI.UIToolkit.Training.WorkoutAdjustment
             pauseButton.SetDisplay(!isFtpTest && PauseButtonAllowed);
         }
         
-        void ICustomizableMock.MockInit(RideScreenVariant variant)
+        public void MockInit(RideScreenVariant variant)
         {
             UpdatePauseButtonVisibility();
             
