@@ -19,6 +19,7 @@ namespace PeldaRia.Trajectories
 
         private GeoPoint[] points = Array.Empty<GeoPoint>();
         private double[] distances = Array.Empty<double>();
+        private double[] climbs = Array.Empty<double>();
 
         public int PointCount => points.Length;
 
@@ -44,9 +45,11 @@ namespace PeldaRia.Trajectories
             points = newPoints;
             distances = newDistances;
             Climb = 0;
+            climbs = new double[points.Length];
             for (var i = 1; i < points.Length; i++)
             {
                 Climb += Math.Max(0, points[i].alt - points[i - 1].alt);
+                climbs[i] = Climb;
             }
             Bounds = points.Length == 0
                 ? default
@@ -93,6 +96,19 @@ namespace PeldaRia.Trajectories
         public double GetElevation(double distance) => GetPoint(distance).alt;
 
         public double GetElevationAt(int index) => points[index].alt;
+
+        /// <summary>
+        /// The sum of rises in metres from the start up to the distance.
+        /// </summary>
+        public double GetClimb(double distance)
+        {
+            if (points.Length == 0)
+            {
+                return 0;
+            }
+            var index = GetIndex(distance);
+            return climbs[index] + Math.Max(0, GetElevation(distance) - points[index].alt);
+        }
 
         /// <summary>
         /// The slope of the segment from point segment to the next one, in percent.
