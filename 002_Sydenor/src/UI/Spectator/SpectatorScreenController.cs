@@ -549,7 +549,7 @@ namespace Sydenor.UI.Spectator
             }
 
             // An event's forced preset takes priority over the group ride's one.
-            var forcePresetId = setting.Gender == Sydenor.Backend.User.Settings.Gender.Male
+            var forcePresetId = setting.Gender == Sydenor.Backend.User.UserGender.Male
                 ? settings.EventData?.ForcePresetMaleId ?? settings.GroupRide?.ForcePresetMaleId
                 : settings.EventData?.ForcePresetFemaleId ?? settings.GroupRide?.ForcePresetFemaleId;
             if (forcePresetId.HasValue)
