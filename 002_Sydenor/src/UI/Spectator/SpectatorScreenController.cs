@@ -9,9 +9,7 @@ using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Route.Model;
 using Sydenor.Backend.Route.Video;
 using Sydenor.Backend.Training.Riders;
-using Sydenor.Backend.Training.Riders.AR;
 using Sydenor.Backend.Training.Riders.Settings;
-using Sydenor.Backend.Training.Riders.Test;
 using Sydenor.Backend.Training.Settings;
 using Sydenor.Backend.User.Settings;
 using Sydenor.Backend.Utils;
@@ -551,7 +549,7 @@ namespace Sydenor.UI.Spectator
             }
 
             // An event's forced preset takes priority over the group ride's one.
-            var forcePresetId = setting.Gender == Sydenor.Backend.User.Settings.Gender.Male
+            var forcePresetId = setting.Gender == Sydenor.Backend.User.UserGender.Male
                 ? settings.EventData?.ForcePresetMaleId ?? settings.GroupRide?.ForcePresetMaleId
                 : settings.EventData?.ForcePresetFemaleId ?? settings.GroupRide?.ForcePresetFemaleId;
             if (forcePresetId.HasValue)
