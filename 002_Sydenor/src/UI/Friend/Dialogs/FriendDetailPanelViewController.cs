@@ -6,7 +6,7 @@ using Sydenor.Backend.Friend;
 using Sydenor.Backend.Friend.Model;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.Detail;
-using Sydenor.Platform;
+using PeldaRia.UI.Util;
 using Sydenor.UI.Common.Dialog;
 using Sydenor.UI.Sys.RemoteAnalytics;
 using Sydenor.Backend.Training.Command;
