@@ -1,5 +1,4 @@
 using Sydenor.Backend.Activity.Model;
-using Sydenor.Input.Command;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Dialog;
 using Sydenor.UI.Common.Factories;

@@ -23,7 +23,7 @@ namespace Sydenor.UI.Quest.Tiles
         private const string AllTasksDoneImage = "Images/Design3/WeeklyGoals/allDoneBackground";
         private const string TasksRemainingImage = "Images/Design3/WeeklyGoals/tasksToDoBackground";
         
-        public virtual void Set(WeeklyGoalsTileContainer dataContainer, PeldaRia.Utils.Units.UnitSystem unitSystem)
+        public virtual void Set(WeeklyGoalsTileContainer dataContainer, global::PeldaRia.Utils.Units.UnitSystem unitSystem)
         {
             SetDetailPageAddress(new WeeklyGoalsDetailScreenAddress());
             var goals = dataContainer.Data.Data;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Sydenor.Backend.Training;
 using Sydenor.Backend.Training.LiveSegment;
-using Sydenor.Backend.Training.Rules;
-using Sydenor.Model.ArenaSegments;
 using Sydenor.UI.Training.AltitudeChart;
 using PeldaRia.Utils.Units;
 using UnityEngine;

@@ -10,7 +10,6 @@ using Sydenor.Backend.LiveSegment.Model;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Training;
 using Sydenor.Backend.Training.LiveSegment;
-using Sydenor.Backend.Training.Model.Follows;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;

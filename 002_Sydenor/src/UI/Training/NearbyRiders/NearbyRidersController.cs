@@ -12,7 +12,6 @@ using Sydenor.UI.Common;
 using PeldaRia.UI.Controller;
 using PeldaRia.Utils.Units;
 using UnityEngine;
-using Logger = Sydenor.Util.Logging.Logger;
 
 namespace Sydenor.UI.Training.NearbyRiders
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using ArApp.Bff.Model.Response;
 using Caliburn.Micro;
 using Sydenor.UI.Common.Consts;
-using Sydenor.Common;
 using Sydenor.Backend.Translation;
 using Sydenor.Backend.User;
 using static Sydenor.Backend.Utils.Units;

@@ -4,7 +4,6 @@ using JetBrains.Annotations;
 using Sydenor.Backend.Network.SignalR.Hubs.CompApp;
 using Sydenor.Backend.Network.SignalR.Hubs.CompApp.Messages;
 using Sydenor.Backend.Training.Riders;
-using Sydenor.Backend.Training.State;
 using Sydenor.UI.Training;
 using Sydenor.UI.Training.AR;
 using Sydenor.UI.UIToolkit.Common.Elements;

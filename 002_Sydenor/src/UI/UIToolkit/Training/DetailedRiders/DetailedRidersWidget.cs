@@ -9,7 +9,6 @@ using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Training;
 using Sydenor.Backend.Training.Customization;
 using Sydenor.Backend.Training.Riders;
-using Sydenor.Backend.Training.UserRacePreferences;
 using Sydenor.Backend.Translation;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;

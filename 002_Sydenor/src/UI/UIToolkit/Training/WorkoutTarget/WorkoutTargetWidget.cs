@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Sydenor.Backend.Training;
-using Sydenor.Backend.Training.Extensions;
 using Sydenor.Backend.Workout.Model;
 using Sydenor.UI.Device;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
