@@ -534,7 +534,7 @@ namespace Sydenor
                 IoC.Get<INetworkCheckingManager>(),
                 buildConfig);
             Set(mainDeviceAdapter);
-            var virtualGearManager = new VirtualGearManager(VirtualGearConfig.ZwiftVirtualGears);
+            var virtualGearManager = new VirtualGearManager(VirtualGearConfig.ZwiftVirtualGears, VirtualGearConfig.GearRationPrecision);
             Set<IVirtualGearManager>(virtualGearManager);
             var sampleSourceFactory = new SampleSourceFactory(virtualGearManager, IoC.Get<IRemoteControlControllerFactory>());
             Set<ISampleSourceFactory>(sampleSourceFactory);
