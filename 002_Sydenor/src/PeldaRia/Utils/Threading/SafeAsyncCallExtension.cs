@@ -22,6 +22,10 @@ namespace PeldaRia.Utils.Threading
             [CallerMemberName] string caller = null) =>
             Run(task, null, onException, onFinally, caller);
 
+        public static void AsyncCall<T>(this Task<T> task, Action<Exception> onException = null, Action onFinally = null,
+            [CallerMemberName] string caller = null) =>
+            Run(task, null, onException, onFinally, caller);
+
         private static async void Run(Task task, Action onSuccess, Action<Exception> onException, Action onFinally, string caller)
         {
             if (task == null)
