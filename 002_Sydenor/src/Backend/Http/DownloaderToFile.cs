@@ -19,6 +19,8 @@ namespace Sydenor.Backend.Http
         public DownloaderResultStatus Status { get; }
         public Exception Exception { get; }
         public bool IsCancelled => Status == DownloaderResultStatus.Cancelled;
+        public bool IsSuccess => Status == DownloaderResultStatus.Downloaded || Status == DownloaderResultStatus.NotModified;
+        public bool IsError => !IsSuccess && !IsCancelled;
 
         public DownloaderResult(DownloaderResultStatus status, Exception exception = null)
         {

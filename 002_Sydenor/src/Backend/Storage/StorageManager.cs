@@ -34,7 +34,7 @@ namespace Sydenor.Backend.Storage
             this.dir = dir;
         }
 
-        public static string CreateKey(params string[] parts) => string.Join("/", parts.Where(p => !string.IsNullOrEmpty(p)));
+        public static string CreateKey(params object[] parts) => string.Join("/", parts.Select(p => p?.ToString()).Where(p => !string.IsNullOrEmpty(p)));
 
         public static string CreateUserKey(string firebaseUid, string name) => CreateKey("users", firebaseUid, name);
 
