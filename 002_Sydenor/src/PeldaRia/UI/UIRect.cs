@@ -378,8 +378,13 @@ namespace PeldaRia.UI
 
         public void StopPositionAnimation() => StopCoroutineIfAny(ref positionAnimation);
 
+        private float animationsEnd;
+
+        public bool IsAnimating => Time.unscaledTime < animationsEnd;
+
         public void StopAllAnimations()
         {
+            animationsEnd = 0;
             StopAlphaAnimation();
             StopPositionAnimation();
             StopCoroutineIfAny(ref sizeAnimation);
@@ -457,6 +462,7 @@ namespace PeldaRia.UI
                 completion?.Invoke();
                 return null;
             }
+            animationsEnd = Mathf.Max(animationsEnd, Time.unscaledTime + duration);
             return StartCoroutine(Animation(duration, step, completion));
         }
 

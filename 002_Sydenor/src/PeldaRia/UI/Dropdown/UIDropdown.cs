@@ -120,5 +120,6 @@ namespace PeldaRia.UI.Dropdown
     /// </summary>
     public class UIDropdownItem : UIButton
     {
+        public UnityEngine.UI.Button ToggleComponent => ButtonComponent;
     }
 }

@@ -143,6 +143,18 @@ namespace PeldaRia.UI.ToggleBar
             }
         }
 
+        public bool IsOn
+        {
+            get => Selected;
+            set
+            {
+                if (value && !selected)
+                {
+                    Clicked?.Invoke();
+                }
+            }
+        }
+
         public virtual float GetPreferredWidth() => Width;
 
         protected override void Initialize()

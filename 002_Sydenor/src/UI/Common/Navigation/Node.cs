@@ -132,6 +132,7 @@ namespace Sydenor.UI.Common.Navigation
             directedNavigation = selectable.GetComponent<DirectedNavigationExt>() ?? selectable.gameObject.AddComponent<DirectedNavigationExt>();
             directedNavigation.Screen = navigation ? navigation.transform : null;
             var preset = modePreset ?? ModePresetAuto;
+            Legacy = preset == ModePresetLegacy;
             Config(Side.Up).Type = preset.Up;
             Config(Side.Down).Type = preset.Down;
             Config(Side.Left).Type = preset.Left;
@@ -167,6 +168,10 @@ namespace Sydenor.UI.Common.Navigation
                 }
             }
         }
+
+        public DirectedNavigationExt DirectedNavigation => directedNavigation;
+
+        public bool Legacy { get; }
 
         public bool IsDestroyed() => !Selectable || !Rect;
 
@@ -206,7 +211,7 @@ namespace Sydenor.UI.Common.Navigation
         public Node Left(List<Node> nodes, bool includeSelf = true) => Set(Side.Left, nodes, includeSelf);
         public Node Right(List<Node> nodes, bool includeSelf = true) => Set(Side.Right, nodes, includeSelf);
 
-        private DirectedNavigation.Config Config(Side side) => side switch
+        private DirectedNavigationExt.Config Config(Side side) => side switch
         {
             Side.Up => directedNavigation.ConfigUp,
             Side.Down => directedNavigation.ConfigDown,
