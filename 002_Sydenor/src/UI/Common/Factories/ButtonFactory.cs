@@ -237,6 +237,7 @@ namespace Sydenor.UI.Common.Factories
                     return PlainHeight;
                 case ButtonSize.Large:
                     return LargeHeight;
+                case ButtonSize.Mini:
                 case ButtonSize.Small:
                     return SmallHeight;
                 default:
@@ -248,6 +249,7 @@ namespace Sydenor.UI.Common.Factories
         {
             switch (buttonSize)
             {
+                case ButtonSize.Mini:
                 case ButtonSize.Small:
                     return 12;
                 case ButtonSize.Plain:

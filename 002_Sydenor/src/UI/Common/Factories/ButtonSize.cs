@@ -7,6 +7,7 @@ namespace Sydenor.UI.Common.Factories
     {
         Plain,
         Large,
-        Small
+        Small,
+        Mini
     }
 }

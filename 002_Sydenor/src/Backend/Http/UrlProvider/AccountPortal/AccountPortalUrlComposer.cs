@@ -33,6 +33,7 @@ namespace Sydenor.Backend.Http.UrlProvider.AccountPortal
         private static SydenorPublicUrl Page(string path) => new SydenorPublicUrl(SydenorPortal.AccountPortal, path);
 
         public static readonly SydenorPublicUrl SignUp = Page("/sign-up");
+        public static readonly SydenorPublicUrl CreateProfile = Page("/sign-up/create-profile?email={0}");
         public static readonly SydenorPublicUrl SocialsLogin = Page("/login/social");
         public static readonly SydenorPublicUrl PasswordReset = Page("/password-reset");
         public static readonly SydenorPublicUrl LoyaltyProgramme = Page("/loyalty");
