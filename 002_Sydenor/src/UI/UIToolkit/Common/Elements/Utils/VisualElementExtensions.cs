@@ -13,6 +13,10 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Utils
     /// </summary>
     public static class VisualElementExtensions
     {
+        // The pointer in the panel root's space: the screen's y grows upward, the panel's downward.
+        public static Vector2 GetRootPointerPosition(this IPanel panel) =>
+            new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y);
+
         /// <summary>
         /// A soft-disabled element keeps its place in navigation and its look is set by this
         /// class, but its click actions do not run.
