@@ -14,5 +14,7 @@ namespace Sydenor.UI.Common.ScreenSystem
             : base(ScreenType.UserProfile, new AddressParameters(new Dictionary<string, object> { { ShowStatisticsParam, showStatistics } }))
         {
         }
+
+        public bool ScrollToStatistiscs => Parameters.TryGetValue(ShowStatisticsParam, out bool show) && show;
     }
 }
