@@ -777,12 +777,12 @@ namespace Sydenor.UI.Common.Navigation
                 return false;
             }
 
-            if (listView.VisibleItems.Contains(item))
+            if (listView.VisibleItems.ContainsValue(item))
             {
                 return true;
             }
 
-            ListViewPath path = listView.GetPath(item);
+            ListViewPath path = listView.GetPath(item) ?? ListViewPath.MinValue;
             if (path != ListViewPath.MinValue)
             {
                 listView.ScrollToPath(path, 0.5f, false);
