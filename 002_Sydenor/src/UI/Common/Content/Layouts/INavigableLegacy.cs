@@ -10,7 +10,7 @@ namespace Sydenor.UI.Common.Content.Layouts
     /// </summary>
     public interface INavigableLegacy
     {
-        (Node, Node, List<Node>) GetBorderNodes(UINavigation navigation);
+        (Node left, Node right, List<Node> up) GetBorderNodes(UINavigation navigation);
         void Navigation(UINavigation navigation, Node topLeftNeighbour, Node leftNeighbour, RectTransform leftRect);
         Action NeedsNavigationUpdate { get; set; }
     }

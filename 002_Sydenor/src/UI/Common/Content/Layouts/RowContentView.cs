@@ -413,7 +413,7 @@ namespace Sydenor.UI.Common.Content.Layouts
             NeedsLayoutChildren = true;
         }
 
-        public (Node, Node, List<Node>) GetBorderNodes(UINavigation navigation)
+        public (Node left, Node right, List<Node> up) GetBorderNodes(UINavigation navigation)
         {
             var header = statusBarView.GetBorderNodes(navigation);
             Node bottom = null;

@@ -58,8 +58,8 @@ namespace Sydenor.UI.Common.Content.Screens
             IContentContainer container = null;
             try
             {
-                // skipCache goes only into the address; the call's own skipCache is always false.
-                container = await contentProvider.GetContentContainerAsync(screen.Address.WithCacheOmit(cacheOmit: skipCache), skipCache: false, ct);
+                // skipCache goes only into the address; the call's own forceLoad is always false.
+                container = await contentProvider.GetContentContainerAsync(screen.Address.WithCacheOmit(skipCache), forceLoad: false, ct);
             }
             catch (ContentProviderException e)
             {
