@@ -1,5 +1,5 @@
-using System;
 using Sydenor.Backend.User;
+using Sydenor.Backend.Utils;
 
 namespace Sydenor.Backend.Avatar
 {
@@ -11,7 +11,6 @@ namespace Sydenor.Backend.Avatar
     {
         public static string ConvertGender(this UserGender gender) => gender == UserGender.Female ? "female" : "male";
 
-        public static UserGender ConvertGender(this string code) =>
-            string.Equals(code, "female", StringComparison.OrdinalIgnoreCase) ? UserGender.Female : UserGender.Male;
+        public static UserGender ConvertGender(this string code) => code.ToSydenorGender();
     }
 }
