@@ -4,8 +4,6 @@ using Sydenor.UI.Sys.OAuthProviders;
 using Sydenor.UI.Event.Content;
 using Sydenor.UI.Event.Common;
 using Sydenor.UI.Common.Factories;
-using Sydenor.UI.Common.Formatting.ApiBaseFormatters;
-using PeldaRia.Cookies;
 using static Sydenor.UI.Common.Formatting.ApiBaseFormatters;
 using Sydenor.UI.Common.Formatting;
 using Sydenor.Backend.Event.Model;
