@@ -88,5 +88,21 @@ namespace Sydenor.Backend.Device
         protected virtual void DoDisposeUnmanaged()
         {
         }
+
+        /// <summary>
+        /// Connected when the device is; otherwise the first source device's status that is not Connected.
+        /// </summary>
+        public DeviceConnectionStatus ConnectionStatus => IsConnected ? DeviceConnectionStatus.Connected
+            : SourceDevices.Select(d => d.ConnectionStatus).FirstOrDefault(s => s != DeviceConnectionStatus.Connected, DeviceConnectionStatus.Disconnected);
+
+        public virtual SignalStrength SignalStrength => SourceDevices.Select(d => d.SignalStrength).FirstOrDefault(s => s != null);
+
+        public virtual bool SupportsCommands(Commands.CommandType type) => SourceDevices.Any(d => d.SupportsCommands(type));
+
+        /// <summary>
+        /// Sent to the first source device that takes the command.
+        /// </summary>
+        public virtual bool SendCommand(Commands.Command command) =>
+            command != null && (SourceDevices.FirstOrDefault(d => d.SupportsCommands(command.Type))?.SendCommand(command) ?? false);
     }
 }

@@ -51,9 +51,9 @@ namespace Sydenor.Backend.Device
 
         public virtual CommandType SupportedCommands => CommandType.None;
 
-        public virtual SignalStrength SignalStrength => null;
+        public override SignalStrength SignalStrength => null;
 
-        public DeviceConnectionStatus ConnectionStatus
+        public new DeviceConnectionStatus ConnectionStatus
         {
             get => connectionStatus;
             protected set
@@ -74,12 +74,12 @@ namespace Sydenor.Backend.Device
         /// <summary>
         /// True when the device accepts every command of the given set.
         /// </summary>
-        public bool SupportsCommands(CommandType type) => type != CommandType.None && (SupportedCommands & type) == type;
+        public override bool SupportsCommands(CommandType type) => type != CommandType.None && (SupportedCommands & type) == type;
 
         /// <summary>
         /// False when the device cannot take the command now; the command's action is not run then.
         /// </summary>
-        public abstract bool SendCommand(Command command);
+        public abstract override bool SendCommand(Command command);
 
         protected void RecordValue(SydenorAttribute attribute, double value)
         {

@@ -209,7 +209,7 @@ namespace Sydenor.Backend.Device
 			}
 		}
 
-		public bool SetTargetSlope(RiderPhysics model, double slope, double draftingFactor, double frc = 1.0, bool flattenSlope = true)
+		public bool SetTargetSlope(RiderPhysics model, double slope, double draftingFactor = 0, double frc = 1.0, bool flattenSlope = true)
 		{
 			if (!SupportTargetSlopeMode)
 			{

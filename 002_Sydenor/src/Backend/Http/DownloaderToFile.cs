@@ -81,6 +81,8 @@ namespace Sydenor.Backend.Http
         public DateTimeOffset? LastModified { get; set; }
         public bool KeepTempFile { get; set; } = true;
         public FileDownloaderValidator Validator { get; } = new FileDownloaderValidator();
+        /// <summary>When above zero, the file is fetched in ranged requests of at most this many bytes each.</summary>
+        public long RequestSize { get; set; }
 
         public DownloaderToFile(string url, string filePath, IHttpRequestManager requestManager = null)
         {
@@ -138,51 +140,59 @@ namespace Sydenor.Backend.Http
                 var existing = File.Exists(TempFilePath) ? new FileInfo(TempFilePath).Length : 0;
                 var start = from < 0 ? existing : Math.Min(from, existing);
 
-                var request = new HttpRequestMessage(HttpMethod.Get, RequestUri);
-                request.SetTimeout(RequestTimeout);
-                if (start > 0)
+                bool moreRanges;
+                do
                 {
-                    request.Headers.Range = new RangeHeaderValue(start, null);
-                }
-                else
-                {
-                    if (!string.IsNullOrEmpty(ETag) && File.Exists(FilePath)) request.Headers.IfNoneMatch.Add(new EntityTagHeaderValue(ETag));
-                    if (LastModified.HasValue && File.Exists(FilePath)) request.Headers.IfModifiedSince = LastModified;
-                }
-
-                using var response = await manager.AddOperation(new HttpRequestOperation(request, HttpCompletionOption.ResponseHeadersRead, ct), queueId).ConfigureAwait(false);
-                if (response.StatusCode == HttpStatusCode.NotModified)
-                {
-                    return new DownloaderResult(DownloaderResultStatus.NotModified);
-                }
-
-                if (!response.IsSuccessStatusCode)
-                {
-                    return new DownloaderResult(DownloaderResultStatus.HttpError, new HttpRequestException($"{RequestUri} answered {(int)response.StatusCode}"));
-                }
-
-                // A server that ignores the range sends the whole file again.
-                if (response.StatusCode != HttpStatusCode.PartialContent)
-                {
-                    start = 0;
-                }
-
-                ContentLength = start + (response.Content.Headers.ContentLength ?? 0);
-                ETag = response.Headers.ETag?.Tag;
-                LastModified = response.Content.Headers.LastModified;
-                DownloadedBytes = start;
-
-                await using (var source = await response.Content.ReadAsStreamAsync().ConfigureAwait(false))
-                await using (var target = new FileStream(TempFilePath, start > 0 ? FileMode.Append : FileMode.Create, FileAccess.Write))
-                {
-                    var buffer = new byte[BufferSize];
-                    int read;
-                    while ((read = await source.ReadAsync(buffer, 0, buffer.Length, ct).ConfigureAwait(false)) > 0)
+                    var request = new HttpRequestMessage(HttpMethod.Get, RequestUri);
+                    request.SetTimeout(RequestTimeout);
+                    if (start > 0 || RequestSize > 0)
                     {
-                        await target.WriteAsync(buffer, 0, read, ct).ConfigureAwait(false);
-                        DownloadedBytes += read;
+                        request.Headers.Range = new RangeHeaderValue(start, RequestSize > 0 ? start + RequestSize - 1 : null);
                     }
-                }
+                    if (start == 0)
+                    {
+                        if (!string.IsNullOrEmpty(ETag) && File.Exists(FilePath)) request.Headers.IfNoneMatch.Add(new EntityTagHeaderValue(ETag));
+                        if (LastModified.HasValue && File.Exists(FilePath)) request.Headers.IfModifiedSince = LastModified;
+                    }
+
+                    using var response = await manager.AddOperation(new HttpRequestOperation(request, HttpCompletionOption.ResponseHeadersRead, ct), queueId).ConfigureAwait(false);
+                    if (response.StatusCode == HttpStatusCode.NotModified)
+                    {
+                        return new DownloaderResult(DownloaderResultStatus.NotModified);
+                    }
+
+                    if (!response.IsSuccessStatusCode)
+                    {
+                        return new DownloaderResult(DownloaderResultStatus.HttpError, new HttpRequestException($"{RequestUri} answered {(int)response.StatusCode}"));
+                    }
+
+                    // A server that ignores the range sends the whole file again.
+                    if (response.StatusCode != HttpStatusCode.PartialContent)
+                    {
+                        start = 0;
+                    }
+
+                    ContentLength = response.Content.Headers.ContentRange?.Length ?? start + (response.Content.Headers.ContentLength ?? 0);
+                    ETag = response.Headers.ETag?.Tag;
+                    LastModified = response.Content.Headers.LastModified;
+                    DownloadedBytes = start;
+
+                    await using (var source = await response.Content.ReadAsStreamAsync().ConfigureAwait(false))
+                    await using (var target = new FileStream(TempFilePath, start > 0 ? FileMode.Append : FileMode.Create, FileAccess.Write))
+                    {
+                        var buffer = new byte[BufferSize];
+                        int read;
+                        while ((read = await source.ReadAsync(buffer, 0, buffer.Length, ct).ConfigureAwait(false)) > 0)
+                        {
+                            await target.WriteAsync(buffer, 0, read, ct).ConfigureAwait(false);
+                            DownloadedBytes += read;
+                        }
+                    }
+
+                    // A ranged request that did not reach the end of the file is followed by the next range.
+                    moreRanges = RequestSize > 0 && response.StatusCode == HttpStatusCode.PartialContent && DownloadedBytes > start && DownloadedBytes < ContentLength;
+                    start = DownloadedBytes;
+                } while (moreRanges);
 
                 if (!Validator.Validate(this))
                 {

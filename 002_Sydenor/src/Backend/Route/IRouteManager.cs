@@ -9,7 +9,6 @@ using Sydenor.Backend.Route.Search.Model;
 using Sydenor.Backend.Route.PacePartner.Model;
 using Sydenor.Backend.Sort;
 using Sydenor.Backend.User.Model;
-using Sydenor.Backend.Workout.Search;
 
 namespace Sydenor.Backend.Route
 {

@@ -27,7 +27,6 @@ using Sydenor.Backend.Route.RouteCollection.Cache;
 using Sydenor.Backend.Route.RouteCollection.Model;
 using Sydenor.Backend.Route.RouteSegments.Model;
 using Sydenor.Backend.Route.Search.Model;
-using Sydenor.Backend.Workout.Search;
 using Sydenor.Backend.Route.Video;
 using Sydenor.Backend.Sort;
 using Sydenor.Backend.User.Model;
@@ -222,7 +221,7 @@ namespace Sydenor.Backend.Route
 
             // Null or empty items give an empty list rather than null, so the Concat above and
             // RouteSearchResult always receive a list.
-            IList<IContentData> data = items.IsNullOrEmpty() ?
+            List<IContentData> data = items.IsNullOrEmpty() ?
                 new List<IContentData>() :
                 items?.Select(i => i.ToContentData()).ToList();
 

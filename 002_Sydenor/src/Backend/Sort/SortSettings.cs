@@ -49,7 +49,7 @@ namespace Sydenor.Backend.Sort
 
         public AddressParameters ToContainerAddressParams()
         {
-            var builder = AddressParameters.Builder().Add(SortOrderParamName, SortOrder.ToParamValue());
+            var builder = AddressParameters.Builder().Add(SortOrderParamName, SortOrder.ToQueryParam());
             return SortKey == null ? builder.Build() : builder.Add(SortKeyParamName, SortKey).Build();
         }
 
@@ -70,7 +70,7 @@ namespace Sydenor.Backend.Sort
 
     public static class SortOrderExtensions
     {
-        public static string ToParamValue(this SortOrder sortOrder) => sortOrder == SortOrder.Ascending ? "asc" : "desc";
+        public static string ToQueryParam(this SortOrder sortOrder) => sortOrder == SortOrder.Ascending ? "asc" : "desc";
 
         /// <summary>
         /// "asc" or "desc" (or the member name); anything else gives the default.

@@ -36,7 +36,7 @@ namespace Sydenor.Backend.Storage
 
         public static string CreateKey(params object[] parts) => string.Join("/", parts.Select(p => p?.ToString()).Where(p => !string.IsNullOrEmpty(p)));
 
-        public static string CreateUserKey(string firebaseUid, string name) => CreateKey("users", firebaseUid, name);
+        public static string CreateUserKey(string firebaseUid, params string[] names) => CreateKey(new object[] { "users", firebaseUid }.Concat(names).ToArray());
 
         public string LoadString(string key)
         {

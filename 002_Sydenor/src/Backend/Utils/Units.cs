@@ -344,7 +344,7 @@ namespace Sydenor.Backend.Utils
 		/// Formats Speed value in meters/second using parts
 		/// <example>35.0 km/h, 22.0 mph</example>
 		/// </summary>
-		public static string[] FormatSpeedParts(double metersPerSecond, UnitSystem unitSystem, int decimalPlaces = 1)
+		public static string[] FormatSpeedParts(this double metersPerSecond, UnitSystem unitSystem, int decimalPlaces = 1)
 		{
 			switch(unitSystem)
 			{
@@ -390,7 +390,7 @@ namespace Sydenor.Backend.Utils
 		/// Formats Speed value in meters/second using UnitFormat.Style1
 		/// <example>35.0 km/h, 22.0 mph</example>
 		/// </summary>
-		public static string FormatSpeed(double metersPerSecond, UnitSystem unitSystem)
+		public static string FormatSpeed(this double metersPerSecond, UnitSystem unitSystem)
 		{
 			return UnitFormatter.Format(FormatSpeedParts(metersPerSecond, unitSystem), UnitFormat.Style1);
 		}

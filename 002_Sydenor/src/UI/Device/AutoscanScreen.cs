@@ -70,7 +70,7 @@ namespace Sydenor.UI.Device {
                 name: nameof(closeButton),
                 style: ButtonStyles.Close.LargeDark,
                 icon: Resources.Load<Sprite>("Images/Design3/MainScreen/ContentMenu/icon-close"),
-                clickHandler: () => CloseAction?.Invoke()
+                onClick: () => CloseAction?.Invoke()
             );
 
             // Skip is not a distinct action: it closes exactly like the close button.
@@ -79,7 +79,7 @@ namespace Sydenor.UI.Device {
                 name: nameof(skipSearchButton),
                 style: ButtonStyles.Tertiary.Large,
                 text: I18n.Get("AutoConnectScreenSkip"),
-                clickHandler: () => CloseAction?.Invoke()
+                onClick: () => CloseAction?.Invoke()
             );
 
             InitializeNavigation();

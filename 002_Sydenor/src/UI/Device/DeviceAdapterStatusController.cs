@@ -120,7 +120,7 @@ namespace Sydenor.UI.Device
             
             // A zero stay duration is used for the warning; it is removed only through
             // HideMessage.
-            toast.Show(stayDuration: System.TimeSpan.Zero);
+            toast.Show(hideTimeout: System.TimeSpan.Zero);
         }
 
         private void HideMessage()

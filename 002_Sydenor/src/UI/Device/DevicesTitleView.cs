@@ -98,13 +98,13 @@ namespace Sydenor.UI.Device
 
         private void SetButtonByState(StatusIndicatorView indicator, DeviceAdapterState value)
         {
-            // Any state other than Disconnected, Unsupported or On throws. A new
+            // Any state other than NotReady, Unavailable or On throws. A new
             // DeviceAdapterState value must be mapped here, or the per-frame polling will throw
             // every frame.
             switch (value)
             {
-                case DeviceAdapterState.Disconnected:
-                case DeviceAdapterState.Unsupported:
+                case DeviceAdapterState.NotReady:
+                case DeviceAdapterState.Unavailable:
                     indicator.DeviceStatus = IndicatorViewStatus.Disconnected;
                     break;
                 case DeviceAdapterState.On:

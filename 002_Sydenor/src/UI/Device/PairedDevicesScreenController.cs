@@ -275,7 +275,7 @@ namespace Sydenor.UI.Device
                 return;
 
             notification = new Toast(I18n.Settings.Get("deviceChangeSpeedDeviceFailPowerDeviceConnectedMessage"), ToastStyle.Warning);
-            notification.Show(showForever: true);
+            notification.Show(hideTimeout: System.TimeSpan.Zero);
         }
 
         private void DismissFlashMessage()

@@ -258,8 +258,8 @@ namespace Sydenor.UI.Device {
                     }
                     break;
 
-                case DeviceConnectionStatus.Failed:
-                case DeviceConnectionStatus.Disabled:
+                case DeviceConnectionStatus.Disconnected:
+                case DeviceConnectionStatus.Released:
                     deviceSetManager.ReleaseRemovedDevices();
                     var messageKey = pendingConnectionDevice is BleDevice bleDevice && bleDevice.OutOfChannelConnectFail
                         ? "ScanListViewDeviceMaxChannelsLimit"
@@ -275,8 +275,8 @@ namespace Sydenor.UI.Device {
             // Read before the reference is cleared below; any final status other than Connected
             // counts as a failure.
             OnConnectingDeviceChanged?.Invoke(null, pendingConnectionDevice.ConnectionStatus == DeviceConnectionStatus.Connected
-                ? DeviceConnectionChangeReason.ConnectionSuccess
-                : DeviceConnectionChangeReason.ConnectionFail);
+                ? DeviceConnectionChangeReason.Connected
+                : DeviceConnectionChangeReason.Failed);
             pendingConnectionDevice = null;
         }
 

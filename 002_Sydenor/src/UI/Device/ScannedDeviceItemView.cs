@@ -6,6 +6,7 @@ using Sydenor.Backend.Device;
 using Sydenor.Backend.Device.Ant;
 using Sydenor.Backend.Device.Ant.HwInterface;
 using Sydenor.Backend.Logging;
+using PeldaRia.Logging;
 using Sydenor.Backend.Utils;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Consts;

@@ -1,3 +1,4 @@
+using static Sydenor.UI.Device.DeviceValuesView;
 using System;
 using Sydenor.Backend.Device;
 using PeldaRia.UI;

@@ -1,4 +1,4 @@
-// Stand-in for the ANT+ radio (a device, not rebuilt): ANT+ is reported unsupported, so the adapter is never made; made anyway, it finds nothing.
+// Stand-in for the ANT+ radio (a device, not rebuilt): ANT+ is reported unsupported, so the adapter is never made; made anyway, it finds nothing and makes no AntDevice.
 using Caliburn.Micro;
 
 namespace Sydenor.Backend.Device.Ant
@@ -24,5 +24,15 @@ namespace Sydenor.Backend.Device.Ant
         }
 
         public override BaseDevice CreateDevice(DeviceInfo deviceInfo) => null;
+    }
+
+    /// <summary>
+    /// A device reached over ANT+.
+    /// </summary>
+    public abstract class AntDevice : BaseDevice
+    {
+        protected AntDevice(DeviceInfo deviceInfo, IDeviceEnvironment settings, IEventAggregator messenger = null) : base(deviceInfo, settings, messenger)
+        {
+        }
     }
 }

@@ -69,6 +69,13 @@ namespace Sydenor.Backend.Device.Ble
             return service != null && service.SendCommand(command);
         }
 
+        /// <summary>
+        /// The last connect failed because the BLE connection limit was reached.
+        /// </summary>
+        public bool OutOfChannelConnectFail { get; private set; }
+
+        public bool RequiresStartTrainingSession() => SupportsCommands(CommandType.StartTraining);
+
         protected virtual BlePeripheralInfo LoadPeripheral(DeviceInfo info) => new(info.Address, info.Name);
 
         private void Connect()
@@ -90,6 +97,7 @@ namespace Sydenor.Backend.Device.Ble
                 return;
             }
 
+            OutOfChannelConnectFail = response.Error == BleHwInterfaceErrorCodes.CBErrorConnectionLimitReached;
             if (!response.IsSuccess)
             {
                 ConnectionStatus = DeviceConnectionStatus.Disconnected;

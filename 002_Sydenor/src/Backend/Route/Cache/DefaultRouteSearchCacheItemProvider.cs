@@ -51,7 +51,7 @@ namespace Sydenor.Backend.Route.Cache
                 query.MinAscended,
                 query.MaxAscended,
                 string.Join(",", query.Countries),
-                string.Join(",", query.Tags),
+                string.Join(",", query.RouteTags),
                 skip: 0,
                 take: query.Limit,
                 ct: ct

@@ -17,5 +17,7 @@ namespace PeldaRia.UI.Controller
             get => eventAggregator ??= IoC.Get<IEventAggregator>();
             set => eventAggregator = value;
         }
+
+        public T AddComponent<T>() where T : UnityEngine.Component => gameObject.AddComponent<T>();
     }
 }

@@ -84,6 +84,15 @@ namespace PeldaRia.UI.ListView
             OnItemSelected.Invoke(path.Section, path.Row);
         }
 
+        public void DeselectItem(ListViewPath path)
+        {
+            selectedPaths.Remove(path);
+            if (visibleItems.TryGetValue(path, out var item))
+            {
+                item.Selected = false;
+            }
+        }
+
         public void DeselectAllItems()
         {
             selectedPaths.Clear();
@@ -178,7 +187,7 @@ namespace PeldaRia.UI.ListView
             UpdateVisibleItems();
         }
 
-        protected void UpdateVisibleItems()
+        public void UpdateVisibleItems()
         {
             if (DataSource == null)
             {

@@ -3,6 +3,7 @@ using Sydenor.Backend.Device;
 using Sydenor.Backend.DeviceSet;
 using Sydenor.Backend.Translation;
 using Sydenor.Backend.User;
+using Sydenor.Backend.User.Settings;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Buttons;
 using Sydenor.UI.Common.Consts;

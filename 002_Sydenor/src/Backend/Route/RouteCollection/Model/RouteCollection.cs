@@ -62,7 +62,7 @@ namespace Sydenor.Backend.Route.RouteCollection.Model
             bool isEditable,
             int itemsCount,
             RouteThumbnails thumbnails,
-            string iconUrl)
+            string iconUrl = null)
         {
             Name = name;
             Slug = slug;

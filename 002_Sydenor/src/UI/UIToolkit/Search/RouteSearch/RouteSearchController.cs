@@ -1,5 +1,4 @@
 using Sydenor.Backend.Api;
-using Sydenor.Backend.Workout.Search;
 using System;
 using System.Collections.Generic;
 using System.Linq;
