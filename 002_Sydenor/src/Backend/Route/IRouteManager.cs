@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using MPCommon.Messages;
 using System.Threading;
 using System.Threading.Tasks;
 using Sydenor.Backend.Route.Detail;
@@ -35,6 +36,8 @@ namespace Sydenor.Backend.Route
         /// Loads a route detail from a local file path instead of from a route id.
         /// </summary>
         Task<RouteDetail?> GetCreatorPreviewRouteDetail(string filePath, CancellationToken ct = default);
+
+        Task<Dictionary<string, CountryIso3166>> GetCountriesAsync(CancellationToken ct = default);
 
         Task<RouteSearchResult?> SearchAsync(SearchQuery query, bool searchForWorkout = false, CancellationToken ct = default);
         Task<IReadOnlyList<RouteOverview>?> GetRouteOverviewsAsync(IEnumerable<int> ids, CancellationToken ct = default);

@@ -26,7 +26,9 @@ using Sydenor.Backend.Route.RouteCollection;
 using Sydenor.Backend.Route.RouteCollection.Cache;
 using Sydenor.Backend.Route.RouteCollection.Model;
 using Sydenor.Backend.Route.RouteSegments.Model;
+using Sydenor.Backend.Route.Search.Cache;
 using Sydenor.Backend.Route.Search.Model;
+using MPCommon.Messages;
 using Sydenor.Backend.Route.Video;
 using Sydenor.Backend.Sort;
 using Sydenor.Backend.User.Model;
@@ -57,6 +59,7 @@ namespace Sydenor.Backend.Route
         private PacePartnerPassCacheItemProvider pacePartnerPassCacheItemProvider;
         private readonly ISydenorCache<string> pacePartnerPassesCache;
         private readonly ISydenorCache<IList<RouteCollectionContractData>> remoteCollectionsCache;
+        private readonly ISydenorCache<Dictionary<string, CountryIso3166>> countriesCache;
         private readonly string firebaseUid;
         #endregion
 
@@ -93,6 +96,16 @@ namespace Sydenor.Backend.Route
                         "route_remote_collections_cache",
                         setup => new RouteCollectionCacheItemProvider(this.routesClient, currentDateTimeProvider, setup))
                     .WithFirebaseUid(firebaseUid)
+                    .WithDefaultItemTimeValidity(AllCollectionsSetupValidityTime)
+                    .WithoutSizeLimitation()
+                    .WithoutPersisting()
+                    .Build();
+
+            // The countries having routes are kept in memory only, for AllCollectionsSetupValidityTime.
+            this.countriesCache =
+                cacheBuilderFactory.GetStringCacheBuilder<Dictionary<string, CountryIso3166>>(
+                        "route_countries_cache",
+                        setup => new CountriesCacheItemProvider(currentDateTimeProvider, setup, this.routesClient))
                     .WithDefaultItemTimeValidity(AllCollectionsSetupValidityTime)
                     .WithoutSizeLimitation()
                     .WithoutPersisting()
@@ -181,6 +194,12 @@ namespace Sydenor.Backend.Route
             var geometry = JsonUtils.ToObject<RouteGeometryVideoPointsData>(geometryJson);
             return new RouteDetail( preview, geometry );
         }
+
+        /// <summary>
+        /// The countries that have routes, keyed by their translated name.
+        /// </summary>
+        public Task<Dictionary<string, CountryIso3166>> GetCountriesAsync(CancellationToken ct = default) =>
+            this.countriesCache.GetAsync("countries", ct);
 
         public async Task<RouteSearchResult> SearchAsync(SearchQuery query, bool searchForWorkout = false, CancellationToken ct = default)
         {

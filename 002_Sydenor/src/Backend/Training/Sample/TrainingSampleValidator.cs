@@ -10,7 +10,7 @@ namespace Sydenor.Backend.Training.Sample
     {
         public static readonly TimeSpan MaxAge = TimeSpan.FromSeconds(5);
 
-        public static bool IsValid(TrainingSample sample) => IsValid(sample, Clock.Now);
+        public static bool IsValid(this TrainingSample sample) => IsValid(sample, Clock.Now);
 
         public static bool IsValid(TrainingSample sample, TimeSpan now)
         {

@@ -166,7 +166,7 @@ namespace Sydenor.UI.Route.Search
             }
             // The address holds the filter, so replacing it is what changes CurrentFilter before
             // the reload.
-            screenAddress = filter.UpdateAddress(screenAddress);
+            screenAddress = ((RouteFilterData)filter).UpdateAddress(screenAddress);
             screen.ShowLoading();
             loader.Init(screenAddress);
         }
@@ -183,7 +183,7 @@ namespace Sydenor.UI.Route.Search
             {
                 return false;
             }
-            UIController.Instance.AppCommandDispatcher.Dispatch(new SelectRouteForWorkoutCommand(workoutId, routeId));
+            UIController.Instance.AppCommandDispatcher.Dispatch(new SelectRouteForWorkoutCommand(workoutId.ToString(), routeId));
             // Closes this screen after the selection is dispatched.
             UIController.Instance.ScreensController.Pop();
             return true;

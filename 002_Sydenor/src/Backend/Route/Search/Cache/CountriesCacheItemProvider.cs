@@ -9,6 +9,7 @@ using Sydenor.Backend.Cache.Model;
 using Sydenor.Backend.Cache.Provider;
 using Sydenor.Backend.Http;
 using Sydenor.Backend.Http.RequestManager;
+using Sydenor.Backend.Translation;
 using Sydenor.Backend.Utils.DateTimeHelper;
 using Sydenor.UI.Common;
 using PeldaRia.Logging;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MPCommon.Messages;
+using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.Search;
 using Sydenor.Backend.Sort;
 
@@ -39,6 +40,15 @@ namespace Sydenor.Backend.Route.Search.Model
                 maxSlope: (null, null),
                 avgSlope: (null, null)
             );
+
+        /// <summary>
+        /// Range, text, tag and country filter with no slope bound, authors or flags.
+        /// </summary>
+        public RouteFilterData((int? From, int? To) distance, (int? From, int? To) ascended, string searchedText,
+            List<string> selectedTags, List<CountryIso3166> countries)
+            : this(distance, ascended, (null, null), (null, null), searchedText, selectedTags, countries)
+        {
+        }
 
         /// <summary>
         /// Null text and lists become empty values, so a built instance never starts with null
@@ -117,6 +127,48 @@ namespace Sydenor.Backend.Route.Search.Model
                 SortOrder);
         }
 
+
+        private const string MinDistanceParamName = "search-min-distance";
+        private const string MaxDistanceParamName = "search-max-distance";
+        private const string MinAscendedParamName = "search-min-ascended";
+        private const string MaxAscendedParamName = "search-max-ascended";
+        private const string TextParamName = "search-text";
+        private const string TagsParamName = "search-tags";
+        private const string CountriesParamName = "search-countries";
+
+        /// <summary>
+        /// Reads the filter that UpdateAddress wrote; an address without it gives the default state.
+        /// Countries are held as two-letter codes; unknown codes are dropped.
+        /// </summary>
+        public static RouteFilterData FromAddress(IAddressable address)
+        {
+            int? Read(string name) => address.TryGetParameter<int>(name, out var value) ? value : null;
+            List<string> ReadList(string name) =>
+                address.TryGetParameter(name, out string value) && !string.IsNullOrEmpty(value) ? value.Split(',').ToList() : new List<string>();
+            address.TryGetParameter(TextParamName, out string text);
+            var countries = ReadList(CountriesParamName)
+                .Select(code => CountryIso3166.Countries.FirstOrDefault(c => string.Equals(c.TwoLetterCode, code, StringComparison.OrdinalIgnoreCase)))
+                .Where(c => c != null).ToList();
+            return new RouteFilterData((Read(MinDistanceParamName), Read(MaxDistanceParamName)),
+                (Read(MinAscendedParamName), Read(MaxAscendedParamName)), text, ReadList(TagsParamName), countries);
+        }
+
+        /// <summary>
+        /// The address with this filter's range, text, tag and country values; unset bounds are removed from it.
+        /// </summary>
+        public IAddressable UpdateAddress(IAddressable address)
+        {
+            IAddressable Bound(IAddressable addr, string name, int? value) =>
+                value is { } v ? addr.WithUpdatedParameter(name, v) : addr.WithoutParameter(name);
+            address = address
+                .WithUpdatedParameter(TextParamName, SearchedText ?? string.Empty)
+                .WithUpdatedParameter(TagsParamName, string.Join(",", SelectedTags ?? new List<string>()))
+                .WithUpdatedParameter(CountriesParamName, string.Join(",", (Countries ?? new List<CountryIso3166>()).Select(c => c.TwoLetterCode)));
+            address = Bound(address, MinDistanceParamName, Distance.From);
+            address = Bound(address, MaxDistanceParamName, Distance.To);
+            address = Bound(address, MinAscendedParamName, Ascended.From);
+            return Bound(address, MaxAscendedParamName, Ascended.To);
+        }
 
         public bool AffectsSlope => AffectsSlopeMax || AffectsSlopeAvg;
 

@@ -7,11 +7,11 @@ namespace Sydenor.Backend.Training.Riders.VirtualPartner
     {
         public SelectedVirtualPartnersUpdatedMessage(int routeId, IReadOnlyList<VirtualPartnerData> partners)
         {
-            RouteId = routeId;
-            Partners = partners;
+            TargetRouteId = routeId;
+            SelectedPartners = partners;
         }
 
-        public int RouteId { get; }
-        public IReadOnlyList<VirtualPartnerData> Partners { get; }
+        public int TargetRouteId { get; }
+        public IReadOnlyList<VirtualPartnerData> SelectedPartners { get; }
     }
 }

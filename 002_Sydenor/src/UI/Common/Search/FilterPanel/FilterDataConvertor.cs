@@ -111,5 +111,24 @@ namespace Sydenor.UI.Common.Search.FilterPanel {
         public static float ConvertFromRelative(float min, float max, float relativeValue) {
             return Mathf.Lerp(min, max, relativeValue);
         }
+
+        // The same conversions for a slider's range, its step values and its (possibly open) bounds.
+        public static (float, float) ConvertDistanceToUser((int, int) range, UnitSystem unitSystem) =>
+            (ConvertDistanceToUser(range.Item1, unitSystem), ConvertDistanceToUser(range.Item2, unitSystem));
+
+        public static float[] ConvertAscendedToUser(float[] values, UnitSystem unitSystem) =>
+            System.Array.ConvertAll(values, v => (float)ConvertAscendedToUser(v, unitSystem));
+
+        public static (float? min, float? max) ConvertDistanceToUser((int? From, int? To) values, UnitSystem unitSystem) =>
+            (values.From is { } from ? ConvertDistanceToUser(from, unitSystem) : null, values.To is { } to ? ConvertDistanceToUser(to, unitSystem) : null);
+
+        public static (float? min, float? max) ConvertAscendedToUser((int? From, int? To) values, UnitSystem unitSystem) =>
+            (values.From is { } from ? ConvertAscendedToUser(from, unitSystem) : null, values.To is { } to ? ConvertAscendedToUser(to, unitSystem) : null);
+
+        public static (int? From, int? To) ConvertDistanceToData((float? min, float? max) values, UnitSystem unitSystem) =>
+            (values.min is { } min ? ConvertDistanceToData(min, unitSystem) : null, values.max is { } max ? ConvertDistanceToData(max, unitSystem) : null);
+
+        public static (int? From, int? To) ConvertAscendedToData((float? min, float? max) values, UnitSystem unitSystem) =>
+            (values.min is { } min ? ConvertAscendedToData(min, unitSystem) : null, values.max is { } max ? ConvertAscendedToData(max, unitSystem) : null);
     }
 }
