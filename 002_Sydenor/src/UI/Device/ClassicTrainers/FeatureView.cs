@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using PeldaRia.UI;
@@ -54,6 +55,49 @@ namespace Sydenor.UI.Device.ClassicTrainers
             // inset and 11 unit width.
             featureSelectedValueLabel.Layout(1f, 0.5f, 1f, 0.5f, 0, 0, 53, 0);
             arrow.Layout(1f, 0.5f, 1f, 0.5f, 0, 0, 22, 0);
+        }
+    }
+
+    /// <summary>
+    /// A single section of trainer features with no headers; rows come from Data in order and are
+    /// coloured like the brand and trainer lists.
+    /// </summary>
+    public class FeaturesListViewDataSource : IListViewDataSource
+    {
+        private const string RecycleId = "FeatureView";
+        public List<TrainerFeature> Data = new List<TrainerFeature>();
+
+        public UIRect GetHeader(UIListView listView, int section, out bool autoDestroy)
+        {
+            autoDestroy = true;
+            return null;
+        }
+
+        public float GetHeaderHeight(UIListView listView, int section) => 0;
+
+        public UIListViewItem GetItem(UIListView listView, int section, int row)
+        {
+            var item = (FeatureView)listView.GetRecycledItem(RecycleId);
+            if (item == null)
+            {
+                item = UIRect.Create<FeatureView>(listView.transform);
+                item.RecycleId = RecycleId;
+            }
+
+            item.SetFeatureData(Data[row]);
+            item.name = RecycleId + row;
+            item.BackgroundColor = listView.IsItemSelected(new ListViewPath(section, row)) ? Colors.Blue : row % 2 == 1 ? Colors.Clear : Colors.Black25;
+            return item;
+        }
+
+        public float GetItemHeight(UIListView listView, int section, int row) => FeatureView.ViewHeight;
+
+        public int GetRowCount(UIListView listView, int section) => Data.Count;
+
+        public int GetSectionCount(UIListView listView) => 1;
+
+        public void UpdateItem(UIListView listView, int section, int row)
+        {
         }
     }
 }

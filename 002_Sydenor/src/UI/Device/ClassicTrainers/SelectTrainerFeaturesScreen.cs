@@ -211,14 +211,14 @@ namespace Sydenor.UI.Device.ClassicTrainers
             var botoContinue = navigation.Add(continueButton.ButtonComponent);
 
             var featureNodes = new List<Node>();
-            foreach (var item in FeaturesListView.VisibleItems)
+            foreach (var item in FeaturesListView.VisibleItems.OrderBy(pair => pair.Key).Select(pair => pair.Value))
             {
                 var node = navigation.Add(item.SelectableComponent);
                 featureNodes.Add(node);
             }
 
             var levelNodes = new List<Node>();
-            foreach (var item in LevelsListView.VisibleItems)
+            foreach (var item in LevelsListView.VisibleItems.OrderBy(pair => pair.Key).Select(pair => pair.Value))
             {
                 var node = navigation.Add(item.SelectableComponent);
                 levelNodes.Add(node);
