@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using MPCommon.Messages;
 using System.Threading;
 using System.Threading.Tasks;
 using Sydenor.Backend.Route.Detail;
@@ -9,7 +10,6 @@ using Sydenor.Backend.Route.Search.Model;
 using Sydenor.Backend.Route.PacePartner.Model;
 using Sydenor.Backend.Sort;
 using Sydenor.Backend.User.Model;
-using Sydenor.Backend.Workout.Search;
 
 namespace Sydenor.Backend.Route
 {
@@ -36,6 +36,8 @@ namespace Sydenor.Backend.Route
         /// Loads a route detail from a local file path instead of from a route id.
         /// </summary>
         Task<RouteDetail?> GetCreatorPreviewRouteDetail(string filePath, CancellationToken ct = default);
+
+        Task<Dictionary<string, CountryIso3166>> GetCountriesAsync(CancellationToken ct = default);
 
         Task<RouteSearchResult?> SearchAsync(SearchQuery query, bool searchForWorkout = false, CancellationToken ct = default);
         Task<IReadOnlyList<RouteOverview>?> GetRouteOverviewsAsync(IEnumerable<int> ids, CancellationToken ct = default);
