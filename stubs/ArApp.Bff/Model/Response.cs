@@ -151,7 +151,7 @@ namespace ArApp.Bff.Model.Response
         public List<RouteGeometryPointContractData> SimplifiedGeometryPoints { get; set; }
     }
     public enum EventStatus { Upcoming, WarmUp, Active, Finished }
-    public enum EventType { Race, GroupRide }
+    public enum EventType { Race, GroupRide, SelfPacedGPS }
     public class FeaturedTilesContractData
     {
         public string ContentCaptionTag { get; set; }
@@ -374,7 +374,13 @@ namespace ArApp.Bff.Model.Response
         public DateTime StartedAt { get; set; }
         public string Title { get; set; }
     }
-    public class QuestGoalContractData { }
+    public class QuestGoalContractData
+    {
+        public string Id { get; set; }
+        public string[] Value { get; set; }
+        public bool IsComplete { get; set; }
+        public string DeepLinkUrl { get; set; }
+    }
     public class RewardAvatarPartContractData
     {
         public string ImageUrl { get; set; }
@@ -765,6 +771,8 @@ namespace ArApp.Bff.Model.Response
         public string Period { get; set; }
         public double Value { get; set; }
         public DateTime? Date { get; set; }
+        public string RootName { get; set; }
+        public string IconUrl { get; set; }
     }
     public class RouteSegmentEffortContractData
     {

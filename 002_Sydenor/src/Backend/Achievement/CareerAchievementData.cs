@@ -291,7 +291,7 @@ namespace Sydenor.Backend.Achievement
         /// as the unit. Moving time returns a single space as its unit. Counts use the invariant
         /// culture and an empty unit. Other types yield three empty strings.
         /// </summary>
-        public static (string, string, string) GetAchievementProgressStrings(AchievementType type, double currentProgress, double totalGoal, UnitSystem unitSystem)
+        public static (string, string, string) GetAchievementProgressStrings(this AchievementType type, double currentProgress, double totalGoal, UnitSystem unitSystem)
         {
             switch (type)
             {

@@ -78,7 +78,8 @@ namespace Sydenor.Backend.PersonalRecords
                     var stored = records?.FirstOrDefault(r => r.Type == type && r.Period == period);
                     if (value > 0 && (stored == null || value > stored.Value))
                     {
-                        result.Add(new PersonalRecordItem(type, period, value, now));
+                        var kind = records?.FirstOrDefault(r => r.Type == type);
+                        result.Add(new PersonalRecordItem(type, period, value, now, kind?.RootName, kind?.IconUri));
                     }
                 }
             }
@@ -89,7 +90,8 @@ namespace Sydenor.Backend.PersonalRecords
             Enum.TryParse<PersonalRecordType>(data.Type, true, out var type)
                 ? new PersonalRecordItem(type,
                     Enum.TryParse<PersonalRecordPeriod>(data.Period, true, out var period) ? period : PersonalRecordPeriod.AllTime,
-                    data.Value, data.Date)
+                    data.Value, data.Date, data.RootName,
+                    Uri.TryCreate(data.IconUrl, UriKind.Absolute, out var iconUri) ? iconUri : null)
                 : null;
     }
 }

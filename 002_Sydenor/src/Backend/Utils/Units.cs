@@ -19,7 +19,7 @@ namespace Sydenor.Backend.Utils
 		/// Formats Distance using parts
 		/// <example>1,24 km, 0,01 km, 210 m, 12.00 mi, 1.00 mi, 1023 ft</example>
 		/// </summary>
-		public static string[] FormatDistanceParts(double meters, UnitSystem unitSystem, int? decimalPlaces = null)
+		public static string[] FormatDistanceParts(this double meters, UnitSystem unitSystem, int? decimalPlaces = null)
 		{
 			switch(unitSystem)
 			{
@@ -210,7 +210,7 @@ namespace Sydenor.Backend.Utils
 		/// Formats distance using UnitFormat.Style1
 		/// <example>1,24 km, 12.0 mi, 210 m, 1023 ft</example>
 		/// </summary>
-		public static string FormatDistance(double meters, UnitSystem unitSystem)
+		public static string FormatDistance(this double meters, UnitSystem unitSystem)
 		{
 			// The parts come from the overload without decimalPlaces, so the default bounds and
 			// formatters apply.

@@ -35,5 +35,10 @@ namespace PeldaRia.Maths
         public static float Clamp01(float value) => Clamp(value, 0f, 1f);
 
         public static int RountToInt(double value) => RoundToInt(value);
+
+        /// <summary>
+        /// Both bounds are inclusive.
+        /// </summary>
+        public static bool InBounds(this double value, double min, double max) => value >= min && value <= max;
     }
 }

@@ -69,7 +69,7 @@ namespace Sydenor.UI.Career
         /// model unset.
         /// </summary>
         protected void Setup(string name, string modelPath, Vector2Int textureSize, Vector3 position, Vector3 modelRotation, int layer,
-            CameraSetup cameraSetup, LightSetup[] lightSetups)
+            CameraSetup cameraSetup, params LightSetup[] lightSetups)
         {
             // Moves the whole model hierarchy onto the layer so only this camera and these lights
             // see it.

@@ -159,7 +159,6 @@ namespace Sydenor.UI.CompletionScreen
                 "continueButton",
                 ButtonStyles.Accent.XLarge.With(minWidth: 95),
                 text,
-                enableNavigation: true,
                 action: () => { action?.Invoke(); });
             continueButton.Alpha = 0f;
             continueButton.Label.OverflowMode = TMPro.TextOverflowModes.Ellipsis;

@@ -298,7 +298,7 @@ namespace Sydenor.UI.UserProfile
 			void LayoutAvatarView(float top)
 			{
 				AvatarView.Width = leftColumnReferenceWidth;
-				AvatarView.Height = AvatarView.Width / AvatarView.AspectRatio;
+				AvatarView.Height = AvatarView.Width / UserProfile.Career.AvatarView.ReferenceAspectRatio;
 				AvatarView.Left = 160;
 				AvatarView.Top = top + 160 + 48;
 			}
@@ -504,7 +504,7 @@ namespace Sydenor.UI.UserProfile
 		
 		public void ShowTrophiesDetail()
 		{
-			Common.ScreenSystem.Screens.NavigateTo(new Backend.Route.RouteSegments.TrophiesScreenAddress());
+			Common.ScreenSystem.Screens.NavigateTo(new Backend.ContentProvider.BasicScreenAddress(Backend.ContentProvider.ScreenType.TrophiesScreen));
 		}
 
 		public async void ShowAppearanceSettings()
@@ -663,7 +663,7 @@ namespace Sydenor.UI.UserProfile
 			loadingCareerLevels = false;
 			if (message.Levels != null)
 			{
-				careerLevels = message.Levels;
+				careerLevels = System.Linq.Enumerable.ToList(System.Linq.Enumerable.SelectMany(message.Levels, m => m.Sublevels));
 			}
 
 			UpdateCareer();

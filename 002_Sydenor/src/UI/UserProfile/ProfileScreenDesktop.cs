@@ -30,7 +30,7 @@ namespace Sydenor.UI.UserProfile
 			// avatar visible beside it.
 			if (navigation.Selected == careerDetail)
 			{
-				ContentScrollView.ScrollToTop(animate: false);
+				ContentScrollView.ScrollToTop();
 			}
 		}
 
@@ -113,7 +113,7 @@ namespace Sydenor.UI.UserProfile
 				
 				// The fallback chain picks the nearest node above settings that exists, so
 				// navigation still works when statistics, trophies or achievements add no node.
-				SettingsView.SetupNavigation(navigation, statistiscsBorders.Bottom ?? trophyShowMore ?? achievementsShowAll ?? careerDetail, right: appearanceCustomization);
+				SettingsView.SetupNavigation(navigation, statistiscsBorders.Bottom ?? trophyShowMore ?? achievementsShowAll ?? careerDetail, null, appearanceCustomization);
 				StatisticsView.SetupNavigation(navigation, trophyShowMore ?? achievementsShowAll, settingsBorders.Top, appearanceCustomization);
 
 				backButton.Down(appearanceCustomization).Right(myActivities ?? careerDetail);

@@ -134,7 +134,7 @@ namespace Sydenor.UI.UserProfile
         var ct = destroyCancellationToken;
         // Fetch data on background thread
         await Awaitable.BackgroundThreadAsync();
-        var results = await routeManager.GetRouteSegmentTrophiesAsync(limit: TrophiesDisplayLimit, cancellationToken: ct);
+        var results = await routeManager.GetRouteSegmentTrophiesAsync(limit: TrophiesDisplayLimit, ct: ct);
         // Return to main thread
         await Awaitable.MainThreadAsync();
 

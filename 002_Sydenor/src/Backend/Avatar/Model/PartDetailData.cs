@@ -15,5 +15,7 @@ namespace Sydenor.Backend.Avatar.Model
         [JsonPropertyName("availableColors")] public AvatarColorsData AvailableColors { get; set; }
         [JsonPropertyName("weight")] public double? Weight { get; set; }
         [JsonPropertyName("subcategory")] public string Subcategory { get; set; }
+        [JsonPropertyName("promoImageUrl")] public string PromoImageUrl { get; set; }
+        [JsonPropertyName("description")] public string Description { get; set; }
     }
 }

@@ -14,5 +14,11 @@ namespace Sydenor.Backend.Career.Levels
 
         [JsonPropertyName("reachedAt")]
         public DateTime? ReachedAt { get; set; }
+
+        /// <summary>
+        /// How long the rider took to complete the level.
+        /// </summary>
+        [JsonPropertyName("duration")]
+        public TimeSpan Duration { get; set; }
     }
 }

@@ -21,6 +21,8 @@ namespace Sydenor.Backend.Event.Api
                     return Model.EventType.Race;
                 case ArApp.Bff.Model.Response.EventType.GroupRide:
                     return Model.EventType.GroupRide;
+                case ArApp.Bff.Model.Response.EventType.SelfPacedGPS:
+                    return Model.EventType.SelfPacedGPS;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(type));
             }

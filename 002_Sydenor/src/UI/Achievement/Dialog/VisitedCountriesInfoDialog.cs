@@ -4,6 +4,7 @@ using Caliburn.Micro;
 using MPCommon.Messages;
 using Sydenor.Backend.Achievement.Model;
 using Sydenor.Backend.Career;
+using AchievementCountry = Sydenor.Backend.Career.Model.AchievementCountry;
 using Sydenor.Backend.Translation;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Buttons;

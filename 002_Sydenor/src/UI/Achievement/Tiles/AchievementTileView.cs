@@ -15,6 +15,7 @@ using Sydenor.UI.Common.Tiles.Widgets;
 using PeldaRia.UI;
 using PeldaRia.Utils.Units;
 using UnityEngine;
+using IconPosition = Sydenor.UI.Common.Formatting.IconPosition;
 
 namespace Sydenor.UI.Achievement.Tiles {
     /// <summary>
@@ -120,7 +121,7 @@ namespace Sydenor.UI.Achievement.Tiles {
 
             // Resets the base background before the placeholder is applied and the badge URL is
             // loaded into the blurred background.
-            SetBackgroundImage();
+            SetBackgroundImage(null);
             backgroundImage.Texture = DefaultBackground;
             backgroundImage.Url = achievement.BadgeUrl;
 

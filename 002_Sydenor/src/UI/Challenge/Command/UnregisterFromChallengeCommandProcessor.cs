@@ -35,7 +35,7 @@ namespace Sydenor.UI.Challenge.Command
             }
             catch
             {
-                new Toast(I18n.Get("ChallengeLeaveErrorMessage"), ToastStyle.Error).Show(isWithOpenAnimation: true);
+                new Toast(I18n.Get("ChallengeLeaveErrorMessage"), ToastStyle.Error).Show();
             }
         }
 

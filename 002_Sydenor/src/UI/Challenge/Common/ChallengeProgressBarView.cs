@@ -18,14 +18,14 @@ namespace Sydenor.UI.Challenge.Common
         /// Sets the progress from the challenge.
         /// </summary>
         /// <param name="challenge">The challenge whose progress indicators will be shown.</param>
-        public virtual void Set(ChallengeItem challenge) => Set<ProgressSegmentView.ProgressSegmentView>(challenge);
+        public virtual void Set(ChallengeItem challenge) => Set<ProgressSegmentView>(challenge);
 
         /// <summary>
         /// Sets the progress from the challenge.
         /// </summary>
         /// <param name="challenge">The challenge whose progress indicators will be shown.</param>
         /// <param name="unitSystem">Information about the selected unit systems.</param>
-        public virtual void Set(ChallengeItem challenge, UnitSystem unitSystem) => Set<ProgressSegmentView.ProgressSegmentView>(challenge);
+        public virtual void Set(ChallengeItem challenge, UnitSystem unitSystem) => Set<ProgressSegmentView>(challenge);
 
         /// <summary>
         /// Creates one segment view per challenge segment and fills the finished ones; the returned

@@ -124,8 +124,7 @@ namespace Sydenor.UI.Challenge.Tiles
 
             return Gradients.CreateHorizontalLinearGradientTexture(256, 1,
                 new[] { Colors.WithAlpha(backgroundColor, 0), Colors.WithAlpha(backgroundColor, 0.72f), Colors.WithAlpha(backgroundColor, 0.72f), Colors.WithAlpha(backgroundColor, 0) },
-                new[] { 0f, 0.2f, 0.8f, 1f },
-                0f, 1f
+                new[] { 0f, 0.2f, 0.8f, 1f }
                 );
         }
 

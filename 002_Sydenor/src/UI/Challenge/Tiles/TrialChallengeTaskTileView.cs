@@ -117,16 +117,16 @@ namespace Sydenor.UI.Challenge.Tiles
         {
             switch (taskType)
             {
-                case TrialChallengeTaskType.WORKOUT:
+                case TrialChallengeTaskType.DoWorkout:
                     {
                         return (I18n.Dashboard.Get("trainingTypeWorkout"), Data.Data.WelcomeChallengeTaskWorkoutDescription, IconWorkoutPath);
                     }
-                case TrialChallengeTaskType.TIME_TRIAL:
+                case TrialChallengeTaskType.RideTimeTrial:
                     {
                         return (I18n.Dashboard.Get("startRide"), Data.Data.WelcomeChallengeTaskTimeTrialDescription, IconTimeTrialPath);
                     }
                 // Any task type not listed here falls back to the just-ride texts and icon.
-                case TrialChallengeTaskType.JUST_RIDE:
+                case TrialChallengeTaskType.RideRoute:
                 default:
                     {
                         return (I18n.Dashboard.Get("startRide"), Data.Data.WelcomeChallengeTaskJustRideDescription, IconJustRidePath);

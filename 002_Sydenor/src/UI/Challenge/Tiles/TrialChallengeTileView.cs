@@ -58,7 +58,7 @@ namespace Sydenor.UI.Challenge.Tiles
         {
             // Assigned before base.Initialize, which may read it; the badge is blurred at 100x100
             // with radius 5.
-            eio = Sydenor.UI.Common.Tiles.Utils.TextureBlur.GetBlurredTexture(UnityEngine.Resources.Load<UnityEngine.Texture2D>(TrialChallengeBadgePath), new UnityEngine.Vector2Int(100, 100), 5); 
+            placeholderTexture = Sydenor.UI.Common.Tiles.Utils.TextureBlur.GetBlurredTexture(UnityEngine.Resources.Load<UnityEngine.Texture2D>(TrialChallengeBadgePath), new UnityEngine.Vector2Int(100, 100), 5); 
             base.Initialize();
 
             sunbeams = global::PeldaRia.UI.UIRect.Create<SunbeamsView>(transform, "sunbeams");

@@ -150,7 +150,7 @@ namespace Sydenor.UI.Common.Formatting
             /// </summary>
             private FormatStyle formatStyle;
             
-            public enum FormatStyle {Exact, LessOrEqual}
+            public enum FormatStyle {Exact, LessOrEqual, OneCoinTextMutedIconWhite, OneCoinTagIcon}
             
             /// <summary>
             /// Returns the same instance so the style can be chained onto the constructor.
@@ -178,7 +178,8 @@ namespace Sydenor.UI.Common.Formatting
             {
                 // The caller's textColor is ignored in favour of the yellow colour given in the
                 // constructor. The icon defaults to 32 only when no non-negative height is passed.
-                return base.CreateValueView(transform, style, TextColor, showIcon, iconHeight < 0 ? 32f : iconHeight, iconColor, iconPosition);
+                var muted = formatStyle == FormatStyle.OneCoinTextMutedIconWhite;
+                return base.CreateValueView(transform, style, muted ? Consts.Colors.Design3.Text.Muted : TextColor, showIcon, iconHeight < 0 ? 32f : iconHeight, muted ? Color.white : iconColor, iconPosition);
             }
             
             public Coins(int value) : base(value, "RouteDetailTableCoinsLabel", "Images/Design3/ValueIcons/icon-coin",
@@ -278,7 +279,7 @@ namespace Sydenor.UI.Common.Formatting
             {
                 // The value holds either a float alone or a (rating, count) tuple, depending on
                 // the constructor. Any other value leaves the view unset.
-                RatingView view = Create<RatingView>(transform, GetType().ToString());
+                RatingView view = UIRect.Create<RatingView>(transform, GetType().ToString());
                 
                 if (Value is Tuple<float, int> valueAndCount)
                 {
@@ -798,7 +799,7 @@ namespace Sydenor.UI.Common.Formatting
             /// The label is translated when the constructor runs and stored as the value. No label
             /// key is passed.
             /// </summary>
-            public SmartTrainers() : base(I18n.Get("EventDetailHeaderSmartTrainersText"), iconPath:
+            public SmartTrainers() : base(I18n.Get("EventDetailHeaderSmartTrainersText"), null, iconUrl:
                 "Images/Design3/RouteDetail/icon-smart-trainer")
             {
             }
@@ -806,7 +807,7 @@ namespace Sydenor.UI.Common.Formatting
         
         public class AllTrainers : ApiValueFormatter
         {
-            public AllTrainers() : base(I18n.Get("EventDetailHeaderAllTrainersText"), iconPath:
+            public AllTrainers() : base(I18n.Get("EventDetailHeaderAllTrainersText"), null, iconUrl:
                 "Images/Design3/RouteDetail/icon-bicycle-athletic")
             {
             }
@@ -820,7 +821,7 @@ namespace Sydenor.UI.Common.Formatting
             /// </summary>
             public Secured(bool passwordSecured) : base(passwordSecured
                 ? I18n.Get("EventDetailHeaderProtectedTitle")
-                : I18n.Get("EventDetailHeaderPrivateTitle"), iconPath: "Images/Design3/RouteDetail/icon-lock")
+                : I18n.Get("EventDetailHeaderPrivateTitle"), null, iconUrl: "Images/Design3/RouteDetail/icon-lock")
             {
             }
         }

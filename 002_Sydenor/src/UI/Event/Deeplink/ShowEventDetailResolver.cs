@@ -37,7 +37,7 @@ namespace Sydenor.UI.Event.Deeplink
                 // First open detail, then navigate and close other optional screens that may have been opened.
                 // Inverted behavior, where navigation was first then open detail caused unwanted behavior,
                 // where after opening event detail, other optional screen was still active (e.g. if other was opened behind).
-                await eventManager.GetEventDetailAsync(eventSessionId, allowCachedData: false);
+                await eventManager.GetEventDetailAsync(eventSessionId, force: true);
 
                 // The dashboard's event tab is opened first, so the detail screen stacks above it.
                 Screens.NavigateTo(new DashboardScreenAddress(DashboardScreenTab.EventTab));

@@ -1,3 +1,4 @@
+using System.Linq;
 using Sydenor.UI.Common.Factories;
 using PeldaRia.UI.ListView;
 using UnityEngine.Events;
@@ -41,8 +42,8 @@ namespace Sydenor.UI.Event.StartList
         /// </summary>
         public void SetSelectedItem(RacersListItemView listViewItem)
         {
-            var path = GetPath(listViewItem);
-            OnItemSelected.Invoke(path.section, path.row);
+            var path = GetPath(listViewItem).GetValueOrDefault();
+            OnItemSelected.Invoke(path.Section, path.Row);
         }
 
         /// <summary>
@@ -53,7 +54,7 @@ namespace Sydenor.UI.Event.StartList
         {
             if (!string.IsNullOrEmpty(selectedItemFirebaseUid))
             {
-                foreach (RacersListItemView item in VisibleItems)
+                foreach (RacersListItemView item in VisibleItems.Values)
                 {
                     if (item.Data.FirebaseUid == selectedItemFirebaseUid)
                     {
@@ -63,8 +64,8 @@ namespace Sydenor.UI.Event.StartList
                 }
             }
 
-            if (VisibleItems.Length > 0)
-                SetSelectedItem((RacersListItemView)VisibleItems[0]);
+            if (VisibleItems.Count > 0)
+                SetSelectedItem((RacersListItemView)VisibleItems[VisibleItems.Keys.Min()]);
         }
 
         protected override void Update()
@@ -86,7 +87,7 @@ namespace Sydenor.UI.Event.StartList
 
             // Every visible row is cleared first, then the selected paths are marked, because
             // recycled rows may still show an old highlight.
-            foreach (RacersListItemView item in VisibleItems)
+            foreach (RacersListItemView item in VisibleItems.Values)
             {
                 item.Selected = false;
             }

@@ -115,22 +115,22 @@ namespace Sydenor.UI.Event.Tiles
 
             // EventTypeTag returns null for types other than race or group ride, so those tags
             // have no text.
-            AddTag(tagText: EventTypeTag(viewModel.Type), backgroundColor: Colors.Design3.Background.Canvas);
+            AddTag(null, EventTypeTag(viewModel.Type), backgroundColor: Colors.Design3.Background.Canvas);
 
             if (!viewModel.IsPublic)
             {
-                AddTag("Images/Design3/Tiles/icon-lock", backgroundColor: Colors.Design3.Background.Canvas);
+                AddTag("Images/Design3/Tiles/icon-lock", null, backgroundColor: Colors.Design3.Background.Canvas);
             }
 
             // The icon appears when drafting is off, marking events without drafting.
             if (!viewModel.Drafting)
             {
-                AddTag("Images/Design3/Tiles/icon-no-drafting", backgroundColor: Colors.Design3.Background.Canvas);
+                AddTag("Images/Design3/Tiles/icon-no-drafting", null, backgroundColor: Colors.Design3.Background.Canvas);
             }
             
             AddTag(viewModel.IsOnlySmartTrainers
                 ? "Images/Design3/Tiles/icon-smart-trainer"
-                : "Images/Design3/Tiles/icon-bicycle-athletic", backgroundColor: Colors.Design3.Background.Canvas);
+                : "Images/Design3/Tiles/icon-bicycle-athletic", null, backgroundColor: Colors.Design3.Background.Canvas);
 
             if (viewModel.IsSydenorOfficial)
             {

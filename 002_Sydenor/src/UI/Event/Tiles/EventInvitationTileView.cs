@@ -26,9 +26,9 @@ namespace Sydenor.UI.Event.Tiles
             base.AddTags();
 
             // Added after the base tags, so the invitation tag always comes last.
-            AddTag(tagText: I18n.Get("EventInvitationTileInvitationTag"),
+            AddTag(null, I18n.Get("EventInvitationTileInvitationTag"),
                 backgroundColor: Colors.Design3.NonContextual.ElectricIndigo.Default,
-                foregroundColor: Colors.Design3.Text.Default);
+                textColor: Colors.Design3.Text.Default);
         }
     }
 }

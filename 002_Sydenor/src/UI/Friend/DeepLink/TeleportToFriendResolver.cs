@@ -38,7 +38,7 @@ namespace Sydenor.UI.Friend.DeepLink
             if (!HasValidData(friendData))
             {
                 new Toast(I18n.Get("DeeplinkTeleportToFriendFailedMessage"), ToastStyle.Warning)
-                    .Show(notifyUser: true);
+                    .Show();
                 return;
             }
             

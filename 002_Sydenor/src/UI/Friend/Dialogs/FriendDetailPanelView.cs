@@ -396,7 +396,7 @@ namespace Sydenor.UI.Friend.Dialogs
         {
             // Each view is destroyed before the list is cleared, because clearing alone would
             // leave the old views in the scene.
-            attributes.ForEach(x => x.gameObject.Destroy(false));
+            attributes.ForEach(x => x.gameObject.Destroy());
             attributes.Clear();
         }
 
@@ -608,13 +608,13 @@ namespace Sydenor.UI.Friend.Dialogs
 
         public void UpdateNavigation(UINavigation navigation)
         {
-            var closeNode = navigation.Add(closeButton.ButtonComponent, updateInteractability: true);
+            var closeNode = navigation.Add(closeButton.ButtonComponent);
             Node actionNode = null;
 
 
             if (routeBackground.Active)
             {
-                actionNode = navigation.Add(actionButton.ButtonComponent, updateInteractability: true);
+                actionNode = navigation.Add(actionButton.ButtonComponent);
             }
 
             navigation.Default = closeNode;

@@ -74,7 +74,7 @@ namespace Sydenor.UI.GlobalChallenge.Content {
 
             Sprite inviteFriendsIcon = Resources.Load<Sprite>("Images/Design3/RouteDetail/icon-hyperlink");
 
-            joinButton = AddButton("joinButton", ButtonStyles.Accent.Jumbo, I18n.Get("GlobalChallengeDetailJoinChallengeButton"), Resources.Load<Sprite>("Images/Design3/RouteDetail/icon-user_plus"), async: controlComponent.RegisterToChallengeAsync);
+            joinButton = AddButton("joinButton", ButtonStyles.Accent.Jumbo, I18n.Get("GlobalChallengeDetailJoinChallengeButton"), Resources.Load<Sprite>("Images/Design3/RouteDetail/icon-user_plus"), asyncAction: controlComponent.RegisterToChallengeAsync);
             // Starts hidden so an unjoined state never shows before data arrives; Populate sets
             // the real visibility.
             joinButton.Active = false;

@@ -46,7 +46,7 @@ namespace Sydenor.UI.GlobalChallenge.Content
             ClearIcons();
             for (var i = 0; i < stages.Count; i++)
             {
-                var stageIcon = UIRect.Create<UICachedRawImageView>(transform, $"{nameof(stageIcon)}{i}");
+                var stageIcon = UIRect.Create<UICachedRawImageView>(transform, $"stageIcon{i}");
                 stageIcon.Size = new Vector2(StageIconSize, StageIconSize);
                 // Badges start faded at 0.24 alpha and go full only for completed stages.
                 stageIcon.Alpha = 0.24f;
@@ -55,7 +55,7 @@ namespace Sydenor.UI.GlobalChallenge.Content
                 stageIcon.Url = stages[i].BadgeUrl;
                 stageIcons.Add(stageIcon);
                 
-                var stageCompletedIcon = UIRect.Create<UIImage>(transform, $"{nameof(stageCompletedIcon)}{i}");
+                var stageCompletedIcon = UIRect.Create<UIImage>(transform, $"stageCompletedIcon{i}");
                 stageCompletedIcon.Sprite = Resources.Load<Sprite>("Images/Design3/GlobalChallenge/Icons/icon-yes-bold");
                 stageCompletedIcon.Size = new Vector2(StageCompletedIconSize, StageCompletedIconSize);
                 stageCompletedIcon.Color = Colors.Design3.NonContextual.JonquilYellow.Default;

@@ -71,7 +71,7 @@ namespace Sydenor.UI.GlobalChallenge.Content
                 I18n.Get("GlobalChallengeDetailMoreInfoButton"), Resources.Load<Sprite>("Images/Design3/MainScreen/ContentMenu/icon-new-window"));
             moreInfoBtn.SetPreferredSize();
             joinChallengeBtn = ButtonFactory.Design3.Create(transform, JoinAnalyticName, ButtonStyles.Accent.XLarge, 
-                I18n.Get("GlobalChallengeDetailJoinChallengeButton"), action: controlComponent.RegisterToChallengeAsync);
+                I18n.Get("GlobalChallengeDetailJoinChallengeButton"), asyncAction: controlComponent.RegisterToChallengeAsync);
 
             joinChallengeBtn.SetPreferredSize();
         }

@@ -157,7 +157,7 @@ namespace Sydenor.UI.GlobalChallenge.Dialogs {
             moreInfo = ButtonFactory.Design3.Create(contentScrollView.Content.transform, "moreInfo",
                                                     ButtonStyles.TextLinkButton, I18n.Get("GlobalChallengeMoreOnSydenor").ToUpper(),
                                                     null, true, Controller.OpenMoreInfoUrl);
-            moreInfo.Label.Style(LabelStyles.Text24Bold);
+            LabelFactory.Design3.Style(moreInfo.Label, LabelStyles.Text24Bold);
             moreInfo.Hidden = true;
             realRewardsLabel = LabelFactory.Design3.Create(contentScrollView.Content.transform, "realRewardsLabel",
                                                               LabelStyles.Text24ExtraBold, Colors.Design3.Text.Default);

@@ -70,7 +70,7 @@ namespace Sydenor.UI.GlobalChallenge.Tiles
                 nameof(joinButton),
                 ButtonStyles.Accent.Large,
                 I18n.Get("ChallengeTileJoinButtonShort"),
-                onClick: controlComponent.RegisterToChallengeAsync);
+                asyncAction: controlComponent.RegisterToChallengeAsync);
 
             progressView = UIRect.Create<GlobalChallengeTileProgressView>(transform);
             registeredUsersLabel = ImageLabelFactory.Design3.Create(
@@ -108,7 +108,7 @@ namespace Sydenor.UI.GlobalChallenge.Tiles
             backgroundImage.Color = Colors.Clear;
             backgroundImage.Loaded += () => backgroundImage.Color = Colors.White;
             
-            joinButton.ButtonComponent.SetNavigation(UnityEngine.UI.Navigation.Mode.None);
+            UINavigation.SetNavigation(joinButton.ButtonComponent, UnityEngine.UI.Navigation.Mode.None);
         }
 
         public void Set(GlobalChallengeTileContainer dataContainer, UnitSystem unitSystem)

@@ -116,10 +116,10 @@ namespace Sydenor.UI.LongTermChallenge.Content
 
             nextStageButton = ButtonFactory.Design3.Create(route.transform, nameof(nextStageButton),
                 ButtonStyles.Tertiary.LargeRoundIcon, icon: Resources.Load<Sprite>("Images/Design3/LongTermChallenge/Icons/icon-chevron-right"),
-                animated: true, onClick: () => SelectAdjacentStage(true));
+                onClick: () => SelectAdjacentStage(true));
             previousStageButton = ButtonFactory.Design3.Create(route.transform, nameof(previousStageButton),
                 ButtonStyles.Tertiary.LargeRoundIcon, icon: Resources.Load<Sprite>("Images/Design3/LongTermChallenge/Icons/icon-chevron-left"), 
-                animated: true, onClick: () => SelectAdjacentStage(false));
+                onClick: () => SelectAdjacentStage(false));
             
             routeInfoDescription = LabelFactory.Design3.Create(route.transform, nameof(routeInfoDescription),
                 LabelStyles.Text24Bold, Design3.Text.Subtle, I18n.Get("LongTermChallengeCurrentStageDescription", 1));

@@ -75,7 +75,8 @@ namespace Sydenor.UI.Quest.Content
             
             claimButton = ButtonFactory.Design3.Create(transform, "claimButton",
                 ButtonStyles.Accent.Large, I18n.Get("questLogCollectRewardButton"),
-                active: false, onClick: ClaimMainReward);
+                onClick: ClaimMainReward);
+            claimButton.Active = false;
 
             rewardClaimedLabel = LabelFactory.Design3.Create(transform, "rewardClaimedLabel",
                 LabelStyles.Text24Bold, Colors.Design3.Text.Subtle, I18n.Get("questLogRewardCollected"));
@@ -126,7 +127,7 @@ namespace Sydenor.UI.Quest.Content
             }
             else
             {
-                new Toast(I18n.Get("questLogFailedToClaimReward"), ToastStyle.Error).Show(autoHide: true);
+                new Toast(I18n.Get("questLogFailedToClaimReward"), ToastStyle.Error).Show();
             }
         }
        
@@ -151,7 +152,7 @@ namespace Sydenor.UI.Quest.Content
             // part or quest id counts as a failure, since a claim needs both.
             if (controlComponent == null || rewardPart == null || string.IsNullOrEmpty(mainRewardQuestId))
             {
-                new Toast(I18n.Get("questLogFailedToClaimReward"), ToastStyle.Error).Show(autoHide: true);
+                new Toast(I18n.Get("questLogFailedToClaimReward"), ToastStyle.Error).Show();
                 return null;
             }
 

@@ -93,7 +93,7 @@ namespace Sydenor.UI.Quest.Content
                     else
                     {
                         new Toast(I18n.Get("questLogFailedToClaimReward"), ToastStyle.Error)
-                            .Show(autoHide: true);
+                            .Show();
                     }
                 });
         }

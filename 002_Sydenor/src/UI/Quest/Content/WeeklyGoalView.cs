@@ -50,7 +50,7 @@ namespace Sydenor.UI.Quest.Content
         {
             return goalType switch
             {
-                GoalType.Distance => $"{Units.ConvertDistance(progress, unitSystem, toString: true):0.00}",
+                GoalType.Distance => $"{Units.ConvertDistance(progress, unitSystem, alwaysKmOrMiles: true):0.00}",
                 GoalType.Climb => $"{Units.ConvertClimb(progress, unitSystem):0}",
                 GoalType.Workout => $"{progress:0}",
                 _ => string.Empty

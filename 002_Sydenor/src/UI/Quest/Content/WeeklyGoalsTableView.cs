@@ -99,13 +99,13 @@ namespace Sydenor.UI.Quest.Content
         private void SetGoalView(WeeklyGoalView view, WeeklyGoalData data)
         {
             view.Set(data, 
-                ctaCallback: () => { 
+                ctaAction: () => { 
                     uiAnalyticsManager.SendInteraction(this, $"{data.Id}/invoke");
                     // Goals without a deep link only log the interaction.
                     if (!string.IsNullOrEmpty(data.DeepLinkUrl))
                         deepLinkProcessor.ProcessDeepLink(new Uri(data.DeepLinkUrl));
                 },
-                claimCallback: () => { 
+                claimAction: () => { 
                     // AsyncCall runs the claim without blocking the click; exceptions are caught
                     // inside ClaimGoal and logged.
                     SafeAsyncCallExtension.AsyncCall(ClaimGoal());

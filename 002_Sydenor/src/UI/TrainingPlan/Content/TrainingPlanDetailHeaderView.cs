@@ -5,6 +5,7 @@ using Sydenor.UI.Common.Content.ContainerViews.DetailPage;
 using Sydenor.UI.Common.Tiles.Widgets;
 using ArApp.Bff.Model.Content.Response.TrainingPlan;
 using PeldaRia.UI;
+using TrainingPlanState = Sydenor.Backend.TrainingPlan.Model.TrainingPlanState;
 using System.Linq;
 using UnityEngine;
 
@@ -27,11 +28,11 @@ namespace Sydenor.UI.TrainingPlan.Content
 
             ClearTags();
 
-            if (data.State == TrainingPlanState.Done)
+            if (data.State == TrainingPlanState.Completed)
             {
                 AddDoneTag();
             }
-            else if (data.State == TrainingPlanState.Joined)
+            else if (data.State == TrainingPlanState.InProgress)
             {
                 AddJoinedTag();
             }
@@ -54,7 +55,7 @@ namespace Sydenor.UI.TrainingPlan.Content
 
             // The progress bar shows only once the plan is joined or done; a plan in state None
             // keeps it hidden, though the values below are still set.
-            ProgressView.Active = data.State != TrainingPlanState.None;
+            ProgressView.Active = data.State != TrainingPlanState.NotRegistered;
 
             var progressData = GetProgress(data);
 

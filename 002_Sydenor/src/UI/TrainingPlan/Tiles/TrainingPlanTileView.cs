@@ -13,7 +13,6 @@ using Sydenor.UI.Common.Views;
 using Sydenor.UI.TrainingPlan.Content;
 using PeldaRia.Utils.Units;
 using UnityEngine;
-using TrainingPlanState = ArApp.Bff.Model.Content.Response.TrainingPlan.TrainingPlanState;
 
 namespace Sydenor.UI.TrainingPlan.Tiles
 {
@@ -62,11 +61,11 @@ namespace Sydenor.UI.TrainingPlan.Tiles
             backgroundImage.Texture = tpBackgroundPlaceholderTexture;
             
             joinedTag = AddTag("Images/Design3/Tiles/icon-tag-checkmark", I18n.Get("JoinedTag").ToUpper(),
-                Colors.Design3.NonContextual.Eucalyptus.Default, fontColor: Colors.Design3.NonContextual.DarkInkBlue.Default,
+                Colors.Design3.NonContextual.Eucalyptus.Default, textColor: Colors.Design3.NonContextual.DarkInkBlue.Default,
                 iconColor:Colors.Design3.NonContextual.DarkInkBlue.Default);
             
             completedTag = AddTag("Images/Design3/Tiles/icon-tag-checkmark", I18n.Get("DoneTag").ToUpper(),
-                Colors.Design3.NonContextual.JonquilYellow.Default, fontColor: Colors.Design3.NonContextual.DarkInkBlue.Default,
+                Colors.Design3.NonContextual.JonquilYellow.Default, textColor: Colors.Design3.NonContextual.DarkInkBlue.Default,
                 iconColor:Colors.Design3.NonContextual.DarkInkBlue.Default);
 
             // Built once here and only switched on or off per plan in SetProgress.
@@ -107,7 +106,7 @@ namespace Sydenor.UI.TrainingPlan.Tiles
             // language.
             joinedTag.Set(I18n.Get("JoinedTag"));
             completedTag.Set(I18n.Get("DoneTag"));
-            joinedTag.Active = plan.State == TrainingPlanState.Registered;
+            joinedTag.Active = plan.State == TrainingPlanState.InProgress;
             completedTag.Active = plan.State == TrainingPlanState.Completed;
             SetDynamicTags(plan.Tags);
             SetProgress(plan);

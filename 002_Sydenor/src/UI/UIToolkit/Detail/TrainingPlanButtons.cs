@@ -64,10 +64,10 @@ namespace Sydenor.UI.UIToolkit.Detail
             
             // NotJoined shows only Join, Joined shows Ride next and Leave, Done shows only Repeat;
             // any other state hides all four.
-            joinButton.SetDisplay(data.State == TrainingPlanState.NotJoined);
-            rideNextButton.SetDisplay(data.State == TrainingPlanState.Joined);
-            leaveButton.SetDisplay(data.State == TrainingPlanState.Joined);
-            repeatButton.SetDisplay(data.State == TrainingPlanState.Done);
+            joinButton.SetDisplay(data.State == TrainingPlanState.NotRegistered);
+            rideNextButton.SetDisplay(data.State == TrainingPlanState.Active);
+            leaveButton.SetDisplay(data.State == TrainingPlanState.Active);
+            repeatButton.SetDisplay(data.State == TrainingPlanState.Completed);
         }
 
         /// <summary>

@@ -95,9 +95,9 @@ namespace Sydenor.UI.UIToolkit.Detail
         void SetProgress(TrainingPlanHeaderViewModel data)
         {
             // Progress only shows once the plan has been joined, covering both Joined and Done.
-            progress.SetDisplay(data.State != TrainingPlanState.NotJoined);
+            progress.SetDisplay(data.State != TrainingPlanState.NotRegistered);
 
-            if (data.State != TrainingPlanState.NotJoined)
+            if (data.State != TrainingPlanState.NotRegistered)
             {
                 progressElements.Clear();
                 int total = data.TrainingUnitsCount;
@@ -144,7 +144,7 @@ namespace Sydenor.UI.UIToolkit.Detail
             // Status tag goes first, then content tags; tags are rebuilt on every Set.
             tags.Clear();
             
-            if (data.State == TrainingPlanState.Done)
+            if (data.State == TrainingPlanState.Completed)
             {
                 tags.Add(new TileTag(tagAsset.CloneTree(),
                     text: I18n.Get("DoneTag"),
@@ -153,7 +153,7 @@ namespace Sydenor.UI.UIToolkit.Detail
                     icon: "Images/Design3/RouteDetail/icon-yes-bold",
                     iconColor: Colors.Text.OnColor).Root);
             }
-            else if (data.State == TrainingPlanState.Joined)
+            else if (data.State == TrainingPlanState.InProgress)
             {
                 tags.Add(new TileTag(tagAsset.CloneTree(),
                     text: I18n.Get("JoinedTag"),

@@ -144,9 +144,9 @@ namespace Sydenor.UI.UserProfile.AvatarSetup
                 // Ranks are scaled by 10 to the 10-dot scale and rounded; a rank of 74 shows 7
                 // dots, 75 shows 8 with Math.Round's banker's rounding only at exact .5 values
                 // such as 25 giving 2.
-                aeroRankView.Set(Tiles.Type.Aero, 10, (int) Math.Round(userPart.AeroRank / 10d),
+                aeroRankView.Set(Backend.Avatar.AvatarPhysicsData.Type.Aero, 10, (int) Math.Round(userPart.AeroRank / 10d),
                     (int) Math.Round(previewPart.AeroRank / 10d));
-                weightRankView.Set(Tiles.Type.Weight, 10, (int) Math.Round(userPart.WeightRank / 10d),
+                weightRankView.Set(Backend.Avatar.AvatarPhysicsData.Type.Weight, 10, (int) Math.Round(userPart.WeightRank / 10d),
                     (int) Math.Round(previewPart.WeightRank / 10d));
                 comparedToLabel.Text = I18n.Get("GarageComparedToLabel", userPart.Title);
             }

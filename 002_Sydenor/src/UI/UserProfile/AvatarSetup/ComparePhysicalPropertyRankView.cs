@@ -2,6 +2,7 @@ using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.NewContent.Tiles;
+using Type = Sydenor.Backend.Avatar.AvatarPhysicsData.Type;
 
 using PeldaRia.UI;
 using PeldaRia.Utils;

@@ -54,8 +54,8 @@ namespace Sydenor.UI.UserProfile.Career
                 parent: transform,
                 name: "AvatarCustomizationButton",
                 style: ButtonStyles.Secondary.Large,
-                title: I18n.Other.Get("profileAvatarCustomization"),
-                clickCallback: OnAvatarCustomizationButtonClicked);
+                text: I18n.Other.Get("profileAvatarCustomization"),
+                onClick: OnAvatarCustomizationButtonClicked);
 
             AvatarCustomizationButton.GetAnalytics().Init("Avatar_ShowGarage", "AvatarView_AppearanceSettings");
 

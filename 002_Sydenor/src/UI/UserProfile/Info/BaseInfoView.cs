@@ -27,7 +27,7 @@ namespace Sydenor.UI.UserProfile.Info
             BackgroundColor = Colors.Design3.Background.Canvas;
 
             titleLabel = LabelFactory.Design3.Create(
-                transform: transform,
+                parent: transform,
                 name: "titleLabel",
                 style: LabelStyles.Text14,
                 color: Colors.Design3.Text.Muted);

@@ -54,7 +54,7 @@ namespace Sydenor.UI.UserProfile.PersonalRecords
             base.Initialize();
 
             titleLabel = LabelFactory.Design3.Create(
-                transform: transform,
+                parent: transform,
                 name: "titleLabel",
                 style: LabelStyles.Uppercase24,
                 color: Colors.Design3.Text.Default,
@@ -185,7 +185,7 @@ namespace Sydenor.UI.UserProfile.PersonalRecords
             }
 
             var activityNameLabel = LabelFactory.Design3.Create(
-                transform: transform,
+                parent: transform,
                 name: null,
                 style: LabelStyles.Text24Bold,
                 color: Colors.Design3.Text.Muted,
@@ -258,7 +258,7 @@ namespace Sydenor.UI.UserProfile.PersonalRecords
             }
 
             return LabelFactory.Design3.Create(
-                transform: transform,
+                parent: transform,
                 name: $"typeName_{item.RootName}",
                 style: LabelStyles.Text24ExtraBold,
                 color: Colors.Design3.Text.Default,

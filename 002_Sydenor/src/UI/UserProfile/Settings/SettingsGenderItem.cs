@@ -78,7 +78,7 @@ namespace Sydenor.UI.UserProfile.Settings
       currentlyEditedSettingsItem = this;
 
       Dropdown.Text = valueLabel.Text;
-      Dropdown.ShowItems();
+      Dropdown.ItemsView.Active = true;
 
       editing = true;
     }

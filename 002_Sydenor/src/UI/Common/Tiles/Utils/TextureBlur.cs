@@ -11,8 +11,9 @@ namespace Sydenor.UI.Common.Tiles.Utils
         /// The source scaled to the given size, then blurred with three box passes of the given
         /// radius in pixels each way (close to a gaussian).
         /// </summary>
-        public static Texture2D GetBlurredTexture(Texture2D source, Vector2Int size, float blurAmount)
+        public static Texture2D GetBlurredTexture(Texture image, Vector2Int size, float blurAmount)
         {
+            var source = image as Texture2D;
             int width = Mathf.Max(1, size.x), height = Mathf.Max(1, size.y);
             var pixels = new Color[width * height];
             if (source != null)

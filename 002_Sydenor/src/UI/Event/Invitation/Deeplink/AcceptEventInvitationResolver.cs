@@ -46,10 +46,10 @@ namespace Sydenor.UI.Event.Invitation.Deeplink
                 // Inverted behavior, where navigation was first then invitation accept caused unwanted behavior,
                 // where after accepting an invitation, other invitation screen was displayed (e.g. if another was opened behind).
                 EventInvitationDetail invitationDetail =
-                    await eventManager.GetEventInvitationDetailAsync(invitationId, allowCachedData: false);
+                    await eventManager.GetEventInvitationDetailAsync(invitationId, force: true);
                 // The invitation id is passed as the invitation token. The event id comes from
                 // fresh, uncached detail data.
-                await eventManager.RegisterAsync(invitationDetail.Event.Id, registrationToken: null, eventInvitationToken: invitationId);
+                await eventManager.RegisterAsync(invitationDetail.Event.Id, passphrase: null, invitationId: invitationId);
 
                 // Screens are removed only after registration succeeds. If an earlier step throws,
                 // every screen stays open.

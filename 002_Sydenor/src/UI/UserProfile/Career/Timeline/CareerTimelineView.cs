@@ -221,11 +221,11 @@ namespace Sydenor.UI.UserProfile.Career.Timeline
             {
                 view.SetExperience(mainLevelData.Experience, mainLevelDataNext.Experience);
 
-                if (mainLevelData.CompletionData != null &&
-                    mainLevelDataNext.CompletionData != null)
+                if (mainLevelData.CompletionData?.ReachedAt != null &&
+                    mainLevelDataNext.CompletionData?.ReachedAt != null)
                 {
-                    view.SetDate(mainLevelData.CompletionData.ReachedAt,
-                        mainLevelDataNext.CompletionData.ReachedAt);
+                    view.SetDate(mainLevelData.CompletionData.ReachedAt.Value,
+                        mainLevelDataNext.CompletionData.ReachedAt.Value);
                 }
             }
             else
@@ -281,7 +281,8 @@ namespace Sydenor.UI.UserProfile.Career.Timeline
                 // Fractional days are truncated toward zero, so 2.9 days shows as 2.
                 var days = (int) sublevel.CompletionData.Duration.TotalDays;
                 view.SetDaysToComplete(days);
-                view.SetGainedDate(sublevel.CompletionData.ReachedAt);
+                if (sublevel.CompletionData.ReachedAt.HasValue)
+                    view.SetGainedDate(sublevel.CompletionData.ReachedAt.Value);
             }
         }
 
