@@ -35,7 +35,7 @@ namespace Sydenor.Backend.Event.Model
             IsPublic = container.IsPublic;
             IsOnlySmartTrainers = container.IsOnlySmartTrainers;
             LateStart = container.LateStart;
-            Owner = container.Owner;
+            Owner = container.CreatedBy?.FirebaseUid;
             ForcePresetMaleId = container.ForcePresetMaleId;
             ForcePresetFemaleId = container.ForcePresetFemaleId;
             IsEnterable = container.IsEnterable;

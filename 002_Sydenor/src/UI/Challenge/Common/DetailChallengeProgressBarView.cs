@@ -33,7 +33,7 @@ namespace Sydenor.UI.Challenge.Common
             }
             else
             {
-                Set<ProgressSegmentView.ProgressSegmentView>(challenge);
+                Set<ProgressSegmentView>(challenge);
             }
         }
 

@@ -29,7 +29,7 @@ namespace Sydenor.UI.Challenge.Content {
         #region UI Lifecycle
 
         protected override DetailProgressView CreateProgressView(string goName) {
-            return Create<ChallengeDetailProgressView>(fatherRect: MainBox, goName: goName);
+            return Create<ChallengeDetailProgressView>(MainBox, goName);
         }
 
         protected override void Initialize() {

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Sydenor.Backend.Challenge.Models;
 using Sydenor.Backend.Http.UrlProvider;
+using RidersPortal = Sydenor.Backend.Http.UrlProvider.RidersPortal;
 using Sydenor.Backend.Training.Command;
 using Sydenor.Backend.User;
 using Sydenor.Backend.Utils;

@@ -483,7 +483,7 @@ namespace Sydenor.UI.Common.Content.ContainerViews.DetailPage
 
         protected SimpleButton AddButton(string buttonName,
             Styles.ButtonStyle style,
-            string text, Sprite icon,
+            string text, Sprite icon = null,
             Action action = null,
             Func<Task> asyncAction = null)
         {
