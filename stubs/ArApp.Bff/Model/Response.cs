@@ -392,10 +392,7 @@ namespace ArApp.Bff.Model.Response
         public List<ArApp.Bff.Model.Content.ContentContractData> RecommendedItems { get; set; }
         public RideNextModeContractData RideNextMode { get; set; }
     }
-    public class RouteAccessibility
-    {
-        public RouteAccessibility Private { get; set; }
-    }
+    public enum RouteAccessibility { Public, Private }
     public class RouteArPropertiesContractData
     {
         public string ArFileUrl { get; set; }
@@ -781,6 +778,7 @@ namespace ArApp.Bff.Model.Response
         public string UserName { get; set; }
         public string ProfileImageUrl { get; set; }
         public double TimeSeconds { get; set; }
+        public RouteSegmentEffortType Type { get; set; }
     }
     public class VirtualLeaderContractData
     {

@@ -119,6 +119,8 @@ namespace UnityEngine
             Broadcast("LateUpdate");
             Canvas.RenderCanvases();
             RunCoroutines(true);
+            for (int n = endOfFrame.Count; n > 0 && endOfFrame.TryDequeue(out var action); n--)
+                try { action(); } catch (Exception e) { Debug.LogException(e); }
             RunDestroys();
 
             var rate = Application.targetFrameRate > 0 ? Application.targetFrameRate : 60;
@@ -359,6 +361,8 @@ namespace UnityEngine
 
         // ---------- main thread ----------
         internal static void Post(Action a) => context.Post(_ => a(), null);
+        static readonly ConcurrentQueue<Action> endOfFrame = new();
+        internal static void AtEndOfFrame(Action a) => endOfFrame.Enqueue(a);
 
         sealed class MainThreadContext : SynchronizationContext
         {
@@ -485,6 +489,7 @@ namespace UnityEngine
         public bool IsCompleted => schedule == null;
         public Awaiter GetAwaiter() => new(this);
         public static Awaitable MainThreadAsync() => new(Player.IsMainThread ? null : c => Player.Post(c));
+        public static Awaitable EndOfFrameAsync() => new(Player.AtEndOfFrame);
         public static Awaitable BackgroundThreadAsync() => new(Player.IsMainThread ? c => ThreadPool.UnsafeQueueUserWorkItem(_ => c(), null) : null);
         public readonly struct Awaiter : ICriticalNotifyCompletion
         {

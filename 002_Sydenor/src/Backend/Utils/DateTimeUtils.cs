@@ -33,7 +33,7 @@ namespace Sydenor.Backend.Utils
         }
 
         /// <summary>Date and time shown to the rider, in local time.</summary>
-        public static string ToSydenorFormattedDatetime(DateTime dateTime)
+        public static string ToSydenorFormattedDatetime(this DateTime dateTime)
         {
             return dateTime.ToLocalTime().ToString("d MMM yyyy, HH:mm", CultureInfo.CurrentCulture);
         }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -17,6 +18,22 @@ namespace Sydenor.Backend.Utils
             }
 
             return first.SequenceEqual(second);
+        }
+
+        /// <summary>
+        /// Moves the first item that matches to index 0, keeping the order of the others; nothing
+        /// changes when none matches.
+        /// </summary>
+        public static void MoveToFront<T>(this List<T> list, Predicate<T> match)
+        {
+            var index = list.FindIndex(match);
+            if (index <= 0)
+            {
+                return;
+            }
+            var item = list[index];
+            list.RemoveAt(index);
+            list.Insert(0, item);
         }
     }
 }

@@ -9,5 +9,10 @@ namespace Sydenor.Backend.Avatar.Model
     public class AvatarColorsData
     {
         [JsonPropertyName("colors")] public List<string> Colors { get; set; } = new List<string>();
+
+        /// <summary>
+        /// The colours are the key points of a gradient to pick along, rather than separate choices.
+        /// </summary>
+        [JsonPropertyName("isGradient")] public bool IsGradient { get; set; }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ArApp.Bff.Model.Response;
+using Sydenor.Backend.Activity.Summary.Model;
 using Sydenor.Backend.Common.Interfaces;
 using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Route.Model;
@@ -122,5 +123,11 @@ namespace Sydenor.Backend.Workout.Model
         {
             return new WorkoutDetail(this);
         }
+
+        /// <summary>
+        /// Saving the new FTP is offered after an FTP test of this workout that was completed.
+        /// </summary>
+        public bool ShouldShowSaveFtpResult(ActivitySummaryFtpTestViewModel ftpTestResult) =>
+            IsFtpTest && ftpTestResult?.IsCompleted == true;
     }
 }

@@ -66,5 +66,11 @@ namespace Sydenor.Backend.Workout.Search
         {
             return HashCode.Combine(Duration, SearchedText, SelectedTags, AllPublic);
         }
+
+        // Bounds in minutes of the short, medium and long duration presets.
+        public const int ShortSlotDuration = 30;
+        public const int MediumSlotDuration = 60;
+
+        public bool AffectsDuration => Duration.min != null || Duration.max != null;
     }
 }

@@ -423,7 +423,7 @@ namespace Sydenor.UI.UIToolkit.ActivitySummary
             eventLeaderboard.SetDisplay(true);
             await eventLeaderboard.Set(leaderboard,
                 controller.IdentifyFriendsInEventLeaderboard,
-                onShowRidersPortal: () => controller.ShowLeaderboardOnRidersPortal().AsyncCall(),
+                showFullLeaderboardAction: () => controller.ShowLeaderboardOnRidersPortal().AsyncCall(),
                 controller.SendFriendRequest);
 
             if (root.panel == null)

@@ -406,7 +406,7 @@ namespace Sydenor.UI.UIToolkit.ActivitySummary
             var image = SnapshotImageInfo.CreatePersonalRecordImage(screenshot, trainingSessionId);
             await snapshotManager.UploadAccomplishmentImage(image);
             // Refreshes the snapshots after the upload so the new image is included.
-            screen.SetSnapshots(hideSnapshotButtons:false);
+            screen.SetSnapshots(focusModeActive: false);
         }
 
         public void OnToggleFtp(bool saveFtp)

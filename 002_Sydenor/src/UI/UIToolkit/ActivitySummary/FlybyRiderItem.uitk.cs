@@ -53,7 +53,7 @@ namespace Sydenor.UI.UIToolkit.ActivitySummary
             name.text = riderInfo.Username;
             var flagImage = new Image() {sprite = CountryFlagImage.CreateSprite(riderInfo.CountryCode)};
             flag.Add(flagImage);
-            gender.text = I18n.Get(riderInfo.Gender == RiderGenderViewModel.Male ? "GenderMale" : "GenderFemale");
+            gender.text = I18n.Get(riderInfo.Gender == Backend.User.UserGender.Male ? "GenderMale" : "GenderFemale");
             team.text = riderInfo.Team;
             time.text = TimeFormatter.Format(riderInfo.FlyByTimeInSeconds, TimeFormat.Style1);
         }

@@ -136,7 +136,7 @@ public class WorkoutGraph : UitkTemplateScript {
         hoverInfo.style.left = Mathf.Clamp(position.x - hoverInfo.layout.width / 2f, 0f, mainGraph.contentRect.width - hoverInfo.layout.width);
         hoverInfoDurationLabel.text = horizontalRuler.GetDurationStringAt(localPosition.x);
         hoverInfoDurationIconTime.SetDisplay(true);
-        hoverInfoEffortLabel.text = effort.FormatPower(UnitFormat.Style1);
+        hoverInfoEffortLabel.text = Units.FormatPower(effort, UnitFormat.Style1);
         var workoutSegment = GetHoverWorkoutSegment(localPosition.x);
         if (workoutSegment == null) {
             //No target Power
@@ -175,7 +175,7 @@ public class WorkoutGraph : UitkTemplateScript {
                 var watt = workoutSegment.PrimaryType.ConvertWorkoutUnitsToWatts(workoutSegment.PrimaryValue, weight, ftp);
                 var color = FtpZoneInfo.GetSegmentZone(workoutSegment.PrimaryValue, ftp, weight,workoutSegment.PrimaryType).Color;
                 
-                hoverInfoTargetLabel.text = watt.FormatPower(UnitFormat.Style1);
+                hoverInfoTargetLabel.text = Units.FormatPower(watt, UnitFormat.Style1);
                 hoverInfoTargetLabel.style.color = color;
 
                 hoverInfoTargetIcon.style.unityBackgroundImageTintColor = color;
@@ -266,8 +266,8 @@ public class WorkoutGraph : UitkTemplateScript {
         );
         horizontalRuler.Duration = workout.Duration;
         horizontalRuler.Type = HorizontalGraphRuler.DurationType.DurationInSeconds;
-        minVerticalLabel.text = 0d.FormatPower();
-        maxVerticalLabel.text = graphRange.FormatPower();
+        minVerticalLabel.text = Units.FormatPower(0d);
+        maxVerticalLabel.text = Units.FormatPower(graphRange);
 
         // The effort line and the hover indicator are raised above the interval blocks so they are
         // not hidden by them.

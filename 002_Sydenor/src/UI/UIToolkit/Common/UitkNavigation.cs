@@ -35,6 +35,10 @@ namespace Sydenor.UI.UIToolkit.Common
                 Targets = targets?.Where(x => x != null).ToList() ?? new List<VisualElement>();
             }
 
+            public NavTarget(params VisualElement[] targets) : this((IEnumerable<VisualElement>)targets)
+            {
+            }
+
             public List<VisualElement> Targets { get; }
 
             public VisualElement Target => Targets?.FirstOrDefault();

@@ -75,7 +75,7 @@ namespace Sydenor.UI.UIToolkit.Dashboard
 
             if (!Address.IsOfScreen(DashboardScreenAddress.Any))
             {
-                Log.Error($"For {typeof(DashboardContentScreen)} is expected address of root {nameof(DashboardScreen)}, address: {{Address}}",
+                Log.Error($"For {typeof(DashboardContentScreen)} is expected address of root DashboardScreen, address: {{Address}}",
                     Address);
                 ShowError();
                 return;
@@ -105,7 +105,7 @@ namespace Sydenor.UI.UIToolkit.Dashboard
                 contentContainers.Clear();
             }
 
-            _ = LoadDataAsync(address, loadCts.Token).AsyncCall();
+            LoadDataAsync(address, loadCts.Token).AsyncCall();
         }
 
 
@@ -158,7 +158,7 @@ namespace Sydenor.UI.UIToolkit.Dashboard
             if (!reloadInBackground)
                 ShowLoading();
 
-            _ = LoadDataAsync(Address, loadCts.Token).AsyncCall();
+            LoadDataAsync(Address, loadCts.Token).AsyncCall();
         }
 
         void Set(IContentContainer container)
@@ -257,8 +257,8 @@ namespace Sydenor.UI.UIToolkit.Dashboard
             base.LoadViews();
 
             name = $"{nameof(DashboardContentScreen)}-empty";
-            contentMenu = new ContentMenu(root.AssertQ("ContentMenu"), ContentMenu.ContentMenuButton.Back);
-            statusBar = new StatusBar(root.AssertQ("StatusBar"));
+            contentMenu = new Common.Elements.Dashboard.ContentMenu(root.AssertQ("ContentMenu"), Common.Elements.Dashboard.ContentMenu.ContentMenuButton.Back);
+            statusBar = new Common.Elements.Dashboard.Status.StatusBar(root.AssertQ("StatusBar"));
             content = root.AssertQ(className: "dynamic-content");
             error = root.AssertQ(className: "dynamic-error-view");
             tryAgainButton = error.AssertQ<Button>();

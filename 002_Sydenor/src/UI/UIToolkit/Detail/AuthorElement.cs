@@ -108,7 +108,7 @@ namespace Sydenor.UI.UIToolkit.Detail
 
             if (search != null)
             {
-                Screens.PopAbove(search);
+                Screens.PopAbove(search, null);
                 Screens.Pop(search);
             }
 

@@ -169,7 +169,7 @@ namespace Sydenor.UI.UIToolkit.Detail
                     // that follow.
                     if (i == 0) marginRight = 48f;
 
-                    AddProgressLabel(progressParts.total, progressParts.progress, progressParts.unit,
+                    AddProgressLabel(progressParts.TargetValue, progressParts.Value, progressParts.Unit,
                         marginRight: marginRight);
                 }
 
@@ -177,7 +177,7 @@ namespace Sydenor.UI.UIToolkit.Detail
             {
                 AddProgressBar((float)data.ChallengeSegments[0].TargetValue, (float)data.ChallengeSegments[0].Value);
                 var progressParts = data.ChallengeSegments[0].GetProgressParts(unitSystem);
-                AddProgressLabel(progressParts.total, progressParts.progress, progressParts.unit);
+                AddProgressLabel(progressParts.TargetValue, progressParts.Value, progressParts.Unit);
             }
             else
             {

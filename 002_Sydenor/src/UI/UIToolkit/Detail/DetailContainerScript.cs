@@ -119,8 +119,7 @@ namespace Sydenor.UI.UIToolkit.Detail
             try
             {
                 result = await contentProvider.GetContentContainerAsync(containerAddress,
-                    skipAddressValidation: true,
-                    cancellationToken: ct);
+                    ct: ct);
                 if (result == null)
                     throw new Exception("Content provider returned null container");
             }
@@ -231,7 +230,7 @@ namespace Sydenor.UI.UIToolkit.Detail
         void Caliburn.Micro.IHandle<ContainerUpdatedMessage>.Handle(ContainerUpdatedMessage message)
         {
             // Reacts to updates of this address or anything under it, not only an exact match.
-            if (!message.Address.IsSubAddressOf(containerAddress, exactSubFolder: false))
+            if (!message.Address.IsSubAddressOf(containerAddress))
                 return;
             
             if (Log.IsDebugEnabled && AppConfig.DebugLog.DebugContentProviders)

@@ -151,9 +151,9 @@ namespace Sydenor.UI.UIToolkit.Detail
 					currentState = EventDetailState.CannotJoin;
 				}
 			}
-			else if (data.Status == EventStatus.Published)
+			else if (data.Status == EventStatus.Upcoming)
 			{
-				// Published events cannot be entered yet, so registered users can only leave here.
+				// Upcoming events cannot be entered yet, so registered users can only leave here.
 				if (data.IsRegistered)
 				{
 					currentState = EventDetailState.Joined;
@@ -169,7 +169,7 @@ namespace Sydenor.UI.UIToolkit.Detail
 			}
 
 			// Watching needs a running session with at least one rider, e.g. WarmUp with 3
-			// registered enables it and Published never does.
+			// registered enables it and Upcoming never does.
 			WatchButtonEnabled = data.RegisteredCount > 0 && data.Status is EventStatus.WarmUp or EventStatus.Active;
 			StartListButtonEnabled = data.RegisteredCount > 0 && data.Status != EventStatus.Finished;
 			

@@ -133,7 +133,7 @@ namespace Sydenor.UI.UIToolkit.Detail
 			elevation.text = formatter.UpClimb.GetFormattedValue();
 			registeredUsers.text = formatter.RegisteredUsers.GetFormattedValue();
 			// Official events show coins in brand style and normal events in normal style.
-			coins.text = formatter.Coins.Style(data.IsOfficial? Sydenor.UI.Common.Formatting.ApiBaseFormatters.Coins.FormatStyle.Brand : Sydenor.UI.Common.Formatting.ApiBaseFormatters.Coins.FormatStyle.Normal).GetFormattedValue();
+			coins.text = formatter.Coins.Style(data.IsOfficial? Sydenor.UI.Common.Formatting.ApiBaseFormatters.Coins.FormatStyle.Exact : Sydenor.UI.Common.Formatting.ApiBaseFormatters.Coins.FormatStyle.LessOrEqual).GetFormattedValue();
 			experience.text = formatter.Experience.GetFormattedValue();
 			// Hides the entire experience block, label and icon, when the formatter has nothing to
 			// show.
@@ -187,8 +187,8 @@ namespace Sydenor.UI.UIToolkit.Detail
 				tags.Add(new TileTag(tagAsset.CloneTree(), I18n.Get("EventDetailHeaderPrivateTitle"), SolidBgColor: Design3.Background.Canvas, TextColor: Design3.Text.Default, IconPath:"Images/Design3/RouteDetail/icon-lock").Root);
 			}
 			
-			// Any type other than Raceday is labeled a group ride.
-			if (data.Type == EventType.Raceday)
+			// Any type other than Race is labeled a group ride.
+			if (data.Type == EventType.Race)
 			{
 				tags.Add(new TileTag(tagAsset.CloneTree(), I18n.Get("EventTileTypeRaceTag"), SolidBgColor: Design3.Background.Canvas, TextColor: Design3.Text.Default).Root);
 			}

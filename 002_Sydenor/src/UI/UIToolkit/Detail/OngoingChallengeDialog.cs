@@ -43,7 +43,11 @@ namespace Sydenor.UI.UIToolkit.Detail
             // A timeout is reported under its own analytics path, so it can be told apart from an
             // explicit skip click even though both return Skip.
             var timeout = Root.AssertQ<TimeoutElement>("TimeoutElement");
-            timeout.Set(TimeSpan.FromSeconds(10), () => Close(Result.Skip), $"{analyticsStatePath}/{challenge.Id}/skip/timeout");
+            timeout.Set(TimeSpan.FromSeconds(10), () =>
+            {
+                timeout.FireAnalytics($"{analyticsStatePath}/{challenge.Id}/skip/timeout");
+                Close(Result.Skip);
+            });
             timeout.Resume();
         }
 

@@ -64,10 +64,10 @@ namespace Sydenor.UI.UIToolkit.Detail
             
             // NotJoined shows only Join, Joined shows Ride next and Leave, Done shows only Repeat;
             // any other state hides all four.
-            joinButton.SetDisplay(data.State == TrainingPlanState.NotJoined);
-            rideNextButton.SetDisplay(data.State == TrainingPlanState.Joined);
-            leaveButton.SetDisplay(data.State == TrainingPlanState.Joined);
-            repeatButton.SetDisplay(data.State == TrainingPlanState.Done);
+            joinButton.SetDisplay(data.State == TrainingPlanState.NotRegistered);
+            rideNextButton.SetDisplay(data.State == TrainingPlanState.Active);
+            leaveButton.SetDisplay(data.State == TrainingPlanState.Active);
+            repeatButton.SetDisplay(data.State == TrainingPlanState.Completed);
         }
 
         /// <summary>
@@ -77,8 +77,8 @@ namespace Sydenor.UI.UIToolkit.Detail
         void ShowLeaveDialog()
         {
             Screens.ShowUitkDialog(new SimpleUitkDialog(
-                message: I18n.Get("TrainingPlanJoinDialogTitle"),
-                description: I18n.Get("TrainingPlanJoinDialogText"),
+                title: I18n.Get("TrainingPlanJoinDialogTitle"),
+                text: I18n.Get("TrainingPlanJoinDialogText"),
                 buttons: new SimpleUitkDialog.ButtonDefinition[]
                 {
                     new (SimpleUitkDialog.ButtonStyle.Alternative, I18n.Get("CancelButton")),
@@ -94,8 +94,8 @@ namespace Sydenor.UI.UIToolkit.Detail
         void ShowRepeatDialog()
         {
             Screens.ShowUitkDialog(new SimpleUitkDialog(
-                message: I18n.Get("TrainingPlanRepeatDialogTitle"),
-                description: I18n.Get("TrainingPlanRepeatDialogText"),
+                title: I18n.Get("TrainingPlanRepeatDialogTitle"),
+                text: I18n.Get("TrainingPlanRepeatDialogText"),
                 buttons: new SimpleUitkDialog.ButtonDefinition[]
                 {
                     new (SimpleUitkDialog.ButtonStyle.Alternative, I18n.Get("TrainingPlanJoinDialogCancel")),

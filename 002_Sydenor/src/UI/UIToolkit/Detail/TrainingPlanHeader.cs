@@ -80,7 +80,7 @@ namespace Sydenor.UI.UIToolkit.Detail
 
             SetPartner();
             SetTags(data);
-            author.Set();
+            author.Set(null);
             
             SetAttributes(data);
             SetProgress(data);
@@ -95,9 +95,9 @@ namespace Sydenor.UI.UIToolkit.Detail
         void SetProgress(TrainingPlanHeaderViewModel data)
         {
             // Progress only shows once the plan has been joined, covering both Joined and Done.
-            progress.SetDisplay(data.State != TrainingPlanState.NotJoined);
+            progress.SetDisplay(data.State != TrainingPlanState.NotRegistered);
 
-            if (data.State != TrainingPlanState.NotJoined)
+            if (data.State != TrainingPlanState.NotRegistered)
             {
                 progressElements.Clear();
                 int total = data.TrainingUnitsCount;
@@ -144,23 +144,23 @@ namespace Sydenor.UI.UIToolkit.Detail
             // Status tag goes first, then content tags; tags are rebuilt on every Set.
             tags.Clear();
             
-            if (data.State == TrainingPlanState.Done)
+            if (data.State == TrainingPlanState.Completed)
             {
                 tags.Add(new TileTag(tagAsset.CloneTree(),
                     text: I18n.Get("DoneTag"),
-                    color: Colors.NonContextual.JonquilYellow.Default,
-                    textColor: Colors.Text.OnColor,
-                    icon: "Images/Design3/RouteDetail/icon-yes-bold",
-                    iconColor: Colors.Text.OnColor).Root);
+                    SolidBgColor: Colors.NonContextual.JonquilYellow.Default,
+                    TextColor: Colors.Text.OnColor,
+                    IconPath: "Images/Design3/RouteDetail/icon-yes-bold",
+                    IconColor: Colors.Text.OnColor).Root);
             }
-            else if (data.State == TrainingPlanState.Joined)
+            else if (data.State == TrainingPlanState.InProgress)
             {
                 tags.Add(new TileTag(tagAsset.CloneTree(),
                     text: I18n.Get("JoinedTag"),
-                    color: Colors.NonContextual.Eucalyptus.Default,
-                    textColor: Colors.Text.OnColor,
-                    icon: "Images/Design3/RouteDetail/icon-yes-bold",
-                    iconColor: Colors.Text.OnColor).Root);
+                    SolidBgColor: Colors.NonContextual.Eucalyptus.Default,
+                    TextColor: Colors.Text.OnColor,
+                    IconPath: "Images/Design3/RouteDetail/icon-yes-bold",
+                    IconColor: Colors.Text.OnColor).Root);
             }
 
             // Null tags and tags with no name are skipped so no empty chips appear.
@@ -168,8 +168,8 @@ namespace Sydenor.UI.UIToolkit.Detail
             {
                 tags.Add(new TileTag(tagAsset.CloneTree(),
                     text: tag.Name,
-                    color: Colors.Background.Canvas,
-                    textColor: tag.Color).Root);
+                    SolidBgColor: Colors.Background.Canvas,
+                    TextColor: tag.Color).Root);
             }
         }
     }

@@ -87,7 +87,7 @@ namespace Sydenor.UI.UIToolkit.DownloadQuality
         {
             navigation.Default = closeButton;
             closeButton.Navigation(navigation).Down(downloadQualityBox);
-            downloadQualityBox.AutoNestedNavigation(navigation, closeButton, null, null);
+            downloadQualityBox.AutoNestedNavigation(navigation, closeButton);
         }
 
         /// <summary>

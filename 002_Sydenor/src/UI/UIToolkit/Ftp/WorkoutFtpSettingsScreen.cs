@@ -28,6 +28,7 @@ using PeldaRia.Utils.Threading;
 using PeldaRia.Utils.Units;
 using UnityEngine.UIElements;
 using Button = UnityEngine.UIElements.Button;
+using QRDialog = Sydenor.UI.UIToolkit.Common.Dialogs.QRDialog;
 
 namespace Sydenor.UI.UIToolkit.Ftp
 {
@@ -175,13 +176,13 @@ namespace Sydenor.UI.UIToolkit.Ftp
                 if (val.HasValue && UserConstants.MmdFtp.IsValid(val.Value))
                 {
                     ftpValueErrorLabel.SetDisplay(false);
-                    ftpValueFieldContainer.Root.AssertQ<TextField>().EnableInClassList("textFieldError", value: false);
+                    ftpValueFieldContainer.Root.AssertQ<TextField>().EnableInClassList("textFieldError", enable: false);
                     ftpValue = val.Value;
                 }
                 else
                 {
                     ftpValueErrorLabel.SetDisplay(true);
-                    ftpValueFieldContainer.Root.AssertQ<TextField>().EnableInClassList("textFieldError", value: true);
+                    ftpValueFieldContainer.Root.AssertQ<TextField>().EnableInClassList("textFieldError", enable: true);
                 }
             };
             ftpValueFieldContainer.Value = ftpValue;
@@ -209,13 +210,13 @@ namespace Sydenor.UI.UIToolkit.Ftp
                 if (val.HasValue && val.GetValueOrDefault() >= MinAthleteId)
                 {
                     athleteIdValueErrorLabel.SetDisplay(false);
-                    athleteIdValueFieldContainer.Root.AssertQ<TextField>().EnableInClassList("textFieldError", value: false);
+                    athleteIdValueFieldContainer.Root.AssertQ<TextField>().EnableInClassList("textFieldError", enable: false);
                     athleteIdValue = val.Value;
                 }
                 else
                 {
                     athleteIdValueErrorLabel.SetDisplay(true);
-                    athleteIdValueFieldContainer.Root.AssertQ<TextField>().EnableInClassList("textFieldError", value: true);
+                    athleteIdValueFieldContainer.Root.AssertQ<TextField>().EnableInClassList("textFieldError", enable: true);
                     // Invalid input stores -1 rather than keeping the last valid id, so the
                     // close-time save writes "-1" as the Id.
                     athleteIdValue = -1;
@@ -233,13 +234,13 @@ namespace Sydenor.UI.UIToolkit.Ftp
                 if (weightInKg != null && UserConstants.MmdWeight.IsValid(weightInKg.Value, UnitSystem.Metric))
                 {
                     weightValueErrorLabel.SetDisplay(false);
-                    weightValueFieldContainer.Root.AssertQ<TextField>().EnableInClassList("textFieldError", value: false);
+                    weightValueFieldContainer.Root.AssertQ<TextField>().EnableInClassList("textFieldError", enable: false);
                     weightValue = weightInKg.Value;
                 }
                 else
                 {
                     weightValueErrorLabel.SetDisplay(true);
-                    weightValueFieldContainer.Root.AssertQ<TextField>().EnableInClassList("textFieldError", value: true);
+                    weightValueFieldContainer.Root.AssertQ<TextField>().EnableInClassList("textFieldError", enable: true);
                 }
             };
             // Sets the value without notification, so the handler above does not run here and
@@ -274,13 +275,13 @@ namespace Sydenor.UI.UIToolkit.Ftp
                 if (val.HasValue && val.Value >= MinBirthYear && val.Value <= maxBirthYear)
                 {
                     birthYearValueErrorLabel.SetDisplay(false);
-                    birthYearValueFieldContainer.Root.AssertQ<TextField>().EnableInClassList("textFieldError", value: false);
+                    birthYearValueFieldContainer.Root.AssertQ<TextField>().EnableInClassList("textFieldError", enable: false);
                     birthYearValue = val.Value;
                 }
                 else
                 {
                     birthYearValueErrorLabel.SetDisplay(true);
-                    birthYearValueFieldContainer.Root.AssertQ<TextField>().EnableInClassList("textFieldError", value: true);
+                    birthYearValueFieldContainer.Root.AssertQ<TextField>().EnableInClassList("textFieldError", enable: true);
                 }
             };
             birthYearValueFieldContainer.Value = birthYearValue;
@@ -302,7 +303,7 @@ namespace Sydenor.UI.UIToolkit.Ftp
                 {
                     var viewModel = QRDialogViewModelFactory.CreateFromStringUrl(
                         powerAndHeartZonesSettingsWebUrl.ToString(),
-                        message: I18n.Get("WorkoutSettingsPowerZoneSettings"));
+                        title: I18n.Get("WorkoutSettingsPowerZoneSettings"));
 
                     var dialog =
                         QRDialog.Create(viewModel);
@@ -484,9 +485,9 @@ namespace Sydenor.UI.UIToolkit.Ftp
 
             // The "toggled" class is set after the dropdown is shown and removed by the close
             // callback, so the button looks pressed while the list is open.
-            ShowDropdown(dropdown, () => genderValueButton.EnableInClassList("toggled", value: false));
+            ShowDropdown(dropdown, () => genderValueButton.EnableInClassList("toggled", enable: false));
 
-            genderValueButton.EnableInClassList("toggled", value: true);
+            genderValueButton.EnableInClassList("toggled", enable: true);
         }
 
         /// <summary>

@@ -208,7 +208,7 @@ namespace Sydenor.UI.UIToolkit.Garage
 
             // The list is hidden until a frame has passed after Init, so it appears only once it
             // has been filled and laid out.
-            await UnityAwaiter.WaitForEndOfFrame();
+            await Awaitable.EndOfFrameAsync();
             list.style.display = DisplayStyle.Flex;
 
             loadingSpinner.SetDisplay(false);
@@ -327,7 +327,7 @@ namespace Sydenor.UI.UIToolkit.Garage
                 renderRider.Resize(412, 512);
                 // The snapshot is taken only after a frame ends, so the render texture holds the
                 // newly set up outfit rather than the previous one.
-                await UnityAwaiter.WaitForEndOfFrame();
+                await Awaitable.EndOfFrameAsync();
                 return renderRider.SaveRenderTextureSnapshot();
             }
             finally

@@ -1,3 +1,4 @@
+using PeldaRia.Utils;
 using PeldaRia.Utils.Threading;
 using System;
 using System.Linq;

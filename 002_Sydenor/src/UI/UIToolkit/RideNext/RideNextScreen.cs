@@ -165,11 +165,11 @@ namespace Sydenor.UI.UIToolkit.RideNext
         {
             foreach (var item in data.RecommendedItems)
             {
-                // Only the first recommended item gets the Challenge button; the comparison is by
+                // Only the first recommended item gets the Recommended button; the comparison is by
                 // reference equality unless the view models override Equals.
                 var buttonType = data.RecommendedItems.First() == item
-                    ? RideNextButtonType.Challenge
-                    : RideNextButtonType.Select;
+                    ? RideNextButtonType.Recommended
+                    : RideNextButtonType.Normal;
 
                 if (item is RouteTileViewModel routeModel)
                     AddRouteTile(routeModel, data.IconUrl, buttonType);

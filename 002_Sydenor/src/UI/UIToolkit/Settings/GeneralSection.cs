@@ -83,7 +83,7 @@ namespace Sydenor.UI.UIToolkit.Settings
 
             this.workoutScreenCustomizationButton.Clicked(() =>
             {
-                WorkoutTrainingScreen.OpenCustomizeScreen(RideScreenVariant.Workout);
+                UIToolkit.Training.WorkoutTrainingScreen.OpenCustomizeScreen(RideScreenVariant.Workout);
             });
 
             this.menuScaleButton.Clicked(() =>

@@ -108,7 +108,7 @@ namespace Sydenor.UI.UIToolkit.Settings
             // SettingsType.
             HintsData = hints?
                 // Filter hints types the client does not expect
-                .Where(h => h.Type.ConvertToSettingsType() is not SettingsType.UNKNOWN)
+                .Where(h => h.Type.ConvertToSettingsType() is not SettingsType.Unknown)
                 // Create dictionary from validated hints
                 .ToDictionary(h => h.Type.ConvertToSettingsType(), h => new SettingsHintData(h))
                 // Fallback to an empty dictionary

@@ -28,13 +28,13 @@ namespace Sydenor.UI.UIToolkit.Training
         public void Start(Func<Task> action)
         {
             finishedAction = action;
-            finishAt = Time.time + DisplaySeconds;
+            finishAt = UnityEngine.Time.time + DisplaySeconds;
             SetDisplay(true);
         }
 
         private void SparseUpdate()
         {
-            if (Time.time >= finishAt)
+            if (UnityEngine.Time.time >= finishAt)
             {
                 Finish();
             }

@@ -226,7 +226,7 @@ namespace Sydenor.UI.UIToolkit.Training
             splitWidget.Init(splitsController);
             lapResultWidget.Init(splitsController);
             draftingWidget.Init(Controller.RideScreenVariant, settings.IsDraftingEnabled(userSettingsManager));
-            lapButton.Init(Controller.CreateLap, settings.IsMultiLap(), Controller.TutorialMode, rideCustomizationManager, Controller.RideScreenVariant);
+            lapButton.Init(Controller.CreateLap, Backend.Training.Settings.TrainingScreenSettingsExtensions.IsMultiLap(settings), Controller.TutorialMode, rideCustomizationManager, Controller.RideScreenVariant);
             pauseButtonWidget.Init(rideCustomizationManager, Controller.RideScreenVariant);
             // In tutorial mode true is passed to force the kudos button on; otherwise null leaves
             // the choice to the widget.

@@ -52,8 +52,8 @@ namespace Sydenor.UI.UIToolkit.UserProfile
 
             routeManager = IoC.Get<IRouteManager>();
 
-            contentMenu = new ContentMenu(root.AssertQ("ContentMenu"), Close);
-            statusBar = new StatusBar(root.AssertQ("StatusBar"));
+            contentMenu = new Common.Elements.Dashboard.ContentMenu(root.AssertQ("ContentMenu"), Close);
+            statusBar = new Common.Elements.Dashboard.Status.StatusBar(root.AssertQ("StatusBar"));
 
             content = root.AssertQ<VisualElement>(null, "dynamic-content");
             error = root.AssertQ<VisualElement>(null, "dynamic-error-view");
@@ -211,7 +211,7 @@ namespace Sydenor.UI.UIToolkit.UserProfile
             var routeBox = trophyElement.AssertQ<VisualElement>("RouteBox");
             routeBox.AssertQ<Label>("RouteName").text  = trophy.RouteName;
             // RouteId arrives as a string; int.Parse throws if it is not a whole number.
-            routeBox.AssertQ<Button>().Clicked(() => Screens.Push(new RouteDetailScreenAddress(int.Parse(trophy.RouteId), append: false)));
+            routeBox.AssertQ<Button>().Clicked(() => Screens.Push(new RouteDetailScreenAddress(int.Parse(trophy.RouteId))));
         }
 
         void ShowError()

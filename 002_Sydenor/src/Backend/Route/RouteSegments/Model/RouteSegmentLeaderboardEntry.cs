@@ -12,10 +12,12 @@ namespace Sydenor.Backend.Route.RouteSegments.Model
             UserName = data.UserName;
             ProfileImageUrl = data.ProfileImageUrl;
             TimeSeconds = data.TimeSeconds;
+            Type = data.Type;
         }
 
         public string UserName { get; }
         public string ProfileImageUrl { get; }
         public double TimeSeconds { get; }
+        public RouteSegmentEffortType Type { get; }
     }
 }

@@ -65,7 +65,7 @@ namespace Sydenor.UI.UIToolkit.ActivitySummary.EventLeaderboard
             flag.sprite = CountryFlagImage.CreateSprite(entry.CountryCode);        
             countryFlagImage.Add(flag);
             // Any gender other than Male is shown with the female label.
-            userGender.text = I18n.Get(entry.Gender == Backend.User.Settings.UserGender.Male ? "GenderMale" : "GenderFemale");
+            userGender.text = I18n.Get(entry.Gender == Backend.User.UserGender.Male ? "GenderMale" : "GenderFemale");
 
             resultTime.text = TimeFormatter.Format(entry.EventResultTime.TotalSeconds, TimeFormat.Style5);
             if(entry.IsWinner)

@@ -209,7 +209,7 @@ namespace Sydenor.UI.UIToolkit.ActivitySummary.Snapshots
             }
             else
             {
-                var toast = new Toast(I18n.Get("SumScreenMaxSnapshotsReached"), ToastStyle.Info.With(icon: "Images/Design3/Toast/icon-snapshot"));
+                var toast = new Toast(I18n.Get("SumScreenMaxSnapshotsReached"), ToastStyle.Info.With(iconPath: "Images/Design3/Toast/icon-snapshot"));
                 toast.Show();
 
                 return;

@@ -372,7 +372,7 @@ public static class WorkoutGraphPainter
                 {
                     noSkipPower.Add(new Vector2(time, float.NaN));
                     noSkipHr.Add(new Vector2(time, float.NaN));
-                    time += skip.Duration;
+                    time += (float)skip.Duration;
                     skip = skipEnumerator.MoveNext() ? skipEnumerator.Current : null;
                 }
 

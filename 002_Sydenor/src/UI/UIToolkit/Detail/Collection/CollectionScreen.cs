@@ -28,6 +28,7 @@ using UnityEngine.UIElements;
 using Button = UnityEngine.UIElements.Button;
 using Debug = UnityEngine.Debug;
 using Resources = UnityEngine.Resources;
+using static Sydenor.UI.UIToolkit.Common.UitkNavigationExtensions;
 
 namespace Sydenor.UI.UIToolkit.Detail.Collection
 {
@@ -418,10 +419,10 @@ namespace Sydenor.UI.UIToolkit.Detail.Collection
 					// closed.
 					var routeSelectionScreen = Screens.GetScreen(s =>
 					{
-						if (s is IAddressableScreen addressableScreen && addressableScreen.Address?.ScreenType is ScreenType.BrowseRoutes or ScreenType.BrowseProgramContent or ScreenType.CollectionDetail)
+						if (s is IAddressableScreen addressableScreen && addressableScreen.Address?.ScreenType is ScreenType.SearchRoutesScreen or ScreenType.WorkoutSelectRouteScreen or ScreenType.CollectionDetailScreen)
 							return true;
 						
-						if (s is DetailContentScreen detailScreen && detailScreen.Address?.ScreenType is ScreenType.DetailRoute or ScreenType.DetailMapLink)
+						if (s is DetailContentScreen detailScreen && detailScreen.Address?.ScreenType is ScreenType.RouteDetailScreen)
 							return true;
 						
 						return false;

@@ -56,7 +56,7 @@ namespace Sydenor.UI.UIToolkit.Garage.Menu
             SetLayout(buttonLayout);
         }
 
-        public void Set(string title, string iconPath, MenuView.ButtonLayout buttonLayout)
+        public void Set(string title, string iconPath, MenuView.ButtonLayout buttonLayout = MenuView.ButtonLayout.Default)
         {
             label.text = title;
             icon.style.backgroundImage = new StyleBackground(Resources.Load<Sprite>(iconPath));

@@ -186,12 +186,12 @@ namespace Sydenor.UI.UIToolkit.RideSettings.PacePartners {
             var allPartners = userSettingsManager.GetRemoteSettings().PacePartners;
             var orderedPartners = userSettingsManager.GetRemoteSettings().PacePartners.Select(pp => {
                 var data = PacePartnerRidersFactory.GetProfileData(pp.Kit);
-                var name = data.Name;
-                var surname = data.Surname;
+                var name = data.name;
+                var avatarUrl = data.avatarUrl;
                 // The ETA comes from the pass whose weight is closest to this partner's weight,
                 // not from an exact match.
                 var pass = pacePartnerPasses.GetClosestPass(pp.Weight);
-                return (kit: pp.Kit, surname, name, eta: pass.Eta, weight: pp.Weight);
+                return (kit: pp.Kit, name, avatarUrl, eta: pass.Eta, weight: pp.Weight);
             }).ToList();
             // Adding another partner is offered only while the count stays below
             // PacePartnerRidersFactory.MaxCount.
@@ -215,12 +215,12 @@ namespace Sydenor.UI.UIToolkit.RideSettings.PacePartners {
         void IHandle<SelectedVirtualPartnersUpdatedMessage>.Handle(SelectedVirtualPartnersUpdatedMessage message) {
             // A null message also returns here, because the null-propagated id never equals
             // RouteId. Updates aimed at other routes are ignored.
-            if (message?.TargetRouteId != RouteId) {
+            if (message?.RouteId != RouteId) {
                 return;
             }
             // Copies the selected partners, so later removals here do not change the message's
             // sequence.
-            ChosenVirtualPartners = message.SelectedPartners.ToList();
+            ChosenVirtualPartners = message.Partners.ToList();
             screen.ReloadVirtualPartners();
         }
 

@@ -360,7 +360,7 @@ namespace Sydenor.UI.UIToolkit.RideSettings.VirtualPartners
 
             var back = backButton;
             // Focus starts on the back button.
-            UitkNavigation.Default = back;
+            navigationToSet.Default = back;
 
             var prAddButton = prItem.AssertQ<Button>("AddButton");
 

@@ -42,7 +42,7 @@ namespace Sydenor.UI.UIToolkit.Search.Filters
 
             button.SetDisplay(true);
             button.Selected = true;
-            button.Text = CreateText(filterState.AvgSlope.min, filterState.AvgSlope.max);
+            button.Text = CreateText(filterState.AvgSlope.From, filterState.AvgSlope.To);
         }
 
         /// <summary>

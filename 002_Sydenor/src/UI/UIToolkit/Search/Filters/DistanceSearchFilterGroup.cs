@@ -47,7 +47,7 @@ namespace Sydenor.UI.UIToolkit.Search.Filters
 
             buttonDistance.SetDisplay(true);
             buttonDistance.Selected = true;
-            buttonDistance.Text = CreateText(filterState.Distance.min, filterState.Distance.max);
+            buttonDistance.Text = CreateText(filterState.Distance.From, filterState.Distance.To);
         }
 
         /// <summary>

@@ -52,11 +52,11 @@ namespace Sydenor.UI.UIToolkit.Search.RouteSearch
 
         private string MinDistancePlaceholder => "0";
 
-        private string MaxDistancePlaceholder => UnitSystem == PeldaRia.Utils.Units.UnitSystem.Metric ? "150+" : "93+";
+        private string MaxDistancePlaceholder => UnitSystem == global::PeldaRia.Utils.Units.UnitSystem.Metric ? "150+" : "93+";
 
         private string MinElevationPlaceholder => "0";
 
-        private string MaxElevationPlaceholder => UnitSystem == PeldaRia.Utils.Units.UnitSystem.Metric ? "3000+" : "9800+";
+        private string MaxElevationPlaceholder => UnitSystem == global::PeldaRia.Utils.Units.UnitSystem.Metric ? "3000+" : "9800+";
 
         private string MinAvgGradePlaceholder => "-15";
         private string MaxAvgGradePlaceholder => "25+";

@@ -63,7 +63,7 @@ namespace Sydenor.UI.UIToolkit.Search.WorkoutSearch
             searchField.RegisterValueChangedCallback(evt =>
             {
                 var filter = controller.CurrentFilter;
-                controller.CurrentFilter = new Backend.Workout.Search.WorkoutFilterData(filter.Duration.Min, filter.Duration.Max,
+                controller.CurrentFilter = new Backend.Workout.Search.WorkoutFilterData(filter.Duration.min, filter.Duration.max,
                     evt.newValue?.Trim() ?? string.Empty, filter.SelectedTags, filter.AllPublic);
             });
 

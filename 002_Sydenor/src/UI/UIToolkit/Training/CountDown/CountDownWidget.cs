@@ -111,7 +111,7 @@ namespace Sydenor.UI.UIToolkit.Training.CountDown
 
             // Once this passes zero it is set to the idle marker below, so the guard above never
             // blocks a finished countdown; only ReStart or a new Start resumes ticking.
-            countDown -= Time.deltaTime;
+            countDown -= UnityEngine.Time.deltaTime;
             signalRAppStateProvider?.SetCountdown(countDown);
 
             // The callback can veto the on-screen update by returning false; with no callback the

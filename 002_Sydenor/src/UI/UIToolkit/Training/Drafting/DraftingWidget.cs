@@ -106,7 +106,7 @@ namespace Sydenor.UI.UIToolkit.Training.Drafting
 
             // A NaN factor keeps the widget shown but hides the rider marker and leaves the text
             // unchanged.
-            if (float.IsNaN(draftingController.Factor))
+            if (double.IsNaN(draftingController.Factor))
             {
                 rider.visible = false;
                 return;
@@ -114,7 +114,7 @@ namespace Sydenor.UI.UIToolkit.Training.Drafting
 
             rider.visible = true;
             // The factor sets the marker position as a percentage: 0.5 gives left 50%.
-            rider.style.left = new Length(draftingController.Factor * 100f, LengthUnit.Percent);
+            rider.style.left = new Length((float)draftingController.Factor * 100f, LengthUnit.Percent);
             
             // Bands: below 0.2 Poor, 0.2 to below 0.6 Good, 0.6 to below 0.9 Great, 0.9 and above
             // Perfect.

@@ -97,7 +97,7 @@ namespace Sydenor.UI.UIToolkit.Training.FindRider
         private VisualElement CreateItem()
         {
             TemplateContainer container = riderElementTemplate.CloneTree();
-            VisualElement element = container.AssertQ(cssClass:RiderItemUssClass);
+            VisualElement element = container.AssertQ(className: RiderItemUssClass);
             // The rider uid is read from userData when the event fires, so a pooled row always
             // reports the rider it currently shows.
             element.RegisterCallback<FocusEvent>(_ => lastFocusedRiderUid = element.userData as string);
@@ -112,7 +112,7 @@ namespace Sydenor.UI.UIToolkit.Training.FindRider
             item.AssertQ<Label>("UserName").text = rider.Username;
             item.AssertQ<RemoteImage>("ProfileImage").Url = rider.AvatarUrl;
             // The uid stored here drives both follow and focus restoring.
-            item.AssertQ(cssClass: RiderItemUssClass).userData = rider.FirebaseUid;
+            item.AssertQ(className: RiderItemUssClass).userData = rider.FirebaseUid;
             
             CareerLevelViewModel levelView = careerManager.GetLeveViewModelByIndex(rider.CareerLevelIndex);
             var levelBadge = item.AssertQ<LevelBadge>();
@@ -141,7 +141,7 @@ namespace Sydenor.UI.UIToolkit.Training.FindRider
                 }
                 else
                 {
-                    VisualElement focusedRider = scrollView.contentContainer.Query(cssClass: RiderItemUssClass)
+                    VisualElement focusedRider = scrollView.contentContainer.Query(className: RiderItemUssClass)
                         .ToList()
                         .FirstOrDefault(x => x.userData is string s && s == lastFocusedRiderUid);
                     
@@ -268,7 +268,7 @@ namespace Sydenor.UI.UIToolkit.Training.FindRider
         {
             navigationToSet.Default = searchInput;
 
-            var riderButtons = scrollView.contentContainer.Query(cssClass: RiderItemUssClass).ToList();
+            var riderButtons = scrollView.contentContainer.Query(className: RiderItemUssClass).ToList();
             VisualElement searchInputRoot = searchInput.Root;
 
             closeButton.Navigation(navigationToSet)

@@ -66,7 +66,7 @@ namespace Sydenor.UI.UIToolkit.Training.FocusMode
             // The third time-widget argument is passed as null here.
             trainingTimeWidget.Init(settings, splitsController, null);
 
-            lapButton.Init(controller.CreateLap, settings.IsMultiLap(), controller.TutorialMode, rideCustomizationManager, controller.RideScreenVariant);
+            lapButton.Init(controller.CreateLap, Backend.Training.Settings.TrainingScreenSettingsExtensions.IsMultiLap(settings), controller.TutorialMode, rideCustomizationManager, controller.RideScreenVariant);
             pauseButtonWidget.Init(rideCustomizationManager, controller.RideScreenVariant);
 
             // Pause stays hidden when the controller does not allow pausing. Its click handler is

@@ -14,6 +14,7 @@ using Sydenor.UI.UIToolkit.Toasts;
 using System;
 using UnityEngine;
 using UnityEngine.UIElements;
+using Styles = Sydenor.UI.Common.Styles;
 
 namespace Sydenor.UI.UIToolkit.Training.Kudos
 {

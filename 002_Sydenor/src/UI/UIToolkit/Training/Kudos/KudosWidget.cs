@@ -14,6 +14,7 @@ using System.Linq;
 using PeldaRia.Utils;
 using UnityEngine;
 using UnityEngine.UIElements;
+using Styles = Sydenor.UI.Common.Styles;
 using Sydenor.UI.UIToolkit.Common.Analytics;
 
 namespace Sydenor.UI.UIToolkit.Training.Kudos

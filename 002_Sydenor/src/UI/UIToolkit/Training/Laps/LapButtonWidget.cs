@@ -102,7 +102,7 @@ namespace Sydenor.UI.UIToolkit.Training.Laps
                 return;
             }
 
-            new Toast(I18n.Training.Get("trainingLapCreatedMessageText"), ToastStyle.Info.With(icon: "Images/Design3/Toast/icon-lap")).Show();
+            new Toast(I18n.Training.Get("trainingLapCreatedMessageText"), ToastStyle.Info.With(iconPath: "Images/Design3/Toast/icon-lap")).Show();
         }
 
         void IHandle<CompAppActionMessage>.Handle(CompAppActionMessage message)

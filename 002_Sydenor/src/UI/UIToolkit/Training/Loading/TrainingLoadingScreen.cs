@@ -119,7 +119,7 @@ namespace Sydenor.UI.UIToolkit.Training.Loading
             {
                 return;
             }
-            var change = progressSpeed * Time.deltaTime;
+            var change = progressSpeed * UnityEngine.Time.deltaTime;
             if (targetProgress == 1f)
             {
                 SetBarProgress(Mathf.Clamp01(currentProgress + change));

@@ -17,6 +17,7 @@ using Sydenor.UI.Workout.Training;
 using PeldaRia.Utils;
 using UnityEngine;
 using UnityEngine.UIElements;
+using Consts = Sydenor.UI.Common.Consts;
 
 namespace Sydenor.UI.UIToolkit.Training.Main {
 	public class MainWidget : BaseMainInfoWidget, ICustomizableEditation, ICustomizableAffected, ICustomizableMock {
@@ -188,7 +189,7 @@ namespace Sydenor.UI.UIToolkit.Training.Main {
 			// Throttles the main and average values to the per-type frequency even though
 			// SparseUpdate runs every 100 ms; resetting lastMainIndicatorUpdate to zero in
 			// ReloadIndicators forces the next call through.
-			if (Time.time - lastMainIndicatorUpdate < targetIndicatorUpdateFrequency.TotalSeconds) {
+			if (UnityEngine.Time.time - lastMainIndicatorUpdate < targetIndicatorUpdateFrequency.TotalSeconds) {
 				return;
 			}
 
@@ -211,7 +212,7 @@ namespace Sydenor.UI.UIToolkit.Training.Main {
 				secondaryValueBox.SetDisplay(true);
 			}
 
-			lastMainIndicatorUpdate = Time.time;
+			lastMainIndicatorUpdate = UnityEngine.Time.time;
 		}
 
 		/// <summary>

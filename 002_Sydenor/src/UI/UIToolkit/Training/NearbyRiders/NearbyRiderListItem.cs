@@ -479,12 +479,12 @@ namespace Sydenor.UI.UIToolkit.Training.NearbyRiders
                 case OtherRidersPowerUnit.PowerPerWeight:
                     // A NaN power shows "-"; a zero weight or FTP is not guarded and gives an
                     // infinite or NaN ratio.
-                    powerValue.text = double.IsNaN(power) ? "-" : (power / weight).FormatWkgValue();
+                    powerValue.text = double.IsNaN(power) ? "-" : Units.FormatWkgValue(power / weight);
                     powerUnit.text = global::PeldaRia.Utils.Formatters.UnitFormatter.FormatUnit(global::PeldaRia.Utils.Units.Unit.WattPerKg);
                     break;
                 case OtherRidersPowerUnit.Ftp:
                     // For example 200 W at an FTP of 160 gives 125%.
-                    powerValue.text = double.IsNaN(power) ? "-" : (power / ftp * 100).FormatFtpValue();
+                    powerValue.text = double.IsNaN(power) ? "-" : Units.FormatFtpValue(power / ftp * 100);
                     powerUnit.text = global::PeldaRia.Utils.Formatters.UnitFormatter.FormatUnit(global::PeldaRia.Utils.Units.Unit.PercentFtp);
                     break;
                 default:
@@ -495,7 +495,7 @@ namespace Sydenor.UI.UIToolkit.Training.NearbyRiders
         private void UpdateDistanceValue(double distanceDifference)
         {
             // Index 0 is the number and index 1 the unit text.
-            var distanceParts = distanceDifference.FormatDistanceParts(UnitSystem);
+            var distanceParts = Units.FormatDistanceParts(distanceDifference, UnitSystem);
 
             distanceValue.text = distanceParts[0];
             distanceUnit.text = distanceParts[1];

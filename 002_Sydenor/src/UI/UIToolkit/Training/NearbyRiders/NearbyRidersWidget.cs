@@ -144,7 +144,7 @@ namespace Sydenor.UI.UIToolkit.Training.NearbyRiders {
             if (rider == null) {
                 return;
             }
-            followedRiderId = rider.Id;
+            followedRiderId = ((IRider)rider).Id;
             SparseUpdate();
         }
 
@@ -509,7 +509,7 @@ namespace Sydenor.UI.UIToolkit.Training.NearbyRiders {
             var maxDistanceDifferences = new[] {0.0f, 43f, 562f, 618f, 1172f, 1311f, 1523f, 1685f, 1688f};
             var minDistanceDifferences = new[] {0.0f, 2f, 1150f, 1382f, 1390f, 1420f, 1421f, 1800f, 2500f};
             for (var i = 0; i < riderCount; ++i) {
-                var rider = new NearbyRidersListMockRider(i, isFollowed: i == followedRiderIndex);
+                var rider = new NearbyRidersListMockRider(i, main: i == followedRiderIndex);
                 if (i < followedRiderIndex) {
                    // Riders above the followed one get negative distances and riders below get
                    // positive ones, matching the sign used in the live list.

@@ -41,7 +41,7 @@ namespace Sydenor.UI.UIToolkit.Training.RideAlert
 
         private void SparseUpdate()
         {
-            if (GetDisplay() && Time.time >= hideAt)
+            if (GetDisplay() && UnityEngine.Time.time >= hideAt)
             {
                 ShowNext();
             }
@@ -59,7 +59,7 @@ namespace Sydenor.UI.UIToolkit.Training.RideAlert
             if (primaryLeftLabel != null) primaryLeftLabel.text = data.PrimaryTextLeft;
             if (primaryRightLabel != null) primaryRightLabel.text = data.PrimaryTextRight;
             if (secondaryLabel != null) secondaryLabel.text = data.SecondaryText;
-            hideAt = Time.time + DisplaySeconds;
+            hideAt = UnityEngine.Time.time + DisplaySeconds;
             SetDisplay(true);
         }
     }

@@ -58,7 +58,7 @@ namespace Sydenor.UI.UIToolkit.Training
             }
             var best = double.IsNaN(result.TimePr) ? "" : $" ({result.TimePr.Format()})";
             Show(segment.Name, result.Time.Format() + best);
-            hideAt = Time.time + DisplaySeconds;
+            hideAt = UnityEngine.Time.time + DisplaySeconds;
         }
 
         private void Show(string title, string value)
@@ -85,7 +85,7 @@ namespace Sydenor.UI.UIToolkit.Training
 
         private void SparseUpdate()
         {
-            if (Time.time >= hideAt)
+            if (UnityEngine.Time.time >= hideAt)
             {
                 Hide();
             }

@@ -47,7 +47,7 @@ namespace Sydenor.UI.UIToolkit.Training.Shifting
             SetDisplay(msg.Active);
             // The widget's visibility follows Active even when no gear data comes with the
             // message; the gear views are only updated when the type and current gear are known.
-            if (!msg.Active || msg.ShiftingType == ShiftingType.Undefined || msg.CurrentGear == null)
+            if (!msg.Active || msg.ShiftingType == ShiftingType.None || msg.CurrentGear == null)
                 return;
             switch (msg.ShiftingType)
             {

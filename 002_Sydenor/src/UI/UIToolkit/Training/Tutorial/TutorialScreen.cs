@@ -248,7 +248,7 @@ namespace Sydenor.UI.UIToolkit.Training.Tutorial
             Rect elLayout = element.layout;
             // The layout is converted into root coordinates. The ratio of the converted width to
             // the local width scales the corner radii when the two spaces are scaled differently.
-            Rect modifiedRect = element.parent.ChangeCoordinatesRelatively(root, elLayout);
+            Rect modifiedRect = element.parent.ChangeCoordinatesTo(root, elLayout);
 
             float sizeRatio = modifiedRect.width / elLayout.width;
             AlignHighlight(element, modifiedRect, sizeRatio);
@@ -506,7 +506,7 @@ namespace Sydenor.UI.UIToolkit.Training.Tutorial
         private void ShowEndDialog()
         {
             var dialog = new SimpleUitkDialog(I18n.Get("TutorialEndDialogTitle"),
-                buttonDefinitions: new[] {
+                text: null, buttons: new[] {
                     new SimpleUitkDialog.ButtonDefinition(SimpleUitkDialog.ButtonStyle.Default, I18n.Get("TutorialEndDialogNo")),
                     new SimpleUitkDialog.ButtonDefinition(SimpleUitkDialog.ButtonStyle.Danger, I18n.Get("TutorialEndDialogYes"), ForceQuitTutorial)});
             ShowDialog(dialog);

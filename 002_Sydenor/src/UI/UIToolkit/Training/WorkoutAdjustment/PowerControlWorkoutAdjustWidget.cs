@@ -168,7 +168,7 @@ namespace Sydenor.UI.UIToolkit.Training.WorkoutAdjustment
         {
             // Values from the companion app are clamped to the same 0 to 2000 W range as the
             // buttons.
-            UpdateValues(training.TargetValue = Math.Clamp(value, 0, 2_000));
+            UpdateValues(training.TargetValue = Math.Clamp((float)value, 0, 2_000));
         }
 
         void IHandle<CompAppActionMessage<CompAppSetTargetValueAction>>.Handle(CompAppActionMessage<CompAppSetTargetValueAction> message)

@@ -135,7 +135,7 @@ namespace Sydenor.UI.UIToolkit.Training.WorkoutAdjustment
             if (double.IsNaN(speed) || speed < 1)
                 return;
 
-            firstGraphSegment -= Time.deltaTime;
+            firstGraphSegment -= UnityEngine.Time.deltaTime;
 
             // Shifting by exactly one segment keeps the five points covering the visible width,
             // since they are spaced one unit apart.
@@ -221,7 +221,7 @@ namespace Sydenor.UI.UIToolkit.Training.WorkoutAdjustment
 
         private void Change(double value)
         {
-            UpdateValues(training.TargetValue = Math.Clamp(value, -0.01f, 0.2f));
+            UpdateValues(training.TargetValue = Math.Clamp((float)value, -0.01f, 0.2f));
         }
 
         /// <summary>

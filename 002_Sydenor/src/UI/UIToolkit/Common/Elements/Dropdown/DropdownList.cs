@@ -77,7 +77,7 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Dropdown {
             RegisterCallback<GeometryChangedEvent>(e => { RefreshPlacement(); });
         }
         
-        public DropdownList(VisualElement target, IReadOnlyCollection<string> options, int selected, float width) : this(target, width) {
+        public DropdownList(VisualElement target, IReadOnlyCollection<string> options, int selected, float width = 0) : this(target, width) {
             SetTextOptions(options, selected);
         }
         

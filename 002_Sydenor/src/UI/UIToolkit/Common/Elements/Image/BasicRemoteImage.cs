@@ -71,6 +71,24 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Image
 
         public Vector2 ImageSize { get; private set; }
 
+        private Texture2D defaultImage;
+
+        /// <summary>
+        /// Shown while no image is loaded.
+        /// </summary>
+        public Texture2D DefaultImage
+        {
+            get => defaultImage;
+            set
+            {
+                defaultImage = value;
+                if (!IsLoaded && value != null)
+                {
+                    style.backgroundImage = value;
+                }
+            }
+        }
+
         protected Texture2D loadedImage;
         protected bool loading = false;
 
@@ -125,7 +143,7 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Image
             // every case so a new download is allowed.
             if (IsLoaded)
             {
-                style.backgroundImage = new StyleBackground(StyleKeyword.Null);
+                style.backgroundImage = defaultImage != null ? defaultImage : new StyleBackground(StyleKeyword.Null);
             }
             IsLoaded = false;
             loading = false;

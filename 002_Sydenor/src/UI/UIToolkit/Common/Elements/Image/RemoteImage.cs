@@ -18,7 +18,7 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Image
         /// <summary>
         /// Blur radius as a fraction of the larger requested dimension.
         /// </summary>
-        const float RelativeBlurAmount = 0.2f;
+        public float RelativeBlurAmount { get; set; } = 0.2f;
         /// <summary>
         /// Blurred images are requested at this scale, since blur hides the missing detail and the
         /// download is smaller.

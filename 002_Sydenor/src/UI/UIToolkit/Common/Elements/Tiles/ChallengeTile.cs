@@ -62,7 +62,7 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Tiles
         public void Set(ChallengeTileViewModel data)
         {
             titleLabel.text = data.Data.Title.ToUpper();
-            descriptionLabel.text = data.Data.GetChallengeTimeStatusText(false);
+            descriptionLabel.text = ChallengeTimeHelper.GetChallengeTimeStatusText(data.Data, false);
 
             badge.Url = data.Data.LogoUrl;
             badgeBackground.Url = data.Data.LogoUrl;

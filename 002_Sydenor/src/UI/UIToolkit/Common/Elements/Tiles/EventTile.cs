@@ -162,8 +162,8 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Tiles
             if (data.Coins > 0)
             {
                 AddAttribute(new Coins(data.Coins).Style(data.IsSydenorOfficial
-                        ? Coins.FormatStyle.IconBeforeValue
-                        : Coins.FormatStyle.IconAfterValue).GetFormattedValue(),
+                        ? Coins.FormatStyle.Exact
+                        : Coins.FormatStyle.LessOrEqual).GetFormattedValue(),
                     "Images/Design3/Tiles/icon-coin", Colors.Design3.NonContextual.JonquilYellow.Default);
             }
         }

@@ -60,7 +60,7 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Tiles {
             // Shows the owned state when the reward is not locked or when the user already owns
             // the item, even if it is marked locked.
             if (data.IsLocked && !userOwnsItem) {
-                AddTag(I18n.Get("LockedTag"), icon: "Images/Design3/RouteDetail/icon-lock");
+                AddTag(I18n.Get("LockedTag"), iconPath: "Images/Design3/RouteDetail/icon-lock");
                 descriptionLabel.text = I18n.Get("RewardDescription");
             }
             else  {

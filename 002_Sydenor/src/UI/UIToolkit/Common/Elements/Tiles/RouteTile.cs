@@ -57,7 +57,7 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Tiles
             routeProfile = root.AssertQ<RouteProfile>("RouteProfile");
             image = root.AssertQ<RemoteImage>("Image");
             partnerLogo = root.AssertQ<BasicRemoteImage>("PartnerLogo");
-            rating = new Rating(root.AssertQ("Rating"), data?.Rating ?? 0);
+            rating = new Rating(root.AssertQ("Rating"));
             // The download parts are optional in the template; when either is absent,
             // SetDownloadInfo does nothing.
             downloadTag = root.Q("DownloadTag");
@@ -214,7 +214,7 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Tiles
             if (videoInfo == null) return;  // No video info was found on video manager cache
 
             downloadTag.SetDisplay(true);
-            var videoSize = videoInfo.Size.FormatMemory();
+            var videoSize = Units.FormatMemory(videoInfo.Size);
             // The progress box and the poller are used only while the download is not Done.
             var showDownloadProgress = videoManager.GetVideoDownloadStatus(routeId) != RouteVideoDownloadStatus.Done;
             var qualityTag = videoInfo.GetVideoQualityString();
@@ -236,8 +236,8 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Tiles
                 };
                 // Progress Value is scaled by 100 for the bar, so 0.42 becomes 42.
                 this.downloadProgressBar.value = (float)downloadProgress.Value * 100;
-                var downloaded = downloadProgress.DownloadedBytes.FormatMemoryParts();
-                var total = downloadProgress.TotalBytes.FormatMemoryParts();
+                var downloaded = Units.FormatMemoryParts(downloadProgress.DownloadedBytes);
+                var total = Units.FormatMemoryParts(downloadProgress.TotalBytes);
                 // The unit is shown once when both sizes share it, for example "120 / 850 MB", but
                 // "900 KB / 1.2 GB" when they differ.
                 var downloadedStr = downloaded[1] == total[1]

@@ -103,7 +103,7 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Tiles
         /// Both square swimlane styles map to the single Square size; unknown styles fall back to
         /// Small.
         /// </summary>
-        public static TileSizeType FromSwimlaneType(SwimLanePresentationStyle swimlaneStyle)
+        public static TileSizeType FromSwimlaneType(this SwimLanePresentationStyle swimlaneStyle)
         {
             return swimlaneStyle switch
             {

@@ -89,13 +89,13 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Tiles
                 AddTag(tag.Name, NonContextual.DarkInkBlue.Default, tag.Color);
             }
 
-            if (data.State == TrainingPlanState.Joined)
+            if (data.State == TrainingPlanState.InProgress)
             {
                 AddTag(I18n.Get("JoinedTag"), NonContextual.Eucalyptus.Default, NonContextual.DarkInkBlue.Default,
                     "Images/Design3/RouteDetail/icon-checkmark", NonContextual.DarkInkBlue.Default);
             }
 
-            if (data.State == TrainingPlanState.Finished)
+            if (data.State == TrainingPlanState.Completed)
             {
                 AddTag(I18n.Get("DoneTag"), NonContextual.JonquilYellow.Default, NonContextual.DarkInkBlue.Default,
                     "Images/Design3/RouteDetail/icon-checkmark", NonContextual.DarkInkBlue.Default);
@@ -126,7 +126,7 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Tiles
         /// </summary>
         private void SetProgress(TrainingPlanTileViewModel plan)
         {
-            if (plan.State == TrainingPlanState.NotStarted || plan.Progress == null)
+            if (plan.State == TrainingPlanState.NotRegistered || plan.Progress == null)
             {
                 progress.SetProgress(0, 0);
                 return;

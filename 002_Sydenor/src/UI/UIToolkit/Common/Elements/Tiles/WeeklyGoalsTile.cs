@@ -86,7 +86,7 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Tiles
             
             // The done tag depends on the goals together with the overall reward, while the
             // remaining cases all get the joined tag.
-            if (data.Data.AllComplete(data.Reward))
+            if ((data.Data, data.Reward).AllComplete())
             {
                 var text = I18n.Get(nameof(I18n.DoneTag));
                 var tagColor = Colors.Design3.NonContextual.DarkInkBlue.Default;

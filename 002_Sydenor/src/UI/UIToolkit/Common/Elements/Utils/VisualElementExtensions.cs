@@ -231,5 +231,15 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Utils
                 action?.Invoke(evt.newValue);
             });
         }
+
+        /// <summary>
+        /// Lets directed navigation land on the slider as a whole: the slider takes the focus and
+        /// its thumbs and tracker do not.
+        /// </summary>
+        public static void HandleNavigationFocus(this MinMaxSlider me)
+        {
+            me.focusable = true;
+            me.Query().Where(x => x != me).ForEach(x => { x.focusable = false; });
+        }
     }
 }

@@ -1,4 +1,6 @@
 using System;
+using Sydenor.Backend.Route.Model;
+using Sydenor.Backend.Translation;
 using Sydenor.UI.Training.Dialog.RideNext;
 using Sydenor.UI.UIToolkit.Common.Dialogs;
 using Sydenor.UI.UIToolkit.Common.Elements;
@@ -32,7 +34,7 @@ namespace Sydenor.UI.UIToolkit.Training.Dialog.RideNext
             var endButton = root.AssertQ<Button>("EndButton");
             var startButton = root.AssertQ<Button>("StartButton");
             
-            var tile = new Tile(root.AssertQ("Tile"));
+            var tile = new RouteTile(root.AssertQ("Tile"));
             timeoutElement = root.AssertQ<TimeoutElement>("TimeoutElement");
 
             EndButtonClicked = () => CloseAnd(endAction);
@@ -46,7 +48,7 @@ namespace Sydenor.UI.UIToolkit.Training.Dialog.RideNext
             
             // The title carries the same duration as the timeout so both stay in sync.
             titleLabel.text = I18n.Get("RideNextDialogTitleLabel", TimeoutDurationSec).ToUpper();
-            tile.Set(viewModel.Route);
+            tile.Set(new RouteTileViewModel(viewModel.Route));
             
             timeoutElement.Set(TimeSpan.FromSeconds(TimeoutDurationSec), () => CloseAnd(() => startNextRideAction.Invoke(true)));
         }

@@ -17,7 +17,7 @@ namespace Sydenor.UI.UIToolkit.Training.Main.Indicators
         {
             // Time.time is scaled game time, so the throttle slows down or pauses along with the
             // time scale.
-            var now = Time.time;
+            var now = UnityEngine.Time.time;
             
             // LastUpdateAt starts at 0, so the first call returns true only once game time has
             // passed the interval.

@@ -46,7 +46,7 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Dashboard.Status
       wheels = root.AssertQ<Label>("WheelsLabel");
 
       var background = root.AssertQ("Background");
-      background.Clicked(() => { Screens.NavigateTo(new GarageScreenAddress(editMode: true)); });
+      background.Clicked(() => { Screens.NavigateTo(new GarageScreenAddress(isEditingCurrentAvatar: true)); });
       NavigableElements = new() { background };
 
       LoadAvatarSetupAsync(cts.Token).AsyncCall();

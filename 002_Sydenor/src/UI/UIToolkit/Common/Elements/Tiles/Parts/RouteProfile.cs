@@ -13,7 +13,7 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Tiles.Parts
         [UxmlAttribute]
         public float Thickness { get; set; } = 4;
         
-        public void SetData(IReadOnlyList<RouteGeometryPointData> geometry, float ascendedMeters, float progress)
+        public void SetData(IReadOnlyList<RouteGeometryPointData> geometry, float ascendedMeters, float progress = 0)
         {
             // Null or empty geometry leaves any texture already drawn unchanged.
             if (geometry == null || geometry.Count == 0)
