@@ -204,6 +204,12 @@ namespace UnityEngine.UIElements
             foreach (var c in children.ToArray()) HierarchyRemove(c);
         }
 
+        public void Sort(Comparison<VisualElement> comp)
+        {
+            if (contentContainer != this) { contentContainer.Sort(comp); return; }
+            children.Sort(comp);
+        }
+
         public void RemoveFromHierarchy() => parent?.HierarchyRemove(this);
 
         public bool Contains(VisualElement child)
