@@ -74,7 +74,7 @@ namespace Sydenor.UI.UIToolkit.Garage.Content
             // appends it if the root is empty, so it draws above the first child.
             if (show && !rootFound)
             {
-                var root = this;
+                VisualElement root = this;
                 while (root.parent != null)
                 {
                     root = root.parent;

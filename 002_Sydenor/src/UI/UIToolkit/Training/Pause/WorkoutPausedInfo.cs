@@ -106,7 +106,7 @@ namespace Sydenor.UI.UIToolkit.Training.Pause
 
             // The painter returns a mapper from workout position to a point in the graph's content
             // space.
-            var mapper = UIToolkit.Common.Graph.WorkoutGraphPainter.DrawWorkoutProfile(mgc, viewModel.Workout, weight, ftp);
+            var mapper = UIToolkit.Common.Graph.WorkoutGraphPainter.DrawWorkoutProfile(mgc, viewModel.Workout, (float)weight, (float)ftp);
 
             var riderPos = mapper((float)viewModel.RiderCurrentPosition);
 
