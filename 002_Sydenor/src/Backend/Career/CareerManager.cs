@@ -235,5 +235,7 @@ namespace Sydenor.Backend.Career
             dao.Save(info);
             Messenger?.PublishOnUIThread(new CareerInfoRefreshedMessage(info));
         }
+
+        public void ClearCachedData() => dao.RemoveAll();
     }
 }

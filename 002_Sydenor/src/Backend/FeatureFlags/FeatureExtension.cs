@@ -39,5 +39,16 @@ namespace Sydenor.Backend.FeatureFlags
         {
             return fm.GetBool(FeatureFlag.AdvancedMember, false);
         }
+
+#pragma warning disable CS0618
+        // The legacy settings' developer switches: debug builds and advanced members only.
+        public static bool CanShowRouteHash(this IFeatureManager fm) => IsDeveloper(fm);
+        public static bool CanShowDebugViews(this IFeatureManager fm) => IsDeveloper(fm);
+        public static bool CanUseSimulators(this IFeatureManager fm) => IsDeveloper(fm);
+        public static bool CanChangeBikeSource(this IFeatureManager fm) => IsDeveloper(fm);
+
+        private static bool IsDeveloper(IFeatureManager fm) =>
+            BuildConfig.GetInstance().IsDebug || fm.HasFlag(FeatureFlag.AdvancedMember);
+#pragma warning restore CS0618
     }
 }

@@ -60,5 +60,7 @@ namespace Sydenor.Backend.FeatureFlags
         FtpTestPromo = 26,
 
         IronManSwimlanes = 27,
+
+        AutomaticSnapshots = 28,
     }
 }

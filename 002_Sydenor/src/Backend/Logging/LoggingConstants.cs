@@ -104,5 +104,18 @@ namespace Sydenor.Backend.Logging
             public const string Refresh = "Refresh";
             public const string CacheName = "CacheName";
         }
+
+        /// <summary>
+        /// The platform's tag value; editors count as their desktop platform.
+        /// </summary>
+        public static string ToPlatformTag(this UnityEngine.RuntimePlatform platform) => platform switch
+        {
+            UnityEngine.RuntimePlatform.OSXPlayer or UnityEngine.RuntimePlatform.OSXEditor => PlatformTagValues.OsX,
+            UnityEngine.RuntimePlatform.WindowsPlayer or UnityEngine.RuntimePlatform.WindowsEditor => PlatformTagValues.Win,
+            UnityEngine.RuntimePlatform.IPhonePlayer => PlatformTagValues.AppleIOs,
+            UnityEngine.RuntimePlatform.tvOS => PlatformTagValues.AppleTvOs,
+            UnityEngine.RuntimePlatform.Android => PlatformTagValues.Android,
+            _ => PlatformTagValues.Unknown,
+        };
     }
 }

@@ -13,6 +13,7 @@ namespace Sydenor.Backend.Settings
         public int GraphicsQualityNew = Default.GraphicsQualityNew;
         public bool SoundsEnabled = Default.SoundsEnabled;
         public bool ExhibitionMode;
+        public bool UseGlobalBike;
 
         public static class Default
         {

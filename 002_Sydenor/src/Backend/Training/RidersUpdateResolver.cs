@@ -27,7 +27,7 @@ namespace Sydenor.Backend.Training
         public event Action<IRider> PriorityRiderAdded;
         public event Action<int> PriorityRiderRemoved;
 
-        public bool CanUsePriorityRiders { get; }
+        public bool CanUsePriorityRiders { get; set; }
         public bool AllowStartOrder { get; set; }
         public PriorityRidersResolver PriorityRidersResolver { get; } = new PriorityRidersResolver();
         public int MainRiderId { get; private set; } = -1;

@@ -210,7 +210,7 @@ namespace Sydenor.Backend.Utils
 		/// Formats distance using UnitFormat.Style1
 		/// <example>1,24 km, 12.0 mi, 210 m, 1023 ft</example>
 		/// </summary>
-		public static string FormatDistance(double meters, UnitSystem unitSystem)
+		public static string FormatDistance(this double meters, UnitSystem unitSystem)
 		{
 			// The parts come from the overload without decimalPlaces, so the default bounds and
 			// formatters apply.

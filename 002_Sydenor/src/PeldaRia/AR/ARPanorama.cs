@@ -8,6 +8,8 @@ namespace PeldaRia.AR
         public ARPanoramaData Data { get; }
         public Texture Texture { get; }
         public float Frame => Data.frame;
+        public float VisibilityFramesFront => Data.visibilityFront;
+        public float VisibilityFramesRear => Data.visibilityRear;
 
         public ARPanorama(ARPanoramaData data, Texture texture)
         {

@@ -34,20 +34,20 @@ namespace Sydenor.UI.MandatoryLoadingScreen
                 "titleLabel",
                 LabelStyles.Display60,
                 Colors.Design3.Text.Default,
-                I18n.Other.Get("mandatoryDataSomethingWentWrong", antiFlicker: true));
+                I18n.Other.Get("mandatoryDataSomethingWentWrong"));
 
             descriptionLabel = LabelFactory.Design3.Create(
                 base.transform,
                 "descriptionLabel",
                 LabelStyles.Text24Bold,
                 Colors.Design3.Text.Muted,
-                I18n.Other.Get("mandatoryDataErrorDescription", antiFlicker: true));
+                I18n.Other.Get("mandatoryDataErrorDescription"));
 
             QuitButton = ButtonFactory.Design3.Create(
                 base.transform,
                 "QuitButton",
                 ButtonStyles.Tertiary.XLarge,
-                I18n.Other.Get("menuQuit", antiFlicker: true),
+                I18n.Other.Get("menuQuit"),
                 null,
                 true,
                 () => QuitAction?.Invoke());
@@ -56,7 +56,7 @@ namespace Sydenor.UI.MandatoryLoadingScreen
                 base.transform,
                 "RetryButton",
                 ButtonStyles.Secondary.XLarge,
-                I18n.Other.Get("videoManagerRetry", antiFlicker: true),
+                I18n.Other.Get("videoManagerRetry"),
                 null,
                 true,
                 () => RetryAction?.Invoke());

@@ -26,7 +26,7 @@ namespace Sydenor.UI.MandatoryLoadingScreen
                 "loadingLabel",
                 LabelStyles.Uppercase24,
                 Colors.Design3.Text.Default,
-                I18n.Other.Get("mandatoryDataPreparingExperience", antiFlicker: true));
+                I18n.Other.Get("mandatoryDataPreparingExperience"));
         }
 
         protected override void LayoutChildren()

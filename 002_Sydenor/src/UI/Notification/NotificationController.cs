@@ -88,12 +88,12 @@ namespace Sydenor.UI.Notification
         public void ProcessTeaserAction(NotificationTeaserView view, string notificationId, NotificationAction action)
         {
             ProcessAction(notificationId, action).AsyncCall();
-            uiAnalyticsManager.SendAddressableInteraction(view, "action/" + notificationId, withExposure: true);
+            uiAnalyticsManager.SendAddressableInteraction(view, "action/" + notificationId);
         }
 
         public async Task<bool> ProcessNotificationAction(NotificationActionsView view, string notificationId, NotificationAction action)
         {
-            uiAnalyticsManager.SendAddressableInteraction(view, $"{notificationId}/{action.Impression}", withExposure: true);
+            uiAnalyticsManager.SendAddressableInteraction(view, $"{notificationId}/{action.Impression}");
             return await ProcessAction(notificationId, action);
         }
 
@@ -168,7 +168,7 @@ namespace Sydenor.UI.Notification
                 await notificationManager.SetNotificationsAsSeenAsync(seenNotifications.ToArray());
             }
 
-            void OnError(Exception ex, string _)
+            void OnError(Exception ex)
             {
                 log.Warn(ex, "Failed to set notifications as seen [Notifications: {NotificationsIds}]", string.Join(", ", seenNotifications));
             }

@@ -108,7 +108,7 @@ namespace Sydenor.UI.Snapshots
 				var timestampsJson =
 					remoteConfigProvider.Store.GetString("SNAPSHOT_TIMESTAMPS_SECONDS", "");
 				actualSnapshotTimestampsSeconds =
-					timestampsJson.ToObject<List<int>>();
+					JsonUtils.ToObject<List<int>>(timestampsJson);
 			}
 			catch
 			{
@@ -152,7 +152,7 @@ namespace Sydenor.UI.Snapshots
 			if (result)
 			{
 				var snapshotCapturedToast = new Toast($"{I18n.Other.Get("snapshotCaptured")}");
-				snapshotCapturedToast.Show(noAnim: true);
+				snapshotCapturedToast.Show();
 			}
         }
 

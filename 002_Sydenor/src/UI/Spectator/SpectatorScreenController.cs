@@ -161,7 +161,7 @@ namespace Sydenor.UI.Spectator
             if (result != TeleportResult.Success)
             {
                 var toast = new Toast(I18n.Get("TeleportToFriendFailedErrorMessage"), ToastStyle.Warning);
-                toast.Show(onTop: true);
+                toast.Show();
             }
         }
 

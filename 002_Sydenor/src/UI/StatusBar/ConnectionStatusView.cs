@@ -182,7 +182,7 @@ namespace Sydenor.UI.StatusBar
 
             if (VirtualShiftingCompatible)
             {
-                shiftingIndicator.DeviceStatus = MapDeviceConnectionStatus(bikeDeviceSet.RemoteControlController?.ConnectionStatus ?? DeviceConnectionStatus.Disconnected);
+                shiftingIndicator.DeviceStatus = MapDeviceConnectionStatus(bikeDeviceSet.RemoteControlController?.Device?.ConnectionStatus ?? DeviceConnectionStatus.Disconnected);
             }
         }
         
@@ -217,9 +217,8 @@ namespace Sydenor.UI.StatusBar
             compAppButton.Height = Height - Inset * 2;
             compAppButton.CornerRadius = CornerRadius;
 
-            content.Where(item => item.Active)
-                .ToList()
-                .LayoutGroup(new Rect(0, 0, Width, Height), Spacing);
+            HorizontalLayout.LayoutGroup(content.Where(item => item.Active), new Rect(0, 0, Width, Height), Spacing,
+                HorizontalAlignment.Left);
         }
 
         /// <summary>

@@ -63,13 +63,13 @@ namespace Sydenor.UI.StatusBar
                 new UseAlternativeWidth<EquipmentWidget>(equipmentWidget),
                 new UseAlternativeWidth<CoinsView>(coinsView),
                 new CustomStrategy(
-                    turnOn: () =>
+                    on: () =>
                     {
                         // Hiding every separator is the last resort, after all widgets use their
                         // alternative width.
                         separators.ForEach(x => x.ForceDeactivate = true);
                     },
-                    turnOff: () =>
+                    off: () =>
                     {
                         separators.ForEach(x => x.ForceDeactivate = false);
                     }
@@ -118,7 +118,7 @@ namespace Sydenor.UI.StatusBar
             onlineFriendsView.ContentUpdated += () => LayoutChildren();
             // Notification
             notificationsButton = ButtonFactory.Design3.Create(transform, "notificationsButton",
-                ButtonStyles.IconOnly(NotificationButtonWidth), icon: notificationIcon, clickCallback: controller.ShowNotificationsCenter);
+                ButtonStyles.IconOnly(NotificationButtonWidth), icon: notificationIcon, onClick: controller.ShowNotificationsCenter);
             notificationsButton.NeedsLayoutChildren = true;
             notificationsButton.HoverColors(true);
             var animation = notificationsButton.AnimatedImage(true);
@@ -281,7 +281,7 @@ namespace Sydenor.UI.StatusBar
         {
             var button = ButtonFactory.Design3.Create(transform, "subscriptionButton",
                 ButtonStyles.Accent.Large,
-                text: I18n.Dashboard.Get("dashboardSubscriptionBuyNow"), clickCallback: controller.ShowSubscription);
+                text: I18n.Dashboard.Get("dashboardSubscriptionBuyNow"), onClick: controller.ShowSubscription);
             button.SetPreferredSize();
             return button;
         }

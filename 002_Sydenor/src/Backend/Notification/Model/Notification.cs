@@ -15,5 +15,7 @@ namespace Sydenor.Backend.Notification.Model
         public bool HasEntityCompletedPopUpPayload => Content?.PopUp?.CustomPayload is NotificationEntityCompletedPopUpPayload;
 
         public void SetImpression(NotificationImpression impression) => UserImpression = impression;
+
+        public void SetAsSeen() => Status = NotificationStatus.Seen;
     }
 }

@@ -16,6 +16,7 @@ namespace Sydenor.Backend.Training.Customization
         public RouteClimbsWidgetCustomization RouteClimbsWidget { get; set; }
         public InRideInstructionsWidgetCustomization InRideInstructionsWidget { get; set; }
         public WorkoutProgressWidgetCustomization WorkoutProgressWidget { get; set; }
+        public float RideScreenScalingMultiplier { get; set; } = 1f;
     }
 
     public class MainWidgetCustomization

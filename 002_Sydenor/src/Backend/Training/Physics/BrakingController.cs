@@ -11,8 +11,8 @@ namespace Sydenor.Backend.Training.Physics
     /// </summary>
     public class BrakingController : IRouteMaxSpeed
     {
-        private const double MaxLeanTangent = 0.47;
-        private const double BrakingDeceleration = 2.5;
+        private static double MaxLeanTangent = 0.47;
+        private static double BrakingDeceleration = 2.5;
         private const double LookAheadDistance = 60;
         private const double Step = 1;
 
@@ -47,6 +47,18 @@ namespace Sydenor.Backend.Training.Physics
             var frame = (int)Math.Round(videoSync.GetVideoFrameAtDistance((float)distance));
             var curvature = Math.Abs(curvatures[Math.Clamp(frame, 0, curvatures.Length - 1)]);
             return curvature > 0 ? Math.Sqrt(RiderPhysics.Gravity * MaxLeanTangent / curvature) : double.PositiveInfinity;
+        }
+
+        // Debug settings: deceleration (m/s²) and lean angle (°) choices, applied by RecalculatePropertiesDebug.
+        public static readonly float[] DecelerationLimitValuesDebug = { 1f, 1.5f, 2f, 2.5f, 3f, 4f, 5f };
+        public static readonly float[] MaxLeanAngleValuesDebug = { 15f, 20f, 25f, 30f, 35f, 40f };
+        public static float DecelerationLimitDebug = 2.5f;
+        public static float MaxLeanAngleDebug = 25f;
+
+        public static void RecalculatePropertiesDebug()
+        {
+            BrakingDeceleration = DecelerationLimitDebug;
+            MaxLeanTangent = Math.Tan(MaxLeanAngleDebug * Math.PI / 180);
         }
     }
 }

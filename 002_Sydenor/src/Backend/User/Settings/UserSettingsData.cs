@@ -7,6 +7,7 @@ using Sydenor.Backend.Route.TestRider;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Storage;
 using Sydenor.Backend.Workout.Model;
+using Sydenor.UI.Training.Drafting;
 
 using UnityEngine;
 
@@ -31,6 +32,8 @@ namespace Sydenor.Backend.User.Settings
             { 0, 1, 5, 10, 20, 30, 50, 100, 200, 500, 1000, 2000, 3000, 5000, };
         public static readonly int[] TestRiderSpeedValues = { 0, 3, 6, 10, 20, 30, 40, 50, 60, 80, 100 };
         public static readonly int[] TestRiderCadenceValues = { 15, 25, 40, 50, 60, 70, 80, 90, 100 };
+        public static readonly float[] UiScaleValues = { 1f, 1.1f, 1.2f, 1.3f, 1.4f, 1.5f };
+        public static readonly DraftingDisplayUnit[] DraftingDisplayUnitsVales = { DraftingDisplayUnit.Percent, DraftingDisplayUnit.Watt };
 
         public string AppVersion { get; set; }
         public string RememberMe { get; set; }
@@ -83,6 +86,14 @@ namespace Sydenor.Backend.User.Settings
         public string DownloadsFolder { get; set; }
 
         /// <summary>
+        /// The legacy screens' scale, one of UiScaleValues.
+        /// </summary>
+        public float UIScale { get; set; } = 1f;
+        public bool ShowRouteHash { get; set; }
+        public bool ShowNearbyRiders { get; set; } = true;
+        public RiderLabelsVisibility RiderLabelsVisibility { get; set; }
+
+        /// <summary>
         /// Resets this instance to its default state.
         /// Remember to update this method when adding/updating fields
         /// </summary>
@@ -132,6 +143,12 @@ namespace Sydenor.Backend.User.Settings
 
     public static class UserSettingsDataExtensions
     {
+        /// <summary>
+        /// Labels show unless the user has hidden them.
+        /// </summary>
+        public static bool AreRiderLabelsEnabled(this UserSettingsDataLocal data) =>
+            data.RiderLabelsVisibility != RiderLabelsVisibility.Hide;
+
         /// <summary>
         /// True when the count equals the first option, 0.
         /// </summary>

@@ -40,6 +40,11 @@ namespace Sydenor.Backend.User.Settings
         public Dictionary<string, bool> OneTimeFlags { get; set; } = new Dictionary<string, bool>();
         public bool JustRideUIVisibility { get; set; } = true;
         public Dictionary<RideScreenVariant, RideScreenCustomization> RideScreenCustomizations { get; set; }
+        /// <summary>
+        /// The ride screen's scale by platform tag.
+        /// </summary>
+        public Dictionary<string, RideScreenCustomization> RideScreenCustomization { get; set; }
+        public bool BrakingEnabled { get; set; } = true;
 
         public bool ShowUserGeneratedContentWarning
         {
@@ -57,6 +62,12 @@ namespace Sydenor.Backend.User.Settings
         {
             get => this.IsFlagTrue(UserSettingsOneTimeFlags.NewUserDashboardTutorialCompleted);
             set => OneTimeFlags[UserSettingsOneTimeFlags.NewUserDashboardTutorialCompleted] = value;
+        }
+
+        public bool RideTutorialCompleted
+        {
+            get => this.IsFlagTrue(UserSettingsOneTimeFlags.RideTutorialCompleted);
+            set => OneTimeFlags[UserSettingsOneTimeFlags.RideTutorialCompleted] = value;
         }
 
         public UserSettingsDataRemote()
@@ -92,7 +103,8 @@ namespace Sydenor.Backend.User.Settings
         }
 
         private static bool IsFlagProperty(string name) =>
-            name == nameof(ShowUserGeneratedContentWarning) || name == nameof(CompAppConnected) || name == nameof(NewUserDashboardTutorialCompleted);
+            name == nameof(ShowUserGeneratedContentWarning) || name == nameof(CompAppConnected) || name == nameof(NewUserDashboardTutorialCompleted) ||
+            name == nameof(RideTutorialCompleted);
     }
 
     public static class UserSettingsDataRemoteExtensions

@@ -51,8 +51,8 @@ namespace Sydenor.UI.Common.AltitudeChart {
             routeLength = route.RouteOverview.DistanceMeters;
             routeClimb = route.RouteOverview.AscendedMeters;
 
-            minAltitude = this.geometry.MinAltitude();
-            maxAltitude = this.geometry.MaxAltitude();
+            minAltitude = RouteUtils.MinAltitude(this.geometry);
+            maxAltitude = RouteUtils.MaxAltitude(this.geometry);
 
             GenerateChart();
         }
@@ -70,7 +70,7 @@ namespace Sydenor.UI.Common.AltitudeChart {
 
             for (int i = 0; i < width; i++) {
                 var distance = i * step;
-                var slope = geometry.GetSlope(distance);
+                var slope = RouteUtils.GetSlope(geometry, distance);
                 // Maps slope to gradient position: -0.2 maps to 0, 0 to 0.5, and +0.2 to 1;
                 // steeper slopes clamp.
                 var color = colorGradient.GetPixelBilinear(Mathf.Clamp01((float) ((slope * 5 + 1) / 2)), 0);
@@ -97,7 +97,7 @@ namespace Sydenor.UI.Common.AltitudeChart {
                 return 0;
             }
 
-            double altitude = geometry.GetAltitude(distance);
+            double altitude = RouteUtils.GetAltitude(geometry, distance);
             double offset = GetChartOffset();
             // The range is never below ShrinkThreshold, so the epsilon check below only guards
             // against an unusual threshold.

@@ -463,7 +463,7 @@ namespace Sydenor.UI.Common.Factories
             /// </summary>
             public static SimpleButton Create(Transform parent, string name, Styles.ButtonStyle style,
                 string text = null, Sprite icon = null, bool analytics = true, Action action = null,
-                Func<Task> asyncAction = null, Action onClick = null, bool sizeToContent = true)
+                Func<Task> asyncAction = null, Action onClick = null, bool sizeToContent = true, bool isPill = false)
             {
                 action += onClick;
                 var button = UIRect.Create<SimpleButton>(parent, name);
@@ -474,6 +474,9 @@ namespace Sydenor.UI.Common.Factories
                 button.Image.Active = icon != null;
 
                 Style(button, style);
+                // A pill rounds its ends fully.
+                if (isPill)
+                    button.SetCornerRadius(button.Height / 2);
                 // Sized after styling so the measured size uses the styled font, insets and icon
                 // size.
                 if (sizeToContent)

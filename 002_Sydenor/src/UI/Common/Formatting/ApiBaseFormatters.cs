@@ -278,7 +278,7 @@ namespace Sydenor.UI.Common.Formatting
             {
                 // The value holds either a float alone or a (rating, count) tuple, depending on
                 // the constructor. Any other value leaves the view unset.
-                RatingView view = Create<RatingView>(transform, GetType().ToString());
+                RatingView view = UIRect.Create<RatingView>(transform, GetType().ToString());
                 
                 if (Value is Tuple<float, int> valueAndCount)
                 {
@@ -798,7 +798,7 @@ namespace Sydenor.UI.Common.Formatting
             /// The label is translated when the constructor runs and stored as the value. No label
             /// key is passed.
             /// </summary>
-            public SmartTrainers() : base(I18n.Get("EventDetailHeaderSmartTrainersText"), iconPath:
+            public SmartTrainers() : base(I18n.Get("EventDetailHeaderSmartTrainersText"), iconUrl:
                 "Images/Design3/RouteDetail/icon-smart-trainer")
             {
             }
@@ -806,7 +806,7 @@ namespace Sydenor.UI.Common.Formatting
         
         public class AllTrainers : ApiValueFormatter
         {
-            public AllTrainers() : base(I18n.Get("EventDetailHeaderAllTrainersText"), iconPath:
+            public AllTrainers() : base(I18n.Get("EventDetailHeaderAllTrainersText"), iconUrl:
                 "Images/Design3/RouteDetail/icon-bicycle-athletic")
             {
             }
@@ -820,7 +820,7 @@ namespace Sydenor.UI.Common.Formatting
             /// </summary>
             public Secured(bool passwordSecured) : base(passwordSecured
                 ? I18n.Get("EventDetailHeaderProtectedTitle")
-                : I18n.Get("EventDetailHeaderPrivateTitle"), iconPath: "Images/Design3/RouteDetail/icon-lock")
+                : I18n.Get("EventDetailHeaderPrivateTitle"), iconUrl: "Images/Design3/RouteDetail/icon-lock")
             {
             }
         }

@@ -192,7 +192,7 @@ namespace Sydenor.UI.Common.Scaling
         {
             ScalingUtils.ScalingPlatformType platform = ScalingUtils.GetScalingPlatform();
 
-            ScalingUtils.ScalingModifier modifier = LocalUserSettings?.Invoke()?.ScalingModifier ?? ScalingUtils.ScalingModifier.M;
+            ScalingUtils.ScalingModifier modifier = (ScalingUtils.ScalingModifier?)LocalUserSettings?.Invoke()?.ScalingModifier ?? ScalingUtils.ScalingModifier.M;
             ScalingUtils.ScalingStrategy strategy = ScalingConstants.DefaultScalings[platform];
 
             // A non-positive DPI falls back to Expand, so the DPI branch never divides by zero.

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using NLog;
 using Sydenor.Backend.Common.ScreenSystem;
+using Sydenor.Backend.Logging;
 using Sydenor.Backend.Training.Customization;
 using Sydenor.UI.Common.Screens;
 using PeldaRia.UI.Util;

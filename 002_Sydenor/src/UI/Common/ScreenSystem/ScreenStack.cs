@@ -241,7 +241,7 @@ namespace Sydenor.UI.Common.ScreenSystem
         /// Screens that match doNotPopException stay in place, in their current order, above the
         /// target. A null predicate pops everything above it.
         /// </summary>
-        public void PopAbove(IScreen screen, Predicate<IScreen> doNotPopException)
+        public void PopAbove(IScreen screen, Predicate<IScreen> doNotPopException = null)
         {
             if (!Stack.Contains(screen))
             {

@@ -51,7 +51,7 @@ namespace Sydenor.UI.Common.ScreenSystem
         /// <summary>
         /// Pop   all screens above screen except for those which match the predicate.
         /// </summary>
-        public static void PopAbove(IScreen screen, Predicate<IScreen> doNotPopException) =>
+        public static void PopAbove(IScreen screen, Predicate<IScreen> doNotPopException = null) =>
             Instance.PopAbove(screen, doNotPopException);
 
         /// <summary>

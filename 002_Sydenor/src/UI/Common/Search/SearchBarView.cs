@@ -154,7 +154,7 @@ namespace Sydenor.UI.Common.Search {
         }
 
         private (Node inputField, Node clearButton) GetNodes(UINavigation navigation) {
-            var inputField = navigation.Add(InputField.InputFieldComponent, hasFocus: true, preset: NavigationPreset);
+            var inputField = navigation.Add(InputField.InputFieldComponent, modePreset: NavigationPreset);
             var clearButton = navigation.Add(ClearButton.ButtonComponent);
             return (inputField, clearButton);
         }

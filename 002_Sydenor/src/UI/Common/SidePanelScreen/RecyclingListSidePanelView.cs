@@ -153,7 +153,7 @@ namespace Sydenor.UI.Common.SidePanelScreen
             // LoadMoreRows more items from the given offset.
             recycling.NeedsPreloadItems = offset => RequestMore?.Invoke(offset, LoadMoreRows);
 
-            closeButton = ButtonFactory.Design3.Create(transform, "closeButton", ButtonStyles.Close.LargeDark, action: null, Resources.Load<Sprite>(CloseIconPath), setPreferredSize: true);
+            closeButton = ButtonFactory.Design3.Create(transform, "closeButton", ButtonStyles.Close.LargeDark, null, Resources.Load<Sprite>(CloseIconPath), sizeToContent: true);
 
             titleLabel = LabelFactory.Design3.Create(transform, "titleLabel", LabelStyles.Uppercase24, Colors.Design3.Text.Default);
             titleLabel.Height = 58;

@@ -63,7 +63,7 @@ namespace Sydenor.UI.Common.Training
 				simulatorNotification = new Toast("Device simulator is used! The activity won't be uploaded.", ToastStyle.Error);
 				// The toast hides itself after five minutes; TryHideNotification only ends it
 				// early when the training changes.
-				simulatorNotification.Show(TimeSpan.FromMinutes(5.0), autoHide: true);
+				simulatorNotification.Show(TimeSpan.FromMinutes(5.0));
 			}
 		}
 

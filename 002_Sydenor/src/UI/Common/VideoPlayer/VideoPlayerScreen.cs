@@ -88,11 +88,8 @@ namespace Sydenor.UI.Common.VideoPlayer
                 parent: transform,
                 name: "playButton",
                 style: ButtonStyles.VideoButton,
-                context: null,
                 icon: playSprite,
-                active: true,
-                onClick: TogglePlay,
-                onHold: null);
+                onClick: TogglePlay);
             playButton.Size = new Vector2(72f, 72f);
             playButton.Image.Size = new Vector2(40f, 40f);
             playButton.SetCornerRadius(36f);            
@@ -128,14 +125,11 @@ namespace Sydenor.UI.Common.VideoPlayer
                 parent: transform,
                 name: "closeButton",
                 style: ButtonStyles.Close.LargeDark,
-                context: null,
                 icon: Resources.Load<Sprite>("Images/Design3/MainScreen/ContentMenu/icon-close"),
-                active: true,
-                onClick: Close,
-                onHold: null);
+                onClick: Close);
             
             videoPositionLabel = LabelFactory.Design3
-                .CreateImageLabel(transform, "videoPositionLabel", LabelStyles.Text28Bold, Colors.Design3.Text.Default);
+                .CreateImageLabel(transform, "videoPositionLabel", LabelStyles.Text28Bold, Colors.Design3.Text.Default, iconSprite: null);
             // Vertical inset centers a 34 px line in the 72 px high label.
             videoPositionLabel.Insets = new Insets(32f, (72f - 34f) * 0.5f, 32f, (72f - 34f) * 0.5f);
             videoPositionLabel.BackgroundColor = Colors.Design3.Background.Overlay;

@@ -31,7 +31,7 @@ namespace Sydenor.UI.Common.Views
 		    Label.HorizontalAlignment = TMPro.HorizontalAlignmentOptions.Center;
 		    Button = ButtonFactory.Design3.Create(transform, nameof(Button), ButtonStyles.Tertiary.Large,
 			    I18n.Get("errorViewRetryButton"),
-			    isCloseOnContainer: true, action: () => { Retry?.Invoke(); });
+			    action: () => { Retry?.Invoke(); });
 	    }
 
 	    protected override void LayoutChildren()

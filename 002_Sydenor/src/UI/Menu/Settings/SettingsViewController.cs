@@ -374,7 +374,7 @@ namespace Sydenor.UI.Menu.Settings {
     private void SetSelectedLanguage(AppSettingsData settings) {
       view.SetLanguageItems(SupportedLanguagesLong);
 
-      string lang = settings.Lang;
+      string lang = settings.LocalFallbackLanguage;
       int selected = Array.IndexOf(SupportedLanguages, lang);
       // A saved language that is not supported shows the first entry in the list. The saved value
       // itself is left unchanged.
@@ -397,7 +397,7 @@ namespace Sydenor.UI.Menu.Settings {
 
       i18n.SetLang(lang);
 
-      appSettingsManager.Save(s => s.Lang = lang);
+      appSettingsManager.Save(s => s.LocalFallbackLanguage = lang);
 
       messenger.PublishOnCurrentThread(new SelectedLanguageChangedMessage(lang));
     }

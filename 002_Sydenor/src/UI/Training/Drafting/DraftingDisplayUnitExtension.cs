@@ -1,3 +1,4 @@
+using Sydenor.Backend.Translation;
 using UnityEngine;
 
 namespace Sydenor.UI.Training.Drafting

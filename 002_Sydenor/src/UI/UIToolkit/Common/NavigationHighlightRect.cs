@@ -101,5 +101,10 @@ namespace Sydenor.UI.UIToolkit.Common
             style.width = bounds.width;
             style.height = bounds.height;
         }
+
+        /// <summary>
+        /// The element the frame is drawn over: the target itself.
+        /// </summary>
+        public VisualElement VisualTarget => Target;
     }
 }

@@ -571,5 +571,8 @@ namespace Sydenor.UI.Workout.Training
         }
 
         #endregion
+
+        public (double estimatedFtp, double CurrnetCareerFTP, double careerIntensityFactor) CareerInfoDebugValues =>
+            (Training.MainRider.EstimatedFtp, Training.MainRider.CareerFtp, Training.MainRider.CareerIntensityFactor);
     }
 }

@@ -312,7 +312,7 @@ namespace Sydenor.UI.Common.Content.ContainerViews
             if (currentLoadingTask != null)
             {
                 cts.Cancel();
-                currentLoadingTask.AsyncCall((exception, _) => log.Warn(exception, "The aborted task failed"));
+                currentLoadingTask.AsyncCall(exception => log.Warn(exception, "The aborted task failed"));
                 currentLoadingTask = null;
             }
         }

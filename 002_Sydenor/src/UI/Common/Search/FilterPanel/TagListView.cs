@@ -192,7 +192,7 @@ namespace Sydenor.UI.Common.Search.FilterPanel
                 // The +N button opens the full list once; showAll stays true until SetTitle resets
                 // it.
                 moreButton = ButtonFactory.Design3.Create(transform, "moreButton", ButtonStyles.Selectable.Off, null, null, 
-                    interactable: true, () =>
+                    true, () =>
                     {
                         showAll = true;
                         moreButton.Active = false;

@@ -237,5 +237,8 @@ namespace Sydenor.UI.Workout.Training.ControlWorkout
                 _ => throw new ArgumentOutOfRangeException(nameof(activity.ActivityType), $"The controller does not support this type of training activity [Type: {activity.ActivityType}]"),
             };
         }
+
+        public (double estimatedFtp, double CurrnetCareerFTP, double careerIntensityFactor) CareerInfoDebugValues =>
+            (Training.MainRider.EstimatedFtp, Training.MainRider.CareerFtp, Training.MainRider.CareerIntensityFactor);
     }
 }

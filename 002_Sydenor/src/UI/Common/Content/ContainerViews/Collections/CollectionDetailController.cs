@@ -60,7 +60,7 @@ namespace Sydenor.UI.Common.Content.ContainerViews.Collections
                     if (tileContainer.RecentData is RouteCollectionTileContainer)
                     {
                         var slug = tileAddress.GetParameter("collection-slug");
-                        var collectionType = CollectionType.RouteCollection;
+                        var collectionType = "Route";
                         var workoutId = addr.WorkoutSelectionId;
                         var newAddress = new CollectionDetailScreenAddress(slug, collectionType, sortSettings: null,
                             workoutId);

@@ -138,7 +138,7 @@ namespace Sydenor.UI.Sys.Debug.DebugBar.Cache
 
         private void ClearActivities()
         {
-            ResourceClear(IoC.Get<IActivityManager>(), "activity manager", 
+            ResourceClear(IoC.Get<IActivityManager>() as ICachedData, "activity manager", 
                 m => m.ClearCachedData()
             );
         }

@@ -66,7 +66,7 @@ namespace Sydenor.UI.Common.Content.ContainerViews.Collections.Widgets {
                 I18n.Get("SortingBarViewNumberOfResultsLabel", 0));
 
             var dropDownIcon = Resources.Load<Sprite>("Images/Design3/MainScreen/Search/icon-chevron-down");
-            SortingButton = ButtonFactory.Design3.Create(transform, "SortingButton", ButtonStyles.SortDropdown, icon: dropDownIcon, preferCentering: true, onClick: ShowSortingOptions);
+            SortingButton = ButtonFactory.Design3.Create(transform, "SortingButton", ButtonStyles.SortDropdown, icon: dropDownIcon, onClick: ShowSortingOptions);
             SortingButton.LeftInset = 32;
         }
 
