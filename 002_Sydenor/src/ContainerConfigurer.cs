@@ -114,6 +114,8 @@ namespace Sydenor
             container.Instance<IMetricManager>(metricManager);
             container.Singleton<IStorageManager, StorageManager>();
             container.Singleton<IFeatureFlagManager, FeatureFlagManager>();
+            // The older interface's callers get the same flag manager.
+            container.Handler<IFeatureManager>(x => (IFeatureManager)x.GetInstance<IFeatureFlagManager>());
             container.Singleton<LargeFilesStorageManager>();
             container.Singleton<AppSettingsManager>();
             container.Singleton<ARManager>();

@@ -27,8 +27,10 @@ namespace Sydenor.Backend.FeatureFlags
     /// from a cache, and re-fetches one flag shortly after a change notice.
     /// </summary>
     [UsedImplicitly]
-    public class LaunchDarklyFeatureFlagManager : EventAggregatorSubscriber, IFeatureFlagManager,
+#pragma warning disable CS0618
+    public class LaunchDarklyFeatureFlagManager : EventAggregatorSubscriber, IFeatureFlagManager, IFeatureManager,
         IHandle<FeatureFlagUpdateReceivedMessage>
+#pragma warning restore CS0618
     {
         private static readonly ILogger Log = SydenorLogger.GetLogger();
 
@@ -152,6 +154,8 @@ namespace Sydenor.Backend.FeatureFlags
         }
 
         public bool GetBool(FeatureFlag flag, bool defaultValue = false) => Get(flag, defaultValue);
+
+        public bool HasFlag(FeatureFlag flag) => GetBool(flag);
 
         public int GetInt(FeatureFlag flag, int defaultValue = 0) => Get(flag, defaultValue);
 
