@@ -1,4 +1,7 @@
+using PeldaRia.Utils.Formatters;
+using Sydenor.Backend.Utils;
 using Sydenor.Backend.Workout.Model;
+using UnityEngine;
 
 namespace Sydenor.Backend.Workout
 {
@@ -23,5 +26,22 @@ namespace Sydenor.Backend.Workout
             SegmentType.Ftp => ftp > 0 ? (float)(watts / ftp * 100d) : float.NaN,
             _ => float.NaN
         };
+
+        public static UnitFormatter GetUnitFormatter(this SegmentType type) => type switch
+        {
+            SegmentType.Power => Units.WattsFormatter,
+            SegmentType.PowerWeight => Units.WattKgFormatter,
+            SegmentType.Ftp => Units.FtpFormatter,
+            SegmentType.Slope => Units.SlopeFormatter,
+            SegmentType.Cadence => Units.CadenceFormatter,
+            _ => new UnitFormatter(global::PeldaRia.Utils.Units.Unit.One, 0)
+        };
+
+        /// <summary>
+        /// The colour of the rider's power zone that holds the segment's target; a free-ride
+        /// segment takes the zone of 0, and a target in no zone is white.
+        /// </summary>
+        public static Color GetColor(this WorkoutSegment segment, double ftp, double weight) =>
+            FtpZoneInfo.GetSegmentZone(segment.IntervalType == IntervalType.FreeRide ? 0 : segment.PrimaryValue, (float)ftp, weight, segment.PrimaryType)?.Color ?? Color.white;
     }
 }

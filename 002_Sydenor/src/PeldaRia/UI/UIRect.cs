@@ -485,5 +485,8 @@ namespace PeldaRia.UI
                 coroutine = null;
             }
         }
+
+        /// <summary>Scales width and height alike; depth keeps its scale.</summary>
+        public void SetScaleXY(float scale) => Scale = new Vector3(scale, scale, Scale.z);
     }
 }

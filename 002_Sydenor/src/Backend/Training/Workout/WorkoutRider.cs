@@ -21,6 +21,10 @@ namespace Sydenor.Backend.Training.Workout
 
         public double WorkoutTime => TrainingTime;
 
+        /// <summary>What the workout asks for now, in its own unit and with the rider's effort
+        /// multiplier; WorkoutTraining sets it each update, NaN without a power target.</summary>
+        public double TargetValue { get; internal set; } = double.NaN;
+
         /// <summary>Best mean power (W) over any stretch of the given length; NaN when the ride is shorter.</summary>
         public double GetPeakPower(TimeSpan window) =>
             GetSamplesBuffer(SydenorAttribute.Power)?.PeakAverage((int)Math.Round(window.TotalSeconds)) ?? double.NaN;

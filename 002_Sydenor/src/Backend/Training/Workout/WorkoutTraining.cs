@@ -63,6 +63,9 @@ namespace Sydenor.Backend.Training
         public override void Update()
         {
             base.Update();
+            MainRider.TargetValue = Intervals.Count > 0
+                ? Workout.WorkoutSegmentsType.ConvertWattsToWorkoutUnits(TargetPower, MainRider.Weight, MainRider.Ftp)
+                : double.NaN;
             if (!completed && IsRunning && WorkoutTime >= Workout.Duration)
             {
                 completed = true;

@@ -56,6 +56,11 @@ namespace Sydenor.Backend.Workout.Model
         public RouteDetail RecommendedRouteDetail { get; }
 
         /// <summary>
+        /// Whether the workout's segment durations count seconds or metres.
+        /// </summary>
+        public DurationContractType DurationType { get; }
+
+        /// <summary>
         /// Constructor.
         /// </summary>
         /// <param name="container">Contract data.</param>
@@ -91,6 +96,7 @@ namespace Sydenor.Backend.Workout.Model
             Collections = container.Collections;
             IsFavourite = isFavourite;
             RouteCanBeChanged = container.RouteCanBeChanged;
+            DurationType = container.DurationType;
         }
 
         /// <summary>
@@ -112,6 +118,7 @@ namespace Sydenor.Backend.Workout.Model
             Description = source.Description;
             Collections = source.Collections;
             IsFavourite = source.IsFavourite;
+            DurationType = source.DurationType;
         }
 
         /// <summary>

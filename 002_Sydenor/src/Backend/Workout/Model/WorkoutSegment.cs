@@ -23,6 +23,11 @@ namespace Sydenor.Backend.Workout.Model
         
         public float FreeRideSegmentSlopePercent { get; set; }
 
+        /// <summary>
+        /// Kept by DeepCopy, so the pieces of one interval in a modified workout share it.
+        /// </summary>
+        public Guid Id { get; } = Guid.NewGuid();
+
         public WorkoutSegment(ArApp.Bff.Model.Response.WorkoutSegment container)
         {
             if (container == null)
@@ -72,6 +77,7 @@ namespace Sydenor.Backend.Workout.Model
         /// <param name="source">Object for copy.</param>
         private WorkoutSegment(WorkoutSegment source)
         {
+            Id = source.Id;
             Duration = source.Duration;
             IntervalType = source.IntervalType;
             PhaseType = source.PhaseType;
@@ -107,6 +113,16 @@ namespace Sydenor.Backend.Workout.Model
             PrimaryStartValue = startValue;
             PrimaryEndValue = endValue;
         }
+
+        /// <summary>
+        /// The middle of the secondary range, e.g. a cadence of 80-90 gives 85.
+        /// </summary>
+        public float GetSecondaryValue() => (SecondaryMin + SecondaryMax) / 2f;
+
+        /// <summary>
+        /// A skip leaves the passed intervals with no duration (see WorkoutEffortController).
+        /// </summary>
+        public bool IsSkipped() => Duration <= 0;
 
         public bool Equals(WorkoutSegment other)
         {

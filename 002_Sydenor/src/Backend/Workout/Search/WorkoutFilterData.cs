@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.Search;
 
 namespace Sydenor.Backend.Workout.Search
@@ -65,6 +66,38 @@ namespace Sydenor.Backend.Workout.Search
         public override int GetHashCode()
         {
             return HashCode.Combine(Duration, SearchedText, SelectedTags, AllPublic);
+        }
+
+        private const string MinDurationParamName = "search-min-duration";
+        private const string MaxDurationParamName = "search-max-duration";
+        private const string TextParamName = "search-text";
+        private const string TagsParamName = "search-tags";
+        private const string AllPublicParamName = "search-all-public";
+
+        /// <summary>
+        /// Reads the filter that UpdateAddress wrote; an address without it gives the default state.
+        /// </summary>
+        public static WorkoutFilterData FromAddress(IAddressable address)
+        {
+            int? min = address.TryGetParameter<int>(MinDurationParamName, out var m) ? m : null;
+            int? max = address.TryGetParameter<int>(MaxDurationParamName, out var mx) ? mx : null;
+            address.TryGetParameter(TextParamName, out string text);
+            var tags = address.TryGetParameter(TagsParamName, out string t) && !string.IsNullOrEmpty(t) ? t.Split(',').ToList() : new List<string>();
+            address.TryGetParameter<bool>(AllPublicParamName, out var allPublic);
+            return new WorkoutFilterData(min, max, text, tags, allPublic);
+        }
+
+        /// <summary>
+        /// The address with this filter's values; unset durations are removed from it.
+        /// </summary>
+        public IAddressable UpdateAddress(IAddressable address)
+        {
+            address = address.WithoutParameter(MinDurationParamName).WithoutParameter(MaxDurationParamName)
+                .WithUpdatedParameter(TextParamName, SearchedText ?? string.Empty)
+                .WithUpdatedParameter(TagsParamName, string.Join(",", SelectedTags ?? new List<string>()))
+                .WithUpdatedParameter(AllPublicParamName, AllPublic);
+            if (Duration.min is { } min) address = address.WithUpdatedParameter(MinDurationParamName, min);
+            return Duration.max is { } max ? address.WithUpdatedParameter(MaxDurationParamName, max) : address;
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using PeldaRia.UI.Animations;
 using UnityEngine;
 
 namespace PeldaRia.Utils.Drawing
@@ -49,6 +50,19 @@ namespace PeldaRia.Utils.Drawing
             for (var i = 0; i < count; i++)
             {
                 pixels[i] = GetLinearGradientColor(colors, locations, count == 1 ? 0 : (float)i / (count - 1));
+            }
+            return pixels;
+        }
+
+        /// <summary>
+        /// count pixels from one colour to the other, spaced along the easing curve.
+        /// </summary>
+        public static Color[] GetEasedLinearGradient(int count, Color from, Color to, EasingFunction.Ease ease)
+        {
+            var pixels = new Color[count];
+            for (var i = 0; i < count; i++)
+            {
+                pixels[i] = Color.Lerp(from, to, EasingFunction.Evaluate(ease, count == 1 ? 0 : (float)i / (count - 1)));
             }
             return pixels;
         }

@@ -177,5 +177,21 @@ namespace Sydenor.UI.Common.Consts
                 public static TMP_FontAsset ExtraBoldItalic800 => GetFont(ExtraBoldItalic800Key);
             }
         }
+
+        /// <summary>
+        /// Fonts of the workout screens, under the Workouts subfolder, e.g.
+        /// "Fonts/Workouts/Roboto-Bold"; the number is the weight.
+        /// </summary>
+        public static class Workouts
+        {
+            public static TMP_FontAsset Roboto400 => GetFont("Workouts/Roboto-Regular");
+            public static TMP_FontAsset Roboto500 => GetFont("Workouts/Roboto-Medium");
+            public static TMP_FontAsset Roboto700 => GetFont("Workouts/Roboto-Bold");
+            public static TMP_FontAsset Roboto900 => GetFont("Workouts/Roboto-Black");
+            public static TMP_FontAsset FiraSansCondensed400 => GetFont("Workouts/FiraSansCondensed-Regular");
+            public static TMP_FontAsset FiraSansCondensed700 => GetFont("Workouts/FiraSansCondensed-Bold");
+            public static TMP_FontAsset FiraSansCondensed800 => GetFont("Workouts/FiraSansCondensed-ExtraBold");
+            public static TMP_FontAsset BarlowCondensed400 => GetFont("Workouts/BarlowCondensed-Regular");
+        }
     }
 }

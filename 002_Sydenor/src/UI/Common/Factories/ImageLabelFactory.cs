@@ -55,7 +55,8 @@ namespace Sydenor.UI.Common.Factories
         {
             /// <summary>
             /// Any iconSize of zero or below, including the default of -1, keeps the sprite's own
-            /// image size. The size only applies when a sprite is given.
+            /// image size. The size only applies when a sprite is given. iconSpacing, when given, is
+            /// the space between icon and text.
             /// </summary>
             public static UIImageLabel Create(
                 Transform parent, 
@@ -64,9 +65,11 @@ namespace Sydenor.UI.Common.Factories
                 Sprite sprite, 
                 Color color, 
                 string text = null, 
-                float iconSize = -1)
+                float iconSize = -1,
+                float? iconSpacing = null)
             {
                 var label = UIRect.Create<UIImageLabel>(parent, name);
+                label.Space = iconSpacing ?? label.Space;
 
                 if (text != null)
                 {

@@ -1,4 +1,5 @@
 using Sydenor.Backend.Career;
+using Sydenor.UI.Common;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using PeldaRia.UI;

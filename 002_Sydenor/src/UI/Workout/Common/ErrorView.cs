@@ -5,6 +5,7 @@ using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Common.Consts;
 using PeldaRia.UI;
 using UnityEngine;
+using ButtonStyle = Sydenor.UI.Common.Factories.ButtonStyle;
 
 namespace Sydenor.UI.Workout.Common
 {

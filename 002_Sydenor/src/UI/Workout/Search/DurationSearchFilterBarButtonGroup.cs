@@ -1,5 +1,6 @@
 using System;
 using Sydenor.Backend.Search;
+using Sydenor.Backend.Translation;
 using Sydenor.Backend.Workout.Search;
 using Sydenor.UI.Common.Search;
 using System.Collections.Generic;

@@ -111,7 +111,7 @@ namespace Sydenor.UI.Workout.Search
         {
             if (filter is not WorkoutFilterData searchOptions) throw new System.ArgumentException("Workout search accept only WorkoutFilterData");
             if (searchOptions == CurrentFilter) return;
-            screenAddress = filter.UpdateAddress(screenAddress);
+            screenAddress = searchOptions.UpdateAddress(screenAddress);
             screen.ShowLoading();
             loader.Init(screenAddress);
         }

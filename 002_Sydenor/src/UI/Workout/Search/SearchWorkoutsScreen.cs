@@ -3,6 +3,7 @@ using System.Linq;
 using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.Search;
+using Sydenor.Backend.Translation;
 using Sydenor.Backend.Workout.Content.Container;
 using Sydenor.Backend.Workout.Search;
 using Sydenor.UI.Common.Buttons;
@@ -209,8 +210,8 @@ namespace Sydenor.UI.Workout.Search
             
             ContentMenuView.Navigation(navigation, statusBarNodes.Left, button, filterBarNodes.LeftList);
             statusBarView.Navigation(navigation, new(null, null, null, null, null, null, searchBarView.RectTransform, ContentMenuView.RectTransform));
-            searchBarView.Navigation(navigation, new(left: statusBarNodes.Left, up: contentMenuNodes.Left, down: button));
-            button.Left(contentMenuNodes.Left).Right(filterBar.RectTransform).Up(searchBarNodes.Left);
+            searchBarView.Navigation(navigation, new(top: statusBarNodes.Left, bottom: button, left: contentMenuNodes.border));
+            button.Left(contentMenuNodes.border).Right(filterBar.RectTransform).Up(searchBarNodes.Left);
             // If both the retry and no-results buttons exist, the no-results button wins as the
             // target below the filter button, since it is set last.
             if (tmpRetryButton != null) button.Down(tmpRetryButton);
@@ -223,8 +224,8 @@ namespace Sydenor.UI.Workout.Search
             {
                 gridView.Navigation(navigation, new(null, null, null, null, filterBar.RectTransform, null, null, ContentMenuView.RectTransform));
             }
-            tmpRetryButton?.Left(contentMenuNodes.Left).Up(button);
-            tmpNoResultsButton?.Left(contentMenuNodes.Left).Up(button);
+            tmpRetryButton?.Left(contentMenuNodes.border).Up(button);
+            tmpNoResultsButton?.Left(contentMenuNodes.border).Up(button);
             
             // Focus starts on the filter button.
             navigation.Default = button;

@@ -107,8 +107,8 @@ namespace Sydenor.UI.Workout.Search
                     selectedTags.Remove(button.FilterTag);
                 }
                 return new WorkoutFilterData(
-                    typedFilterData.Duration.start,
-                    typedFilterData.Duration.end, 
+                    typedFilterData.Duration.min,
+                    typedFilterData.Duration.max, 
                     typedFilterData.SearchedText,
                     selectedTags,
                     typedFilterData.AllPublic

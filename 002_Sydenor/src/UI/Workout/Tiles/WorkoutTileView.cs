@@ -24,6 +24,7 @@ using PeldaRia.Utils.Units;
 using UnityEngine;
 using UnityEngine.UI;
 using Color = UnityEngine.Color;
+using IconPosition = Sydenor.UI.Common.Formatting.IconPosition;
 using Object = UnityEngine.Object;
 using Screens = Sydenor.UI.Common.ScreenSystem.Screens;
 using static Sydenor.Backend.Translation.I18n;
@@ -129,7 +130,7 @@ namespace Sydenor.UI.Workout.Tiles
             }
 
             Data = dataContainer;
-            SetDetailPageAddress(new WorkoutDetailScreenAddress(data.Id, fromInactiveTrainingPlan: data.FromInactiveTrainingPlan));
+            SetDetailPageAddress(new WorkoutDetailScreenAddress(data.Id, isFromInactiveTrainingPlan: data.FromInactiveTrainingPlan));
 
             SetTitle(data.Name);
 
@@ -194,11 +195,10 @@ namespace Sydenor.UI.Workout.Tiles
                 // Null tags and tags without a name are skipped, so they never get an empty chip.
                 if (tag is null || string.IsNullOrEmpty(tag.Name)) continue;
 
-                dynamicTags.Add(AddTag(icon: null,
-                    label: tag.Name,
-                    backgroundColor: Colors.Design3.NonContextual.DarkInkBlue.Default,
-                    borderColor: tag.GetColor(),
-                    labelColor: null));
+                var tagView = AddTag(null, tag.Name, Colors.Design3.NonContextual.DarkInkBlue.Default);
+                tagView.BorderColor = tag.GetColor();
+                tagView.BorderWidth = 1;
+                dynamicTags.Add(tagView);
             }
 
             // The done tag is always added last, so it sits after the dynamic tags; its visibility

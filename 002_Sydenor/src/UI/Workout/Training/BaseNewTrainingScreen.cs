@@ -1,4 +1,5 @@
 using System.Collections;
+using Sydenor.Backend.Translation;
 using Sydenor.UI.Career;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Dialog;

@@ -35,6 +35,11 @@ namespace Sydenor.UI.Workout.Training
 
         private BaseRouteTraining<TMainRider> RouteTraining => training as BaseRouteTraining<TMainRider>;
 
+        // Value panels of the workout screen, handed in when it is built; they show the main rider.
+        public MainTrainingValuesViewController MainValuesViewController { get; set; }
+        public PerformanceValuesViewController PerformanceValuesViewController { get; set; }
+        public TimeValuesViewController TimeValuesViewController { get; set; }
+
         protected abstract BaseRouteTraining<TMainRider> CreateTraining();
 
         protected override void Awake()
@@ -107,6 +112,20 @@ namespace Sydenor.UI.Workout.Training
             }
         }
 
+        /// <summary>
+        /// Counts down again and then resumes the paused training.
+        /// </summary>
+        public void StartCountdown() => screen.StartCountDown(training, CountDownTimeSeconds, time =>
+        {
+            if (time <= 0)
+            {
+                ResumeTraining();
+            }
+            return screen.IsOnTop;
+        });
+
+        public void SetSignalRTrainingState(TrainingState state) => signalRAppStateProvider?.SetTrainingSessionTrainingState(state);
+
         private bool HandleCountdownUpdate(float time)
         {
             if (time <= 0)
@@ -140,6 +159,9 @@ namespace Sydenor.UI.Workout.Training
 
             AddCareerSession(training);
             playbackHelper?.Resume();
+            if (MainValuesViewController != null) MainValuesViewController.SydenorRider = RouteTraining.MainRider;
+            if (PerformanceValuesViewController != null) PerformanceValuesViewController.SydenorRider = RouteTraining.MainRider;
+            if (TimeValuesViewController != null) TimeValuesViewController.SydenorRider = RouteTraining.MainRider;
             screen.SetNewTraining(RouteTraining);
         }
 

@@ -93,7 +93,7 @@ namespace Sydenor.UI.Workout.Training
             float position = ViewHeight / 2f - (effort - 1) / range * ViewHeight / 2f;
 
             Vector2 pos = effortLabel.Position;
-            effortLabel.SetPositionAnimated(new Vector2(pos.x, position), 1.5f, Mathf.Lerp);
+            effortLabel.SetPositionAnimated(new Vector2(pos.x, position), 1.5f);
         }
 
         protected override void LayoutChildren()

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Sydenor.Backend.Training.Workout;
 using Sydenor.Backend.Workout;
 using Sydenor.Backend.Workout.Model;
@@ -23,7 +24,7 @@ namespace Sydenor.UI.Workout.Training
         private double currentAverage;
         private int powerValuesAveragedCount;
 
-        private List<double> PowerSamplesBuffer => SydenorRider?.GetSamplesBuffer(Backend.SydenorAttribute.Power)?.Samples;
+        private IReadOnlyList<double> PowerSamplesBuffer => SydenorRider?.GetSamplesBuffer(Backend.SydenorAttribute.Power)?.Samples;
 
         protected override void Awake()
         {
@@ -59,7 +60,7 @@ namespace Sydenor.UI.Workout.Training
                 return false;
             }
             
-            double[] samples = PowerSamplesBuffer.GetLast(MovingAverageBufferSize);
+            double[] samples = PowerSamplesBuffer.TakeLast(MovingAverageBufferSize).ToArray();
 
             double totalPower = 0;
             foreach (double sample in samples)

@@ -1,4 +1,5 @@
 using Caliburn.Micro;
+using Sydenor.Backend.Translation;
 using Sydenor.Backend.User;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;

@@ -114,7 +114,7 @@ namespace Sydenor.UI.Workout.Training
       // beyond the previous row's Top. Reversing the enum order puts Climb first and Actual last.
       foreach (var view in this.valueViews.OrderBy(v => (int) v.Key).Select(x => x.Value).Reverse().ToList())
       {
-        bottom = this.PositionView(view);
+        bottom = PositionView(view);
       }
 
       // This reads the captured bottom, which the loop replaces after each row.

@@ -16,6 +16,9 @@ using UnityEngine;
 using UnityEngine.UI;
 using WorkoutSegment = Sydenor.Backend.Workout.Model.WorkoutSegment;
 using WorkoutType = Sydenor.Backend.Workout.WorkoutType;
+using SegmentType = Sydenor.Backend.Workout.Model.SegmentType;
+using Consts = Sydenor.UI.Common.Consts;
+using Units = Sydenor.Backend.Utils.Units;
 
 namespace Sydenor.UI.Workout.Training
 {

@@ -8,6 +8,7 @@ using PeldaRia.Utils.Formatters;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Consts = Sydenor.UI.Common.Consts;
 
 namespace Sydenor.UI.Workout.Training
 {

@@ -135,7 +135,7 @@ namespace Sydenor.UI.Workout.Training
 
       segmentProgressViewAnimator.Layout(0.5f, 0f, 0.5f, 0f, 0f, 0f, 0f, 0f);
 
-      effortView.Layout(0f, 0.5f, 0f, 0.5f, UIController.Instance.GetSafeLeftOffset() + 24f, 0f, 0f, 0f);
+      effortView.Layout(0f, 0.5f, 0f, 0.5f, Sydenor.UI.Common.UIUtils.GetRelativeNotchOffset() * Width + 24f, 0f, 0f, 0f);
 
       // Bottom offset of ChartHeight keeps the altitude chart clear of the workout chart, which
       // sits on the screen's bottom edge.
@@ -288,7 +288,7 @@ namespace Sydenor.UI.Workout.Training
       }
       else
       {
-        effortPoint.SetPositionAnimated(newPos, animationDuration, Mathf.Lerp, null);
+        effortPoint.SetPositionAnimated(newPos, animationDuration);
       }
     }
 
@@ -356,7 +356,8 @@ namespace Sydenor.UI.Workout.Training
         String.Empty,
         Resources.Load<Sprite>("Images/Workouts/Icons/icon-pause"),
         ButtonSize.Plain,
-        ButtonFactory.Workouts.ButtonStyle.Square);
+        ButtonFactory.Workouts.ButtonStyle.Square,
+        IconPosition.Left);
       pauseButton.name = "pauseButton";
 
       pauseButton.Image.Color = Colors.Workouts.Black;

@@ -23,6 +23,7 @@ using Sydenor.UI.UIToolkit;
 using Sydenor.UI.UIToolkit.Common.Dialogs;
 using Sydenor.UI.UIToolkit.Training.RideAlert;
 using Sydenor.UI.Workout.Training.FtpTest;
+using PeldaRia.Logging;
 using UnityEngine;
 
 namespace Sydenor.UI.Workout.Training
@@ -159,6 +160,31 @@ namespace Sydenor.UI.Workout.Training
             workoutEffortController.SkipSegment();
         }
 
+        // Panels of the workout screen that draws with UI views (WorkoutTrainingScreen of this
+        // namespace); it hands them in when it is built.
+        public WorkoutSegmentProgressViewAnimator SegmentProgressViewAnimator { get; set; }
+        public EffortViewController EffortViewController { get; set; }
+
+        public void IncreaseResistance() => HandleIncrease();
+
+        public void DecreaseResistance() => HandleDecrease();
+
+        public void ResetResistance() => workoutEffortController.ResetResistance();
+
+        /// <summary>
+        /// Puts the chart marker at the rider's workout time and current power, in the workout's
+        /// unit like the chart bars; nothing moves while there is no power value.
+        /// </summary>
+        public void LayoutPositionMarker()
+        {
+            var view = GetComponent<WorkoutTrainingScreen>();
+            var rider = Training?.MainRider;
+            if (view == null || rider == null) return;
+            var value = Training.Workout.WorkoutSegmentsType.ConvertWattsToWorkoutUnits(
+                rider.GetCurrentValue(Backend.SydenorAttribute.Power), rider.Weight, rider.Ftp);
+            if (!float.IsNaN(value)) view.UpdatePositionMarker(Training.WorkoutTime, value);
+        }
+
         /// <summary>
         /// Handle decrease button click - decrease power or shift resistance down.
         /// </summary>
@@ -237,7 +263,7 @@ namespace Sydenor.UI.Workout.Training
         /// </summary>
         public override void EndRide(bool forceEnd = false)
         {
-            if (forceEnd || Training.State == TrainingState.Preparing)
+            if (forceEnd || Training.State == TrainingState.Prepared)
             {
                 screen.HideCurrentDialog();
                 base.EndRide(forceEnd);

@@ -129,7 +129,7 @@ namespace Sydenor.UI.Workout.Common.TopBar
 
             // An invisible button laid over the sensor area, so clicking anywhere across the
             // sensors opens the paired-devices screen and navigation has a single target there.
-            devicesFakeButton = ButtonFactory.Create(transform, string.Empty, plainButtonSize:ButtonSize.Plain, plainButtonStyle: Sydenor.UI.Common.Factories.ButtonStyle.Plain);
+            devicesFakeButton = ButtonFactory.Create(transform, string.Empty, null, ButtonSize.Plain, Sydenor.UI.Common.Factories.ButtonStyle.Plain);
             devicesFakeButton.name = "devicesFakeButton";
             devicesFakeButton.BackgroundColor = Colors.Clear;
             

@@ -30,6 +30,7 @@ namespace Sydenor.UI.Workout.Training.ControlWorkout
         private Color? cameraBackgroundColorBackup;
 
         public FreeRideTraining Training => training as FreeRideTraining;
+        private SlopeControlWorkoutTraining SlopeTraining => training as SlopeControlWorkoutTraining;
 
 
         private ControlWorkoutTrainingScreen Screen => screen as ControlWorkoutTrainingScreen;
@@ -56,13 +57,13 @@ namespace Sydenor.UI.Workout.Training.ControlWorkout
                 {
                     // Slope steps by 0.001 and stays within -0.01 to 0.2; for example 0.2 plus a
                     // step remains 0.2.
-                    Training.TargetValue = Math.Clamp(Training.TargetValue - 0.001f, -0.01f, 0.2f);
+                    SlopeTraining.TargetValue = Math.Clamp(SlopeTraining.TargetValue - 0.001f, -0.01f, 0.2f);
                 }
             }
             else
             {
                 // Power steps down by 5 W and never drops below 0, so 3 becomes 0.
-                Training.TargetValue = Math.Clamp(Training.TargetValue - 5d, 0, 2000);
+                Training.TargetPower = Math.Clamp(Training.TargetPower - 5d, 0, 2000);
             }
         }
 
@@ -76,13 +77,13 @@ namespace Sydenor.UI.Workout.Training.ControlWorkout
                 }
                 else
                 {
-                    Training.TargetValue = Math.Clamp(Training.TargetValue + 0.001f, -0.01f, 0.2f);
+                    SlopeTraining.TargetValue = Math.Clamp(SlopeTraining.TargetValue + 0.001f, -0.01f, 0.2f);
                 }
             }
             else
             {
                 // Power steps up by 5 W and is capped at 2000, so 1998 becomes 2000.
-                Training.TargetValue = Math.Clamp(Training.TargetValue + 5d, 0, 2000);
+                Training.TargetPower = Math.Clamp(Training.TargetPower + 5d, 0, 2000);
             }
         }
 
@@ -214,8 +215,8 @@ namespace Sydenor.UI.Workout.Training.ControlWorkout
         {
             return settings.ActivityTrainingType switch
             {
-                Backend.Activity.Model.ActivityTrainingType.PowerControlWorkout => trainingManager.CreatePowerControlWorkoutTraining(RouteData, trajectory, settings.TargetValue, TrainingSessionId),
-                Backend.Activity.Model.ActivityTrainingType.SlopeControlWorkout => trainingManager.CreateSlopeControlWorkoutTraining(RouteData, trajectory, settings.TargetValue, TrainingSessionId),
+                Backend.Activity.Model.ActivityTrainingType.PowerControlWorkout => trainingManager.CreatePowerControlWorkoutTraining(RouteData, trajectory, (float)settings.TargetValue, TrainingSessionId),
+                Backend.Activity.Model.ActivityTrainingType.SlopeControlWorkout => trainingManager.CreateSlopeControlWorkoutTraining(RouteData, trajectory, (float)settings.TargetValue, TrainingSessionId),
                 _ => throw new ArgumentOutOfRangeException(nameof(settings.ActivityTrainingType), $"The controller does not support this type of training activity [Type: {settings.ActivityTrainingType}]"),
             };
         }

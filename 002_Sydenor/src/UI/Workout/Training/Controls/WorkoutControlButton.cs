@@ -5,6 +5,7 @@ using PeldaRia.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using Consts = Sydenor.UI.Common.Consts;
 
 namespace Sydenor.UI.Workout.Training.Controls
 {

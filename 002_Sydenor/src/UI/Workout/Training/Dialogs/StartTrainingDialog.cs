@@ -1,9 +1,11 @@
 using System;
+using Sydenor.Backend.Translation;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Buttons;
 using Sydenor.UI.Common.Dialog;
 using PeldaRia.UI.Dialogs;
 using UnityEngine;
+using Consts = Sydenor.UI.Common.Consts;
 
 namespace Sydenor.UI.Workout.Training.Dialogs
 {

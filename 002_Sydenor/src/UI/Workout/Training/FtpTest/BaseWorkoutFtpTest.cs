@@ -148,5 +148,7 @@ namespace Sydenor.UI.Workout.Training.FtpTest
     {
         public FtpTestInfoViewType Type;
         public double Value;
+        /// <summary>Seconds after which the info view hides itself; 0 keeps it shown.</summary>
+        public double AutoHideTime;
     }
 }

@@ -1,5 +1,6 @@
 using System.Collections;
 using TMPro;
+using Sydenor.Backend.Translation;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Styles;
