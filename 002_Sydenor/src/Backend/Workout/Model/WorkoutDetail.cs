@@ -57,6 +57,11 @@ namespace Sydenor.Backend.Workout.Model
         public RouteDetail RecommendedRouteDetail { get; }
 
         /// <summary>
+        /// Whether the workout's segment durations count seconds or metres.
+        /// </summary>
+        public DurationContractType DurationType { get; }
+
+        /// <summary>
         /// Constructor.
         /// </summary>
         /// <param name="container">Contract data.</param>
@@ -92,6 +97,7 @@ namespace Sydenor.Backend.Workout.Model
             Collections = container.Collections;
             IsFavourite = isFavourite;
             RouteCanBeChanged = container.RouteCanBeChanged;
+            DurationType = container.DurationType;
         }
 
         /// <summary>
@@ -113,6 +119,7 @@ namespace Sydenor.Backend.Workout.Model
             Description = source.Description;
             Collections = source.Collections;
             IsFavourite = source.IsFavourite;
+            DurationType = source.DurationType;
         }
 
         /// <summary>
