@@ -113,6 +113,9 @@ namespace CesiumForUnity
         public float maximumScreenSpaceError { get; set; } = 16;
         public uint maximumSimultaneousTileLoads { get; set; } = 20;
         public long maximumCachedBytes { get; set; } = 256 * 1024 * 1024;
+        public bool preloadAncestors { get; set; } = true;
+        public bool preloadSiblings { get; set; } = true;
+        public uint loadingDescendantLimit { get; set; } = 20;
 
         // Nothing is streamed here, so loading is always complete.
         public float ComputeLoadProgress() => 100;

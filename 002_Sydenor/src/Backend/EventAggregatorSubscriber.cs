@@ -9,7 +9,7 @@ namespace Sydenor.Backend
     /// </summary>
     public abstract class EventAggregatorSubscriber : IDisposable
     {
-        protected readonly IEventAggregator messenger;
+        protected IEventAggregator messenger;
 
         protected bool Disposed { get; private set; }
 

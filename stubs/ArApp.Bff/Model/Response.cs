@@ -765,6 +765,8 @@ namespace ArApp.Bff.Model.Response
         public string Period { get; set; }
         public double Value { get; set; }
         public DateTime? Date { get; set; }
+        public string RootName { get; set; }
+        public string IconUrl { get; set; }
     }
     public class RouteSegmentEffortContractData
     {

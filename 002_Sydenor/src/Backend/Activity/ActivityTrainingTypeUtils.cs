@@ -11,7 +11,7 @@ namespace Sydenor.Backend.Activity
         /// Group rides count as race mode here but not as race or time trial; any type not listed
         /// is false.
         /// </summary>
-        public static bool IsRaceMode(ActivityTrainingType activityTrainingType)
+        public static bool IsRaceMode(this ActivityTrainingType activityTrainingType)
         {
             return activityTrainingType switch
             {
@@ -26,7 +26,7 @@ namespace Sydenor.Backend.Activity
         /// Narrower than IsRaceMode: group rides are excluded, so only races and route time trials
         /// match.
         /// </summary>
-        public static bool IsRaceOrTimeTrialMode(ActivityTrainingType activityTrainingType)
+        public static bool IsRaceOrTimeTrialMode(this ActivityTrainingType activityTrainingType)
         {
             return activityTrainingType switch
             {

@@ -10,6 +10,7 @@ namespace Sydenor.Backend.LoadingScreens
         Spectate = 2,
         Workout = 3,
         JustRide = 4,
-        Event = 5
+        Event = 5,
+        TimeTrial = 6
     }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using Sydenor.Backend.Logging.Metrics.Common;
 using Sydenor.Backend.User.Model;
 using Sydenor.Backend.Utils.Training;
+using PeldaRia.Configurations;
 
 namespace Sydenor.Backend.Logging
 {
@@ -16,6 +17,13 @@ namespace Sydenor.Backend.Logging
         private readonly object tagsLock = new object();
 
         public event EventHandler BeforeTagsChanged;
+
+        public LoggingMetadataManager()
+        {
+        }
+
+        /// <summary>Starts with the build number as the "build" tag.</summary>
+        public LoggingMetadataManager(IBuildConfig buildConfig) => Change(new Dictionary<string, string> { ["build"] = buildConfig?.BuildNumber });
 
         public string[] GetCurrentTagsEnum()
         {

@@ -78,7 +78,9 @@ namespace Sydenor.Backend.PersonalRecords
                     var stored = records?.FirstOrDefault(r => r.Type == type && r.Period == period);
                     if (value > 0 && (stored == null || value > stored.Value))
                     {
-                        result.Add(new PersonalRecordItem(type, period, value, now));
+                        // A new record keeps the name and badge of the kind it beats.
+                        var kind = stored ?? records?.FirstOrDefault(r => r.Type == type);
+                        result.Add(new PersonalRecordItem(type, period, value, now) { RootName = kind?.RootName, IconUri = kind?.IconUri });
                     }
                 }
             }
@@ -90,6 +92,10 @@ namespace Sydenor.Backend.PersonalRecords
                 ? new PersonalRecordItem(type,
                     Enum.TryParse<PersonalRecordPeriod>(data.Period, true, out var period) ? period : PersonalRecordPeriod.AllTime,
                     data.Value, data.Date)
+                {
+                    RootName = data.RootName,
+                    IconUri = Uri.TryCreate(data.IconUrl, UriKind.Absolute, out var icon) ? icon : null
+                }
                 : null;
     }
 }

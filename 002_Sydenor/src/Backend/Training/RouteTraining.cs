@@ -188,7 +188,7 @@ namespace Sydenor.Backend.Training
             // While paused the trainer holds a small fixed slope no matter where the rider is.
             if (!IsRunning)
             {
-                return controller.SetTargetSlope(MainRider.PhysicalModel, PauseTargetSlope);
+                return controller.SetTargetSlope(MainRider.PhysicalModel, PauseTargetSlope, 0);
             }
 
             // With no drafting or ride-reality controller, this means no drafting relief and

@@ -491,7 +491,7 @@ namespace Sydenor.Backend.Utils
 		/// <example>120 w</example>
 		/// <param name="watts">Power in W</param>
 		/// </summary>
-		public static string FormatPower(double watts, UnitFormat unitFormat = UnitFormat.Style1)
+		public static string FormatPower(this double watts, UnitFormat unitFormat = UnitFormat.Style1)
 		{
 			return UnitFormatter.Format(FormatPowerParts(watts), unitFormat);
 		}

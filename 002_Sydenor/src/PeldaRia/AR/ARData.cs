@@ -27,6 +27,8 @@ namespace PeldaRia.AR
         public float[] ShadowIntensities;
         public float[][] LightDirections;
         public float[][] MainRiderPositions;
+        /// <summary> The scene light, one entry per video frame; may be missing. </summary>
+        public ARLightingData[] Lightings;
         public float CameraHeight = 1.5f;
         public float RiderScale = 1;
         public int VideoFrameOffset;
@@ -38,8 +40,20 @@ namespace PeldaRia.AR
         public float Distance;
         public float Frame = -1;
         public string CustomUrl;
+        /// <summary> A piece of route scenery loaded from its own file, placed by frame rather than distance. </summary>
+        public bool ChunkSegment;
 
         public bool IsFrameValid() => Frame >= 0;
+        public bool IsChunkSegment() => ChunkSegment;
+    }
+
+    /// <summary> Temperature 0 (2700K) to 1 (6000K); the others 0 to 1. </summary>
+    public class ARLightingData
+    {
+        public float Temperature;
+        public float Intensity = 1;
+        public float ShadowStrength;
+        public float Ambient = 1;
     }
 
     public class ARPanoramaData

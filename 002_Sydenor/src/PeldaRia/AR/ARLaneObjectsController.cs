@@ -39,6 +39,8 @@ namespace PeldaRia.AR
 
         protected readonly List<StaticObject> staticObjects = new List<StaticObject>();
         protected readonly Dictionary<int, ARLaneObject> riderObjects = new Dictionary<int, ARLaneObject>();
+        /// <summary> Every object placed along the route, riders' models included. </summary>
+        protected readonly List<ARObject> arObjects = new List<ARObject>();
         protected IVideoPlayer videoPlayer;
         protected IVideoSync videoSync;
         protected double lapLength;
@@ -64,6 +66,10 @@ namespace PeldaRia.AR
         public float FrameIndexDistanceCorrection { get; set; }
         /// <summary> Lap distance of the video camera in metres. </summary>
         public float CameraDistance { get; private set; }
+        /// <summary> Ready once the route is set; the stand-in loads no models to wait for. </summary>
+        public bool IsPrepared => Route != null;
+        /// <summary> Metres from the camera within which riders' labels are shown; beyond the models' range. </summary>
+        public float MaximumVisibilityDistance { get; set; } = 300f;
 
         protected virtual void Awake()
         {

@@ -21,6 +21,7 @@ namespace PeldaRia.AR
         public float CameraHeight => data.CameraHeight;
         public float RiderScale => data.RiderScale;
         public bool HasMainRiderTrajectory => mainRiderPositions.Length > 0;
+        public bool HasLightings => data.Lightings != null && data.Lightings.Length > 0;
 
         public ARRoute(ARRouteData route, int version)
         {
@@ -75,6 +76,23 @@ namespace PeldaRia.AR
         {
             Vector3 direction = At(lightDirections, frame);
             return direction == Vector3.zero ? Quaternion.identity : Quaternion.LookRotation(direction);
+        }
+
+        /// <summary> The light at a frame, interpolated between the two entries around it. </summary>
+        public ARLightingData GetLighting(float frame)
+        {
+            var values = data.Lightings;
+            int i = Mathf.Clamp((int)frame, 0, values.Length - 1);
+            var a = values[i] ?? new ARLightingData();
+            var b = i + 1 < values.Length ? values[i + 1] ?? a : a;
+            float t = Mathf.Clamp01(frame - i);
+            return new ARLightingData
+            {
+                Temperature = Mathf.Lerp(a.Temperature, b.Temperature, t),
+                Intensity = Mathf.Lerp(a.Intensity, b.Intensity, t),
+                ShadowStrength = Mathf.Lerp(a.ShadowStrength, b.ShadowStrength, t),
+                Ambient = Mathf.Lerp(a.Ambient, b.Ambient, t)
+            };
         }
 
         private static Vector3[] ToVectors(float[][] values) =>

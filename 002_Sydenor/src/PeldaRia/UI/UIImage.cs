@@ -18,10 +18,29 @@ namespace PeldaRia.UI
             set => ImageComponent.sprite = value;
         }
 
+        private Color color = Color.white;
+        private bool tinted = true;
+
+        /// <summary> Multiplies the sprite while Tinted is on; kept for later when it is off. </summary>
         public Color Color
         {
-            get => ImageComponent.color;
-            set => ImageComponent.color = value;
+            get => color;
+            set
+            {
+                color = value;
+                ImageComponent.color = tinted ? value : Color.white;
+            }
+        }
+
+        /// <summary> Off draws the sprite in its own colours. </summary>
+        public bool Tinted
+        {
+            get => tinted;
+            set
+            {
+                tinted = value;
+                ImageComponent.color = tinted ? color : Color.white;
+            }
         }
 
         public bool PreserveAspect

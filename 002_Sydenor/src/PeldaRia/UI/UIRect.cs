@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using PeldaRia.UI.Animations;
 using PeldaRia.UI.Controller;
 using UnityEngine;
 
@@ -31,7 +32,8 @@ namespace PeldaRia.UI
         private bool initialized;
         private bool hidden;
         private float alpha = 1;
-        private Coroutine alphaAnimation;
+        private FloatAnimation alphaAnimation;
+        private Coroutine alphaCoroutine;
         private Coroutine positionAnimation;
         private Coroutine sizeAnimation;
         private Coroutine scaleAnimation;
@@ -343,10 +345,11 @@ namespace PeldaRia.UI
         public void SetAlphaAnimated(float targetAlpha, float duration = 0.3f, Action optCompletion = null)
         {
             StopAlphaAnimation();
-            var from = Alpha;
-            alphaAnimation = Animate(duration, t => Alpha = Mathf.Lerp(from, targetAlpha, t), () =>
+            var animation = alphaAnimation = new FloatAnimation(Alpha, targetAlpha, duration);
+            alphaCoroutine = Animate(duration, t => Alpha = Mathf.Lerp(animation.From, animation.TargetValue, t), () =>
             {
                 alphaAnimation = null;
+                alphaCoroutine = null;
                 optCompletion?.Invoke();
             });
         }
@@ -372,9 +375,14 @@ namespace PeldaRia.UI
             scaleAnimation = Animate(duration, t => Scale = Vector3.Lerp(from, targetScale, t), optCompletion);
         }
 
-        public Coroutine GetAlphaAnimation() => alphaAnimation;
+        /// <summary> The running alpha animation, whose TargetValue may still be changed; null when none runs. </summary>
+        public FloatAnimation GetAlphaAnimation() => alphaAnimation;
 
-        public void StopAlphaAnimation() => StopCoroutineIfAny(ref alphaAnimation);
+        public void StopAlphaAnimation()
+        {
+            alphaAnimation = null;
+            StopCoroutineIfAny(ref alphaCoroutine);
+        }
 
         public void StopPositionAnimation() => StopCoroutineIfAny(ref positionAnimation);
 

@@ -14,6 +14,8 @@ namespace PeldaRia.Utils
     {
         public class FpsInfo
         {
+            /// <summary> Measured seconds from the start to the end of the window. </summary>
+            public double Timestamp { get; set; }
             public double Fps { get; set; }
             public double MainThreadFps { get; set; }
             public double RenderThreadFps { get; set; }
@@ -75,6 +77,7 @@ namespace PeldaRia.Utils
             double fps = windowFrames / windowSeconds;
             InfoList.Add(new FpsInfo
             {
+                Timestamp = totalSeconds,
                 Fps = fps,
                 MainThreadFps = fps,
                 RenderThreadFps = fps,

@@ -15,6 +15,7 @@ using Sydenor.UI.Utils;
 using PeldaRia.UI;
 using PeldaRia.Utils.Units;
 using UnityEngine;
+using Sydenor.Backend.Translation;
 
 namespace Sydenor.UI.Training
 {

@@ -1665,5 +1665,13 @@ namespace Sydenor.UI.Training
         signalRAppStateProvider?.DisableVirtualGear();
       }
     }
+
+    /// <summary>The screen's notification pill, set by the screen when it builds it.</summary>
+    public Notifications.TrainingNotificationViewController NotificationController { get; set; }
+
+    /// <summary>Opens the in-ride menu; screens without one keep this empty.</summary>
+    public virtual void ShowMenu()
+    {
+    }
   }
 }

@@ -631,7 +631,7 @@ namespace Sydenor.UI.Training
                     avatarSetup.OverrideColors(body);
                 }
 
-                var forcePresetId = virtualLeaderSettings.Gender == AvatarGender.Female
+                var forcePresetId = virtualLeaderSettings.Gender == Backend.User.UserGender.Female
                     ? settings.EventData?.ForcePresetFemaleId ?? settings.GroupRide?.ForcePresetFemaleId
                     : settings.EventData?.ForcePresetMaleId ?? settings.GroupRide?.ForcePresetMaleId;
 
@@ -1637,7 +1637,7 @@ namespace Sydenor.UI.Training
             }
             else
             {
-                var dialog = QRDialog.Create(QRDialogViewModelFactory.CreateFromStringUrl("https://bit.ly/KB-anticheat", I18n.Get("VisitOurKnowledgeBase")));
+                var dialog = UIToolkit.Common.Dialogs.QRDialog.Create(QRDialogViewModelFactory.CreateFromStringUrl("https://bit.ly/KB-anticheat", I18n.Get("VisitOurKnowledgeBase")));
                 screen.ShowDialog(dialog);
             }
         }

@@ -15,7 +15,10 @@ namespace Sydenor.Backend.Event.Model
         Race,
         
         [EnumMember(Value = "groupRide")]
-        GroupRide
+        GroupRide,
+
+        [EnumMember(Value = "selfPacedGPS")]
+        SelfPacedGPS
     }
     
     public enum EventStatus

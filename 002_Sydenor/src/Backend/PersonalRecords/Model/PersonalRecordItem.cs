@@ -19,5 +19,8 @@ namespace Sydenor.Backend.PersonalRecords.Model
         public PersonalRecordPeriod Period { get; }
         public double Value { get; }
         public DateTime? Date { get; }
+        /// <summary>The record's display name and badge, as the BFF gives them; null when unknown.</summary>
+        public string RootName { get; set; }
+        public Uri IconUri { get; set; }
     }
 }

@@ -54,10 +54,16 @@ namespace Sydenor.Backend.Training.Riders
         public double LapDistance => lapLength > 0 ? routeDistance % lapLength : routeDistance;
         public bool IsAtFinish => lapLength > 0 && routeDistance >= lapLength * lapCount;
 
+        /// <summary>Raised once as riding (not a jump) brings the rider to the finish.</summary>
+        public event Action<IRouteRider> FinishLineCrossed;
+
         /// <summary>Power (W) the rider pushes now.</summary>
         protected abstract double GetPower();
 
         protected virtual double DraftingFactor => DraftingController?.AirSaving ?? 0;
+
+        /// <summary>The drafting factor the rider rides with now, for riders that follow its physics.</summary>
+        public double CurrentDraftingFactor => DraftingFactor;
 
         /// <summary>Scale of the forces the rider rides against (a group ride's magnet).</summary>
         protected virtual double ForceReduction => 1;
@@ -96,6 +102,7 @@ namespace Sydenor.Backend.Training.Riders
             Speed = TryApplyBraking(Math.Max(0, speed), LapDistance);
             var step = Speed * deltaTrainingTime;
             var startElevation = Route.GetElevation(LapDistance);
+            var wasAtFinish = IsAtFinish;
             routeDistance += step;
             ActivityDistance += step;
             var rise = Route.GetElevation(LapDistance) - startElevation;
@@ -105,6 +112,8 @@ namespace Sydenor.Backend.Training.Riders
                 if (rise > 0) Climb += rise; else Descend -= rise;
             }
             OnRidden(Power, deltaTrainingTime, LapDistance);
+            if (!wasAtFinish && IsAtFinish)
+                FinishLineCrossed?.Invoke(this);
             // One sample a second of training time, as activities store their time series.
             if (TrainingTime >= nextSampleTime)
             {

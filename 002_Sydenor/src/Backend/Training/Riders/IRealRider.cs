@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using Sydenor.Backend.Career.Session;
 using Sydenor.Backend.Training.Sample;
 
 namespace Sydenor.Backend.Training.Riders
@@ -13,5 +15,7 @@ namespace Sydenor.Backend.Training.Riders
         ActivityValuesBuffer GetSamplesBuffer(SydenorAttribute attribute);
         Lap Lap(double movingTime, double elapsedTime);
         void Finish(double time);
+        CareerTrainingSession CareerSession { get; }
+        void ResetMovingAverageStats(Func<int, bool> window);
     }
 }

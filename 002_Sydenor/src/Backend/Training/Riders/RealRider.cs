@@ -89,6 +89,23 @@ namespace Sydenor.Backend.Training.Riders
         /// <summary>Best average power over the duration; NaN until that much has been ridden.</summary>
         public double GetPeakPower(TimeSpan duration) => PowerBuffer?.PeakAverage((int)duration.TotalSeconds) ?? double.NaN;
 
+        /// <summary>The FTP this ride shows: 95% of the best 20-minute power; 0 until 20 minutes are ridden.</summary>
+        public double EstimatedFtp
+        {
+            get
+            {
+                var peak = GetPeakPower(TimeSpan.FromMinutes(20));
+                return double.IsNaN(peak) ? 0 : 0.95 * peak;
+            }
+        }
+
+        /// <summary>Restarts the moving averages of each buffer whose window (s) the predicate picks.</summary>
+        public void ResetMovingAverageStats(Func<int, bool> window)
+        {
+            foreach (var buffer in samplesBuffers.Values)
+                buffer.ResetMovingAverageStats(window);
+        }
+
         public void SetDraftingController(DraftingController controller) => DraftingController = controller;
 
         public void SetBrakingController(IRouteMaxSpeed controller)

@@ -9,9 +9,10 @@ namespace Sydenor.Backend.Training.Sample
     public class ActivityValuesBuffer
     {
         private readonly List<double> samples = new();
+        private readonly Dictionary<ValuesBufferStatsTimeSpan, int> movingAverageStarts = new();
         private double sum;
 
-        public IReadOnlyList<double> Samples => samples;
+        public List<double> Samples => samples;
         public int Count { get; private set; }
         public int ValidCount => Count;
         public double Average => Count == 0 ? double.NaN : sum / Count;
@@ -41,14 +42,15 @@ namespace Sydenor.Backend.Training.Sample
         }
 
         /// <summary>
-        /// The average of the valid samples among the last timeSpan seconds (fewer at the start);
-        /// NaN when none of them is valid.
+        /// The average of the valid samples among the last timeSpan seconds (fewer at the start or
+        /// after a reset); NaN when none of them is valid.
         /// </summary>
         public double GetMovingAverage(ValuesBufferStatsTimeSpan timeSpan)
         {
             double sum = 0;
             var count = 0;
-            for (var i = System.Math.Max(0, samples.Count - (int)timeSpan); i < samples.Count; i++)
+            movingAverageStarts.TryGetValue(timeSpan, out var start);
+            for (var i = System.Math.Max(start, samples.Count - (int)timeSpan); i < samples.Count; i++)
             {
                 if (double.IsNaN(samples[i]))
                     continue;
@@ -56,6 +58,17 @@ namespace Sydenor.Backend.Training.Sample
                 count++;
             }
             return count == 0 ? double.NaN : sum / count;
+        }
+
+        /// <summary>
+        /// The moving averages whose window (s) the predicate picks count only samples added from
+        /// now on.
+        /// </summary>
+        public void ResetMovingAverageStats(System.Func<int, bool> window)
+        {
+            foreach (ValuesBufferStatsTimeSpan timeSpan in System.Enum.GetValues(typeof(ValuesBufferStatsTimeSpan)))
+                if (window((int)timeSpan))
+                    movingAverageStarts[timeSpan] = samples.Count;
         }
 
         public void Add(double value)

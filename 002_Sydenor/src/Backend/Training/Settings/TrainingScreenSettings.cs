@@ -4,6 +4,7 @@ using Sydenor.Backend.Event.Model;
 using Sydenor.Backend.Friend.Model;
 using Sydenor.Backend.Multiplayer.Model;
 using Sydenor.Backend.Route.Detail;
+using Sydenor.Backend.Route.PacePartner.Model;
 using Sydenor.Backend.Route.RouteClimbs.Model;
 using Sydenor.Backend.Route.RouteSegments.Model;
 using Sydenor.Backend.Route.VirtualPartner;
@@ -51,7 +52,9 @@ namespace Sydenor.Backend.Training.Settings
 
         public List<RouteClimb> Climbs { get; private set; }
 
-        public Dictionary<VirtualPartnerData, VirtualPartnerActivityContractData> VirtualPartners { get; private set; }
+        public List<VirtualPartnerRiderDefinition> VirtualPartners { get; private set; }
+
+        public List<PacePartnerRiderDefinition> PacePartners { get; private set; }
 
         public WorkoutDetail Workout { get; private set; }
 
@@ -86,6 +89,8 @@ namespace Sydenor.Backend.Training.Settings
         public bool IsArRoute => ArRoute != null && ArData != null;
 
         public bool IsVideoRoute => Route?.IsVideoRoute ?? false;
+
+        public bool TutorialMode => ActivityTrainingType == ActivityTrainingType.Tutorial;
 
         /// <summary>
         /// A non-empty uid means the ride starts at that user's position, which turns off
@@ -148,23 +153,24 @@ namespace Sydenor.Backend.Training.Settings
             ARData ar,
             ARRoute arRoute,
             MultiplayerServerInfo serverInfo,
-            IReadOnlyList<RouteSplitResultContractData> results,
             List<RouteSegment> segments,
             List<RouteClimb> climbs,
-            Dictionary<VirtualPartnerData, VirtualPartnerActivityContractData> partners,
+            List<VirtualPartnerRiderDefinition> partners,
+            List<PacePartnerRiderDefinition> pacePartners,
             TrialChallengeTaskItem trialChallengeTask,
             string teleportToUserFirebaseUid,
             Guid sessionId,
             IReadOnlyList<FriendData> friends,
             bool asRideNext = false,
             bool asLongTermChallenge = false,
-            bool focusMode = false
+            bool focusMode = false,
+            bool asRouteCreatorPreview = false
             )
         {
             var type = ActivityTrainingType.Route;
-            // A route with this exact id opens as a creator preview instead of a classic route
-            // ride, which changes pause, pin drag, countdown and warmup rules.
-            if (route != null && route.Id == 2147483643)
+            // A creator preview, or a route with this exact id, opens as a creator preview instead
+            // of a classic route ride, which changes pause, pin drag, countdown and warmup rules.
+            if (asRouteCreatorPreview || route != null && route.Id == 2147483643)
             {
                 type = ActivityTrainingType.CreatorPreview;
             }
@@ -175,11 +181,11 @@ namespace Sydenor.Backend.Training.Settings
                 ArData = ar,
                 ArRoute = arRoute,
                 MultiplayerServerInfo = serverInfo,
-                SplitResults = results,
                 ActivityTrainingType = type,
                 Segments = segments,
                 Climbs = climbs,
                 VirtualPartners = partners,
+                PacePartners = pacePartners,
                 TrialChallengeTask = trialChallengeTask,
                 SessionId = sessionId,
                 TeleportToUserFirebaseUid = teleportToUserFirebaseUid,
@@ -241,12 +247,13 @@ namespace Sydenor.Backend.Training.Settings
         }
 
         /// <summary>
-        /// Workouts get no multiplayer server or friends.
+        /// Workouts get no friends.
         /// </summary>
-        public static TrainingScreenSettings CreateWorkout(WorkoutDetail workout, RouteDetail route, ARData ar, ARRoute arRoute, TrialChallengeTaskItem trialChallengeTask, Guid sessionId)
+        public static TrainingScreenSettings CreateWorkout(WorkoutDetail workout, RouteDetail route, ARData ar, ARRoute arRoute, MultiplayerServerInfo serverInfo, TrialChallengeTaskItem trialChallengeTask, Guid sessionId)
         {
             return new()
             {
+                MultiplayerServerInfo = serverInfo,
                 Workout = workout,
                 Route = route,
                 ActivityTrainingType = ActivityTrainingType.Workout,
@@ -257,10 +264,11 @@ namespace Sydenor.Backend.Training.Settings
             };
         }
 
-        public static TrainingScreenSettings CreatePowerControlWorkout(RouteDetail route, ARData ar, ARRoute arRoute, double targetPower, Guid sessionId)
+        public static TrainingScreenSettings CreatePowerControlWorkout(RouteDetail route, ARData ar, ARRoute arRoute, MultiplayerServerInfo serverInfo, double targetPower, Guid sessionId)
         {
             return new()
             {
+                MultiplayerServerInfo = serverInfo,
                 Route = route,
                 ActivityTrainingType = ActivityTrainingType.PowerControlWorkout,
                 ArData = ar,
@@ -270,10 +278,11 @@ namespace Sydenor.Backend.Training.Settings
             };
         }
 
-        public static TrainingScreenSettings CreateSlopeControlWorkout(RouteDetail route, ARData ar, ARRoute arRoute, double targetSlope, Guid sessionId)
+        public static TrainingScreenSettings CreateSlopeControlWorkout(RouteDetail route, ARData ar, ARRoute arRoute, MultiplayerServerInfo serverInfo, double targetSlope, Guid sessionId)
         {
             return new()
             {
+                MultiplayerServerInfo = serverInfo,
                 Route = route,
                 ActivityTrainingType = ActivityTrainingType.SlopeControlWorkout,
                 ArData = ar,

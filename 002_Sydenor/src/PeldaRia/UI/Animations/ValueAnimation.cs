@@ -23,7 +23,12 @@ namespace PeldaRia.UI.Animations
 
         public T From { get; }
 
-        public T To { get; }
+        public T To { get; private set; }
+
+        /// <summary> The end value; changing it keeps the timing and redirects the rest of the move. </summary>
+        public T TargetValue { get => To; set => To = value; }
+
+        public float RemainingTime => Mathf.Max(0, startTime + duration - Time.time);
 
         public bool IsFinished => Progress >= 1;
 
@@ -40,6 +45,8 @@ namespace PeldaRia.UI.Animations
             }
             return Interpolate(progress);
         }
+
+        public void UpdateTargetValue(T value) => To = value;
 
         protected abstract T Interpolate(float progress);
     }

@@ -41,6 +41,7 @@ using VideoPlayer = PeldaRia.Video.SydenorVideoPlayer.SydenorVideoPlayer;
 using VVPAvrVideoPlayer = PeldaRia.Video.SXPlayer.AvrPlayerApp;
 using Sydenor.UI.Common.Consts;
 using static Sydenor.UI.Common.ScreenSystem.Scaler;
+using Scaler = Sydenor.UI.Common.ScreenSystem.Scaler;
 
 namespace Sydenor.UI.Training.AR
 {

@@ -5,6 +5,7 @@ using PeldaRia.UI;
 using PeldaRia.UI.Dialogs;
 using Sydenor.UI.Common.Buttons;
 using UnityEngine;
+using Sydenor.Backend.Translation;
 
 namespace Sydenor.UI.Training.Dialog
 {

@@ -6,6 +6,8 @@ using Sydenor.UI.Common.Factories;
 using Sydenor.Utils;
 using System;
 using UnityEngine;
+using Sydenor.Backend.Translation;
+using Sydenor.Backend.Utils;
 
 namespace Sydenor.UI.Training.Drafting
 {
@@ -174,7 +176,7 @@ namespace Sydenor.UI.Training.Drafting
     {
       // The back rider only travels 85% of the track, so at full factor it never reaches the front
       // rider icon.
-      var visibleAreaFactor = draftingController.Factor * 0.85f;
+      var visibleAreaFactor = (float)draftingController.Factor * 0.85f;
       // A NaN factor hides the back rider and leaves label text and colour as they were.
       backRiderImage.Hidden = float.IsNaN(visibleAreaFactor);
       if (backRiderImage.Hidden)

@@ -8,6 +8,7 @@ using Sydenor.UI.Common;
 using PeldaRia.UI;
 using PeldaRia.Utils;
 using UnityEngine;
+using Sydenor.Backend.Translation;
 
 namespace Sydenor.UI.Training.Instructions
 {

@@ -12,6 +12,8 @@ using Sydenor.UI.Training.Loading.ContentResolver;
 using Sydenor.UI.Common.Screens;
 using Sydenor.UI.Common.Navigation;
 using Node = Sydenor.UI.Common.Navigation.Node;
+using Sydenor.Backend.Translation;
+using Sydenor.Backend.LoadingScreens;
 
 namespace Sydenor.UI.Training.Loading
 {
@@ -345,7 +347,7 @@ namespace Sydenor.UI.Training.Loading
 
         private UIButton CreateCloseButton(Transform parent, string name)
         {
-            var component = Sydenor.UI.Common.Factories.ButtonFactory.Design3.Create(parent, name, ButtonStyles.Close.LargeDark, null, Resources.Load<Sprite>("Images/Design3/MainScreen/ContentMenu/icon-close"), closeButtonClicked: OnCloseButtonClicked);
+            var component = Sydenor.UI.Common.Factories.ButtonFactory.Design3.Create(parent, name, ButtonStyles.Close.LargeDark, null, Resources.Load<Sprite>("Images/Design3/MainScreen/ContentMenu/icon-close"), onClick: OnCloseButtonClicked);
             return component;
         }
 

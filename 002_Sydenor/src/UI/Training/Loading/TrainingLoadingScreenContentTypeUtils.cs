@@ -1,4 +1,5 @@
 using Sydenor.Backend.Utils.Training;
+using Sydenor.Backend.LoadingScreens;
 
 namespace Sydenor.UI.Training.Loading {
     /// <summary>

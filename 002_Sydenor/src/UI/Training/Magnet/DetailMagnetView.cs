@@ -7,6 +7,7 @@ using Sydenor.UI.Common.Factories;
 using PeldaRia.UI;
 using PeldaRia.Utils.Formatters;
 using UnityEngine;
+using Sydenor.Backend.Translation;
 
 namespace Sydenor.UI.Training.Magnet
 {

@@ -161,13 +161,13 @@ namespace Sydenor.UI.Training.Monitoring
 
             if (Platform.IsDesktop) TryExportPerformanceTestMetrics();
 
-            loggingMetadataManager?.TryRemoveCustomTags(
+            loggingMetadataManager?.TryRemoveCustomTags(new[] {
                 "performance_test_id",
                 "route",
                 "video_player",
                 "video_player_hw_acc",
                 "video_player_quality"
-            );
+            });
         }
 
         private void LogOverallPerformanceData()

@@ -1,6 +1,7 @@
 using PeldaRia.UI;
 using Sydenor.UI.Common;
 using UnityEngine;
+using Consts = Sydenor.UI.Common.Consts;
 
 namespace Sydenor.UI.Training.Notifications
 {

@@ -68,11 +68,11 @@ namespace Sydenor.UI.Training.PacePartnerRiders
             
             // Reuses the lowest free id below MaxCount; the count check above guarantees one
             // exists.
-            int newPpId = Enumerable.Range(0, limit).First(i => pps.All(pp => pp.id != i));
+            int newPpId = Enumerable.Range(0, limit).First(i => pps.All(pp => pp.Kit != i));
             
             // A new partner copies the last partner's target so group pacing stays together.
             float newPpWkg = pps.Any()
-                ? pps.Last().wkg
+                ? pps.Last().Weight
                 : BaseWkg;
             
             pps = pps.Append((newPpId, newPpWkg)).ToArray();
@@ -95,12 +95,12 @@ namespace Sydenor.UI.Training.PacePartnerRiders
             {
                 var pp = pps[i];
 
-                float wkgTarget = increase ? pp.wkg + 0.1f : pp.wkg - 0.1f;
+                float wkgTarget = increase ? pp.Weight + 0.1f : pp.Weight - 0.1f;
                 // Rounded to one decimal and held within 1–5.5 W/kg, so partners already at a
                 // limit stay there.
                 wkgTarget = Mathf.Clamp(MathF.Round(wkgTarget, 1), 1, 5.5f);
 
-                updatedPps[i] = (pp.id, wkgTarget);
+                updatedPps[i] = (pp.Kit, wkgTarget);
             }
 
             userSettingsManager.SaveRemoteSettings(s => s.PacePartners = updatedPps);
@@ -116,7 +116,7 @@ namespace Sydenor.UI.Training.PacePartnerRiders
         public void RemovePacePartner(int id)
         {
             var pps = userSettingsManager.GetRemoteSettings().PacePartners;
-            var ppToRemove = pps.FirstOrDefault(pp => pp.id == id);
+            var ppToRemove = pps.FirstOrDefault(pp => pp.Kit == id);
 
             // A zero-valued tuple compares equal to default, so a partner with id 0 and 0 W/kg
             // counts as not found; clamping keeps saved targets at 1 or above.
@@ -125,31 +125,31 @@ namespace Sydenor.UI.Training.PacePartnerRiders
                 return;
             }
 
-            pps = pps.Where(x => x.id != ppToRemove.id).ToArray();
+            pps = pps.Where(x => x.Kit != ppToRemove.Kit).ToArray();
             userSettingsManager.SaveRemoteSettings(s => s.PacePartners = pps);
 
-            pacePartnersManagementAnalyticsName.Fire($"pace-partner-remove/id/{ppToRemove.id}/wkg/{ppToRemove.wkg.ToString("F1", CultureInfo.InvariantCulture)}/routeId/{RouteId}");
+            pacePartnersManagementAnalyticsName.Fire($"pace-partner-remove/id/{ppToRemove.Kit}/wkg/{ppToRemove.Weight.ToString("F1", CultureInfo.InvariantCulture)}/routeId/{RouteId}");
         }
 
         public void UpdateRiderPower(int id, float wkg)
         {
             var pps = userSettingsManager.GetRemoteSettings().PacePartners;
-            var ppUpdated = pps.FirstOrDefault(pp => pp.id == id);
+            var ppUpdated = pps.FirstOrDefault(pp => pp.Kit == id);
 
             float guardedWkg = Mathf.Clamp(MathF.Round(wkg, 1), 1, 5.5f);
             
             // Skips saving and analytics when the rounded, clamped target is unchanged.
-            if (ppUpdated == default || Mathf.Approximately(ppUpdated.wkg, guardedWkg))
+            if (ppUpdated == default || Mathf.Approximately(ppUpdated.Weight, guardedWkg))
             {
                 return;
             }
 
-            pps = pps.Select(x => x.id == id ? (id, guardedWkg) : x).ToArray();
+            pps = pps.Select(x => x.Kit == id ? (id, guardedWkg) : x).ToArray();
             userSettingsManager.SaveRemoteSettings(s => s.PacePartners = pps);
 
-            string wkgOld = ppUpdated.wkg.ToString("F1", CultureInfo.InvariantCulture);
+            string wkgOld = ppUpdated.Weight.ToString("F1", CultureInfo.InvariantCulture);
             string wkgNew = guardedWkg.ToString("F1", CultureInfo.InvariantCulture);
-            pacePartnersManagementAnalyticsName.Fire($"pace-partner-edit/id/{ppUpdated.id}/wkg-old/{wkgOld}/wkg-new/{wkgNew}/routeId/{RouteId}");
+            pacePartnersManagementAnalyticsName.Fire($"pace-partner-edit/id/{ppUpdated.Kit}/wkg-old/{wkgOld}/wkg-new/{wkgNew}/routeId/{RouteId}");
         }
     }
 }

@@ -251,7 +251,7 @@ namespace Sydenor.UI.Training.RouteSegments
         public async Task<RouteSegmentExpectedResult> GetRouteSegmentExpectedResult(string segmentId, double timeOnSegment)
         {
             var segmentExpectedResult =
-                await routeManager.GetRouteSegmentExpectedResultAsync(segmentId, timeOnSegment, useRiderCoords: true);
+                await routeManager.GetRouteSegmentExpectedResultAsync(segmentId, timeOnSegment);
 
             var completedSegment = completedSegments.FirstOrDefault(s => s.Segment.Id == segmentId);
             if (completedSegment == null)

@@ -260,7 +260,7 @@ namespace Sydenor.UI.Training.Settings
 
         private async Task CheckSubscriptionAsync(bool isActivityAvailableInPausedState)
         {
-            var subscription = await TrainingStartUtils.HandleMandatoryTaskAsync(() => userSubscriptionManager.GetUserSubscriptionAsync(forceUpdate: true),
+            var subscription = await TrainingStartUtils.HandleMandatoryTaskAsync(() => userSubscriptionManager.GetUserSubscriptionAsync(forceFresh: true),
                 TrainingStartFailureReason.SubscriptionFetchNetworkError,
                 TrainingStartFailureReason.SubscriptionFetchServiceError);
 
@@ -272,7 +272,7 @@ namespace Sydenor.UI.Training.Settings
             /* Device limit should be checked first, before reverse trial.
              * Rec: navigation is state based. We are failing sooner than later to avoid jumping back to onboarding flow (if eventual reverse trial complication)
              */
-            if (!subscription.DeviceAllowed && !AppConfig.IgnoreNumberOfDevicesCheck)
+            if (!subscription.IsDeviceAllowed && !AppConfig.IgnoreNumberOfDevicesCheck)
                 throw new TrainingStartException(TrainingStartFailureReason.SubscriptionDeviceNotAllowed);
 
             // not reauthorized subscription, let reauthorize let reverse trial try
@@ -585,7 +585,7 @@ namespace Sydenor.UI.Training.Settings
             if (serverDateTimeProvider.ServerTimeSynchronized)
                 return;
             
-            await serverDateTimeProvider.SynchronizeServerTimeAsync(background: false);
+            await serverDateTimeProvider.SynchronizeServerTimeAsync();
             
             if (!serverDateTimeProvider.ServerTimeSynchronized)
                 throw new TrainingStartException(TrainingStartFailureReason.TimeSynchronizationFailed);

@@ -3,6 +3,7 @@ using Sydenor.UI.Common.Consts;
 using PeldaRia.UI;
 using UnityEngine;
 using UnityEngine.UI;
+using Sydenor.Backend.Translation;
 
 namespace Sydenor.UI.Training.Shifting
 {

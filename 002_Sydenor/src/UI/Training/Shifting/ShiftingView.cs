@@ -5,6 +5,7 @@ using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using UnityEngine;
 using UnityEngine.Assertions;
+using Sydenor.Backend.Translation;
 
 namespace Sydenor.UI.Training.Shifting
 {

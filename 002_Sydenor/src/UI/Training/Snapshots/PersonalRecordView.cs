@@ -48,7 +48,7 @@ namespace Sydenor.UI.Training.Snapshots
 
             badgeView = UIRect.Create<UICachedRawImageView>(transform, "badgeView");
             badgeView.RawImage.Color = Colors.Clear;
-            badgeView.UseThumbor = false;
+            badgeView.LoadRawImage = true;
             
             nameLabel = LabelFactory.Create(transform, 16, FontTypeFace.Proportional);
             nameLabel.name = nameof(nameLabel);

@@ -26,7 +26,7 @@ namespace Sydenor.UI.Training.Snapshots
         {
             base.Initialize();
             
-            UseThumbor = false;
+            LoadRawImage = true;
             Color = new Color(0.7f, 0.7f, 0.7f);
             
             gradientShadow = UIRect.Create<UIRawImage>(transform, "gradientShadow");

@@ -5,6 +5,8 @@ using PeldaRia.UI;
 using PeldaRia.Utils;
 using UnityEngine;
 using Units = Sydenor.Backend.Utils.Units;
+using Sydenor.Backend.Translation;
+using Consts = Sydenor.UI.Common.Consts;
 
 namespace Sydenor.UI.Training.Trial
 {

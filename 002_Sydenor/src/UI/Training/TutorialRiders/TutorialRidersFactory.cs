@@ -28,11 +28,11 @@ namespace Sydenor.UI.Training.TutorialRiders
 			RouteRider mainRider)
 		{
 			var avatarArray = PacePartnerRidersFactory.AvailableAvatars[0];
-			var avatar = avatarArray.avatarPath;
+			var avatar = avatarArray.avatarFile;
 			var name = avatarArray.name;
 			var gender = avatarArray.gender;
-			var color = avatarArray.color;
-			var color2 = avatarArray.color2;
+			var color = avatarArray.skinColor;
+			var color2 = avatarArray.clothesColor;
 			var pace = PacePartnerRidersFactory.GetSetup(assetInstanceManager, mainRider, gender, color, color2);
 			// All riders share the main rider's FTP and weight, so their pace tracks the user's
 			// own; only avatar, name and cadence differ.
@@ -51,11 +51,11 @@ namespace Sydenor.UI.Training.TutorialRiders
 			});
 
 			avatarArray = PacePartnerRidersFactory.AvailableAvatars[1];
-			avatar = avatarArray.avatarPath;
+			avatar = avatarArray.avatarFile;
 			name = avatarArray.name;
 			gender = avatarArray.gender;
-			color = avatarArray.color;
-			color2 = avatarArray.color2;
+			color = avatarArray.skinColor;
+			color2 = avatarArray.clothesColor;
 			pace = PacePartnerRidersFactory.GetSetup(assetInstanceManager, mainRider, gender, color, color2);
 			var rider2 = new TutorialRider(new TutorialRiderSettings()
 			{
@@ -72,11 +72,11 @@ namespace Sydenor.UI.Training.TutorialRiders
 			});
 
 			avatarArray = PacePartnerRidersFactory.AvailableAvatars[2];
-			avatar = avatarArray.avatarPath;
+			avatar = avatarArray.avatarFile;
 			name = avatarArray.name;
 			gender = avatarArray.gender;
-			color = avatarArray.color;
-			color2 = avatarArray.color2;
+			color = avatarArray.skinColor;
+			color2 = avatarArray.clothesColor;
 			pace = PacePartnerRidersFactory.GetSetup(assetInstanceManager, mainRider, gender, color, color2);
 			var rider3 = new TutorialRider(new TutorialRiderSettings()
 			{

@@ -27,7 +27,7 @@ namespace Sydenor.Backend.Activity.Summary.Model
             Username = rider.UserName;
             AvatarUrl = rider.UserAvatarUrl;
             CountryCode = rider.CountryCode;
-            Gender = rider.Gender;
+            Gender = (UserGender)rider.Gender;
             EventResultTime = rider.Time;
             // The gap is measured against the given winner's time, so for the winner it is zero.
             // It can be negative if the winner's time is longer than this rider's.

@@ -12,6 +12,11 @@ namespace Sydenor.Backend.Activity.Summary.Model
 {
 	public class ControlWorkoutActivitySummaryViewModel : WorkoutActivitySummaryViewModel
 	{
+		public ControlWorkoutActivitySummaryViewModel(ITrainingActivity activity, IEnumerable<CareerTrainingSession> sessions, RouteDetail route, IReadOnlyList<PersonalRecordItem> personalRecords)
+			: base(activity, sessions, route, CreateDummyWorkoutForControlWorkoutMode(activity, out var plotData), personalRecords, plotData)
+		{
+		}
+
 		/// <summary>
 		/// Builds a workout with no intervals, whose length is the number of power samples minus
 		/// one, so the workout view can plot free-form control rides.

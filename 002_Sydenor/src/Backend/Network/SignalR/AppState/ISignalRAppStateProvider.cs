@@ -54,7 +54,7 @@ namespace Sydenor.Backend.Network.SignalR.AppState
         /// <summary>
         /// Sorted riders come from the caller; this call does not sort them.
         /// </summary>
-        void UpdateTrainingRideData(ITraining training, IReadOnlyList<IRouteRider> sortedRiders);
+        void UpdateTrainingRideData(ITraining training, IReadOnlyList<IRouteRider> sortedRiders = null);
         void UpdateTrainingRideData(IRouteRider mainRider, IReadOnlyList<IRouteRider> sortedRiders);
         void SetGuiState(bool guiVisible);
         void SendAction(SendActionType type, ISendActionData data);

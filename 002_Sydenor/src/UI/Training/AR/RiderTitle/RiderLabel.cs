@@ -95,7 +95,7 @@ namespace Sydenor.UI.Training.AR.RiderTitle
             else
             {
                 // 50% - 150% of FTP.
-                float p = Mathf.InverseLerp(0.5f * rider.Ftp, 1.5f * rider.Ftp, (float)power);
+                float p = Mathf.InverseLerp(0.5f * (float)rider.Ftp, 1.5f * (float)rider.Ftp, (float)power);
                 labelView.PowerBarView.TrySetProgress(p);
             }
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using Sydenor.Backend.LoadingScreens;
 
 namespace Sydenor.UI.Training.Loading.ContentResolver {
     /// <summary>

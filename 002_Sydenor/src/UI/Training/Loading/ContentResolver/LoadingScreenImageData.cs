@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Sydenor.Backend.LoadingScreens;
 
 namespace Sydenor.UI.Training.Loading.ContentResolver {
     [Serializable]

@@ -3,6 +3,7 @@ using Sydenor.UI.Common;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Consts;
 using UnityEngine;
+using Consts = Sydenor.UI.Common.Consts;
 
 namespace Sydenor.UI.Training.Notifications.Basic
 {
@@ -35,7 +36,7 @@ namespace Sydenor.UI.Training.Notifications.Basic
             this.MaskChildren = true;
 
             this.Image = UIRect.Create<UICachedRawImageView>(transform, "Image");
-            this.Image.UseThumbor = false;
+            this.Image.LoadRawImage = true;
 
             this.TextLabel = LabelFactory.Create(this.transform, font: Consts.Fonts.Workouts.Roboto400, fontSize: 28);
             TextLabel.name = "TextLabel";

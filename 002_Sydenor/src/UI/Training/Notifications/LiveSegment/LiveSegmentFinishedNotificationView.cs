@@ -3,6 +3,8 @@ using Sydenor.UI.Common.Factories;
 using PeldaRia.UI;
 using System;
 using UnityEngine;
+using Sydenor.Backend.Translation;
+using Consts = Sydenor.UI.Common.Consts;
 
 namespace Sydenor.UI.Training.Notifications.LiveSegment
 {
@@ -105,7 +107,7 @@ namespace Sydenor.UI.Training.Notifications.LiveSegment
             else
             {
                 // Any gender other than Male gets the QOM wording.
-                var textGenderDependent = notifData.Gender == Backend.LiveSegments.Gender.Male ? TextKom : TextQom;
+                var textGenderDependent = notifData.Gender == Backend.User.UserGender.Male ? TextKom : TextQom;
                 // Beating the course record takes priority over a personal best; both messages use
                 // a smaller font so the sentence fits.
                 if (notifData.OvercomeBest)
@@ -153,7 +155,7 @@ namespace Sydenor.UI.Training.Notifications.LiveSegment
             {
                 // When comparison labels are visible, the name may span the main label plus the
                 // comparison column, so a long name wraps there instead of widening the pill.
-                SetPreferredSize(NameLabel, width: MainLabel.Width + Math.Max(TimeBestLabel.Width, TimePrLabel.Width) + Inset);
+                SetPreferredSize(NameLabel, maxTextWidth: MainLabel.Width + Math.Max(TimeBestLabel.Width, TimePrLabel.Width) + Inset);
             }
 
             // Limits the name to about one line at font size 14; the label truncates vertically.

@@ -3,6 +3,8 @@ using Sydenor.UI.Common.Factories;
 using PeldaRia.UI;
 using System;
 using UnityEngine;
+using Sydenor.Backend.Translation;
+using Consts = Sydenor.UI.Common.Consts;
 
 namespace Sydenor.UI.Training.Notifications.LiveSegment
 {
