@@ -215,12 +215,12 @@ namespace Sydenor.UI.UIToolkit.RideSettings.PacePartners {
         void IHandle<SelectedVirtualPartnersUpdatedMessage>.Handle(SelectedVirtualPartnersUpdatedMessage message) {
             // A null message also returns here, because the null-propagated id never equals
             // RouteId. Updates aimed at other routes are ignored.
-            if (message?.RouteId != RouteId) {
+            if (message?.TargetRouteId != RouteId) {
                 return;
             }
             // Copies the selected partners, so later removals here do not change the message's
             // sequence.
-            ChosenVirtualPartners = message.Partners.ToList();
+            ChosenVirtualPartners = message.SelectedPartners.ToList();
             screen.ReloadVirtualPartners();
         }
 
