@@ -78,8 +78,9 @@ namespace Sydenor.Backend.PersonalRecords
                     var stored = records?.FirstOrDefault(r => r.Type == type && r.Period == period);
                     if (value > 0 && (stored == null || value > stored.Value))
                     {
-                        var kind = records?.FirstOrDefault(r => r.Type == type);
-                        result.Add(new PersonalRecordItem(type, period, value, now, kind?.RootName, kind?.IconUri));
+                        // A new record keeps the name and badge of the kind it beats.
+                        var kind = stored ?? records?.FirstOrDefault(r => r.Type == type);
+                        result.Add(new PersonalRecordItem(type, period, value, now) { RootName = kind?.RootName, IconUri = kind?.IconUri });
                     }
                 }
             }
@@ -90,8 +91,11 @@ namespace Sydenor.Backend.PersonalRecords
             Enum.TryParse<PersonalRecordType>(data.Type, true, out var type)
                 ? new PersonalRecordItem(type,
                     Enum.TryParse<PersonalRecordPeriod>(data.Period, true, out var period) ? period : PersonalRecordPeriod.AllTime,
-                    data.Value, data.Date, data.RootName,
-                    Uri.TryCreate(data.IconUrl, UriKind.Absolute, out var iconUri) ? iconUri : null)
+                    data.Value, data.Date)
+                {
+                    RootName = data.RootName,
+                    IconUri = Uri.TryCreate(data.IconUrl, UriKind.Absolute, out var icon) ? icon : null
+                }
                 : null;
     }
 }

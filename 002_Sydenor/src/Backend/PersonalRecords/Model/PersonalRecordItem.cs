@@ -7,26 +7,20 @@ namespace Sydenor.Backend.PersonalRecords.Model
     /// </summary>
     public class PersonalRecordItem
     {
-        public PersonalRecordItem(PersonalRecordType type, PersonalRecordPeriod period, double value, DateTime? date = null,
-            string rootName = null, Uri iconUri = null)
+        public PersonalRecordItem(PersonalRecordType type, PersonalRecordPeriod period, double value, DateTime? date = null)
         {
             Type = type;
             Period = period;
             Value = value;
             Date = date;
-            RootName = rootName;
-            IconUri = iconUri;
         }
 
         public PersonalRecordType Type { get; }
         public PersonalRecordPeriod Period { get; }
         public double Value { get; }
         public DateTime? Date { get; }
-
-        /// <summary>
-        /// The record kind's display name and badge, as the server gives them.
-        /// </summary>
-        public string RootName { get; }
-        public Uri IconUri { get; }
+        /// <summary>The record's display name and badge, as the BFF gives them; null when unknown.</summary>
+        public string RootName { get; set; }
+        public Uri IconUri { get; set; }
     }
 }

@@ -799,7 +799,7 @@ namespace Sydenor.UI.Common.Formatting
             /// The label is translated when the constructor runs and stored as the value. No label
             /// key is passed.
             /// </summary>
-            public SmartTrainers() : base(I18n.Get("EventDetailHeaderSmartTrainersText"), null, iconUrl:
+            public SmartTrainers() : base(I18n.Get("EventDetailHeaderSmartTrainersText"), iconUrl:
                 "Images/Design3/RouteDetail/icon-smart-trainer")
             {
             }
@@ -807,7 +807,7 @@ namespace Sydenor.UI.Common.Formatting
         
         public class AllTrainers : ApiValueFormatter
         {
-            public AllTrainers() : base(I18n.Get("EventDetailHeaderAllTrainersText"), null, iconUrl:
+            public AllTrainers() : base(I18n.Get("EventDetailHeaderAllTrainersText"), iconUrl:
                 "Images/Design3/RouteDetail/icon-bicycle-athletic")
             {
             }
@@ -821,7 +821,7 @@ namespace Sydenor.UI.Common.Formatting
             /// </summary>
             public Secured(bool passwordSecured) : base(passwordSecured
                 ? I18n.Get("EventDetailHeaderProtectedTitle")
-                : I18n.Get("EventDetailHeaderPrivateTitle"), null, iconUrl: "Images/Design3/RouteDetail/icon-lock")
+                : I18n.Get("EventDetailHeaderPrivateTitle"), iconUrl: "Images/Design3/RouteDetail/icon-lock")
             {
             }
         }

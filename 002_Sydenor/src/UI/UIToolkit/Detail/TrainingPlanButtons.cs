@@ -77,8 +77,8 @@ namespace Sydenor.UI.UIToolkit.Detail
         void ShowLeaveDialog()
         {
             Screens.ShowUitkDialog(new SimpleUitkDialog(
-                message: I18n.Get("TrainingPlanJoinDialogTitle"),
-                description: I18n.Get("TrainingPlanJoinDialogText"),
+                title: I18n.Get("TrainingPlanJoinDialogTitle"),
+                text: I18n.Get("TrainingPlanJoinDialogText"),
                 buttons: new SimpleUitkDialog.ButtonDefinition[]
                 {
                     new (SimpleUitkDialog.ButtonStyle.Alternative, I18n.Get("CancelButton")),
@@ -94,8 +94,8 @@ namespace Sydenor.UI.UIToolkit.Detail
         void ShowRepeatDialog()
         {
             Screens.ShowUitkDialog(new SimpleUitkDialog(
-                message: I18n.Get("TrainingPlanRepeatDialogTitle"),
-                description: I18n.Get("TrainingPlanRepeatDialogText"),
+                title: I18n.Get("TrainingPlanRepeatDialogTitle"),
+                text: I18n.Get("TrainingPlanRepeatDialogText"),
                 buttons: new SimpleUitkDialog.ButtonDefinition[]
                 {
                     new (SimpleUitkDialog.ButtonStyle.Alternative, I18n.Get("TrainingPlanJoinDialogCancel")),

@@ -80,7 +80,7 @@ namespace Sydenor.UI.UIToolkit.Detail
 
             SetPartner();
             SetTags(data);
-            author.Set();
+            author.Set(null);
             
             SetAttributes(data);
             SetProgress(data);
@@ -148,19 +148,19 @@ namespace Sydenor.UI.UIToolkit.Detail
             {
                 tags.Add(new TileTag(tagAsset.CloneTree(),
                     text: I18n.Get("DoneTag"),
-                    color: Colors.NonContextual.JonquilYellow.Default,
-                    textColor: Colors.Text.OnColor,
-                    icon: "Images/Design3/RouteDetail/icon-yes-bold",
-                    iconColor: Colors.Text.OnColor).Root);
+                    SolidBgColor: Colors.NonContextual.JonquilYellow.Default,
+                    TextColor: Colors.Text.OnColor,
+                    IconPath: "Images/Design3/RouteDetail/icon-yes-bold",
+                    IconColor: Colors.Text.OnColor).Root);
             }
             else if (data.State == TrainingPlanState.InProgress)
             {
                 tags.Add(new TileTag(tagAsset.CloneTree(),
                     text: I18n.Get("JoinedTag"),
-                    color: Colors.NonContextual.Eucalyptus.Default,
-                    textColor: Colors.Text.OnColor,
-                    icon: "Images/Design3/RouteDetail/icon-yes-bold",
-                    iconColor: Colors.Text.OnColor).Root);
+                    SolidBgColor: Colors.NonContextual.Eucalyptus.Default,
+                    TextColor: Colors.Text.OnColor,
+                    IconPath: "Images/Design3/RouteDetail/icon-yes-bold",
+                    IconColor: Colors.Text.OnColor).Root);
             }
 
             // Null tags and tags with no name are skipped so no empty chips appear.
@@ -168,8 +168,8 @@ namespace Sydenor.UI.UIToolkit.Detail
             {
                 tags.Add(new TileTag(tagAsset.CloneTree(),
                     text: tag.Name,
-                    color: Colors.Background.Canvas,
-                    textColor: tag.Color).Root);
+                    SolidBgColor: Colors.Background.Canvas,
+                    TextColor: tag.Color).Root);
             }
         }
     }
