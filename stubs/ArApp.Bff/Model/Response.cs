@@ -151,7 +151,7 @@ namespace ArApp.Bff.Model.Response
         public List<RouteGeometryPointContractData> SimplifiedGeometryPoints { get; set; }
     }
     public enum EventStatus { Upcoming, WarmUp, Active, Finished }
-    public enum EventType { Race, GroupRide }
+    public enum EventType { Race, GroupRide, SelfPacedGPS }
     public class FeaturedTilesContractData
     {
         public string ContentCaptionTag { get; set; }
@@ -374,7 +374,13 @@ namespace ArApp.Bff.Model.Response
         public DateTime StartedAt { get; set; }
         public string Title { get; set; }
     }
-    public class QuestGoalContractData { }
+    public class QuestGoalContractData
+    {
+        public string Id { get; set; }
+        public string[] Value { get; set; }
+        public bool IsComplete { get; set; }
+        public string DeepLinkUrl { get; set; }
+    }
     public class RewardAvatarPartContractData
     {
         public string ImageUrl { get; set; }
@@ -762,6 +768,8 @@ namespace ArApp.Bff.Model.Response
         public string Period { get; set; }
         public double Value { get; set; }
         public DateTime? Date { get; set; }
+        public string RootName { get; set; }
+        public string IconUrl { get; set; }
     }
     public class RouteSegmentEffortContractData
     {
@@ -778,6 +786,7 @@ namespace ArApp.Bff.Model.Response
         public string UserName { get; set; }
         public string ProfileImageUrl { get; set; }
         public double TimeSeconds { get; set; }
+        public RouteSegmentEffortType Type { get; set; }
     }
     public class VirtualLeaderContractData
     {

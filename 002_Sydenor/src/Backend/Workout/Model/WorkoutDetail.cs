@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ArApp.Bff.Model.Response;
+using Sydenor.Backend.Activity.Summary.Model;
 using Sydenor.Backend.Common.Interfaces;
 using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Route.Model;
@@ -56,6 +57,11 @@ namespace Sydenor.Backend.Workout.Model
         public RouteDetail RecommendedRouteDetail { get; }
 
         /// <summary>
+        /// Whether the workout's segment durations count seconds or metres.
+        /// </summary>
+        public DurationContractType DurationType { get; }
+
+        /// <summary>
         /// Constructor.
         /// </summary>
         /// <param name="container">Contract data.</param>
@@ -91,6 +97,7 @@ namespace Sydenor.Backend.Workout.Model
             Collections = container.Collections;
             IsFavourite = isFavourite;
             RouteCanBeChanged = container.RouteCanBeChanged;
+            DurationType = container.DurationType;
         }
 
         /// <summary>
@@ -112,6 +119,7 @@ namespace Sydenor.Backend.Workout.Model
             Description = source.Description;
             Collections = source.Collections;
             IsFavourite = source.IsFavourite;
+            DurationType = source.DurationType;
         }
 
         /// <summary>
@@ -122,5 +130,11 @@ namespace Sydenor.Backend.Workout.Model
         {
             return new WorkoutDetail(this);
         }
+
+        /// <summary>
+        /// Saving the new FTP is offered after an FTP test of this workout that was completed.
+        /// </summary>
+        public bool ShouldShowSaveFtpResult(ActivitySummaryFtpTestViewModel ftpTestResult) =>
+            IsFtpTest && ftpTestResult?.IsCompleted == true;
     }
 }
