@@ -150,7 +150,7 @@ namespace Sydenor.UI.Common.Formatting
             /// </summary>
             private FormatStyle formatStyle;
             
-            public enum FormatStyle {Exact, LessOrEqual}
+            public enum FormatStyle {Exact, LessOrEqual, OneCoinTextMutedIconWhite, OneCoinTagIcon}
             
             /// <summary>
             /// Returns the same instance so the style can be chained onto the constructor.
@@ -178,7 +178,8 @@ namespace Sydenor.UI.Common.Formatting
             {
                 // The caller's textColor is ignored in favour of the yellow colour given in the
                 // constructor. The icon defaults to 32 only when no non-negative height is passed.
-                return base.CreateValueView(transform, style, TextColor, showIcon, iconHeight < 0 ? 32f : iconHeight, iconColor, iconPosition);
+                var muted = formatStyle == FormatStyle.OneCoinTextMutedIconWhite;
+                return base.CreateValueView(transform, style, muted ? Consts.Colors.Design3.Text.Muted : TextColor, showIcon, iconHeight < 0 ? 32f : iconHeight, muted ? Color.white : iconColor, iconPosition);
             }
             
             public Coins(int value) : base(value, "RouteDetailTableCoinsLabel", "Images/Design3/ValueIcons/icon-coin",
@@ -798,7 +799,7 @@ namespace Sydenor.UI.Common.Formatting
             /// The label is translated when the constructor runs and stored as the value. No label
             /// key is passed.
             /// </summary>
-            public SmartTrainers() : base(I18n.Get("EventDetailHeaderSmartTrainersText"), iconUrl:
+            public SmartTrainers() : base(I18n.Get("EventDetailHeaderSmartTrainersText"), null, iconUrl:
                 "Images/Design3/RouteDetail/icon-smart-trainer")
             {
             }
@@ -806,7 +807,7 @@ namespace Sydenor.UI.Common.Formatting
         
         public class AllTrainers : ApiValueFormatter
         {
-            public AllTrainers() : base(I18n.Get("EventDetailHeaderAllTrainersText"), iconUrl:
+            public AllTrainers() : base(I18n.Get("EventDetailHeaderAllTrainersText"), null, iconUrl:
                 "Images/Design3/RouteDetail/icon-bicycle-athletic")
             {
             }
@@ -820,7 +821,7 @@ namespace Sydenor.UI.Common.Formatting
             /// </summary>
             public Secured(bool passwordSecured) : base(passwordSecured
                 ? I18n.Get("EventDetailHeaderProtectedTitle")
-                : I18n.Get("EventDetailHeaderPrivateTitle"), iconUrl: "Images/Design3/RouteDetail/icon-lock")
+                : I18n.Get("EventDetailHeaderPrivateTitle"), null, iconUrl: "Images/Design3/RouteDetail/icon-lock")
             {
             }
         }
