@@ -68,6 +68,12 @@ namespace Sydenor.Backend.Workout.Search
             return HashCode.Combine(Duration, SearchedText, SelectedTags, AllPublic);
         }
 
+        // Bounds in minutes of the short, medium and long duration presets.
+        public const int ShortSlotDuration = 30;
+        public const int MediumSlotDuration = 60;
+
+        public bool AffectsDuration => Duration.min != null || Duration.max != null;
+
         private const string MinDurationParamName = "search-min-duration";
         private const string MaxDurationParamName = "search-max-duration";
         private const string TextParamName = "search-text";
