@@ -21,6 +21,9 @@ namespace Sydenor.Backend.Activity
         string GetServerId(Guid localId);
 
         ActivityUploadState GetActivityUploadState(Guid localId);
+
+        /// <summary>Drops the activities kept on the device.</summary>
+        void ClearCachedData();
     }
 
     public interface ITrainingActivityFactory
