@@ -82,6 +82,7 @@ namespace Sydenor.UI.Workout.Training
 
             // Initialize workout-specific components
             workoutEffortController = new WorkoutEffortController(Training);
+            workoutEffortController.OnWorkoutModified += _ => SegmentProgressViewAnimator?.UpdateCurrentMultiplicator((float)Training.EffortMultiplicator);
             playbackHelper = new TrainingPlaybackHelper(video, arController);
             
             // Initialize FTP test controller if needed
@@ -372,6 +373,7 @@ namespace Sydenor.UI.Workout.Training
         {
             base.UpdateTraining();
             UpdateFtpTest();
+            SegmentProgressViewAnimator?.UpdateAnimator(Training.WorkoutTime);
         }
 
         #endregion
@@ -384,6 +386,8 @@ namespace Sydenor.UI.Workout.Training
         {
             base.StartTrainingInternal();
             DoNotPauseUntilTrainingTime = Training.Time + 5;
+            if (EffortViewController != null) EffortViewController.SydenorRider = Training.MainRider;
+            SegmentProgressViewAnimator?.PrepareIntervals(Training.WorkoutTime, Training.Workout, Training.MainRider.Weight, Training.MainRider.Ftp);
             Training.TrainingCompleted += TrainingCompleted;
         }
 
