@@ -5,7 +5,7 @@ namespace Sydenor.UI.Common.Formatting
 
     public class ApiValueFormatter : ApiBaseFormatter
     {
-        protected ApiValueFormatter(object value, string localazyKey, string iconUrl = null, Color? textColor = null) : base(localazyKey, iconUrl, textColor)
+        protected ApiValueFormatter(object value, string localazyKey = null, string iconUrl = null, Color? textColor = null) : base(localazyKey, iconUrl, textColor)
         {
             Value = value;
         }
