@@ -2,10 +2,16 @@
 // It builds the scene's objects with the preloader's serialized fields set, then runs frames until the app quits
 // or the user presses Ctrl+C. Usage: dotnet run --project player -- <data folder> [--frames N]
 using System;
+using System.Linq;
 using System.Reflection;
+using Sydenor.UI;
+using Sydenor.UI.UIToolkit;
+using Sydenor.UI.UIToolkit.Composers;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.UIElements;
+using Image = UnityEngine.UI.Image;
 
 namespace Sydenor.Player
 {
@@ -24,13 +30,29 @@ namespace Sydenor.Player
             }
 
             UnityEngine.Player.Init(dataFolder);
-            BuildSplashScene();
+            var preloader = BuildSplashScene();
+            Console.WriteLine($"{DateTime.Now:HH:mm:ss.fff} PLAYER splash scene built: {preloader.name} (background, logo, text), UIController goes on {UIControllerObjectName}");
             Console.CancelKeyPress += (_, e) =>
             {
                 e.Cancel = true;
                 UnityEngine.Player.Context.Post(_ => Application.Quit(), null);
             };
-            UnityEngine.Player.Run(() => Time.frameCount >= frames);
+            var screens = "";
+            var splashShown = true;
+            UnityEngine.Player.Run(() =>
+            {
+                if (splashShown && !preloader)
+                {
+                    splashShown = false;
+                    Console.WriteLine($"{DateTime.Now:HH:mm:ss.fff} PLAYER splash closed; UIController added: {(bool)UIController.Instance}");
+                }
+                // The host's own line: the app's screen stack, bottom first, each time it changes.
+                var stack = UIController.Instance?.ScreenStack?.Screens;
+                var now = stack == null ? "" : string.Join(" > ", stack.Select(s => s.GetType().Name));
+                if (now != screens) Console.WriteLine($"{DateTime.Now:HH:mm:ss.fff} PLAYER screens: {now}");
+                screens = now;
+                return Time.frameCount >= frames;
+            });
             return 0;
         }
 
@@ -38,10 +60,28 @@ namespace Sydenor.Player
         /// The splash scene: a canvas holding the preloader (background, logo, text) and the object that receives
         /// UIController. The preloader's object starts inactive, so its fields are set before Awake, as a scene load does.
         /// </summary>
+        private const string UIControllerObjectName = "UIController";
+
         public static UIControllerPreloader BuildSplashScene()
         {
+            // The UI Toolkit manager the scene holds; its views come from data/app/Resources/UIToolkit, else blank placeholders.
+            var ui = new GameObject("UI");
+            ui.SetActive(false);
+            var screensManager = ui.AddComponent<UitkScreensManager>();
+            Set(screensManager, "panelSettings", ScriptableObject.CreateInstance<PanelSettings>());
+            foreach (var asset in new[] { "modalBackgroundAsset", "fullScreenLoadingAsset", "defaultTooltip", "toast", "toastContainer" })
+            {
+                var tree = Resources.Load<VisualTreeAsset>("UIToolkit/" + asset) ?? ScriptableObject.CreateInstance<VisualTreeAsset>();
+                tree.name = asset;
+                Set(screensManager, asset, tree);
+            }
+            Set(screensManager, "screenPrefabs", Array.Empty<UitkScreen>());
+            Set(screensManager, "dialogAssets", Array.Empty<VisualTreeAsset>());
+            Set(screensManager, "composers", Array.Empty<UitkComposer>());
+            ui.SetActive(true);
+
             var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
-            var uiController = new GameObject("UIController");
+            var uiController = new GameObject(UIControllerObjectName);
             var splash = new GameObject("Preloader", typeof(RectTransform));
             splash.transform.SetParent(canvas.transform, false);
             splash.SetActive(false);

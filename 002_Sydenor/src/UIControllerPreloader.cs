@@ -160,6 +160,7 @@ namespace Sydenor
             {
                 var loginManager = IoC.Get<ILoginManager>();
                 var userProfile = await loginManager.LoginLastLoggedUser();
+                log.Info("Login of the last logged user: {Result}", userProfile == null ? "none" : "logged in");
                 if (userProfile != null)
                 {
                     // Not awaited, so analytics delivery never holds up startup.

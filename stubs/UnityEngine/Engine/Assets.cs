@@ -212,7 +212,7 @@ namespace UnityEngine
     }
 
     // Loads from a folder: SYDENOR_RESOURCES, else <data>/app/Resources. A path names a file without its extension.
-    // Text files come as TextAsset, images as Texture2D/Sprite, audio as AudioClip; a missing resource (or a prefab) is null.
+    // Text files come as TextAsset, images as Texture2D/Sprite, audio as AudioClip, .uxml as VisualTreeAsset; a missing resource (or a prefab) is null.
     public static class Resources
     {
         static string Folder => Environment.GetEnvironmentVariable("SYDENOR_RESOURCES") ?? Path.Combine(Application.dataPath, "Resources");
@@ -240,6 +240,7 @@ namespace UnityEngine
                 return tex;
             }
             if (audio.Contains(ext) && type.IsAssignableFrom(typeof(AudioClip))) return AudioClip.FromBytes(name, File.ReadAllBytes(file));
+            if (ext == ".uxml" && type.IsAssignableFrom(typeof(UIElements.VisualTreeAsset))) return new UIElements.VisualTreeAsset { name = name, uxml = File.ReadAllText(file) };
             if (!images.Contains(ext) && !audio.Contains(ext) && type.IsAssignableFrom(typeof(TextAsset))) return new TextAsset(File.ReadAllBytes(file)) { name = name };
             return null;
         }

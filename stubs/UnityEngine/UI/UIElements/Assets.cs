@@ -4,9 +4,11 @@ using System.Collections.Generic;
 
 namespace UnityEngine.UIElements
 {
-    // The UXML source is not part of the project, so a clone is an empty container named after the asset.
+    // A clone is a container named after the asset; an asset read from a .uxml file (Resources) fills it with an element
+    // per tag (the UnityEngine.UIElements type of that name, else VisualElement) with its name, classes and text.
     public class VisualTreeAsset : ScriptableObject
     {
+        internal string uxml;
         public TemplateContainer Instantiate() => CloneTree();
         public TemplateContainer CloneTree()
         {
@@ -14,7 +16,22 @@ namespace UnityEngine.UIElements
             CloneTree(container);
             return container;
         }
-        public void CloneTree(VisualElement target) { }
+        public void CloneTree(VisualElement target)
+        {
+            if (uxml == null) return;
+            foreach (var e in System.Xml.Linq.XElement.Parse(uxml).Elements()) if (e.Name.LocalName != "Style") target.Add(Build(e));
+        }
+
+        static VisualElement Build(System.Xml.Linq.XElement e)
+        {
+            var type = typeof(VisualElement).Assembly.GetType("UnityEngine.UIElements." + e.Name.LocalName);
+            var ve = type != null && typeof(VisualElement).IsAssignableFrom(type) ? (VisualElement)Activator.CreateInstance(type) : new VisualElement();
+            ve.name = (string)e.Attribute("name");
+            foreach (var c in ((string)e.Attribute("class") ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries)) ve.AddToClassList(c);
+            if (ve is TextElement text && e.Attribute("text") is { } value) text.text = value.Value;
+            foreach (var child in e.Elements()) ve.Add(Build(child));
+            return ve;
+        }
     }
 
     public enum PanelScaleMode { ConstantPixelSize, ConstantPhysicalSize, ScaleWithScreenSize }

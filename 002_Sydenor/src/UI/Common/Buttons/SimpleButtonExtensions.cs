@@ -3,12 +3,12 @@ using System;
 namespace Sydenor.UI.Common.Buttons
 {
     /// <summary>
-    /// Accessors for the button's optional components; each returns null unless the component
-    /// exists or create is true.
+    /// Accessors for the button's optional components; each adds the component when it is missing,
+    /// unless create is false (then null).
     /// </summary>
     public static class SimpleButtonExtensions
     {
-        public static SimpleButtonBorder Border(this SimpleButton button, bool create = false)
+        public static SimpleButtonBorder Border(this SimpleButton button, bool create = true)
         {
             var comp = button.GetComponent<SimpleButtonBorder>();
             // Unity's overloaded bool test is used, so a destroyed component counts as missing.
@@ -20,7 +20,7 @@ namespace Sydenor.UI.Common.Buttons
             return comp;
         }
 
-        public static SimpleButtonHoverColors HoverColors(this SimpleButton button, bool create = false)
+        public static SimpleButtonHoverColors HoverColors(this SimpleButton button, bool create = true)
         {
             var comp = button.GetComponent<SimpleButtonHoverColors>();
             if (!comp && create)
@@ -31,7 +31,7 @@ namespace Sydenor.UI.Common.Buttons
             return comp;
         }
 
-        public static SimpleButtonSpinner Spinner(this SimpleButton button, bool create = false)
+        public static SimpleButtonSpinner Spinner(this SimpleButton button, bool create = true)
         {
             var comp = button.GetComponent<SimpleButtonSpinner>();
             if (!comp && create)
@@ -42,7 +42,7 @@ namespace Sydenor.UI.Common.Buttons
             return comp;
         }
 
-        public static SimpleButtonCountDown CountDown(this SimpleButton button, bool create = false)
+        public static SimpleButtonCountDown CountDown(this SimpleButton button, bool create = true)
         {
             var comp = button.GetComponent<SimpleButtonCountDown>();
             if (!comp && create)
@@ -53,7 +53,7 @@ namespace Sydenor.UI.Common.Buttons
             return comp;
         }
 
-        public static MouseOverPointer MouseOver(this SimpleButton button, bool create = false)
+        public static MouseOverPointer MouseOver(this SimpleButton button, bool create = true)
         {
             var comp = button.GetComponent<MouseOverPointer>();
             if (!comp && create)
@@ -64,7 +64,7 @@ namespace Sydenor.UI.Common.Buttons
             return comp;
         }
 
-        public static SimpleButtonHoldDownExtension HoldDownAction(this SimpleButton button, Action action, bool create = false)
+        public static SimpleButtonHoldDownExtension HoldDownAction(this SimpleButton button, Action action, bool create = true)
         {
             var comp = button.GetComponent<SimpleButtonHoldDownExtension>();
             if (!comp && create)
@@ -77,7 +77,7 @@ namespace Sydenor.UI.Common.Buttons
             return comp;
         }
 
-        public static SimpleButtonNotification Notification(this SimpleButton button, bool create = false)
+        public static SimpleButtonNotification Notification(this SimpleButton button, bool create = true)
         {
             var comp = button.GetComponent<SimpleButtonNotification>();
             if (!comp && create)
@@ -88,7 +88,7 @@ namespace Sydenor.UI.Common.Buttons
             return comp;
         }
 
-        public static SimpleButtonAnimatedImage AnimatedImage(this SimpleButton button, bool create = false)
+        public static SimpleButtonAnimatedImage AnimatedImage(this SimpleButton button, bool create = true)
         {
             var comp = button.GetComponent<SimpleButtonAnimatedImage>();
             if (!comp && create)

@@ -1,0 +1,44 @@
+using System;
+using System.IO;
+using System.Threading;
+using Sydenor.Player;
+using Sydenor.UI;
+using Sydenor.UI.Login;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Sydenor.Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void A_first_run_starts_on_the_login_screen()
+        {
+            // The start program's data folder, copied so that the run is a first run.
+            var data = Path.Combine(Path.GetTempPath(), "sydenor-start-" + Guid.NewGuid().ToString("N"));
+            foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "player-data"), "*", SearchOption.AllDirectories))
+            {
+                var target = Path.Combine(data, Path.GetRelativePath(Path.Combine(AppContext.BaseDirectory, "player-data"), file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target)!);
+                File.Copy(file, target);
+            }
+
+            var context = SynchronizationContext.Current;
+            try
+            {
+                Environment.SetEnvironmentVariable("SYDENOR_PLATFORM", nameof(RuntimePlatform.WindowsPlayer));
+                UnityEngine.Player.Init(data);
+                Program.BuildSplashScene();
+                UnityEngine.Player.Run(() => UIController.Instance?.ScreenStack?.Screens.Count > 0 || Time.frameCount > 3000);
+
+                Assert.IsAssignableFrom<LoginScreenBase>(UIController.Instance.ScreenStack.Screens[0]);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+            }
+        }
+    }
+}
