@@ -19,7 +19,7 @@ namespace Sydenor.Backend.Utils
 		/// Formats Distance using parts
 		/// <example>1,24 km, 0,01 km, 210 m, 12.00 mi, 1.00 mi, 1023 ft</example>
 		/// </summary>
-		public static string[] FormatDistanceParts(double meters, UnitSystem unitSystem, int? decimalPlaces = null)
+		public static string[] FormatDistanceParts(this double meters, UnitSystem unitSystem, int? decimalPlaces = null)
 		{
 			switch(unitSystem)
 			{

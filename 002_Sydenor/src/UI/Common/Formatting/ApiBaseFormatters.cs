@@ -150,7 +150,7 @@ namespace Sydenor.UI.Common.Formatting
             /// </summary>
             private FormatStyle formatStyle;
             
-            public enum FormatStyle {Exact, LessOrEqual}
+            public enum FormatStyle {Exact, LessOrEqual, OneCoinTextMutedIconWhite, OneCoinTagIcon}
             
             /// <summary>
             /// Returns the same instance so the style can be chained onto the constructor.
@@ -178,7 +178,8 @@ namespace Sydenor.UI.Common.Formatting
             {
                 // The caller's textColor is ignored in favour of the yellow colour given in the
                 // constructor. The icon defaults to 32 only when no non-negative height is passed.
-                return base.CreateValueView(transform, style, TextColor, showIcon, iconHeight < 0 ? 32f : iconHeight, iconColor, iconPosition);
+                var muted = formatStyle == FormatStyle.OneCoinTextMutedIconWhite;
+                return base.CreateValueView(transform, style, muted ? Consts.Colors.Design3.Text.Muted : TextColor, showIcon, iconHeight < 0 ? 32f : iconHeight, muted ? Color.white : iconColor, iconPosition);
             }
             
             public Coins(int value) : base(value, "RouteDetailTableCoinsLabel", "Images/Design3/ValueIcons/icon-coin",
