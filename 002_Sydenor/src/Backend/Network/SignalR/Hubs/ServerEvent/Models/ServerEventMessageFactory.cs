@@ -13,7 +13,7 @@ namespace Sydenor.Backend.Network.SignalR.Hubs.ServerEvent.Models
         {
             return message.Name switch
             {
-                "activity-completed" => new ActivityCreatedMessage(message),
+                "activity-completed" => new ActivityCompletedMessage(message),
                 "activity-created" => new ActivityCreatedMessage(message),
                 "challenge-joined" => new ChallengeJoinedMessage(message),
                 "subscription-initialized" => new SubscriptionInitializedMessage(message),
