@@ -100,5 +100,11 @@ namespace Sydenor.Backend.Training
             }
             return start;
         }
+
+        /// <summary>
+        /// The workout's segment durations count metres rather than seconds.
+        /// </summary>
+        public bool IsDistanceWorkout => Workout.DurationType is ArApp.Bff.Model.Response.DurationContractType.Distance
+            or ArApp.Bff.Model.Response.DurationContractType.DISTANCE;
     }
 }

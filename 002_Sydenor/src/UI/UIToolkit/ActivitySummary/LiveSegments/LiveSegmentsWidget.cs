@@ -32,7 +32,7 @@ namespace Sydenor.UI.UIToolkit.ActivitySummary.LiveSegments
         }
 
         public bool LimitedView => currentConnectionStatus == LiveSegmentConnectionType.Common;
-        public bool NotConnected => currentConnectionStatus == LiveSegmentConnectionType.Unknown || currentConnectionStatus == LiveSegmentConnectionType.Error;
+        public bool NotConnected => currentConnectionStatus == LiveSegmentConnectionType.None || currentConnectionStatus == LiveSegmentConnectionType.Error;
 
         /// <summary>
         /// Null or empty results hide the whole widget and leave the previous connection status in
@@ -64,7 +64,7 @@ namespace Sydenor.UI.UIToolkit.ActivitySummary.LiveSegments
             var kom = tableHeader.AssertQ<Label>("KOM");
             kom.SetDisplay(!LimitedView);
             // The first segment's rider gender picks the KOM or QOM header for the whole table.
-            kom.text = I18n.Get(segmentsData[0].RiderGender == LiveSegmentRiderGender.Male ? "LiveSegmentsTableKOMDiff" : "LiveSegmentsTableQOMDiff");
+            kom.text = I18n.Get(segmentsData[0].RiderGender == Backend.User.UserGender.Male ? "LiveSegmentsTableKOMDiff" : "LiveSegmentsTableQOMDiff");
             // When any segment beat a best or PR, every row is built with that flag and the header
             // shifts 80 to line up with them.
             var someOvercomed = segmentsData.Any(s => s.OvercomeBest || s.OvercomePr);

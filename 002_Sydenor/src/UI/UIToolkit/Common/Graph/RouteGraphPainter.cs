@@ -67,7 +67,7 @@ namespace Sydenor.UI.UIToolkit.Common.Graph
         /// </summary>
         public static List<(float heightValue, Color color, Color routeSegmentColor, int sampleCount)> PrepareRouteProfileSamples(
             IReadOnlyList<RouteGeometryPointData> geometry, IReadOnlyList<RouteSegment> segments, float samples,
-            float minimalHeight, int lapCount, double lapDistance)
+            float minimalHeight, int lapCount = 1, double lapDistance = 0)
         {
             var result = new List<(float, Color, Color, int)>();
             var count = (int)samples;

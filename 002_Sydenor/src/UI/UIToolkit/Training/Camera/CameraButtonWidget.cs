@@ -4,6 +4,7 @@ using JetBrains.Annotations;
 using Sydenor.Backend.Network.SignalR.Hubs.CompApp;
 using Sydenor.Backend.Network.SignalR.Hubs.CompApp.Messages;
 using Sydenor.Backend.Training.Riders;
+using Sydenor.Backend.Translation;
 using Sydenor.UI.Training;
 using Sydenor.UI.Training.AR;
 using Sydenor.UI.UIToolkit.Common.Elements;
@@ -37,7 +38,7 @@ namespace Sydenor.UI.UIToolkit.Training.Camera
 
             canDisplayLabel = canDisplayLabelFunc;
 
-            cameraButton.Clicked(SwapCameraMode, false, "swap-camera-mode");
+            cameraButton.Clicked(SwapCameraMode, "swap-camera-mode");
 
             // Polling every 300 ms also catches mode changes made by other sources.
             RegisterUpdateFunc(SparseUpdate, TimeSpan.FromMilliseconds(300));

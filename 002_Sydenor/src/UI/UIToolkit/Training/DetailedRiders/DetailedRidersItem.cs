@@ -90,7 +90,7 @@ namespace Sydenor.UI.UIToolkit.Training.DetailedRiders
             NameShort = result.NameShort;
             NameLong = result.NameLong;
             Username = result.UserName;
-            Gender = result.Gender;
+            Gender = (UserGender)result.Gender;
             CareerLevelIndex = result.CareerLevelIndex;
             FinishTime = result.Time.TotalSeconds;
             RiderType = riderType;

@@ -151,7 +151,7 @@ namespace Sydenor.UI.UIToolkit.Training.DetailedRiders
         public void SetRider(SydenorRider rider)
         {
             if (rider == null) return;
-            followedRiderId = rider.Id;
+            followedRiderId = ((IRider)rider).Id;
             SparseUpdate();
         }
         

@@ -47,7 +47,7 @@ namespace Sydenor.UI.UIToolkit.Training.Kudos
             var description = root.AssertQ<Label>("Description");
             // The description text key depends on the unit system. Any non-metric system uses the
             // imperial text.
-            description.text = I18n.Get(UnitSystem == UnitSystemType.Metric ? "KudosWidgetDescription" : "KudosWidgetDescriptionImperial");
+            description.text = I18n.Get(UnitSystem == global::PeldaRia.Utils.Units.UnitSystem.Metric ? "KudosWidgetDescription" : "KudosWidgetDescriptionImperial");
 
             var niceButton = root.AssertQ<Button>("KudosNice");
             var goAheadButton = root.AssertQ<Button>("KudosGoAhead");

@@ -37,7 +37,7 @@ namespace Sydenor.UI.UIToolkit.Training.Pause
             // Rounds to a whole number with no group separator, so 1234.6 shows as +1235.
             xpEarned.text = $"+{data.EarnedExperience:0}";
 
-            var climbParts = data.RiderClimb.FormatClimbParts(UnitSystem);
+            var climbParts = Units.FormatClimbParts(data.RiderClimb, UnitSystem);
             climbDoneValue.text = climbParts[0];
             climbDoneUnit.text = climbParts[1];
         }

@@ -154,7 +154,7 @@ namespace Sydenor.UI.UIToolkit.Training.RiderLabels
             navigationToSet.Default = doneButton;
             var focusableElements = root.Query().Where(x => x.focusable).ToList();
             foreach (var focusableElement in focusableElements)
-                focusableElement.Navigation().Left(root).Right(root).Up(root).Down(root);
+                focusableElement.Navigation(navigationToSet).Left(root).Right(root).Up(root).Down(root);
         }
 
         private void EnablePowerIndicatorToggle(bool enable)

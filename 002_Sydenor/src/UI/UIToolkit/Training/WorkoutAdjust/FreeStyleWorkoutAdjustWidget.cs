@@ -7,6 +7,7 @@ using Sydenor.Backend.Training.FreeStyleWorkout;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Model;
+using Sydenor.Backend.Utils;
 using Sydenor.UI.UIToolkit.Common.Elements;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using Sydenor.UI.UIToolkit.Training.Customization;

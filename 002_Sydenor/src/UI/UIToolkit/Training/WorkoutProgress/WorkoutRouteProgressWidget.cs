@@ -154,7 +154,7 @@ namespace Sydenor.UI.UIToolkit.Training.WorkoutProgress
             // Interval durations are also fractions, so they use the same axis.
             var sampleCount = geometryData.Count - 1f;
             geometrySamples = geometryData
-                .Select((x, i) => (i / sampleCount, x.ElevationM, Color.white)).ToList();
+                .Select((x, i) => (i / sampleCount, x.heightValue, Color.white)).ToList();
 
             var sum = 0f;
             var idx = 0;
