@@ -1,5 +1,7 @@
 using Sydenor.Backend.LiveSegment.Model;
 using Sydenor.Backend.Training.LiveSegment;
+using Sydenor.Backend.Translation;
+using Sydenor.Backend.Utils;
 using Sydenor.UI.Training.LiveSegment;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
 using Sydenor.Utils;

@@ -118,7 +118,7 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Utils
 
         protected bool IsDetached => (Root?.panel is null);
 
-        public void SetDisplay(bool value) => Root.SetDisplay(value);
+        public void SetDisplay(bool value = true) => Root.SetDisplay(value);
         public bool GetDisplay() => Root.GetDisplay();
 
         protected virtual void Update()
