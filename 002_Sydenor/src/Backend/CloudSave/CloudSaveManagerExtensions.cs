@@ -39,11 +39,11 @@ namespace Sydenor.Backend.CloudSave
 
         /// <summary>
         /// A deep copy is returned so callers cannot change the cached settings without saving
-        /// them. This throws when UserSettings is null.
+        /// them. Null settings give the defaults.
         /// </summary>
         public static UserSettingsDataRemote GetUserSettings(this ICloudSaveManager cloudSaveManager)
         {
-            return cloudSaveManager.GetCloudSaveData().UserSettings.DeepCopy();
+            return new UserSettingsDataRemote(cloudSaveManager.GetCloudSaveData().UserSettings);
         }
         
         public static void SaveUserSettings(this ICloudSaveManager cloudSaveManager, UserSettingsDataRemote userSettings)
