@@ -89,7 +89,7 @@ namespace Sydenor.Backend.LiveSegment
 
 			liveSegments.ConnectionType = info.IsPremiumUser
 				? LiveSegmentConnectionType.Premium
-				: LiveSegmentConnectionType.Connected;
+				: LiveSegmentConnectionType.Common;
 
 			// Conversion runs lazily and is filtered before materializing, so dropped items never
 			// reach the list.

@@ -323,6 +323,7 @@ namespace Sydenor.Backend.Settings
             public static bool DebugARManager => ConfigParser.GetBoolValue("DebugARManager");
             public static bool DebugWebRequestManagerOperations => ConfigParser.GetBoolValue("DebugWebRequestManagerOperations");
 
+            public static bool DebugLiveSegments => ConfigParser.GetBoolValue("DebugLiveSegments");
         }
 
         #endregion
@@ -402,5 +403,7 @@ UpdaterInstallerFileName = Sydenor_Installer.exe
         {
             ConfigParser.Clear();
         }
+
+        public static bool LiveSegmentsFake => ConfigParser.GetBoolValue("LiveSegmentsFake");
     }
 }

@@ -104,9 +104,15 @@ namespace PeldaRia.UI
             NeedsLayoutChildren = true;
         }
 
-        public void ScrollToTop() => ContentOffsetY = 0;
+        public void ScrollToTop(bool animated = false) => ScrollToY(0, animated);
 
-        public void ScrollToBottom() => ContentOffsetY = MaxContentOffset.y;
+        public void ScrollToBottom(bool animated = false) => ScrollToY(MaxContentOffset.y, animated);
+
+        private void ScrollToY(float y, bool animated)
+        {
+            if (animated) Content.SetPositionAnimated(new Vector2(Content.Position.x, -y));
+            else ContentOffsetY = y;
+        }
 
         /// <summary>
         /// Scrolls the least that brings the rect, given in content coordinates, into the viewport.

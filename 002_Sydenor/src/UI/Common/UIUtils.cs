@@ -20,6 +20,12 @@ namespace Sydenor.UI.Common {
         public static float GetRelativeNotchOffset() =>
             Platform.IsMobile ? UnityEngine.Device.Screen.safeArea.position.x / Platform.ScreenResolution.x : 0f;
 
+        /// <summary>
+        /// Left safe-area inset in UI units at the reference height (0 where there is no cutout on the left).
+        /// </summary>
+        public static float GetSafeLeftOffset() =>
+            ScreenSystem.SafeAreaHelper.GetRelativeLeftOffset() * DefaultHeight * Screen.width / Screen.height;
+
 
         public static void OpenUrl(string url) => Application.OpenURL(url);
 

@@ -1,3 +1,4 @@
+using Sydenor.Backend.Translation;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Avatar;

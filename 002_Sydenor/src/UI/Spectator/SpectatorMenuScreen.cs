@@ -1,3 +1,4 @@
+using Sydenor.Backend.Translation;
 using System;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Menu;

@@ -368,7 +368,7 @@ namespace Sydenor.UI.Spectator
             }
         }
 
-        private void RequestSplitResults(int splitIndex)
+        public void RequestSplitResults(int splitIndex)
         {
             if (networkController.IsRace)
             {

@@ -1,3 +1,5 @@
+using ButtonStyle = Sydenor.UI.Common.Factories.ButtonStyle;
+using Sydenor.Backend.Translation;
 using PeldaRia.UI;
 using PeldaRia.UI.Animations;
 using PeldaRia.UI.Dialogs;

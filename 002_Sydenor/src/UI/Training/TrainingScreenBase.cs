@@ -585,7 +585,7 @@ namespace Sydenor.UI.Training
             // left edge plus the gap, so the pause button sits 10 units left of the menu button.
             pauseButton.Layout(1, 0, 1, 0, 0, TopCenterWidgetsMiddleInset, Width - menuButton.Left + TopCenterWidgetsMiddleInset, 0);
 
-            DetailAltitudeChart.Position = new Vector2(TopCenterWidgetsMiddleInset + UIController.Instance.GetSafeLeftOffset(), 120);
+            DetailAltitudeChart.Position = new Vector2(TopCenterWidgetsMiddleInset + UIUtils.GetSafeLeftOffset(), 120);
             experienceView.Top = menuButton.Bottom + TopCenterWidgetsMiddleInset;
             experienceView.Right = Width - TopCenterWidgetsMiddleInset;
             // experienceBottom is a running cursor down the top-centre column. Each visible widget
@@ -635,7 +635,7 @@ namespace Sydenor.UI.Training
 
             // The nearby riders list starts lower (213 instead of 120) when the detail altitude
             // chart, placed at 120, is shown above it.
-            NearbyRidersView.Layout(0, 0, 0, 0, TopCenterWidgetsMiddleInset + UIController.Instance.GetSafeLeftOffset(),
+            NearbyRidersView.Layout(0, 0, 0, 0, TopCenterWidgetsMiddleInset + UIUtils.GetSafeLeftOffset(),
                 DetailAltitudeChart.Active ? 213 : 120, 0, 0);
 
             AltitudeChart.Width = Width;

@@ -11,5 +11,6 @@ namespace Sydenor.Backend.Training.Analytics
         Event = 3,
         PowerControlWorkout = 4,
         SlopeControlWorkout = 5,
+        TimeTrial = 6,
     }
 }

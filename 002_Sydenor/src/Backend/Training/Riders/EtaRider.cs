@@ -1,3 +1,4 @@
+using Sydenor.Backend.Translation;
 using Sydenor.Backend.Avatar.Model;
 using PeldaRia.Logging;
 using PeldaRia.Maths;

@@ -1,3 +1,4 @@
+using Sydenor.Backend.Translation;
 using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.User;

@@ -1,3 +1,4 @@
+using Consts = Sydenor.UI.Common.Consts;
 using System.Collections;
 using System.Collections.Generic;
 using Sydenor.Backend.LiveSegment.Model;

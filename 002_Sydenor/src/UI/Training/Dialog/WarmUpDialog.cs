@@ -1,3 +1,5 @@
+using PeldaRia.UI.Dialogs;
+using Sydenor.Backend.Translation;
 using System;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;

@@ -138,9 +138,9 @@ namespace Sydenor.UI.Training.LiveSegment {
                 float duration = Mathf.Clamp01(1 - Alpha) * AlphaAnimationDuration;
 
                 SetAlphaAnimated(
-                    to: 1,
+                    targetAlpha: 1,
                     duration: duration,
-                    onCompleted: () => {
+                    optCompletion: () => {
                         showing = false;
                         completed?.Invoke();
                     }
@@ -180,9 +180,9 @@ namespace Sydenor.UI.Training.LiveSegment {
                 float duration = Mathf.Clamp01(Alpha) * AlphaAnimationDuration;
                 
                 SetAlphaAnimated(
-                    to: 0,
+                    targetAlpha: 0,
                     duration: duration,
-                    onCompleted: () => {
+                    optCompletion: () => {
                         hiding = false;
                         completed?.Invoke();
                     }

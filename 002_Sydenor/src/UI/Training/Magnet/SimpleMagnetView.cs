@@ -1,3 +1,4 @@
+using Sydenor.Backend.Translation;
 using System;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;

@@ -1,3 +1,5 @@
+using Sydenor.Backend.User;
+using Sydenor.Backend.Translation;
 using System.Collections.Generic;
 using Sydenor.Backend;
 using Sydenor.Backend.Career;

@@ -1,3 +1,4 @@
+using Units = Sydenor.Backend.Utils.Units;
 using Sydenor.Backend;
 using Sydenor.Backend.Career;
 using Sydenor.Backend.LiveSegment.Model;
@@ -266,7 +267,7 @@ namespace Sydenor.UI.Training.NearbyRiders
                 {
                     if (!followedRider)
                     {
-                        var distanceString = Utils.Units.FormatDistanceParts(distanceDifference, unitSystem);
+                        var distanceString = Units.FormatDistanceParts(distanceDifference, unitSystem);
                         riderDistanceDifferenceLabel.Text = distanceString[0];
                         riderDistanceDifferenceLabel.TrimSize();
 
@@ -293,7 +294,7 @@ namespace Sydenor.UI.Training.NearbyRiders
                             break;
                         }
                         case SydenorAttribute.Speed:
-                            riderValueLabel.Text = double.IsNaN(value) ? "-" : Utils.Units.FormatSpeedValue(value, unitSystem);
+                            riderValueLabel.Text = double.IsNaN(value) ? "-" : Units.FormatSpeedValue(value, unitSystem);
                             riderValueLabel.TrimSize();
                             break;
                         default:

@@ -1,3 +1,4 @@
+using Units = Sydenor.Backend.Utils.Units;
 using System.Collections;
 using Sydenor.Backend.LiveSegment.Model;
 using Sydenor.Backend.Training.Riders;

@@ -1,3 +1,4 @@
+using Sydenor.Backend.Translation;
 using PeldaRia.UI;
 using PeldaRia.UI.ListView;
 

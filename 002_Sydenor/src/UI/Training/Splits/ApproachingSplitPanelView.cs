@@ -1,3 +1,4 @@
+using Units = Sydenor.Backend.Utils.Units;
 using PeldaRia.UI;
 using PeldaRia.Utils.Units;
 using Sydenor.UI.Common.Consts;
@@ -72,7 +73,7 @@ namespace Sydenor.UI.Training.Splits
             // Stored so UpdatePanel and ComputeProgress can measure the rider against it.
             this.splitDistance = splitDistance;
 
-            string[] parts = Utils.Units.FormatDistanceParts(splitDistance, unitSystem);
+            string[] parts = Units.FormatDistanceParts(splitDistance, unitSystem);
             splitDistanceLabel.Text = parts[0];
             splitDistanceUnitsLabel.Text = parts[1];
             
@@ -82,7 +83,7 @@ namespace Sydenor.UI.Training.Splits
         public void UpdatePanel(double riderDistance, UnitSystem unitSystem)
         {
             // Becomes negative once the rider passes the split; nothing here clamps it.
-            string[] parts = Utils.Units.FormatDistanceParts(splitDistance - riderDistance, unitSystem);
+            string[] parts = Units.FormatDistanceParts(splitDistance - riderDistance, unitSystem);
             distanceToSplitLabel.Text = parts[0];
             distanceToSplitUnitsLabel.Text = parts[1];
             splitProgressSlider.Value = (float) ComputeProgress(riderDistance);

@@ -1,3 +1,4 @@
+using Sydenor.Backend.Translation;
 using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using PeldaRia.UI;

@@ -1,3 +1,5 @@
+using Units = Sydenor.Backend.Utils.Units;
+using Sydenor.Backend.Translation;
 using System;
 using PeldaRia.UI;
 using PeldaRia.Utils.Threading;
@@ -115,26 +117,26 @@ namespace Sydenor.UI.Training.Statistics
         {
             // The parts are formatted before the NaN check, so the formatter also receives NaN;
             // only the value text is replaced with "N/A", and parts[1] still supplies the units.
-            string[] parts = Utils.Units.FormatDistanceParts(distance, unitSystem);
+            string[] parts = Units.FormatDistanceParts(distance, unitSystem);
             distanceStatistic.Set(distanceBackgroundImage, I18n.Training.Get("statisticsDistanceTitle"), double.IsNaN(distance) ? "N/A" : parts[0], parts[1]);
         }
         
         public void SetDistanceToFinishStatistic(double distanceToFinish, UnitSystem unitSystem)
         {
-            string[] parts = Utils.Units.FormatDistanceParts(distanceToFinish, unitSystem);
+            string[] parts = Units.FormatDistanceParts(distanceToFinish, unitSystem);
             distanceToFinishStatistic.Set(distanceToFinishBackgroundImage, I18n.Training.Get("statisticsToFinishTitle"), double.IsNaN(distanceToFinish) ? "N/A" : parts[0], parts[1]);
         }
         
         public void SetElevationStatistic(double elevation, UnitSystem unitSystem)
         {
-            string[] parts = Utils.Units.FormatClimbParts(elevation, unitSystem);
+            string[] parts = Units.FormatClimbParts(elevation, unitSystem);
             elevationStatistic.Set(elevationBackgroundImage, I18n.Training.Get("statisticsElevationTitle"), double.IsNaN(elevation) ? "N/A" : parts[0], parts[1]);
         }
         
         public void SetSlopeStatistic(double averageSlope, double maxSlope)
         {
-            string[] partsAverageSlope = Utils.Units.FormatSlopeParts(averageSlope);
-            string[] partsMaxSlope = Utils.Units.FormatSlopeParts(maxSlope);
+            string[] partsAverageSlope = Units.FormatSlopeParts(averageSlope);
+            string[] partsMaxSlope = Units.FormatSlopeParts(maxSlope);
             // When averageSlope is NaN the cell still shows "N/A" and keeps the secondary row,
             // because the secondary row is only hidden when its text is null or empty.
             slopeStatistic.Set(slopeBackgroundImage, I18n.Training.Get("statisticsSlopeTitle"), double.IsNaN(averageSlope) ? "N/A" : partsAverageSlope[0], partsAverageSlope[1], StatisticView.BadgeSize.Normal, double.IsNaN(maxSlope) ? "N/A" : partsMaxSlope[0], I18n.Training.Get("statisticsAvgLabel"), I18n.Training.Get("statisticsMaxLabel"));
@@ -142,8 +144,8 @@ namespace Sydenor.UI.Training.Statistics
 
         public void SetPowerStatistics(double averagePower, double maxPower)
         {
-            string[] partsAveragePower = Utils.Units.FormatPowerParts(averagePower);
-            string[] partsMaxPower = Utils.Units.FormatPowerParts(maxPower);
+            string[] partsAveragePower = Units.FormatPowerParts(averagePower);
+            string[] partsMaxPower = Units.FormatPowerParts(maxPower);
             powerStatistic.Set(powerBackgroundImage, I18n.Training.Get("statisticsPowerTitle"), double.IsNaN(averagePower) ? "N/A" : partsAveragePower[0], partsAveragePower[1], StatisticView.BadgeSize.Normal, double.IsNaN(maxPower) ? "N/A" : partsMaxPower[0], I18n.Training.Get("statisticsAvgLabel"), I18n.Training.Get("statisticsMaxLabel"));
         }
 
@@ -156,21 +158,21 @@ namespace Sydenor.UI.Training.Statistics
 
         public void SetSpeedStatistic(double averageSpeed, double maxSpeed, UnitSystem unitSystem)
         {
-            string[] partsAverageSpeed = Utils.Units.FormatSpeedParts(averageSpeed, unitSystem);
-            string[] partsMaxSpeed = Utils.Units.FormatSpeedParts(maxSpeed, unitSystem);
+            string[] partsAverageSpeed = Units.FormatSpeedParts(averageSpeed, unitSystem);
+            string[] partsMaxSpeed = Units.FormatSpeedParts(maxSpeed, unitSystem);
             speedStatistic.Set(speedBackgroundImage, I18n.Training.Get("statisticsSpeedTitle"), double.IsNaN(averageSpeed) ? "N/A" : partsAverageSpeed[0], partsAverageSpeed[1], StatisticView.BadgeSize.Wide, double.IsNaN(maxSpeed) ? "N/A" : partsMaxSpeed[0], I18n.Training.Get("statisticsAvgLabel"), I18n.Training.Get("statisticsMaxLabel"));
         }
 
         public void SetEnergyStatistic(double joules)
         {
-            string[] parts = Utils.Units.FormatEnergyParts(joules);
+            string[] parts = Units.FormatEnergyParts(joules);
             energyStatistic.Set(energyBackgroundImage, I18n.Training.Get("statisticsEnergyTitle"), double.IsNaN(joules) ? "N/A" : parts[0], parts[1]);
         }
 
         public void SetHeartRateStatistic(double averageHeartRate, double maxHeartRate)
         {
-            string[] partsAverageHeartRate = Utils.Units.FormatHeartRateParts(averageHeartRate);
-            string[] partsMaxHeartRate = Utils.Units.FormatHeartRateParts(maxHeartRate);
+            string[] partsAverageHeartRate = Units.FormatHeartRateParts(averageHeartRate);
+            string[] partsMaxHeartRate = Units.FormatHeartRateParts(maxHeartRate);
             // Heart-rate units are upper-cased for the badge and shown with the wide badge size.
             heartRateStatistic.Set(heartRateBackgroundImage, I18n.Training.Get("statisticsHeartRateTitle"), double.IsNaN(averageHeartRate) ? "N/A" : partsAverageHeartRate[0], partsAverageHeartRate[1].ToUpper(), StatisticView.BadgeSize.Wide, double.IsNaN(maxHeartRate) ? "N/A" : partsMaxHeartRate[0], I18n.Training.Get("statisticsAvgLabel"), I18n.Training.Get("statisticsMaxLabel"));
         }

@@ -1,3 +1,5 @@
+using Units = Sydenor.Backend.Utils.Units;
+using Sydenor.Backend.Translation;
 using PeldaRia.UI;
 using Sydenor.UI.Common.Consts;
 using UnityEngine;
@@ -52,22 +54,22 @@ namespace Sydenor.UI.Training.Statistics
         
         public void SetWpkgStatistic(double averageWpkg, double maxWpkg)
         {
-            string[] partsAverageWpkg = Utils.Units.FormatWkgParts(averageWpkg);
-            string[] partsMaxWpkg = Utils.Units.FormatWkgParts(maxWpkg);
+            string[] partsAverageWpkg = Units.FormatWkgParts(averageWpkg);
+            string[] partsMaxWpkg = Units.FormatWkgParts(maxWpkg);
             wpkgStatistic.Set(wpkgBackgroundImage, I18n.Training.Get("statisticsWpkgTitle"), double.IsNaN(averageWpkg) ? "N/A" : partsAverageWpkg[0], null, StatisticView.BadgeSize.Normal, double.IsNaN(maxWpkg) ? "N/A" : partsMaxWpkg[0], I18n.Training.Get("statisticsAvgLabel"), I18n.Training.Get("statisticsMaxLabel"));
         }
         
         public void SetFtpStatistic(double averageFtp, double maxFtp)
         {
-            string[] partsAverageFtp = Utils.Units.FormatFtpParts(averageFtp);
-            string[] partsMaxFtp = Utils.Units.FormatFtpParts(maxFtp);
+            string[] partsAverageFtp = Units.FormatFtpParts(averageFtp);
+            string[] partsMaxFtp = Units.FormatFtpParts(maxFtp);
             ftpStatistic.Set(ftpBackgroundImage, I18n.Training.Get("statisticsFtpTitle"), double.IsNaN(averageFtp) ? "N/A" : partsAverageFtp[0], partsAverageFtp[1], StatisticView.BadgeSize.Wide, double.IsNaN(maxFtp) ? "N/A" : partsMaxFtp[0], I18n.Training.Get("statisticsAvgLabel"), I18n.Training.Get("statisticsMaxLabel"));
         }
         
         public void SetCadenceStatistic(double averageCadence, double maxCadence)
         {
-            string[] partsAverageCadence = Utils.Units.FormatCadenceParts(averageCadence);
-            string[] partsMaxCadence = Utils.Units.FormatCadenceParts(maxCadence);
+            string[] partsAverageCadence = Units.FormatCadenceParts(averageCadence);
+            string[] partsMaxCadence = Units.FormatCadenceParts(maxCadence);
             cadenceStatistic.Set(cadenceBackgroundImage, I18n.Training.Get("statisticsCadenceTitle"), double.IsNaN(averageCadence) ? "N/A" : partsAverageCadence[0], partsAverageCadence[1].ToUpper(), StatisticView.BadgeSize.Wide, double.IsNaN(maxCadence) ? "N/A" : partsMaxCadence[0], I18n.Training.Get("statisticsAvgLabel"), I18n.Training.Get("statisticsMaxLabel"));
         }
         

@@ -1,3 +1,4 @@
+using Sydenor.Backend.Translation;
 using Sydenor.UI.Common.Consts;
 using UnityEngine;
 using UnityEngine.UI;

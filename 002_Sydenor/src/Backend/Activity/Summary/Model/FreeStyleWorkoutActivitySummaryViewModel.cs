@@ -1,6 +1,9 @@
+using System.Collections.Generic;
 using System.Linq;
 using ArApp.Bff.Model.Response;
 using Sydenor.Backend.Activity.Model;
+using Sydenor.Backend.Career.Session;
+using Sydenor.Backend.PersonalRecords.Model;
 using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Workout.Model;
 using Sydenor.UI.Workout.Activity.Chart;
@@ -9,6 +12,12 @@ namespace Sydenor.Backend.Activity.Summary.Model
 {
     public class FreeStyleWorkoutActivitySummaryViewModel : WorkoutActivitySummaryViewModel
     {
+        public FreeStyleWorkoutActivitySummaryViewModel(ITrainingActivity activity, IEnumerable<CareerTrainingSession> sessions,
+            RouteDetail route, IReadOnlyList<PersonalRecordItem> personalRecords)
+            : base(activity, sessions, route, CreateDummyWorkoutForFreeStyleMode(activity, out _), personalRecords)
+        {
+        }
+
         /// <summary>
         /// Builds a placeholder free-ride workout so a freestyle ride can reuse the workout summary
         /// charts.

@@ -1,3 +1,4 @@
+using Sydenor.Backend.Translation;
 using System.Collections.Generic;
 using Sydenor.Backend.Route.Detail;
 using Sydenor.UI.Common.Consts;

@@ -1,3 +1,4 @@
+using Sydenor.Backend.Utils;
 using System.Collections.Generic;
 using Caliburn.Micro;
 using Sydenor.Backend.Route.Detail;

@@ -1,3 +1,4 @@
+using Sydenor.Backend.Translation;
 using System.Collections.Generic;
 using System.Linq;
 using PeldaRia.UI;
