@@ -34,7 +34,7 @@ namespace Sydenor.UI.Training.RidersList
         {
 			base.Awake();
 
-			IUserMetricsData userMetric = IoC.Get<IUserProfileManager>().GetUser();
+			var userMetric = IoC.Get<IUserProfileManager>().GetUser();
 			DataSource = new RidersListDataSource(userMetric.UnitSystem, this);
         }
 

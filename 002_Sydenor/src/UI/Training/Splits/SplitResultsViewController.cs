@@ -166,7 +166,7 @@ namespace Sydenor.UI.Training.Splits
             {
                 var r = new SplitResult(results[i]);
                 if (i == mainRiderIndex)
-                    r.Position = splitPassed ? SplitsHelper.GetSplitRank(r.Time.TotalSeconds, splitResults, race: false) : 0;
+                    r.Position = splitPassed ? SplitsHelper.GetSplitRank(r.Time.TotalSeconds, splitResults, onlineRace: false) : 0;
                 else 
                     r.Position = splitPassed ? r.Position + 1 : r.Position;
                     
