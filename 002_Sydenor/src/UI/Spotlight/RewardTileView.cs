@@ -1,3 +1,4 @@
+using Sydenor.Backend.Translation;
 using System;
 using Caliburn.Micro;
 using PeldaRia.Utils.Units;
@@ -60,7 +61,7 @@ namespace Sydenor.UI.Spotlight
             deeplinkButton.MaxWidth = TextMaxWidth;
             deeplinkButton.Label.OverflowMode = TextOverflowModes.Ellipsis;
             // Navigation is off, so focus navigation never lands on this inner button.
-            deeplinkButton.ButtonComponent.SetNavigation(UnityEngine.UI.Navigation.Mode.None);
+            UINavigation.SetNavigation(deeplinkButton.ButtonComponent, UnityEngine.UI.Navigation.Mode.None);
             backgroundImage.Blurred = true;
         }
 

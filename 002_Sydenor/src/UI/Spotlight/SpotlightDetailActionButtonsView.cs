@@ -1,3 +1,4 @@
+using Sydenor.Backend.Translation;
 using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.Spotlight.Model;
 using Sydenor.UI.Common.Buttons;

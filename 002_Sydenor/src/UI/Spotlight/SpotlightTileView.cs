@@ -1,3 +1,4 @@
+using Sydenor.Backend.Translation;
 using NodaTime;
 using PeldaRia.Utils.Units;
 using Sydenor.Backend.Spotlight.Content.Container;
@@ -60,7 +61,7 @@ namespace Sydenor.UI.Spotlight
             maxDescriptionHeight = descriptionLabel.Height;
 
             actionButton = ButtonFactory.Design3.Create(transform, nameof(actionButton), ButtonStyles.Secondary.Large, I18n.Get("SpotlightSwimLaneButton"));
-            actionButton.ButtonComponent.SetNavigation(UnityEngine.UI.Navigation.Mode.None);
+            UINavigation.SetNavigation(actionButton.ButtonComponent, UnityEngine.UI.Navigation.Mode.None);
         }
 
         protected override void LayoutBackground()

@@ -16,6 +16,11 @@ namespace Sydenor.Backend.Route.Detail
         /// </summary>
         const string PathTemplate = "/leaderboards/routes/{0}/splits";
 
+        public GetRouteSplitsResultsApiGatewayOperation(int routeId, System.Threading.CancellationToken ct = default)
+            : base(HttpMethod.Get, string.Format(PathTemplate, routeId), ct)
+        {
+        }
+
         protected override async Task<RouteSplitResultData[]> ParseResponseAsync(HttpResponseMessage response)
         {
             var result = await base.ParseResponseAsync(response);

@@ -1,3 +1,4 @@
+using Sydenor.Backend.Translation;
 using System;
 using System.Collections.Generic;
 using System.Linq;
