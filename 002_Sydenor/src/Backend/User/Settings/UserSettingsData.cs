@@ -139,6 +139,8 @@ namespace Sydenor.Backend.User.Settings
 
             public const string DownloadsFolder = null;
         }
+
+        public RideMode PreferredRideMode { get; set; }
     }
 
     public static class UserSettingsDataExtensions

@@ -65,7 +65,7 @@ namespace Sydenor.UI.Common.Content.ContainerViews.DetailPage
         
         protected void AddValue(ApiBaseFormatter formatter, bool showIcon = false)
         {
-            AddValue(formatter.LocalizedText, formatter.CreateValueView(transform, showIcon: showIcon));
+            AddValue(formatter.LocalizedText, formatter.CreateValueView(transform, Sydenor.UI.Common.Styles.LabelStyles.Text24Bold, Colors.Design3.Text.Default, showIcon));
         }
 
         protected override void LayoutChildren()

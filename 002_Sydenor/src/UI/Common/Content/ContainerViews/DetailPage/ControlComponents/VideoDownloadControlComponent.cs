@@ -45,7 +45,7 @@ namespace Sydenor.UI.Common.Content.ContainerViews.DetailPage.ControlComponents
                 {
                     // Published once per move into Done, because status is only compared with the
                     // last seen value.
-                    messenger?.PublishOnBackgroundThread(new RouteVideoDownloadedMessage(routeId, isPreview: false));
+                    messenger?.PublishOnBackgroundThread(new RouteVideoDownloadedMessage(routeId, removed: false));
                 }
             }
 
