@@ -170,6 +170,9 @@ namespace Sydenor.UI.Sys.User
                 videoManager,
                 userContainer.Get<IRouteManager>());
             commandDispatcher.RegisterAsUserProcessor(videoDownloadCommandProcessor);
+
+            commandDispatcher.RegisterAsUserProcessor(new RideModeCommandProcessor(
+                userContainer.Get<Sydenor.Backend.User.IUserSettingsManager>()));
         }
 
         /// <summary>
