@@ -170,9 +170,6 @@ namespace Sydenor.UI.Sys.User
                 videoManager,
                 userContainer.Get<IRouteManager>());
             commandDispatcher.RegisterAsUserProcessor(videoDownloadCommandProcessor);
-
-            commandDispatcher.RegisterAsUserProcessor(new RideModeCommandProcessor(
-                userContainer.Get<Sydenor.Backend.User.IUserSettingsManager>()));
         }
 
         /// <summary>
