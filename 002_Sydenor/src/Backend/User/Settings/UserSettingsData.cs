@@ -139,8 +139,6 @@ namespace Sydenor.Backend.User.Settings
 
             public const string DownloadsFolder = null;
         }
-
-        public RideMode PreferredRideMode { get; set; }
     }
 
     public static class UserSettingsDataExtensions
