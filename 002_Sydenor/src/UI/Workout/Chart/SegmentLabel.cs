@@ -11,6 +11,7 @@ using Sydenor.UI.Common.Formatting;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Workout.Content;
 using UnityEngine;
+using Consts = Sydenor.UI.Common.Consts;
 
 namespace Sydenor.UI.Workout.Chart
 {

@@ -17,6 +17,7 @@ using Sydenor.UI.UIToolkit;
 using Sydenor.UI.UIToolkit.WorkoutImport;
 using PeldaRia.UI;
 using UnityEngine;
+using Consts = Sydenor.UI.Common.Consts;
 
 namespace Sydenor.UI.Workout.Content
 {

@@ -21,7 +21,7 @@ namespace Sydenor.UI.Workout.Content {
             // Tags that are null or have an empty name are skipped, so no blank chips are shown.
             foreach (var tag in data.Tags.Where(x => x != null && !string.IsNullOrEmpty(x.Name))) {
                 var tagView = UIRect.Create<TileTagView>(MainBox, "tag-" + tag.Slug);
-                tagView.Set(tag.Name, Common.Consts.Colors.Design3.Background.Canvas, tag.GetColor());
+                tagView.Set(tag.Name, Sydenor.UI.Common.Consts.Colors.Design3.Background.Canvas, tag.GetColor());
                 AddTag(tagView);
             }
             SetPartnerLogo(data.Partner);

@@ -13,6 +13,7 @@ using Sydenor.UI.Workout.Chart;
 using PeldaRia.UI;
 using TMPro;
 using UnityEngine;
+using Sydenor.Backend.Translation;
 
 namespace Sydenor.UI.Workout.SelectWorkout
 {

@@ -14,6 +14,7 @@ using Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Formatting;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage.Widgets;
 using ArApp.Bff.Model;
+using Sydenor.Backend.Translation;
 
 namespace Sydenor.UI.Workout.Tiles {
     /// <summary>

@@ -13,6 +13,7 @@ using Sydenor.UI.UIToolkit.Search.WorkoutSearch;
 using PeldaRia.UI;
 using PeldaRia.Utils.Units;
 using UnityEngine;
+using Sydenor.Backend.Translation;
 
 namespace Sydenor.UI.Workout.Tiles {
     /// <summary>

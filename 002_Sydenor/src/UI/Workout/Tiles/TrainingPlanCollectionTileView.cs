@@ -5,6 +5,7 @@ using Sydenor.UI.Common.Tiles;
 using PeldaRia.UI;
 using PeldaRia.Utils.Units;
 using UnityEngine;
+using Sydenor.Backend.Translation;
 
 namespace Sydenor.UI.Workout.Tiles
 {

@@ -8,6 +8,7 @@ using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Workout.Content.Widgets;
 using PeldaRia.UI;
+using Sydenor.Backend.Translation;
 
 namespace Sydenor.UI.Workout.Content.ControlWorkout
 {

@@ -11,6 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Sydenor.Backend.Translation;
 
 namespace Sydenor.UI.Workout.Content.FreeWorkout
 {

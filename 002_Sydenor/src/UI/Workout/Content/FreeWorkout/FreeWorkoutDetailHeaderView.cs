@@ -2,6 +2,7 @@ using Sydenor.Backend.ContentProvider.Container;
 using Sydenor.Backend.Workout.Model;
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage;
 using static Sydenor.UI.Common.Formatting.ApiFormatters;
+using Sydenor.Backend.Translation;
 
 namespace Sydenor.UI.Workout.Content.FreeWorkout
 {

@@ -1,4 +1,5 @@
 using Sydenor.UI.Common.Content.ContainerViews.DetailPage.Widgets;
+using Sydenor.Backend.Translation;
 
 namespace Sydenor.UI.Workout.Content.Widgets
 {

@@ -11,6 +11,8 @@ using Sydenor.UI.Workout.Chart;
 using PeldaRia.UI;
 using TMPro;
 using UnityEngine;
+using Sydenor.Backend.Translation;
+using Consts = Sydenor.UI.Common.Consts;
 
 namespace Sydenor.UI.Workout.Dialogs.ImportWorkout
 {

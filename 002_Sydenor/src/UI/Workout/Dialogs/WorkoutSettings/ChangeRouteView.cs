@@ -15,6 +15,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Node = Sydenor.UI.Common.Navigation.Node;
+using Sydenor.Backend.Translation;
 
 namespace Sydenor.UI.Workout.Dialogs.WorkoutSettings
 {

@@ -14,6 +14,7 @@ using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.ContentProvider.Model;
 using Node = Sydenor.UI.Common.Navigation.Node;
 using Sydenor.Backend.User;
+using Sydenor.Backend.Translation;
 
 namespace Sydenor.UI.Workout.Dialogs.WorkoutSettings
 {

@@ -11,6 +11,7 @@ using Sydenor.UI.Common.Screens;
 using PeldaRia.Analytics;
 using PeldaRia.UI;
 using UnityEngine;
+using Sydenor.Backend.Translation;
 
 namespace Sydenor.UI.Workout.Dialogs.WorkoutSettings
 {

@@ -3,6 +3,7 @@ using Sydenor.Backend.Route.Detail;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Search.FilterPanel;
 using PeldaRia.Analytics;
+using Sydenor.Backend.Translation;
 
 namespace Sydenor.UI.Workout.Dialogs.WorkoutSettings
 {

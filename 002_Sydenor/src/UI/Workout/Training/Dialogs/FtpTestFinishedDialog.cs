@@ -9,6 +9,8 @@ using PeldaRia.UI.Dialogs;
 using TMPro;
 using UnityEngine;
 using Object = UnityEngine.Object;
+using Sydenor.Backend.Translation;
+using Consts = Sydenor.UI.Common.Consts;
 
 namespace Sydenor.UI.Workout.Training.Dialogs
 {
