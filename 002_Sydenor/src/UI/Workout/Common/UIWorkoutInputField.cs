@@ -33,8 +33,8 @@ namespace Sydenor.UI.Workout.Common
             // such as the step buttons in WorkoutFtpInputField.
             Insets = new Insets(40, 26, 40, 26);
             BorderColor = DefaultBorderColor;
-            OnSelected.AddListener((i) => { i.BorderWidth = 2f; });
-            OnDeselected.AddListener((i) => { i.BorderWidth = 0f; });
+            OnSelected.AddListener(_ => { BorderWidth = 2f; });
+            OnDeselected.AddListener(_ => { BorderWidth = 0f; });
 
             Height = DefaultHeight;
         }

@@ -34,9 +34,9 @@ namespace Sydenor.UI.Workout.Common
             var style = ButtonStyles.Tertiary.XLargeRoundIcon.With(null, null,
                 ButtonStyles.RoundIconLayout(56f), null, null, null, 40f, 0, null);
 
-            plusButton = ButtonFactory.Design3.Create(transform, "plusButton", style, icon:Resources.Load<Sprite>("Images/Design3/RouteDetail/icon-plus"), block: Plus);
+            plusButton = ButtonFactory.Design3.Create(transform, "plusButton", style, icon:Resources.Load<Sprite>("Images/Design3/RouteDetail/icon-plus"), action: Plus);
             minusButton = ButtonFactory.Design3.Create(transform, "minusButton", style,
-                icon: Resources.Load<Sprite>("Images/Design3/RouteDetail/icon-minus"), block: Minus);
+                icon: Resources.Load<Sprite>("Images/Design3/RouteDetail/icon-minus"), action: Minus);
         }
 
         protected override void LayoutChildren()

@@ -20,8 +20,8 @@ namespace Sydenor.UI.Workout.Content
         {
             ShouldShow = true
         }.SetLocalazyKey("WorkoutDetailTableWeightedAveragePowerLabel");
-        public ApiBaseFormatter MinFtp => new Ftp(data.MinFtp).SetLocalazyKey("WorkoutDetailTableMinFtpLabel");
-        public ApiBaseFormatter MaxFtp => new Ftp(data.MaxFtp).SetLocalazyKey("WorkoutDetailTableMaxFtpLabel");
+        public ApiBaseFormatter MinFtp => new Ftp((float)data.MinFtp).SetLocalazyKey("WorkoutDetailTableMinFtpLabel");
+        public ApiBaseFormatter MaxFtp => new Ftp((float)data.MaxFtp).SetLocalazyKey("WorkoutDetailTableMaxFtpLabel");
         /// <summary>
         /// The intensity factor is narrowed to float for the formatter and is always shown.
         /// </summary>

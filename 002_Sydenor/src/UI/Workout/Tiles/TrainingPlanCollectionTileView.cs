@@ -61,7 +61,7 @@ namespace Sydenor.UI.Workout.Tiles
             backgroundImage.Texture = defaultTexture;
             backgroundImage.Url = data.ImageUrl;
 
-            emptyView.Set(data.Name);
+            emptyView.Set(data.Name, data.Description, data.IconUrl);
             // The empty view is shown only when the collection has zero items.
             emptyView.Active = data.ItemsCount == 0;
 

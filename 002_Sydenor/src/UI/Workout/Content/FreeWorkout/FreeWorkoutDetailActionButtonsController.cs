@@ -11,6 +11,7 @@ using Sydenor.Backend.Training.Command;
 using Sydenor.UI.Training.Command;
 using PeldaRia.UI.Controller;
 using UnityEngine;
+using PeldaRia.Utils.Threading;
 
 namespace Sydenor.UI.Workout.Content.FreeWorkout
 {

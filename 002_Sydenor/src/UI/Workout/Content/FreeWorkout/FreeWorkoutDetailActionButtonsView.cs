@@ -61,7 +61,7 @@ namespace Sydenor.UI.Workout.Content.FreeWorkout
 
 		public async Task SetRoute(int routeId, string routeName)
 		{
-			await this.changeRouteWidget.SetRoute(routeId, routeName);
+			this.changeRouteWidget.SetRoute(routeId, routeName, true);
 			// A new route name can change the widget's size, so the children are laid out again.
 			this.NeedsLayoutChildren = true;
 		}

@@ -27,7 +27,7 @@ namespace Sydenor.UI.Workout.Content.Widgets {
 
             // The inherited button component is removed, so the tile itself does not react to
             // clicks. Only child buttons do.
-            GameObjectExtensions.Destroy(ButtonComponent, false);
+            ButtonComponent.Destroy();
             titleLabel = LabelFactory.Design3.Create(transform, "titleLabel", 
                 LabelStyles.Text16Bold.With(fontStyle: FontStyles.UpperCase), Colors.Design3.Text.Muted);
             titleLabel.OverflowMode = TextOverflowModes.Ellipsis;

@@ -33,11 +33,10 @@ namespace Sydenor.UI.Workout.Content.Widgets {
         protected override void Initialize() {
             base.Initialize();
             plusButton = ButtonFactory.Design3.Create(transform, "plusButton", ButtonStyles.Tertiary.XLargeRoundIcon,
-                icon: Resources.Load<Sprite>("Images/Design3/RouteDetail/icon-plus"),
-                rightIcon: true);
+                icon: Resources.Load<Sprite>("Images/Design3/RouteDetail/icon-plus"));
             minusButton = ButtonFactory.Design3.Create(transform, "minusButton",
                 ButtonStyles.Tertiary.XLargeRoundIcon,
-                icon: Resources.Load<Sprite>("Images/Design3/RouteDetail/icon-minus"), rightIcon: true);
+                icon: Resources.Load<Sprite>("Images/Design3/RouteDetail/icon-minus"));
         }
 
         public override void SetPreferredSize() {

@@ -51,7 +51,7 @@ namespace Sydenor.UI.Workout.Content.Widgets {
             downloadButton.SetPreferredSize();
             
             changeButton = ButtonFactory.Design3.Create(transform, "changeButton",
-                ButtonStyles.Secondary.XLarge, I18n.Get("WorkoutSettingsChangeButton"), rightIcon: true);
+                ButtonStyles.Secondary.XLarge, I18n.Get("WorkoutSettingsChangeButton"));
             
             loadingView = UIRect.Create<LoadingView>(transform, "loadingView");
             

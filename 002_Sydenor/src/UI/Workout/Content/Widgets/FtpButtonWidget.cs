@@ -17,7 +17,7 @@ namespace Sydenor.UI.Workout.Content.Widgets {
         protected override void Initialize() {
             base.Initialize();
             EditButton = ButtonFactory.Design3.Create(transform, "EditButton", ButtonStyles.Tertiary.XLargeRoundIcon,
-                icon: Resources.Load<Sprite>("Images/Design3/RouteDetail/icon-edit"), rightIcon: true);
+                icon: Resources.Load<Sprite>("Images/Design3/RouteDetail/icon-edit"));
         }
 
         public override void SetPreferredSize() {

@@ -16,6 +16,7 @@ using System.Linq;
 using UnityEngine;
 using Node = Sydenor.UI.Common.Navigation.Node;
 using Sydenor.Backend.Translation;
+using Sydenor.UI.Route.Content;
 
 namespace Sydenor.UI.Workout.Dialogs.WorkoutSettings
 {

@@ -76,7 +76,7 @@ namespace Sydenor.UI.Workout.Dialogs.WorkoutSettings
             ftpPromoLabel.Label.EnableWordWrapping = true;
             ftpPromoLabel.AddComponent<MouseOverPointer>();
             ftpPromoLabel.AddComponent<Button>().onClick.AddListener(() =>
-                UIController.Instance.ScreensController.Push(new CollectionDetailScreenAddress("ftp-test", CollectionType.Workout)));
+                UIController.Instance.ScreensController.Push(new CollectionDetailScreenAddress("ftp-test", CollectionType.Workout.ToString())));
             ftpPromoLabel.Label.RichText = true;
             // The localized notice carries a colour marker that is replaced here with the link
             // colour as an RGB hex code.

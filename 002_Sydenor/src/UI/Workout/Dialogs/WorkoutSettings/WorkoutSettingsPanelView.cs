@@ -42,7 +42,7 @@ namespace Sydenor.UI.Workout.Dialogs.WorkoutSettings
             base.Update();
             // Polled every frame so download progress stays current; layout is skipped to avoid a
             // relayout each frame.
-            Controller.UpdateDownloadButton(DownloadButtonUpdate, shouldLayoutButton: false);
+            Controller.UpdateDownloadButton(DownloadButtonUpdate);
         }
 
         protected override void OnResetButton()

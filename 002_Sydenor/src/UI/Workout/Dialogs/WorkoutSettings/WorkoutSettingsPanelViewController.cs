@@ -145,7 +145,7 @@ namespace Sydenor.UI.Workout.Dialogs.WorkoutSettings
         private async Task SetRoute(int routeId)
         {
             view.ShowRouteLoading(true);
-            downloadComponent.SetRoute(routeId).AsyncCall();
+            downloadComponent.SetRoute(routeId);
             currentlySetRouteId = routeId;
             var routeDetail = await routeManager.GetRouteDetailAsync(routeId);
             // The panel may be destroyed while the detail request is pending; touching the view
