@@ -5,6 +5,7 @@ using Sydenor.UI.Common.Tiles;
 using PeldaRia.UI;
 using PeldaRia.Utils.Units;
 using UnityEngine;
+using Sydenor.Backend.Translation;
 
 namespace Sydenor.UI.Workout.Tiles
 {
@@ -60,7 +61,7 @@ namespace Sydenor.UI.Workout.Tiles
             backgroundImage.Texture = defaultTexture;
             backgroundImage.Url = data.ImageUrl;
 
-            emptyView.Set(data.Name);
+            emptyView.Set(data.Name, data.Description, data.IconUrl);
             // The empty view is shown only when the collection has zero items.
             emptyView.Active = data.ItemsCount == 0;
 

@@ -15,6 +15,8 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Node = Sydenor.UI.Common.Navigation.Node;
+using Sydenor.Backend.Translation;
+using Sydenor.UI.Route.Content;
 
 namespace Sydenor.UI.Workout.Dialogs.WorkoutSettings
 {
