@@ -3,15 +3,12 @@
 using System;
 using Sydenor.Backend.Http.UrlProvider;
 using Sydenor.Backend.Http.UrlProvider.AccountPortal;
-using Sydenor.Backend.Translation;
 using Sydenor.Backend.User.Subscription;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Dialog;
 using Sydenor.UI.Sys.AppCommand;
 using PeldaRia.Analytics;
 using PeldaRia.Configurations;
-using PeldaRia.UI;
-using PeldaRia.UI.Dialogs;
 using PeldaRia.UI.Util;
 using PeldaRia.Utils.Threading;
 
@@ -85,23 +82,6 @@ namespace Sydenor.UI.Subscription.Command
             }
 
             messenger.PublishOnUIThread(new SubscriptionWebPageLoadingStateMessage(false));
-        }
-    }
-
-    public static class SubscriptionDialogFactory
-    {
-        /// <summary>
-        /// Where the account portal is not opened: the subscription title and message, closed by
-        /// its button or escape.
-        /// </summary>
-        public static Design3Dialog CreateSubscriptionInfoDialog()
-        {
-            var dialog = UIRect.Create<Design3Dialog>();
-            dialog.SetTitle(I18n.Other.Get("subscriptionDialogTitle").ToUpper());
-            dialog.SetMessage(I18n.Get("BuySubscriptionMessage"));
-            dialog.SetCancellable();
-            dialog.AddButton(I18n.General.Get("okButton", true), DialogActionStyle.Default, dialog.HideDialog);
-            return dialog;
         }
     }
 }
