@@ -36,6 +36,7 @@ namespace Sydenor.Backend.Multiplayer
         bool RemoveInactiveUsers();
         string MainRiderFirebaseUid { get; }
         MultiplayerClientType ClientType { get; }
+        MPCommon.Messages.RoomId RoomId { get; }
         MPCommon.Messages.ConnectionLimitationStatus ConnectionLimitation { get; }
         void SetClientPeerId(int peerId);
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using Caliburn.Micro;
+using MPCommon;
 using MPCommon.Loggers;
 using MPCommon.Messages;
 using MPCommon.Model;
@@ -10,6 +11,8 @@ using Sydenor.Backend.Multiplayer.Model;
 using Sydenor.Backend.Network.Monitoring;
 using Sydenor.Backend.Route.Detail;
 using Sydenor.Backend.Utils.DateTimeHelper;
+using NLog;
+using PeldaRia.Logging;
 
 namespace Sydenor.Backend.Network
 {
@@ -21,7 +24,9 @@ namespace Sydenor.Backend.Network
     {
         protected static readonly NetworkRuntimeDataUpdatePeriod RuntimeDataUpdatePeriod = new NetworkRuntimeDataUpdatePeriod(TimeSpan.FromMilliseconds(500));
 
-        private readonly MpRoomConnection connection = new MpRoomConnection();
+        private static readonly ILogger Log = SydenorLogger.GetLogger();
+
+        private readonly RoomClient connection;
         private readonly MpSessionMonitor sessionMonitor = new MpSessionMonitor();
         protected readonly NetworkControllerSetting settings;
         protected readonly IMpLogger mpLogger;
@@ -32,6 +37,8 @@ namespace Sydenor.Backend.Network
             MultiplayerClientDataManager = multiplayerClientDataManager;
             this.settings = settings;
             this.mpLogger = mpLogger;
+            connection = new RoomClient(multiplayerClientDataManager, multiplayerClientDataManager, RuntimeDataUpdatePeriod);
+            connection.Connect(settings.MpEndPointUrl, multiplayerClientDataManager.RoomId, settings.MpClientAppId);
         }
 
         public event Action<ConnectionStateChangeEventArgs> ClientConnectionStateChanged;
@@ -50,19 +57,20 @@ namespace Sydenor.Backend.Network
 
         public virtual void Update()
         {
+            connection.Update();
             if (connection.State != lastState)
             {
                 lastState = connection.State;
-                var state = new ConnectionStateChangeEventArgs(lastState);
+                var state = new ConnectionStateChangeEventArgs(lastState, lastState == ConnectionStateType.Disconnected ? connection.DisconnectedReason : DisconnectedReasonType.None);
+                Log.Info("Multiplayer room {RoomId}: {State} as peer {PeerId} {Reason}", MultiplayerClientDataManager.RoomId, lastState, connection.PeerId, state.DisconnectedReason);
+                if (lastState == ConnectionStateType.Connected)
+                    MultiplayerClientDataManager.SetClientPeerId(connection.PeerId);
                 sessionMonitor.OnStateChanged(state);
                 ClientConnectionStateChanged?.Invoke(state);
             }
 
             if (lastState == ConnectionStateType.Connected)
-            {
-                MultiplayerClientDataManager.UpdateLatency(ClientLatency);
                 sessionMonitor.OnLatency(ClientLatency);
-            }
 
             MultiplayerClientDataManager.RemoveInactiveUsers();
         }
@@ -72,14 +80,15 @@ namespace Sydenor.Backend.Network
         /// </summary>
         public void SendKudos(KudosType type)
         {
-            if (!Send(new KudosDataMessage { Type = type }))
+            if (!connection.Send(new KudosDataMessage { Type = type }))
                 throw new InvalidOperationException("Not connected to a multiplayer room");
         }
 
-        protected bool Send(object message) => connection.Send(message);
+        protected bool Send(RiderInfoMessage message) => connection.Send(message);
 
         public virtual void Dispose()
         {
+            connection.Dispose();
             MultiplayerClientDataManager.Dispose();
         }
 
