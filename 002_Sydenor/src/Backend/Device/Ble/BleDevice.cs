@@ -3,7 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using Caliburn.Micro;
 using NLog;
+using Sydenor.Backend.Device.Ble.Csc;
+using Sydenor.Backend.Device.Ble.CyclingPower;
+using Sydenor.Backend.Device.Ble.Ftms;
+using Sydenor.Backend.Device.Ble.HeartRate;
 using Sydenor.Backend.Device.Ble.HwInterface;
+using Sydenor.Backend.Device.Ble.Rsc;
 using Sydenor.Backend.Device.Ble.Service;
 using Sydenor.Backend.Device.Ble.Zwift;
 using Sydenor.Backend.Device.Commands;
@@ -141,10 +146,23 @@ namespace Sydenor.Backend.Device.Ble
         }
 
         /// <summary>
-        /// The service object for a known service id; services the app does not use give null.
+        /// The service object for a known service id: a standard service, else a vendor one;
+        /// services the app does not use give null.
         /// </summary>
         private BleService CreateService(BleServiceInfo info)
         {
+            var id = info.Id;
+            if (id == BleApi.Services.HeartRate)
+                return new HeartRateService(info, EnvironmentSettings, hwInterface, OnServiceStateChanged, OnServiceCapabilitiesUpdated);
+            if (id == BleApi.Services.CyclingPower)
+                return new CyclingPowerService(info, EnvironmentSettings, hwInterface, OnServiceStateChanged, OnServiceCapabilitiesUpdated);
+            if (id == BleApi.Services.Csc)
+                return new CscService(info, EnvironmentSettings, hwInterface, OnServiceStateChanged, OnServiceCapabilitiesUpdated);
+            if (id == BleApi.Services.FitnessMachine)
+                return new FtmsService(info, EnvironmentSettings, hwInterface, OnServiceStateChanged, OnServiceCapabilitiesUpdated);
+            if (id == BleApi.Services.Rsc)
+                return new RscService(info, EnvironmentSettings, hwInterface, OnServiceStateChanged, OnServiceCapabilitiesUpdated);
+
             BleService service = null;
             CreateVendorService(info, ref service);
             return service;
