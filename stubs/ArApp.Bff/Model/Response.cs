@@ -448,6 +448,8 @@ namespace ArApp.Bff.Model.Response
         public double EstimatedTimeSeconds { get; set; }
         public List<PartnerContractData> Partners { get; set; }
         public List<RouteGeometryPointContractData> SimplifiedGeometryPoints { get; set; }
+        public int StravaSegmentsCount { get; set; }
+        public int VideoQuality { get; set; }
     }
     public class RouteDetailContractData : RouteContractData
     {

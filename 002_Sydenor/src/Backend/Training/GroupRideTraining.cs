@@ -133,6 +133,12 @@ namespace Sydenor.Backend.Training
         }
 
         public bool IsCompleted => MainRider.IsAtFinish;
+
+        /// <summary>
+        /// Raised once, on the update in which the ride becomes completed.
+        /// </summary>
+        public event EventHandler TrainingCompleted;
+        private bool completedRaised;
         
         #endregion
 
@@ -158,6 +164,12 @@ namespace Sydenor.Backend.Training
         public override void Update()
         {
             base.Update();
+
+            if (IsCompleted && !completedRaised)
+            {
+                completedRaised = true;
+                TrainingCompleted?.Invoke(this, EventArgs.Empty);
+            }
             
             if (UpdateMagnet)
             {

@@ -15,6 +15,7 @@ using Sydenor.Backend.Route.VirtualPartner;
 using Sydenor.Backend.Training.Route.RouteSegments;
 using PeldaRia.Trajectories;
 using MPCommon.Messages;
+using Sydenor.UI.Training.LiveSegment;
 
 namespace Sydenor.Backend.Training
 {
@@ -163,6 +164,49 @@ namespace Sydenor.Backend.Training
             RemoveRider(riderId);
         }
 
+        private readonly Dictionary<int, StravaRider> stravaRiders = new Dictionary<int, StravaRider>();
+        private readonly Dictionary<double, double> splitTimes = new Dictionary<double, double>();
+        private EtaRider etaRider;
+
+        public IReadOnlyDictionary<int, StravaRider> StravaRiders => stravaRiders;
+
+        /// <summary>
+        /// The live segment passes of this ride, kept by the live segments controller.
+        /// </summary>
+        public List<LiveSegmentPass> LiveSegmentPasses { get; set; }
+
+        public void AddStravaRider(StravaRider rider)
+        {
+            rider.Id = GenerateRiderId();
+            if (lapCount > 1)
+                rider.SetMultiLap(lapCount, RouteData.RouteOverview.LapDistanceMeters);
+            stravaRiders.Add(rider.Id, rider);
+            AddRider(rider);
+        }
+
+        public void RemoveStravaRider(int riderId)
+        {
+            stravaRiders.Remove(riderId);
+            RemoveRider(riderId);
+        }
+
+        /// <summary>
+        /// The ride has one ETA rider; a new one replaces the one before.
+        /// </summary>
+        public void SetEtaRider(EtaRider rider)
+        {
+            if (etaRider != null)
+                RemoveRider(etaRider.Id);
+            etaRider = rider;
+            rider.Id = GenerateRiderId();
+            AddRider(rider);
+        }
+
+        /// <summary>
+        /// Keeps the training time (s) at which the rider passed the split at distanceMeters.
+        /// </summary>
+        public void SetSplitResult(double distanceMeters, double time) => splitTimes[distanceMeters] = time;
+
         protected override void UpdateRiders(double trainingTime, double clockTime)
         {
             base.UpdateRiders(trainingTime, clockTime);
@@ -176,6 +220,13 @@ namespace Sydenor.Backend.Training
             {
                 rider.Update(trainingTime, clockTime);
             }
+
+            foreach (var rider in stravaRiders.Values)
+            {
+                rider.Update(trainingTime, clockTime);
+            }
+
+            etaRider?.Update(trainingTime, clockTime);
         }
 
         protected override bool UpdateResistanceCycling(ResistanceController controller)

@@ -116,6 +116,14 @@ namespace PeldaRia.AR
             VideoControlMode = mode;
         }
 
+        private float autoCameraModeSwitchTime;
+
+        /// <summary>
+        /// Counts the riding time (s) for the 360 view's automatic camera switching; the renderer
+        /// that would switch the camera is not part of the program, so the mode stays as set.
+        /// </summary>
+        public void UpdateAutoCameraModeSwitchCounter(float deltaTime) => autoCameraModeSwitchTime += deltaTime;
+
         public virtual void ShowPanorama(ARPanorama panorama)
         {
             SelectedPanorama = panorama;

@@ -91,4 +91,26 @@ namespace PeldaRia.GeoMaths
 
         private static double ToRadians(double degrees) => degrees * Math.PI / 180;
     }
+
+    public static class Sphere
+    {
+        /// <summary>
+        /// The mean radius of the WGS84 ellipsoid, (2a + b) / 3, in metres.
+        /// </summary>
+        public const double AverageRadiusOfCurvatureWGS84 = 6371008.7714;
+    }
+
+    public static class Transformation
+    {
+        /// <summary>
+        /// Latitude and longitude in radians on a sphere of radius r to x, y, z (z towards the
+        /// north pole, x towards longitude 0).
+        /// </summary>
+        public static void SphericalToCartesian(double lat, double lon, double r, out double x, out double y, out double z)
+        {
+            x = r * Math.Cos(lat) * Math.Cos(lon);
+            y = r * Math.Cos(lat) * Math.Sin(lon);
+            z = r * Math.Sin(lat);
+        }
+    }
 }

@@ -45,6 +45,12 @@ namespace PeldaRia.UI
 
         public bool Horizontal => Direction is Slider.Direction.LeftToRight or Slider.Direction.RightToLeft;
 
+        public bool WholeNumbers
+        {
+            get => SliderComponent.wholeNumbers;
+            set => SliderComponent.wholeNumbers = value;
+        }
+
         public float MinValue
         {
             get => SliderComponent.minValue;
@@ -90,6 +96,7 @@ namespace PeldaRia.UI
             base.LayoutChildren();
             var reverse = Direction is Slider.Direction.RightToLeft or Slider.Direction.TopToBottom;
             var t = reverse ? 1 - NormalizedValue : NormalizedValue;
+            LayoutHandle();
             if (Horizontal)
             {
                 Background.Size = new Vector2(Width, BackgroundThickness);
@@ -98,8 +105,7 @@ namespace PeldaRia.UI
                 Fill.Position = new Vector2(reverse ? Width - Fill.Width : 0, 0);
                 HandleSlideArea.Size = new Vector2(Width - HandleSize, Height);
                 HandleSlideArea.Position = new Vector2(HandleSize / 2, 0);
-                Handle.Size = new Vector2(HandleSize, HandleSize);
-                Handle.Center = new Vector2(HandleSlideArea.Width * t, Height / 2);
+                Handle.CenterX = HandleSlideArea.Width * t;
             }
             else
             {
@@ -109,9 +115,20 @@ namespace PeldaRia.UI
                 Fill.Position = new Vector2(0, reverse ? 0 : Height - Fill.Height);
                 HandleSlideArea.Size = new Vector2(Width, Height - HandleSize);
                 HandleSlideArea.Position = new Vector2(0, HandleSize / 2);
-                Handle.Size = new Vector2(HandleSize, HandleSize);
-                Handle.Center = new Vector2(Width / 2, HandleSlideArea.Height * (1 - t));
+                Handle.CenterY = HandleSlideArea.Height * (1 - t);
             }
+        }
+
+        /// <summary>
+        /// Sizes the handle and places it across the track; its place along the track follows the value.
+        /// </summary>
+        protected virtual void LayoutHandle()
+        {
+            Handle.Size = new Vector2(HandleSize, HandleSize);
+            if (Horizontal)
+                Handle.CenterY = Height / 2;
+            else
+                Handle.CenterX = Width / 2;
         }
     }
 

@@ -237,6 +237,14 @@ namespace PeldaRia.UI
         }
 
         /// <summary>
+        /// Layout with parts left unset: a null part stays at 0, the top left that these rects are
+        /// placed from.
+        /// </summary>
+        public void Layout(float? parentX, float? parentY, float? selfX, float? selfY, float? left, float? top,
+            float? right = null, float? bottom = null) =>
+            Layout(parentX ?? 0, parentY ?? 0, selfX ?? 0, selfY ?? 0, left ?? 0, top ?? 0, right ?? 0, bottom ?? 0);
+
+        /// <summary>
         /// The bottom edge of the lowest active child rect, for fitting the height to the children.
         /// </summary>
         public float GetLowestItemBottom()

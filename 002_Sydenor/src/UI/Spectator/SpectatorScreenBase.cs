@@ -16,6 +16,7 @@ using PeldaRia.UI;
 using PeldaRia.UI.Dialogs;
 using PeldaRia.Utils.Clocks;
 using UnityEngine;
+using Sydenor.Backend.Translation;
 
 namespace Sydenor.UI.Spectator
 {
@@ -132,6 +133,13 @@ namespace Sydenor.UI.Spectator
         
         protected abstract RidersViewBase CreateRidersView();
 
+        /// <summary>
+        /// A spectator rides no meters of their own, so there is no reverse-trial indicator.
+        /// </summary>
+        public override void UpdateReverseTrialIndicator(int elapsed, int max, global::PeldaRia.Utils.Units.UnitSystem unitSystem)
+        {
+        }
+
         protected override void Update()
         {
             base.Update();
@@ -151,7 +159,7 @@ namespace Sydenor.UI.Spectator
                     if (dataReloaded == false)
                     {
                         Controller.UpdateRidersListIfNeeded();
-                        RidersView.AllRiders = Controller.GetRidersList();
+                        RidersView.AllRiders = Controller.GetRidersWrapperList();
                         RidersView.UpdateVisibleRiders();
                     }
                 }

@@ -18,6 +18,11 @@ using Sydenor.UI.Sys.RemoteAnalytics;
 using Sydenor.UI.Sys.RemoteAnalytics.Basic;
 using Sydenor.UI.Training;
 using Sydenor.UI.Training.AR;
+using Sydenor.UI.Training.AltitudeChart;
+using Sydenor.UI.Training.NearbyRiders;
+using Sydenor.UI.Training.RidersList;
+using Sydenor.UI.Common.CurrentValues;
+using Sydenor.Backend.User;
 using Sydenor.UI.UIToolkit.Training;
 using UnityEngine;
 using Caliburn.Micro;
@@ -357,6 +362,78 @@ namespace Sydenor.UI.Spectator
         }
 
         public IList<IRouteRider> GetRidersList() => updateResolver.SortedRiders.Where(r => !r.IsAtFinish).ToList();
+
+        // The older uGUI spectator screen (SpectatorScreenBase) hands in the controllers of its
+        // views and reads its riders list through the members below.
+        public TrainingAltitudeChartController AltitudeChartController { get; set; }
+        public DetailAltitudeChartController DetailAltitudeChartController { get; set; }
+        public NearbyRidersController NearbyRidersController { get; set; }
+        public CurrentValuesViewController CurrentValuesViewController { get; set; }
+
+        private string ridersSearchText;
+        private bool needsUpdateRidersList;
+        private int listedRidersCount = -1;
+
+        /// <summary>
+        /// 1 plus the riders further along the route, counting only riders of the filtered gender;
+        /// 0 for a rider not in the ride.
+        /// </summary>
+        public int GetRiderRank(int riderId, string firebaseUid, GenderFilter genderFilter)
+        {
+            if (!riders.TryGetValue(riderId, out var rider))
+                return 0;
+
+            var relevantRiders = genderFilter == GenderFilter.None
+                ? riders.Values
+                : riders.Values.Where(r => genderFilter == GenderFilter.Men ? r.Gender == UserGender.Male : r.Gender == UserGender.Female);
+
+            return 1 + relevantRiders.Count(r => r.RouteDistance > rider.RouteDistance);
+        }
+
+        /// <summary>
+        /// The riders list as the uGUI riders view shows it, kept to names that hold the search text.
+        /// </summary>
+        public List<RiderWrapper> GetRidersWrapperList()
+        {
+            var list = GetRidersList().Select(r => r.ConvertToWrapperClass());
+            if (!string.IsNullOrEmpty(ridersSearchText))
+                list = list.Where(r => r.NameLong.ToLower().Contains(ridersSearchText.ToLower()));
+            return list.ToList();
+        }
+
+        public void SearchRiders(string search)
+        {
+            ridersSearchText = search;
+            needsUpdateRidersList = true;
+        }
+
+        /// <summary>
+        /// Reloads the uGUI riders list when riders joined or left since the last reload; returns
+        /// whether it did.
+        /// </summary>
+        public bool CheckRidersListDataReload()
+        {
+            if (riders.Count == listedRidersCount)
+                return false;
+
+            listedRidersCount = riders.Count;
+            ReloadRidersList();
+            return true;
+        }
+
+        /// <summary>
+        /// Reloads the uGUI riders list after the search text changed.
+        /// </summary>
+        public void UpdateRidersListIfNeeded()
+        {
+            if (!needsUpdateRidersList)
+                return;
+
+            needsUpdateRidersList = false;
+            ReloadRidersList();
+        }
+
+        private void ReloadRidersList() => GetComponent<SpectatorScreenBase>()?.RidersView.ReloadRidersList(GetRidersWrapperList());
 
         public void FixCameraOnSplit(int splitIndex)
         {

@@ -239,6 +239,24 @@ namespace Sydenor.UI.Training
         }
 
         /// <summary>
+        /// A training shows either its video or its map, so each mode is taken only where the
+        /// training has it.
+        /// </summary>
+        public void ShowMap()
+        {
+            if (trainingMapController != null)
+                SetViewMode(TrainingViewMode.Map);
+        }
+
+        public void ShowVideo()
+        {
+            if (video != null)
+                SetViewMode(TrainingViewMode.Video);
+        }
+
+        public void SetVideoControlMode(VideoControlMode mode) => arController?.SetVideoControlMode(mode);
+
+        /// <summary>
         /// Set the view mode for the training view
         /// </summary>
         private void SetViewMode(TrainingViewMode value)

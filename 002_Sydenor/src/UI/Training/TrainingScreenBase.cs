@@ -38,6 +38,8 @@ using PeldaRia.Utils.Units;
 using TMPro;
 using UnityEngine;
 using Color = UnityEngine.Color;
+using ButtonStyle = Sydenor.UI.Common.Factories.ButtonStyle;
+using Sydenor.Backend.Translation;
 
 namespace Sydenor.UI.Training
 {
@@ -238,7 +240,7 @@ namespace Sydenor.UI.Training
             currentValuesView.ConnectTrainerAction = Controller.ShowDeviceScreen;
 
             countDownLabel = LabelFactory.Create(transform, fontSize:CountDownTextsFontSize,
-                fontType:Sydenor.UI.Common.Consts.FontTypeFace.Proportional);
+                typeFace:Sydenor.UI.Common.Consts.FontTypeFace.Proportional);
             countDownLabel.Font = Sydenor.UI.Common.Consts.Fonts.WorkSansBold;
             countDownLabel.name = "countDownLabel";
             countDownLabel.Color = Color.white;
@@ -993,10 +995,10 @@ namespace Sydenor.UI.Training
                 
                 analyticEventManager
                     .CreateEventDataCollector<RideNextAnalyticsEventDataCollector>()
-                    .WithDialogType(dialogType)
+                    .WithType(RideNextType.Route)
                     .WithAction(RideNextAnalyticsActionType.FailedToShowDialog)
                     .WithConfirmed(false)
-                    .WithoutRoute()
+                    .WithRouteId(null)
                     .SendAsync().AsyncCall();
 
                 return;
@@ -1186,7 +1188,7 @@ namespace Sydenor.UI.Training
                 return;
             }
             
-            var toast = ToastFactory.Create(ToastStyle.Info.With(imagePath:"Images/Design3/Toast/icon-lap"), 
+            var toast = ToastFactory.Create(ToastStyle.Info.With(iconPath:"Images/Design3/Toast/icon-lap"), 
                 I18n.Training.Get("trainingLapCreatedMessageText"));
 
             toast.Show();

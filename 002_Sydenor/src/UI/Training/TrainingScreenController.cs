@@ -20,6 +20,7 @@ using Sydenor.Backend.Career.Levels;
 using Sydenor.Backend.Common;
 using Sydenor.Backend.DeviceSet;
 using Sydenor.Backend.Event.Model;
+using Sydenor.Backend.LiveSegment;
 using Sydenor.Backend.LiveSegment.Model;
 using Sydenor.Backend.Logging;
 using Sydenor.Backend.Multiplayer.Model;
@@ -51,15 +52,16 @@ using Sydenor.Backend.Training.Riders.Checkers;
 using Sydenor.Backend.Training.Riders.Settings;
 using Sydenor.Backend.Training.Riders.VirtualPartner;
 using Sydenor.Backend.Training.Route;
-using Sydenor.Backend.Training.VirtualPartner;
 using Sydenor.Backend.TrialChallenge.Model;
 using Sydenor.Backend.UnityCloudServices.ABTesting;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Subscription;
+using Sydenor.Backend.FeatureFlags;
 using PeldaRia.Utils.Threading;
 using Sydenor.Backend.Utils.Training;
 using Sydenor.UI.Common;
 using Sydenor.UI.Common.Consts;
+using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Common.CurrentValues;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Styles;
@@ -79,8 +81,11 @@ using Sydenor.UI.Training.Monitoring;
 using Sydenor.UI.Training.NearbyRiders;
 using Sydenor.UI.Training.RidersList;
 using Sydenor.UI.Training.Splits;
+using Sydenor.Backend.Translation;
 using Sydenor.UI.Training.Statistics;
 using Sydenor.UI.Training.TestRiders;
+using Sydenor.UI.UIToolkit.Training;
+using Sydenor.Backend.Training.Customization;
 using PeldaRia.Configurations;
 using PeldaRia.UI;
 using PeldaRia.Utils;
@@ -145,7 +150,7 @@ namespace Sydenor.UI.Training
         
         // Internal state
         private bool DelayContinueOrRestartDialog => !string.IsNullOrEmpty(settings.TeleportToUserFirebaseUid);
-        private TrainingScreenBase Screen => screen as TrainingScreenBase;
+        private TrainingScreenBase Screen => GetComponent<TrainingScreenBase>();
         private IBuildConfig _buildConfig;
         private bool _resumeTrainingOnForeground;
 
@@ -175,6 +180,10 @@ namespace Sydenor.UI.Training
 
         private GroupRideTraining GroupRideTraining => training as GroupRideTraining;
         private RouteGhostRidersController GhostRidersController => ghostRidersController as RouteGhostRidersController;
+        private IGhostRidersController ghostRidersController;
+        private LiveSegmentsController liveSegmentsController;
+        private LiveSegmentConnectionType StravaConnectionType { get; set; }
+        private bool EventMode => settings.IsEventMode();
 
         private EventDetail EventData => OnlineRace != null ? (EventDetail)OnlineRace : GroupRide;
 
@@ -195,7 +204,7 @@ namespace Sydenor.UI.Training
         private bool CoolDownEnabled => settings.IsCooldownEnabled();
         public bool InWarmup => _warmUp != null;
         public bool InCooldown => _coolDown != null;
-        public string TrainingDisplayName => EventName ?? Training.RouteData.RouteOverview.Name;
+        public string TrainingDisplayName => settings.EventName() ?? Training.RouteData.RouteOverview.Name;
 
         /// <summary>
         /// In the tutorial, ride next also needs an active subscription. An unknown subscription
@@ -207,10 +216,11 @@ namespace Sydenor.UI.Training
         private bool IsRealityLevelChangeAllowed => settings.IsRealityLevelChangeAllowed();
         private bool IsCountdownEnabled => settings.IsCountdownEnabled();
 
-        protected override bool ShouldHideChangeViewModeButton => base.ShouldHideChangeViewModeButton || TutorialMode;
+        protected bool ShouldHideChangeViewModeButton => TutorialMode;
         protected override bool AllowsTrainingAutoStart => JustRide;
+        public override RideScreenVariant RideScreenVariant => TutorialMode ? RideScreenVariant.Tutorial : RideScreenVariant.Route;
 
-        public (double estimatedFtp, double careerFtp, double careerIntensityFactor) CareerInfoDebugValues => (
+        public (double estimatedFtp, double CurrnetCareerFTP, double careerIntensityFactor) CareerInfoDebugValues => (
             Training.MainRider.EstimatedFtp,
             Training.MainRider.CareerFtp,
             Training.MainRider.CareerIntensityFactor
@@ -235,7 +245,7 @@ namespace Sydenor.UI.Training
         public float UIScale => userSettingsManager.GetLocalSettings().UIScale;
         private double SecondsToStart => (EventData.StartTimeUtc - serverTimeSync.ServerTimeUtc).TotalSeconds;
 
-        protected override bool AllowsExperienceUpdate => true;
+        protected bool AllowsExperienceUpdate => true;
 
         public Guid TrainingSessionId { get; private set; }
         #endregion
@@ -252,7 +262,7 @@ namespace Sydenor.UI.Training
             var splitResults = _splitsChecker.GetSplitResults(splitIndex);
             var splitTime = GetTrainingTime();
 
-            log.Info("Rider passed split, index: {SplitIndex}, time: {SplitTime}, results: {SplitResults}", splitIndex, splitTime, splitResults != null);
+            Log.Info("Rider passed split, index: {SplitIndex}, time: {SplitTime}, results: {SplitResults}", splitIndex, splitTime, splitResults != null);
 
             if (SplitsController != null)
                 SplitsController.UpdateSplit(split, splitResults, Training.MainRider, splitTime, true, OnlineRaceMode);
@@ -327,10 +337,8 @@ namespace Sydenor.UI.Training
             _buildConfig = IoC.Get<IBuildConfig>();
         }
 
-        protected override void Start()
+        protected void Start()
         {
-            base.Start();
-
             _startTime = Time.time;
 
             var omnimode = arController != null && arController.AR360Version;
@@ -400,17 +408,38 @@ namespace Sydenor.UI.Training
         #endregion
         #region Public methods
 
+        public override void HandleDecrease()
+        {
+            _deviceSetManager?.BikeDeviceSet?.ResistanceController?.ShiftingController?.ShiftDown();
+        }
+
+        public override void HandleIncrease()
+        {
+            _deviceSetManager?.BikeDeviceSet?.ResistanceController?.ShiftingController?.ShiftUp();
+        }
+
+        /// <summary>
+        /// The screen's shifting view follows the gear messages itself; only the virtual shifting
+        /// controller is brought up to date.
+        /// </summary>
+        protected override void UpdateShiftingControlsVisibility()
+        {
+            CheckAndUpdateVirtualShiftingControllerIfNeeded(_deviceSetManager?.BikeDeviceSet);
+        }
+
         public void ShowDeviceScreen()
         {
-            ScreensController.Push(PairedDevicesScreenFactory.CreateScreen());
+            Screens.Push(PairedDevicesScreenFactory.CreateScreen());
         }
         
-        public override void Initialize(TrainingScreenSettings settings, CancellationToken ct, Action<TrainingPreparedResult, BaseTrainingScreen> prepareFinished)
+        public override void Initialize(TrainingScreenSettings settings, CancellationToken ct, Action<TrainingPreparedResult, TrainingScreen> prepareFinished)
         {
             // Set immediately as TrainingScreenBase needs the ID early in initialization.
             TrainingSessionId = settings.SessionId;
             
             base.Initialize(settings, ct, prepareFinished);
+            InitGhostRidersController();
+            InitLiveSegmentsController();
 
             _unitSystem = userProfileManager.GetUser().UnitSystem;
             
@@ -458,9 +487,9 @@ namespace Sydenor.UI.Training
                 {
                     // Any exception from the recommendation call is swallowed and treated as "no
                     // next route".
-                    var nextRoute = await _recommendationManager.GetRideNextRouteAsync(settings.Route.Id);
+                    var nextRoute = (await _recommendationManager.GetRideNextRecommendationAsync(settings.Route.Id)).RecommendedItems.OfType<RouteTileViewModel>().First();
 
-                    nextRouteId = nextRoute.Id;
+                    nextRouteId = nextRoute.RouteId;
                 }
                 catch
                 {
@@ -513,6 +542,14 @@ namespace Sydenor.UI.Training
         #endregion
         #region Private methods
 
+        /// <summary>
+        /// Tries the teleport as the base does, a few times while the rider's data arrives, and runs
+        /// failed when it never succeeds.
+        /// </summary>
+        private void InitTeleportToUser(string firebaseUid, Func<string, bool> teleport, Action failed) =>
+            StartCoroutine(TryTeleportToUser(firebaseUid, uid => teleport(uid) ? TeleportResult.Success : TeleportResult.UnknownFailure,
+                result => { if (result != TeleportResult.Success) failed(); }));
+
         private void InitSplits()
         {
             _splits = RouteUtils.InitSplitsFromRoute(RouteData);
@@ -523,7 +560,7 @@ namespace Sydenor.UI.Training
             }
             else if (TimeTrailMode)
             {
-                SetSplitResults(settings.SplitResults);
+                SetSplitResults(settings.SplitResults?.Select(r => r.ToSplitResultData()));
             }
         }
 
@@ -544,28 +581,28 @@ namespace Sydenor.UI.Training
                 return;
 
             Screen.InitInstructionsView();
-            Screen.InstructionsView.Controller.Initialize(Training, trialChallengeInstructions.Select(i => i.DistanceInstruction).ToList());
+            Screen.InstructionsView.Controller.Initialize(Training, trialChallengeInstructions.Select(i => i.TimeInstruction).ToList());
         }
 
         protected override void InitTraining()
         {
-            if ((_buildConfig.IsDebug || _buildConfig.IsEditor) && PerformanceTestController.CanBePerformanceTested(RouteData.Id))
+            if ((_buildConfig.IsDebug || _buildConfig.IsEditor) && IsPerformanceTestActive)
             {
-                performanceTestController = AddComponent<PerformanceTestController>();
-                performanceTestController.Initialize(RouteData.Id, _buildConfig, trainingFrameRateMonitoring, RefreshUserSettings);
+                performanceTestController = gameObject.AddComponent<PerformanceTestController>();
+                performanceTestController.Initialize(RouteData.Id, _buildConfig, trainingFrameRateMonitoring);
             }
             
             if (OnlineRace != null)
             {
-                training = trainingManager.CreateOnlineRaceTraining(RouteData, OnlineRace, TrainingSessionId);
+                training = trainingManager.CreateOnlineRaceTraining(RouteData, trajectory, OnlineRace, TrainingSessionId);
             }
             else if (GroupRide != null)
             {
-                training = trainingManager.CreateGroupRideTraining(RouteData, GroupRide, TrainingSessionId);
+                training = trainingManager.CreateGroupRideTraining(RouteData, trajectory, GroupRide, TrainingSessionId);
             }
             else
             {
-                training = trainingManager.CreateRouteTraining(RouteData, settings.ActivityTrainingType, TrainingSessionId, settings.RecommendationId);
+                training = trainingManager.CreateRouteTraining(RouteData, trajectory, settings.ActivityTrainingType, TrainingSessionId);
             }
 
             Training.RiderAdded += Training_RiderAdded;
@@ -604,11 +641,11 @@ namespace Sydenor.UI.Training
         {
             base.InitMap();
 
-            map.ZoomOutMode = !Training.IsRunning;
-            map.FollowedRider = Training.MainRider;
+            trainingMapController.ZoomMap(Training.IsRunning);
+            trainingMapController.InitTraining(Training, settings.Friends, settings.GroupRide?.LeaderId);
         }
 
-        protected override void InitGhostRidersController()
+        private void InitGhostRidersController()
         {
             if (ghostRidersController != null)
                 return;
@@ -628,7 +665,7 @@ namespace Sydenor.UI.Training
 
         protected override void InitTestRidersController()
         {
-            if (!BaseTestRidersController.TestRidersAllowed)
+            if (!featureFlagManager.CanUseTestRiders())
             {
                 return;
             }
@@ -642,7 +679,7 @@ namespace Sydenor.UI.Training
             testRidersController = new RouteTestRidersController(training, userSettingsLocal);
         }
 
-        protected override void InitLiveSegmentsController()
+        private void InitLiveSegmentsController()
         {
             if (liveSegmentsController != null)
                 return;
@@ -661,7 +698,7 @@ namespace Sydenor.UI.Training
             liveSegmentsController.SegmentFinished = (segment, segmentResult) => {
 
                 var celebrate = liveSegmentsController.LiveSegmentsEnabled && (segmentResult.OvercomeBest || segmentResult.OvercomePr);
-                arController.TriggerLiveSegmentCelebration(celebrate);
+                arController.TriggerRouteSegmentCelebration(celebrate);
             };
         }
 
@@ -720,7 +757,7 @@ namespace Sydenor.UI.Training
                 virtualLeaderAvatarSetup.OverrideColors(color1: primaryColor);
             }
 
-            var forcedPresetId = virtualLeaderSettings.Gender == Gender.F ? (settings.EventData?.ForcePresetFemaleId ?? settings.GroupRide?.ForcePresetFemaleId) : (settings.EventData?.ForcePresetMaleId ?? settings.GroupRide?.ForcePresetMaleId);
+            var forcedPresetId = virtualLeaderSettings.Gender == UserGender.Female ? (settings.EventData?.ForcePresetFemaleId ?? settings.GroupRide?.ForcePresetFemaleId) : (settings.EventData?.ForcePresetMaleId ?? settings.GroupRide?.ForcePresetMaleId);
 
             if (forcedPresetId != null)
             {
@@ -756,10 +793,10 @@ namespace Sydenor.UI.Training
                 foreach (var partner in settings.VirtualPartners)
                 {
                     // A partner without time series data cannot be replayed, so it is left out.
-                    if (partner.Value == null)
+                    if (partner.TimeSeries == null)
                         continue;
 
-                    var virtualPartnerSettings = VirtualRiderSettings.FromVirtualPartnerData(partner.Key);
+                    var virtualPartnerSettings = VirtualRiderSettings.FromVirtualPartnerData(partner);
 
                     if (virtualPartnerSettings.RiderType == VirtualRiderType.MyPersonalBest)
                     {
@@ -767,9 +804,9 @@ namespace Sydenor.UI.Training
                     }
 
                     virtualPartnerSettings.Route = Training.Route;
-                    virtualPartnerSettings.TimeSeries = VirtualPartnerManager.ConvertToSydenorAttributeDictionary(partner.Value.Timeseries);
+                    virtualPartnerSettings.TimeSeries = partner.TimeSeries;
                     
-                    var avatar = await GetRealRiderSetup(partner.Key.FirebaseUid);
+                    var avatar = await GetRealRiderSetup(partner.FirebaseUid);
 
                     virtualPartnerSettings.AvatarSetup = avatar;
 
@@ -860,13 +897,13 @@ namespace Sydenor.UI.Training
             };
         }
 
-        protected override void UpdateGhostRiders()
+        private void UpdateGhostRiders()
         {
             // Prevents ghost riders from being teleported back while dragging them.
             if (AltitudeChartController.MainRiderDragging)
                 return;
 
-            base.UpdateGhostRiders();
+            ghostRidersController?.Update();
         }
 
         private void SetMultiplayer(MultiplayerServerInfo serverInfo)
@@ -884,7 +921,7 @@ namespace Sydenor.UI.Training
 
             var networkSettings = GetNetworkControllerSettings(serverInfo);
 
-            log.Info("Multiplayer server info has been set: {Uri}", networkSettings.MpEndPointUrl);
+            Log.Info("Multiplayer server info has been set: {Uri}", networkSettings.MpEndPointUrl);
 
             if (OnlineRaceMode)
             {
@@ -903,7 +940,7 @@ namespace Sydenor.UI.Training
                 var userSettings = userSettingsManager.GetLocalSettings();
 
                 // Only paint hide netriders if not in a group ride (netriders are needed for group rides)
-                if (userSettings.HideNetRiders && training is not GroupRideTraining)
+                if (userSettings.HideNetRiders && training is not Sydenor.Backend.Training.GroupRideTraining)
                     networkSettings.ConnectionLimitation |= ConnectionLimitationStatus.NoNetRiders;
 
                 networkController = new NetworkControllerRide(Training, networkSettings, messenger, _mpLogger);
@@ -915,6 +952,9 @@ namespace Sydenor.UI.Training
 
             _trainingNetworkMonitoring = new TrainingNetworkMonitoring(analyticEventManager, messenger, networkController.MpSessionMonitor);
         }
+
+        private void OnlineRaceNetworkController_OnSplitDataChanged(int splitIndex, List<UserSplitResultContractData> splitResults) =>
+            OnlineRaceNetworkController_OnSplitDataChanged(splitIndex, splitResults.Select(r => r.ToSplitResultData()).ToList());
 
         private void OnlineRaceNetworkController_OnSplitDataChanged(int splitIndex, List<UserSplitResultData> splitResults)
         {
@@ -980,7 +1020,7 @@ namespace Sydenor.UI.Training
 
             // Crash reports carry the net rider count, which helps when a problem depends on crowd
             // size.
-            loggingManager.SetUserMetadata("net_riders", Training.NetRiders.Count.ToString());
+            loggingManager.SetUserMetadata("net_riders", Training.AllRiders.OfType<NetRider>().Count().ToString());
         }
 
         private void Training_RiderAdded(IRider rider)
@@ -1048,9 +1088,9 @@ namespace Sydenor.UI.Training
             
             playbackHelper?.Resume();
             
-            if (map != null)
+            if (trainingMapController != null)
             {
-                map.ZoomOutMode = false;
+                trainingMapController.ZoomMap(true);
             }
 
             if (GroupRideTraining != null)
@@ -1111,7 +1151,7 @@ namespace Sydenor.UI.Training
             // exactly on the finish line, so a drag to the end does not trigger the finish.
             // Example: a 10000 m route and a requested 12000 m give 9999 m; -50 gives 0.
             Training.MainRider.RouteDistance = Math.Max(0, Math.Min(RouteData.RouteOverview.DistanceMeters - 1, distance));
-            if (screen is TrainingScreenDesktop screenDesktop)
+            if (Screen is TrainingScreenDesktop screenDesktop)
             {
                 screenDesktop.UpdateNavigation();
             }
@@ -1188,9 +1228,9 @@ namespace Sydenor.UI.Training
             
             base.DoPauseTraining();
 
-            if (map != null)
+            if (trainingMapController != null)
             {
-                map.ZoomOutMode = true;
+                trainingMapController.ZoomMap(false);
             }
 
             // Pausing at the finish means the route is done. The ride then offers the next route
@@ -1215,9 +1255,9 @@ namespace Sydenor.UI.Training
 
         protected override void DoResumeTraining()
         {
-            if (map != null)
+            if (trainingMapController != null)
             {
-                map.ZoomOutMode = false;
+                trainingMapController.ZoomMap(true);
             }
 
             Screen.HideTrainingPausedDialog();
@@ -1279,7 +1319,7 @@ namespace Sydenor.UI.Training
             if (_warmUp != null)
                 return;
 
-            _warmUp = trainingManager.CreateWarmUpTraining(RouteData, TrainingSessionId);
+            _warmUp = trainingManager.CreateWarmUpTraining(RouteData, trajectory, TrainingSessionId);
             _warmUp.StateChanged += OnTrainingStateChanged;
             _warmUp.Start();
 
@@ -1321,7 +1361,7 @@ namespace Sydenor.UI.Training
             if (_coolDown != null)
                 return;
 
-            _coolDown = trainingManager.CreateCoolDownTraining(RouteData, TrainingSessionId);
+            _coolDown = trainingManager.CreateCoolDownTraining(RouteData, trajectory, TrainingSessionId);
             _coolDown.StateChanged += OnTrainingStateChanged;
             _coolDown.Start();
             AddCareerSession(_coolDown);
@@ -1350,7 +1390,7 @@ namespace Sydenor.UI.Training
 
         public void ForceClose()
         {
-            log.Info("Closing training screen");
+            Log.Info("Closing training screen");
 
             // The closing order is kept: base close, crash metadata reset, trainings finished and
             // analytics queued, network closed, activity saved. Disposal comes last because the
@@ -1440,7 +1480,7 @@ namespace Sydenor.UI.Training
 
             // Only valid completed segments are counted. With no controller the count is 0.
             var numlivesegments = liveSegmentsController?.CompletedSegments?.Where(s => s.IsValid)?.Count() ?? 0;
-            liveSegmentAnalyticsDataCollector
+            analyticEventManager.CreateEventDataCollector<LiveSegmentAnalyticsDataCollector>()
                 .WithTrainingType(Training.AnalyticTrainingType)
                 .WithCompletedCount(numlivesegments)
                 .WithStravaStatus(liveSegmentsController?.ConnectionType ?? LiveSegmentConnectionType.None)
@@ -1486,7 +1526,7 @@ namespace Sydenor.UI.Training
             _trainingNetworkMonitoring = null;
         }
 
-        protected override bool AnimateViewModeChange() => training is not null && training.IsRunning;
+        protected bool AnimateViewModeChange() => training is not null && training.IsRunning;
 
         protected override ActivitySummaryViewModel CreateSummary(ITrainingActivity activity)
         {
@@ -1506,9 +1546,9 @@ namespace Sydenor.UI.Training
             return activity.ActivityType switch
             {
                 ActivityTrainingType.Route or ActivityTrainingType.RouteTimeTrial
-                    => new RouteActivitySummaryViewModel(activity, trainingCareerSessions, RouteData, liveSegmentsViewViewModel, records, careerLevels),
+                    => new RouteActivitySummaryViewModel(activity, trainingCareerSessions, RouteData, null, records, careerLevels),
                 ActivityTrainingType.GroupRide or ActivityTrainingType.Race =>
-                    new EventActivitySummaryViewModel(activity, trainingCareerSessions, RouteData, EventData, liveSegmentsViewViewModel, records, careerLevels, TemporaryLeaderboard),
+                    new EventActivitySummaryViewModel(activity, trainingCareerSessions, RouteData, EventData, null, records, careerLevels, TemporaryLeaderboard?.Select(r => r.ToContractData()).ToList()),
                 _ => throw new ArgumentOutOfRangeException("ActivityType", "The controller does not support this type of training activity.")
             };
         }
@@ -1576,7 +1616,7 @@ namespace Sydenor.UI.Training
 
             menuController.Race = IsRaceOrTimeTrialMode || EventMode;
 
-            ScreensController.Push(menuScreen);
+            Screens.Push(menuScreen);
             
             // Buttons are disabled while an end or pause dialog is open, or while no training is
             // running.
@@ -1613,6 +1653,8 @@ namespace Sydenor.UI.Training
             UpdateLapButton();
             UpdateRidersListIfNeeded();
             UpdateMagnetView();
+            UpdateGhostRiders();
+            UpdateLiveSegments();
 
             // UpdateTraining returns true only when the screen has just been closed for long
             // inactivity. The warm-up, cool-down and video updates are skipped because the
@@ -1730,7 +1772,7 @@ namespace Sydenor.UI.Training
 
         private void UpdateLapButton()
         {
-            if (screen is TrainingScreenDesktop desktopScreen)
+            if (Screen is TrainingScreenDesktop desktopScreen)
             {
                 desktopScreen.LapButton.Interactable = training is { IsRunning: true };
             }
@@ -1770,7 +1812,7 @@ namespace Sydenor.UI.Training
                     else if (CoolDownEnabled)
                     {
                         FinishTraining();
-                        (screen as TrainingScreenBase)?.HideTrainingPausedDialog();
+                        Screen?.HideTrainingPausedDialog();
                         StartCoolDown();
                     }
                     else
@@ -1805,7 +1847,7 @@ namespace Sydenor.UI.Training
                     ToggleGui();
                     break;
                 case CompAppIncomingActionType.TakeSnapshot:
-                    snapshotManager.TakeManualSnapshotAsync().AsyncCall();
+                    takeSnapshotManager.TakeManualSnapshotAsync().AsyncCall();
                     break;
             }
         }
@@ -1849,7 +1891,6 @@ namespace Sydenor.UI.Training
                 return true;
             
             UpdateRealityLevel();
-            UpdateDrafting();
             Training.Update();
 
             // -1 means no group ride leader.
@@ -1921,7 +1962,7 @@ namespace Sydenor.UI.Training
                 Training.RealityLevel = userSettingsManager.GetRemoteSettings().RealityLevel;
         }
 
-        private void UpdateDrafting()
+        protected override void UpdateDrafting()
         {
             Screen.DraftingIndicatorView.Active = DraftingEnabled;
 
@@ -2039,7 +2080,7 @@ namespace Sydenor.UI.Training
             }
         }
 
-        protected override void UpdateReverseTrial()
+        private void UpdateReverseTrial()
         {
             if (TutorialMode)
             {
@@ -2058,7 +2099,7 @@ namespace Sydenor.UI.Training
                 PauseTraining();
                 reverseTrialScreen = ReverseTrialScreenBase.Create();
                 reverseTrialScreen.Controller.SetAsStartUpScreen();
-                ScreensController.Push(reverseTrialScreen);
+                Screens.Push(reverseTrialScreen);
 
                 reverseTrialScreen.EndTrainingClicked += () =>
                 {
@@ -2070,7 +2111,7 @@ namespace Sydenor.UI.Training
                     Screen.ToggleReverseTrialIndicator(reverseTrialManager.IsInFreeMetersState);
                 };
             }
-            screen.UpdateReverseTrialIndicator(reverseTrialManager.MetersRidden, reverseTrialManager.TotalMetersAvailable, _unitSystem);
+            Screen.UpdateReverseTrialIndicator(reverseTrialManager.MetersRidden, reverseTrialManager.TotalMetersAvailable, _unitSystem);
         }
 
         private void UpdateWarmup()
@@ -2152,12 +2193,12 @@ namespace Sydenor.UI.Training
             }
         }
 
-        protected override void UpdateLiveSegments()
+        private void UpdateLiveSegments()
         {
-            base.UpdateLiveSegments();
-
             if (liveSegmentsController == null)
                 return;
+
+            liveSegmentsController.Update();
 
             var activeSegment = liveSegmentsController.FirstActiveSegment;
 
@@ -2350,7 +2391,7 @@ namespace Sydenor.UI.Training
             // sorted list is kept in TemporaryLeaderboard for the activity summary.
             var topResults = results.Take(5).ToList();
 
-            signalRAppStateProvider.SetEventResult(topResults, userResult);
+            signalRAppStateProvider.SetEventResult(topResults.Select(r => r.ToContractData()).ToList(), userResult.ToContractData());
             
             Screen.ShowResultsDialog(topResults, userResult);
         }
@@ -2365,10 +2406,7 @@ namespace Sydenor.UI.Training
             CompleteActivityProcess(trainingToFinish, true, out _);
         }
 
-        protected override bool WarmUpOrCoolDownActive()
-        {
-            return InWarmup || InCooldown;
-        }
+        public override bool IsWarmUpOrCoolDownActive => InWarmup || InCooldown;
 
         void IHandle<CompAppActionMessage<CompAppDialogActionData>>.Handle(CompAppActionMessage<CompAppDialogActionData> message)
         {

@@ -1,7 +1,9 @@
+using System.Linq;
 using ArApp.Bff.Model.Response;
 using MPCommon.Messages;
 using Sydenor.Backend.Multiplayer;
 using Sydenor.Backend.Training.Riders;
+using Sydenor.Backend.User;
 
 namespace Sydenor.Backend.Route.Detail
 {
@@ -46,5 +48,47 @@ namespace Sydenor.Backend.Route.Detail
             thiz.CareerLevelIndex = (int) riderInfo.CareerLevelIndex;
             return thiz;
         }
+
+        /// <summary>
+        /// The same result in the app's own split type, which the older split views use.
+        /// </summary>
+        public static UserSplitResultData ToSplitResultData(this UserSplitResultContractData thiz) => new UserSplitResultData
+        {
+            FirebaseUid = thiz.FirebaseUid,
+            Position = thiz.Position,
+            Time = thiz.Time,
+            TimeMilliseconds = thiz.TimeMilliseconds,
+            UserAvatarUrl = thiz.UserAvatarUrl,
+            Gender = (UserGender)thiz.Gender,
+            NameShort = thiz.NameShort,
+            NameLong = thiz.NameLong,
+            TeamName = thiz.TeamName,
+            UserName = thiz.UserName,
+            CountryCode = thiz.CountryCode,
+            CareerLevelIndex = thiz.CareerLevelIndex,
+        };
+
+        public static UserSplitResultContractData ToContractData(this UserSplitResultData thiz) => new UserSplitResultContractData
+        {
+            FirebaseUid = thiz.FirebaseUid,
+            Position = thiz.Position,
+            Time = thiz.Time,
+            TimeMilliseconds = thiz.TimeMilliseconds,
+            UserAvatarUrl = thiz.UserAvatarUrl,
+            Gender = (int)thiz.Gender,
+            NameShort = thiz.NameShort,
+            NameLong = thiz.NameLong,
+            TeamName = thiz.TeamName,
+            UserName = thiz.UserName,
+            CountryCode = thiz.CountryCode,
+            CareerLevelIndex = thiz.CareerLevelIndex,
+        };
+
+        public static RouteSplitResultData ToSplitResultData(this RouteSplitResultContractData thiz) => new RouteSplitResultData
+        {
+            Name = thiz.Name,
+            Distance = thiz.Distance,
+            UserResults = thiz.UserResults?.Select(r => r.ToSplitResultData()).ToList(),
+        };
     }
 }

@@ -61,6 +61,13 @@ namespace Sydenor.Backend.Route.Model
 
 		public RouteAccessibility Accessibility { get; }
 
+		public int StravaSegmentsCount { get; }
+
+		/// <summary>
+		/// The video's height in pixels (1080 is HD).
+		/// </summary>
+		public int VideoQuality { get; }
+
 		/// <summary>
 		/// A position at or past the full distance counts as completed, so after multiplying by
 		/// laps a single ridden lap shows as in progress.
@@ -130,6 +137,8 @@ namespace Sydenor.Backend.Route.Model
 			LastPosition = container.LastPosition;
 			IsOfficialContent = container.IsOfficialContent;
 			Accessibility = container.Accessibility;
+			StravaSegmentsCount = container.StravaSegmentsCount;
+			VideoQuality = container.VideoQuality;
 		}
 
 		/// <summary>

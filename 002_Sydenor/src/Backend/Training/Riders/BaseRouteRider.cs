@@ -35,6 +35,8 @@ namespace Sydenor.Backend.Training.Riders
         public double Climb { get; private set; }
         public double Descend { get; private set; }
         public double Slope { get; private set; }
+        /// <summary>The steepest slope ridden so far, as a fraction like Slope.</summary>
+        public double MaxSlope { get; private set; }
         public double Power { get; private set; }
 
         public double RouteDistance
@@ -98,6 +100,7 @@ namespace Sydenor.Backend.Training.Riders
                 return;
             Power = Math.Max(0, GetPower());
             Slope = Route.GetSlope(LapDistance);
+            MaxSlope = Math.Max(MaxSlope, Slope);
             var speed = PhysicalModel.CalculateSpeed(Speed, Power / ForceReduction, Slope, DraftingFactor, deltaTrainingTime);
             Speed = TryApplyBraking(Math.Max(0, speed), LapDistance);
             var step = Speed * deltaTrainingTime;

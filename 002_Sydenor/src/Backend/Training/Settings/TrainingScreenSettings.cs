@@ -11,6 +11,8 @@ using Sydenor.Backend.Route.VirtualPartner;
 using Sydenor.Backend.Tutorial.Model;
 using Sydenor.Backend.TrialChallenge.Model;
 using Sydenor.Backend.Workout.Model;
+using Sydenor.Backend.LiveSegment.Model;
+using Sydenor.Backend.Route.EtaRider;
 using PeldaRia.AR;
 using System;
 using System.Collections.Generic;
@@ -70,6 +72,10 @@ namespace Sydenor.Backend.Training.Settings
         public IReadOnlyList<FriendData> Friends;
 
         public double TargetValue { get; private set; }
+
+        public RouteLiveSegments LiveSegments { get; set; }
+
+        public EtaRiderData EtaRider { get; set; }
 
         public bool AsRideNext { get; private set; }
 

@@ -17,6 +17,10 @@ namespace Sydenor.UI.Common.Avatar
         {
             Url,
             Ghost,
+            StravaKom,
+            StravaQom,
+            StravaPr,
+            AIBuddy,
         }
 
         /// <summary>

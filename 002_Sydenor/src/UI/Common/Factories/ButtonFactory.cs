@@ -152,6 +152,26 @@ namespace Sydenor.UI.Common.Factories
             return button;
         }
         
+        /// <summary>
+        /// A plain button with a countdown circle that runs its TimedAction once countdownDuration
+        /// seconds have passed.
+        /// </summary>
+        public static UIButton CreateTimeoutButton(Transform parent, string text, int countdownDuration, Color backgroundColor)
+        {
+            var button = UIRect.Create<Sydenor.UI.Training.Dialog.TimeoutButton>(parent);
+            button.MinWidth = MinWidth;
+            button.Height = GetHeight(ButtonSize.Plain);
+            SetStyle(button);
+            button.Text = text;
+            button.Label.TrimSize();
+            button.BackgroundColor = backgroundColor;
+            button.Label.Color = Colors.White;
+            button.CountdownDuration = countdownDuration;
+            button.SetPreferredWidth();
+            button.AddComponent<MouseOverPointer>();
+            return button;
+        }
+
         public static UIButtonWithBorder CreateOnBoardingSecondary(Transform parent, string text, string name = null)
         {
             var button = CreateWithBorder(parent, text, Colors.White8, Colors.White80, Colors.White80, 1);

@@ -108,6 +108,11 @@ namespace Sydenor.UI.Menu.Settings
             settingsView.HideAutoPauseSettings();
         }
 
+        public void HideMenuScaleSettings()
+        {
+            settingsView.HideMenuScaleSettings();
+        }
+
         protected override void LayoutChildren()
         {
             base.LayoutChildren();

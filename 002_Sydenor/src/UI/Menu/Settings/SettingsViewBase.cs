@@ -680,6 +680,15 @@ namespace Sydenor.UI.Menu.Settings
         }
 
         /// <summary>
+        /// Hides the menu scale row; the dropdown stays, so its setters still work.
+        /// </summary>
+        public void HideMenuScaleSettings()
+        {
+            menuScaleLabel.Active = false;
+            MenuScaleDropdown.Active = false;
+        }
+
+        /// <summary>
         /// Removes the auto-pause row. The cleared field makes SetRouteAutopause and LayoutChildren
         /// skip it.
         /// </summary>

@@ -9,6 +9,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
+using Sydenor.Backend.Translation;
 
 namespace Sydenor.UI.Training.Kudos
 {

@@ -12,6 +12,7 @@ using PeldaRia.UI.Controller;
 using Sydenor.Utils;
 using System.Linq;
 using UnityEngine;
+using Sydenor.Backend.Translation;
 
 namespace Sydenor.UI.Training.Kudos
 {
@@ -46,7 +47,7 @@ namespace Sydenor.UI.Training.Kudos
             trainingScreenController = GetComponentInParent<TrainingScreenController>();
             // Start runs after Awake, so the view's Initialize has already created the buttons the
             // handlers touch.
-            screen = trainingScreenController.GetScreen<TrainingScreenBase>();
+            screen = trainingScreenController.GetComponent<TrainingScreenBase>();
             userSettingsManager = IoC.Get<IUserSettingsManager>();
             userProfileManager = IoC.Get<IUserProfileManager>();
 

@@ -23,6 +23,10 @@ namespace Sydenor.UI.Training.LiveSegment {
         /// </summary>
         public double SegmentProgress => 1 - RemainingDistance / Segment.Length;
         public double RemainingDistance => Segment.EndDistance - mainRider.LapDistance;
+        /// <summary>
+        /// The route's rises (m) from the rider to the segment's end.
+        /// </summary>
+        public double RemainingClimb => mainRider.Route.GetClimb(Segment.EndDistance) - mainRider.Route.GetClimb(mainRider.LapDistance);
 
         public ActiveLiveSegment(TrainingLiveSegment segment, IRouteRider rider) {
             Segment = segment;

@@ -54,6 +54,8 @@ namespace Sydenor.UI.Training.LiveSegment
 
         public System.Action<TrainingLiveSegment> SegmentStarted { get; set; }
         public System.Action<TrainingLiveSegment, LiveSegmentResult> SegmentFinished { get; set; }
+        public event System.Action<TrainingLiveSegment> OnApproachingSegment;
+        public event System.Action<ActiveLiveSegment> OnSegmentStarted;
 
         public LiveSegmentConnectionType ConnectionType { get; private set; }
 
@@ -332,6 +334,7 @@ namespace Sydenor.UI.Training.LiveSegment
                 distanceDelta < SegmentReadySetDistance && distanceDelta > 0.0)
             {
                 messenger.PublishOnUIThread(new LiveSegmentReadyMessage(segment.Data));
+                OnApproachingSegment?.Invoke(segment);
                 introductionNotificiationSegment = 0;
             }
 
@@ -391,6 +394,7 @@ namespace Sydenor.UI.Training.LiveSegment
             }
 
             SegmentStarted?.Invoke(segment);
+            OnSegmentStarted?.Invoke(activeSegments[segmentId]);
             // Once started, the riders are controlled by the active segment and are no longer
             // repositioned by the ready logic.
             readySegmentsRiders.Remove(segmentId);

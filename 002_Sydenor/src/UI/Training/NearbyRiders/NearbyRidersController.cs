@@ -246,8 +246,7 @@ namespace Sydenor.UI.Training.NearbyRiders
             var powerValue = rider.GetCurrentValue(SydenorAttribute.Power);
             switch (this.PowerUnit)
             {
-                case PowerUnit.Watts: return powerValue;
-                case PowerUnit.WattsPerKg: return powerValue / rider.Weight;
+                case PowerUnit.WattPerKg: return powerValue / rider.Weight;
                 case PowerUnit.Ftp: return powerValue / rider.Ftp * 100;
                 default: return powerValue;
             }

@@ -345,7 +345,7 @@ namespace Sydenor.UI.Training.NearbyRiders
                     {
                         riderValueUnitsLabel.Text = UnitFormatter.FormatUnit(Unit.PercentFtp);
                     }
-                    else if (powerUnit == PowerUnit.WattsPerKg &&
+                    else if (powerUnit == PowerUnit.WattPerKg &&
                              riderValueUnitsLabel.Text != UnitFormatter.FormatUnit(Unit.WattPerKg))
                     {
                         riderValueUnitsLabel.Text = UnitFormatter.FormatUnit(Unit.WattPerKg);

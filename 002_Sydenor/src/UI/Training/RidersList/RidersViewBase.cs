@@ -19,6 +19,7 @@ using Sydenor.UI.Sys.RemoteAnalytics;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
 using PeldaRia.Utils.Threading;
+using Sydenor.Backend.Translation;
 
 namespace Sydenor.UI.Training.RidersList
 {
@@ -92,7 +93,7 @@ namespace Sydenor.UI.Training.RidersList
             GenderFilterSelectionDropdown = DropdownFactory.Create(
                 transform,
                 name: "GenderFilterSelectionDropdown",
-                buttonSize: ButtonSize.Plain);
+                size: ButtonSize.Plain);
 
             // Item order must match the GenderFilter values, since the selected index is cast
             // straight to that enum.

@@ -3,10 +3,10 @@ using UnityEngine;
 
 namespace Sydenor.UI.Training.RidersList
 {
-    public class RidersViewController : BaseViewController
+    public class RidersViewController : ViewController
     {
         /// <summary>
-        /// Holds no state of its own; everything comes from BaseViewController.
+        /// Holds no state of its own; everything comes from ViewController.
         /// </summary>
         public RidersViewController()
         {

@@ -10,6 +10,7 @@ using Sydenor.Backend.Career;
 using Sydenor.Backend.Training.Customization;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.UI.Training;
+using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.UIToolkit.Common;
 using Sydenor.UI.UIToolkit.Common.Dialogs;
 using Sydenor.UI.UIToolkit.Common.Elements;
@@ -27,6 +28,7 @@ using PeldaRia.UI;
 using PeldaRia.Utils;
 using UnityEngine;
 using UnityEngine.UIElements;
+using Sydenor.Backend.Translation;
 
 namespace Sydenor.UI.UIToolkit.Training
 {
@@ -40,7 +42,7 @@ namespace Sydenor.UI.UIToolkit.Training
 		
 		public override string AnalyticName => "freestyle-workout-training";
 
-		private FreeStyleWorkoutTrainingScreenController Controller { get; set; }
+		private FreeWorkoutTrainingScreenController Controller { get; set; }
 
 		[SerializeField] private MainWidgetIndicators mainWidgetIndicators;
 		
@@ -115,7 +117,7 @@ namespace Sydenor.UI.UIToolkit.Training
 		{
 			// Both fields point at the same component, so base code and the typed Controller
 			// property share one instance.
-			baseController = Controller = gameObject.AddComponent<FreeStyleWorkoutTrainingScreenController>();
+			baseController = Controller = gameObject.AddComponent<FreeWorkoutTrainingScreenController>();
 			return baseController;
 		}
 
@@ -126,7 +128,7 @@ namespace Sydenor.UI.UIToolkit.Training
 		{
 			return new TrainingMenuScreenContext()
 			{
-				SensorsButton = new TrainingMenuScreenContextButton(true, () => OpenLegacyScreen(CyclingPairedDevicesScreenBase.CreateScreen())),
+				SensorsButton = new TrainingMenuScreenContextButton(true, () => Screens.Push(CyclingPairedDevicesScreenBase.CreateScreen())),
 				SettingsButton = new TrainingMenuScreenContextButton(true, OpenSettingsScreen),
 				CustomizeButton = new TrainingMenuScreenContextButton(true, OpenCustomizeScreen),
 				PauseButton = new TrainingMenuScreenContextButton(true, Controller.PauseTraining)
@@ -233,7 +235,7 @@ namespace Sydenor.UI.UIToolkit.Training
 			
 			foreach (var widget in visibleWidgets)
 			{
-				widget.AutoNestedNavigation(navigation!, mainWidgets, mainWidgets, mainWidgets, mainWidgets);
+				widget.AutoNestedNavigation(navigationToSet, mainWidgets, mainWidgets, mainWidgets, mainWidgets);
 			}
 		}
 
@@ -302,7 +304,6 @@ namespace Sydenor.UI.UIToolkit.Training
 			screen.HideAutoPauseSettings();
 			screen.HideRealityLevelSettings();
 			screen.HideMenuScaleSettings();
-			screen.HideRideInterfaceCustomization();
 			
 			// Ghost rider settings are offered only when an AR controller exists.
 			if (Controller.ARController == null)
@@ -310,7 +311,7 @@ namespace Sydenor.UI.UIToolkit.Training
 				screen.HideGhostRidersSettings();
 			}
 
-			OpenLegacyScreen(screen);
+			Screens.Push(screen);
 		}
 
 		private void InitMockMode(RideScreenVariant variant)

@@ -82,13 +82,13 @@ namespace Sydenor.UI.Workout.Training
     {
       // Nodes for inactive or non-interactable buttons are null, and the ?. calls below skip links
       // to and from them. Node 1, the menu button, always exists and is the default.
-      Node node1 = navigation.Add(menuButton.ButtonComponent, null, autoSelect: true);
-      Node node2 = navigation.Add(pauseButton.Active && pauseButton.Interactable ? pauseButton.ButtonComponent : null, null, autoSelect: true);
-      Node node3 = navigation.Add(workoutControlsView.Active ? workoutControlsView.IncreaseResistanceButton.ButtonComponent : null, null, autoSelect: true);
-      Node node4 = navigation.Add(workoutControlsView.Active ? workoutControlsView.ResetResistanceButton.ButtonComponent : null, null, autoSelect: true);
-      Node node5 = navigation.Add(workoutControlsView.Active ? workoutControlsView.DecreaseResistanceButton.ButtonComponent : null, null, autoSelect: true);
-      Node node6 = (workoutControlsView.Active && workoutControlsView.SkipIntervalButton.Interactable ? navigation.Add(workoutControlsView.SkipIntervalButton.ButtonComponent, null, autoSelect: true) : null);
-      Node node7 = (workoutControlsView.Active && workoutControlsView.PauseTrainingButton.Interactable ? navigation.Add(workoutControlsView.PauseTrainingButton.ButtonComponent, null, autoSelect: true) : null);
+      Node node1 = navigation.Add(menuButton.ButtonComponent);
+      Node node2 = navigation.Add(pauseButton.Active && pauseButton.Interactable ? pauseButton.ButtonComponent : null);
+      Node node3 = navigation.Add(workoutControlsView.Active ? workoutControlsView.IncreaseResistanceButton.ButtonComponent : null);
+      Node node4 = navigation.Add(workoutControlsView.Active ? workoutControlsView.ResetResistanceButton.ButtonComponent : null);
+      Node node5 = navigation.Add(workoutControlsView.Active ? workoutControlsView.DecreaseResistanceButton.ButtonComponent : null);
+      Node node6 = (workoutControlsView.Active && workoutControlsView.SkipIntervalButton.Interactable ? navigation.Add(workoutControlsView.SkipIntervalButton.ButtonComponent) : null);
+      Node node7 = (workoutControlsView.Active && workoutControlsView.PauseTrainingButton.Interactable ? navigation.Add(workoutControlsView.PauseTrainingButton.ButtonComponent) : null);
 
       // Layout: pause sits left of the menu button, and the resistance, skip and pause buttons
       // form a column below them.

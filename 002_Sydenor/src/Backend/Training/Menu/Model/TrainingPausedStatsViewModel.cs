@@ -2,6 +2,7 @@ using System;
 using Sydenor.Backend.Career;
 using Sydenor.Backend.Career.Model;
 using Sydenor.Backend.Route.Detail;
+using Sydenor.Backend.Training.FreeStyleWorkout;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.Training.Workout.ControlWorkout;
 using Sydenor.Backend.Workout.Model;
@@ -129,5 +130,16 @@ namespace Sydenor.Backend.Training.Menu.Model
         }
 
         public double TargetSlope { get; }
+    }
+
+    /// <summary>
+    /// A free-style workout's pause stats: what every ride shows, titled with the route's name.
+    /// </summary>
+    public class FreeStyleWorkoutTrainingPausedStatsViewModel : TrainingPausedStatsViewModel
+    {
+        public FreeStyleWorkoutTrainingPausedStatsViewModel(FreeStyleWorkoutTraining training, CareerManager careerManager, UnitSystem unitSystem)
+            : base(training, training.MainRider, training.RouteData?.RouteOverview?.Name, careerManager, unitSystem)
+        {
+        }
     }
 }

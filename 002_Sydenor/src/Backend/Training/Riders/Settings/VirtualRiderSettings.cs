@@ -26,6 +26,15 @@ namespace Sydenor.Backend.Training.Riders.Settings
             AvatarUrl = data.UserAvatarUrl,
         };
 
+        public static VirtualRiderSettings FromVirtualPartnerData(VirtualPartnerRiderDefinition data) => new()
+        {
+            RiderType = data.RiderType,
+            UserName = data.UserName,
+            FirebaseUId = data.FirebaseUid,
+            Gender = data.Gender,
+            AvatarUrl = data.AvatarUrl,
+        };
+
         public static VirtualRiderSettings DefaultVirtualLeaderSettings(Dictionary<SydenorAttribute, List<double>> timeSeries) => new()
         {
             RiderType = VirtualRiderType.VirtualLeader,

@@ -96,7 +96,7 @@ namespace Sydenor.UI.Training.Dialog.RideNext
             // filled.
             appStateProvider?.SetTrainingSessionDialog(ViewModel.DialogType switch
             {
-                DialogType.JustRide => AppTrainingSessionDialogType.RideNextDialogJustRide,
+                RideNextDialogType.RideNextDialogJustRide => AppTrainingSessionDialogType.RideNextDialogJustRide,
                 _ => throw new Exception("Not valid dialog type for RideNextView.")
             },
             new AppTrainingSessionDialogData
@@ -109,32 +109,32 @@ namespace Sydenor.UI.Training.Dialog.RideNext
         public async Task EndRide(int routeId)
         {
             var actionType = ButtonActionInvokedCompApp ?
-                RideNextAnalyticsActionType.DialogActionEndCompApp :
-                RideNextAnalyticsActionType.DialogActionEnd;
+                RideNextAnalyticsActionType.DeclineViaCompApp :
+                RideNextAnalyticsActionType.DeclineViaClick;
 
             await SendAnalytics(actionType, false, routeId);
 
             // The A/B group comes from the Remote Config key AB_GROUP_ID and is sent after the
             // regular analytics event, in that order.
             await analyticEventManager.SendAbTestingAnalyticsAsync(
-              workflow: "ride_next",
-              versionId: Unity.Services.RemoteConfig.RemoteConfigService.Instance.appConfig.GetString("AB_GROUP_ID"),
-              eventName: "ride_next_dialog_end"
+              testName: "ride_next",
+              group: Unity.Services.RemoteConfig.RemoteConfigService.Instance.appConfig.GetString("AB_GROUP_ID"),
+              action: "ride_next_dialog_end"
             );
         }
 
         public async Task NextRide(int routeId)
         {
             var actionType = ButtonActionInvokedCompApp ?
-                RideNextAnalyticsActionType.DialogActionNextCompApp :
-                RideNextAnalyticsActionType.DialogActionNext;
+                RideNextAnalyticsActionType.AcceptViaCompApp :
+                RideNextAnalyticsActionType.AcceptViaClick;
 
             await SendAnalytics(actionType, true, routeId);
 
             await analyticEventManager.SendAbTestingAnalyticsAsync(
-              workflow: "ride_next",
-              versionId: Unity.Services.RemoteConfig.RemoteConfigService.Instance.appConfig.GetString("AB_GROUP_ID"),
-              eventName: "ride_next_dialog_continue"
+              testName: "ride_next",
+              group: Unity.Services.RemoteConfig.RemoteConfigService.Instance.appConfig.GetString("AB_GROUP_ID"),
+              action: "ride_next_dialog_continue"
             );
         }
 
@@ -145,22 +145,22 @@ namespace Sydenor.UI.Training.Dialog.RideNext
         public async Task NextRideWithPedaling(int routeId)
         {
             var actionType = ButtonActionInvokedCompApp ?
-                RideNextAnalyticsActionType.DialogActionNextCompApp :
-                RideNextAnalyticsActionType.DialogActionNextPedaling;
+                RideNextAnalyticsActionType.AcceptViaCompApp :
+                RideNextAnalyticsActionType.AcceptViaPedalling;
 
             await SendAnalytics(actionType, true, routeId);
 
             await analyticEventManager.SendAbTestingAnalyticsAsync(
-              workflow: "ride_next",
-              versionId: Unity.Services.RemoteConfig.RemoteConfigService.Instance.appConfig.GetString("AB_GROUP_ID"),
-              eventName: "ride_next_dialog_continue"
+              testName: "ride_next",
+              group: Unity.Services.RemoteConfig.RemoteConfigService.Instance.appConfig.GetString("AB_GROUP_ID"),
+              action: "ride_next_dialog_continue"
             );
         }
 
         private async Task SendAnalytics(RideNextAnalyticsActionType actionType, bool confirmed, int routeId)
         {
             await analyticEventManager.CreateEventDataCollector<RideNextAnalyticsEventDataCollector>()
-                .WithDialogType(ViewModel.DialogType)
+                .WithType(RideNextType.Route)
                 .WithAction(actionType)
                 .WithConfirmed(confirmed)
                 .WithRouteId(routeId)
@@ -217,7 +217,7 @@ namespace Sydenor.UI.Training.Dialog.RideNext
             // are not filtered here.
             if (ViewModel.DialogType switch
                 {
-                    DialogType.JustRide => message.Data.Dialog != AppTrainingSessionDialogType.RideNextDialogJustRide,
+                    RideNextDialogType.RideNextDialogJustRide => message.Data.Dialog != AppTrainingSessionDialogType.RideNextDialogJustRide,
                     _ => false,
                 })
             {

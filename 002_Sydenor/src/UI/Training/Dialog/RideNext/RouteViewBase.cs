@@ -198,7 +198,7 @@ namespace Sydenor.UI.Training.Dialog.RideNext
 
             if (route.Flags != null)
             {
-                SetARFlag(route.IsAr);
+                SetARFlag(route.Flags.Contains("ar"));
             }
 
             SetEstimatedTime(route.EstimatedTime.TotalSeconds);

@@ -40,7 +40,7 @@ namespace Sydenor.UI.UIToolkit.Training.LiveSegment
             liveSegmentsController.OnApproachingSegment += ShowApproachingView;
             liveSegmentsController.OnSegmentStarted += ShowProgressView;
             // The first event argument is discarded, and only the result is passed on.
-            liveSegmentsController.OnSegmentFinished += (_, result) => OnSegmentFinished(result);
+            liveSegmentsController.SegmentFinished += (_, result) => OnSegmentFinished(result);
         }
 
         protected override void Update()

@@ -5,10 +5,12 @@ using Caliburn.Micro;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Model;
 using Sydenor.UI.Common;
+using Sydenor.UI.Common.Buttons;
 using Sydenor.UI.Workout.Training.Controls;
 using PeldaRia.UI;
 using UnityEngine;
 using UnityEngine.UI;
+using Consts = Sydenor.UI.Common.Consts;
 
 namespace Sydenor.UI.Workout.Training.FreeWorkout
 {
@@ -127,8 +129,8 @@ namespace Sydenor.UI.Workout.Training.FreeWorkout
                 var zonesGradientEdges = CalculateGradientEdges(ftp, min, maxValue);
                 
                 PowerSlider.SetGradient(
-                    colors: DuplicateItems(Consts.Colors.Design3.Workout.Segments.Zones), 
-                    edges: DuplicateItems(zonesGradientEdges, 0, 1)
+                    keyColors: DuplicateItems(Consts.Colors.Design3.Workout.Segments.Zones), 
+                    keyColorsPositions: DuplicateItems(zonesGradientEdges, 0, 1)
                 );
             }
 

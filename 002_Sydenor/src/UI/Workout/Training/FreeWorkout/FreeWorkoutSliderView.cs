@@ -7,6 +7,8 @@ using Sydenor.UI.Common;
 using Sydenor.UI.Common.Factories;
 using Sydenor.Utils;
 using UnityEngine.UI;
+using Consts = Sydenor.UI.Common.Consts;
+using Units = Sydenor.Backend.Utils.Units;
 
 namespace Sydenor.UI.Workout.Training.FreeWorkout
 {
@@ -61,7 +63,7 @@ namespace Sydenor.UI.Workout.Training.FreeWorkout
             // The pivot on the right edge lets LayoutHandle place the handle by its Right.
             handle.RectTransform.pivot = new Vector2(1, 0.5f);
             handle.Sprite = Resources.Load<Sprite>(HandlePath);
-            handle.ImageType = Image.Type.Sliced;
+            handle.Image.ImageType = Image.Type.Sliced;
             handle.Scale = Vector3.one * 0.5f;
             handle.Size = new Vector2(300, 128);
             handle.BackgroundColor = Consts.Colors.Clear;

@@ -2,6 +2,7 @@ using Sydenor.Backend.Network.SignalR.Hubs.CompApp.Messages;
 using Sydenor.Backend.Network.SignalR.Hubs.CompApp.Models.IncomingAction;
 using Sydenor.UI.Common.Navigation;
 using Sydenor.UI.Common.Screens;
+using Sydenor.UI.Training;
 using Unity.VisualScripting;
 using UnityEngine;
 
@@ -35,12 +36,12 @@ namespace Sydenor.UI.Workout.Training.FreeWorkout
             ControlsView.TrimSize(maxControlsHeight);
             
             ControlsView.Layout(
-                pivotX: 1.0f,
-                pivotY: 0.5f,
-                anchorMinX: 1.0f,
-                anchorMinY: 0.5f,
-                marginX: 0.0f,
-                marginY: 0.0f,
+                selfX: 1.0f,
+                selfY: 0.5f,
+                parentX: 1.0f,
+                parentY: 0.5f,
+                left: 0.0f,
+                right: 0.0f,
                 top: 24.0f,
                 bottom: 0.0f
             );

@@ -11,6 +11,9 @@ using Sydenor.Backend.Training;
 using Sydenor.Backend.Training.FreeRide;
 using Sydenor.UI.Training;
 using Sydenor.Backend.Training.FreeStyleWorkout;
+using Sydenor.Backend.Training.Customization;
+using Sydenor.Backend.Training.Menu.Model;
+using Sydenor.UI.UIToolkit.Training;
 using UnityEngine;
 
 namespace Sydenor.UI.Workout.Training.FreeWorkout
@@ -65,9 +68,31 @@ namespace Sydenor.UI.Workout.Training.FreeWorkout
             }
         }
         
-        private FreeWorkoutTrainingScreen Screen => screen as FreeWorkoutTrainingScreen;
+        private FreeWorkoutTrainingScreen Screen => GetComponent<FreeWorkoutTrainingScreen>();
 
-        public override void Initialize(TrainingScreenSettings settings, CancellationToken ct, Action<TrainingPreparedResult, BaseTrainingScreen> prepareFinished) {
+        public override RideScreenVariant RideScreenVariant => RideScreenVariant.Workout;
+
+        /// <summary>
+        /// Steps the target power by 5 W within 0 to 2000, as the free-style adjust widget does.
+        /// </summary>
+        public override void HandleDecrease() => Training.TargetPower = Math.Clamp(Training.TargetPower - 5d, 0, 2000);
+
+        public override void HandleIncrease() => Training.TargetPower = Math.Clamp(Training.TargetPower + 5d, 0, 2000);
+
+        /// <summary>
+        /// Neither free-workout screen has shifting controls: the target power sets the resistance.
+        /// </summary>
+        protected override void UpdateShiftingControlsVisibility() {
+        }
+
+        protected override void UpdateDrafting() {
+            draftingController?.Update(Training.Route.GetSlope(Training.MainRider.RouteDistance), Training.MainRider.Speed, arController);
+        }
+
+        public TrainingPausedStatsViewModel GetPausedStats() =>
+            new FreeStyleWorkoutTrainingPausedStatsViewModel(Training, careerManager, UnitSystem);
+
+        public override void Initialize(TrainingScreenSettings settings, CancellationToken ct, Action<TrainingPreparedResult, TrainingScreen> prepareFinished) {
             base.Initialize(settings, ct, prepareFinished);
 
             if (TimeValuesViewController != null) {
@@ -76,7 +101,7 @@ namespace Sydenor.UI.Workout.Training.FreeWorkout
         }
 
         protected override BaseRouteTraining<FreeRideRider> CreateTraining() {
-            return trainingManager.CreateFreeStyleWorkoutTraining(RouteData, settings.TargetPower, TrainingSessionId);
+            return trainingManager.CreateFreeStyleWorkoutTraining(RouteData, settings.TargetValue, TrainingSessionId);
         }
 
         /// <summary>
@@ -108,5 +133,8 @@ namespace Sydenor.UI.Workout.Training.FreeWorkout
         }
 
         private void SetPower(float value) => Screen.ControlsView.SetPower(value);
+
+        public (double estimatedFtp, double CurrnetCareerFTP, double careerIntensityFactor) CareerInfoDebugValues =>
+            (Training.MainRider.EstimatedFtp, Training.MainRider.CareerFtp, Training.MainRider.CareerIntensityFactor);
     }
 }
