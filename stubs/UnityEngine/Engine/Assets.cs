@@ -240,7 +240,8 @@ namespace UnityEngine
                 return tex;
             }
             if (audio.Contains(ext) && type.IsAssignableFrom(typeof(AudioClip))) return AudioClip.FromBytes(name, File.ReadAllBytes(file));
-            if (ext == ".uxml" && type.IsAssignableFrom(typeof(UIElements.VisualTreeAsset))) return new UIElements.VisualTreeAsset { name = name, uxml = File.ReadAllText(file) };
+            if (ext == ".uxml" && type.IsAssignableFrom(typeof(UIElements.VisualTreeAsset)))
+                return new UIElements.VisualTreeAsset { name = name, uxml = File.ReadAllText(file), folder = Path.GetDirectoryName(Path.GetRelativePath(Folder, file))!.Replace('\\', '/') };
             if (!images.Contains(ext) && !audio.Contains(ext) && type.IsAssignableFrom(typeof(TextAsset))) return new TextAsset(File.ReadAllBytes(file)) { name = name };
             return null;
         }

@@ -1,14 +1,21 @@
-// Stand-in for Unity's UI Toolkit assets and hosting (VisualTreeAsset, UIDocument, PanelSettings), UXML authoring (UxmlElement/UxmlAttribute, UxmlFactory/UxmlTraits) and drawing (MeshGenerationContext, Painter2D): they hold what is given, nothing is parsed or drawn.
+// Stand-in for Unity's UI Toolkit assets and hosting (VisualTreeAsset, UIDocument, PanelSettings), UXML authoring (UxmlElement/UxmlAttribute, UxmlFactory/UxmlTraits) and drawing (MeshGenerationContext, Painter2D): they hold what is given; UXML read from Resources is parsed, nothing is drawn.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
 
 namespace UnityEngine.UIElements
 {
-    // A clone is a container named after the asset; an asset read from a .uxml file (Resources) fills it with an element
-    // per tag (the UnityEngine.UIElements type of that name, else VisualElement) with its name, classes and text.
+    // A clone is a container named after the asset. An asset read from a .uxml file (Resources) fills it with an element per tag,
+    // the type of its namespace-qualified name (UnityEngine.UIElements for a bare name; the app's [UxmlElement] and UxmlFactory
+    // classes too), else VisualElement. Each gets name, class, text, label, tooltip, focusable and picking-mode and the attributes
+    // its type declares ([UxmlAttribute] members by their kebab-case names, UxmlTraits descriptions). <Instance template="T"> clones
+    // the <Template name="T" src="..."> whose file, by its name alone, is read from the folder of the including file.
     public class VisualTreeAsset : ScriptableObject
     {
-        internal string uxml;
+        internal string uxml, folder;
         public TemplateContainer Instantiate() => CloneTree();
         public TemplateContainer CloneTree()
         {
@@ -19,18 +26,89 @@ namespace UnityEngine.UIElements
         public void CloneTree(VisualElement target)
         {
             if (uxml == null) return;
-            foreach (var e in System.Xml.Linq.XElement.Parse(uxml).Elements()) if (e.Name.LocalName != "Style") target.Add(Build(e));
+            var doc = XElement.Parse(uxml);
+            var templates = doc.Elements().Where(e => e.Name.LocalName == "Template").ToDictionary(e => (string)e.Attribute("name") ?? "", e => (string)e.Attribute("src") ?? "");
+            foreach (var e in doc.Elements()) if (e.Name.LocalName is not ("Style" or "Template")) target.Add(Build(e, templates));
         }
 
-        static VisualElement Build(System.Xml.Linq.XElement e)
+        VisualElement Build(XElement e, Dictionary<string, string> templates)
         {
-            var type = typeof(VisualElement).Assembly.GetType("UnityEngine.UIElements." + e.Name.LocalName);
-            var ve = type != null && typeof(VisualElement).IsAssignableFrom(type) ? (VisualElement)Activator.CreateInstance(type) : new VisualElement();
-            ve.name = (string)e.Attribute("name");
+            var bag = new Attributes(e);
+            VisualElement ve;
+            if (e.Name.LocalName == "Instance")
+            {
+                var id = (string)e.Attribute("template") ?? "";
+                var stem = templates.TryGetValue(id, out var src) ? System.IO.Path.GetFileNameWithoutExtension(src.Split('?')[0]) : null;
+                var template = stem == null ? null : Resources.Load<VisualTreeAsset>(string.IsNullOrEmpty(folder) ? stem : folder + "/" + stem);
+                ve = template != null ? template.CloneTree() : new TemplateContainer(id);
+            }
+            else ve = Create(e.Name.NamespaceName.Length > 0 ? e.Name.NamespaceName + "." + e.Name.LocalName : e.Name.LocalName, bag);
+            ve.name = (string)e.Attribute("name") ?? ve.name;
             foreach (var c in ((string)e.Attribute("class") ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries)) ve.AddToClassList(c);
             if (ve is TextElement text && e.Attribute("text") is { } value) text.text = value.Value;
-            foreach (var child in e.Elements()) ve.Add(Build(child));
+            if (e.Attribute("label") is { } label) ve.GetType().GetProperty("label", typeof(string))?.SetValue(ve, label.Value);
+            if (e.Attribute("tooltip") is { } tooltip) ve.tooltip = tooltip.Value;
+            if (bool.TryParse((string)e.Attribute("focusable"), out var focusable)) ve.focusable = focusable;
+            if (Enum.TryParse<PickingMode>((string)e.Attribute("picking-mode"), true, out var picking)) ve.pickingMode = picking;
+            foreach (var child in e.Elements()) if (child.Name.LocalName != "AttributeOverrides") ve.Add(Build(child, templates));
             return ve;
+        }
+
+        static VisualElement Create(string tag, IUxmlAttributes bag)
+        {
+            var types = ElementTypes();
+            if (!types.TryGetValue(tag, out var type) && !types.TryGetValue("UnityEngine.UIElements." + tag, out type)) return new VisualElement();
+            if (type.GetNestedType("UxmlFactory") is { IsAbstract: false } factory && factory.BaseType is { IsGenericType: true } b && b.GetGenericArguments()[0] == type)
+                return (VisualElement)factory.GetMethod("Create", new[] { typeof(IUxmlAttributes), typeof(CreationContext) })!
+                    .Invoke(Activator.CreateInstance(factory), new object[] { bag, CreationContext.Default });
+            if (type.GetConstructor(Type.EmptyTypes) == null) return new VisualElement();
+            var ve = (VisualElement)Activator.CreateInstance(type);
+            const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            foreach (var m in type.GetProperties(all).Cast<MemberInfo>().Concat(type.GetFields(all)))
+            {
+                if (m.GetCustomAttribute<UxmlAttributeAttribute>() is not { } a || !bag.TryGetAttributeValue(a.name ?? m.Name, out var v)) continue;
+                var t = m is PropertyInfo p ? p.PropertyType : ((FieldInfo)m).FieldType;
+                object parsed;
+                try { parsed = t == typeof(string) ? v : t.IsEnum ? Enum.Parse(t, v.Replace("-", ""), true) : Convert.ChangeType(v, t, CultureInfo.InvariantCulture); }
+                catch (Exception x) when (x is FormatException or ArgumentException or InvalidCastException or OverflowException) { continue; }
+                if (m is PropertyInfo prop) prop.SetValue(ve, parsed); else ((FieldInfo)m).SetValue(ve, parsed);
+            }
+            return ve;
+        }
+
+        // Element types by namespace-qualified name, and by the name an [UxmlElement] gives, of every loaded assembly.
+        static Dictionary<string, Type> elementTypes;
+        static int assemblyCount;
+        static Dictionary<string, Type> ElementTypes()
+        {
+            var assemblies = AppDomain.CurrentDomain.GetAssemblies();
+            if (elementTypes != null && assemblies.Length == assemblyCount) return elementTypes;
+            var found = new Dictionary<string, Type>();
+            foreach (var asm in assemblies)
+            {
+                Type[] types;
+                try { types = asm.GetTypes(); } catch (ReflectionTypeLoadException x) { types = x.Types.Where(t => t != null).ToArray(); }
+                foreach (var t in types.Where(t => typeof(VisualElement).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericTypeDefinition))
+                {
+                    found[t.FullName!.Replace('+', '.')] = t;
+                    if (t.GetCustomAttribute<UxmlElementAttribute>()?.name is { } n) found[t.Namespace is { } ns ? ns + "." + n : n] = found[n] = t;
+                }
+            }
+            assemblyCount = assemblies.Length;
+            return elementTypes = found;
+        }
+
+        // An element's attributes; a name matches whatever its case and dashes ("tile-size" is TileSize).
+        sealed class Attributes : IUxmlAttributes
+        {
+            readonly XElement e;
+            public Attributes(XElement e) { this.e = e; }
+            static string Key(string s) => s.Replace("-", "").ToLowerInvariant();
+            public bool TryGetAttributeValue(string attributeName, out string value)
+            {
+                value = e.Attributes().FirstOrDefault(a => Key(a.Name.LocalName) == Key(attributeName))?.Value;
+                return value != null;
+            }
         }
     }
 

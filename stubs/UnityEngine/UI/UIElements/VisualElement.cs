@@ -95,12 +95,14 @@ namespace UnityEngine.UIElements
         public bool enabledInHierarchy => enabledSelf && (parent == null || parent.enabledInHierarchy);
         public void SetEnabled(bool value) => enabledSelf = value;
 
-        // No flex layout runs: a panel's root fills the screen, other elements take their own left/top/right/bottom/width/height styles.
+        // No flex layout runs: a panel's root fills the screen, other elements take their own left/top/right/bottom/width/height styles;
+        // an element in no panel has not been laid out (NaN).
         public Rect layout
         {
             get
             {
                 if (ownPanel != null) return new Rect(0, 0, Screen.width, Screen.height);
+                if (panel == null) return new Rect(float.NaN, float.NaN, float.NaN, float.NaN);
                 var s = style;
                 var pw = parent?.layout.width ?? 0f;
                 var ph = parent?.layout.height ?? 0f;
