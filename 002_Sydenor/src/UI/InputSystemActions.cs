@@ -35,6 +35,8 @@ namespace Sydenor.UI
             {
                 this.map = map;
                 Navigate = map.AddAction("Navigate", InputActionType.Value, "<Gamepad>/leftStick", processors: "FilterLowValues");
+                Navigate.AddCompositeBinding("2DVector").With("Up", "<Keyboard>/upArrow").With("Down", "<Keyboard>/downArrow")
+                    .With("Left", "<Keyboard>/leftArrow").With("Right", "<Keyboard>/rightArrow");
                 Submit = map.AddAction("Submit", InputActionType.Button, "<Keyboard>/enter");
                 Cancel = map.AddAction("Cancel", InputActionType.Button, "<Keyboard>/escape");
                 Tab = map.AddAction("Tab", InputActionType.Button, "<Keyboard>/tab");

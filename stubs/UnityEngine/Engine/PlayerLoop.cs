@@ -34,6 +34,8 @@ namespace UnityEngine
         public static SynchronizationContext Context => context;
         public static bool IsMainThread => Environment.CurrentManagedThreadId == mainThreadId;
         public static bool IsQuitting => quitRequested;
+        // How many work items have been posted to the main thread so far: the player waits until it stops growing.
+        internal static long MainThreadWork => Interlocked.Read(ref context.posted);
 
         // Installs the main-thread SynchronizationContext on the calling thread, starts the clock, picks the data folder
         // (argument, else SYDENOR_DATA, else ./data) and runs [RuntimeInitializeOnLoadMethod] methods up to BeforeSceneLoad.
@@ -367,7 +369,8 @@ namespace UnityEngine
         sealed class MainThreadContext : SynchronizationContext
         {
             readonly ConcurrentQueue<(SendOrPostCallback, object)> queue = new();
-            public override void Post(SendOrPostCallback d, object state) => queue.Enqueue((d, state));
+            public long posted;
+            public override void Post(SendOrPostCallback d, object state) { Interlocked.Increment(ref posted); queue.Enqueue((d, state)); }
             public override void Send(SendOrPostCallback d, object state)
             {
                 if (IsMainThread) { d(state); return; }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Input System (UnityEngine.InputSystem: devices and controls, actions, maps, assets, processors, InputSystemUIInputModule): devices hold state set through InputState.Change, and enabled actions bound to a control follow it; nothing reads real hardware.
+// Stand-in for Unity's Input System (UnityEngine.InputSystem: devices (pointer, mouse, touchscreen, keyboard) and controls, actions, maps, assets, processors, InputSystemUIInputModule): devices hold state set through InputState.Change, and enabled actions bound to a control follow it; nothing reads real hardware.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -72,6 +72,21 @@ namespace UnityEngine.InputSystem
     {
         public static new Touchscreen current { get; internal set; }
         public override void MakeCurrent() { base.MakeCurrent(); current = this; }
+    }
+
+    public class Keyboard : InputDevice
+    {
+        // Its keys by control name: enter, escape, tab, space, backspace, upArrow/downArrow/leftArrow/rightArrow, a-z, f1-f12.
+        public Keyboard()
+        {
+            name = "Keyboard";
+            foreach (var key in new[] { "enter", "escape", "tab", "space", "backspace", "upArrow", "downArrow", "leftArrow", "rightArrow" }
+                         .Concat(Enumerable.Range('a', 26).Select(c => ((char)c).ToString())).Concat(Enumerable.Range(1, 12).Select(n => "f" + n)))
+                Add<ButtonControl>(key);
+        }
+
+        public static Keyboard current { get; internal set; }
+        public override void MakeCurrent() => current = this;
     }
 
     public abstract class InputProcessor
@@ -176,11 +191,33 @@ namespace UnityEngine.InputSystem
         public event Action<CallbackContext> performed;
         public event Action<CallbackContext> canceled;
 
+        // A "2DVector" composite: its Up, Down, Left and Right parts give the vector of the parts pressed.
+        private readonly List<(string part, string path)> parts = new();
+        private readonly Dictionary<InputControl, string> partControls = new();
+
+        public CompositeSyntax AddCompositeBinding(string composite) => new(this);
+
+        public readonly struct CompositeSyntax
+        {
+            private readonly InputAction action;
+            internal CompositeSyntax(InputAction action) { this.action = action; }
+            public CompositeSyntax With(string name, string binding)
+            {
+                action.parts.Add((name, binding));
+                return this;
+            }
+        }
+
+        private float Part(string part) => partControls.Where(p => string.Equals(p.Value, part, StringComparison.OrdinalIgnoreCase)).Sum(p => (float)p.Key.ReadValueAsObject());
+
         public void Enable()
         {
             if (enabled) return;
             controls.Clear();
             controls.AddRange(bindings.SelectMany(InputSystem.Resolve));
+            partControls.Clear();
+            foreach (var (part, path) in parts)
+                foreach (var c in InputSystem.Resolve(path)) { controls.Add(c); partControls[c] = part; }
             phase = InputActionPhase.Waiting;
             InputSystem.enabledActions.Add(this);
         }
@@ -209,7 +246,7 @@ namespace UnityEngine.InputSystem
         // Button: press starts and performs, release cancels. Value: leaving default starts, each change performs, returning cancels.
         internal void OnControlChanged(InputControl control)
         {
-            var v = control.ReadValueAsObject();
+            var v = partControls.ContainsKey(control) ? (object)new Vector2(Part("Right") - Part("Left"), Part("Up") - Part("Down")) : control.ReadValueAsObject();
             foreach (var p in processorList) v = p.ProcessAsObject(v, control);
             var wasPressed = IsPressed();
             value = v;
@@ -316,5 +353,33 @@ namespace UnityEngine.InputSystem.LowLevel
 
 namespace UnityEngine.InputSystem.UI
 {
-    public class InputSystemUIInputModule : EventSystems.BaseInputModule { }
+    using UnityEngine.EventSystems;
+
+    // The default UI actions: Enter submits to the event system's selected object, the arrow keys move the selection from it.
+    public class InputSystemUIInputModule : BaseInputModule
+    {
+        private readonly InputAction submit = new("Submit", InputActionType.Button, "<Keyboard>/enter");
+        private readonly InputAction move = new("Move", InputActionType.Value);
+
+        public InputSystemUIInputModule()
+        {
+            move.AddCompositeBinding("2DVector").With("Up", "<Keyboard>/upArrow").With("Down", "<Keyboard>/downArrow")
+                .With("Left", "<Keyboard>/leftArrow").With("Right", "<Keyboard>/rightArrow");
+            submit.performed += _ => Send(new BaseEventData(eventSystem), ExecuteEvents.submitHandler);
+            move.performed += c =>
+            {
+                var v = c.ReadValue<Vector2>();
+                var dir = Mathf.Abs(v.x) > Mathf.Abs(v.y) ? v.x > 0 ? MoveDirection.Right : MoveDirection.Left : v.y > 0 ? MoveDirection.Up : MoveDirection.Down;
+                Send(new AxisEventData(eventSystem) { moveVector = v, moveDir = dir }, ExecuteEvents.moveHandler);
+            };
+        }
+
+        private void Send<T>(BaseEventData data, ExecuteEvents.EventFunction<T> function) where T : IEventSystemHandler
+        {
+            if (eventSystem != null && eventSystem.currentSelectedGameObject != null) ExecuteEvents.Execute(eventSystem.currentSelectedGameObject, data, function);
+        }
+
+        protected override void OnEnable() { submit.Enable(); move.Enable(); }
+        protected override void OnDisable() { submit.Disable(); move.Disable(); }
+    }
 }

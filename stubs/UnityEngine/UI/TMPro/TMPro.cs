@@ -209,7 +209,7 @@ namespace TMPro
             onSelect.Invoke(m_Text);
         }
 
-        private void DeactivateInputField()
+        public void DeactivateInputField(bool clearSelection = false)
         {
             if (!isFocused) return;
             isFocused = false;

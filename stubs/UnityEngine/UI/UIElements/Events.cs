@@ -52,6 +52,9 @@ namespace UnityEngine.UIElements
             TrickleDown useTrickleDown = TrickleDown.NoTrickleDown) where TEventType : EventBase<TEventType>, new() =>
             callbacks.RemoveAll(c => c.type == typeof(TEventType) && Equals(c.original, callback) && c.phase == useTrickleDown);
 
+        // Whether a callback for the event type is registered (the player's pointer asks it of what it can click).
+        internal bool HasCallback(Type eventType) => callbacks.Exists(c => c.type == eventType);
+
         public void SendEvent(EventBase e)
         {
             e.target ??= this;
