@@ -1,14 +1,20 @@
 // The start program: does Unity's part for the app's splash scene on the engine stand-in, and nothing more.
 // It builds the scene's objects with the preloader's serialized fields set, then runs frames until the app quits
-// or the user presses Ctrl+C. Usage: dotnet run --project player -- <data folder> [--frames N]
+// or the user presses Ctrl+C, playing the mouse, keyboard and screen commands it reads (Commands.cs) from the script
+// or from standard input. Usage: dotnet run --project player -- <data folder> [--frames N] [--script FILE]
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Sydenor.UI;
 using Sydenor.UI.UIToolkit;
+using Sydenor.UI.UIToolkit.Common.Dialogs;
 using Sydenor.UI.UIToolkit.Composers;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem.UI;
 using UnityEngine.UI;
 using UnityEngine.UIElements;
 using Image = UnityEngine.UI.Image;
@@ -22,6 +28,7 @@ namespace Sydenor.Player
             var dataFolder = args.Length > 0 && !args[0].StartsWith("--") ? args[0] : "data";
             var frameIndex = Array.IndexOf(args, "--frames");
             var frames = frameIndex >= 0 ? int.Parse(args[frameIndex + 1]) : int.MaxValue;
+            var scriptIndex = Array.IndexOf(args, "--script");
 
             // The app is built for Windows and macOS players, not Linux: the player runs as the Windows one unless told.
             if (Environment.GetEnvironmentVariable("SYDENOR_PLATFORM") == null)
@@ -30,6 +37,8 @@ namespace Sydenor.Player
             }
 
             UnityEngine.Player.Init(dataFolder);
+            // The mouse and keyboard are there before the scene wakes, as a desktop player's are.
+            var commands = new Commands(scriptIndex >= 0 ? File.ReadLines(args[scriptIndex + 1]) : null);
             var preloader = BuildSplashScene();
             Console.WriteLine($"{DateTime.Now:HH:mm:ss.fff} PLAYER splash scene built: {preloader.name} (background, logo, text), UIController goes on {UIControllerObjectName}");
             Console.CancelKeyPress += (_, e) =>
@@ -51,35 +60,42 @@ namespace Sydenor.Player
                 var now = stack == null ? "" : string.Join(" > ", stack.Select(s => s.GetType().Name));
                 if (now != screens) Console.WriteLine($"{DateTime.Now:HH:mm:ss.fff} PLAYER screens: {now}");
                 screens = now;
+                // Commands wait for the app's first screen, as a user waits for the app to show.
+                if (screens != "") commands.Step();
                 return Time.frameCount >= frames;
             });
             return 0;
         }
 
         /// <summary>
-        /// The splash scene: a canvas holding the preloader (background, logo, text) and the object that receives
-        /// UIController. The preloader's object starts inactive, so its fields are set before Awake, as a scene load does.
+        /// The splash scene: the UI Toolkit manager, the event system with its input module, and a canvas holding the preloader
+        /// (background, logo, text) and the object that receives UIController. The preloader's object starts inactive, so its
+        /// fields are set before Awake, as a scene load does.
         /// </summary>
         private const string UIControllerObjectName = "UIController";
 
         public static UIControllerPreloader BuildSplashScene()
         {
-            // The UI Toolkit manager the scene holds; its views come from data/app/Resources/UIToolkit, else blank placeholders.
+            // The UI Toolkit manager the scene holds; its views come from data/app/Resources/UIToolkit (View), else blank placeholders.
             var ui = new GameObject("UI");
             ui.SetActive(false);
             var screensManager = ui.AddComponent<UitkScreensManager>();
             Set(screensManager, "panelSettings", ScriptableObject.CreateInstance<PanelSettings>());
             foreach (var asset in new[] { "modalBackgroundAsset", "fullScreenLoadingAsset", "defaultTooltip", "toast", "toastContainer" })
             {
-                var tree = Resources.Load<VisualTreeAsset>("UIToolkit/" + asset) ?? ScriptableObject.CreateInstance<VisualTreeAsset>();
-                tree.name = asset;
-                Set(screensManager, asset, tree);
+                Set(screensManager, asset, View(asset));
             }
-            Set(screensManager, "screenPrefabs", Array.Empty<UitkScreen>());
-            Set(screensManager, "dialogAssets", Array.Empty<VisualTreeAsset>());
-            Set(screensManager, "composers", Array.Empty<UitkComposer>());
+            // The manager's lists: a prefab per screen and composer type, a template per dialog type (named after it). Prefabs are
+            // assets, not scene objects: they sit under an inactive holder, so only their instances wake.
+            var types = typeof(UitkScreen).Assembly.GetTypes().Where(t => !t.IsAbstract && !t.IsGenericTypeDefinition).ToArray();
+            var prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            Set(screensManager, "screenPrefabs", types.Where(t => t.IsSubclassOf(typeof(UitkScreen))).Select(t => (UitkScreen)Prefab(prefabs, t)).ToArray());
+            Set(screensManager, "dialogAssets", types.Where(t => t.IsSubclassOf(typeof(UitkDialog))).Select(t => View(t.Name)).ToArray());
+            Set(screensManager, "composers", types.Where(t => t.IsSubclassOf(typeof(UitkComposer))).Select(t => (UitkComposer)Prefab(prefabs, t)).ToArray());
             ui.SetActive(true);
 
+            new GameObject("EventSystem", typeof(EventSystem), typeof(InputSystemUIInputModule));
             var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
             var uiController = new GameObject(UIControllerObjectName);
             var splash = new GameObject("Preloader", typeof(RectTransform));
@@ -99,6 +115,46 @@ namespace Sydenor.Player
             Set(preloader, "minimumLogoDelay", 1f);
             splash.SetActive(true);
             return preloader;
+        }
+
+        /// <summary>
+        /// A screen's or composer's prefab: the component with its serialized fields as the scene holds them. Its own view
+        /// (a screen's screenAsset, a composer's document) is Resources/UIToolkit/&lt;Type&gt;.uxml, any other template field
+        /// &lt;Type&gt;.&lt;field&gt;.uxml, else a blank placeholder; serialized arrays and lists start empty, as a scene loads them.
+        /// A composer draws into a screen-sized render texture.
+        /// </summary>
+        private static Component Prefab(GameObject holder, Type type)
+        {
+            var go = new GameObject(type.Name);
+            go.transform.SetParent(holder.transform, false);
+            var component = go.AddComponent(type);
+            if (component is UitkComposer)
+            {
+                var document = go.AddComponent<UIDocument>();
+                var panel = ScriptableObject.CreateInstance<PanelSettings>();
+                panel.targetTexture = new RenderTexture(Screen.width, Screen.height, 24);
+                document.panelSettings = panel;
+                document.visualTreeAsset = View(type.Name);
+            }
+            for (var t = type; t != typeof(MonoBehaviour); t = t.BaseType!)
+            {
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null || f.IsDefined(typeof(NonSerializedAttribute)) || f.IsInitOnly) continue;
+                    if (f.FieldType == typeof(VisualTreeAsset)) f.SetValue(component, View(f.Name == "screenAsset" ? type.Name : type.Name + "." + f.Name));
+                    else if (f.FieldType.IsArray && f.GetValue(component) == null) f.SetValue(component, Array.CreateInstance(f.FieldType.GetElementType()!, 0));
+                    else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>) && f.GetValue(component) == null)
+                        f.SetValue(component, Activator.CreateInstance(f.FieldType));
+                }
+            }
+            return component;
+        }
+
+        private static VisualTreeAsset View(string name)
+        {
+            var tree = Resources.Load<VisualTreeAsset>("UIToolkit/" + name) ?? ScriptableObject.CreateInstance<VisualTreeAsset>();
+            tree.name = name;
+            return tree;
         }
 
         private static T Child<T>(GameObject parent, string name) where T : Component

@@ -1,0 +1,333 @@
+// The player's stand-in for the devices and the display that are not here: a mouse, a keyboard and a screen. It reads commands,
+// one a line, and plays each on the top screen of the app's stack, or on its open dialog, as the devices would:
+//   click NAME       the pointer pressed on the object (uGUI) or element (UI Toolkit) of that name, released a frame later
+//   type NAME TEXT   the text field of that name focused, its text set, the edit ended
+//   key KEY          one key pressed and released through the Input System keyboard (Enter/Return, Escape, Tab, Space,
+//                    Backspace, Up/Down/Left/Right, A-Z, F1-F12)
+//   wait SECONDS     frames run for that long
+//   show             the visible texts of the top screen and its dialog, and what can be clicked ([click]) or typed in ([type])
+//   quit             the app quits
+// After each command frames run until the app settles (nothing posted to the main thread for half a second) or five seconds
+// pass, so that what the command started shows before the next one. Lines that are blank or start with # are skipped.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Threading;
+using PeldaRia.UI.Dialogs;
+using Sydenor.UI;
+using Sydenor.UI.Common.Dialog;
+using Sydenor.UI.Common.ScreenSystem;
+using Sydenor.UI.UIToolkit;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.Controls;
+using UnityEngine.InputSystem.LowLevel;
+using UnityEngine.UIElements;
+
+namespace Sydenor.Player
+{
+    public sealed class Commands
+    {
+        private const float Quiet = 0.5f, Bound = 5f;
+        private static readonly Type[] ClickEvents =
+            { typeof(ClickEvent), typeof(PointerDownEvent), typeof(PointerUpEvent), typeof(MouseDownEvent), typeof(MouseUpEvent), typeof(NavigationSubmitEvent) };
+
+        private readonly ConcurrentQueue<string> lines = new();
+        private readonly Mouse mouse = InputSystem.AddDevice<Mouse>();
+        private readonly Keyboard keyboard = InputSystem.AddDevice<Keyboard>();
+        private Action secondHalf;
+        private float waitUntil, settleUntil, quietSince;
+        private long work = -1;
+
+        /// <summary>
+        /// Commands from the script's lines, else from standard input as they come (none once it is closed).
+        /// </summary>
+        public Commands(IEnumerable<string> script)
+        {
+            if (script != null)
+            {
+                foreach (var line in script) lines.Enqueue(line);
+                return;
+            }
+            new Thread(() =>
+            {
+                for (string line; (line = Console.In.ReadLine()) != null;) lines.Enqueue(line);
+            }) { IsBackground = true }.Start();
+        }
+
+        /// <summary>
+        /// Called between frames: plays the second half of a click or key press, else the next command once the last has settled.
+        /// </summary>
+        public void Step()
+        {
+            var now = Time.unscaledTime;
+            var posted = UnityEngine.Player.MainThreadWork;
+            if (posted != work)
+            {
+                // The first call comes with the app's first screen: the start settles as a command does.
+                if (work < 0) settleUntil = now + Bound;
+                work = posted;
+                quietSince = now;
+            }
+            if (secondHalf != null)
+            {
+                var half = secondHalf;
+                secondHalf = null;
+                half();
+                settleUntil = now + Bound;
+                return;
+            }
+            if (now < waitUntil || now < settleUntil && now - quietSince < Quiet || !lines.TryDequeue(out var line)) return;
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#")) return;
+            Say("> " + line);
+            quietSince = now;
+            settleUntil = now + Bound;
+            var parts = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            var arg = parts.Length > 1 ? parts[1] : null;
+            switch (parts[0].ToLowerInvariant())
+            {
+                case "click" when arg != null: Click(arg); break;
+                case "type" when arg != null: Type(arg, parts.Length > 2 ? parts[2] : ""); break;
+                case "key" when arg != null: Key(arg); break;
+                case "wait" when float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out var seconds):
+                    settleUntil = waitUntil = now + seconds;
+                    break;
+                case "show": Show(); break;
+                case "quit": Application.Quit(); break;
+                default: Say($"unknown command \"{line}\" (click NAME, type NAME TEXT, key KEY, wait SECONDS, show, quit)"); break;
+            }
+        }
+
+        internal static void Say(string text) => Console.WriteLine($"{DateTime.Now:HH:mm:ss.fff} PLAYER {text}");
+
+        /// <summary>
+        /// The top screen of the app's stack, with its open dialog if it has one: a UI Toolkit screen's modal dialog, or the
+        /// dialogs view of a uGUI screen that holds a dialog. Clicks and typing reach the dialog alone while it is open.
+        /// </summary>
+        private static (IScreen screen, object root, object dialog) Top()
+        {
+            var screen = UIController.Instance ? UIController.Instance.ScreenStack?.TopScreen : null;
+            switch (screen)
+            {
+                case null: return default;
+                case UitkScreen uitk: return (screen, uitk.RootVisualElement, uitk.CurrentDialog?.Root.parent);
+            }
+            GameObject dialog = null;
+            foreach (Transform child in screen.transform)
+            {
+                if (child.gameObject.activeSelf && (child.GetComponent<Design3DialogsView>() is { IsDialogActive: true } ||
+                                                    child.GetComponent<UIDialogsView>() && child.childCount > 0))
+                    dialog = child.gameObject;
+            }
+            return (screen, screen.gameObject, dialog);
+        }
+
+        private void Click(string name)
+        {
+            switch (Find(name, false))
+            {
+                case GameObject go:
+                    var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = mouse.position.ReadValue() };
+                    Press(1);
+                    Send<IPointerEnterHandler>(go, h => h.OnPointerEnter(data));
+                    Send<IPointerDownHandler>(go, h => h.OnPointerDown(data));
+                    secondHalf = () =>
+                    {
+                        Press(0);
+                        if (!go) return;
+                        Send<IPointerUpHandler>(go, h => h.OnPointerUp(data));
+                        Send<IPointerClickHandler>(go, h => h.OnPointerClick(data));
+                    };
+                    break;
+                case VisualElement ve:
+                    var at = ve.worldBound.center;
+                    InputState.Change(mouse.position, new Vector2(at.x, Screen.height - at.y));
+                    Press(1);
+                    Dispatch(ve, PointerDownEvent.GetPooled(at, 0, 1), MouseDownEvent.GetPooled(at));
+                    if (ve.focusable) ve.Focus();
+                    secondHalf = () =>
+                    {
+                        Press(0);
+                        Dispatch(ve, PointerUpEvent.GetPooled(at), MouseUpEvent.GetPooled(at), ClickEvent.GetPooled(at));
+                    };
+                    break;
+            }
+        }
+
+        private void Type(string name, string text)
+        {
+            switch (Find(name, true))
+            {
+                case GameObject go:
+                    var field = go.GetComponent<TMP_InputField>();
+                    field.OnPointerClick(new PointerEventData(EventSystem.current));
+                    field.text = text;
+                    field.DeactivateInputField();
+                    break;
+                case TextField textField:
+                    textField.Focus();
+                    textField.value = text;
+                    textField.Blur();
+                    break;
+                case IntegerField integerField when int.TryParse(text, out var number):
+                    integerField.Focus();
+                    integerField.value = number;
+                    integerField.Blur();
+                    break;
+                case IntegerField:
+                    Say($"\"{text}\" is not a whole number");
+                    break;
+            }
+        }
+
+        private void Key(string key)
+        {
+            var control = key.ToLowerInvariant() switch
+            {
+                "return" => "enter",
+                "esc" => "escape",
+                "up" or "down" or "left" or "right" => key + "Arrow",
+                _ => key,
+            };
+            if (keyboard[control] is not ButtonControl button)
+            {
+                Say($"no key \"{key}\" on the keyboard");
+                return;
+            }
+            InputState.Change(button, 1f);
+            secondHalf = () => InputState.Change(button, 0f);
+        }
+
+        private void Press(float value)
+        {
+            InputState.Change(mouse.press, value);
+            InputState.Change(mouse.leftButton, value);
+        }
+
+        private static void Dispatch(VisualElement target, params EventBase[] events)
+        {
+            foreach (var e in events)
+            {
+                using (e)
+                {
+                    e.target = target;
+                    target.SendEvent(e);
+                }
+            }
+        }
+
+        // Sends a pointer event as the event system does: to the nearest object, from this one up, that handles it.
+        private static void Send<T>(GameObject go, Action<T> call) where T : class, IEventSystemHandler
+        {
+            for (var t = go.transform; t != null; t = t.parent)
+            {
+                var handlers = t.GetComponents<Component>().OfType<T>().Where(h => h is not Behaviour b || b.isActiveAndEnabled).ToList();
+                if (handlers.Count == 0) continue;
+                foreach (var h in handlers) call(h);
+                return;
+            }
+        }
+
+        /// <summary>
+        /// What the pointer can reach by that name on the top screen or its dialog: the first that can be clicked (or typed in).
+        /// </summary>
+        private static object Find(string name, bool typing)
+        {
+            var (screen, root, dialog) = Top();
+            var found = (dialog ?? root) switch
+            {
+                GameObject go => go.GetComponentsInChildren<Transform>().Select(t => t.gameObject)
+                    .FirstOrDefault(g => g.name == name && Reachable(g) && (typing ? g.GetComponent<TMP_InputField>() != null : Clickable(g))),
+                VisualElement ve => ve.Query<VisualElement>(name).ToList().FirstOrDefault(e => Displayed(e) && (typing ? Typable(e) : Clickable(e))),
+                _ => (object)null,
+            };
+            if (found == null) Say(screen == null ? "no screen yet" : $"no \"{name}\" to {(typing ? "type in" : "click")} on {screen.GetType().Name}");
+            return found;
+        }
+
+        private static bool Reachable(GameObject go)
+        {
+            for (var t = go.transform; t != null; t = t.parent)
+            {
+                if (t.GetComponent<CanvasGroup>() is { } group && (!group.blocksRaycasts || group.alpha <= 0)) return false;
+            }
+            return go.activeInHierarchy;
+        }
+
+        private static bool Clickable(GameObject go) =>
+            go.GetComponents<Component>().Any(c => c is IPointerClickHandler or IPointerDownHandler or IPointerUpHandler && (c is not Behaviour b || b.isActiveAndEnabled)
+                                                   && (c is not UnityEngine.UI.Selectable s || s.IsInteractable()));
+
+        private static bool Displayed(VisualElement e)
+        {
+            for (; e != null; e = e.hierarchy.parent)
+            {
+                if (e.style.display.value == DisplayStyle.None || e.style.visibility.value == Visibility.Hidden) return false;
+            }
+            return true;
+        }
+
+        private static bool Clickable(VisualElement e) => e.enabledInHierarchy && ClickEvents.Any(e.HasCallback);
+
+        private static bool Typable(VisualElement e) => e.enabledInHierarchy && e is TextField or IntegerField;
+
+        /// <summary>
+        /// Prints the top screen and its dialog as the screen shows them: each visible text in quotes, each object or element that
+        /// can be clicked as [click] NAME, each text field as [type] NAME, nested under what holds them. Outside an open dialog
+        /// only texts are marked, since the dialog takes the clicks.
+        /// </summary>
+        private static void Show()
+        {
+            var (screen, root, dialog) = Top();
+            if (screen == null)
+            {
+                Say("no screen yet");
+                return;
+            }
+            Say("show " + screen.GetType().Name);
+            if (root is GameObject go) Show(go.transform, dialog, 1, dialog == null);
+            else if (root is VisualElement ve) Show(ve, dialog, 1, dialog == null);
+        }
+
+        private static void Show(Transform t, object dialog, int depth, bool reach)
+        {
+            var group = t.GetComponent<CanvasGroup>();
+            if (!t.gameObject.activeSelf || group != null && group.alpha <= 0) return;
+            reach = (reach || ReferenceEquals(t.gameObject, dialog)) && (group == null || group.blocksRaycasts);
+            var words = new List<string>();
+            if (reach && t.GetComponent<TMP_InputField>() is { } field && field.IsInteractable()) words.Add("[type] " + t.name);
+            else if (reach && Clickable(t.gameObject)) words.Add("[click] " + t.name);
+            if (t.GetComponent<TMP_Text>() is { isActiveAndEnabled: true } text && !string.IsNullOrWhiteSpace(text.text)) words.Add(Quote(text.text));
+            depth = Line(words, depth);
+            foreach (Transform child in t) Show(child, dialog, depth, reach);
+        }
+
+        private static void Show(VisualElement e, object dialog, int depth, bool reach)
+        {
+            if (e.style.display.value == DisplayStyle.None || e.style.visibility.value == Visibility.Hidden) return;
+            reach |= ReferenceEquals(e, dialog);
+            var words = new List<string>();
+            var name = string.IsNullOrEmpty(e.name) ? "(" + e.GetType().Name + ")" : e.name;
+            if (reach && Typable(e)) words.Add("[type] " + name);
+            else if (reach && Clickable(e)) words.Add("[click] " + name);
+            if (e is TextElement text && !string.IsNullOrWhiteSpace(text.text)) words.Add(Quote(text.text));
+            else if (e is TextField field) words.Add(Quote(field.value ?? ""));
+            depth = Line(words, depth);
+            foreach (var child in e.hierarchy.Children()) Show(child, dialog, depth, reach);
+        }
+
+        private static int Line(List<string> words, int depth)
+        {
+            if (words.Count == 0) return depth;
+            Say("show " + new string(' ', 2 * depth) + string.Join(" ", words));
+            return depth + 1;
+        }
+
+        private static string Quote(string text) => "\"" + text.Replace("\r", "").Replace("\n", " ") + "\"";
+    }
+}
