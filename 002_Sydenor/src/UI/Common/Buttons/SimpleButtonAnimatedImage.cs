@@ -31,7 +31,7 @@ namespace Sydenor.UI.Common.Buttons
             // The static icon is made transparent so only the animation shows. With hover colours
             // present the clear colour goes into the fourth colour slot, because RefreshColors
             // would otherwise overwrite a direct Image colour.
-            var hoverColors = this.SimpleButton.HoverColors();
+            var hoverColors = this.SimpleButton.HoverColors(false);
             if (hoverColors != null)
             {
                 hoverColors.ButtonColors = hoverColors.ButtonColors.With(null, null, null, new Styles.StateColors(Color.clear));

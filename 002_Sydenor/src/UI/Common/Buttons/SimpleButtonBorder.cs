@@ -63,7 +63,7 @@ namespace Sydenor.UI.Common.Buttons
             this.UpdateBorderTexture();
 
             // Hover colours are reapplied so the new border gets the hover or rest border colour.
-            this.SimpleButton.HoverColors()?.RefreshColors();
+            this.SimpleButton.HoverColors(false)?.RefreshColors();
             this.LayoutChildren();
         }
 

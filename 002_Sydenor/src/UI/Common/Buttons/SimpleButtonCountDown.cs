@@ -46,7 +46,7 @@ namespace Sydenor.UI.Common.Buttons
             this.view = UIRect.Create<CountdownView>(this.transform, "countdownView");
             this.view.Ding = this.OnDing;
 
-            this.SimpleButton.HoverColors()?.RefreshColors();
+            this.SimpleButton.HoverColors(false)?.RefreshColors();
         }
 
         protected override void LayoutChildren()

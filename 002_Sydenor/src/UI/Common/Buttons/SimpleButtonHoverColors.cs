@@ -115,19 +115,19 @@ namespace Sydenor.UI.Common.Buttons
             // The background follows the hover state even when text and icon are hidden.
             this.SimpleButton.BackgroundColor = this.hoverState ? this.ButtonColors.Background.Hover : this.ButtonColors.Background.Rest;
 
-            var border = this.SimpleButton.Border();
+            var border = this.SimpleButton.Border(false);
             if (border)
             {
                 border.Color = this.hoverState ? this.ButtonColors.Border.Hover : this.ButtonColors.Border.Rest;
             }
 
-            var spinner = this.SimpleButton.Spinner();
+            var spinner = this.SimpleButton.Spinner(false);
             if (spinner)
             {
                 spinner.Color = this.ButtonColors.Spinner;
             }
 
-            var countDown = this.SimpleButton.CountDown();
+            var countDown = this.SimpleButton.CountDown(false);
             if (countDown)
             {
                 // The countdown always uses the rest text colour and ignores hover.
