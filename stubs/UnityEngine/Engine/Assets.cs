@@ -253,6 +253,12 @@ namespace UnityEngine
             {
                 if (cache.TryGetValue((path, systemTypeInstance), out var hit) && hit) return hit;
                 var o = Files(path).Select(f => FromFile(f, systemTypeInstance)).FirstOrDefault(x => x is not null);
+                // The app's art is not part of the project: a missing image is a blank placeholder.
+                if (o is null && systemTypeInstance != typeof(Object) && (systemTypeInstance == typeof(Sprite) || systemTypeInstance.IsAssignableFrom(typeof(Texture2D))))
+                {
+                    var tex = new Texture2D(2, 2) { name = Path.GetFileName(path) };
+                    o = systemTypeInstance == typeof(Sprite) ? Sprite.Create(tex, new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f)) : tex;
+                }
                 if (o is not null) cache[(path, systemTypeInstance)] = o;
                 return o;
             }
