@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using ArApp.Bff.Client;
 using Sydenor.Backend.Auth;
+using Sydenor.Backend.Auth.AuthService;
 using Sydenor.Backend.Http;
 using Sydenor.Backend.Translation;
 
@@ -51,7 +52,7 @@ namespace Sydenor.Backend.Http.RequestManager
         private readonly IOAuthTokenContainer tokenContainer;
         private readonly Lazy<HttpClient> client;
 
-        public HttpRequestManager(IHttpClientFactory httpClientFactory, IOAuthTokenContainer tokenContainer)
+        public HttpRequestManager(IHttpClientFactory httpClientFactory, IOAuthTokenProvider tokenContainer)
         {
             this.tokenContainer = tokenContainer;
             client = new Lazy<HttpClient>(() => httpClientFactory.CreateWithUA());
