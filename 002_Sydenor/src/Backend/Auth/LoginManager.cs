@@ -127,15 +127,16 @@ namespace Sydenor.Backend.Auth
                 var user = await userProfileManager.InitAsync(ProfileLoadAttempts)
                            ?? throw new InvalidOperationException("The user profile could not be loaded");
                 await featureFlagManager.InitAsync(user);
+                // Before the container's settings manager reads the user's local settings, which it keeps and saves again.
+                if (rememberMe)
+                    Remember(user, tokenService.RefreshToken);
+                else
+                    RemoveRememberMe(user.FirebaseUid);
                 userContainer.Configure(user, featureFlagManager);
                 userContainer.Init();
 
                 LoggedUserFirebaseUid = user.FirebaseUid;
                 userDao.LastLoggedUserFirebaseUid = user.FirebaseUid;
-                if (rememberMe)
-                    Remember(user, tokenService.RefreshToken);
-                else
-                    RemoveRememberMe(user.FirebaseUid);
                 Log.Info("User {FirebaseUid} logged in", user.FirebaseUid);
                 return user;
             }
