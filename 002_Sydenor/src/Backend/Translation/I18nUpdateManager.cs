@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Caliburn.Micro;
 using JetBrains.Annotations;
 using NLog;
 using Sydenor.Backend.Http.RequestManager;
@@ -12,7 +11,7 @@ namespace Sydenor.Backend.Translation
 {
     /// <summary>
     /// Loads the texts from the back end at the first refresh and then once an hour; a failed
-    /// load is tried again at the next refresh. Open screens are told to translate again.
+    /// load is tried again at the next refresh.
     /// </summary>
     [UsedImplicitly]
     public class I18nUpdateManager : IRefreshable
@@ -21,14 +20,12 @@ namespace Sydenor.Backend.Translation
         private static readonly TimeSpan UpdatePeriod = TimeSpan.FromHours(1);
 
         private readonly IHttpRequestManager requestManager;
-        private readonly IEventAggregator messenger;
         private DateTime lastUpdateUtc = DateTime.MinValue;
         private bool running;
 
-        public I18nUpdateManager(IHttpRequestManager requestManager, IEventAggregator messenger)
+        public I18nUpdateManager(IHttpRequestManager requestManager)
         {
             this.requestManager = requestManager;
-            this.messenger = messenger;
         }
 
         public async Task RefreshAsync()
@@ -43,7 +40,6 @@ namespace Sydenor.Backend.Translation
                 {
                     I18n.Instance.SetTranslations(translations);
                     lastUpdateUtc = DateTime.UtcNow;
-                    messenger?.PublishOnUIThread(new SelectedLanguageChangedMessage(I18n.Instance.Lang));
                 }
             }
             catch (Exception e)
