@@ -37,7 +37,9 @@ namespace UnityEngine
         public static bool isPlaying => true;
         public static bool isMobilePlatform => platform is RuntimePlatform.Android or RuntimePlatform.IPhonePlayer;
         public static int targetFrameRate { get; set; } = -1;
-        public static NetworkReachability internetReachability => System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable() ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
+        // Any interface that is up counts, loopback too: the app's servers may be stand-ins on this machine.
+        public static NetworkReachability internetReachability => System.Linq.Enumerable.Any(System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces(),
+            i => i.OperationalStatus == System.Net.NetworkInformation.OperationalStatus.Up) ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
 
         public static event Action quitting;
         public static event Action<string> deepLinkActivated;
