@@ -471,6 +471,8 @@ namespace ArApp.Bff.Client
         Task<ReverseTrialContractData> GetReverseTrialAsync(CancellationToken ct = default);
         Task<ReverseTrialContractData> SendDistanceRiddenAsync(int meters, CancellationToken ct = default);
         Task<DailyPassContractData> GetDailyPassAsync(CancellationToken ct = default);
+        Task<SubscriptionContractData> GetSubscriptionAsync(CancellationToken ct = default);
+        Task<DeviceSubscriptionContractData> GetDeviceSubscriptionAsync(string deviceId, CancellationToken ct = default);
     }
     public interface IBffTutorialRideClient
     {
@@ -500,6 +502,8 @@ namespace ArApp.Bff.Client
         public Task<ReverseTrialContractData> GetReverseTrialAsync(CancellationToken ct = default) => Get<ReverseTrialContractData>("subscription/reverse-trial", ct);
         public Task<ReverseTrialContractData> SendDistanceRiddenAsync(int meters, CancellationToken ct = default) => Post<ReverseTrialContractData>("subscription/reverse-trial/distance", new { meters }, ct);
         public Task<DailyPassContractData> GetDailyPassAsync(CancellationToken ct = default) => Get<DailyPassContractData>("subscription/daily-pass", ct);
+        public Task<SubscriptionContractData> GetSubscriptionAsync(CancellationToken ct = default) => Get<SubscriptionContractData>("subscription", ct);
+        public Task<DeviceSubscriptionContractData> GetDeviceSubscriptionAsync(string deviceId, CancellationToken ct = default) => Get<DeviceSubscriptionContractData>($"subscription/devices/{Seg(deviceId)}", ct);
         public Task<List<PersonalRecordContractData>> GetPersonalRecordsAsync(CancellationToken ct = default) => Get<List<PersonalRecordContractData>>("personal-records", ct);
         public Task<List<NotificationContractData>> GetNotificationCenterAsync(DateTime createdBefore, int offset, int limit, CancellationToken ct = default) =>
             Get<List<NotificationContractData>>("notifications", ct, new { createdBefore, offset, limit });

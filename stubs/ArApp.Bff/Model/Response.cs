@@ -22,6 +22,15 @@ namespace ArApp.Bff.Model.Response
         public bool IsActive { get; set; }
         public long RemainingSeconds { get; set; }
     }
+    public class SubscriptionContractData
+    {
+        public DateTime? ValidUntil { get; set; }
+        public bool HasAvailableSubscription { get; set; }
+        public bool IsPaused { get; set; }
+        public bool IsInTrial { get; set; }
+        public bool IsYearlySubscription { get; set; }
+    }
+    public class DeviceSubscriptionContractData { public bool IsAllowed { get; set; } }
     public class CareerSubLevelContractData
     {
         public string BadgeUrl { get; set; }

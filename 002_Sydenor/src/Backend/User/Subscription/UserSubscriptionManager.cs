@@ -10,11 +10,12 @@ using PeldaRia.Utils.Clocks;
 namespace Sydenor.Backend.User.Subscription
 {
     /// <summary>
-    /// Holds the user's subscription. The subscription server is not part of this build: the
-    /// state it reads is unpaid, with the device limit asked of IDeviceSubscriptionManager.
+    /// Holds the user's subscription as the back end tells it, with the device limit asked of
+    /// IDeviceSubscriptionManager.
     /// </summary>
     public class UserSubscriptionManager : IUserSubscriptionManager
     {
+        private readonly IBffSubscriptionClient bffSubscriptionClient;
         private readonly IDeviceSubscriptionManager deviceSubscriptionManager;
         private readonly ICurrentDateTimeProvider dateTimeProvider;
 
@@ -23,6 +24,7 @@ namespace Sydenor.Backend.User.Subscription
         public UserSubscriptionManager(IBffSubscriptionClient bffSubscriptionClient, IOAuthTokenProvider authTokenProvider, IDeviceSubscriptionManager deviceSubscriptionManager,
             ICurrentDateTimeProvider dateTimeProvider, IClock clock, ISydenorCacheBuilderFactory cacheBuilderFactory)
         {
+            this.bffSubscriptionClient = bffSubscriptionClient;
             this.deviceSubscriptionManager = deviceSubscriptionManager;
             this.dateTimeProvider = dateTimeProvider;
         }
@@ -34,8 +36,11 @@ namespace Sydenor.Backend.User.Subscription
                 return UserSubscription;
             }
 
+            var data = await bffSubscriptionClient.GetSubscriptionAsync();
             var deviceAllowed = await deviceSubscriptionManager.GetDeviceAllowedAsync();
-            UserSubscription = UserSubscription.Unpaid(dateTimeProvider.GetNow(), deviceAllowed);
+            UserSubscription = data == null
+                ? UserSubscription.Unpaid(dateTimeProvider.GetNow(), deviceAllowed)
+                : new UserSubscription(dateTimeProvider.GetNow(), data.ValidUntil, data.HasAvailableSubscription, data.IsPaused, data.IsInTrial, data.IsYearlySubscription, deviceAllowed);
             IoC.Get<IEventAggregator>()?.PublishOnUIThread(new UserSubscriptionUpdatedMessage(UserSubscription));
             return UserSubscription;
         }
