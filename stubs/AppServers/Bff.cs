@@ -1,0 +1,273 @@
+// Part of the server stand-in (see Program.cs): the backend-for-frontend. Every request the app sends (the client library's,
+// stubs/ArApp.Bff/PATHS.md, and the app's own gateway operations) is answered from JSON files:
+//   data/accounts/<user>/<path>.json   the signed-in user's own answer, else
+//   data/bff/<path>.json               the shared one,
+// where <path> is first the request path with its query values as folders, the longest run of them first
+// (content/path=DashboardScreen/active-tab=HomeTab), then the plain path, then the route's template
+// (multiplayer/routes/{routeId}/endpoint answers every route). With no file the route's empty answer of the right shape
+// is given. PUT and PATCH merge their JSON body into the path's answer (a null removes a field), DELETE
+// removes it; POST answers from the files and changes nothing. The subscription is unpaid and the device limit refuses:
+// billing and licence, answered here and by no file.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Http;
+
+namespace Sydenor.AppServers
+{
+    public sealed class Bff
+    {
+        // "METHOD template empty-answer"; "-" answers no content. Anonymous requests are taken on the paths of AnonymousPaths only.
+        private static readonly string[] Routes =
+        {
+            // The client library's requests (stubs/ArApp.Bff/PATHS.md).
+            "GET activities/signed-url {}", "GET activities/{activitySessionId}/media/signed-url -", "GET activities/{activitySessionId}/media []",
+            "GET activities/{activityId}/virtual-partner {}", "POST activities/{activityId}/media -",
+            "GET career/visited-countries []",
+            "GET challenges []", "GET challenges/{challengeId} {}", "POST challenges/{challengeId}/registration -", "DELETE challenges/{challengeId}/registration -",
+            "GET content {}", "GET content/load-more []", "GET content/new/avatar-parts {\"items\":[]}", "GET content/new/challenges {\"items\":[]}",
+            "GET content/new/events {\"items\":[]}", "GET content/new/routes {\"items\":[]}", "GET content/new/training-plans {\"items\":[]}",
+            "GET content/new/workouts {\"items\":[]}",
+            "GET events []", "GET events/{eventId} {}", "GET events/{eventId}/start-list []", "POST events/{eventId}/registration {}",
+            "DELETE events/{eventId}/registration {}", "GET events/invitations []", "GET events/invitations/{invitationId} {}",
+            "GET events/invitations/count 0", "POST events/invitations/{invitationId}/reject true",
+            "POST feature-flags {}", "POST feature-flags/{flag}",
+            "GET featured/home []", "GET featured/workouts []",
+            "POST friends/requests -", "POST friends/requests/{requestId}/accept {}", "POST friends/requests/{requestId}/reject -",
+            "GET friends/{friendUid} {}", "GET friends/count {}", "GET friends []",
+            "GET global-challenge {}", "POST global-challenge/registration -", "POST global-challenge/rewards/claim -", "GET global-challenge/leaderboard {}",
+            "GET long-term-challenge {}",
+            "GET misc/settings-hints []", "GET misc/whats-new []",
+            "GET multiplayer/events/{eventId}/endpoint {}", "GET multiplayer/routes/{routeId}/endpoint {}",
+            "GET notifications []", "POST notifications/seen -", "POST notifications/{notificationId}/impression -",
+            "GET personal-records []",
+            "GET quests []", "POST quests/{questId}/claim -",
+            "GET ratebox {}", "POST ratebox/rating {}",
+            "GET recommendations/ride-next {}", "POST recommendations/interactions/detail-view -", "POST recommendations/interactions/view-port -",
+            "GET routes []", "GET routes/{routeId} {}", "GET routes/tags []", "GET routes/countries []", "POST routes/{routeId}/rating -",
+            "GET routes/search {}", "GET routes/search/list []", "GET routes/collections []", "GET routes/collections/global []",
+            "GET routes/collections/{slug} {}", "POST routes/collections/{slug}/routes -", "DELETE routes/collections/{slug}/routes/{routeId} -",
+            "GET routes/{routeId}/segments []", "GET routes/{routeId}/virtual-partners {}", "GET routes/segments/{segmentId}/expected-result {}",
+            "GET routes/segments/trophies []", "GET routes/{routeId}/pace-partners {}",
+            "GET spotlight {}", "GET spotlight/swimlane {}", "GET spotlight/challenges []", "GET spotlight/routes []", "GET spotlight/events []",
+            "GET spotlight/workouts []", "GET spotlight/training-plans []", "GET spotlight/rewards []",
+            "GET training-calendar/today {}",
+            "GET training-plans []", "GET training-plans/tags []", "GET training-plans/{trainingPlanId} {}",
+            "POST training-plans/{trainingPlanId}/registration {}", "DELETE training-plans/{trainingPlanId}/registration {}",
+            "GET trial-challenge/tasks {}", "POST trial-challenge/tasks/{taskId}/completed -",
+            "GET tutorial-ride {}",
+            "GET user/data-store {}", "PUT user/data-store -", "GET user/statistics {}", "PUT user/status -",
+            "GET weekly-goals {}", "POST weekly-goals/{weeklyGoalId}/claim -",
+            "GET workouts/tags []", "GET workouts []", "GET workouts/{workoutId} {}", "POST workouts/import {}", "PUT workouts/{workoutId} -",
+            "DELETE workouts/{workoutId} -", "PUT workouts/collections/{collectionSlug} -", "PUT workouts/{workoutId}/route -",
+            "POST workouts/external-sync/{providerId} -", "POST workouts/workout-of-the-day/sync -", "GET workouts/search {}",
+            "GET wallet/balance {}", "POST wallet/charges {}",
+            "GET subscription", "GET subscription/devices/{deviceId}",
+            "GET subscription/reverse-trial {}", "POST subscription/reverse-trial/distance {}", "GET subscription/daily-pass {}",
+            "GET terms-of-service/latest-consent-overview {}", "PUT terms-of-service/consents/confirm -",
+            // The app's own gateway operations.
+            "GET localization-resources []", "GET app-versions {}", "POST user/email/check-state",
+            "GET user/profile {}", "PATCH user/profile {}", "GET users/{firebaseUid}", "GET users", "GET user/zones []",
+            "GET user/ftp/estimate 0", "POST user/ftp/reset -", "POST activities -",
+            "GET avatars/presets {}", "GET avatars/presets/available {}", "GET avatars/genders {}", "PUT avatars {}", "GET avatars/{firebaseUid} {}",
+            "GET avatars/parts {}", "GET avatars/parts/categories {}", "GET avatars/parts/categories/{categoryId} {}", "GET avatars/parts/category-types {}",
+            "GET providers/strava/live-segments/routes/{routeId} {}",
+            "GET recommendation/next-routes {}", "GET recommendation/next-workouts {}", "GET recommendation/routes-to-item {}",
+            "GET recommendation/routes-to-user {}", "GET recommendation/workouts-to-user {}",
+            "GET career/levels []", "GET career/user-overview {}", "GET career/user-status {}",
+            "GET routes/trending []", "GET routes/riders/count {}",
+            // The signed upload addresses this program hands out.
+            "PUT uploads/{id} -", "GET uploads/{id}"
+        };
+
+        private static readonly HashSet<string> AnonymousPaths = new HashSet<string> { "localization-resources", "app-versions", "user/email/check-state", "uploads/{id}" };
+
+        private readonly DataFolder data;
+        private readonly Tokens tokens;
+        private readonly string baseUrl;
+        private readonly ConcurrentDictionary<string, byte[]> uploads = new ConcurrentDictionary<string, byte[]>();
+
+        public Bff(DataFolder data, Tokens tokens, Uri baseUrl)
+        {
+            this.data = data;
+            this.tokens = tokens;
+            this.baseUrl = baseUrl.ToString().TrimEnd('/');
+        }
+
+        public async Task Answer(HttpContext context)
+        {
+            var request = context.Request;
+            var path = request.Path.Value?.Trim('/') ?? "";
+            var user = tokens.UserOf(context, out var refused);
+            var route = Match(request.Method == "HEAD" ? "GET" : request.Method, path);
+            if (refused || route != null && user == null && !AnonymousPaths.Contains(route.Template))
+            {
+                await Send(context, StatusCodes.Status401Unauthorized, "{\"code\":\"UNAUTHORIZED\",\"message\":\"No access token of this server\"}");
+                return;
+            }
+
+            if (route == null)
+            {
+                await Send(context, StatusCodes.Status404NotFound, $"{{\"code\":\"NOT_FOUND\",\"message\":\"No route {request.Method} {path}\"}}");
+                return;
+            }
+
+            var segments = path.Split('/');
+            string Value(string name) => segments[Array.IndexOf(route.Segments, "{" + name + "}")];
+            switch (route.Method + " " + route.Template)
+            {
+                case "GET subscription":
+                    // Billing: no payment is made here, so the user is unpaid.
+                    await Send(context, 200, "{\"validUntil\":null,\"hasAvailableSubscription\":false,\"isPaused\":false,\"isInTrial\":false,\"isYearlySubscription\":false}");
+                    return;
+                case "GET subscription/devices/{deviceId}":
+                    // Licence: the device limit always refuses.
+                    await Send(context, 200, "{\"isAllowed\":false}");
+                    return;
+                case "POST user/email/check-state":
+                    using (var body = await JsonDocument.ParseAsync(request.Body))
+                    {
+                        var email = body.RootElement.GetProperty("email").GetString();
+                        var exists = data.Accounts().Any(a => string.Equals(a.Email, email, StringComparison.OrdinalIgnoreCase));
+                        await Send(context, 200, exists ? "{\"exists\":true}" : "{\"exists\":false}");
+                    }
+
+                    return;
+                case "GET users/{firebaseUid}":
+                    var profile = Find(Value("firebaseUid"), "user/profile", "user/profile", null);
+                    await Send(context, profile == null ? 404 : 200, profile ?? "{\"code\":\"NOT_FOUND\",\"message\":\"No such user\"}");
+                    return;
+                case "GET users":
+                    var name = request.Query["username"].ToString();
+                    var found = data.Accounts().Select(a => Find(a.FirebaseUid, "user/profile", "user/profile", null)).Where(p => p != null)
+                        .Select(p => JsonNode.Parse(p)).Where(p => (p?["username"]?.ToString() ?? "").Contains(name, StringComparison.OrdinalIgnoreCase));
+                    await Send(context, 200, new JsonArray(found.ToArray()).ToJsonString());
+                    return;
+                case "POST feature-flags/{flag}":
+                    // One flag: its value among all flags, else the default value the app sends.
+                    using (var body = await JsonDocument.ParseAsync(request.Body))
+                    {
+                        var flags = JsonNode.Parse(Find(user, "feature-flags", "feature-flags", null) ?? "{}")?.AsObject();
+                        var value = flags != null && flags.TryGetPropertyValue(Value("flag"), out var v) ? v?.ToJsonString() : null;
+                        await Send(context, 200, value ?? (body.RootElement.TryGetProperty("defaultValue", out var d) ? d.GetRawText() : "null"));
+                    }
+
+                    return;
+                case "GET activities/signed-url":
+                    var id = Guid.NewGuid().ToString("N");
+                    await Send(context, 200, $"{{\"uploadUrl\":\"{baseUrl}/uploads/{id}\",\"activityId\":\"{id}\",\"ipAddress\":\"127.0.0.1\"}}");
+                    return;
+                case "GET activities/{activitySessionId}/media/signed-url":
+                    context.Response.ContentType = "text/plain";
+                    await context.Response.WriteAsync($"{baseUrl}/uploads/{Guid.NewGuid():N}");
+                    return;
+                case "PUT uploads/{id}":
+                    using (var copy = new MemoryStream())
+                    {
+                        await request.Body.CopyToAsync(copy);
+                        uploads[Value("id")] = copy.ToArray();
+                    }
+
+                    return;
+                case "GET uploads/{id}":
+                    if (uploads.TryGetValue(Value("id"), out var bytes)) await context.Response.Body.WriteAsync(bytes);
+                    else context.Response.StatusCode = StatusCodes.Status404NotFound;
+                    return;
+            }
+
+            var answer = Find(user, path, route.Template, request.Query) ?? route.Empty;
+            if (request.Method == "PUT" || request.Method == "PATCH")
+            {
+                var merged = Merge(JsonNode.Parse(answer == "-" ? "{}" : answer), await JsonNode.ParseAsync(request.Body));
+                data.Write(user ?? "", path, merged?.ToJsonString() ?? "null");
+                answer = route.Empty == "-" ? "-" : merged?.ToJsonString() ?? "null";
+            }
+            else if (request.Method == "DELETE")
+            {
+                data.Write(user ?? "", path, null);
+                answer = route.Empty;
+            }
+
+            if (answer == "-")
+            {
+                context.Response.StatusCode = StatusCodes.Status204NoContent;
+                return;
+            }
+
+            await Send(context, 200, answer);
+        }
+
+        /// <summary>
+        /// The answer for a path: this run's write, else the first file of the lookup order (see the top of the file), or null.
+        /// </summary>
+        private string Find(string user, string path, string template, IQueryCollection query)
+        {
+            if (data.TryGetWritten(user ?? "", path, out var written))
+            {
+                return written;
+            }
+
+            var pairs = (query ?? new QueryCollection()).Select(q => q.Key + "=" + q.Value).ToList();
+            var forms = Enumerable.Range(0, pairs.Count).Select(n => path + "/" + string.Join("/", pairs.Take(pairs.Count - n)))
+                .Where(f => !f.Contains("..")).Append(path).Append(template).Distinct();
+            return forms.SelectMany(f => user == null ? new[] { "bff/" + f } : new[] { $"accounts/{user}/{f}", "bff/" + f })
+                .Select(f => data.Text(f + ".json")).FirstOrDefault(t => t != null);
+        }
+
+        // JSON merge patch: objects merge field by field (names in any case), a null removes a field, anything else replaces.
+        private static JsonNode Merge(JsonNode target, JsonNode patch)
+        {
+            if (patch is not JsonObject fields)
+            {
+                return patch?.DeepClone();
+            }
+
+            var result = target as JsonObject ?? new JsonObject();
+            foreach (var (key, value) in fields)
+            {
+                var name = result.Select(f => f.Key).FirstOrDefault(k => string.Equals(k, key, StringComparison.OrdinalIgnoreCase)) ?? key;
+                if (value == null) result.Remove(name);
+                else result[name] = Merge(result[name], value);
+            }
+
+            return result;
+        }
+
+        private static Task Send(HttpContext context, int status, string json)
+        {
+            context.Response.StatusCode = status;
+            context.Response.ContentType = "application/json";
+            return context.Response.WriteAsync(json);
+        }
+
+        private static Route Match(string method, string path)
+        {
+            var segments = path.Split('/');
+            return Routes.Select(r => new Route(r)).Where(r => r.Method == method && r.Segments.Length == segments.Length &&
+                                                               r.Segments.Zip(segments).All(p => p.First.StartsWith("{") || p.First == p.Second))
+                .OrderByDescending(r => r.Segments.Count(s => !s.StartsWith("{"))).FirstOrDefault();
+        }
+
+        private sealed class Route
+        {
+            public Route(string line)
+            {
+                var parts = line.Split(' ', 3);
+                Method = parts[0];
+                Template = parts[1];
+                Segments = Template.Split('/');
+                Empty = parts.Length > 2 ? parts[2] : null;
+            }
+
+            public string Method { get; }
+            public string Template { get; }
+            public string[] Segments { get; }
+            public string Empty { get; }
+        }
+    }
+}
