@@ -1,0 +1,58 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using Caliburn.Micro;
+using Sydenor.Backend;
+using Sydenor.Backend.Auth;
+using Sydenor.Backend.Auth.AuthService;
+using Sydenor.Backend.Auth.OAuth2;
+using Sydenor.Backend.User.Subscription;
+using Xunit;
+
+namespace Sydenor.Tests.Backend
+{
+    public class LoginTests
+    {
+        [Fact]
+        public void The_login_manager_signs_in_against_the_server_stand_in()
+        {
+            using var servers = AppServersProcess.Start();
+            var context = SynchronizationContext.Current;
+            try
+            {
+                // The app's back end as the splash starts it; the engine runs frames (main-thread work) while a call is under way.
+                Environment.SetEnvironmentVariable("SYDENOR_PLATFORM", nameof(UnityEngine.RuntimePlatform.WindowsPlayer));
+                UnityEngine.Player.Init(AppServersProcess.NewAppDataFolder());
+                AppBootstrapper.Init();
+                var loginManager = IoC.Get<ILoginManager>();
+
+                var refused = Assert.Throws<OAuth2InvalidGrantException>(() => Run(() => loginManager.LoginByPassword("anna@example.com", "wrong", true)));
+                Assert.Equal("INVALID_PASSWORD", refused.Code);
+                Assert.False(loginManager.IsLogged);
+
+                var user = Run(() => loginManager.LoginByPassword("anna@example.com", "anna-rides-1", true));
+                Assert.Equal("rider-anna", user.FirebaseUid);
+                Assert.Equal("rider-anna", loginManager.LoggedUserFirebaseUid);
+                Assert.NotNull(Run(() => IoC.Get<IOAuthTokenService>().GetAccessTokenAsync()));
+                Assert.True(Run(() => ((IUserMandatoryDataLoader)IoC.Get<IUserContainer>()).MandatoryDataInit(CancellationToken.None)));
+                Assert.Contains(loginManager.GetRememberedUsers(), u => u.FirebaseUid == "rider-anna");
+
+                // Billing and licence stay closed: unpaid, and the device refused.
+                var subscription = Run(() => IoC.Get<IUserSubscriptionManager>().GetUserSubscriptionAsync(true));
+                Assert.False(subscription.IsValid);
+                Assert.False(subscription.IsDeviceAllowed);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+            }
+        }
+
+        private static T Run<T>(Func<Task<T>> call)
+        {
+            var task = Task.Run(call);
+            UnityEngine.Player.Run(() => task.IsCompleted);
+            return task.GetAwaiter().GetResult();
+        }
+    }
+}
