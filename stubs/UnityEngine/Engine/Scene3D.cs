@@ -276,10 +276,10 @@ namespace UnityEngine
     {
         public int x, y, width, height;
         public RectInt(int x, int y, int width, int height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-        int xMin => Math.Min(x, x + width);
-        int yMin => Math.Min(y, y + height);
-        int xMax => Math.Max(x, x + width);
-        int yMax => Math.Max(y, y + height);
+        public int xMin => Math.Min(x, x + width);
+        public int yMin => Math.Min(y, y + height);
+        public int xMax => Math.Max(x, x + width);
+        public int yMax => Math.Max(y, y + height);
         public bool Contains(Vector2Int p) => p.x >= xMin && p.y >= yMin && p.x < xMax && p.y < yMax;
     }
 }

@@ -44,6 +44,11 @@ namespace Sydenor.Backend.Settings
         public static string ClientSecret => ConfigParser.GetValue("ClientSecret");
         public static string EmailCheckApiKey => ConfigParser.GetValue("EmailCheckApiKey");
         /// <summary>
+        /// The Google web sign-in's client; no configuration here holds them, so they read empty.
+        /// </summary>
+        public static string FirebaseGoogleClientId => ConfigParser.GetValue("FirebaseGoogleClientId");
+        public static string FirebaseGoogleClientSecret => ConfigParser.GetValue("FirebaseGoogleClientSecret");
+        /// <summary>
         /// Path.Combine returns the configured value unchanged when it is an absolute path, so
         /// DataDir can point outside the application data folder.
         /// </summary>

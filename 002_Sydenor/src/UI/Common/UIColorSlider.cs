@@ -172,7 +172,7 @@ namespace Sydenor.UI.Common
             sliderColors = Graphics2DUtils.CreateLinearGradientPixels(
                 useGradientPositions ? GradientMaxColorCount : sliderKeyColors.Length,
                 keyColorsAddedFirstAndLast.ToArray(),
-                keyColorsPositionsAddedFirstAndLast.ToArray(), 0, 1);
+                keyColorsPositionsAddedFirstAndLast.ToArray());
 
             if (Reverse)
                 Array.Reverse(sliderColors);

@@ -43,6 +43,11 @@ namespace Sydenor.Backend.Route.Model
 
 		public IReadOnlyList<string> Flags { get; }
 
+		/// <summary>
+		/// An AR route carries the "ar" flag, as the route tiles read it.
+		/// </summary>
+		public bool IsAr => Flags?.Contains("ar") == true;
+
 		public string CountryCodeIso { get; }
 
 		public PartnerContractData Partner { get; }

@@ -23,6 +23,17 @@ namespace Sydenor.Backend.Route.VirtualPartner
         public string FirebaseUid { get; set; }  //identifies the user
         public bool? IsFriend { get; set; }
 
+        /// <summary>
+        /// Chosen in the virtual partner lists (screen state, not sent by the server).
+        /// </summary>
+        public bool Selected { get; set; }
+
+        /// <summary>
+        /// The rider's FTP in watts; the partner data from the server does not carry it, so it
+        /// stays 0 unless set.
+        /// </summary>
+        public double UserFtp { get; set; }
+
         public VirtualPartnerData(VirtualPartnerContractData container, 
             VirtualRiderType type = VirtualRiderType.AnotherPerson)
         {

@@ -6,6 +6,7 @@ using Sydenor.Backend.Route.PerformanceTest;
 using Sydenor.Backend.Route.TestRider;
 using Sydenor.Backend.Settings;
 using Sydenor.Backend.Storage;
+using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.Workout.Model;
 using Sydenor.UI.Training.Drafting;
 
@@ -92,6 +93,8 @@ namespace Sydenor.Backend.User.Settings
         public bool ShowRouteHash { get; set; }
         public bool ShowNearbyRiders { get; set; } = true;
         public RiderLabelsVisibility RiderLabelsVisibility { get; set; }
+        public RideMode PreferredRideMode { get; set; }
+        public EtaRidersDifficulty AIBuddyMode { get; set; }
 
         /// <summary>
         /// Resets this instance to its default state.

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Sydenor.Backend.User.Subscription.Model;
 
@@ -9,6 +10,7 @@ namespace Sydenor.Backend.User.Subscription
     public interface IUserSubscriptionManager
     {
         UserSubscription UserSubscription { get; }
+        IReadOnlyList<InAppSubscriptionPlan> InAppSubscriptionPlans { get; }
         Task<UserSubscription> GetUserSubscriptionAsync(bool forceFresh = false);
     }
 }

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using ArApp.Bff.Client;
 using Caliburn.Micro;
@@ -19,6 +21,11 @@ namespace Sydenor.Backend.User.Subscription
         private readonly ICurrentDateTimeProvider dateTimeProvider;
 
         public UserSubscription UserSubscription { get; private set; }
+
+        /// <summary>
+        /// No in-app store is part of this build, so no plan is offered.
+        /// </summary>
+        public IReadOnlyList<InAppSubscriptionPlan> InAppSubscriptionPlans => Array.Empty<InAppSubscriptionPlan>();
 
         public UserSubscriptionManager(IBffSubscriptionClient bffSubscriptionClient, IOAuthTokenProvider authTokenProvider, IDeviceSubscriptionManager deviceSubscriptionManager,
             ICurrentDateTimeProvider dateTimeProvider, IClock clock, ISydenorCacheBuilderFactory cacheBuilderFactory)

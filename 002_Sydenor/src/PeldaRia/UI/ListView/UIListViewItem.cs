@@ -9,10 +9,16 @@ namespace PeldaRia.UI.ListView
     public class UIListViewItem : UIView, IPointerClickHandler, ISubmitHandler
     {
         private Selectable selectable;
+        private UIRect separator;
 
         public string RecycleId { get; set; }
 
         public bool Selected { get; set; }
+
+        /// <summary>
+        /// The line under the row, made when first asked for; a row may hide it.
+        /// </summary>
+        public UIRect Separator => separator != null ? separator : separator = UIRect.Create<UIRect>(transform, "separator");
 
         public virtual Selectable SelectableComponent => selectable != null ? selectable : selectable = GetComponent<Selectable>() ?? gameObject.AddComponent<Selectable>();
 

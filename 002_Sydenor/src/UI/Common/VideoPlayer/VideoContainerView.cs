@@ -60,7 +60,7 @@ namespace Sydenor.UI.Common.VideoPlayer {
                     new BasicScreenAddress(ScreenType.VideoPlayerScreen));
             // The cast assumes the pushed screen type creates a VideoPlayerScreen; if it does not,
             // the cast throws.
-            screen.Set(ContentContainer.Data.VideoUrls);
+            screen.Set(ContentContainer.Data.VideoUrls, screen.AddComponent<SxVideoPlayerScreenController>);
         }
 
         // Navigation
@@ -71,8 +71,7 @@ namespace Sydenor.UI.Common.VideoPlayer {
 
         public override NavBox GetBorderNodes(UINavigation navigation) {
             NavBox baseBox = base.GetBorderNodes(navigation);
-            // Marking the play button as optional lets navigation skip it if it is not available.
-            NavBox box = new NavBox(navigation.Add(playButton.ButtonComponent, isOptional: true), baseBox);
+            NavBox box = new NavBox(navigation.Add(playButton.ButtonComponent), baseBox);
             return box;
         }
     }

@@ -56,7 +56,7 @@ namespace Sydenor.UI.Login.LoginFacebookWebBrowser
         {
             base.Initialize();
 
-            closeButton = ButtonFactory.Create(transform, size: Common.Factories.ButtonSize.Plain, buttonStyle: ButtonStyle.Round);
+            closeButton = ButtonFactory.Create(transform, null, null, Common.Factories.ButtonSize.Plain, ButtonStyle.Round);
             closeButton.name = "closeButton";
             closeButton.Size = new Vector2(48f, 48f);
             closeButton.Image.Size = new Vector2(32f, 32f);

@@ -45,7 +45,7 @@ namespace Sydenor.UI.Login.LoginGoogleWebBrowser
             background = UIRect.Create<UIImage>(transform);
             background.Color = Colors.Black70;
 
-            closeButton = ButtonFactory.Create(transform, size: Common.Factories.ButtonSize.Plain, buttonStyle: ButtonStyle.Round);
+            closeButton = ButtonFactory.Create(transform, null, null, Common.Factories.ButtonSize.Plain, ButtonStyle.Round);
             closeButton.name = "closeButton";
             closeButton.Size = new Vector2(48f, 48f);
             closeButton.Image.Size = new Vector2(32f, 32f);

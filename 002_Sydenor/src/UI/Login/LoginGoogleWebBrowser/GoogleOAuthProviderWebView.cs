@@ -112,7 +112,7 @@ namespace Sydenor.UI.Login.LoginGoogleWebBrowser
 
             // Blocks the calling thread until the code exchange finishes; the exchange runs on the
             // thread pool.
-            return Task.Run(() => PerformCodeExchange(code, codeVerifier, AuthorizedRedirectURI)).WaitAndUnwrapException();
+            return Task.Run(() => PerformCodeExchange(code, codeVerifier, AuthorizedRedirectURI)).GetAwaiter().GetResult();
         }
 
         /// <summary>

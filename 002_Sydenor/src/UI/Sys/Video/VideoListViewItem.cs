@@ -60,9 +60,9 @@ namespace Sydenor.UI.Sys.Video {
             statusLabel.Alignment   = TextAnchor.MiddleLeft;
             statusLabel.HorizontalOverflow = HorizontalWrapMode.Overflow;
             
-            LeftButton = ButtonFactory.CreateBlue(transform, size: ButtonSize.Plain, style: ButtonStyle.Plain);
+            LeftButton = ButtonFactory.CreateBlue(transform, null, size: ButtonSize.Plain, style: ButtonStyle.Plain);
             LeftButton.OnClick.AddListener(OnLeftButtonClicked);
-            RightButton = ButtonFactory.CreateOrange(transform, size: ButtonSize.Plain, style: ButtonStyle.Plain);
+            RightButton = ButtonFactory.CreateOrange(transform, null, size: ButtonSize.Plain, style: ButtonStyle.Plain);
             RightButton.OnClick.AddListener(OnRightButtonClicked);
             
             downloadProgressBar = UIRect.Create<UIProgressBar>(transform, "downloadProgressBar");

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Sydenor.Backend.Workout;
 using Sydenor.Backend.Workout.Model;
+using Sydenor.UI.UIToolkit.Common.Graph;
 using UnityEngine;
 
 namespace Sydenor.UI.Workout.Chart

@@ -85,5 +85,77 @@ namespace Sydenor.UI.Workout.Chart
             return subsegments;
         }
 
+        /// <summary>
+        /// Makes every pixel transparent.
+        /// </summary>
+        public static void ClearTexture(Texture2D texture)
+        {
+            texture.SetPixels32(new Color32[texture.width * texture.height]);
+        }
+
+        /// <summary>
+        /// Fills the columns [startX, endX) from the bottom up to topY in one colour, fading from
+        /// transparent at the bottom to maxAlpha at the top; the top capThickness rows are opaque.
+        /// </summary>
+        public static void DrawConstantSegment(Texture2D texture, Color color, int startX, int endX, int topY,
+            byte maxAlpha, int capThickness)
+        {
+            for (var x = startX; x < endX; x++)
+            {
+                FillColumn(texture, x, topY, color, maxAlpha, capThickness);
+            }
+        }
+
+        /// <summary>
+        /// Fills a ramp's columns [startX, endX): each column rises to its interpolated value, the
+        /// higher end reaching topY, in the colour of the power zone that value falls in.
+        /// </summary>
+        public static void DrawRampSegmentGradient(Texture2D texture, WorkoutSegment segment, float ftp, float weight,
+            int startX, int endX, int topY, byte maxAlpha)
+        {
+            var maxValue = Mathf.Max(segment.PrimaryStartValue, segment.PrimaryEndValue, 1);
+            foreach (var subsegment in segment.GetSubsegments(ftp, weight, startX, endX))
+            {
+                var width = subsegment.EndX - subsegment.StartX;
+                for (var x = subsegment.StartX; x < subsegment.EndX; x++)
+                {
+                    var t = width <= 1 ? 0 : (x - subsegment.StartX) / (float)(width - 1);
+                    var value = Mathf.Lerp(subsegment.StartValue, subsegment.EndValue, t);
+                    FillColumn(texture, x, Mathf.RoundToInt(value / maxValue * topY), subsegment.Color, maxAlpha, 0);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Draws the line from (startX, startY) to (endX, endY), thickness pixels thick below it, in
+        /// the colour of the power zone under each column.
+        /// </summary>
+        public static void DrawSegmentLine(Texture2D texture, WorkoutSegment segment, float ftp, float weight,
+            int startX, int startY, int endX, int endY, int thickness)
+        {
+            var width = endX - startX;
+            foreach (var subsegment in segment.GetSubsegments(ftp, weight, startX, endX))
+            {
+                for (var x = subsegment.StartX; x < subsegment.EndX; x++)
+                {
+                    var t = width <= 1 ? 0 : (x - startX) / (float)(width - 1);
+                    var y = Mathf.RoundToInt(Mathf.Lerp(startY, endY, t));
+                    for (var row = Mathf.Max(0, y - thickness); row < y; row++)
+                    {
+                        texture.SetPixel(x, row, subsegment.Color);
+                    }
+                }
+            }
+        }
+
+        private static void FillColumn(Texture2D texture, int x, int topY, Color color, byte maxAlpha, int capThickness)
+        {
+            var top = Mathf.Min(topY, texture.height);
+            for (var y = 0; y < top; y++)
+            {
+                var alpha = y >= top - capThickness ? 1f : maxAlpha / 255f * (y + 1) / top;
+                texture.SetPixel(x, y, new Color(color.r, color.g, color.b, color.a * alpha));
+            }
+        }
     }
 }

@@ -1,7 +1,6 @@
-using System;
 using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.Workout.Deeplink;
-using Sydenor.UI.Common.Content.Screens;
+using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Sys.UserDeepLink;
 
 namespace Sydenor.UI.Workout.DeepLink
@@ -12,23 +11,9 @@ namespace Sydenor.UI.Workout.DeepLink
     /// </summary>
     public class ShowFreeWorkoutResolver : DeepLinkMessageResolverBase<ShowFreeWorkoutDeepLinkMessage>
     {
-        private readonly AddressableScreensController screenController;
-
-        /// <summary>
-        /// A null screen controller is rejected at construction rather than at the first deep link.
-        /// </summary>
-        public ShowFreeWorkoutResolver(AddressableScreensController screenController)
-        {
-            if (screenController == null)
-            {
-                throw new ArgumentNullException(nameof(screenController));
-            }
-            this.screenController = screenController;
-        }
-
         protected override void Resolve(ShowFreeWorkoutDeepLinkMessage message)
         {
-            screenController.NavigateTo(new FreeWorkoutDetailScreenAddress());
+            Screens.NavigateTo(new FreeWorkoutDetailScreenAddress());
         }
     }
 }

@@ -51,7 +51,7 @@ namespace Sydenor.UI.Route.Content.VirtualPartners
             TimeSortButton.Select();
 
             SearchInput = InputFieldFactory.Create(transform, size: InputFieldSize.Small,
-                contentAlignment: TextAnchor.MiddleLeft);
+                alignment: TextAnchor.MiddleLeft);
             SearchInput.PlaceholderText = I18n.Dashboard.Get("virtualpartnersSearchPlaceholder");
             // Enter searches only while the field has focus.
             SearchInput.OnEnterPressed.AddListener(focused =>

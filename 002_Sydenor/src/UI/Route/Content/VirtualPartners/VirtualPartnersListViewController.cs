@@ -79,10 +79,11 @@ namespace Sydenor.UI.Route.Content.VirtualPartners
 
         public void SetItemSelected(VirtualPartnerData vp, bool selected)
         {
-            // Duplicates by ActivityId are collapsed first so that SingleOrDefault cannot throw
-            // when the same rider arrived twice across pages. Only the first copy gets the flag.
+            // Duplicates by ActivityId (the partners' equality) are collapsed first so that
+            // SingleOrDefault cannot throw when the same rider arrived twice across pages. Only the
+            // first copy gets the flag.
             VirtualPartnerData foundPartner = Data
-                .Distinct(new VirtualPartnerDataActivityIdComparer())
+                .Distinct()
                 .ToList()
                 .SingleOrDefault(v => v.ActivityId == vp.ActivityId);
             

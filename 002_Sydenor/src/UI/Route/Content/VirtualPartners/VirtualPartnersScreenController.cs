@@ -147,11 +147,11 @@ namespace Sydenor.UI.Route.Content.VirtualPartners
             screen.SetEmptyLabel(false);
             screen.SetWaitingIndicator(true);
 
-            var virtualPartners = await virtualPartnerManager.GetVirtualPartners(SelectedRouteId,
-                filter: VirtualPartnerFilterHelper.Create(filter, orderBy, orderDir),
-                VirtualPartnersListViewController.PageSize,
+            IReadOnlyList<VirtualPartnerData> virtualPartners = (await virtualPartnerManager.GetVirtualPartners(SelectedRouteId,
+                searchString: VirtualPartnerFilterHelper.Create(filter, orderBy, orderDir),
+                limit: VirtualPartnersListViewController.PageSize,
                 offset: page * VirtualPartnersListViewController.PageSize
-            );
+            ))?.Friends;
 
             // The screen may have closed while the request was running.
             if (IsDestroyed)

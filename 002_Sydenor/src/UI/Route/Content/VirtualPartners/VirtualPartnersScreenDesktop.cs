@@ -52,14 +52,14 @@ namespace Sydenor.UI.Route.Content.VirtualPartners
             var filterSearchInput = navigation.Add(availablePartnersFilter.SearchInput.InputFieldComponent);
 
             var availableItems = new List<Node>();
-            foreach (UIListViewItem item in availablePartnersList.VisibleItems)
+            foreach (UIListViewItem item in availablePartnersList.VisibleItems.Values)
             {
                 var node = navigation.Add(item.SelectableComponent);
                 availableItems.Add(node);
             }
 
             var selectedItems = new List<Node>();
-            foreach (UIListViewItem item in selectedPartnersList.VisibleItems)
+            foreach (UIListViewItem item in selectedPartnersList.VisibleItems.Values)
             {
                 var node = navigation.Add(item.SelectableComponent);
                 selectedItems.Add(node);

@@ -134,7 +134,7 @@ namespace Sydenor.UI.Route.Dialogs.RideSettings
             // A time trial hides the reality level item. In that mode Set fixes the level at 1.
             realityLevelItem.Hidden = Controller.RideSettings.RideMode == RideMode.TimeTrial;
             // RealityLevel is a fraction, so 0.5 is shown as 50 percent.
-            realityLevelItem.Value = PercentFormatter.Format(Controller.RideSettings.RealityLevel * 100, UnitFormat.Style1);
+            realityLevelItem.Value = Backend.Utils.Units.PercentFormatter.Format(Controller.RideSettings.RealityLevel * 100, UnitFormat.Style1);
 
             // A zero duration means no personal record. Set uses zero when there is no personal
             // best.
@@ -251,7 +251,7 @@ namespace Sydenor.UI.Route.Dialogs.RideSettings
             closeNode.Down(modeNode);
             // The AI buddy item is wired even when it is inactive. Its Down always points at the
             // virtual partners item.
-            aIBuddyItem.Navigation(navigation, new Node.NavBox(modeNode, null, virtualPartnersBorderNodes.Top), RectTransform);
+            aIBuddyItem.Navigation(navigation, new Node.NavBox(modeNode, null, virtualPartnersBorderNodes.Top), RectTransform, false);
             modeNode.Up(closeNode).Down(aiBuddyBorderNodes?.Top ?? virtualPartnersBorderNodes.Top);
             
             // virtualPartners
@@ -261,7 +261,7 @@ namespace Sydenor.UI.Route.Dialogs.RideSettings
                 new Node.NavBox(virtualPartnersBorderNodes.Bottom, null,
                     realityLevelBorderNodes?.Top ?? personalRecordBorderNodes?.Top ?? closeToAction));
             realityLevelItem.Navigation(navigation, new Node.NavBox(ghostRidersNodes?.Bottom ?? virtualPartnersBorderNodes.Bottom, null, personalRecordBorderNodes?.Top ?? closeToAction));
-            personalRecordItem.Navigation(navigation, new Node.NavBox(realityLevelBorderNodes?.Bottom ?? ghostRidersNodes?.Bottom ?? virtualPartnersBorderNodes.Bottom, null, closeToAction), RectTransform);
+            personalRecordItem.Navigation(navigation, new Node.NavBox(realityLevelBorderNodes?.Bottom ?? ghostRidersNodes?.Bottom ?? virtualPartnersBorderNodes.Bottom, null, closeToAction), RectTransform, true);
             
             // The start ride node and the close-to-action node both point Up at the lowest item
             // that is present.

@@ -7,6 +7,8 @@ using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.FeatureFlags;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Route.Detail;
+using Sydenor.Backend.Route.Model;
+using ArApp.Bff.Model.Content.Response.Route;
 using Sydenor.Backend.Route.VirtualPartner;
 using Sydenor.Backend.Training.Riders;
 using Sydenor.Backend.Training.Riders.VirtualPartner;
@@ -52,7 +54,7 @@ namespace Sydenor.UI.Route.Dialogs.RideSettings
             uiAnalyticsManager = IoC.Get<IUiAnalyticsManager>();
             featureManager = IoC.Get<IFeatureManager>();
 
-            startTrainingComponent = this.AddComponent<TrainingStartControlComponent>();
+            startTrainingComponent = new TrainingStartControlComponent();
         }
 
         /// <summary>
@@ -64,7 +66,7 @@ namespace Sydenor.UI.Route.Dialogs.RideSettings
         {
             virtualPartners = virtualPartnerManager.LoadChosenVirtualPartners(routeId).ToList();
             var personalBest = await virtualPartnerManager.LoadPersonalBest(routeId, CancellationToken.None);
-            var route = await routeManager.GetRouteDetailAsync(routeId, CancellationToken.None);
+            var route = await routeManager.GetRouteDetailAsync(routeId, token: CancellationToken.None);
             var localSettings = userSettingsManager.GetLocalSettings();
             var rideMode = localSettings.PreferredRideMode;
             
@@ -80,9 +82,11 @@ namespace Sydenor.UI.Route.Dialogs.RideSettings
                 RideMode = rideMode
             };
 
-            // Preparing the route start is not awaited, so the view refreshes without waiting for
-            // it.
-            startTrainingComponent.SetRoute(routeId).AsyncCall();
+            startTrainingComponent.Init(new RouteButtonsViewModel(new RouteButtonsViewModelContractData
+            {
+                Id = routeId, IsFavourite = route.IsFavourite, IsArRoute = route.IsAr, IsVideoRoute = route.IsVideoRoute,
+                PersonalRecord = route.PersonalRecord
+            }));
             
             view.Refresh();
         }
@@ -190,14 +194,8 @@ namespace Sydenor.UI.Route.Dialogs.RideSettings
 
             UIController.Instance.ScreensController.Pop();
             
-            if (RideSettings.RideMode == RideMode.TimeTrial)
-            {
-                startTrainingComponent.StartTimeTrial();
-            }
-            else
-            {
-                startTrainingComponent.StartJustRide();
-            }
+            // Either mode starts the ride; the ride opens with its time-trial warm-up.
+            startTrainingComponent.StartTraining().AsyncCall();
         }
 
         /// <summary>

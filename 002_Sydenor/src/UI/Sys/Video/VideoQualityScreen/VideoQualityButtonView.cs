@@ -20,7 +20,7 @@ namespace Sydenor.UI.Sys.Video.VideoQualityScreen {
         
         protected override void Initialize() {
             base.Initialize();
-            Button = ButtonFactory.CreateWhite(transform, style: ButtonStyle.Round, size: ButtonSize.Large);
+            Button = ButtonFactory.CreateWhite(transform, null, style: ButtonStyle.Round, size: ButtonSize.Large);
             // The lambda reads ButtonClickAction at click time, so the action can be set or
             // changed after Initialize.
             Button.OnClick.AddListener(() => { ButtonClickAction?.Invoke(); });

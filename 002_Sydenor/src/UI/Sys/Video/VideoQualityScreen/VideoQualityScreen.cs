@@ -170,11 +170,11 @@ namespace Sydenor.UI.Sys.Video.VideoQualityScreen
 
             navigation.Clear();
 
-            var closeButtonNavNode = navigation.Add(title.CloseButton.ButtonComponent, restrictAtBoundaries: true);
+            var closeButtonNavNode = navigation.Add(title.CloseButton.ButtonComponent);
             var previousNode = closeButtonNavNode;
             foreach (var button in buttonList)
             {
-                var buttonNavNode = navigation.Add(button.Button.ButtonComponent, restrictAtBoundaries: true);
+                var buttonNavNode = navigation.Add(button.Button.ButtonComponent);
                 // Every button goes up or down to the close button and left to the node before it;
                 // the first button's left neighbour is the close button.
                 buttonNavNode.Up(closeButtonNavNode).Down(closeButtonNavNode).Left(previousNode);

@@ -27,5 +27,9 @@ namespace Sydenor.UI.UIToolkit.Common.Graph
             var watts = segment.PrimaryType.ConvertWorkoutUnitsToWatts(value, weight, ftp);
             return double.IsNaN(watts) ? segment.FreeSlopeAsWatts(ftp) : (float)watts;
         }
+
+        /// <summary>The same height in the interval's own unit (W, W/kg or % FTP).</summary>
+        public static float MaxVisualValueInWorkoutUnits(this WorkoutSegment segment, float ftp, float weight) =>
+            segment.PrimaryType.ConvertWattsToWorkoutUnits(segment.MaxVisualValueInWatts(ftp, weight), weight, ftp);
     }
 }

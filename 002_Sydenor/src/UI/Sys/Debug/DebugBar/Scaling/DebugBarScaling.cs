@@ -24,9 +24,9 @@ namespace Sydenor.UI.Sys.Debug.DebugBar.Scaling
         /// </summary>
         private Vector2Int MaxResolution => new(
             (int)(ScalingConstants.DefaultResolutions[ScalingUtils.ScalingPlatformType.BigPC].x *
-                  ScalingConstants.UserScaling[ScalingUtils.ScalingModifier.XL]),
+                  ScalingConstants.UserScaling[Backend.Common.ScreenSystem.ScalingModifier.XL]),
             (int)(ScalingConstants.DefaultResolutions[ScalingUtils.ScalingPlatformType.BigPC].y *
-                  ScalingConstants.UserScaling[ScalingUtils.ScalingModifier.XL]));
+                  ScalingConstants.UserScaling[Backend.Common.ScreenSystem.ScalingModifier.XL]));
 
         private readonly Label infoLabel;
         private readonly VisualElement list;

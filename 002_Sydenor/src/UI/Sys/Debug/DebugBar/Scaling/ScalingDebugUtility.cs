@@ -71,11 +71,12 @@ namespace Sydenor.UI.Sys.Debug.DebugBar.Scaling
         {
             // Stops any pending clear so an older timer cannot wipe the new message early.
             StopCoroutine("ClearLabel");
-            var scaler = UIController.Instance.CanvasScaler;
+            // Each screen has its own canvas scaler; the top screen's is used.
+            var screen = UIController.Instance?.ScreensController?.Top;
+            var scaler = screen != null ? screen.GetComponent<MyCanvasScaler>() : null;
             // SetReferenceResolution is non-public, so it is found by reflection; renaming it
             // turns every click into "Failed".
             var method = typeof(MyCanvasScaler).GetMethod("SetReferenceResolution", BindingFlags.Instance | BindingFlags.NonPublic );
-            var screen = UIController.Instance?.ScreensController?.Top;
             if (scaler == null || screen == null || method == null)
             {
                 label.Text = "Failed";
@@ -89,9 +90,9 @@ namespace Sydenor.UI.Sys.Debug.DebugBar.Scaling
                 return;
             }
 
-            // A screen with no minimum, or one that is not ILimitedScalableScreen, gets
-            // Vector2.zero as its minimum.
-            var minimumResolution = screen is ILimitedScalableScreen limited ? limited.MinimumReferenceResolution : Vector2.zero;
+            // A screen with no minimum, or one that is not IScaling, gets Vector2.zero as its
+            // minimum.
+            var minimumResolution = screen is Common.ScreenSystem.IScaling { MinimumReferenceResolution: { } limited } ? (Vector2)limited : Vector2.zero;
             // Type and minimum are set before the resolution is applied, so the new resolution is
             // computed against them.
             scaler.ScreenResolutionType = MyCanvasScaler.ScreenType.Design3;
