@@ -237,6 +237,11 @@ namespace PeldaRia.UI.ListView
             {
                 return;
             }
+            if (item.AutoDestroy && item.RecycleId == null)
+            {
+                Destroy(item.gameObject);
+                return;
+            }
             item.Active = false;
             recycledItems.Add(item);
         }

@@ -16,18 +16,24 @@ namespace PeldaRia.UI.ListView
         public bool Selected { get; set; }
 
         /// <summary>
+        /// An item without a RecycleId that the list destroys when it leaves the view, since it
+        /// cannot be reused.
+        /// </summary>
+        public bool AutoDestroy { get; set; }
+
+        /// <summary>
         /// The line under the row, made when first asked for; a row may hide it.
         /// </summary>
         public UIRect Separator => separator != null ? separator : separator = UIRect.Create<UIRect>(transform, "separator");
 
         public virtual Selectable SelectableComponent => selectable != null ? selectable : selectable = GetComponent<Selectable>() ?? gameObject.AddComponent<Selectable>();
 
-        public virtual void OnPointerClick(PointerEventData eventData) => SelectInList();
+        public virtual void OnPointerClick(PointerEventData eventData) => Select();
 
-        public virtual void OnSubmit(BaseEventData eventData) => SelectInList();
+        public virtual void OnSubmit(BaseEventData eventData) => Select();
 
         // A click or submit selects this row in the list view that holds it.
-        private void SelectInList()
+        protected void Select()
         {
             var listView = GetComponentInParent<UIListView>();
             var path = listView != null ? listView.GetPath(this) : null;

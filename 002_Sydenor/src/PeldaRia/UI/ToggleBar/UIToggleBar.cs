@@ -75,6 +75,30 @@ namespace PeldaRia.UI.ToggleBar
         }
 
         /// <summary>
+        /// An item of an icon and a text.
+        /// </summary>
+        public void AddLabeledTemplateItem(Sprite sprite, string text)
+        {
+            var item = Add<UIToggleBarImageTextItem>();
+            item.ImageLabel.Sprite = sprite;
+            item.ImageLabel.Text = text;
+        }
+
+        /// <summary>
+        /// Destroys every item and leaves none selected.
+        /// </summary>
+        public void RemoveAllItems()
+        {
+            foreach (var item in items)
+            {
+                Destroy(item.gameObject);
+            }
+            items.Clear();
+            selectedIndex = -1;
+            NeedsLayoutChildren = true;
+        }
+
+        /// <summary>
         /// As wide as the items' content, with the insets.
         /// </summary>
         public void SetPreferredWidth()

@@ -2,6 +2,7 @@ using Sydenor.Backend.Translation;
 using System;
 using Sydenor.Backend.Avatar.Model;
 using Sydenor.UI.Common;
+using Sydenor.UI.Common.Buttons;
 using Consts = Sydenor.UI.Common.Consts;
 using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Styles;
@@ -89,8 +90,8 @@ namespace Sydenor.UI.UserProfile.AvatarSetup.Common
             // Selected state of the buy button uses white for both colours.
             style = style.With(buttonColors: style.ButtonColors.With(icon: new StateColors(Color.white, Color.white)));
             buyButton = ButtonFactory.Design3.Create(contentView.transform, "buyButton",
-                                style, iconSprite: Resources.Load<Sprite>(CoinIconPath),
-                                iconFirst: true);
+                                style.With(layout: new SimpleButtonLayout(SimpleButtonLayout.LayoutType.IconLeftOfText)),
+                                icon: Resources.Load<Sprite>(CoinIconPath));
             buyButton.Hidden = true;
 
             UpdateSelected();
@@ -187,7 +188,7 @@ namespace Sydenor.UI.UserProfile.AvatarSetup.Common
             contentView.Center = Size / 2;
 
             // Image view
-            imageView.TrimSize(ImageSize, ImageSize);
+            imageView.TrimSize(ImageSize, ImageSize, true);
             imageView.Left = RightInset;
             imageView.CenterY = h / 2;
 

@@ -102,7 +102,8 @@ namespace Sydenor.UI.UserProfile.AvatarSetup.Navigation
 
             navigation.Default = closeButtonNode;
 
-            return (closeButtonNode, colorSliderNode, avatarFullScreenButtonNode, partListNodes.firstNode, partListNodes.firstNodeColor);
+            // The part list's items hold no colour nodes, so there is no first colour node to give.
+            return (closeButtonNode, colorSliderNode, avatarFullScreenButtonNode, partListNodes.firstNode, null);
         }
     }
 }
