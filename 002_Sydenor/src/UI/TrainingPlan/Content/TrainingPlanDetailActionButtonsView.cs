@@ -52,7 +52,7 @@ namespace Sydenor.UI.TrainingPlan.Content
         {
             base.Initialize();
 
-            controlComponent = AddComponent<TrainingPlanControlComponent>();
+            controlComponent = new TrainingPlanControlComponent();
 
             // All four buttons are always created; Populate picks which are visible based on the
             // plan state.

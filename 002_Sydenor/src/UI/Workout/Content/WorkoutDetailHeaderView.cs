@@ -33,7 +33,6 @@ namespace Sydenor.UI.Workout.Content {
             AddAuthorSubtitleAttribute(data.CreatedBy);
             AddAttribute(formatter.Duration);
             AddAttribute(formatter.Tss);
-            AddAttribute(formatter.Eta);
             AddAttribute(formatter.Coins);
         }
     }

@@ -70,7 +70,7 @@ namespace Sydenor.UI.Workout.Tiles
             coinsView = coins.CreateValueView(transform,
                 LabelStyles.Text20, Colors.Design3.Text.Accent);
 
-            SetDetailPageAddress(AddressRegistry.DetailAddress.FreeWorkout.Page);
+            SetDetailPageAddress(new FreeWorkoutDetailScreenAddress());
         }
 
         protected override void LayoutChildren()
