@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using NLog;
 using Sydenor.Backend.Settings;
+using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.Login.LoginFacebookWebBrowser;
 using PeldaRia.Logging;
 using PeldaRia.UI;
@@ -16,12 +17,12 @@ namespace Sydenor.Backend.Auth.AuthProvider.Facebook
     public class BrowserFacebookAuthProvider : BaseFacebookAuthProvider, IFacebookAuthProvider
     {
         private static readonly ILogger Log = SydenorLogger.GetLogger();
-        private readonly ScreensController screensController;
+        private readonly ScreenStack screensController;
         private FacebookOAuthProviderWebScreen facebookWebBrowserScreen;
 
         private static bool IsDebugLoggingEnabled => Log.IsDebugEnabled && AppConfig.DebugUserAuth;
 
-        public BrowserFacebookAuthProvider(ScreensController screensController)
+        public BrowserFacebookAuthProvider(ScreenStack screensController)
         {
             this.screensController = screensController;
         }
