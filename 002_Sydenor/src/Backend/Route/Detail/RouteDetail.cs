@@ -30,6 +30,10 @@ namespace Sydenor.Backend.Route.Detail
         public IReadOnlyList<RouteGeometryPointData> Geometry { get; private set; }
         public IReadOnlyList<RouteVideoPointData> VideoPoints { get; }
         public bool IsFavourite { get; }
+        /// <summary>
+        /// Average and maximum slope; the preview path has none.
+        /// </summary>
+        public RouteSlopeContractData Slope { get; }
         public bool HasVideo => VideoSet?.Count > 0;
 
         /// <summary>
@@ -88,6 +92,7 @@ namespace Sydenor.Backend.Route.Detail
             Geometry = geometryVideoPointsData.Geometry;
             VideoPoints = geometryVideoPointsData.VideoPoints;
             IsFavourite = container.IsFavourite;
+            Slope = container.Slope;
             UserRouteRating = container.UserRouteRating;
 
             RouteSegments = container.Segments?.Select(s => new RouteSegment(s)).ToList() ?? new List<RouteSegment>();

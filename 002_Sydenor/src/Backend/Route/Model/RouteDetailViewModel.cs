@@ -71,7 +71,7 @@ namespace Sydenor.Backend.Route.Model
             IsAr = container.IsAr;
             VideoSet = container.VideoSet;
             IsFavourite = container.IsFavourite;
-            Description = container.Description;
+            // The route data carries no description, so Description stays null.
             Name = overview.Name;
             DistanceMeters = overview.DistanceMeters;
             AscendedMeters = overview.AscendedMeters;
@@ -82,7 +82,7 @@ namespace Sydenor.Backend.Route.Model
             CountryCodeIso = overview.CountryCodeIso;
             Rating = overview.Rating;
             OnlineRidersCount = overview.OnlineRidersCount;
-            Tags = overview.Tags;
+            Tags = overview.Flags;
             Thumbnails = overview.Thumbnails;
 
             // A route with id 42 gets the content id "RouteDetailViewModel-42".

@@ -1,6 +1,11 @@
 using System;
 using Caliburn.Micro;
+using ArApp.Bff.Model.Content.Response.Route;
+using Sydenor.Backend.ContentProvider;
 using Sydenor.Backend.Route.Model;
+using Sydenor.Backend.Training.Command;
+using Sydenor.Backend.Utils.Training;
+using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.Backend.Route.RouteCollection;
 using Sydenor.Backend.User;
 using Sydenor.Backend.User.Settings;
@@ -21,6 +26,7 @@ namespace Sydenor.UI.Route.Content
         private FavoritesControlComponent favoritesComponent;
         private TrainingStartControlComponent startTrainingComponent;
         private RouteDetailActionButtonsView view;
+        private RouteButtonsViewModel buttonsData;
         private IUserSettingsManager userSettingsManager;
 
         protected override void Awake()
@@ -31,7 +37,7 @@ namespace Sydenor.UI.Route.Content
 
             downloadComponent = AddComponent<VideoDownloadControlComponent>();
             favoritesComponent = AddComponent<FavoritesControlComponent>();
-            startTrainingComponent = AddComponent<TrainingStartControlComponent>();
+            startTrainingComponent = new TrainingStartControlComponent();
         }
 
         public void Set(RouteDetailViewModel data)
@@ -40,31 +46,36 @@ namespace Sydenor.UI.Route.Content
             // handler.
             view.SetRideMode(userSettingsManager.GetLocalSettings().PreferredRideMode);
 
-            // Fire-and-forget: the download and watch state are filled in after these calls
-            // finish, so the buttons must tolerate being read before then.
-            downloadComponent.SetRoute(data.RouteId).AsyncCall();
+            downloadComponent.SetRoute(data.RouteId);
             favoritesComponent.SetRoute(data);
-            startTrainingComponent.SetRoute(data.RouteId, data.RecommendationId).AsyncCall();
+            buttonsData = new RouteButtonsViewModel(new RouteButtonsViewModelContractData
+            {
+                Id = data.RouteId, IsFavourite = data.IsFavourite, CanWatch = data.HasVideo, IsArRoute = data.IsAr,
+                IsVideoRoute = data.HasVideo, PersonalRecord = System.TimeSpan.FromSeconds(data.PersonalRecordSeconds)
+            });
+            startTrainingComponent.Init(buttonsData);
         }
 
+        // Either mode starts the ride; the ride opens with its time-trial warm-up.
         public void StartTrainingJustRide()
         {
-            startTrainingComponent.StartJustRide();
+            startTrainingComponent.StartTraining().AsyncCall();
         }
 
         public void StartTrainingTimeTrial()
         {
-            startTrainingComponent.StartTimeTrial();
+            startTrainingComponent.StartTraining().AsyncCall();
         }
 
         public void ShowRideOptionsPanel()
         {
-            startTrainingComponent.ShowRideOptionsPanel();
+            Screens.Push(new RideSettingsScreenAddress(buttonsData.Id));
         }
 
         public void WatchButtonClicked()
         {
-            startTrainingComponent.StartWatch();
+            UIController.Instance.AppCommandDispatcher.Dispatch(
+                new StartTrainingCommand(TrainingPrepareSettingsData.CreateWatch(buttonsData.Id), null));
         }
         public void DownloadButtonClicked()
         {
@@ -80,8 +91,8 @@ namespace Sydenor.UI.Route.Content
         {
         }
 
-        public bool DownloadButtonEnabled => downloadComponent.RouteHasVideo;
-        public bool WatchButtonEnabled => startTrainingComponent.CanWatch;
+        public bool DownloadButtonEnabled => buttonsData?.IsVideoRoute == true;
+        public bool WatchButtonEnabled => buttonsData?.CanWatch == true;
 
         /// <summary>
         /// Calls updateFunc only when the component reports a change, or always when force is set;

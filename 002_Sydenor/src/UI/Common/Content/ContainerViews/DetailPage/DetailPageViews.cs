@@ -109,6 +109,16 @@ namespace Sydenor.UI.Common.Content.ContainerViews.DetailPage
             partnerLogo.Url = partnerData.LogoImageUrl;
         }
 
+        /// <summary>
+        /// Shows a branding logo in the logo place; null hides it.
+        /// </summary>
+        protected void SetBrandingLogo(Texture2D logo)
+        {
+            partnerLogo.Active = logo != null;
+            partnerLogo.Texture = logo;
+            NeedsLayoutChildren = true;
+        }
+
         protected void AddSubtitleAttribute(ApiBaseFormatter formatter)
         {
             if (!formatter.ShouldShow)
