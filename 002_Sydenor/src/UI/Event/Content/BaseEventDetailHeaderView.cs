@@ -51,8 +51,8 @@ namespace Sydenor.UI.Event.Content
             AddAttribute(f.DistanceDetailed, true);
             AddAttribute(f.UpClimb, true);
             AddAttribute(f.RegisteredUsers, true);
-            // Coins use the default style for official events and the free style for all others.
-            AddAttribute(f.Coins.Style(data.IsSydenorOfficial ? Coins.FormatStyle.Default : Coins.FormatStyle.Free), true);
+            // Coins are exact for official events and an upper bound for all others.
+            AddAttribute(f.Coins.Style(data.IsSydenorOfficial ? Coins.FormatStyle.Exact : Coins.FormatStyle.LessOrEqual), true);
 
             NeedsLayoutChildren = true;
         }

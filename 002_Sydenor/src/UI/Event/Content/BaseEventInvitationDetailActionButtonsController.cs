@@ -132,7 +132,7 @@ namespace Sydenor.UI.Event.Content
                 LeaderFirebaseUid = data.GroupRideLeaderFirebaseUid
             };
 
-            Common.ScreenSystem.Screens.Push(screen);
+            UI.Common.ScreenSystem.Screens.Push(screen);
         }
 
         /// <summary>
@@ -180,13 +180,6 @@ namespace Sydenor.UI.Event.Content
                 onRegistration?.Invoke();
 
                 return RegistrationResult.Registered;
-            }
-            catch (Backend.Utils.Training.EnterTrainingOrWatchException ex)
-            {
-                new Toast(ex.LocalizedDescription, ToastStyle.Error).Show();
-                log.Warn(ex, $"Entering training or watch mode error: {ex.Reason}");
-
-                return RegistrationResult.Error;
             }
             catch (OperationCanceledException)
             {
@@ -242,7 +235,7 @@ namespace Sydenor.UI.Event.Content
 
             var settings = TrainingPrepareSettingsData.CreateEvent(data.EventId, data.Route.Id);
 
-            UIController.Instance.AppCommandDispatcher.Dispatch(new Training.Command.StartTrainingCommand(settings));
+            UIController.Instance.AppCommandDispatcher.Dispatch(new Backend.Training.Command.StartTrainingCommand(settings));
         }
 
         private static void ShowPasswordDialog(Action<string> submitAction)

@@ -44,8 +44,8 @@ namespace Sydenor.UI.Event.Content
 
             // The status text is based on the start time in the local time zone. The exact label
             // below formats the UTC value with its own formatter.
-            var startTimeInMyTimeZone = viewModel.StartTimeUtc.SyncStartTimeAsync();
-            var statusAndType = startTimeInMyTimeZone.GetEventTimeStatusText(viewModel.Status, viewModel.Type);
+            var startTimeInMyTimeZone = EventTimeHelper.SyncStartTimeAsync(viewModel.StartTimeUtc);
+            var statusAndType = EventTimeHelper.GetEventTimeStatusText(startTimeInMyTimeZone, viewModel.Status, viewModel.Type);
             SetTopText(statusAndType);
             exactStartTimeLabel.Text = viewModel.StartTimeUtc.ToSydenorFormattedDatetime();
 
@@ -59,18 +59,18 @@ namespace Sydenor.UI.Event.Content
             // model.
             var headerFormatter = new EventHeaderFormatter(viewModel);
 
-            AddAuthorSubtitleAttribute(new CreatedByViewModel(viewModel.CreatedBy));
+            AddAuthorSubtitleAttribute(viewModel.CreatedBy);
 
             AddSubtitleAttribute(headerFormatter.RouteName);
             AddAttribute(headerFormatter.DistanceDetailed);
             AddAttribute(headerFormatter.UpClimb);
             AddAttribute(headerFormatter.RegisteredUsers);
-            // Official events show the coin icon only. Other events use the white-or-gold icon
-            // style.
+            // Coins are exact for official events and an upper bound for all others, as in the UI
+            // Toolkit event header.
             AddAttribute(headerFormatter.Coins
                              .Style(viewModel.IsOfficial
-                                        ? Coins.FormatStyle.OnlyIcon
-                                        : Coins.FormatStyle.OnlyIconWhiteOrGold));
+                                        ? Coins.FormatStyle.Exact
+                                        : Coins.FormatStyle.LessOrEqual));
             AddAttribute(headerFormatter.Experience);
 
             // Text and attributes have changed, so the layout has to run again.

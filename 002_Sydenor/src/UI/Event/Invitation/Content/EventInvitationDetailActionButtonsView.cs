@@ -82,15 +82,15 @@ namespace Sydenor.UI.Event.Invitation.Content
             controller.Set(ContentContainer.Data);
 
             // Race invitations get race wording; every other type uses the group ride text.
-            var text = ContentContainer.Data.Type == EventInvitationDetailType.Race
+            var text = ContentContainer.Data.Type == Backend.Event.Model.EventType.Race
                            ? "EventInvitationDetailButtonsRaceInfoText"
                            : "EventInvitationDetailButtonsGroupRideInfoText";
 
             expandedButton.SetContent(I18n.Get(text, ContentContainer.Data.FromUserName), invitationActionButtons);
 
-            // forceSync makes the download button reflect the new data at once instead of waiting
+            // force makes the download button reflect the new data at once instead of waiting
             // for the next Update.
-            NeedsLayoutChildren |= controller.UpdateDownloadButton(DownloadButtonUpdate, forceSync: true);
+            NeedsLayoutChildren |= controller.UpdateDownloadButton(DownloadButtonUpdate, force: true);
         }
 
         protected override void LayoutChildren()

@@ -54,14 +54,14 @@ namespace Sydenor.UI.Event.Invitation.Content
 
             var formatter = new EventHeaderFormatter(headerData);
             
-            AddAuthorSubtitleAttribute(new CreatedByViewModel(headerData.CreatedBy));
+            AddAuthorSubtitleAttribute(headerData.CreatedBy);
             AddSubtitleAttribute(formatter.RouteName);
 
             AddAttribute(formatter.DistanceDetailed, true);
             AddAttribute(formatter.UpClimb, true);
             AddAttribute(formatter.RegisteredUsers, true);
-            // Official events show coins exactly; others show a rounded value.
-            AddAttribute(formatter.Coins.Style(headerData.IsOfficial ? ApiBaseFormatters.Coins.FormatStyle.Exact : ApiBaseFormatters.Coins.FormatStyle.Rounded), true);
+            // Official events show coins exactly; others show an upper bound.
+            AddAttribute(formatter.Coins.Style(headerData.IsOfficial ? ApiBaseFormatters.Coins.FormatStyle.Exact : ApiBaseFormatters.Coins.FormatStyle.LessOrEqual), true);
             AddAttribute(formatter.Experience, true);
             
             NeedsLayoutChildren = true;
@@ -111,7 +111,7 @@ namespace Sydenor.UI.Event.Invitation.Content
             }
 
             // Any type other than Race is labelled as a group ride.
-            AddTag(null, I18n.Get(headerData.Type == EventInvitationDetailType.Race ? "EventTileTypeRaceTag" : "EventTileTypeGroupRideTag"),
+            AddTag(null, I18n.Get(headerData.Type == Backend.Event.Model.EventType.Race ? "EventTileTypeRaceTag" : "EventTileTypeGroupRideTag"),
                    Colors.Design3.Background.Canvas);
         }
 
