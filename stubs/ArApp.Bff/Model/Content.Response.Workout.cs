@@ -30,6 +30,7 @@ namespace ArApp.Bff.Model.Content.Response.Workout
         public int RouteId { get; set; }
         public int UserFtp { get; set; }
         public double Duration { get; set; }
+        public ArApp.Bff.Model.Response.DurationContractType DurationType { get; set; }
         public double RouteAscendedMeters { get; set; }
         public List<ArApp.Bff.Model.Response.RouteGeometryPointContractData> RouteGeometry { get; set; }
         public List<ArApp.Bff.Model.Response.WorkoutSegment> Segments { get; set; }

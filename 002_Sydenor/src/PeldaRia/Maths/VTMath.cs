@@ -40,5 +40,10 @@ namespace PeldaRia.Maths
         /// Both bounds are inclusive.
         /// </summary>
         public static bool InBounds(this double value, double min, double max) => value >= min && value <= max;
+
+        /// <summary>
+        /// The smallest multiple of step at or above value, e.g. 230 with step 100 gives 300.
+        /// </summary>
+        public static int Ceil(this float value, int step) => (int)Math.Ceiling(value / step) * step;
     }
 }

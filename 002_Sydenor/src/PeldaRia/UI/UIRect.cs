@@ -19,7 +19,9 @@ namespace PeldaRia.UI
             /// <summary>Any change of size lays the children out again.</summary>
             Size,
             /// <summary>Only a change of width lays the children out again.</summary>
-            Width
+            Width,
+            /// <summary>Only a change of height lays the children out again.</summary>
+            Height
         }
 
         /// <summary>
@@ -441,7 +443,9 @@ namespace PeldaRia.UI
 
         private void OnSizeChanged(Vector2 old, Vector2 size)
         {
-            if (LayoutChildrenMode == LayoutChildrenModeType.Size || !Mathf.Approximately(old.x, size.x))
+            if (LayoutChildrenMode == LayoutChildrenModeType.Size
+                || LayoutChildrenMode == LayoutChildrenModeType.Width && !Mathf.Approximately(old.x, size.x)
+                || LayoutChildrenMode == LayoutChildrenModeType.Height && !Mathf.Approximately(old.y, size.y))
             {
                 NeedsLayoutChildren = true;
             }

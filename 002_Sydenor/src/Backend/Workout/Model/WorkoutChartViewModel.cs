@@ -51,6 +51,11 @@ namespace Sydenor.Backend.Workout.Model
         public float Duration { get; }
 
         /// <summary>
+        /// Whether Duration counts seconds or metres.
+        /// </summary>
+        public ArApp.Bff.Model.Response.DurationContractType DurationType { get; }
+
+        /// <summary>
         /// Collection of workout segments.
         /// </summary>
         public IReadOnlyList<WorkoutSegment> Segments { get; }
@@ -85,6 +90,7 @@ namespace Sydenor.Backend.Workout.Model
             // which can drop precision on large values.
             UserWeight = (float)data.UserWeight;
             Duration = (float)data.Duration;
+            DurationType = data.DurationType;
             
             // Segments stays null when the contract has none, so callers must null-check it rather
             // than expect an empty list.

@@ -175,7 +175,7 @@ namespace Sydenor.UI.Workout.Chart
                 var durationToShow = duration < workoutData.Duration ? duration : workoutData.Duration;
 
                 var label = workoutData.DurationType == DurationContractType.Distance
-                    ? WorkoutExecutionHelpers.FormatDistance(durationToShow, unitSystem)
+                    ? ((double)durationToShow).FormatDistance(unitSystem)
                     : TimeFormatter.Format(durationToShow, TimeFormat.Style16);
 
                 axisX.AddItem(label, durationToShow / workoutData.Duration);

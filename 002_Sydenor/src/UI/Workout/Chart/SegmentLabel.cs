@@ -47,11 +47,11 @@ namespace Sydenor.UI.Workout.Chart
                 LabelStyles.Text20ExtraBoldUpper, Consts.Colors.Design3.Text.Muted);
             zoneLabel.RichText = true;
             primaryValueLabel = formatter.PrimaryToPower.CreateImageLabel(transform,
-                LabelStyles.Text20BoldUpper, Consts.Colors.Design3.Text.Muted, FixedHeight, iconSize: 16);
+                LabelStyles.Text20BoldUpper, Consts.Colors.Design3.Text.Muted, 16);
             secondaryValueLabel = formatter.Secondary.CreateImageLabel(transform,
-                LabelStyles.Text20BoldUpper, Consts.Colors.Design3.Text.Muted, FixedHeight, iconSize: 16);
+                LabelStyles.Text20BoldUpper, Consts.Colors.Design3.Text.Muted, 16);
             durationLabel = formatter.Duration.CreateImageLabel(transform,
-                LabelStyles.Text20BoldUpper, Consts.Colors.Design3.Text.Muted, FixedHeight, iconSize: 16);
+                LabelStyles.Text20BoldUpper, Consts.Colors.Design3.Text.Muted, 16);
         }
 
         /// <summary>
@@ -63,7 +63,7 @@ namespace Sydenor.UI.Workout.Chart
             var segmentZone = string.Empty;
             var primaryValue = string.Empty;
 
-            var formatter = new WorkoutSegmentFormatter(segment, isDistance, ftp, weight);
+            var formatter = new WorkoutSegmentFormatter(segment, ftp, weight);
 
             ApiBaseFormatter primaryFormatter;
 

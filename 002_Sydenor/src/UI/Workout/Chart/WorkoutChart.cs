@@ -399,14 +399,14 @@ namespace Sydenor.UI.Workout.Chart
             // not clipped at either edge.
             segmentLabel.CenterX = plot.Position.x + (boundingBox.xMin + boundingBox.xMax) / 2;
 
-            if (segmentLabel.Left < Insets.left)
+            if (segmentLabel.Left < Sydenor.UI.Common.Consts.Measures.Workout.Chart.Insets.left)
             {
-                segmentLabel.Left = Insets.left;
+                segmentLabel.Left = Sydenor.UI.Common.Consts.Measures.Workout.Chart.Insets.left;
             }
 
-            if (segmentLabel.Right > Width - Insets.right)
+            if (segmentLabel.Right > Width - Sydenor.UI.Common.Consts.Measures.Workout.Chart.Insets.right)
             {
-                segmentLabel.Right = Width - Insets.right;
+                segmentLabel.Right = Width - Sydenor.UI.Common.Consts.Measures.Workout.Chart.Insets.right;
             }
 
             mouseHoverSegment.Texture = GetOrCreateHoverGradient(segment, boundingBox);
