@@ -29,6 +29,12 @@ namespace Sydenor.Tests.Support
         }
 
         /// <summary>
+        /// The commands of a typed login from a first start (onboarding, email, password), for scripts that start there.
+        /// </summary>
+        public static string[] LogIn(string email, string password) =>
+            new[] { "click signInButton", $"type EmailInput {email}", "click LoginButton", $"type PasswordInput {password}", "click LoginButton" };
+
+        /// <summary>
         /// Starts the player with the commands as its script and returns its output lines once it has quit, or once the bound
         /// has passed (it is stopped then).
         /// </summary>
