@@ -136,18 +136,44 @@ namespace Sydenor.Player
                 document.panelSettings = panel;
                 document.visualTreeAsset = View(type.Name);
             }
+            Serialize(component);
+            return component;
+        }
+
+        /// <summary>
+        /// A prefab component's serialized fields as the scene holds them. A field of another script's type (a screen's
+        /// MainWidgetIndicators) gets that component on the same object, its fields set alike; each array element holding a
+        /// template gets &lt;Type&gt;.&lt;field&gt;.uxml, one view for all of them.
+        /// </summary>
+        private static void Serialize(Component component)
+        {
+            var type = component.GetType();
             for (var t = type; t != typeof(MonoBehaviour); t = t.BaseType!)
             {
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null || f.IsDefined(typeof(NonSerializedAttribute)) || f.IsInitOnly) continue;
                     if (f.FieldType == typeof(VisualTreeAsset)) f.SetValue(component, View(f.Name == "screenAsset" ? type.Name : type.Name + "." + f.Name));
+                    else if (f.FieldType.IsArray && f.GetValue(component) is Array items && f.FieldType.GetElementType()!.GetFields().FirstOrDefault(x => x.FieldType == typeof(VisualTreeAsset)) is { } asset)
+                    {
+                        for (var i = 0; i < items.Length; i++)
+                        {
+                            var item = items.GetValue(i);
+                            asset.SetValue(item, View(type.Name + "." + f.Name));
+                            items.SetValue(item, i);
+                        }
+                    }
                     else if (f.FieldType.IsArray && f.GetValue(component) == null) f.SetValue(component, Array.CreateInstance(f.FieldType.GetElementType()!, 0));
                     else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>) && f.GetValue(component) == null)
                         f.SetValue(component, Activator.CreateInstance(f.FieldType));
+                    else if (f.FieldType.IsSubclassOf(typeof(MonoBehaviour)) && f.FieldType.Assembly == type.Assembly && f.GetValue(component) == null)
+                    {
+                        var part = component.gameObject.AddComponent(f.FieldType);
+                        Serialize(part);
+                        f.SetValue(component, part);
+                    }
                 }
             }
-            return component;
         }
 
         private static VisualTreeAsset View(string name)
