@@ -145,6 +145,9 @@ namespace Sydenor.Player
                     };
                     break;
                 case VisualElement ve:
+                    // An element that takes no pointer events itself (a list slot) is covered by what it holds: the pointer lands on that.
+                    if (!ClickEvents.SkipLast(1).Any(ve.HasCallback))
+                        ve = ve.Query<VisualElement>().Where(e => e != ve && Displayed(e) && ClickEvents.SkipLast(1).Any(e.HasCallback)).First() ?? ve;
                     var at = ve.worldBound.center;
                     InputState.Change(mouse.position, new Vector2(at.x, Screen.height - at.y));
                     Press(1);

@@ -11,6 +11,8 @@ using Sydenor.UI;
 using Sydenor.UI.UIToolkit;
 using Sydenor.UI.UIToolkit.Common.Dialogs;
 using Sydenor.UI.UIToolkit.Composers;
+using Sydenor.UI.UIToolkit.Detail;
+using Sydenor.UI.UIToolkit.Common.Elements.Tiles;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -93,6 +95,10 @@ namespace Sydenor.Player
             Set(screensManager, "screenPrefabs", types.Where(t => t.IsSubclassOf(typeof(UitkScreen))).Select(t => (UitkScreen)Prefab(prefabs, t)).ToArray());
             Set(screensManager, "dialogAssets", types.Where(t => t.IsSubclassOf(typeof(UitkDialog))).Select(t => View(t.Name)).ToArray());
             Set(screensManager, "composers", types.Where(t => t.IsSubclassOf(typeof(UitkComposer))).Select(t => (UitkComposer)Prefab(prefabs, t)).ToArray());
+            // The scene's holders of the content views: the tile layouts, and a view per detail container type (named after it).
+            Prefab(ui, typeof(UitkTileAssets));
+            Set(Prefab(ui, typeof(UitkContainerViews)), "containerAssets",
+                types.Where(t => t.IsSubclassOf(typeof(DetailContainerScript))).Select(t => View(t.Name)).ToArray());
             ui.SetActive(true);
 
             new GameObject("EventSystem", typeof(EventSystem), typeof(InputSystemUIInputModule));

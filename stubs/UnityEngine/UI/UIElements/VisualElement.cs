@@ -104,8 +104,9 @@ namespace UnityEngine.UIElements
                 if (ownPanel != null) return new Rect(0, 0, Screen.width, Screen.height);
                 if (panel == null) return new Rect(float.NaN, float.NaN, float.NaN, float.NaN);
                 var s = style;
-                var pw = parent?.layout.width ?? 0f;
-                var ph = parent?.layout.height ?? 0f;
+                var pl = parent?.layout;
+                var pw = pl?.width ?? 0f;
+                var ph = pl?.height ?? 0f;
                 float x = Px(s.left, pw), y = Px(s.top, ph);
                 var w = s.width.keyword == StyleKeyword.Undefined || s.left.keyword != StyleKeyword.Undefined || s.right.keyword != StyleKeyword.Undefined
                     ? Px(s.width, pw) : pw - x - Px(s.right, pw);
