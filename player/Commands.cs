@@ -1,11 +1,13 @@
 // The player's stand-in for the devices and the display that are not here: a mouse, a keyboard and a screen. It reads commands,
 // one a line, and plays each on the top screen of the app's stack, or on its open dialog, as the devices would:
-//   click NAME       the pointer pressed on the object (uGUI) or element (UI Toolkit) of that name, released a frame later
+//   click NAME       the pointer pressed on the object (uGUI) or element (UI Toolkit) of that name (else where that text
+//                    shows, on the nearest element there that takes clicks), released a frame later
 //   type NAME TEXT   the text field of that name focused, its text set, the edit ended
 //   key KEY          one key pressed and released through the Input System keyboard (Enter/Return, Escape, Tab, Space,
 //                    Backspace, Up/Down/Left/Right, A-Z, F1-F12)
 //   wait SECONDS     frames run for that long
-//   show             the visible texts of the top screen and its dialog, and what can be clicked ([click]) or typed in ([type])
+//   show             the visible texts of the top screen and its dialog, and what can be clicked ([click]) or typed in ([type]);
+//                    then each toast shown over it
 //   quit             the app quits
 // After each command frames run until the app settles (nothing posted to the main thread for half a second) or five seconds
 // pass, so that what the command started shows before the next one. Lines that are blank or start with # are skipped.
@@ -91,7 +93,7 @@ namespace Sydenor.Player
             var arg = parts.Length > 1 ? parts[1] : null;
             switch (parts[0].ToLowerInvariant())
             {
-                case "click" when arg != null: Click(arg); break;
+                case "click" when arg != null: Click(parts.Length > 2 ? arg + " " + parts[2] : arg); break;
                 case "type" when arg != null: Type(arg, parts.Length > 2 ? parts[2] : ""); break;
                 case "key" when arg != null: Key(arg); break;
                 case "wait" when float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out var seconds):
@@ -246,11 +248,20 @@ namespace Sydenor.Player
             {
                 GameObject go => go.GetComponentsInChildren<Transform>().Select(t => t.gameObject)
                     .FirstOrDefault(g => g.name == name && Reachable(g) && (typing ? g.GetComponent<TMP_InputField>() != null : Clickable(g))),
-                VisualElement ve => ve.Query<VisualElement>(name).ToList().FirstOrDefault(e => Displayed(e) && (typing ? Typable(e) : Clickable(e))),
+                // Else the pointer goes where that text shows (a tag made in code without a name, a tile's title): on the nearest
+                // element there that takes clicks.
+                VisualElement ve => ve.Query<VisualElement>(name).ToList().FirstOrDefault(e => Displayed(e) && (typing ? Typable(e) : Clickable(e)))
+                                    ?? (typing ? null : ve.Query<TextElement>().Where(e => e.text == name && Displayed(e)).ToList()
+                                        .Select(e => Enumerable.Repeat(e as VisualElement, 1).Concat(Ancestors(e)).FirstOrDefault(Clickable)).FirstOrDefault(e => e != null)),
                 _ => (object)null,
             };
             if (found == null) Say(screen == null ? "no screen yet" : $"no \"{name}\" to {(typing ? "type in" : "click")} on {screen.GetType().Name}");
             return found;
+        }
+
+        private static IEnumerable<VisualElement> Ancestors(VisualElement e)
+        {
+            for (var p = e.hierarchy.parent; p != null; p = p.hierarchy.parent) yield return p;
         }
 
         private static bool Reachable(GameObject go)
@@ -295,6 +306,15 @@ namespace Sydenor.Player
             Say("show " + screen.GetType().Name);
             if (root is GameObject go) Show(go.transform, dialog, 1, dialog == null);
             else if (root is VisualElement ve) Show(ve, dialog, 1, dialog == null);
+            // Toasts sit on a panel of their own over every screen.
+            if (UIController.Instance.ToastController?.GetComponent<UIDocument>()?.rootVisualElement is { } toasts)
+            {
+                foreach (var toast in toasts.Query<VisualElement>("Container").First()?.Children().ToList() ?? new List<VisualElement>())
+                {
+                    Say("show toast");
+                    Show(toast, null, 1, true);
+                }
+            }
         }
 
         private static void Show(Transform t, object dialog, int depth, bool reach)
