@@ -5,6 +5,7 @@
 //   type NAME TEXT   the text field of that name focused, its text set, the edit ended
 //   key KEY          one key pressed and released through the Input System keyboard (Enter/Return, Escape, Tab, Space,
 //                    Backspace, Up/Down/Left/Right, A-Z, F1-F12)
+//   pick FILE        the file dialog the app opened (SimpleFileBrowser, which draws nothing here) gets that file chosen
 //   wait SECONDS     frames run for that long
 //   show             the visible texts of the top screen and its dialog, and what can be clicked ([click]) or typed in ([type]);
 //                    then each toast shown over it
@@ -16,6 +17,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using PeldaRia.UI.Dialogs;
 using Sydenor.UI;
@@ -99,9 +101,10 @@ namespace Sydenor.Player
                 case "wait" when float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out var seconds):
                     settleUntil = waitUntil = now + seconds;
                     break;
+                case "pick" when arg != null: Pick(parts.Length > 2 ? arg + " " + parts[2] : arg); break;
                 case "show": Show(); break;
                 case "quit": Application.Quit(); break;
-                default: Say($"unknown command \"{line}\" (click NAME, type NAME TEXT, key KEY, wait SECONDS, show, quit)"); break;
+                default: Say($"unknown command \"{line}\" (click NAME, type NAME TEXT, key KEY, pick FILE, wait SECONDS, show, quit)"); break;
             }
         }
 
@@ -206,6 +209,16 @@ namespace Sydenor.Player
             }
             InputState.Change(button, 1f);
             secondHalf = () => InputState.Change(button, 0f);
+        }
+
+        private static void Pick(string file)
+        {
+            // The dialog shown last is the open one (the plugin keeps it as its instance).
+            var dialog = SimpleFileBrowser.FileBrowser.IsOpen
+                ? typeof(SimpleFileBrowser.FileBrowser).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic)?.GetValue(null) as SimpleFileBrowser.FileBrowser
+                : null;
+            if (dialog == null) Say("no file dialog open");
+            else if (!dialog.Submit(System.IO.Path.GetFullPath(file))) Say($"the file dialog does not take \"{file}\"");
         }
 
         private void Press(float value)

@@ -99,6 +99,10 @@ namespace Sydenor.Player
             Prefab(ui, typeof(UitkTileAssets));
             Set(Prefab(ui, typeof(UitkContainerViews)), "containerAssets",
                 types.Where(t => t.IsSubclassOf(typeof(DetailContainerScript))).Select(t => View(t.Name)).ToArray());
+            // The file dialog the app loads from Resources: SimpleFileBrowser's canvas prefab (it draws nothing here; `pick` answers it).
+            var fileBrowser = new GameObject("SimpleFileBrowserCanvas");
+            fileBrowser.transform.SetParent(prefabs.transform, false);
+            Resources.AddPrefab("SimpleFileBrowserCanvas", fileBrowser.AddComponent<SimpleFileBrowser.FileBrowser>());
             ui.SetActive(true);
 
             new GameObject("EventSystem", typeof(EventSystem), typeof(InputSystemUIInputModule));

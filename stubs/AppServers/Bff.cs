@@ -15,6 +15,7 @@ using System.IO;
 using System.Linq;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http;
 
@@ -91,6 +92,7 @@ namespace Sydenor.AppServers
         private readonly Tokens tokens;
         private readonly string baseUrl;
         private readonly ConcurrentDictionary<string, byte[]> uploads = new ConcurrentDictionary<string, byte[]>();
+        private int importedWorkouts = 9000;
 
         public Bff(DataFolder data, Tokens tokens, Uri baseUrl)
         {
@@ -158,6 +160,22 @@ namespace Sydenor.AppServers
                     }
 
                     return;
+                case "POST workouts/import":
+                    // The file is read as the BFF reads it; a workout it holds becomes the user's own, with its detail page.
+                    var upload = (await request.ReadFormAsync()).Files.FirstOrDefault();
+                    using (var reader = new StreamReader(upload?.OpenReadStream() ?? Stream.Null))
+                    {
+                        var workout = upload == null ? null : WorkoutFiles.Read(upload.FileName, await reader.ReadToEndAsync());
+                        if (workout == null)
+                        {
+                            await Send(context, 400, "{\"code\":\"INVALID_WORKOUT_FILE\",\"message\":\"The file holds no workout\"}");
+                            return;
+                        }
+
+                        await Send(context, 200, Imported(user, workout.Value.name, workout.Value.description, workout.Value.intervals));
+                    }
+
+                    return;
                 case "GET activities/signed-url":
                     var id = Guid.NewGuid().ToString("N");
                     await Send(context, 200, $"{{\"uploadUrl\":\"{baseUrl}/uploads/{id}\",\"activityId\":\"{id}\",\"ipAddress\":\"127.0.0.1\"}}");
@@ -203,18 +221,51 @@ namespace Sydenor.AppServers
         }
 
         /// <summary>
-        /// The answer for a path: this run's write, else the first file of the lookup order (see the top of the file), or null.
+        /// An imported workout: kept as the user's (its detail, and the detail page's header, graph and buttons) for the run.
+        /// </summary>
+        private string Imported(string user, string name, string description, List<JsonObject> intervals)
+        {
+            var id = Interlocked.Increment(ref importedWorkouts);
+            var duration = intervals.Sum(i => (double)i["duration"]);
+            var ftp = JsonNode.Parse(Find(user, "user/profile", "user/profile", null) ?? "{}")?["ftp"]?.GetValue<double>() ?? 200;
+            JsonArray Intervals() => new JsonArray(intervals.Select(i => (JsonNode)i.DeepClone()).ToArray());
+            var detail = new JsonObject
+            {
+                ["id"] = id, ["workoutId"] = id, ["name"] = name, ["description"] = description, ["workoutType"] = 0, ["duration"] = duration,
+                ["durationType"] = 4, ["routeCanBeChanged"] = true, ["intervals"] = Intervals(), ["segments"] = Intervals()
+            };
+            data.Write(user, $"workouts/{id}", detail.ToJsonString());
+            JsonObject Part(string part, int type, JsonObject value) => new JsonObject
+            {
+                ["address"] = new JsonObject { ["path"] = "WorkoutDetailScreen/" + part }, ["dataContainerType"] = type, ["entityType"] = 35, ["data"] = value
+            };
+            var page = new JsonObject
+            {
+                ["address"] = new JsonObject { ["path"] = "WorkoutDetailScreen", ["parameters"] = new JsonObject { ["workout-id"] = id.ToString() } },
+                ["compositeContainerType"] = 0, ["metaData"] = new JsonObject { ["title"] = name },
+                ["containers"] = new JsonArray(
+                    Part("Header", 4, new JsonObject { ["name"] = name, ["description"] = description, ["duration"] = duration, ["tags"] = new JsonArray() }),
+                    Part("Chart", 2, new JsonObject { ["id"] = id, ["userFtp"] = ftp, ["duration"] = duration, ["durationType"] = 4, ["segments"] = Intervals() }),
+                    Part("Buttons", 1, new JsonObject { ["id"] = id, ["userFtp"] = ftp, ["routeCanBeChanged"] = true, ["workoutType"] = 0 }))
+            };
+            data.Write(user, $"content/path=WorkoutDetailScreen/workout-id={id}", page.ToJsonString());
+            return detail.ToJsonString();
+        }
+
+        /// <summary>
+        /// The answer for a path: this run's write, else the first file, each in the lookup order (see the top of the file), or null.
         /// </summary>
         private string Find(string user, string path, string template, IQueryCollection query)
         {
-            if (data.TryGetWritten(user ?? "", path, out var written))
+            var pairs = (query ?? new QueryCollection()).Select(q => q.Key + "=" + q.Value).ToList();
+            var forms = Enumerable.Range(0, pairs.Count).Select(n => path + "/" + string.Join("/", pairs.Take(pairs.Count - n)))
+                .Where(f => !f.Contains("..")).Append(path).Append(template).Distinct().ToList();
+            var written = forms.Select(f => data.TryGetWritten(user ?? "", f, out var w) ? w : null).FirstOrDefault(w => w != null);
+            if (written != null)
             {
                 return written;
             }
 
-            var pairs = (query ?? new QueryCollection()).Select(q => q.Key + "=" + q.Value).ToList();
-            var forms = Enumerable.Range(0, pairs.Count).Select(n => path + "/" + string.Join("/", pairs.Take(pairs.Count - n)))
-                .Where(f => !f.Contains("..")).Append(path).Append(template).Distinct();
             return forms.SelectMany(f => user == null ? new[] { "bff/" + f } : new[] { $"accounts/{user}/{f}", "bff/" + f })
                 .Select(f => data.Text(f + ".json")).FirstOrDefault(t => t != null);
         }

@@ -212,9 +212,12 @@ namespace UnityEngine
     }
 
     // Loads from a folder: SYDENOR_RESOURCES, else <data>/app/Resources. A path names a file without its extension.
-    // Text files come as TextAsset, images as Texture2D/Sprite, audio as AudioClip, .uxml as VisualTreeAsset; a missing resource (or a prefab) is null.
+    // Text files come as TextAsset, images as Texture2D/Sprite, audio as AudioClip, .uxml as VisualTreeAsset; a missing resource is null.
+    // A prefab is no file: it is one the host added (AddPrefab), else null.
     public static class Resources
     {
+        static readonly Dictionary<string, Object> prefabs = new();
+        public static void AddPrefab(string path, Object prefab) { lock (cache) prefabs[path] = prefab; }
         static string Folder => Environment.GetEnvironmentVariable("SYDENOR_RESOURCES") ?? Path.Combine(Application.dataPath, "Resources");
         static readonly string[] images = { ".png", ".jpg", ".jpeg" };
         static readonly string[] audio = { ".wav", ".ogg", ".mp3" };
@@ -252,6 +255,7 @@ namespace UnityEngine
             lock (cache)
             {
                 if (cache.TryGetValue((path, systemTypeInstance), out var hit) && hit) return hit;
+                if (prefabs.TryGetValue(path, out var prefab) && systemTypeInstance.IsInstanceOfType(prefab)) return prefab;
                 var o = Files(path).Select(f => FromFile(f, systemTypeInstance)).FirstOrDefault(x => x is not null);
                 // The app's art is not part of the project: a missing image is a blank placeholder.
                 if (o is null && systemTypeInstance != typeof(Object) && (systemTypeInstance == typeof(Sprite) || systemTypeInstance.IsAssignableFrom(typeof(Texture2D))))
