@@ -96,11 +96,13 @@ namespace TMPro
         public virtual float preferredHeight => m_text.Split('\n').Length * LineHeight;
 
         // Places each character on its line from the top left of the rect with an estimated advance of half an em plus the spacing.
+        // As in TextMesh Pro, the array only grows (to the next power of two), so entries past the count keep earlier texts' values.
         public virtual void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false)
         {
             var r = rectTransform != null ? rectTransform.rect : default;
             var advance = fontSize * (0.5f + characterSpacing / 100f);
-            var chars = new TMP_CharacterInfo[m_text.Length];
+            var chars = textInfo.characterInfo;
+            if (chars.Length <= m_text.Length) Array.Resize(ref chars, (int)System.Numerics.BitOperations.RoundUpToPowerOf2((uint)m_text.Length + 1));
             float x = r.xMin, top = r.yMax;
             var line = 0;
             for (var i = 0; i < m_text.Length; i++)
@@ -117,7 +119,7 @@ namespace TMPro
                 else x += advance;
             }
             textInfo.characterInfo = chars;
-            textInfo.characterCount = chars.Length;
+            textInfo.characterCount = m_text.Length;
             textInfo.lineCount = line + 1;
         }
     }
