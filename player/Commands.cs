@@ -5,7 +5,8 @@
 //   key KEY          one key pressed and released through the Input System keyboard (Enter/Return, Escape, Tab, Space,
 //                    Backspace, Up/Down/Left/Right, A-Z, F1-F12)
 //   wait SECONDS     frames run for that long
-//   show             the visible texts of the top screen and its dialog, and what can be clicked ([click]) or typed in ([type])
+//   show             the visible texts of the top screen and its dialog, and what can be clicked ([click]) or typed in ([type]);
+//                    then the visible toasts' texts
 //   quit             the app quits
 // After each command frames run until the app settles (nothing posted to the main thread for half a second) or five seconds
 // pass, so that what the command started shows before the next one. Lines that are blank or start with # are skipped.
@@ -290,21 +291,37 @@ namespace Sydenor.Player
                 return;
             }
             Say("show " + screen.GetType().Name);
-            if (root is GameObject go) Show(go.transform, dialog, 1, dialog == null);
+            if (root is GameObject go) Show(go.transform, dialog, 1, dialog == null, null);
             else if (root is VisualElement ve) Show(ve, dialog, 1, dialog == null);
+            // Toasts sit on their own panel, over every screen.
+            foreach (var toast in UIController.Instance.ToastController.GetComponent<UIDocument>().rootVisualElement.Query(className: "toast").ToList())
+            {
+                Say("show toast");
+                Show(toast, null, 1, false);
+            }
         }
 
-        private static void Show(Transform t, object dialog, int depth, bool reach)
+        // What a RectMask2D clips away (a page view's other pages, a scroll view's hidden rows) is not shown: clip is the
+        // nearest mask's rect, and an object wholly outside it is skipped with what it holds.
+        private static void Show(Transform t, object dialog, int depth, bool reach, Rect? clip)
         {
             var group = t.GetComponent<CanvasGroup>();
             if (!t.gameObject.activeSelf || group != null && group.alpha <= 0) return;
+            if (t is RectTransform rt)
+            {
+                var c = new Vector3[4];
+                rt.GetWorldCorners(c);
+                var r = new Rect(c[0].x, c[0].y, c[2].x - c[0].x, c[2].y - c[0].y);
+                if (clip is { } m && !(r.xMin < m.xMax && r.xMax > m.xMin && r.yMin < m.yMax && r.yMax > m.yMin)) return;
+                if (t.GetComponent<UnityEngine.UI.RectMask2D>() && r.width > 0 && r.height > 0) clip = r;
+            }
             reach = (reach || ReferenceEquals(t.gameObject, dialog)) && (group == null || group.blocksRaycasts);
             var words = new List<string>();
             if (reach && t.GetComponent<TMP_InputField>() is { } field && field.IsInteractable()) words.Add("[type] " + t.name);
             else if (reach && Clickable(t.gameObject)) words.Add("[click] " + t.name);
             if (t.GetComponent<TMP_Text>() is { isActiveAndEnabled: true } text && !string.IsNullOrWhiteSpace(text.text)) words.Add(Quote(text.text));
             depth = Line(words, depth);
-            foreach (Transform child in t) Show(child, dialog, depth, reach);
+            foreach (Transform child in t) Show(child, dialog, depth, reach, clip);
         }
 
         private static void Show(VisualElement e, object dialog, int depth, bool reach)
