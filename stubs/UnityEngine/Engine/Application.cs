@@ -52,7 +52,7 @@ namespace UnityEngine
             Player.quitRequested = true;
         }
         internal static void RaiseQuitting() => quitting?.Invoke();
-        public static void OpenURL(string url) => Debug.Log("Application.OpenURL: " + url);
+        public static void OpenURL(string url) => Console.WriteLine($"{DateTime.Now:HH:mm:ss.fff} PLAYER opens URL {url}");
     }
 
     public static class Debug
