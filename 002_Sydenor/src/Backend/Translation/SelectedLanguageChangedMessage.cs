@@ -11,12 +11,16 @@ namespace Sydenor.Backend.Translation
     }
 
     /// <summary>
-    /// Sent when the language is picked before login, where no user profile takes the change.
+    /// Sent when the language is picked before login, where no user profile takes the change. It is no
+    /// SelectedLanguageChangedMessage: that one makes UIController open the dashboard, which needs a user.
     /// </summary>
-    public class BasicSelectedLanguageChangedMessage : SelectedLanguageChangedMessage
+    public class BasicSelectedLanguageChangedMessage
     {
-        public BasicSelectedLanguageChangedMessage(string lang) : base(lang)
+        public string Lang { get; }
+
+        public BasicSelectedLanguageChangedMessage(string lang)
         {
+            Lang = lang;
         }
     }
 }
