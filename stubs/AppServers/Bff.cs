@@ -6,8 +6,9 @@
 // (content/path=DashboardScreen/active-tab=HomeTab), then the plain path, then the route's template
 // (multiplayer/routes/{routeId}/endpoint answers every route). With no file the route's empty answer of the right shape
 // is given. PUT and PATCH merge their JSON body into the path's answer (a null removes a field), DELETE
-// removes it; POST answers from the files and changes nothing. The subscription is unpaid and the device limit refuses:
-// billing and licence, answered here and by no file.
+// removes it; POST answers from the files and changes nothing, but for registrations, claims and turned-down invitations:
+// they change what the user's later answers show (Change) and push a reload of the content pages they touch. The
+// subscription is unpaid and the device limit refuses: billing and licence, answered here and by no file.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -17,6 +18,7 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.SignalR;
 
 namespace Sydenor.AppServers
 {
@@ -91,6 +93,13 @@ namespace Sydenor.AppServers
         private readonly Tokens tokens;
         private readonly string baseUrl;
         private readonly ConcurrentDictionary<string, byte[]> uploads = new ConcurrentDictionary<string, byte[]>();
+        private readonly ConcurrentDictionary<string, List<(string Id, JsonObject Fields, int Count)>> changes =
+            new ConcurrentDictionary<string, List<(string Id, JsonObject Fields, int Count)>>();
+
+        /// <summary>
+        /// The server-events hub (set once it is built), for the pushes that follow a change.
+        /// </summary>
+        public IHubContext<AppHub> Hub { get; set; }
 
         public Bff(DataFolder data, Tokens tokens, Uri baseUrl)
         {
@@ -178,6 +187,69 @@ namespace Sydenor.AppServers
                     if (uploads.TryGetValue(Value("id"), out var bytes)) await context.Response.Body.WriteAsync(bytes);
                     else context.Response.StatusCode = StatusCodes.Status404NotFound;
                     return;
+                case "POST events/{eventId}/registration":
+                case "DELETE events/{eventId}/registration":
+                    // A secured event takes the passphrase of data/bff/events/<id>/passphrase.json; a wrong one answers the
+                    // code the app reads as a wrong password. Registering takes up the user's invitations to the event.
+                    var eventId = Value("eventId");
+                    var joins = request.Method == "POST";
+                    using (var body = joins ? await JsonDocument.ParseAsync(request.Body) : null)
+                    {
+                        var detail = JsonNode.Parse(Overlay(user, Find(user, "events/" + eventId, "events/{eventId}", null) ?? "{}"));
+                        var given = body != null && body.RootElement.TryGetProperty("passphrase", out var p) ? p.GetString() : null;
+                        if (joins && detail?["isPasswordSecured"]?.GetValue<bool>() == true &&
+                            given != JsonNode.Parse(data.Text($"bff/events/{eventId}/passphrase.json") ?? "null")?.GetValue<string>())
+                        {
+                            await Send(context, StatusCodes.Status400BadRequest, "{\"code\":\"401\",\"message\":\"Wrong passphrase\"}");
+                            return;
+                        }
+                    }
+
+                    var invitations = JsonNode.Parse(Overlay(user, Find(user, "events/invitations", "events/invitations", null) ?? "[]"))?.AsArray()
+                        .Where(i => joins && i?["event"]?["id"]?.ToString() == eventId).Select(i => i?["id"]?.ToString()).ToList();
+                    Change(user, eventId, new JsonObject { ["isUserRegistered"] = joins }, joins ? 1 : -1);
+                    invitations?.ForEach(i => Change(user, i, null, 0));
+                    var startList = JsonNode.Parse(Find(user, $"events/{eventId}/start-list", "events/{eventId}/start-list", null) ?? "[]")!.AsArray();
+                    foreach (var rider in startList.Where(r => r?["firebaseUid"]?.ToString() == user).ToList()) startList.Remove(rider);
+                    if (joins) startList.Add(JsonNode.Parse(Find(user, "user/profile", "user/profile", null) ?? "{}"));
+                    data.Write(user, $"events/{eventId}/start-list", startList.ToJsonString());
+                    await Push(user, invitations?.Append(eventId).ToArray());
+                    await Send(context, 200, Overlay(user, Find(user, "events/" + eventId, "events/{eventId}", null) ?? "{}"));
+                    return;
+                case "POST events/invitations/{invitationId}/reject":
+                case "POST quests/{questId}/claim":
+                    // A turned-down invitation and a claimed quest leave the user's lists.
+                    var gone = Value(route.Segments[^2].Trim('{', '}'));
+                    Change(user, gone, null, 0);
+                    await Push(user, gone);
+                    if (route.Empty == "-") context.Response.StatusCode = StatusCodes.Status204NoContent;
+                    else await Send(context, 200, route.Empty);
+                    return;
+                case "GET events/invitations/count":
+                    await Send(context, 200, JsonNode.Parse(Overlay(user, Find(user, "events/invitations", "events/invitations", null) ?? "[]"))!.AsArray().Count.ToString());
+                    return;
+                case "POST challenges/{challengeId}/registration":
+                case "DELETE challenges/{challengeId}/registration":
+                    // Challenges of every kind (the long-term one too) and their registered counts.
+                    var signs = request.Method == "POST";
+                    Change(user, Value("challengeId"), new JsonObject { ["isSigned"] = signs, ["userStatus"] = signs ? 1 : 0, ["hasJoined"] = signs }, signs ? 1 : -1);
+                    await Push(user, Value("challengeId"));
+                    context.Response.StatusCode = StatusCodes.Status204NoContent;
+                    return;
+                case "POST global-challenge/registration":
+                case "POST global-challenge/rewards/claim":
+                    var globalChallenge = JsonNode.Parse(Find(user, "global-challenge", "global-challenge", null) ?? "{}")?["id"]?.ToString() ?? "";
+                    Change(user, globalChallenge, route.Template.EndsWith("claim")
+                        ? new JsonObject { ["rewardClaimed"] = true, ["userRewardClaimed"] = true }
+                        : new JsonObject { ["joined"] = true, ["isJoined"] = true, ["hasUserJoined"] = true }, route.Template.EndsWith("claim") ? 0 : 1);
+                    await Push(user, globalChallenge);
+                    context.Response.StatusCode = StatusCodes.Status204NoContent;
+                    return;
+                case "POST weekly-goals/{weeklyGoalId}/claim":
+                    Change(user, Value("weeklyGoalId"), new JsonObject { ["isClaimable"] = false, ["completedAt"] = DateTime.UtcNow }, 0);
+                    await Push(user, Value("weeklyGoalId"));
+                    context.Response.StatusCode = StatusCodes.Status204NoContent;
+                    return;
             }
 
             var answer = Find(user, path, route.Template, request.Query) ?? route.Empty;
@@ -199,7 +271,67 @@ namespace Sydenor.AppServers
                 return;
             }
 
-            await Send(context, 200, answer);
+            await Send(context, 200, Overlay(user, answer));
+        }
+
+        /// <summary>
+        /// Records what a user changed: the objects of the user's later answers that carry the id (in a field "id" or
+        /// "...Id") get the fields set that they hold, in themselves and in the objects below them, and their counts of
+        /// registered riders moved; with no fields, the list entries that carry the id (or whose data does) are gone.
+        /// </summary>
+        private void Change(string user, string id, JsonObject fields, int count)
+        {
+            var list = changes.GetOrAdd(user, _ => new List<(string, JsonObject, int)>());
+            lock (list) list.Add((id, fields, count));
+        }
+
+        private string Overlay(string user, string answer)
+        {
+            if (user == null || answer == "-" || !changes.TryGetValue(user, out var list)) return answer;
+            var root = JsonNode.Parse(answer);
+            lock (list) list.ForEach(change => Apply(root, change, false));
+            return root?.ToJsonString() ?? "null";
+        }
+
+        private static void Apply(JsonNode node, (string Id, JsonObject Fields, int Count) change, bool inside)
+        {
+            if (node is JsonArray items)
+            {
+                foreach (var item in items.ToList())
+                {
+                    if (change.Fields == null && (Ids(item).Contains(change.Id) || item is JsonObject entry && Ids(entry["data"]).Contains(change.Id))) items.Remove(item);
+                    else Apply(item, change, inside);
+                }
+            }
+            else if (node is JsonObject fields)
+            {
+                inside |= Ids(fields).Contains(change.Id);
+                foreach (var (key, value) in fields.ToList())
+                {
+                    if (inside && change.Fields?.ContainsKey(key) == true) fields[key] = change.Fields[key]?.DeepClone();
+                    else if (inside && CountFields.Contains(key)) fields[key] = value!.GetValue<int>() + change.Count;
+                    else Apply(value, change, inside);
+                }
+            }
+        }
+
+        private static readonly string[] CountFields = { "participantsCount", "registeredCount", "registeredUsersCount" };
+
+        private static IEnumerable<string> Ids(JsonNode node) => node is JsonObject fields
+            ? fields.Where(f => (f.Key == "id" || f.Key.EndsWith("Id")) && f.Value is JsonValue v && v.GetValueKind() == JsonValueKind.String).Select(f => f.Value!.ToString())
+            : Enumerable.Empty<string>();
+
+        /// <summary>
+        /// The server's push after a change: the user's app is told to reload the content pages that carry the ids.
+        /// </summary>
+        private async Task Push(string user, params string[] ids)
+        {
+            var addresses = data.Texts("bff/content").Concat(data.Texts($"accounts/{user}/content"))
+                .Where(t => ids.Any(id => t.Contains($"\"{id}\""))).Select(t => JsonNode.Parse(t)?["address"]?.DeepClone()).ToArray();
+            if (Hub == null || addresses.Length == 0) return;
+            var message = new JsonObject { ["addresses"] = new JsonArray(addresses), ["firebaseUid"] = user };
+            await Hub.Clients.User(user).SendCoreAsync("ContentUpdated", new object[] { message });
+            Program.Print($"events-hub -> ContentUpdated {message.ToJsonString()} to user {user}");
         }
 
         /// <summary>

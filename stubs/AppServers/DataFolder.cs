@@ -59,6 +59,15 @@ namespace Sydenor.AppServers
             return file == null ? null : System.IO.File.ReadAllText(file);
         }
 
+        /// <summary>
+        /// The texts of the JSON files below a folder of the data folder (none when it is missing).
+        /// </summary>
+        public IEnumerable<string> Texts(string folder)
+        {
+            var full = Path.Combine(Root, folder);
+            return Directory.Exists(full) ? Directory.EnumerateFiles(full, "*.json", SearchOption.AllDirectories).Select(System.IO.File.ReadAllText) : Enumerable.Empty<string>();
+        }
+
         public bool TryGetWritten(string account, string path, out string json) => written.TryGetValue(account + "|" + path, out json);
 
         public void Write(string account, string path, string json) => written[account + "|" + path] = json;

@@ -35,6 +35,7 @@ namespace Sydenor.Backend.Career
         private CareerInfoData careerInfo;
         private CareerHistogramData histogram;
         private List<CareerAchievementData> achievements;
+        private bool loaded;
 
         public CareerManager(string firebaseUid, IBffAchievementClient achievementClient, IBffCareerClient careerClient,
             IStorageManager storageManager, IOAuthTokenProvider authTokenProvider)
@@ -51,8 +52,17 @@ namespace Sydenor.Backend.Career
 
         private static IEventAggregator Messenger => IoC.Get<IEventAggregator>();
 
+        /// <summary>
+        /// Loads the levels tree, the career status and the overview once a session, on the first refresh cycle that
+        /// gets them all; later experience comes in through SaveSession.
+        /// </summary>
         public async Task RefreshAsync()
         {
+            if (loaded)
+            {
+                return;
+            }
+
             var requestManager = IoC.Get<IHttpRequestManager>();
             try
             {
@@ -84,6 +94,8 @@ namespace Sydenor.Backend.Career
                     dao.Save(newHistogram);
                     Messenger?.PublishOnUIThread(new CareerHistogramRefreshedMessage(newHistogram));
                 }
+
+                loaded = levels != null && info != null && newHistogram != null;
             }
             catch (Exception e)
             {
