@@ -14,7 +14,7 @@ namespace Sydenor.Backend.ContentProvider.Container.Builder
         public bool CanBuild(ContentEntityType entityType)
         {
             // Supports achievements, achievement rewards and the achievements screen header.
-            return entityType is ContentEntityType.Achievement or ContentEntityType.AchievementReward or ContentEntityType.AchievementsScreenHeader;
+            return entityType is ContentEntityType.Achievement or ContentEntityType.AchievementReward or ContentEntityType.Achievements;
         }
 
         public IContentContainer Build(ContentDataContainerContractData dataContainer)

@@ -13,8 +13,8 @@ namespace Sydenor.Backend.ContentProvider.Container.Builder
     {
         public bool CanBuild(ContentEntityType entityType)
         {
-            return entityType == ContentEntityType.TrialChallengeTile ||
-                   entityType == ContentEntityType.TrialChallengeTaskTile ||
+            return entityType == ContentEntityType.TrialChallenge ||
+                   entityType == ContentEntityType.TrialChallengeTask ||
                    entityType == ContentEntityType.TrialChallengeReward;
         }
 

@@ -10,7 +10,7 @@ namespace Sydenor.Backend.ContentProvider.Container.Builder
     /// </summary>
     public class WeeklyGoalsContainerBuilder : IContainerBuilder
     {
-        public bool CanBuild(ContentEntityType entityType) => entityType == ContentEntityType.WeeklyGoalsView;
+        public bool CanBuild(ContentEntityType entityType) => entityType == ContentEntityType.WeeklyGoals;
 
         public IContentContainer Build(ContentDataContainerContractData dataContainer)
         {
