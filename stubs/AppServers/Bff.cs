@@ -6,7 +6,7 @@
 // (content/path=DashboardScreen/active-tab=HomeTab), then the plain path, then the route's template
 // (multiplayer/routes/{routeId}/endpoint answers every route). With no file the route's empty answer of the right shape
 // is given. PUT and PATCH merge their JSON body into the path's answer (a null removes a field), DELETE
-// removes it; POST answers from the files and changes nothing. The subscription is unpaid and the device limit refuses:
+// removes it; POST answers from the files and changes nothing (Social.cs holds the rules where a POST shows up in later reads). The subscription is unpaid and the device limit refuses:
 // billing and licence, answered here and by no file.
 using System;
 using System.Collections.Concurrent;
@@ -20,7 +20,7 @@ using Microsoft.AspNetCore.Http;
 
 namespace Sydenor.AppServers
 {
-    public sealed class Bff
+    public sealed partial class Bff
     {
         // "METHOD template empty-answer"; "-" answers no content. Anonymous requests are taken on the paths of AnonymousPaths only.
         private static readonly string[] Routes =
@@ -119,6 +119,11 @@ namespace Sydenor.AppServers
 
             var segments = path.Split('/');
             string Value(string name) => segments[Array.IndexOf(route.Segments, "{" + name + "}")];
+            if (await AnswerSocial(context, route, user, Value))
+            {
+                return;
+            }
+
             switch (route.Method + " " + route.Template)
             {
                 case "GET subscription":
