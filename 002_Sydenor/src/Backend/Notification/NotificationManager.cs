@@ -10,12 +10,21 @@ using Sydenor.Backend.Api;
 using Sydenor.Backend.Notification.Messages;
 using Sydenor.Backend.Notification.Model;
 using Sydenor.Backend.Notification.Model.Customizations;
+using Sydenor.Backend.Network.SignalR.Hubs.ServerEvent.Messages.EntityUpdate;
 using Sydenor.Backend.Sys.AppSession;
+using PeldaRia.Utils.Threading;
 
 namespace Sydenor.Backend.Notification
 {
-    public class NotificationManager : INotificationManager
+    /// <summary>
+    /// The notification centre's pages, seen marks and impressions over the BFF. The unseen count is read with the
+    /// user's data and when the server reports a created notification, whose pop-up, if it has one, is handed to the
+    /// pop-up controller as NewNotificationPopUpsMessage.
+    /// </summary>
+    public class NotificationManager : INotificationManager, IUserDataLoader, IHandle<NotificationCreatedMessage>
     {
+        private const int FirstPageSize = 20;
+
         private readonly IBffNotificationsClient client;
         private readonly IAppSessionManager appSessionManager;
 
@@ -25,6 +34,36 @@ namespace Sydenor.Backend.Notification
         {
             this.client = client ?? throw new ArgumentNullException(nameof(client));
             this.appSessionManager = appSessionManager;
+            IoC.Get<IEventAggregator>()?.Subscribe(this);
+        }
+
+        public bool WaitForDataInit => false;
+
+        public Task DataInit(CancellationToken ct) => LoadFirstPageAsync();
+
+        void IHandle<NotificationCreatedMessage>.Handle(NotificationCreatedMessage message) => ShowCreatedAsync(message.NotificationId).AsyncCall();
+
+        private async Task ShowCreatedAsync(string notificationId)
+        {
+            var created = (await LoadFirstPageAsync())?.FirstOrDefault(n => n.Id == notificationId);
+            if (created?.Content.PopUp != null)
+                IoC.Get<IEventAggregator>()?.PublishOnUIThread(new NewNotificationPopUpsMessage(new List<Model.Notification> { created }));
+        }
+
+        /// <summary>
+        /// Reads the newest page and sets the unseen count from it.
+        /// </summary>
+        private async Task<List<Model.Notification>?> LoadFirstPageAsync()
+        {
+            var page = await GetNotificationCenterAsync(DateTime.UtcNow, new RequestPagination { Offset = 0, Limit = FirstPageSize });
+            var unseen = page?.Count(n => n.Status == NotificationStatus.Unseen) ?? 0;
+            if (unseen != UnseenNotificationsCount)
+            {
+                UnseenNotificationsCount = unseen;
+                IoC.Get<IEventAggregator>()?.PublishOnUIThread(new UnseenNotificationsCountUpdatedMessage(UnseenNotificationsCount));
+            }
+
+            return page;
         }
 
         public async Task<List<Model.Notification>?> GetNotificationCenterAsync(DateTime createdBefore, RequestPagination pagination, CancellationToken ct = default)
