@@ -181,7 +181,8 @@ namespace Sydenor.Backend.Avatar
         private static AvatarPartItem ToItem(PartDetailData part, bool owned) => part == null ? null : new AvatarPartItem
         {
             Id = part.Id, Category = part.Category, Gender = part.Gender, Title = part.Title, PreviewImageUrl = part.PreviewImageUrl,
-            AvailableColors = part.AvailableColors, Subcategory = part.Subcategory, Owned = owned,
+            AvailableColors = part.AvailableColors, Subcategory = part.Subcategory, Owned = owned, Price = part.Price,
+            PromoImageUrl = part.PromoImageUrl, Description = part.Description,
         };
     }
 }

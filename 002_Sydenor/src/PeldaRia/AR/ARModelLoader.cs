@@ -3,7 +3,7 @@ using UnityEngine;
 namespace PeldaRia.AR
 {
     /// <summary>
-    /// The biker model prefabs from Resources; without the art an empty placeholder object stands in.
+    /// The biker model prefabs from Resources; without the art a placeholder object with the prefab's Animator (and a controller without clips) stands in.
     /// </summary>
     public static class ARModelLoader
     {
@@ -20,8 +20,15 @@ namespace PeldaRia.AR
         private static GameObject Load(ref GameObject cached, string path)
         {
             if (cached == null)
-                cached = Resources.Load<GameObject>(path) ?? new GameObject(path);
+                cached = Resources.Load<GameObject>(path) ?? Placeholder(path);
             return cached;
+        }
+
+        private static GameObject Placeholder(string path)
+        {
+            var placeholder = new GameObject(path);
+            placeholder.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController();
+            return placeholder;
         }
     }
 }

@@ -17,5 +17,6 @@ namespace Sydenor.Backend.Avatar.Model
         [JsonPropertyName("subcategory")] public string Subcategory { get; set; }
         [JsonPropertyName("promoImageUrl")] public string PromoImageUrl { get; set; }
         [JsonPropertyName("description")] public string Description { get; set; }
+        [JsonPropertyName("price")] public int? Price { get; set; }
     }
 }

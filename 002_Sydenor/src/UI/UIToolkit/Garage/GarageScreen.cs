@@ -279,7 +279,8 @@ namespace Sydenor.UI.UIToolkit.Garage {
 					ReScan();
 				},
 				IsFavouriteChanged = () => contentScrollView.RefreshCurrentTileIsFavourite(),
-				EquipPart = SaveChanges
+				EquipPart = SaveChanges,
+				BuyPart = PurchasePart
 			};
 		}
 

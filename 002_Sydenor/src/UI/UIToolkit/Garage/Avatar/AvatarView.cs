@@ -36,6 +36,7 @@ namespace Sydenor.UI.UIToolkit.Garage.Avatar
         public Action AvatarLoaded;
         public Action IsFavouriteChanged;
         public Action<AvatarPartItem> EquipPart;
+        public Action<AvatarPartItem> BuyPart;
 
         private bool isLoadingAvatar = false;
         private bool isAvatarLoaded = false;
@@ -50,6 +51,7 @@ namespace Sydenor.UI.UIToolkit.Garage.Avatar
             {
                 partDetails = new PartDetails(root.Q<VisualElement>("PartDetails"));
                 partDetails.EquipPart = p => EquipPart(p);
+                partDetails.BuyPart = p => BuyPart?.Invoke(p);
                 partDetails.IsFavouriteChanged = () => IsFavouriteChanged?.Invoke();
             }
 
