@@ -5,7 +5,8 @@
 //   key KEY          one key pressed and released through the Input System keyboard (Enter/Return, Escape, Tab, Space,
 //                    Backspace, Up/Down/Left/Right, A-Z, F1-F12)
 //   wait SECONDS     frames run for that long
-//   show             the visible texts of the top screen and its dialog, and what can be clicked ([click]) or typed in ([type])
+//   show             the visible texts of the top screen and its dialog, and what can be clicked ([click]) or typed in ([type]);
+//                    then the debug bar's, while the app shows it (the pointer reaches the bar first)
 //   quit             the app quits
 // After each command frames run until the app settles (nothing posted to the main thread for half a second) or five seconds
 // pass, so that what the command started shows before the next one. Lines that are blank or start with # are skipped.
@@ -239,7 +240,7 @@ namespace Sydenor.Player
         private static object Find(string name, bool typing)
         {
             var (screen, root, dialog) = Top();
-            var found = (dialog ?? root) switch
+            var found = DebugBarRoot()?.Query<VisualElement>(name).ToList().FirstOrDefault(e => Displayed(e) && (typing ? Typable(e) : Clickable(e))) ?? (dialog ?? root) switch
             {
                 GameObject go => go.GetComponentsInChildren<Transform>().Select(t => t.gameObject)
                     .FirstOrDefault(g => g.name == name && Reachable(g) && (typing ? g.GetComponent<TMP_InputField>() != null : Clickable(g))),
@@ -249,6 +250,12 @@ namespace Sydenor.Player
             if (found == null) Say(screen == null ? "no screen yet" : $"no \"{name}\" to {(typing ? "type in" : "click")} on {screen.GetType().Name}");
             return found;
         }
+
+        /// <summary>
+        /// The debug bar while the app shows it: an overlay above every screen and dialog, so the pointer reaches it first.
+        /// </summary>
+        private static VisualElement DebugBarRoot() =>
+            GameObject.Find("DebugBar")?.GetComponent<UIDocument>()?.rootVisualElement is { childCount: > 0 } bar && Displayed(bar) ? bar : null;
 
         private static bool Reachable(GameObject go)
         {
@@ -292,6 +299,9 @@ namespace Sydenor.Player
             Say("show " + screen.GetType().Name);
             if (root is GameObject go) Show(go.transform, dialog, 1, dialog == null);
             else if (root is VisualElement ve) Show(ve, dialog, 1, dialog == null);
+            if (DebugBarRoot() is not { } bar) return;
+            Say("show DebugBar");
+            Show(bar, null, 1, true);
         }
 
         private static void Show(Transform t, object dialog, int depth, bool reach)

@@ -1,13 +1,15 @@
 // The start program: does Unity's part for the app's splash scene on the engine stand-in, and nothing more.
 // It builds the scene's objects with the preloader's serialized fields set, then runs frames until the app quits
 // or the user presses Ctrl+C, playing the mouse, keyboard and screen commands it reads (Commands.cs) from the script
-// or from standard input. Usage: dotnet run --project player -- <data folder> [--frames N] [--script FILE]
+// or from standard input. Usage: dotnet run --project player -- <data folder> [com.sydenor://ACTION?...] [--frames N] [--script FILE]
+// A deep link among the arguments is handed to the app as Windows hands one to the app it starts: on its command line.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using Sydenor.UI;
+using Sydenor.UI.Sys.Debug.DebugBar;
 using Sydenor.UI.UIToolkit;
 using Sydenor.UI.UIToolkit.Common.Dialogs;
 using Sydenor.UI.UIToolkit.Composers;
@@ -94,6 +96,15 @@ namespace Sydenor.Player
             Set(screensManager, "dialogAssets", types.Where(t => t.IsSubclassOf(typeof(UitkDialog))).Select(t => View(t.Name)).ToArray());
             Set(screensManager, "composers", types.Where(t => t.IsSubclassOf(typeof(UitkComposer))).Select(t => (UitkComposer)Prefab(prefabs, t)).ToArray());
             ui.SetActive(true);
+
+            // The debug bar the scene holds; UIController sets it up in a debug build with ShowDebugBar. Its views are
+            // DebugBar.uxml and DebugBar.<field>.uxml for its panels.
+            var debugBar = new GameObject("DebugBar").AddComponent<DebugBar>();
+            Set(debugBar, "panelSettings", ScriptableObject.CreateInstance<PanelSettings>());
+            foreach (var asset in new[] { "debugBarAsset", "cacheAsset", "deepLinkAsset", "garageAsset", "screensAsset", "qualityAsset" })
+            {
+                Set(debugBar, asset, View(asset == "debugBarAsset" ? "DebugBar" : "DebugBar." + asset));
+            }
 
             new GameObject("EventSystem", typeof(EventSystem), typeof(InputSystemUIInputModule));
             var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
