@@ -17,6 +17,11 @@ namespace Sydenor.Tests.Support
 
         private string Script => Data + ".script";
 
+        /// <summary>
+        /// More arguments after the data folder, as a user gives them (a deep link the app is started with).
+        /// </summary>
+        public List<string> Arguments { get; } = new List<string>();
+
         public PlayerRun()
         {
             var source = Path.Combine(AppContext.BaseDirectory, "player-data");
@@ -46,7 +51,7 @@ namespace Sydenor.Tests.Support
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
             };
-            foreach (var arg in new[] { typeof(Player.Program).Assembly.Location, Data, "--script", Script }) start.ArgumentList.Add(arg);
+            foreach (var arg in new[] { typeof(Player.Program).Assembly.Location, Data }.Concat(Arguments).Concat(new[] { "--script", Script })) start.ArgumentList.Add(arg);
             var lines = new List<string>();
             using var process = new Process { StartInfo = start };
             DataReceivedEventHandler add = (_, e) =>

@@ -385,8 +385,8 @@ namespace Sydenor.Backend.Network.SignalR.Hubs.CompApp
     }
 
     /// <summary>
-    /// Commands are passed on only while no ride runs; otherwise the current state is re-sent and
-    /// the command logged and dropped.
+    /// A start is passed on only while no ride runs, the other commands only during a ride; otherwise
+    /// the current state is re-sent and the command logged and dropped.
     /// </summary>
     internal void ProcessMessage(CompAppActionMessage message)
     {
@@ -405,8 +405,8 @@ namespace Sydenor.Backend.Network.SignalR.Hubs.CompApp
       }
       else
       {
-        // All messages are valid for NoRide state.
-        if (!message.Action.IsStartTrainingSessionAction() && appStateProvider.AppState.State == AppStateType.NoRide)
+        // The other actions (pause, laps, power, summary, ...) act on the ride, so they are valid in the Ride state.
+        if (!message.Action.IsStartTrainingSessionAction() && appStateProvider.AppState.State == AppStateType.Ride)
         {
           messenger?.PublishOnCurrentThread(message);
         }
