@@ -7,7 +7,8 @@
 // (multiplayer/routes/{routeId}/endpoint answers every route). With no file the route's empty answer of the right shape
 // is given. PUT and PATCH merge their JSON body into the path's answer (a null removes a field), DELETE
 // removes it; POST answers from the files and changes nothing, but for registrations, claims and turned-down invitations:
-// they change what the user's later answers show (Change) and push a reload of the content pages they touch. The
+// they change what the user's later answers show (Change) and push a reload of the content pages they touch; a confirmed
+// consent to the terms of use makes those terms the user's latest. The
 // subscription is unpaid and the device limit refuses: billing and licence, answered here and by no file.
 using System;
 using System.Collections.Concurrent;
@@ -166,6 +167,13 @@ namespace Sydenor.AppServers
                         await Send(context, 200, value ?? (body.RootElement.TryGetProperty("defaultValue", out var d) ? d.GetRawText() : "null"));
                     }
 
+                    return;
+                case "PUT terms-of-service/consents/confirm":
+                    // The consent given makes the confirmed terms the user's latest in later overviews.
+                    using (var body = await JsonDocument.ParseAsync(request.Body))
+                        data.Write(user, "terms-of-service/latest-consent-overview",
+                            $"{{\"status\":\"latest\",\"latestEffectiveTermId\":{body.RootElement.GetProperty("termId").GetInt32()}}}");
+                    context.Response.StatusCode = StatusCodes.Status204NoContent;
                     return;
                 case "GET activities/signed-url":
                     var id = Guid.NewGuid().ToString("N");
