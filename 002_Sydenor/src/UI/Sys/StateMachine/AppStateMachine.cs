@@ -79,8 +79,9 @@ namespace Sydenor.UI.Sys.StateMachine
         public void Handle(TopScreenChanged message)
         {
             currentTopScreen = message.Screen;
-            // A dashboard content screen always reports Idle regardless of any open dialogs.
-            screenDefaultState = message.Screen is DashboardContentScreen ? AppState.Idle : AppState.Unspecified;
+            // Only the dashboard leaves its state to its dialogs; any other screen on top is Busy, so the startup
+            // screens, pop-ups and pending links wait until the user is back on the dashboard.
+            screenDefaultState = message.Screen is DashboardContentScreen ? AppState.Unspecified : AppState.Busy;
         }
     }
 }
