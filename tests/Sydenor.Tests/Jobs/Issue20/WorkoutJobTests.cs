@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Sydenor.Tests.Support;
+using Xunit;
+
+namespace Sydenor.Tests.Jobs.Issue20
+{
+    /// <summary>
+    /// The workouts tab's jobs from a typed login, against the server stand-in: browsing, searching and a workout's detail with
+    /// its FTP settings; importing a workout file; training plans and the planned-rides calendar.
+    /// </summary>
+    public class WorkoutJobTests
+    {
+        // The start-up queue's trainer check and dashboard tour are closed, then the workouts tab is opened.
+        private static readonly string[] StartUp = { "wait 3", "click CloseButton", "wait 1", "click closeTutorialButton", "wait 1", "click WorkoutsButton", "wait 2" };
+
+        private static string[] LogIn(string who) => PlayerRun.LogIn($"{who}@example.com", who == "anna" ? "anna-rides-1" : "ben-rides-2");
+
+        private static List<string> Run(PlayerRun player, string who, params string[] commands) =>
+            player.Run(TimeSpan.FromSeconds(150), LogIn(who).Concat(StartUp).Concat(commands).Append("quit").ToArray());
+
+        // The lines a show printed, from the command that asked for it up to the next command.
+        private static List<string> Shown(List<string> lines, int show) =>
+            lines.SkipWhile(l => !l.EndsWith("PLAYER > show") || show-- > 0).Skip(1).TakeWhile(l => !l.Contains("PLAYER > ")).ToList();
+
+        private static string Dump(IEnumerable<string> lines) => string.Join(Environment.NewLine, lines);
+
+        [Fact]
+        public void A_workout_is_found_by_its_name_shown_in_detail_and_the_riders_ftp_is_set_there()
+        {
+            using var servers = AppServersProcess.Start();
+            using var player = new PlayerRun();
+
+            var lines = Run(player, "anna", "click Item-3", "wait 2", "type SearchField sw", "show", "type SearchField sweet",
+                "wait 1", "show", "click SWEET SPOT 3X8", "wait 2", "show", "click EditFtpButton", "type ModifyFtpFieldContainer 2000", "show",
+                "type ModifyFtpFieldContainer 230", "click CloseButton", "click EditFtpButton", "show");
+
+            Assert.Contains(Shown(lines, 0), l => l.Contains("\"Type at least 3 characters\""));
+            var found = Shown(lines, 1);
+            Assert.True(found.Any(l => l.Contains("\"1 workout\"")) && found.Any(l => l.Contains("\"SWEET SPOT 3X8\"")) &&
+                        !found.Any(l => l.Contains("ENDURANCE HOUR")), Dump(lines));
+            var detail = Shown(lines, 2);
+            Assert.True(detail.Any(l => l.Contains("show DetailContentScreen")) && detail.Any(l => l.Contains("[click] Start")), Dump(lines));
+            Assert.Contains(Shown(lines, 3), l => l.Contains("\"FtpOutOfRangeLabel\""));
+            Assert.Contains(Shown(lines, 4), l => l.Contains("[type] ModifyFtpFieldContainer \"230\""));
+            Assert.Contains(servers.Lines, l => l.Contains("bff GET /arapp-bff/workouts/search?searchTerm=sweet&"));
+            Assert.Contains(servers.Lines, l => l.EndsWith("bff PATCH /arapp-bff/user/profile 200"));
+        }
+
+        [Fact]
+        public void A_workout_file_is_imported_and_saved_and_a_file_with_no_workout_is_refused()
+        {
+            using var servers = AppServersProcess.Start();
+            using var player = new PlayerRun();
+            var files = Path.Combine(AppContext.BaseDirectory, "Jobs", "Issue20");
+
+            var lines = Run(player, "anna", "click ButtonImport", "wait 1", "pick " + Path.Combine(files, "shopping-list.erg"),
+                "wait 1", "show", "click ButtonImport", "pick " + Path.Combine(files, "over-unders.zwo"), "wait 1", "show",
+                "type TitleField Over-unders 3x4", "click UploadButton", "wait 2", "show");
+
+            Assert.Contains(Shown(lines, 0), l => l.Contains("\"WorkoutImportFailedInvalidFile\""));
+            Assert.Contains(Shown(lines, 1), l => l.Contains("[type] TitleField \"Over-unders\""));
+            var saved = Shown(lines, 2);
+            Assert.True(saved.Any(l => l.Contains("show DetailContentScreen")) && saved.Any(l => l.Contains("\"OVER-UNDERS\"")), Dump(lines));
+            var requests = servers.Lines.Where(l => l.Contains("workouts/")).ToList();
+            Assert.True(requests.Any(l => l.EndsWith("POST /arapp-bff/workouts/import 400")) && requests.Any(l => l.EndsWith("POST /arapp-bff/workouts/import 200"))
+                        && requests.Any(l => l.EndsWith("PUT /arapp-bff/workouts/9001 204")), Dump(requests));
+        }
+
+        [Fact]
+        public void A_training_plan_is_filtered_and_joined_and_a_planned_ride_waits_at_the_start()
+        {
+            using var servers = AppServersProcess.Start();
+            using (var anna = new PlayerRun())
+            {
+                var lines = Run(anna, "anna", "click Item-2", "wait 2", "click FilterButton-goal", "click FTP",
+                    "click ApplyButton", "wait 1", "show", "click FTP BOOSTER", "wait 1", "click Join", "wait 1", "show");
+
+                var filtered = Shown(lines, 0);
+                Assert.True(filtered.Any(l => l.Contains("\"FTP BOOSTER\"")) && !filtered.Any(l => l.Contains("BASE BUILDER")), Dump(lines));
+                Assert.Contains(Shown(lines, 1), l => l.Contains("\"TrainingPlanDetailJoinedAndAddedToCalendar\""));
+                Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/training-plans/302/registration 200"));
+            }
+
+            using var ben = new PlayerRun();
+            var start = Run(ben, "ben", "show");
+
+            var planned = Shown(start, 0);
+            Assert.True(planned.Any(l => l.Contains("show PlannedCalendarEntriesScreen")) && planned.Any(l => l.Contains("\"ENDURANCE HOUR\"")), Dump(start));
+        }
+    }
+}
