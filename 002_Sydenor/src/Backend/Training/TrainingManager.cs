@@ -4,6 +4,7 @@ using System.Linq;
 using Sydenor.Backend.Activity.Model;
 using Sydenor.Backend.AR.Avatar;
 using Sydenor.Backend.Avatar;
+using Sydenor.Backend.Avatar.Model;
 using Sydenor.Backend.Career;
 using Sydenor.Backend.Career.Session;
 using Sydenor.Backend.DeviceSet;
@@ -19,6 +20,7 @@ using Sydenor.Backend.Training.Route;
 using Sydenor.Backend.Training.Workout;
 using Sydenor.Backend.Training.Workout.ControlWorkout;
 using Sydenor.Backend.User;
+using Sydenor.Backend.User.Model;
 using Sydenor.Backend.Workout.Model;
 using PeldaRia.Trajectories;
 
@@ -37,6 +39,8 @@ namespace Sydenor.Backend.Training
         private readonly DeviceSetManager deviceSetManager;
         private readonly CareerManager careerManager;
         private readonly IUserSettingsManager userSettingsManager;
+        private readonly IUserAvatarManager userAvatarManager;
+        private readonly IAssetInstanceManager assetInstanceManager;
         private readonly List<ITraining> trainings = new();
 
         public TrainingManager(IUserProfileManager userProfileManager, DeviceSetManager deviceSetManager,
@@ -47,6 +51,8 @@ namespace Sydenor.Backend.Training
             this.deviceSetManager = deviceSetManager;
             this.careerManager = careerManager;
             this.userSettingsManager = userSettingsManager;
+            this.userAvatarManager = userAvatarManager;
+            this.assetInstanceManager = assetInstanceManager;
         }
 
         public IReadOnlyList<ITraining> Trainings => trainings;
@@ -92,7 +98,8 @@ namespace Sydenor.Backend.Training
         {
             var user = userProfileManager.GetUser();
             var rider = new WorkoutRider(CreateSettings(trajectory), deviceSetManager.BikeDeviceSet, MainRiderId, user.Username,
-                user.Ftp, workout) { CareerSession = CreateCareerSession() };
+                user.Ftp, workout) { CareerSession = CreateCareerSession(), AvatarSetup = UserAvatar() };
+            WithProfile(rider);
             var type = workout.IsFtpTest ? ActivityTrainingType.WorkoutFtpTest : ActivityTrainingType.Workout;
             return Add(new WorkoutTraining(rider, route, sessionId, type)
             {
@@ -103,25 +110,44 @@ namespace Sydenor.Backend.Training
         private RouteRider CreateRouteRider(Trajectory trajectory)
         {
             var user = userProfileManager.GetUser();
-            return new RouteRider(CreateSettings(trajectory), deviceSetManager.BikeDeviceSet, MainRiderId, user.Username, user.Ftp)
+            return WithProfile(new RouteRider(CreateSettings(trajectory), deviceSetManager.BikeDeviceSet, MainRiderId, user.Username, user.Ftp)
             {
-                CareerSession = CreateCareerSession()
-            };
+                CareerSession = CreateCareerSession(),
+                AvatarSetup = UserAvatar()
+            });
         }
 
         private FreeRideRider CreateFreeRideRider(Trajectory trajectory, bool warmupOrCooldown,
             global::Sydenor.Backend.Workout.ControlWorkout.ControlWorkoutType? controlWorkoutType = null)
         {
             var user = userProfileManager.GetUser();
-            return new FreeRideRider(CreateSettings(trajectory), deviceSetManager.BikeDeviceSet, MainRiderId, user.Username,
-                user.Ftp, warmupOrCooldown, controlWorkoutType) { CareerSession = CreateCareerSession() };
+            return WithProfile(new FreeRideRider(CreateSettings(trajectory), deviceSetManager.BikeDeviceSet, MainRiderId, user.Username,
+                user.Ftp, warmupOrCooldown, controlWorkoutType) { CareerSession = CreateCareerSession(), AvatarSetup = UserAvatar() });
         }
 
+        // The user's own rider rides the bike of the avatar the user set up.
         private RiderSettings CreateSettings(Trajectory trajectory) => new()
         {
             Weight = userProfileManager.GetUser().Weight,
             Route = trajectory,
+            BikePhysicalModelProperties = UserAvatar()?.GetBikePropertiesFromSetup(assetInstanceManager),
         };
+
+        private UserAvatarSetup UserAvatar() => userAvatarManager.GetCurrentUserAvatarSetup();
+
+        // The user's own rider carries the profile's numbers and zones, which the ride screen and the activity's user snapshot read.
+        private T WithProfile<T>(T rider) where T : RealRider
+        {
+            var user = userProfileManager.GetUser();
+            var zones = userProfileManager.GetUserZones();
+            rider.FtpSource = user.FtpSource;
+            rider.MaxHeartRate = user.MaxHeartRate;
+            rider.Age = user.Age;
+            rider.Height = user.Height;
+            rider.PowerZones = zones?.GetZone(ZoneType.Power);
+            rider.HrZones = zones?.GetZone(ZoneType.HeartRate);
+            return rider;
+        }
 
         private CareerTrainingSession CreateCareerSession() => careerManager == null ? null : new CareerTrainingSession(careerManager);
 
