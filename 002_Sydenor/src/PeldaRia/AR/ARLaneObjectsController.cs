@@ -73,6 +73,11 @@ namespace PeldaRia.AR
 
         protected virtual void Awake()
         {
+            // The renderer's art is not here: the biker models are ARModelLoader's placeholders and the shadows empty objects.
+            if (!BikerMalePrefab) BikerMalePrefab = ARModelLoader.GetBikerMalePrefab();
+            if (!BikerFemalePrefab) BikerFemalePrefab = ARModelLoader.GetBikerFemalePrefab();
+            if (!BikerBasicShadow) BikerBasicShadow = new GameObject("BikerBasicShadow");
+            if (!BikerAmbientShadow) BikerAmbientShadow = new GameObject("BikerAmbientShadow");
             var go = new GameObject("PanoramaCamera");
             go.transform.parent = transform;
             PanoramaCamera = go.AddComponent<Camera>();

@@ -11,7 +11,8 @@ namespace UnityEngine.UIElements
     // A clone is a container named after the asset. An asset read from a .uxml file (Resources) fills it with an element per tag,
     // the type of its namespace-qualified name (UnityEngine.UIElements for a bare name; the app's [UxmlElement] and UxmlFactory
     // classes too), else VisualElement. Each gets name, class, text, label, tooltip, focusable and picking-mode and the attributes
-    // its type declares ([UxmlAttribute] members by their kebab-case names, UxmlTraits descriptions). <Instance template="T"> clones
+    // its type declares ([UxmlAttribute] members by their kebab-case names, UxmlTraits descriptions), and from its style attribute
+    // the transition (transition-property, transition-duration) that a class change runs. <Instance template="T"> clones
     // the <Template name="T" src="..."> whose file, by its name alone, is read from the folder of the including file.
     public class VisualTreeAsset : ScriptableObject
     {
@@ -50,6 +51,14 @@ namespace UnityEngine.UIElements
             if (e.Attribute("tooltip") is { } tooltip) ve.tooltip = tooltip.Value;
             if (bool.TryParse((string)e.Attribute("focusable"), out var focusable)) ve.focusable = focusable;
             if (Enum.TryParse<PickingMode>((string)e.Attribute("picking-mode"), true, out var picking)) ve.pickingMode = picking;
+            foreach (var rule in ((string)e.Attribute("style") ?? "").Split(';').Select(r => r.Split(':', 2)).Where(r => r.Length == 2))
+            {
+                var setting = rule[1].Trim();
+                if (rule[0].Trim() == "transition-property") ve.transitionProperties = setting.Split(',').Select(v => v.Trim()).ToArray();
+                else if (rule[0].Trim() == "transition-duration")
+                    ve.transitionSeconds = setting.EndsWith("ms") ? float.Parse(setting[..^2], CultureInfo.InvariantCulture) / 1000
+                        : float.Parse(setting.TrimEnd('s'), CultureInfo.InvariantCulture);
+            }
             foreach (var child in e.Elements()) if (child.Name.LocalName != "AttributeOverrides") ve.Add(Build(child, templates));
             return ve;
         }

@@ -288,10 +288,25 @@ namespace UnityEngine.UIElements
             public void Clear() { foreach (var c in owner.children.ToArray()) owner.HierarchyRemove(c); }
         }
 
-        // Class list
+        // Class list. The app's style sheets are not here, so a view declares a transition inline (UXML style attribute,
+        // transition-property and transition-duration): a class change on such an element runs it, and it ends with a
+        // TransitionEndEvent for its properties once the duration has passed.
+        internal string[] transitionProperties = { "all" };
+        internal float transitionSeconds;
         public void ClearClassList() => classes.Clear();
-        public void AddToClassList(string className) { if (!classes.Contains(className)) classes.Add(className); }
-        public void RemoveFromClassList(string className) => classes.Remove(className);
+        public void AddToClassList(string className) { if (!classes.Contains(className)) { classes.Add(className); RunTransition(); } }
+        public void RemoveFromClassList(string className) { if (classes.Remove(className)) RunTransition(); }
+
+        private void RunTransition()
+        {
+            if (transitionSeconds <= 0) return;
+            schedule.Execute(() =>
+            {
+                using var end = TransitionEndEvent.GetPooled();
+                end.stylePropertyNames.AddRange(transitionProperties.Select(p => (StylePropertyName)p));
+                SendEvent(end);
+            }).StartingIn((long)(transitionSeconds * 1000));
+        }
         public bool ClassListContains(string cls) => classes.Contains(cls);
         public void EnableInClassList(string className, bool enable)
         {
