@@ -145,9 +145,8 @@ namespace Sydenor.Player
                     };
                     break;
                 case VisualElement ve:
-                    // An element that takes no pointer events itself (a list slot) is covered by what it holds: the pointer lands on that.
-                    if (!ClickEvents.SkipLast(1).Any(ve.HasCallback))
-                        ve = ve.Query<VisualElement>().Where(e => e != ve && Displayed(e) && ClickEvents.SkipLast(1).Any(e.HasCallback)).First() ?? ve;
+                    // An element that takes no pointer events itself is covered by what it holds: the pointer lands on that.
+                    ve = Covered(ve) ?? ve;
                     var at = ve.worldBound.center;
                     InputState.Change(mouse.position, new Vector2(at.x, Screen.height - at.y));
                     Press(1);
@@ -246,7 +245,7 @@ namespace Sydenor.Player
             {
                 GameObject go => go.GetComponentsInChildren<Transform>().Select(t => t.gameObject)
                     .FirstOrDefault(g => g.name == name && Reachable(g) && (typing ? g.GetComponent<TMP_InputField>() != null : Clickable(g))),
-                VisualElement ve => ve.Query<VisualElement>(name).ToList().FirstOrDefault(e => Displayed(e) && (typing ? Typable(e) : Clickable(e))),
+                VisualElement ve => ve.Query<VisualElement>(name).ToList().FirstOrDefault(e => Displayed(e) && (typing ? Typable(e) : Clickable(e) || Covered(e) != null)),
                 _ => (object)null,
             };
             if (found == null) Say(screen == null ? "no screen yet" : $"no \"{name}\" to {(typing ? "type in" : "click")} on {screen.GetType().Name}");
@@ -276,6 +275,10 @@ namespace Sydenor.Player
         }
 
         private static bool Clickable(VisualElement e) => e.enabledInHierarchy && ClickEvents.Any(e.HasCallback);
+
+        // What covers an element that takes no pointer events itself (a list slot, a list): the first element in it that does.
+        private static VisualElement Covered(VisualElement e) => ClickEvents.SkipLast(1).Any(e.HasCallback) ? null
+            : e.Query<VisualElement>().Where(c => c != e && Displayed(c) && c.enabledInHierarchy && ClickEvents.SkipLast(1).Any(c.HasCallback)).First();
 
         private static bool Typable(VisualElement e) => e.enabledInHierarchy && e is TextField or IntegerField;
 

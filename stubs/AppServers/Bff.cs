@@ -148,6 +148,12 @@ namespace Sydenor.AppServers
                         .Select(p => JsonNode.Parse(p)).Where(p => (p?["username"]?.ToString() ?? "").Contains(name, StringComparison.OrdinalIgnoreCase));
                     await Send(context, 200, new JsonArray(found.ToArray()).ToJsonString());
                     return;
+                case "GET routes":
+                    // The routes asked for by id, each from its own answer (routes/<id>); unknown ids are left out.
+                    var routes = request.Query["ids"].ToString().Split(',', StringSplitOptions.RemoveEmptyEntries)
+                        .Select(i => Find(user, "routes/" + i.Trim(), "routes/{routeId}", null)).Where(r => r != null);
+                    await Send(context, 200, "[" + string.Join(",", routes) + "]");
+                    return;
                 case "POST feature-flags/{flag}":
                     // One flag: its value among all flags, else the default value the app sends.
                     using (var body = await JsonDocument.ParseAsync(request.Body))
@@ -181,6 +187,14 @@ namespace Sydenor.AppServers
             }
 
             var answer = Find(user, path, route.Template, request.Query) ?? route.Empty;
+            if (route.Template == "content" && request.Method == "GET" && JsonNode.Parse(answer) is JsonObject { } page && page["address"] is JsonObject address)
+            {
+                // A content answer carries the address that was asked for, with its values (a collection's sort settings).
+                address["parameters"] = new JsonObject(request.Query.Where(q => q.Key is not ("path" or "forceLoad"))
+                    .Select(q => KeyValuePair.Create(q.Key, (JsonNode)JsonValue.Create(q.Value.ToString()))));
+                answer = page.ToJsonString();
+            }
+
             if (request.Method == "PUT" || request.Method == "PATCH")
             {
                 var merged = Merge(JsonNode.Parse(answer == "-" ? "{}" : answer), await JsonNode.ParseAsync(request.Body));

@@ -90,15 +90,16 @@ namespace Sydenor.Backend.Storage
         }
 
         /// <summary>
-        /// The names below key: stored strings, and with searchLeaves also the sub-folders.
+        /// The names below key: the sub-folders, and with searchLeaves also the stored strings (the
+        /// leaves); RouteVideoDao lists its route folders without them.
         /// </summary>
         public IEnumerable<string> GetSubKeys(string key, bool searchLeaves = true)
         {
             var folder = FolderPath(key);
             if (!Directory.Exists(folder))
                 return Enumerable.Empty<string>();
-            var files = Directory.GetFiles(folder, "*" + Extension).Select(Path.GetFileNameWithoutExtension);
-            var dirs = searchLeaves ? Directory.GetDirectories(folder).Select(Path.GetFileName) : Enumerable.Empty<string>();
+            var files = searchLeaves ? Directory.GetFiles(folder, "*" + Extension).Select(Path.GetFileNameWithoutExtension) : Enumerable.Empty<string>();
+            var dirs = Directory.GetDirectories(folder).Select(Path.GetFileName);
             return files.Union(dirs).ToList();
         }
 

@@ -153,12 +153,11 @@ public class TrainingStartControlComponent {
     
     private static ChallengeItem PickShortestMonthlyChallenge(IEnumerable<ChallengeItem> monthlyChallenges) {
         // Picks the challenge with the smallest distance target; a challenge with no distance
-        // segment ranks last. An empty input makes MinBy give the default tuple, so the result is
-        // null.
+        // segment ranks last. An empty input gives the default tuple, so the result is null.
         return monthlyChallenges.Select(x => (
                 Challenge: x,
                 DistanceMeters: x.ChallengeSegments.FirstOrDefault(s => s.SegmentType == ChallengeSegmentType.Distance)?.TargetValue ?? double.MaxValue))
-            .MinBy(x => x.DistanceMeters).Challenge;
+            .DefaultIfEmpty().MinBy(x => x.DistanceMeters).Challenge;
     }
 
     private async Task ShowRealityLevelModifiedDialog() {

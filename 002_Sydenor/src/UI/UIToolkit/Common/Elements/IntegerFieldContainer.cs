@@ -5,7 +5,8 @@ namespace Sydenor.UI.UIToolkit.Common.Elements
 {
     /// <summary>
     /// A text field container that holds a whole number; empty or unparsable text is null.
-    /// OnChanged gets every edit and every Value set, but not SetValueWithoutNotify.
+    /// OnChanged gets every change of the text, typed or set through Value (as the field notifies
+    /// it: only when the text differs), but not SetValueWithoutNotify.
     /// </summary>
     public class IntegerFieldContainer : TextFieldContainer
     {
@@ -19,11 +20,7 @@ namespace Sydenor.UI.UIToolkit.Common.Elements
         public int? Value
         {
             get => Parse(Text);
-            set
-            {
-                SetValueWithoutNotify(value);
-                OnChanged?.Invoke(value);
-            }
+            set => Text = value?.ToString() ?? string.Empty;
         }
 
         public void SetValueWithoutNotify(int? value) => SetTextWithoutNotify(value?.ToString() ?? string.Empty);
