@@ -257,6 +257,23 @@ namespace Sydenor.AppServers
                     await Push(user, globalChallenge);
                     context.Response.StatusCode = StatusCodes.Status204NoContent;
                     return;
+                case "POST routes/collections/{slug}/routes":
+                case "DELETE routes/collections/{slug}/routes/{routeId}":
+                    // The app's only remote route collection is the user's favourites (the local ones start with local_):
+                    // the route is marked in the user's later answers and the pages that show it reload.
+                    var favourite = request.Method == "POST";
+                    using (var body = favourite ? await JsonDocument.ParseAsync(request.Body) : null)
+                    {
+                        var routeId = body?.RootElement.GetProperty("routeId").ToString() ?? Value("routeId");
+                        if (!Value("slug").StartsWith("local_"))
+                        {
+                            Change(user, routeId, new JsonObject { ["isFavourite"] = favourite }, 0);
+                            await Push(user, routeId);
+                        }
+                    }
+
+                    context.Response.StatusCode = StatusCodes.Status204NoContent;
+                    return;
                 case "POST weekly-goals/{weeklyGoalId}/claim":
                     Change(user, Value("weeklyGoalId"), new JsonObject { ["isClaimable"] = false, ["completedAt"] = DateTime.UtcNow }, 0);
                     await Push(user, Value("weeklyGoalId"));

@@ -39,8 +39,13 @@ namespace Sydenor.Backend.Avatar
             this.userSettingsManager = userSettingsManager;
         }
 
-        public async Task<List<AvatarPartItem>> GetUserCategoryPartsAsync(string category) =>
-            (await GetOwnedPartsAsync(category)).Select(p => ToItem(avatarPartsManager.GetPart(p.Id), true)).Where(p => p != null).ToList();
+        // The catalog is awaited, not read with the blocking GetPart, which on the main thread would wait for a load that
+        // continues there.
+        public async Task<List<AvatarPartItem>> GetUserCategoryPartsAsync(string category)
+        {
+            var all = await avatarPartsManager.GetAllAvailablePartsAsync();
+            return (await GetOwnedPartsAsync(category)).Select(p => ToItem(all?.Parts.FirstOrDefault(x => x.Id == p.Id), true)).Where(p => p != null).ToList();
+        }
 
         public async Task<List<AvatarPartItem>> GetUserCategoryPurchasableParts(string category)
         {
