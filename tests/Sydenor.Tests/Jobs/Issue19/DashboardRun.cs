@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Sydenor.Tests.Support;
+
+namespace Sydenor.Tests.Jobs.Issue19
+{
+    /// <summary>
+    /// One run of a dashboard job: the server stand-in and the app from a typed login as Anna, the job's commands, then quit.
+    /// Shows holds the player's show blocks in order, each as its lines; Server what the stand-in printed.
+    /// </summary>
+    public sealed class DashboardRun
+    {
+        public List<string> Lines { get; }
+        public List<string> Server { get; }
+        public List<List<string>> Shows { get; }
+
+        public DashboardRun(params string[] commands)
+        {
+            using var servers = AppServersProcess.Start();
+            using var player = new PlayerRun();
+            Lines = player.Run(TimeSpan.FromSeconds(300),
+                PlayerRun.LogIn("anna@example.com", "anna-rides-1").Append("wait 3").Concat(commands).Append("quit").ToArray());
+            Server = servers.Lines.ToList();
+            Shows = new List<List<string>>();
+            foreach (var line in Lines.Where(l => l.Contains(" PLAYER show")))
+            {
+                if (line.Contains(" PLAYER show ") && !line.Contains(" PLAYER show  ")) Shows.Add(new List<string>());
+                Shows.LastOrDefault()?.Add(line);
+            }
+        }
+
+        /// <summary>
+        /// The quoted texts of a show block, in order.
+        /// </summary>
+        public List<string> Texts(int show) => Shows[show].Where(l => l.EndsWith("\"")).Select(l => l.Substring(l.IndexOf('"')).Trim('"')).ToList();
+
+        public string All => string.Join(Environment.NewLine, Lines.Concat(Server));
+    }
+}

@@ -1,0 +1,29 @@
+using Xunit;
+
+namespace Sydenor.Tests.Jobs.Issue19
+{
+    public class DashboardTabsJobTests
+    {
+        [Fact]
+        public void Each_tab_loads_its_page_and_shows_its_swimlanes_of_tiles()
+        {
+            var run = new DashboardRun("show", "click RoutesButton", "show", "click NewsButton", "show",
+                "click WorkoutsButton", "click EventsButton", "click ChallengeButton", "click SearchButton");
+
+            var home = run.Texts(0);
+            Assert.True(home.IndexOf("FEATURED ROUTES") < home.IndexOf("LAKESIDE LOOP"), run.All);
+            Assert.Contains("HARBOUR SPRINT", home);
+            var routes = run.Texts(1);
+            Assert.True(routes.IndexOf("POPULAR ROUTES") < routes.IndexOf("FOREST CLIMB"), run.All);
+            // The popular lane's third tile shows all of it (see all); the short rides have two.
+            Assert.Contains(run.Shows[1], l => l.EndsWith("[click] Item-2"));
+            Assert.True(routes.IndexOf("SHORT RIDES") < routes.LastIndexOf("HARBOUR SPRINT"), run.All);
+            var news = run.Texts(2);
+            Assert.True(news.IndexOf("NEWCONTENTROUTESTITLE") < news.IndexOf("HARBOUR SPRINT"), run.All);
+            foreach (var tab in new[] { "HomeTab", "RouteTab", "WorkoutTab", "EventTab", "ChallengesTab" })
+                Assert.Contains(run.Server, l => l.Contains($"bff GET /arapp-bff/content?path=DashboardScreen&active-tab={tab} 200"));
+            Assert.Contains(run.Server, l => l.Contains("bff GET /arapp-bff/content/new/routes?limit=10 200"));
+            Assert.Contains(run.Lines, l => l.Contains("PLAYER screens: DashboardContentScreen > RouteSearchScreen"));
+        }
+    }
+}

@@ -1,0 +1,43 @@
+using System.Linq;
+using Xunit;
+
+namespace Sydenor.Tests.Jobs.Issue19
+{
+    public class RouteDetailJobTests
+    {
+        [Fact]
+        public void A_route_detail_is_favoured_its_ride_settings_change_and_a_virtual_partner_is_found_and_added()
+        {
+            var run = new DashboardRun("click Item-1", "click CloseButton", "show", "click Favorite", "wait 1",
+                "click Setup", "click CloseButton", "show", "click PlusButton", "show",
+                "click ManageButton", "click AddButton", "type SearchField be", "show", "type SearchField ben", "wait 2", "show",
+                "click AddButton", "click BackButton", "show");
+
+            var detail = run.Texts(0);
+            Assert.True(detail.IndexOf("FOREST CLIMB") < detail.IndexOf("A steady climb through pine forest to a mountain pass."), run.All);
+            Assert.Contains("4.0", detail);
+            Assert.Contains("(87x)", detail);
+            Assert.Contains("AR 2K", detail);
+            Assert.Contains("Austria", detail);
+            // Favoured: the stand-in takes the route into the favourites, pushes the change, and the open detail reloads.
+            Assert.Contains(run.Server, l => l.Contains("bff POST /arapp-bff/routes/collections/") && l.EndsWith("/routes 204"));
+            var pushed = run.Server.FindIndex(l => l.Contains("events-hub -> ContentUpdated") && l.Contains("\"route-id\":\"102\""));
+            Assert.True(pushed >= 0, run.All);
+            Assert.Contains(run.Server.Skip(pushed), l => l.Contains("bff GET /arapp-bff/content?path=RouteDetailScreen&route-id=102 200"));
+            // Ride settings (partners, ghost riders, reality level): one ghost rider more.
+            var before = run.Texts(1);
+            var after = run.Texts(2);
+            Assert.Equal(3, before.Count);
+            Assert.Equal(int.Parse(before[1]) + 1, int.Parse(after[1]));
+            Assert.Equal(new[] { before[0], before[2] }, new[] { after[0], after[2] });
+            // Virtual partners: two characters are not enough, three find Ben and Bente; Ben is added to the ride.
+            Assert.Contains("Type at least 3 characters", run.Texts(3));
+            Assert.DoesNotContain(run.Server, l => l.Contains("searchString=be&"));
+            var found = run.Texts(4);
+            Assert.True(found.IndexOf("ben") < found.IndexOf("Bente"), run.All);
+            Assert.Contains("3.1 w/kg", found);
+            Assert.Contains("ben", run.Texts(5));
+            Assert.DoesNotContain("Bente", run.Texts(5));
+        }
+    }
+}
