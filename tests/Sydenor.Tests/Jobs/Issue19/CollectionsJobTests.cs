@@ -10,7 +10,7 @@ namespace Sydenor.Tests.Jobs.Issue19
         [Fact]
         public void A_swimlane_is_seen_in_full_and_the_downloaded_routes_are_listed_and_sorted()
         {
-            var run = new DashboardRun("click RoutesButton", "click Item-2", "click CloseButton", "show",
+            var run = new DashboardRun("click RoutesButton", "click Item-2", "show",
                 "click Item-2", "click Download", "click QualityButton", "click BackButton",
                 "click Item-0", "click Download", "click QualityButton", "click BackButton", "click BackButton",
                 "click MenuButton", "click MoreMenuDownloadsLabelButton", "show", "click SortButton", "show",

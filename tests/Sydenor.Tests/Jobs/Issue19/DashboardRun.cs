@@ -15,12 +15,17 @@ namespace Sydenor.Tests.Jobs.Issue19
         public List<string> Server { get; }
         public List<List<string>> Shows { get; }
 
+        /// <summary>
+        /// After the login the startup queue shows the trainer check, then the new user's tour; both are closed.
+        /// </summary>
+        private static readonly string[] StartupScreensClosed = { "wait 5", "click CloseButton", "click closeTutorialButton", "wait 1" };
+
         public DashboardRun(params string[] commands)
         {
             using var servers = AppServersProcess.Start();
             using var player = new PlayerRun();
             Lines = player.Run(TimeSpan.FromSeconds(300),
-                PlayerRun.LogIn("anna@example.com", "anna-rides-1").Append("wait 3").Concat(commands).Append("quit").ToArray());
+                PlayerRun.LogIn("anna@example.com", "anna-rides-1").Concat(StartupScreensClosed).Concat(commands).Append("quit").ToArray());
             Server = servers.Lines.ToList();
             Shows = new List<List<string>>();
             foreach (var line in Lines.Where(l => l.Contains(" PLAYER show")))

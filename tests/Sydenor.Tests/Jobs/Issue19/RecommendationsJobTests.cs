@@ -7,7 +7,7 @@ namespace Sydenor.Tests.Jobs.Issue19
         [Fact]
         public void Featured_routes_lead_to_a_detail_whose_view_is_reported_and_its_ride_stops_at_the_device_licence()
         {
-            var run = new DashboardRun("show", "click Item-1", "click CloseButton", "show", "click Start", "wait 12", "click saveAndCloseButton", "wait 2");
+            var run = new DashboardRun("show", "click Item-1", "show", "click Start", "wait 12", "click saveAndCloseButton", "wait 2");
 
             // The home page's featured swimlane, then the recommended route's detail.
             var home = run.Texts(0);

@@ -8,7 +8,7 @@ namespace Sydenor.Tests.Jobs.Issue19
         [Fact]
         public void A_route_detail_is_favoured_its_ride_settings_change_and_a_virtual_partner_is_found_and_added()
         {
-            var run = new DashboardRun("click Item-1", "click CloseButton", "show", "click Favorite", "wait 1",
+            var run = new DashboardRun("click Item-1", "show", "click Favorite", "wait 1",
                 "click Setup", "click CloseButton", "show", "click PlusButton", "show",
                 "click ManageButton", "click AddButton", "type SearchField be", "show", "type SearchField ben", "wait 2", "show",
                 "click AddButton", "click BackButton", "show");

@@ -8,7 +8,7 @@ namespace Sydenor.Tests.Jobs.Issue19
         [Fact]
         public void Route_search_finds_by_name_and_distance_and_a_filter_that_matches_nothing_shows_no_routes()
         {
-            var run = new DashboardRun("click SearchButton", "click CloseButton", "show",
+            var run = new DashboardRun("click SearchButton", "show",
                 "type SearchField fo", "show", "type SearchField forest", "show", "type SearchField",
                 "click FiltersButton", "type DistanceMax 10", "click Apply", "show",
                 "click FiltersButton", "type DistanceMax", "type DistanceMin 50", "click Apply", "show");

@@ -8,7 +8,7 @@ namespace Sydenor.Tests.Jobs.Issue19
         [Fact]
         public void A_route_video_is_downloaded_in_a_chosen_quality_from_the_cdn_and_deleted_again()
         {
-            var run = new DashboardRun("click Item-0", "click CloseButton", "click Download", "show", "click QualityButton", "wait 1", "show",
+            var run = new DashboardRun("click Item-0", "click Download", "show", "click QualityButton", "wait 1", "show",
                 "click BackButton", "click MenuButton", "click MoreMenuDownloadsLabelButton", "show",
                 "click StartEdit", "click Item-0", "click FinishEdit", "click BackButton", "click MoreMenuDownloadsLabelButton", "show");
 

@@ -7,7 +7,7 @@ namespace Sydenor.Tests.Jobs.Issue19
         [Fact]
         public void The_status_bar_shows_the_riders_equipment_level_coins_and_counts_and_the_user_menu_opens_about()
         {
-            var run = new DashboardRun("show", "click MenuButton", "click CloseButton", "show", "click MoreMenuAboutLabelButton", "show",
+            var run = new DashboardRun("show", "click MenuButton", "show", "click MoreMenuAboutLabelButton", "show",
                 "key Escape", "key Escape", "click Background");
 
             // Equipment (frame), level, coins, notifications and friends online, in the bar's order.
