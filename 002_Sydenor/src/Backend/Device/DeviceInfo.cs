@@ -78,6 +78,10 @@ namespace Sydenor.Backend.Device
 
         public override string ToString() => $"{Name} ({Interface} {Address})";
 
+        public override bool Equals(object obj) => obj is DeviceInfo other && other.Address == Address;
+
+        public override int GetHashCode() => Address.GetHashCode();
+
         public class DeviceInfoBuilder
         {
             private readonly DeviceInfo info = new();
