@@ -1,7 +1,7 @@
 // Stand-in for the platform BLE radio (a device, not rebuilt). It finds, connects and serves the stand-in sensors of
 // StandInSensors.cs beside it: a heart rate strap, a power meter, a speed and cadence sensor and a smart trainer, each
-// with its standard service. Its answers and the sensors' notifications (once a second) come one after another off the
-// caller's thread, as a platform's callbacks do. SYDENOR_BLUETOOTH=off starts it switched off, as when the user has
+// with its standard service, and a Zwift Click remote. Its answers and the sensors' notifications (once a second) come
+// one after another off the caller's thread, as a platform's callbacks do. SYDENOR_BLUETOOTH=off starts it switched off, as when the user has
 // turned Bluetooth off: nothing is found and nothing connects.
 using System;
 using System.Collections.Generic;
@@ -101,14 +101,14 @@ namespace Sydenor.Backend.Device.Ble.HwInterface.Win
         public void DiscoverServices(BlePeripheralInfo peripheral, Action<IBleHwInterface, BleResponse<List<BleServiceInfo>>> discovered)
         {
             Post(() => discovered?.Invoke(this, Connected(peripheral.Address) is { } sensor
-                ? new BleResponse<List<BleServiceInfo>>(new List<BleServiceInfo> { new(peripheral, sensor.Service) })
+                ? new BleResponse<List<BleServiceInfo>>(sensor.Services.Select(s => new BleServiceInfo(peripheral, s.Id)).ToList())
                 : new BleResponse<List<BleServiceInfo>>(null, BleHwInterfaceErrorCodes.NotAvailable)));
         }
 
         public void DiscoverCharacteristics(BleServiceInfo service, Action<IBleHwInterface, BleResponse<List<BleCharacteristicInfo>>> discovered)
         {
-            Post(() => discovered?.Invoke(this, Connected(service.Peripheral.Address) is { } sensor && sensor.Service == service.Id
-                ? new BleResponse<List<BleCharacteristicInfo>>(sensor.Characteristics.Select(id => new BleCharacteristicInfo(service, id)).ToList())
+            Post(() => discovered?.Invoke(this, Connected(service.Peripheral.Address)?.Services.FirstOrDefault(s => s.Id == service.Id).Characteristics is { } ids
+                ? new BleResponse<List<BleCharacteristicInfo>>(ids.Select(id => new BleCharacteristicInfo(service, id)).ToList())
                 : new BleResponse<List<BleCharacteristicInfo>>(null, BleHwInterfaceErrorCodes.NotAvailable)));
         }
 
@@ -124,8 +124,8 @@ namespace Sydenor.Backend.Device.Ble.HwInterface.Win
         }
 
         /// <summary>
-        /// The sensor's answer to a write, if any, follows as a notification of the written
-        /// characteristic (the control point's indication).
+        /// The sensor's answers to a write, if any, follow as notifications (the control point's
+        /// indication, the Zwift handshake's reply on Tx).
         /// </summary>
         public void WriteCharacteristic(BleCharacteristicInfo characteristic, byte[] data, BleCharacteristicWriteType type, CharacteristicWroteCallback wrote)
         {
@@ -135,9 +135,9 @@ namespace Sydenor.Backend.Device.Ble.HwInterface.Win
                 var response = new BleResponse<BleCharacteristicWriteType>(type, answer == null ? BleHwInterfaceErrorCodes.NotAvailable : null);
                 wrote?.Invoke(this, characteristic, response);
                 CharacteristicWroteEvent?.Invoke(this, characteristic, response);
-                if (answer is { Length: > 0 })
+                foreach (var (notified, value) in answer ?? Array.Empty<(Guid, byte[])>())
                 {
-                    Notify(characteristic.Peripheral.Address, characteristic.Id, answer);
+                    Notify(characteristic.Peripheral.Address, notified, value);
                 }
             });
         }
@@ -192,10 +192,10 @@ namespace Sydenor.Backend.Device.Ble.HwInterface.Win
                 return;
             }
 
-            foreach (var sensor in sensors.Where(s => current.Services == null || current.Services.Contains(s.Service)))
+            foreach (var sensor in sensors.Where(s => current.Services == null || s.Services.Any(service => current.Services.Contains(service.Id))))
             {
                 current.Discovered?.Invoke(this, new BleAdvertisementInfo(sensor.Peripheral, -60 + random.Next(-8, 9), true,
-                    new List<Guid> { sensor.Service }, null));
+                    sensor.Services.Select(service => service.Id).ToList(), sensor.ManufacturerData));
             }
         }
 

@@ -4,26 +4,36 @@
 // (Cycling Speed and Cadence) and a smart trainer (Fitness Machine). The trainer answers its control point as the
 // standard says: control must be requested first (else "control not permitted"); then target power (the power eases
 // to the target), indoor bike simulation (the power follows the grade at the rider's 25 km/h), start or resume and
-// stop or pause (answered; the stand-in rider keeps pedalling), and reset, which gives control up.
+// stop or pause (answered; the stand-in rider keeps pedalling), and reset, which gives control up. The trainer also
+// speaks the Zwift protocol beside the standard one, and a Zwift Click remote (v1, in the clear) stands beside it: both
+// answer the protocol's plain handshake ("RideOn" written to Rx, "RideOn" back on Tx); the remote then asks for the app's
+// authentication once (the manufacturer-specific message FF, type 0003, with a random challenge). Past that the
+// protocol's messages (trainer data, buttons, gears) are in a layout the program does not hold, so neither sends them.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using Sydenor.Backend.Device.Ble.Zwift;
 
 namespace Sydenor.Backend.Device.Ble.HwInterface.Win
 {
     internal abstract class StandInSensor
     {
-        protected StandInSensor(string address, string name, Guid service, params Guid[] characteristics)
+        protected StandInSensor(string address, string name, params (Guid Id, Guid[] Characteristics)[] services)
         {
             Peripheral = new BlePeripheralInfo(address, name);
-            Service = service;
-            Characteristics = characteristics;
+            Services = services;
         }
 
         public BlePeripheralInfo Peripheral { get; }
-        public Guid Service { get; }
-        public IReadOnlyList<Guid> Characteristics { get; }
+        public IReadOnlyList<(Guid Id, Guid[] Characteristics)> Services { get; }
+        public IEnumerable<Guid> Characteristics => Services.SelectMany(s => s.Characteristics);
 
-        public static List<StandInSensor> Create() => new() { new HeartRateStrap(), new PowerMeter(), new SpeedCadenceSensor(), new Trainer() };
+        /// <summary>
+        /// The manufacturer data it advertises, if any.
+        /// </summary>
+        public virtual byte[] ManufacturerData => null;
+
+        public static List<StandInSensor> Create() => new() { new HeartRateStrap(), new PowerMeter(), new SpeedCadenceSensor(), new Trainer(), new ClickRemote() };
 
         /// <summary>
         /// The characteristic's value; null when it cannot be read.
@@ -31,9 +41,9 @@ namespace Sydenor.Backend.Device.Ble.HwInterface.Win
         public virtual byte[] Read(Guid characteristic) => null;
 
         /// <summary>
-        /// The answer to a write (empty when there is none); null when the characteristic takes no writes.
+        /// The notifications that answer a write (none when there is no answer); null when the characteristic takes no writes.
         /// </summary>
-        public virtual byte[] Write(Guid characteristic, byte[] data) => null;
+        public virtual (Guid Characteristic, byte[] Value)[] Write(Guid characteristic, byte[] data) => null;
 
         /// <summary>
         /// The notifications of this second, at the given time since the radio started.
@@ -43,6 +53,17 @@ namespace Sydenor.Backend.Device.Ble.HwInterface.Win
         protected static double Wave(double seconds, double period) => Math.Sin(2 * Math.PI * seconds / period);
 
         protected static byte[] UInt16(double value) => BitConverter.GetBytes((ushort)Math.Round(value));
+
+        protected static readonly (Guid, Guid[]) ZwiftService =
+            (BleApi.Services.ZwiftV1, new[] { BleApi.Characteristics.ZwiftAsync, BleApi.Characteristics.ZwiftRx, BleApi.Characteristics.ZwiftTx });
+
+        /// <summary>
+        /// The Zwift protocol's answer to a write to Rx: the handshake's "RideOn" echoed on Tx; other writes are taken silently.
+        /// </summary>
+        protected static (Guid, byte[])[] ZwiftAnswer(Guid characteristic, byte[] data) =>
+            characteristic != BleApi.Characteristics.ZwiftRx ? null
+            : data.SequenceEqual(ZwiftConstants.RideOnMessageData) ? new[] { (BleApi.Characteristics.ZwiftTx, ZwiftConstants.RideOnMessageData) }
+            : Array.Empty<(Guid, byte[])>();
 
         protected static byte[] Concat(params byte[][] parts)
         {
@@ -75,8 +96,8 @@ namespace Sydenor.Backend.Device.Ble.HwInterface.Win
         }
     }
 
-    internal class HeartRateStrap() : StandInSensor("5A:00:00:00:00:01", "Stand-in HRM", BleApi.Services.HeartRate,
-        BleApi.Characteristics.HrMeasurement, BleApi.Characteristics.BodySensorLocation)
+    internal class HeartRateStrap() : StandInSensor("5A:00:00:00:00:01", "Stand-in HRM", (BleApi.Services.HeartRate,
+        new[] { BleApi.Characteristics.HrMeasurement, BleApi.Characteristics.BodySensorLocation }))
     {
         public override byte[] Read(Guid characteristic) =>
             characteristic == BleApi.Characteristics.BodySensorLocation ? new byte[] { 0x01 } : null;
@@ -88,8 +109,8 @@ namespace Sydenor.Backend.Device.Ble.HwInterface.Win
         }
     }
 
-    internal class PowerMeter() : StandInSensor("5A:00:00:00:00:02", "Stand-in Power", BleApi.Services.CyclingPower,
-        BleApi.Characteristics.CyclingPowerMeasurement, BleApi.Characteristics.CyclingPowerFeature, BleApi.Characteristics.SensorLocation)
+    internal class PowerMeter() : StandInSensor("5A:00:00:00:00:02", "Stand-in Power", (BleApi.Services.CyclingPower,
+        new[] { BleApi.Characteristics.CyclingPowerMeasurement, BleApi.Characteristics.CyclingPowerFeature, BleApi.Characteristics.SensorLocation }))
     {
         private readonly Revolutions crank = new();
 
@@ -107,8 +128,8 @@ namespace Sydenor.Backend.Device.Ble.HwInterface.Win
         }
     }
 
-    internal class SpeedCadenceSensor() : StandInSensor("5A:00:00:00:00:03", "Stand-in Speed Cadence", BleApi.Services.Csc,
-        BleApi.Characteristics.CscMeasurement, BleApi.Characteristics.CscFeature)
+    internal class SpeedCadenceSensor() : StandInSensor("5A:00:00:00:00:03", "Stand-in Speed Cadence", (BleApi.Services.Csc,
+        new[] { BleApi.Characteristics.CscMeasurement, BleApi.Characteristics.CscFeature }))
     {
         private const double WheelCircumference = 2.096;
         private readonly Revolutions wheel = new();
@@ -127,8 +148,8 @@ namespace Sydenor.Backend.Device.Ble.HwInterface.Win
         }
     }
 
-    internal class Trainer() : StandInSensor("5A:00:00:00:00:04", "Stand-in Trainer", BleApi.Services.FitnessMachine,
-        BleApi.Characteristics.FitnessMachineFeature, BleApi.Characteristics.IndoorBikeData, BleApi.Characteristics.FitnessMachineControlPoint)
+    internal class Trainer() : StandInSensor("5A:00:00:00:00:04", "Stand-in Trainer", (BleApi.Services.FitnessMachine,
+        new[] { BleApi.Characteristics.FitnessMachineFeature, BleApi.Characteristics.IndoorBikeData, BleApi.Characteristics.FitnessMachineControlPoint }), ZwiftService)
     {
         private const double RiderSpeed = 25 / 3.6;
         private const double SystemMass = 85;
@@ -146,15 +167,15 @@ namespace Sydenor.Backend.Device.Ble.HwInterface.Win
         /// A control point request is answered 0x80, its op code and the result: 1 success, 2 op
         /// code not supported, 3 invalid parameter, 5 control not permitted.
         /// </summary>
-        public override byte[] Write(Guid characteristic, byte[] data)
+        public override (Guid, byte[])[] Write(Guid characteristic, byte[] data)
         {
             if (characteristic != BleApi.Characteristics.FitnessMachineControlPoint)
             {
-                return null;
+                return ZwiftAnswer(characteristic, data);
             }
 
             var op = data is { Length: > 0 } ? data[0] : (byte)0xFF;
-            return new byte[] { 0x80, op, Request(op, data) };
+            return new[] { (characteristic, new byte[] { 0x80, op, Request(op, data) }) };
         }
 
         private byte Request(byte op, byte[] data)
@@ -206,6 +227,38 @@ namespace Sydenor.Backend.Device.Ble.HwInterface.Win
             // Flags 0x0044: speed (always, bit 0 clear), cadence and power present.
             yield return (BleApi.Characteristics.IndoorBikeData, Concat(new byte[] { 0x44, 0x00 }, UInt16((RiderSpeed * 3.6 + Wave(seconds, 20)) * 100),
                 UInt16((88 + 3 * Wave(seconds, 40)) * 2), BitConverter.GetBytes((short)Math.Round(power))));
+        }
+    }
+
+    internal class ClickRemote() : StandInSensor("5A:00:00:00:00:05", "Stand-in Click", ZwiftService)
+    {
+        private readonly Random random = new();
+        private bool handshakeDone;
+
+        // Zwift's company id (little-endian), then the Click v1's type byte.
+        public override byte[] ManufacturerData =>
+            Concat(BitConverter.GetBytes(ZwiftConstants.AdvertisingManufacturerId), new[] { ZwiftConstants.ClickV1AdvertisingId });
+
+        public override (Guid, byte[])[] Write(Guid characteristic, byte[] data)
+        {
+            var answer = ZwiftAnswer(characteristic, data);
+            handshakeDone |= answer is { Length: > 0 };
+            return answer;
+        }
+
+        public override IEnumerable<(Guid, byte[])> Tick(double seconds)
+        {
+            if (!handshakeDone)
+            {
+                yield break;
+            }
+
+            // Once after each handshake: the authentication challenge, 16 bytes of its own.
+            handshakeDone = false;
+            var challenge = new byte[16];
+            random.NextBytes(challenge);
+            yield return (BleApi.Characteristics.ZwiftAsync, Concat(new[] { ZwiftConstants.ManufactureSpecificMessage },
+                BitConverter.GetBytes(ZwiftConstants.ManufactureSpecificAuthenticationChallengeMessage), challenge));
         }
     }
 }
