@@ -73,5 +73,70 @@ namespace Sydenor.Tests.Jobs.Issue23
                 Environment.SetEnvironmentVariable("SYDENOR_BLUETOOTH", null);
             }
         }
+
+        [Fact]
+        public void A_ride_started_without_sensors_finds_them_first_and_stops_at_the_licence_check()
+        {
+            using var servers = AppServersProcess.Start();
+            using var player = new PlayerRun();
+
+            // The trainer-connection step and the tutorial closed, a route's Start with no sensor paired: the autoscan
+            // connects the trainer and the strap, the devices screen shows them, and its save starts the ride again.
+            var lines = player.Run(TimeSpan.FromSeconds(180), LogIn.Concat(new[]
+            {
+                "wait 4", "click CloseButton", "wait 2", "click closeTutorialButton", "wait 1", "click Item-1", "wait 2", "click Start",
+                "wait 12", "show", "click saveAndCloseButton", "show", "quit",
+            }).ToArray());
+
+            var found = Shown(lines, 0);
+            Assert.True(found.Any(l => l.Contains("show CyclingPairedDevicesScreenDesktop")) && found.Any(l => l.EndsWith("\"Stand-in HRM\"")) &&
+                        found.Any(l => l.EndsWith("\"Stand-in Trainer\"")) && found.Any(l => l.EndsWith("\"RPM\"")), Dump(lines));
+            Assert.Contains(lines, l => l.Contains("AutoscanController: Autoscan started from NewRide"));
+            // The server stand-in's device limit refuses every device of an unpaid rider.
+            Assert.Contains(Shown(lines, 1), l => l.EndsWith("\"subscriptionLimitedAccessDeviceNotAllowedMessage\""));
+        }
+
+        [Fact]
+        public void The_tyre_size_is_offered_with_a_classic_trainer_only_and_calibration_not_at_all()
+        {
+            using var servers = AppServersProcess.Start();
+            using var player = new PlayerRun();
+
+            var lines = player.Run(TimeSpan.FromSeconds(180), LogIn.Concat(new[]
+            {
+                "wait 4", "click ConnectManuallyButton", "click speedSourceView/ChangeButton", "wait 2", "show", "click titleView/CloseButton",
+                "click controllableSourceView/ChangeButton", "wait 2", "click ScannedDeviceItemView[0]", "wait 2", "show", "click continueButton",
+                "click speedSourceView/ChangeButton", "show", "quit",
+            }).ToArray());
+
+            // The classic trainers' list (brand, trainer, then resistance and wheel size) has no trainer to offer.
+            var classic = Shown(lines, 0);
+            Assert.True(classic.Any(l => l.Contains("show SelectTrainerScreen")) && !classic.Any(l => l.Contains("BrandView")), Dump(lines));
+            var trainer = Shown(lines, 1);
+            Assert.True(trainer.Any(l => l.EndsWith("\"devicesControllableSourceLabel\"")) && !trainer.Any(l => l.Contains("CalibrationButton")), Dump(lines));
+            // A classic trainer is refused while the trainer gives power.
+            Assert.Contains(Shown(lines, 2), l => l.EndsWith("\"deviceChangeSpeedDeviceFailPowerDeviceConnectedMessage\""));
+        }
+
+        [Fact]
+        public void A_click_remote_shifts_for_the_trainer_and_its_authentication_reaches_the_server()
+        {
+            using var servers = AppServersProcess.Start();
+            using var player = new PlayerRun();
+
+            // A trainer with virtual shifting brings the shifting panel, whose scan finds the remote.
+            var lines = player.Run(TimeSpan.FromSeconds(180), LogIn.Concat(new[]
+            {
+                "wait 4", "click ConnectManuallyButton", "click controllableSourceView/ChangeButton", "wait 2", "click ScannedDeviceItemView[0]",
+                "wait 2", "click continueButton", "click shiftingSourceView/ChangeButton", "wait 2", "click ScannedDeviceItemView[0]", "wait 3",
+                "click continueButton", "wait 1", "show", "quit",
+            }).ToArray());
+
+            var paired = Shown(lines, 0);
+            var shifting = paired.FindIndex(l => l.EndsWith("\"VirtualShiftingLabel\""));
+            Assert.True(shifting >= 0 && paired[shifting + 1].EndsWith("\"Stand-in Click\"") && paired[shifting + 2].EndsWith("\"devicesConnected\""), Dump(lines));
+            Assert.Contains(lines, l => l.Contains("Processing auth challenge for device type: ClickV1RemoteControl"));
+            Assert.Contains(servers.Lines, l => l.Contains("POST /handshake/authenticate 404"));
+        }
     }
 }
