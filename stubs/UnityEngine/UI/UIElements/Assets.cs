@@ -11,7 +11,7 @@ namespace UnityEngine.UIElements
     // A clone is a container named after the asset. An asset read from a .uxml file (Resources) fills it with an element per tag,
     // the type of its namespace-qualified name (UnityEngine.UIElements for a bare name; the app's [UxmlElement] and UxmlFactory
     // classes too), else VisualElement. Each gets name, class, text, label, tooltip, focusable and picking-mode and the attributes
-    // its type declares ([UxmlAttribute] members by their kebab-case names, UxmlTraits descriptions). <Instance template="T"> clones
+    // its type declares ([UxmlAttribute] members by their kebab-case names, a template one naming a .uxml file; UxmlTraits descriptions). <Instance template="T"> clones
     // the <Template name="T" src="..."> whose file, by its name alone, is read from the folder of the including file.
     public class VisualTreeAsset : ScriptableObject
     {
@@ -42,7 +42,7 @@ namespace UnityEngine.UIElements
                 var template = stem == null ? null : Resources.Load<VisualTreeAsset>(string.IsNullOrEmpty(folder) ? stem : folder + "/" + stem);
                 ve = template != null ? template.CloneTree() : new TemplateContainer(id);
             }
-            else ve = Create(e.Name.NamespaceName.Length > 0 ? e.Name.NamespaceName + "." + e.Name.LocalName : e.Name.LocalName, bag);
+            else ve = Create(e.Name.NamespaceName.Length > 0 ? e.Name.NamespaceName + "." + e.Name.LocalName : e.Name.LocalName, bag, folder);
             ve.name = (string)e.Attribute("name") ?? ve.name;
             foreach (var c in ((string)e.Attribute("class") ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries)) ve.AddToClassList(c);
             if (ve is TextElement text && e.Attribute("text") is { } value) text.text = value.Value;
@@ -54,7 +54,7 @@ namespace UnityEngine.UIElements
             return ve;
         }
 
-        static VisualElement Create(string tag, IUxmlAttributes bag)
+        static VisualElement Create(string tag, IUxmlAttributes bag, string folder)
         {
             var types = ElementTypes();
             if (!types.TryGetValue(tag, out var type) && !types.TryGetValue("UnityEngine.UIElements." + tag, out type)) return new VisualElement();
@@ -69,11 +69,18 @@ namespace UnityEngine.UIElements
                 if (m.GetCustomAttribute<UxmlAttributeAttribute>() is not { } a || !bag.TryGetAttributeValue(a.name ?? m.Name, out var v)) continue;
                 var t = m is PropertyInfo p ? p.PropertyType : ((FieldInfo)m).FieldType;
                 object parsed;
-                try { parsed = t == typeof(string) ? v : t.IsEnum ? Enum.Parse(t, v.Replace("-", ""), true) : Convert.ChangeType(v, t, CultureInfo.InvariantCulture); }
+                try { parsed = t == typeof(string) ? v : t == typeof(VisualTreeAsset) ? Asset(v, folder) : t.IsEnum ? Enum.Parse(t, v.Replace("-", ""), true) : Convert.ChangeType(v, t, CultureInfo.InvariantCulture); }
                 catch (Exception x) when (x is FormatException or ArgumentException or InvalidCastException or OverflowException) { continue; }
                 if (m is PropertyInfo prop) prop.SetValue(ve, parsed); else ((FieldInfo)m).SetValue(ve, parsed);
             }
             return ve;
+        }
+
+        // A template attribute names a .uxml file, read by its name alone from the folder of the including file, as Instance does.
+        static VisualTreeAsset Asset(string src, string folder)
+        {
+            var stem = System.IO.Path.GetFileNameWithoutExtension(src.Split('?')[0]);
+            return Resources.Load<VisualTreeAsset>(string.IsNullOrEmpty(folder) ? stem : folder + "/" + stem);
         }
 
         // Element types by namespace-qualified name, and by the name an [UxmlElement] gives, of every loaded assembly.

@@ -467,7 +467,9 @@ namespace UnityEngine.UIElements
                 // Items of elements that are not in a panel wait until they are.
                 if (item.element.panel == null || now < item.nextRun) continue;
                 if (item.stop != null && item.stop()) { item.Pause(); continue; }
-                item.callback(new TimerState { start = item.lastRun, now = now });
+                // A callback that throws is logged, as the engine does, and its item still counts as run.
+                try { item.callback(new TimerState { start = item.lastRun, now = now }); }
+                catch (Exception e) { Debug.LogException(e); }
                 item.lastRun = now;
                 if (item.interval < 0) item.Pause();
                 else item.nextRun = now + item.interval;
