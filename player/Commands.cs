@@ -1,6 +1,7 @@
 // The player's stand-in for the devices and the display that are not here: a mouse, a keyboard and a screen. It reads commands,
 // one a line, and plays each on the top screen of the app's stack, or on its open dialog, as the devices would:
 //   click NAME       the pointer pressed on the object (uGUI) or element (UI Toolkit) of that name, released a frame later
+//                    (PARENT/NAME: inside the first of that name; NAME#N: the N-th of that name; PARENT/#N: the N-th inside)
 //   type NAME TEXT   the text field of that name focused, its text set, the edit ended
 //   key KEY          one key pressed and released through the Input System keyboard (Enter/Return, Escape, Tab, Space,
 //                    Backspace, Up/Down/Left/Right, A-Z, F1-F12)
@@ -238,15 +239,23 @@ namespace Sydenor.Player
 
         /// <summary>
         /// What the pointer can reach by that name on the top screen or its dialog: the first that can be clicked (or typed in).
+        /// "PARENT/NAME" looks inside the first element (or object) named PARENT only, "NAME#N" takes the N-th of those that can
+        /// be reached, for names that a screen repeats (tiles, list rows, the status bar's items); "PARENT/#N" takes the N-th that
+        /// can be reached inside PARENT, whatever its name.
         /// </summary>
         private static object Find(string name, bool typing)
         {
             var (screen, root, dialog) = Top();
+            var path = name.Split('/');
+            var last = path[^1].Split('#');
+            var nth = last.Length > 1 && int.TryParse(last[1], out var n) ? n : 1;
             var found = (dialog ?? root) switch
             {
-                GameObject go => go.GetComponentsInChildren<Transform>().Select(t => t.gameObject)
-                    .FirstOrDefault(g => g.name == name && Reachable(g) && (typing ? g.GetComponent<TMP_InputField>() != null : Clickable(g))),
-                VisualElement ve => ve.Query<VisualElement>(name).ToList().FirstOrDefault(e => Displayed(e) && (typing ? Typable(e) : Clickable(e))),
+                GameObject go => path.SkipLast(1).Aggregate(go.transform, (t, p) => t?.GetComponentsInChildren<Transform>().FirstOrDefault(c => c.name == p))?
+                    .GetComponentsInChildren<Transform>().Select(t => t.gameObject)
+                    .Where(g => (g.name == last[0] || last[0] == "") && Reachable(g) && (typing ? g.GetComponent<TMP_InputField>() != null : Clickable(g))).Skip(nth - 1).FirstOrDefault(),
+                VisualElement ve => path.SkipLast(1).Aggregate(ve, (e, p) => e?.Q(p))?.Query<VisualElement>(last[0] == "" ? null : last[0]).ToList()
+                    .Where(e => Displayed(e) && (typing ? Typable(e) : Clickable(e))).Skip(nth - 1).FirstOrDefault(),
                 _ => (object)null,
             };
             if (found == null) Say(screen == null ? "no screen yet" : $"no \"{name}\" to {(typing ? "type in" : "click")} on {screen.GetType().Name}");
