@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using ArApp.Bff.Client;
 using Caliburn.Micro;
+using Sydenor.Backend.AR.Avatar;
 using Sydenor.Backend.Avatar.Api;
 using Sydenor.Backend.Avatar.Model;
 using Sydenor.Backend.Cache;
@@ -75,6 +76,7 @@ namespace Sydenor.Backend.Avatar
         {
             var preset = new AvatarGaragePresetData { Id = Guid.NewGuid().ToString(), Title = title, OriginalPresetId = originalPresetId };
             preset.AddMissingParts(parts);
+            preset.Gender = GenderOf(preset.Parts);
             lock (customPresets)
                 customPresets.Add(preset);
             return Task.FromResult(preset.Id);
@@ -90,6 +92,7 @@ namespace Sydenor.Backend.Avatar
                 preset.OriginalPresetId = originalPresetId;
                 preset.Parts = new List<AvatarPart>();
                 preset.AddMissingParts(parts);
+                preset.Gender = GenderOf(preset.Parts);
             }
             return Task.CompletedTask;
         }
@@ -109,6 +112,10 @@ namespace Sydenor.Backend.Avatar
             presets = null;
             return Task.CompletedTask;
         }
+
+        // A custom preset is listed for the gender of its parts, as the user's own setup is.
+        private static string GenderOf(List<AvatarPart> parts) =>
+            IoC.Get<IAssetInstanceManager>()?.GetSetupGender(new UserAvatarSetup { Parts = parts }).ConvertGender();
 
         private async Task<UserAvatarSetup> GetSetupAsync(string uid, CancellationToken ct)
         {

@@ -62,8 +62,11 @@ namespace Sydenor.Backend.Avatar
             return (await GetAllGendersAsync()).FirstOrDefault(g => g.Code == code);
         }
 
-        public async Task<UserAvatarPartItem> GetCurrentSetupPartAsync(string category) =>
-            GetPartFromAvatarSetup(category, await GetCurrentUserAvatarSetupAsync());
+        public async Task<UserAvatarPartItem> GetCurrentSetupPartAsync(string category)
+        {
+            await avatarPartsManager.GetAllAvailablePartsAsync();
+            return GetPartFromAvatarSetup(category, await GetCurrentUserAvatarSetupAsync());
+        }
 
         public UserAvatarPartItem GetPartFromAvatarSetup(string category, UserAvatarSetup setup)
         {
@@ -112,6 +115,7 @@ namespace Sydenor.Backend.Avatar
         public async Task<List<UserAvatarPartItem>> GetCurrentUserAvatarSetupPartsAsync()
         {
             var setup = await GetCurrentUserAvatarSetupAsync();
+            await avatarPartsManager.GetAllAvailablePartsAsync();
             return setup?.Parts.Select(p => GetPartFromAvatarSetup(p.Category, setup)).ToList() ?? new List<UserAvatarPartItem>();
         }
 
@@ -121,6 +125,7 @@ namespace Sydenor.Backend.Avatar
             if (setup == null)
                 return new List<string>();
             var preset = await GetPresetById(setup.PresetId);
+            await avatarPartsManager.GetAllAvailablePartsAsync();
             return setup.Parts.Select(p => p.Category)
                 .Where(c => preset != null ? preset.ColorableCategories.Contains(c) : avatarPartsManager.GetPart(setup.Parts.First(p => p.Category == c).Id)?.AvailableColors?.Colors.Count > 1)
                 .ToList();
@@ -174,9 +179,14 @@ namespace Sydenor.Backend.Avatar
             return frame != null && RoadSubcategories.Contains(avatarPartsManager.GetPart(frame.Id)?.Subcategory);
         }
 
-        private static async Task<List<AvatarUserCategoryPartItemData>> GetOwnedPartsAsync(string category) =>
-            (await new GetUserCategoryPartsApiOperation(category).SendAsync(IoC.Get<IHttpRequestManager>(), QueueId.ServiceRequests))?.Parts
-            ?? new List<AvatarUserCategoryPartItemData>();
+        // The catalog is awaited first: the synchronous part lookups after it would otherwise block the thread the
+        // catalog's request has to finish on.
+        private async Task<List<AvatarUserCategoryPartItemData>> GetOwnedPartsAsync(string category)
+        {
+            await avatarPartsManager.GetAllAvailablePartsAsync();
+            return (await new GetUserCategoryPartsApiOperation(category).SendAsync(IoC.Get<IHttpRequestManager>(), QueueId.ServiceRequests))?.Parts
+                   ?? new List<AvatarUserCategoryPartItemData>();
+        }
 
         private static AvatarPartItem ToItem(PartDetailData part, bool owned) => part == null ? null : new AvatarPartItem
         {

@@ -3,7 +3,8 @@ using UnityEngine;
 namespace PeldaRia.AR
 {
     /// <summary>
-    /// The biker model prefabs from Resources; without the art a placeholder object with the prefab's Animator (and a controller without clips) stands in.
+    /// The biker model prefabs from Resources; without the art a placeholder object stands in,
+    /// with the prefab's Animator (a controller without clips) and skeleton (every bone at the model's root).
     /// </summary>
     public static class ARModelLoader
     {
@@ -28,6 +29,9 @@ namespace PeldaRia.AR
         {
             var placeholder = new GameObject(path);
             placeholder.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController();
+            var skeleton = placeholder.AddComponent<Assetbundles.CharacterMainSkeleton>();
+            skeleton.RootBoneCharacter = skeleton.RootBoneBike = placeholder.transform;
+            skeleton.BonesCharacter = skeleton.BonesBike = new[] { placeholder.transform };
             return placeholder;
         }
     }
