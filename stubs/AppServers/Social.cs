@@ -23,7 +23,7 @@ namespace Sydenor.AppServers
         /// <summary>
         /// Sends a message of the server-events hub to one user (set by Program once the hub listens).
         /// </summary>
-        public Func<string, string, JsonNode, Task> Push { get; set; } = (user, method, argument) => Task.CompletedTask;
+        public Func<string, string, JsonNode, Task> PushMessage { get; set; } = (user, method, argument) => Task.CompletedTask;
 
         private sealed record FriendRequest(string From, string To)
         {
@@ -64,7 +64,7 @@ namespace Sydenor.AppServers
                         list.Insert(0, notification);
                         data.Write(to, "notifications", list.ToJsonString());
                         context.Response.StatusCode = StatusCodes.Status204NoContent;
-                        await Push(to, "EntityUpdate", new JsonObject { ["name"] = "notification-created", ["firebaseUid"] = to, ["itemId"] = id });
+                        await PushMessage(to, "EntityUpdate", new JsonObject { ["name"] = "notification-created", ["firebaseUid"] = to, ["itemId"] = id });
                     }
 
                     return true;
@@ -89,7 +89,7 @@ namespace Sydenor.AppServers
                     AddFriend(friendRequest.From, friendRequest.To);
                     await Send(context, 200, friend.ToJsonString());
                     foreach (var uid in new[] { friendRequest.From, friendRequest.To })
-                        await Push(uid, "ContentUpdated", new JsonObject { ["addresses"] = new JsonArray(new JsonObject { ["path"] = "FriendsOverviewScreen" }), ["firebaseUid"] = uid });
+                        await PushMessage(uid, "ContentUpdated", new JsonObject { ["addresses"] = new JsonArray(new JsonObject { ["path"] = "FriendsOverviewScreen" }), ["firebaseUid"] = uid });
                     return true;
                 }
                 case "GET friends/{friendUid}":
