@@ -126,6 +126,7 @@ namespace Sydenor.UI.Notification
                 if (primaryAction != null)
                 {
                     primaryButton.Active = true;
+                    primaryButton.Hidden = false;
                     primaryButton.Text = primaryAction.Text;
                     primaryButton.SetPreferredSize();
                     // The handler is added with +=, so each call to Set on the same view adds
@@ -141,6 +142,7 @@ namespace Sydenor.UI.Notification
                 {
                     var secondaryAction = actions.ElementAt(1);
                     secondaryButton.Active = true;
+                    secondaryButton.Hidden = false;
                     secondaryButton.Text = secondaryAction.Text;
                     secondaryButton.SetPreferredSize();
                     secondaryButton.Action += () => OnActionPress(notificationId, secondaryAction).AsyncCall();
