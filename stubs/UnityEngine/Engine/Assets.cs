@@ -284,18 +284,24 @@ namespace UnityEngine
         {
             List<Canvas> live;
             lock (all) { all.RemoveAll(c => c.destroyed); live = all.Where(c => c.go is not null).ToList(); }
-            foreach (var c in live)
-                if (c.isRootCanvas && c.renderMode != RenderMode.WorldSpace && c.transform is RectTransform rt)
-                {
-                    var size = new Vector2(Screen.width, Screen.height) / (c.scaleFactor > 0 ? c.scaleFactor : 1);
-                    if (rt.sizeDelta != size || rt.anchorMin != Vector2.zero || rt.anchorMax != Vector2.zero)
-                    { rt.anchorMin = rt.anchorMax = Vector2.zero; rt.pivot = new Vector2(0.5f, 0.5f); rt.sizeDelta = size; rt.anchoredPosition = size / 2; }
-                    rt.localScale = new Vector3(c.scaleFactor, c.scaleFactor, c.scaleFactor);
-                }
+            foreach (var c in live) c.Fit();
             preWillRenderCanvases?.Invoke();
             willRenderCanvases?.Invoke();
         }
-        public RenderMode renderMode { get; set; }
+        // A root canvas that is not in world space covers the screen, from the moment it is made one (as in the engine, whose
+        // rect is right before the first layout reads it).
+        public RenderMode renderMode { get => mode; set { mode = value; Fit(); } }
+        RenderMode mode;
+        void Fit()
+        {
+            if (go is not null && isRootCanvas && renderMode != RenderMode.WorldSpace && transform is RectTransform rt)
+            {
+                var size = new Vector2(Screen.width, Screen.height) / (scaleFactor > 0 ? scaleFactor : 1);
+                if (rt.sizeDelta != size || rt.anchorMin != Vector2.zero || rt.anchorMax != Vector2.zero)
+                { rt.anchorMin = rt.anchorMax = Vector2.zero; rt.pivot = new Vector2(0.5f, 0.5f); rt.sizeDelta = size; rt.anchoredPosition = size / 2; }
+                rt.localScale = new Vector3(scaleFactor, scaleFactor, scaleFactor);
+            }
+        }
         public float scaleFactor { get; set; } = 1;
         public int sortingOrder { get; set; }
         public Camera worldCamera { get; set; }
