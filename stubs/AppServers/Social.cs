@@ -2,7 +2,7 @@
 // (POST changes nothing) doesn't do it. Friend requests: a request is pending until its receiver accepts or declines it;
 // the receiver gets a notification with both actions, pushed as "notification-created"; accepting makes the two friends
 // (each in the other's list, read by GET friends, friends/{uid}, friends/count and the friends overview page) and pushes
-// "ContentUpdated" for that page. Notifications: seen marks and impressions are kept. Avatar: a saved setup is the one
+// "ContentUpdated" for that page. Notifications: a page of the list is given by offset and limit; seen marks and impressions are kept. Avatar: a saved setup is the one
 // GET avatars/<user id> reads. Wallet: a charge buys a catalog part or preset with coins (the balance drops, the item is
 // owned); with too few coins it is refused and nothing changes.
 using System;
@@ -51,8 +51,8 @@ namespace Sydenor.AppServers
                         var id = "fr-" + Interlocked.Increment(ref lastFriendRequest);
                         friendRequests[id] = new FriendRequest(user, to);
                         JsonArray Actions() => new JsonArray(
-                            new JsonObject { ["text"] = "Accept", ["appActionUrl"] = "com.sydenor://accept-friend-request?friend-request-id=" + id, ["impression"] = 1 },
-                            new JsonObject { ["text"] = "Decline", ["appActionUrl"] = "com.sydenor://reject-friend-request?friend-request-id=" + id, ["impression"] = 2 });
+                            new JsonObject { ["text"] = "Accept", ["onPressText"] = "Accepted", ["appActionUrl"] = "com.sydenor://accept-friend-request?friend-request-id=" + id, ["impression"] = 1 },
+                            new JsonObject { ["text"] = "Decline", ["onPressText"] = "Declined", ["appActionUrl"] = "com.sydenor://reject-friend-request?friend-request-id=" + id, ["impression"] = 2 });
                         var name = (string)sender?["username"];
                         var notification = new JsonObject
                         {
@@ -131,6 +131,14 @@ namespace Sydenor.AppServers
                             })
                     };
                     await Send(context, 200, page.ToJsonString());
+                    return true;
+                }
+                case "GET notifications":
+                {
+                    // One page of the list, newest first.
+                    int Number(string name, int otherwise) => int.TryParse(request.Query[name], out var n) ? n : otherwise;
+                    var page = Notifications(user).Skip(Number("offset", 0)).Take(Number("limit", int.MaxValue)).Select(n => n.DeepClone());
+                    await Send(context, 200, new JsonArray(page.ToArray()).ToJsonString());
                     return true;
                 }
                 case "POST notifications/seen":
