@@ -1,0 +1,37 @@
+using System;
+using System.Linq;
+using Sydenor.Tests.Support;
+using Xunit;
+
+namespace Sydenor.Tests.Jobs.Issue22
+{
+    public class FriendsJobTests
+    {
+        [Fact]
+        public void Anna_declines_Cleo_accepts_Ben_sees_him_among_her_friends_and_joins_Carla_on_her_route()
+        {
+            using var servers = AppServersProcess.Start();
+            using var player = new PlayerRun();
+            Riders.AskFriend("ben@example.com", "ben-rides-2", "rider-anna");
+            Riders.AskFriend("cleo@example.com", "cleo-rides-3", "rider-anna");
+
+            var lines = player.Run(TimeSpan.FromSeconds(300), Riders.AnnaOnDashboard().Concat(new[]
+            {
+                // The requests wait in her notifications, newest (Cleo's) first.
+                "click Notifications/Background", "wait 2", "click secondaryButton", "wait 1", "click primaryButton", "wait 1", "click closeButton",
+                "click MenuButton", "click UserMenuFriendsLabelButton", "wait 2", "show",
+                // Carla is riding Lakeside Loop: her detail, and a ride joining her.
+                "click TileContainerView", "wait 2", "show", "click actionButton", "wait 3", "quit"
+            }).ToArray());
+
+            Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/friends/requests/fr-2/reject 204"));
+            Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/friends/requests/fr-1/accept 200"));
+            var friends = lines.SkipWhile(l => !l.EndsWith("PLAYER > click UserMenuFriendsLabelButton")).TakeWhile(l => !l.EndsWith("PLAYER > click TileContainerView")).ToList();
+            Assert.Contains(friends, l => l.EndsWith("PLAYER show     \"Ben\""));
+            Assert.Contains(friends, l => l.EndsWith("PLAYER show     \"Dan\""));
+            Assert.DoesNotContain(friends, l => l.EndsWith("\"Cleo\""));
+            Assert.Contains(lines, l => l.EndsWith("PLAYER show   \"Carla\""));
+            Assert.Contains(lines, l => l.Contains("PLAYER screens: ") && l.EndsWith("FriendDetailOverlayScreen > AutoscanScreen"));
+        }
+    }
+}

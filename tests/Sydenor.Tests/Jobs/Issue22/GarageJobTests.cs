@@ -1,0 +1,38 @@
+using System;
+using System.Linq;
+using Sydenor.Tests.Support;
+using Xunit;
+
+namespace Sydenor.Tests.Jobs.Issue22
+{
+    public class GarageJobTests
+    {
+        [Fact]
+        public void Anna_equips_a_preset_recolours_a_part_buys_a_helmet_and_is_refused_a_frame_she_cannot_afford()
+        {
+            using var servers = AppServersProcess.Start();
+            using var player = new PlayerRun();
+
+            var lines = player.Run(TimeSpan.FromSeconds(300), Riders.AnnaOnDashboard().Concat(new[]
+            {
+                "click MenuButton", "click UserMenuCustomizationLabelButton", "wait 2",
+                // The ready-made presets: the second one is equipped as a preset of her own.
+                "click SydenorPresetsButton", "wait 2", "click Tile#2", "click EquipButton", "wait 2", "show",
+                // The garage on that preset: the helmet in another colour, then the aero helmet (200 of her 300 coins).
+                "click EditButton", "wait 3", "click Tile", "wait 2", "click ColorPicker/#1", "click EquipButton", "wait 2",
+                "click Tile#2", "click BuyButton", "wait 2", "show",
+                // The time-trial frame costs 1,000 coins.
+                "click BackButton", "wait 2", "click Tile#3", "wait 2", "click Tile#2", "click BuyButton", "wait 2", "show", "quit"
+            }).ToArray());
+
+            Assert.Contains(lines, l => l.EndsWith("PLAYER show     \"GaragePresetCopyName\""));
+            Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/wallet/charges 200"));
+            var afterPurchase = lines.SkipWhile(l => !l.EndsWith("PLAYER > click BuyButton")).ToList();
+            Assert.Contains(afterPurchase, l => l.EndsWith("PLAYER show   \"100\""));
+            Assert.Contains(afterPurchase.Zip(afterPurchase.Skip(1)), p => p.First.EndsWith("\"SelectedTag\"") && p.Second.EndsWith("\"AERO HELMET\""));
+            Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/wallet/charges 400"));
+            Assert.Contains(lines, l => l.Contains("Charge of \"part\" \"frame-tt\" failed"));
+            Assert.Equal(3, servers.Lines.Count(l => l.EndsWith("bff PUT /arapp-bff/avatars 200")));
+        }
+    }
+}

@@ -1,0 +1,40 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Sydenor.Tests.Support;
+using Xunit;
+
+namespace Sydenor.Tests.Jobs.Issue22
+{
+    public class NotificationsJobTests
+    {
+        [Fact]
+        public void Anna_reads_her_notifications_tries_to_join_a_friend_who_is_not_riding_and_gets_the_servers_pop_up_for_a_request()
+        {
+            using var servers = AppServersProcess.Start();
+            using var player = new PlayerRun();
+            // Once Anna has read her notifications, Ben asks her to be friends: the server pushes it to her app.
+            var ben = Task.Run(() =>
+            {
+                servers.WaitForLine(l => l.Contains("bff POST /arapp-bff/notifications/seen"), TimeSpan.FromSeconds(240));
+                Riders.AskFriend("ben@example.com", "ben-rides-2", "rider-anna");
+            });
+
+            var lines = player.Run(TimeSpan.FromSeconds(300), Riders.AnnaOnDashboard().Concat(new[]
+            {
+                "click Notifications/Background", "wait 2", "show",
+                // Dan rode this morning and is offline now: there is no ride to join.
+                "click primaryButton#2", "wait 2", "show", "click closeButton", "wait 8", "show", "click Accept_button", "wait 2", "quit"
+            }).ToArray());
+            ben.Wait();
+
+            Assert.Contains(lines, l => l.EndsWith("PLAYER show   \"Carla is riding Lakeside Loop right now\""));
+            Assert.Contains(lines, l => l.EndsWith("\"DeeplinkTeleportToFriendFailedMessage\""));
+            Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/notifications/seen 204"));
+            Assert.Contains(servers.Lines, l => l.Contains("events-hub -> EntityUpdate {\"name\":\"notification-created\"") && l.EndsWith("to user rider-anna"));
+            Assert.Contains(lines, l => l.EndsWith("\"Ben wants to be your friend\""));
+            Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/friends/requests/fr-1/accept 200"));
+        }
+    }
+}
