@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using ArApp.Bff.Client;
 using NLog;
@@ -12,7 +13,7 @@ namespace Sydenor.Backend.User.ReverseTrial
     /// Free meters (reverse trial) and daily pass state of the user, as the back end reports them.
     /// Nothing is granted until a refresh succeeds; meters ridden are subtracted on the back end.
     /// </summary>
-    public class ReverseTrialManager
+    public class ReverseTrialManager : IUserDataLoader
     {
         private static readonly ILogger Log = SydenorLogger.GetLogger();
 
@@ -36,6 +37,17 @@ namespace Sydenor.Backend.User.ReverseTrial
         {
             this.userSubscriptionManager = userSubscriptionManager ?? throw new ArgumentNullException(nameof(userSubscriptionManager));
             this.bffSubscriptionClient = bffSubscriptionClient ?? throw new ArgumentNullException(nameof(bffSubscriptionClient));
+        }
+
+        public bool WaitForDataInit => true;
+
+        /// <summary>
+        /// The start-up screens read both states, so they are loaded with the user's data.
+        /// </summary>
+        public async Task DataInit(CancellationToken ct)
+        {
+            await TryRefreshIsInFreeMetersAsync();
+            await TryRefreshIsInDailyPassAsync();
         }
 
         public async Task<bool> TryRefreshIsInDailyPassAsync()
