@@ -147,9 +147,8 @@ namespace Sydenor.Player
                     };
                     break;
                 case VisualElement ve:
-                    // An element that takes no pointer events itself (a list slot) is covered by what it holds: the pointer lands on that.
-                    if (!ClickEvents.SkipLast(1).Any(ve.HasCallback))
-                        ve = ve.Query<VisualElement>().Where(e => e != ve && Displayed(e) && ClickEvents.SkipLast(1).Any(e.HasCallback)).First() ?? ve;
+                    // An element that takes no pointer events itself is covered by what it holds: the pointer lands on that.
+                    ve = Covered(ve) ?? ve;
                     var at = ve.worldBound.center;
                     InputState.Change(mouse.position, new Vector2(at.x, Screen.height - at.y));
                     Press(1);
@@ -256,7 +255,7 @@ namespace Sydenor.Player
                     .GetComponentsInChildren<Transform>().Select(t => t.gameObject)
                     .Where(g => (g.name == last[0] || last[0] == "") && Reachable(g) && (typing ? g.GetComponent<TMP_InputField>() != null : Clickable(g))).Skip(nth - 1).FirstOrDefault(),
                 VisualElement ve => path.SkipLast(1).Aggregate(ve, (e, p) => e?.Q(p))?.Query<VisualElement>(last[0] == "" ? null : last[0]).ToList()
-                    .Where(e => Displayed(e) && (typing ? Typable(e) : Clickable(e))).Skip(nth - 1).FirstOrDefault(),
+                    .Where(e => Displayed(e) && (typing ? Typable(e) : Clickable(e) || Covered(e) != null)).Skip(nth - 1).FirstOrDefault(),
                 _ => (object)null,
             };
             if (found == null) Say(screen == null ? "no screen yet" : $"no \"{name}\" to {(typing ? "type in" : "click")} on {screen.GetType().Name}");
@@ -292,6 +291,10 @@ namespace Sydenor.Player
         }
 
         private static bool Clickable(VisualElement e) => e.enabledInHierarchy && ClickEvents.Any(e.HasCallback);
+
+        // What covers an element that takes no pointer events itself (a list slot, a list): the first element in it that does.
+        private static VisualElement Covered(VisualElement e) => ClickEvents.SkipLast(1).Any(e.HasCallback) ? null
+            : e.Query<VisualElement>().Where(c => c != e && Displayed(c) && c.enabledInHierarchy && ClickEvents.SkipLast(1).Any(c.HasCallback)).First();
 
         private static bool Typable(VisualElement e) => e.enabledInHierarchy && e is TextField or IntegerField;
 
