@@ -449,6 +449,14 @@ namespace PeldaRia.UI
             NeedsLayoutChildren = true;
         }
 
+        // A size given from outside (a screen's canvas sized to the display, a stretched parent) comes in here, as Unity
+        // sends it: the children are placed again.
+        protected override void OnRectTransformDimensionsChange()
+        {
+            base.OnRectTransformDimensionsChange();
+            NeedsLayoutChildren = true;
+        }
+
         private void OnSizeChanged(Vector2 old, Vector2 size)
         {
             if (LayoutChildrenMode == LayoutChildrenModeType.Size

@@ -81,7 +81,6 @@ namespace PeldaRia.UI.ListView
             {
                 item.Selected = true;
             }
-            OnItemSelected.Invoke(path.Section, path.Row);
         }
 
         public void DeselectItem(ListViewPath path)

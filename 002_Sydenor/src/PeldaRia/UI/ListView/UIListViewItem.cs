@@ -32,7 +32,8 @@ namespace PeldaRia.UI.ListView
 
         public virtual void OnSubmit(BaseEventData eventData) => Select();
 
-        // A click or submit selects this row in the list view that holds it.
+        // A click or submit selects this row in the list view that holds it and tells the list's listeners (their handlers
+        // select rows themselves, so SelectItem raises nothing).
         protected void Select()
         {
             var listView = GetComponentInParent<UIListView>();
@@ -40,6 +41,7 @@ namespace PeldaRia.UI.ListView
             if (path != null)
             {
                 listView.SelectItem(path.Value);
+                listView.OnItemSelected.Invoke(path.Value.Section, path.Value.Row);
             }
         }
     }

@@ -27,7 +27,7 @@ namespace Sydenor.UI.UIToolkit.Common.Dialogs {
     public UitkNavigation Navigation { get; private set; }
 
     public Action CloseActionInternal { get; set; }
-    public TaskCompletionSource<object> Lifetime { get; private set; }
+    public TaskCompletionSource<object> Lifetime { get; private set; } = new TaskCompletionSource<object>();
     public object DialogResult { get; set; }
 
     /// <summary>
