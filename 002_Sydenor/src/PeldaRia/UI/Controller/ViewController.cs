@@ -19,5 +19,21 @@ namespace PeldaRia.UI.Controller
         }
 
         public T AddComponent<T>() where T : UnityEngine.Component => gameObject.AddComponent<T>();
+
+        /// <summary>
+        /// A controller that handles messages (IHandle) takes them while it lives.
+        /// </summary>
+        protected override void Awake()
+        {
+            base.Awake();
+            if (this is IHandle)
+                messenger?.Subscribe(this);
+        }
+
+        protected override void OnDestroy()
+        {
+            messenger?.Unsubscribe(this);
+            base.OnDestroy();
+        }
     }
 }
