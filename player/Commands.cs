@@ -246,7 +246,9 @@ namespace Sydenor.Player
             {
                 GameObject go => go.GetComponentsInChildren<Transform>().Select(t => t.gameObject)
                     .FirstOrDefault(g => g.name == name && Reachable(g) && (typing ? g.GetComponent<TMP_InputField>() != null : Clickable(g))),
-                VisualElement ve => ve.Query<VisualElement>(name).ToList().FirstOrDefault(e => Displayed(e) && (typing ? Typable(e) : Clickable(e))),
+                // An element without a name (a button the app makes in code) is found by the text it shows.
+                VisualElement ve => ve.Query<VisualElement>(name).ToList().FirstOrDefault(e => Displayed(e) && (typing ? Typable(e) : Clickable(e)))
+                                    ?? (typing ? null : ve.Query<TextElement>().ToList().FirstOrDefault(e => string.IsNullOrEmpty(e.name) && e.text == name && Displayed(e) && Clickable(e))),
                 _ => (object)null,
             };
             if (found == null) Say(screen == null ? "no screen yet" : $"no \"{name}\" to {(typing ? "type in" : "click")} on {screen.GetType().Name}");
