@@ -217,13 +217,10 @@ namespace Sydenor.AppServers
                     await Send(context, 200, Overlay(user, Find(user, "events/" + eventId, "events/{eventId}", null) ?? "{}"));
                     return;
                 case "POST events/invitations/{invitationId}/reject":
-                case "POST quests/{questId}/claim":
-                    // A turned-down invitation and a claimed quest leave the user's lists.
-                    var gone = Value(route.Segments[^2].Trim('{', '}'));
-                    Change(user, gone, null, 0);
-                    await Push(user, gone);
-                    if (route.Empty == "-") context.Response.StatusCode = StatusCodes.Status204NoContent;
-                    else await Send(context, 200, route.Empty);
+                    // A turned-down invitation leaves the user's lists.
+                    Change(user, Value("invitationId"), null, 0);
+                    await Push(user, Value("invitationId"));
+                    await Send(context, 200, route.Empty);
                     return;
                 case "GET events/invitations/count":
                     await Send(context, 200, JsonNode.Parse(Overlay(user, Find(user, "events/invitations", "events/invitations", null) ?? "[]"))!.AsArray().Count.ToString());
@@ -246,8 +243,11 @@ namespace Sydenor.AppServers
                     context.Response.StatusCode = StatusCodes.Status204NoContent;
                     return;
                 case "POST weekly-goals/{weeklyGoalId}/claim":
-                    Change(user, Value("weeklyGoalId"), new JsonObject { ["isClaimable"] = false, ["completedAt"] = DateTime.UtcNow }, 0);
-                    await Push(user, Value("weeklyGoalId"));
+                case "POST quests/{questId}/claim":
+                    // A claimed goal is no longer claimable and carries the time of its claim.
+                    var claimed = Value(route.Segments[1].Trim('{', '}'));
+                    Change(user, claimed, new JsonObject { ["isClaimable"] = false, ["completedAt"] = DateTime.UtcNow, ["unlockedAt"] = DateTime.UtcNow }, 0);
+                    await Push(user, claimed);
                     context.Response.StatusCode = StatusCodes.Status204NoContent;
                     return;
             }
