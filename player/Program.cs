@@ -1,13 +1,15 @@
 // The start program: does Unity's part for the app's splash scene on the engine stand-in, and nothing more.
 // It builds the scene's objects with the preloader's serialized fields set, then runs frames until the app quits
 // or the user presses Ctrl+C, playing the mouse, keyboard and screen commands it reads (Commands.cs) from the script
-// or from standard input. Usage: dotnet run --project player -- <data folder> [--frames N] [--script FILE]
+// or from standard input. Usage: dotnet run --project player -- <data folder> [com.sydenor://ACTION?...] [--frames N] [--script FILE]
+// A deep link among the arguments is handed to the app as Windows hands one to the app it starts: on its command line.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using Sydenor.UI;
+using Sydenor.UI.Sys.Debug.DebugBar;
 using Sydenor.UI.UIToolkit;
 using Sydenor.UI.UIToolkit.Common.Dialogs;
 using Sydenor.UI.UIToolkit.Composers;
@@ -101,6 +103,15 @@ namespace Sydenor.Player
                 types.Where(t => t.IsSubclassOf(typeof(DetailContainerScript))).Select(t => View(t.Name)).ToArray());
             ui.SetActive(true);
 
+            // The debug bar the scene holds; UIController sets it up in a debug build with ShowDebugBar. Its views are
+            // DebugBar.uxml and DebugBar.<field>.uxml for its panels.
+            var debugBar = new GameObject("DebugBar").AddComponent<DebugBar>();
+            Set(debugBar, "panelSettings", ScriptableObject.CreateInstance<PanelSettings>());
+            foreach (var asset in new[] { "debugBarAsset", "cacheAsset", "deepLinkAsset", "garageAsset", "screensAsset", "qualityAsset" })
+            {
+                Set(debugBar, asset, View(asset == "debugBarAsset" ? "DebugBar" : "DebugBar." + asset));
+            }
+
             new GameObject("EventSystem", typeof(EventSystem), typeof(InputSystemUIInputModule));
             var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
             var uiController = new GameObject(UIControllerObjectName);
@@ -142,18 +153,44 @@ namespace Sydenor.Player
                 document.panelSettings = panel;
                 document.visualTreeAsset = View(type.Name);
             }
+            Serialize(component);
+            return component;
+        }
+
+        /// <summary>
+        /// A prefab component's serialized fields as the scene holds them. A field of another script's type (a screen's
+        /// MainWidgetIndicators) gets that component on the same object, its fields set alike; each array element holding a
+        /// template gets &lt;Type&gt;.&lt;field&gt;.uxml, one view for all of them.
+        /// </summary>
+        private static void Serialize(Component component)
+        {
+            var type = component.GetType();
             for (var t = type; t != typeof(MonoBehaviour); t = t.BaseType!)
             {
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null || f.IsDefined(typeof(NonSerializedAttribute)) || f.IsInitOnly) continue;
                     if (f.FieldType == typeof(VisualTreeAsset)) f.SetValue(component, View(f.Name == "screenAsset" ? type.Name : type.Name + "." + f.Name));
+                    else if (f.FieldType.IsArray && f.GetValue(component) is Array items && f.FieldType.GetElementType()!.GetFields().FirstOrDefault(x => x.FieldType == typeof(VisualTreeAsset)) is { } asset)
+                    {
+                        for (var i = 0; i < items.Length; i++)
+                        {
+                            var item = items.GetValue(i);
+                            asset.SetValue(item, View(type.Name + "." + f.Name));
+                            items.SetValue(item, i);
+                        }
+                    }
                     else if (f.FieldType.IsArray && f.GetValue(component) == null) f.SetValue(component, Array.CreateInstance(f.FieldType.GetElementType()!, 0));
                     else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>) && f.GetValue(component) == null)
                         f.SetValue(component, Activator.CreateInstance(f.FieldType));
+                    else if (f.FieldType.IsSubclassOf(typeof(MonoBehaviour)) && f.FieldType.Assembly == type.Assembly && f.GetValue(component) == null)
+                    {
+                        var part = component.gameObject.AddComponent(f.FieldType);
+                        Serialize(part);
+                        f.SetValue(component, part);
+                    }
                 }
             }
-            return component;
         }
 
         private static VisualTreeAsset View(string name)
