@@ -1,0 +1,55 @@
+using System;
+using System.Linq;
+using Sydenor.Tests.Support;
+using Xunit;
+
+namespace Sydenor.Tests.Jobs.Issue21
+{
+    /// <summary>
+    /// The Challenges tab: a monthly challenge joined and left, the long-term challenge joined, the trial challenge's tasks,
+    /// and a ride toward a route challenge, up to the sensors the ride needs.
+    /// </summary>
+    public class ChallengeJobTests
+    {
+        [Fact]
+        public void A_rider_joins_and_leaves_a_challenge_joins_the_long_term_one_sees_the_trial_tasks_and_rides_toward_a_challenge()
+        {
+            using var servers = AppServersProcess.Start();
+            using var player = new PlayerRun();
+
+            var lines = player.Run(TimeSpan.FromSeconds(240), EventDetailJobTests.LogIn.Concat(new[]
+            {
+                "click ChallengeButton", "wait 3", "click Item-3", "wait 3", "click JoinButton", "wait 4", "show",
+                "click LeaveButton", "wait 1", "click CHALLENGEDETAILBUTTONSLEAVECHALLENGEBUTTON", "wait 4", "show", "click BackButton", "wait 2",
+                "click Item-1", "wait 4", "click joinButton", "wait 4", "show", "click menuback_0", "wait 2",
+                "click Item-2", "wait 4", "show", "click menuback_0", "wait 2",
+                "click Item-4", "wait 3", "click JoinButton", "wait 4", "click RideNextButton", "wait 3", "quit"
+            }).ToArray());
+
+            var all = string.Join(Environment.NewLine, lines);
+            string[] Between(string from, string to) => lines.SkipWhile(l => !l.Contains(from)).TakeWhile(l => !l.Contains(to)).ToArray();
+            // Joined: the tag and one more rider; left: the count back and the join button again.
+            var joined = Between("> click JoinButton", "> click LeaveButton");
+            Assert.Contains(joined, l => l.Contains("\"JOINEDTAG\""));
+            Assert.Contains(joined, l => l.Contains("\"49\""));
+            var left = Between("LEAVECHALLENGEBUTTON", "> click BackButton");
+            Assert.Contains(left, l => l.Contains("\"48\""));
+            Assert.Contains(left, l => l.Contains("[click] JoinButton"));
+            var longTerm = Between("> click joinButton", "> click menuback_0");
+            Assert.Contains(longTerm, l => l.Contains("\"JoinedTag\""));
+            Assert.Contains(longTerm, l => l.Contains("\"831\""));
+            var trial = Between("> click Item-2", "> click Item-4");
+            Assert.Contains(trial, l => l.Contains("\"Ride any route for 20 minutes.\""));
+            Assert.Contains(trial, l => l.Contains("[click] rideNextButton"));
+            // Riding toward the route challenge starts a training, which first looks for the sensors.
+            Assert.Contains(lines.SkipWhile(l => !l.Contains("> click RideNextButton")),
+                l => l.Contains("PLAYER screens: DashboardContentScreen > DetailContentScreen > AutoscanScreen"));
+
+            var server = servers.Lines.ToList();
+            Assert.True(server.Any(l => l.EndsWith("bff POST /arapp-bff/challenges/ch-200km/registration 204")), all);
+            Assert.Contains(server, l => l.EndsWith("bff DELETE /arapp-bff/challenges/ch-200km/registration 204"));
+            Assert.Contains(server, l => l.EndsWith("bff POST /arapp-bff/challenges/ltc-alps/registration 204"));
+            Assert.Contains(server, l => l.EndsWith("bff POST /arapp-bff/challenges/ch-loops/registration 204"));
+        }
+    }
+}

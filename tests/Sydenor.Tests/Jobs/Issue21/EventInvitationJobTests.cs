@@ -1,0 +1,46 @@
+using System;
+using System.Linq;
+using Sydenor.Tests.Support;
+using Xunit;
+
+namespace Sydenor.Tests.Jobs.Issue21
+{
+    /// <summary>
+    /// Ben's two invitations on the Events tab: one accepted (the rider is registered and lands on the event's page), one
+    /// declined (it leaves the tab).
+    /// </summary>
+    public class EventInvitationJobTests
+    {
+        [Fact]
+        public void A_rider_accepts_one_invitation_and_declines_the_other()
+        {
+            using var servers = AppServersProcess.Start();
+            using var player = new PlayerRun();
+
+            var lines = player.Run(TimeSpan.FromSeconds(180), EventDetailJobTests.LogIn.Concat(new[]
+            {
+                "click EventsButton", "wait 3", "click Item-3", "wait 3", "click Accept", "wait 4", "show",
+                "click BackButton", "wait 3", "click Item-3", "wait 3", "click Reject", "wait 4", "show", "quit"
+            }).ToArray());
+
+            var all = string.Join(Environment.NewLine, lines);
+            var accepted = lines.FindIndex(l => l.Contains("> click Accept"));
+            var rejected = lines.FindIndex(l => l.Contains("> click Reject"));
+            Assert.True(accepted >= 0 && rejected > accepted, all);
+            // The invitation's page gives way to the event's own, where the rider is registered.
+            var eventPage = lines.Skip(accepted).Take(rejected - accepted).ToList();
+            Assert.Contains(eventPage, l => l.Contains("\"HILL REPEATS WITH BEN\""));
+            Assert.Contains(eventPage, l => l.Contains("\"JOINEDTAG\""));
+            Assert.Contains(eventPage, l => l.Contains("[click] Main \"EVENTDETAILBUTTONSUNREGISTERBUTTON\""));
+            // After declining, the tab holds neither invitation.
+            var tab = lines.Skip(rejected).ToList();
+            Assert.Contains(tab, l => l.Contains("PLAYER show DashboardContentScreen"));
+            Assert.Contains(tab, l => l.Contains("\"EVENING SPRINT RACE\""));
+            Assert.DoesNotContain(tab, l => l.Contains("\"RECOVERY SPIN\"") || l.Contains("\"HILL REPEATS WITH BEN\""));
+
+            var server = servers.Lines.ToList();
+            Assert.Contains(server, l => l.EndsWith("bff POST /arapp-bff/events/ev-hills/registration 200"));
+            Assert.Contains(server, l => l.EndsWith("bff POST /arapp-bff/events/invitations/inv-recovery/reject 200"));
+        }
+    }
+}

@@ -1,0 +1,45 @@
+using System;
+using System.Linq;
+using Sydenor.Tests.Support;
+using Xunit;
+
+namespace Sydenor.Tests.Jobs.Issue21
+{
+    /// <summary>
+    /// Weekly goals from the user menu, a finished goal claimed; the quest log from its tile there, a finished quest claimed.
+    /// </summary>
+    public class QuestLogWeeklyGoalsJobTests
+    {
+        [Fact]
+        public void A_rider_claims_a_weekly_goal_and_a_quest()
+        {
+            using var servers = AppServersProcess.Start();
+            using var player = new PlayerRun();
+
+            var lines = player.Run(TimeSpan.FromSeconds(180), EventDetailJobTests.LogIn.Concat(new[]
+            {
+                "key Escape", "wait 2", "click WeeklyGoalsTitleButton", "wait 4", "show", "click ClaimButton", "wait 4", "show",
+                "click TileContainerView", "wait 4", "show", "click ClaimButton", "wait 4", "show", "quit"
+            }).ToArray());
+
+            var all = string.Join(Environment.NewLine, lines);
+            string[] Between(string from, string to) => lines.SkipWhile(l => !l.Contains(from)).TakeWhile(l => !l.Contains(to)).ToArray();
+            // The weekly goals: the distance goal is finished and claimable, then collected.
+            var goals = Between("> click WeeklyGoalsTitleButton", "> click ClaimButton");
+            Assert.True(goals.Any(l => l.Contains("\"Ride 50 km\"")), all);
+            Assert.Contains(goals, l => l.Contains("\"questLogCollectRewardButton\""));
+            Assert.Contains(Between("> click ClaimButton", "> click TileContainerView"), l => l.Contains("\"questLogRewardCollected\""));
+            // The quest log: none of two collected, then the first quest collected.
+            var log = Between("> click TileContainerView", "> click ClaimButton");
+            Assert.Contains(log, l => l.Contains("\"First ride\""));
+            Assert.Contains(log, l => l.Contains("\"questLogCollectRewardButton\""));
+            var claimed = lines.SkipWhile(l => !l.Contains("> click TileContainerView")).Skip(1).SkipWhile(l => !l.Contains("> click ClaimButton")).ToList();
+            Assert.Contains(claimed, l => l.Contains("\"questLogRewardCollected\""));
+            Assert.Contains(claimed, l => l.EndsWith("\"1\""));
+
+            var server = servers.Lines.ToList();
+            Assert.Contains(server, l => l.EndsWith("bff POST /arapp-bff/weekly-goals/wg-distance/claim 204"));
+            Assert.Contains(server, l => l.EndsWith("bff POST /arapp-bff/quests/quest-first-ride/claim 204"));
+        }
+    }
+}
