@@ -39,11 +39,12 @@ namespace Sydenor.Backend.Avatar
             this.userSettingsManager = userSettingsManager;
         }
 
+        // The catalog is awaited, not read with the blocking GetPart, which on the main thread would wait for a load that
+        // continues there.
         public async Task<List<AvatarPartItem>> GetUserCategoryPartsAsync(string category)
         {
-            // The catalog is awaited: its blocking GetPart would wait on the main thread for a request the main thread runs.
             var all = await avatarPartsManager.GetAllAvailablePartsAsync();
-            return (await GetOwnedPartsAsync(category)).Select(p => ToItem(all?.Parts.FirstOrDefault(a => a.Id == p.Id), true)).Where(p => p != null).ToList();
+            return (await GetOwnedPartsAsync(category)).Select(p => ToItem(all?.Parts.FirstOrDefault(x => x.Id == p.Id), true)).Where(p => p != null).ToList();
         }
 
         public async Task<List<AvatarPartItem>> GetUserCategoryPurchasableParts(string category)
