@@ -35,23 +35,5 @@ namespace PeldaRia.UI.Controller
         }
 
         public T AddComponent<T>() where T : UnityEngine.Component => gameObject.AddComponent<T>();
-
-        /// <summary>
-        /// A controller that handles messages gets them on the main thread while it lives.
-        /// </summary>
-        protected override void Awake()
-        {
-            base.Awake();
-            if (this is IHandle)
-            {
-                messenger.SubscribeBeginOnUIThread(this);
-            }
-        }
-
-        protected override void OnDestroy()
-        {
-            messenger.Unsubscribe(this);
-            base.OnDestroy();
-        }
     }
 }
