@@ -1,7 +1,8 @@
 // The player's stand-in for the devices and the display that are not here: a mouse, a keyboard and a screen. It reads commands,
 // one a line, and plays each on the top screen of the app's stack, or on its open dialog, as the devices would:
-//   click NAME       the pointer pressed on the object (uGUI) or element (UI Toolkit) of that name (else where that text
-//                    shows, on the nearest element there that takes clicks), released a frame later
+//   click NAME       the pointer pressed on the object (uGUI) or element (UI Toolkit) of that name, released a frame later
+//                    (PARENT/NAME: inside the first of that name; NAME#N: the N-th of that name; PARENT/#N: the N-th inside)
+//                    (else, where that text shows, on the nearest element there that takes clicks: a tile's title)
 //   type NAME TEXT   the text field of that name focused, its text set, the edit ended
 //   key KEY          one key pressed and released through the Input System keyboard (Enter/Return, Escape, Tab, Space,
 //                    Backspace, Up/Down/Left/Right, A-Z, F1-F12)
@@ -150,9 +151,8 @@ namespace Sydenor.Player
                     };
                     break;
                 case VisualElement ve:
-                    // An element that takes no pointer events itself (a list slot) is covered by what it holds: the pointer lands on that.
-                    if (!ClickEvents.SkipLast(1).Any(ve.HasCallback))
-                        ve = ve.Query<VisualElement>().Where(e => e != ve && Displayed(e) && ClickEvents.SkipLast(1).Any(e.HasCallback)).First() ?? ve;
+                    // An element that takes no pointer events itself is covered by what it holds: the pointer lands on that.
+                    ve = Covered(ve) ?? ve;
                     var at = ve.worldBound.center;
                     InputState.Change(mouse.position, new Vector2(at.x, Screen.height - at.y));
                     Press(1);
@@ -253,19 +253,28 @@ namespace Sydenor.Player
 
         /// <summary>
         /// What the pointer can reach by that name on the top screen or its dialog: the first that can be clicked (or typed in).
+        /// "PARENT/NAME" looks inside the first element (or object) named PARENT only, "NAME#N" takes the N-th of those that can
+        /// be reached, for names that a screen repeats (tiles, list rows, the status bar's items); "PARENT/#N" takes the N-th that
+        /// can be reached inside PARENT, whatever its name.
         /// </summary>
         private static object Find(string name, bool typing)
         {
             var (screen, root, dialog) = Top();
+            var path = name.Split('/');
+            var last = path[^1].Split('#');
+            var nth = last.Length > 1 && int.TryParse(last[1], out var n) ? n : 1;
             var found = DebugBarRoot()?.Query<VisualElement>(name).ToList().FirstOrDefault(e => Displayed(e) && (typing ? Typable(e) : Clickable(e))) ?? (dialog ?? root) switch
             {
-                GameObject go => go.GetComponentsInChildren<Transform>().Select(t => t.gameObject)
-                    .FirstOrDefault(g => g.name == name && Reachable(g) && (typing ? g.GetComponent<TMP_InputField>() != null : Clickable(g))),
-                // Else the pointer goes where that text shows (a tag made in code without a name, a tile's title): on the nearest
-                // element there that takes clicks.
-                VisualElement ve => ve.Query<VisualElement>(name).ToList().FirstOrDefault(e => Displayed(e) && (typing ? Typable(e) : Clickable(e)))
-                                    ?? (typing ? null : ve.Query<TextElement>().Where(e => e.text == name && Displayed(e)).ToList()
-                                        .Select(e => Enumerable.Repeat(e as VisualElement, 1).Concat(Ancestors(e)).FirstOrDefault(Clickable)).FirstOrDefault(e => e != null)),
+                GameObject go => path.SkipLast(1).Aggregate(go.transform, (t, p) => t?.GetComponentsInChildren<Transform>().FirstOrDefault(c => c.name == p))?
+                    .GetComponentsInChildren<Transform>().Select(t => t.gameObject)
+                    .Where(g => (g.name == last[0] || last[0] == "") && Reachable(g) && (typing ? g.GetComponent<TMP_InputField>() != null : Clickable(g))).Skip(nth - 1).FirstOrDefault(),
+                // An element without a name (a button the app makes in code) is found by the text it shows.
+                VisualElement ve => path.SkipLast(1).Aggregate(ve, (e, p) => e?.Q(p))?.Query<VisualElement>(last[0] == "" ? null : last[0]).ToList()
+                    .Where(e => Displayed(e) && (typing ? Typable(e) : Clickable(e) || Covered(e) != null)).Skip(nth - 1).FirstOrDefault()
+                    ?? (typing ? null : ve.Query<TextElement>().ToList().FirstOrDefault(e => string.IsNullOrEmpty(e.name) && e.text == name && Displayed(e) && Clickable(e)))
+                    // Else the pointer goes where that text shows (a tile's title): on the nearest element there that takes clicks.
+                    ?? (typing ? null : ve.Query<TextElement>().Where(e => e.text == name && Displayed(e)).ToList()
+                        .Select(e => Enumerable.Repeat(e as VisualElement, 1).Concat(Ancestors(e)).FirstOrDefault(Clickable)).FirstOrDefault(e => e != null)),
                 _ => (object)null,
             };
             if (found == null) Say(screen == null ? "no screen yet" : $"no \"{name}\" to {(typing ? "type in" : "click")} on {screen.GetType().Name}");
@@ -305,6 +314,10 @@ namespace Sydenor.Player
         }
 
         private static bool Clickable(VisualElement e) => e.enabledInHierarchy && ClickEvents.Any(e.HasCallback);
+
+        // What covers an element that takes no pointer events itself (a list slot, a list): the first element in it that does.
+        private static VisualElement Covered(VisualElement e) => ClickEvents.SkipLast(1).Any(e.HasCallback) ? null
+            : e.Query<VisualElement>().Where(c => c != e && Displayed(c) && c.enabledInHierarchy && ClickEvents.SkipLast(1).Any(c.HasCallback)).First();
 
         private static bool Typable(VisualElement e) => e.enabledInHierarchy && e is TextField or IntegerField;
 

@@ -165,6 +165,12 @@ namespace Sydenor.AppServers
                         .Select(p => JsonNode.Parse(p)).Where(p => (p?["username"]?.ToString() ?? "").Contains(name, StringComparison.OrdinalIgnoreCase));
                     await Send(context, 200, new JsonArray(found.ToArray()).ToJsonString());
                     return;
+                case "GET routes":
+                    // The routes asked for by id, each from its own answer (routes/<id>); unknown ids are left out.
+                    var routes = request.Query["ids"].ToString().Split(',', StringSplitOptions.RemoveEmptyEntries)
+                        .Select(i => Find(user, "routes/" + i.Trim(), "routes/{routeId}", null)).Where(r => r != null);
+                    await Send(context, 200, "[" + string.Join(",", routes) + "]");
+                    return;
                 case "POST feature-flags/{flag}":
                     // One flag: its value among all flags, else the default value the app sends.
                     using (var body = await JsonDocument.ParseAsync(request.Body))
@@ -248,13 +254,10 @@ namespace Sydenor.AppServers
                     await Send(context, 200, Overlay(user, Find(user, "events/" + eventId, "events/{eventId}", null) ?? "{}"));
                     return;
                 case "POST events/invitations/{invitationId}/reject":
-                case "POST quests/{questId}/claim":
-                    // A turned-down invitation and a claimed quest leave the user's lists.
-                    var gone = Value(route.Segments[^2].Trim('{', '}'));
-                    Change(user, gone, null, 0);
-                    await Push(user, gone);
-                    if (route.Empty == "-") context.Response.StatusCode = StatusCodes.Status204NoContent;
-                    else await Send(context, 200, route.Empty);
+                    // A turned-down invitation leaves the user's lists.
+                    Change(user, Value("invitationId"), null, 0);
+                    await Push(user, Value("invitationId"));
+                    await Send(context, 200, route.Empty);
                     return;
                 case "GET events/invitations/count":
                     await Send(context, 200, JsonNode.Parse(Overlay(user, Find(user, "events/invitations", "events/invitations", null) ?? "[]"))!.AsArray().Count.ToString());
@@ -276,14 +279,42 @@ namespace Sydenor.AppServers
                     await Push(user, globalChallenge);
                     context.Response.StatusCode = StatusCodes.Status204NoContent;
                     return;
+                case "POST routes/collections/{slug}/routes":
+                case "DELETE routes/collections/{slug}/routes/{routeId}":
+                    // The app's only remote route collection is the user's favourites (the local ones start with local_):
+                    // the route is marked in the user's later answers and the pages that show it reload.
+                    var favourite = request.Method == "POST";
+                    using (var body = favourite ? await JsonDocument.ParseAsync(request.Body) : null)
+                    {
+                        var routeId = body?.RootElement.GetProperty("routeId").ToString() ?? Value("routeId");
+                        if (!Value("slug").StartsWith("local_"))
+                        {
+                            Change(user, routeId, new JsonObject { ["isFavourite"] = favourite }, 0);
+                            await Push(user, routeId);
+                        }
+                    }
+
+                    context.Response.StatusCode = StatusCodes.Status204NoContent;
+                    return;
                 case "POST weekly-goals/{weeklyGoalId}/claim":
-                    Change(user, Value("weeklyGoalId"), new JsonObject { ["isClaimable"] = false, ["completedAt"] = DateTime.UtcNow }, 0);
-                    await Push(user, Value("weeklyGoalId"));
+                case "POST quests/{questId}/claim":
+                    // A claimed goal is no longer claimable and carries the time of its claim.
+                    var claimed = Value(route.Segments[1].Trim('{', '}'));
+                    Change(user, claimed, new JsonObject { ["isClaimable"] = false, ["completedAt"] = DateTime.UtcNow, ["unlockedAt"] = DateTime.UtcNow }, 0);
+                    await Push(user, claimed);
                     context.Response.StatusCode = StatusCodes.Status204NoContent;
                     return;
             }
 
             var answer = Find(user, path, route.Template, request.Query) ?? route.Empty;
+            if (route.Template == "content" && request.Method == "GET" && JsonNode.Parse(answer) is JsonObject { } page && page["address"] is JsonObject address)
+            {
+                // A content answer carries the address that was asked for, with its values (a collection's sort settings).
+                address["parameters"] = new JsonObject(request.Query.Where(q => q.Key is not ("path" or "forceLoad"))
+                    .Select(q => KeyValuePair.Create(q.Key, (JsonNode)JsonValue.Create(q.Value.ToString()))));
+                answer = page.ToJsonString();
+            }
+
             if (request.Method == "PUT" || request.Method == "PATCH")
             {
                 var merged = Merge(JsonNode.Parse(answer == "-" ? "{}" : answer), await JsonNode.ParseAsync(request.Body));
