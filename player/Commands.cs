@@ -1,5 +1,6 @@
 // The player's stand-in for the devices and the display that are not here: a mouse, a keyboard and a screen. It reads commands,
-// one a line, and plays each on the top screen of the app's stack, or on its open dialog, as the devices would:
+// one a line, and plays each on the top screen of the app's stack, or on its open dialog (where an overlay screen such as a
+// ride's tutorial leaves the screen below uncovered, on that one), as the devices would:
 //   click NAME       the pointer pressed on the object (uGUI) or element (UI Toolkit) of that name, released a frame later
 //                    (PARENT/NAME: inside the first of that name; NAME#N: the N-th of that name; PARENT/#N: the N-th inside)
 //                    (else, where that text shows, on the nearest element there that takes clicks: a tile's title)
@@ -8,7 +9,8 @@
 //                    Backspace, Up/Down/Left/Right, A-Z, F1-F12)
 //   pick FILE        the file dialog the app opened (SimpleFileBrowser, which draws nothing here) gets that file chosen
 //   wait SECONDS     frames run for that long
-//   show             the visible texts of the top screen and its dialog, and what can be clicked ([click]) or typed in ([type]);
+//   show             the visible texts of the top screen and its dialog (under an overlay screen, of the screens below it too),
+//                    and what can be clicked ([click]) or typed in ([type]);
 //                    then the visible toasts' texts, then the debug bar's while the app shows it (the pointer reaches the bar first)
 //   quit             the app quits
 // After each command frames run until the app settles (nothing posted to the main thread for half a second) or five seconds
@@ -115,9 +117,25 @@ namespace Sydenor.Player
         /// The top screen of the app's stack, with its open dialog if it has one: a UI Toolkit screen's modal dialog, or the
         /// dialogs view of a uGUI screen that holds a dialog. Clicks and typing reach the dialog alone while it is open.
         /// </summary>
-        private static (IScreen screen, object root, object dialog) Top()
+        private static (IScreen screen, object root, object dialog) Top() => Layer(UIController.Instance ? UIController.Instance.ScreenStack?.TopScreen : null);
+
+        /// <summary>
+        /// What the user sees, top first: the top screen, and under an overlay screen (a ride's tutorial) the screens below it,
+        /// down to the first that is no overlay. The pointer reaches a lower one where the ones above have nothing.
+        /// </summary>
+        private static List<(IScreen screen, object root, object dialog)> Layers()
         {
-            var screen = UIController.Instance ? UIController.Instance.ScreenStack?.TopScreen : null;
+            var layers = new List<(IScreen, object, object)>();
+            foreach (var screen in Enumerable.Reverse(UIController.Instance ? UIController.Instance.ScreenStack?.Screens ?? new List<IScreen>() : new List<IScreen>()))
+            {
+                layers.Add(Layer(screen));
+                if (!screen.IsOverlayScreen) break;
+            }
+            return layers;
+        }
+
+        private static (IScreen screen, object root, object dialog) Layer(IScreen screen)
+        {
             switch (screen)
             {
                 case null: return default;
@@ -259,11 +277,23 @@ namespace Sydenor.Player
         /// </summary>
         private static object Find(string name, bool typing)
         {
-            var (screen, root, dialog) = Top();
+            var (screen, _, dialog) = Top();
+            object found = DebugBarRoot()?.Query<VisualElement>(name).ToList().FirstOrDefault(e => Displayed(e) && (typing ? Typable(e) : Clickable(e)));
+            // An open dialog takes the clicks alone; else the top screen, then what an overlay leaves uncovered.
+            foreach (var layer in dialog != null ? new List<(IScreen screen, object root, object dialog)> { Top() } : Layers())
+            {
+                found ??= Reach(layer.dialog ?? layer.root, name, typing);
+            }
+            if (found == null) Say(screen == null ? "no screen yet" : $"no \"{name}\" to {(typing ? "type in" : "click")} on {screen.GetType().Name}");
+            return found;
+        }
+
+        private static object Reach(object root, string name, bool typing)
+        {
             var path = name.Split('/');
             var last = path[^1].Split('#');
             var nth = last.Length > 1 && int.TryParse(last[1], out var n) ? n : 1;
-            var found = DebugBarRoot()?.Query<VisualElement>(name).ToList().FirstOrDefault(e => Displayed(e) && (typing ? Typable(e) : Clickable(e))) ?? (dialog ?? root) switch
+            return root switch
             {
                 GameObject go => path.SkipLast(1).Aggregate(go.transform, (t, p) => t?.GetComponentsInChildren<Transform>().FirstOrDefault(c => c.name == p))?
                     .GetComponentsInChildren<Transform>().Select(t => t.gameObject)
@@ -277,8 +307,6 @@ namespace Sydenor.Player
                         .Select(e => Enumerable.Repeat(e as VisualElement, 1).Concat(Ancestors(e)).FirstOrDefault(Clickable)).FirstOrDefault(e => e != null)),
                 _ => (object)null,
             };
-            if (found == null) Say(screen == null ? "no screen yet" : $"no \"{name}\" to {(typing ? "type in" : "click")} on {screen.GetType().Name}");
-            return found;
         }
 
         private static IEnumerable<VisualElement> Ancestors(VisualElement e)
@@ -328,15 +356,20 @@ namespace Sydenor.Player
         /// </summary>
         private static void Show()
         {
-            var (screen, root, dialog) = Top();
-            if (screen == null)
+            var layers = Layers();
+            if (layers.Count == 0)
             {
                 Say("no screen yet");
                 return;
             }
-            Say("show " + screen.GetType().Name);
-            if (root is GameObject go) Show(go.transform, dialog, 1, dialog == null, null);
-            else if (root is VisualElement ve) Show(ve, dialog, 1, dialog == null);
+            // Under an overlay the screens below show too; an open dialog on the top screen takes the clicks alone.
+            var dialogOpen = layers[0].dialog != null;
+            foreach (var (screen, root, dialog) in layers)
+            {
+                Say("show " + screen.GetType().Name);
+                if (root is GameObject go) Show(go.transform, dialog, 1, !dialogOpen && dialog == null, null);
+                else if (root is VisualElement ve) Show(ve, dialog, 1, !dialogOpen && dialog == null);
+            }
             // Toasts sit on their own panel, over every screen.
             foreach (var toast in UIController.Instance.ToastController.GetComponent<UIDocument>().rootVisualElement.Query(className: "toast").ToList())
             {

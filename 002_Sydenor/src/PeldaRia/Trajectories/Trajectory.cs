@@ -111,7 +111,7 @@ namespace PeldaRia.Trajectories
         }
 
         /// <summary>
-        /// The slope of the segment from point segment to the next one, in percent.
+        /// The slope of the segment from point segment to the next one, as a fraction (0.05 is 5 %).
         /// </summary>
         public double GetSlopeAtSegment(int segment)
         {
@@ -121,11 +121,11 @@ namespace PeldaRia.Trajectories
             }
             segment = Math.Clamp(segment, 0, points.Length - 2);
             var run = distances[segment + 1] - distances[segment];
-            return run <= 0 ? 0 : (points[segment + 1].alt - points[segment].alt) / run * 100;
+            return run <= 0 ? 0 : (points[segment + 1].alt - points[segment].alt) / run;
         }
 
         /// <summary>
-        /// The slope in percent of the segment holding the distance.
+        /// The slope (a fraction) of the segment holding the distance.
         /// </summary>
         public double GetSlope(double distance) => GetSlopeAtSegment(GetIndex(distance));
 
