@@ -8,7 +8,7 @@ namespace Sydenor.Backend.User
 {
     /// <summary>
     /// The users of this device: each one's local settings, the users offered on the login
-    /// screen and the last one logged in. Saved settings carry the app version.
+    /// screen and the last one logged in. Settings carry the app version they were made with until UpdateHelper moves it on.
     /// </summary>
     public class UserDao : BaseDao
     {
@@ -43,7 +43,9 @@ namespace Sydenor.Backend.User
 
         public void SaveSettings(UserSettingsDataLocal settings)
         {
-            settings.AppVersion = version;
+            // Settings made now (a new user) get this version; saved ones keep theirs, which UpdateHelper compares to
+            // tell a version change (what's new).
+            settings.AppVersion ??= version;
             storage.SaveJson(StorageManager.CreateUserKey(settings.FirebaseUid, "settings"), settings);
         }
 
