@@ -6,9 +6,9 @@
 // (content/path=DashboardScreen/active-tab=HomeTab), then the plain path, then the route's template
 // (multiplayer/routes/{routeId}/endpoint answers every route). With no file the route's empty answer of the right shape
 // is given. PUT and PATCH merge their JSON body into the path's answer (a null removes a field), DELETE
-// removes it; POST answers from the files and changes nothing, but for registrations, claims and turned-down invitations:
-// they change what the user's later answers show (Change) and push a reload of the content pages they touch; a confirmed
-// consent to the terms of use makes those terms the user's latest. The
+// removes it; POST answers from the files and changes nothing, but for registrations, claims and turned-down invitations
+// (they change what the user's later answers show (Change) and push a reload of the content pages they touch), a
+// confirmed consent to the terms of use (those terms become the user's latest) and the social rules of Social.cs. The
 // subscription is unpaid and the device limit refuses: billing and licence, answered here and by no file.
 using System;
 using System.Collections.Concurrent;
@@ -23,7 +23,7 @@ using Microsoft.AspNetCore.SignalR;
 
 namespace Sydenor.AppServers
 {
-    public sealed class Bff
+    public sealed partial class Bff
     {
         // "METHOD template empty-answer"; "-" answers no content. Anonymous requests are taken on the paths of AnonymousPaths only.
         private static readonly string[] Routes =
@@ -129,6 +129,11 @@ namespace Sydenor.AppServers
 
             var segments = path.Split('/');
             string Value(string name) => segments[Array.IndexOf(route.Segments, "{" + name + "}")];
+            if (await AnswerSocial(context, route, user, Value))
+            {
+                return;
+            }
+
             switch (route.Method + " " + route.Template)
             {
                 case "GET subscription":
