@@ -24,7 +24,9 @@ namespace Sydenor.Backend.Avatar
         public Task<AllAvatarPartsData> GetAllAvailablePartsAsync(CancellationToken ct = default) =>
             Load(ref parts, () => new GetAllAvatarPartsApiOperation().SendAsync(requestManager, QueueId.ServiceRequests)).WaitAsync(ct);
 
-        public AllAvatarPartsData GetAllAvailableParts() => GetAllAvailablePartsAsync().GetAwaiter().GetResult();
+        // The parts once loaded, else null (the load starts): waiting here on the main thread for a load that goes on on the
+        // main thread would never end.
+        public AllAvatarPartsData GetAllAvailableParts() => GetAllAvailablePartsAsync() is { IsCompletedSuccessfully: true } loaded ? loaded.Result : null;
 
         public async Task<PartDetailData> GetPartAsync(string partId, CancellationToken ct = default) =>
             (await GetAllAvailablePartsAsync(ct))?.Parts.FirstOrDefault(p => p.Id == partId);

@@ -39,8 +39,11 @@ namespace Sydenor.Backend.Avatar
             this.userSettingsManager = userSettingsManager;
         }
 
-        public async Task<List<AvatarPartItem>> GetUserCategoryPartsAsync(string category) =>
-            (await GetOwnedPartsAsync(category)).Select(p => ToItem(avatarPartsManager.GetPart(p.Id), true)).Where(p => p != null).ToList();
+        public async Task<List<AvatarPartItem>> GetUserCategoryPartsAsync(string category)
+        {
+            await avatarPartsManager.GetAllAvailablePartsAsync();
+            return (await GetOwnedPartsAsync(category)).Select(p => ToItem(avatarPartsManager.GetPart(p.Id), true)).Where(p => p != null).ToList();
+        }
 
         public async Task<List<AvatarPartItem>> GetUserCategoryPurchasableParts(string category)
         {
