@@ -313,8 +313,9 @@ namespace Sydenor.Player
             Show(bar, null, 1, true);
         }
 
-        // What a RectMask2D clips away (a page view's other pages, a scroll view's hidden rows) is not shown: clip is the
-        // nearest mask's rect, and an object wholly outside it is skipped with what it holds.
+        // What a RectMask2D clips away to the side (a page view's other pages) is not shown: clip is the nearest mask's rect,
+        // and an object wholly left or right of it is skipped with what it holds. Heights are not checked, since the
+        // stand-in lays scroll contents out only roughly.
         private static void Show(Transform t, object dialog, int depth, bool reach, Rect? clip)
         {
             var group = t.GetComponent<CanvasGroup>();
@@ -324,7 +325,7 @@ namespace Sydenor.Player
                 var c = new Vector3[4];
                 rt.GetWorldCorners(c);
                 var r = new Rect(c[0].x, c[0].y, c[2].x - c[0].x, c[2].y - c[0].y);
-                if (clip is { } m && !(r.xMin < m.xMax && r.xMax > m.xMin && r.yMin < m.yMax && r.yMax > m.yMin)) return;
+                if (clip is { } m && !(r.xMin < m.xMax && r.xMax > m.xMin)) return;
                 if (t.GetComponent<UnityEngine.UI.RectMask2D>() && r.width > 0 && r.height > 0) clip = r;
             }
             reach = (reach || ReferenceEquals(t.gameObject, dialog)) && (group == null || group.blocksRaycasts);
