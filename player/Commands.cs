@@ -254,8 +254,8 @@ namespace Sydenor.Player
                 GameObject go => path.SkipLast(1).Aggregate(go.transform, (t, p) => t?.GetComponentsInChildren<Transform>().FirstOrDefault(c => c.name == p))?
                     .GetComponentsInChildren<Transform>().Select(t => t.gameObject)
                     .Where(g => (g.name == last[0] || last[0] == "") && Reachable(g) && (typing ? g.GetComponent<TMP_InputField>() != null : Clickable(g))).Skip(nth - 1).FirstOrDefault(),
-                VisualElement ve => path.SkipLast(1).Aggregate(ve, (e, p) => e?.Q(p))?.Query<VisualElement>(last[0] == "" ? null : last[0]).ToList()
-                    .Where(e => Displayed(e) && (typing ? Typable(e) : Clickable(e) || Covered(e) != null)).Skip(nth - 1).FirstOrDefault(),
+                VisualElement ve when path.SkipLast(1).Aggregate(ve, (e, p) => e?.Q(p)) is { } scope => scope.Query<VisualElement>(last[0] == "" ? null : last[0]).ToList()
+                    .Where(e => (e != scope || path.Length == 1) && Displayed(e) && (typing ? Typable(e) : Clickable(e) || Covered(e) != null)).Skip(nth - 1).FirstOrDefault(),
                 _ => (object)null,
             };
             if (found == null) Say(screen == null ? "no screen yet" : $"no \"{name}\" to {(typing ? "type in" : "click")} on {screen.GetType().Name}");
