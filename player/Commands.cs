@@ -254,8 +254,10 @@ namespace Sydenor.Player
                 GameObject go => path.SkipLast(1).Aggregate(go.transform, (t, p) => t?.GetComponentsInChildren<Transform>().FirstOrDefault(c => c.name == p))?
                     .GetComponentsInChildren<Transform>().Select(t => t.gameObject)
                     .Where(g => (g.name == last[0] || last[0] == "") && Reachable(g) && (typing ? g.GetComponent<TMP_InputField>() != null : Clickable(g))).Skip(nth - 1).FirstOrDefault(),
+                // An element without a name (a button the app makes in code) is found by the text it shows.
                 VisualElement ve when path.SkipLast(1).Aggregate(ve, (e, p) => e?.Q(p)) is { } scope => scope.Query<VisualElement>(last[0] == "" ? null : last[0]).ToList()
-                    .Where(e => (e != scope || path.Length == 1) && Displayed(e) && (typing ? Typable(e) : Clickable(e) || Covered(e) != null)).Skip(nth - 1).FirstOrDefault(),
+                    .Where(e => (e != scope || path.Length == 1) && Displayed(e) && (typing ? Typable(e) : Clickable(e) || Covered(e) != null)).Skip(nth - 1).FirstOrDefault()
+                    ?? (typing ? null : ve.Query<TextElement>().ToList().FirstOrDefault(e => string.IsNullOrEmpty(e.name) && e.text == name && Displayed(e) && Clickable(e))),
                 _ => (object)null,
             };
             if (found == null) Say(screen == null ? "no screen yet" : $"no \"{name}\" to {(typing ? "type in" : "click")} on {screen.GetType().Name}");
