@@ -8,7 +8,7 @@ namespace Sydenor.Tests.Jobs.Issue22
     public class FriendsJobTests
     {
         [Fact]
-        public void Anna_declines_Cleo_accepts_Ben_sees_him_among_her_friends_and_joins_Carla_on_her_route()
+        public void Anna_declines_Cleo_accepts_Ben_sees_him_among_her_friends_and_joins_Carla_on_her_route_up_to_the_licence_check()
         {
             using var servers = AppServersProcess.Start();
             using var player = new PlayerRun();
@@ -20,8 +20,8 @@ namespace Sydenor.Tests.Jobs.Issue22
                 // The requests wait in her notifications, newest (Cleo's) first.
                 "click Notifications/Background", "wait 2", "click secondaryButton", "wait 1", "click primaryButton", "wait 1", "click closeButton",
                 "click MenuButton", "click UserMenuFriendsLabelButton", "wait 2", "show",
-                // Carla is riding Lakeside Loop: her detail, and a ride joining her.
-                "click TileContainerView", "wait 2", "show", "click actionButton", "wait 3", "quit"
+                // Carla is riding Lakeside Loop: her detail, and a ride joining her (the sensors are found and kept first).
+                "click TileContainerView", "wait 2", "show", "click actionButton", "wait 12", "click saveAndCloseButton", "wait 5", "quit"
             }).ToArray());
 
             Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/friends/requests/fr-2/reject 204"));
@@ -31,7 +31,9 @@ namespace Sydenor.Tests.Jobs.Issue22
             Assert.Contains(friends, l => l.EndsWith("PLAYER show     \"Dan\""));
             Assert.DoesNotContain(friends, l => l.EndsWith("\"Cleo\""));
             Assert.Contains(lines, l => l.EndsWith("PLAYER show   \"Carla\""));
-            Assert.Contains(lines, l => l.Contains("PLAYER screens: ") && l.EndsWith("FriendDetailOverlayScreen > AutoscanScreen"));
+            Assert.Contains(lines, l => l.Contains("PLAYER screens: ") && l.EndsWith("FriendDetailOverlayScreen > TrainingLoadingScreen"));
+            // The ride goes as far as the licence: the device limit refuses an unpaid rider.
+            Assert.Contains(lines, l => l.Contains("Error during training enter [Err: \"SubscriptionDeviceNotAllowed\"]"));
         }
     }
 }
