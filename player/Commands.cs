@@ -255,8 +255,8 @@ namespace Sydenor.Player
                     .GetComponentsInChildren<Transform>().Select(t => t.gameObject)
                     .Where(g => (g.name == last[0] || last[0] == "") && Reachable(g) && (typing ? g.GetComponent<TMP_InputField>() != null : Clickable(g))).Skip(nth - 1).FirstOrDefault(),
                 // An element without a name (a button the app makes in code) is found by the text it shows.
-                VisualElement ve => path.SkipLast(1).Aggregate(ve, (e, p) => e?.Q(p))?.Query<VisualElement>(last[0] == "" ? null : last[0]).ToList()
-                    .Where(e => Displayed(e) && (typing ? Typable(e) : Clickable(e) || Covered(e) != null)).Skip(nth - 1).FirstOrDefault()
+                VisualElement ve when path.SkipLast(1).Aggregate(ve, (e, p) => e?.Q(p)) is { } scope => scope.Query<VisualElement>(last[0] == "" ? null : last[0]).ToList()
+                    .Where(e => (e != scope || path.Length == 1) && Displayed(e) && (typing ? Typable(e) : Clickable(e) || Covered(e) != null)).Skip(nth - 1).FirstOrDefault()
                     ?? (typing ? null : ve.Query<TextElement>().ToList().FirstOrDefault(e => string.IsNullOrEmpty(e.name) && e.text == name && Displayed(e) && Clickable(e))),
                 _ => (object)null,
             };
