@@ -6,7 +6,7 @@
 //                    Backspace, Up/Down/Left/Right, A-Z, F1-F12)
 //   wait SECONDS     frames run for that long
 //   show             the visible texts of the top screen and its dialog, and what can be clicked ([click]) or typed in ([type]);
-//                    then the debug bar's, while the app shows it (the pointer reaches the bar first)
+//                    then the debug bar's and the admin debug view's, while the app shows them (the pointer reaches the bar first)
 //   quit             the app quits
 // After each command frames run until the app settles (nothing posted to the main thread for half a second) or five seconds
 // pass, so that what the command started shows before the next one. Lines that are blank or start with # are skipped.
@@ -302,9 +302,17 @@ namespace Sydenor.Player
             Say("show " + screen.GetType().Name);
             if (root is GameObject go) Show(go.transform, dialog, 1, dialog == null);
             else if (root is VisualElement ve) Show(ve, dialog, 1, dialog == null);
-            if (DebugBarRoot() is not { } bar) return;
-            Say("show DebugBar");
-            Show(bar, null, 1, true);
+            if (DebugBarRoot() is { } bar)
+            {
+                Say("show DebugBar");
+                Show(bar, null, 1, true);
+            }
+            // The developers' overlay (frame rate, graphics quality) above the screens, while its views show.
+            if (UIController.Instance.transform.Find("AdminDebugView") is { } admin && admin.Cast<Transform>().Any(v => v.gameObject.activeSelf))
+            {
+                Say("show AdminDebugView");
+                Show(admin, null, 1, false);
+            }
         }
 
         private static void Show(Transform t, object dialog, int depth, bool reach)

@@ -79,8 +79,8 @@ namespace Sydenor.UI.Sys.StateMachine
         public void Handle(TopScreenChanged message)
         {
             currentTopScreen = message.Screen;
-            // A dashboard content screen always reports InTraining regardless of any open dialogs.
-            screenDefaultState = message.Screen is DashboardContentScreen ? AppState.InTraining : AppState.Unspecified;
+            // A dashboard content screen always reports Idle regardless of any open dialogs.
+            screenDefaultState = message.Screen is DashboardContentScreen ? AppState.Idle : AppState.Unspecified;
         }
     }
 }
