@@ -1,0 +1,81 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using Sydenor.Tests.Support;
+using Xunit;
+
+namespace Sydenor.Tests.Jobs.Issue24
+{
+    /// <summary>
+    /// What the hub stand-in sends (the server's push, the phone's companion-app actions) changes what the app shows.
+    /// </summary>
+    public class HubJobTests
+    {
+        private static readonly TimeSpan Bound = TimeSpan.FromSeconds(150);
+
+        // The player's commands from a first start to the dashboard, then a look, time for the hub messages, another look.
+        private static readonly string[] Script = PlayerRun.LogIn("anna@example.com", "anna-rides-1")
+            .Concat(new[] { "wait 2", "click CloseButton", "show", "wait 12", "show", "quit" }).ToArray();
+
+        private static void Send(string hubPort, string method, string json)
+        {
+            using var client = new HttpClient();
+            client.PostAsync($"http://127.0.0.1:{hubPort}/control/{method}?user=rider-anna", new StringContent(json, Encoding.UTF8)).Result.EnsureSuccessStatusCode();
+        }
+
+        // Each look of the dashboard: the lines of one show.
+        private static string[][] Looks(System.Collections.Generic.List<string> lines) =>
+            string.Join("\n", lines).Split("PLAYER > show").Skip(1).Select(s => s.Split('\n').Where(l => l.Contains("PLAYER show")).ToArray()).ToArray();
+
+        [Fact]
+        public void A_pushed_friend_status_and_content_update_change_the_dashboard()
+        {
+            using var servers = AppServersProcess.Start();
+            using var player = new PlayerRun();
+            var run = Task.Run(() => player.Run(Bound, Script));
+            // Once the first look is taken (the start-up device check closed), the server's data changes and it tells the app.
+            Assert.True(servers.WaitForLine(l => l.Contains("AutoscanCheckScreen_CloseButton"), TimeSpan.FromSeconds(90)));
+            Task.Delay(1000).Wait();
+            Directory.CreateDirectory(Path.Combine(servers.DataFolder, "accounts", "rider-anna", "friends"));
+            File.WriteAllText(Path.Combine(servers.DataFolder, "accounts", "rider-anna", "friends", "count.json"), "{\"onlineFriendsCount\": 1, \"offlineFriendsCount\": 0}");
+            var home = Path.Combine(servers.DataFolder, "bff", "content", "path=DashboardScreen", "active-tab=HomeTab.json");
+            File.WriteAllText(home, File.ReadAllText(home).Replace("\"Featured routes\"", "\"Featured routes this week\""));
+            Send("5012", "FriendStatusUpdated", "[{\"friendFirebaseUID\":\"rider-ben\",\"status\":\"ONLINE\"}]");
+            Send("5012", "ContentUpdated", "[{\"addresses\":[{\"path\":\"DashboardScreen\",\"parameters\":{\"active-tab\":\"HomeTab\"}}]}]");
+            Send("5012", "EntityUpdate", "[{\"name\":\"weather-changed\",\"itemId\":\"1\"}]");
+
+            var lines = run.Result;
+            var looks = Looks(lines);
+            Assert.Equal(2, looks.Length);
+            Assert.Contains(looks[0], l => l.EndsWith("\"FEATURED ROUTES\""));
+            Assert.Contains(looks[1], l => l.EndsWith("\"FEATURED ROUTES THIS WEEK\""));
+            // The friends online count in the status bar: none, then Ben.
+            Assert.Equal(looks[0].Count(l => l.EndsWith(" \"1\"")) + 1, looks[1].Count(l => l.EndsWith(" \"1\"")));
+            Assert.Contains(lines, l => l.Contains("Unable to process incoming message, Name:\"EntityUpdate\"") && l.Contains("weather-changed"));
+        }
+
+        [Fact]
+        public void The_phones_companion_app_connects_and_starts_a_ride()
+        {
+            using var servers = AppServersProcess.Start();
+            using var player = new PlayerRun();
+            var run = Task.Run(() => player.Run(Bound, Script));
+            Assert.True(servers.WaitForLine(l => l.Contains("AutoscanCheckScreen_CloseButton"), TimeSpan.FromSeconds(90)));
+            Task.Delay(1000).Wait();
+            Send("5011", "ConnectionState", "[{\"status\":1,\"deviceInfo\":{\"deviceName\":\"Anna's phone\",\"version\":\"3.2.0\"}}]");
+            Assert.True(servers.WaitForLine(l => l.Contains("comp-hub <- StateUpdate {\"state\":\"noRide\"}"), TimeSpan.FromSeconds(10)));
+            // Pausing when no ride runs is refused; a start of route 101 goes to the devices, as a ride needs them.
+            Send("5011", "CompAppAction", "[\"Pause\",\"\"]");
+            Send("5011", "CompAppAction", "[\"StartTraining\",\"{\\\"itemId\\\":\\\"101\\\"}\"]");
+
+            var lines = run.Result;
+            var looks = Looks(lines);
+            Assert.Contains(looks[0], l => l.EndsWith("[click] CompanionButton"));
+            Assert.Contains(lines, l => l.Contains("can not be processed because app state do not allow") && l.Contains("[Pause]"));
+            Assert.Contains(lines, l => l.EndsWith("PLAYER screens: DashboardContentScreen > AutoscanScreen"));
+        }
+    }
+}
