@@ -39,8 +39,12 @@ namespace Sydenor.Backend.Avatar
             this.userSettingsManager = userSettingsManager;
         }
 
-        public async Task<List<AvatarPartItem>> GetUserCategoryPartsAsync(string category) =>
-            (await GetOwnedPartsAsync(category)).Select(p => ToItem(avatarPartsManager.GetPart(p.Id), true)).Where(p => p != null).ToList();
+        public async Task<List<AvatarPartItem>> GetUserCategoryPartsAsync(string category)
+        {
+            // The catalog is awaited, not waited for: a blocking wait on the main thread holds back the answer it waits for.
+            var all = await avatarPartsManager.GetAllAvailablePartsAsync();
+            return (await GetOwnedPartsAsync(category)).Select(p => ToItem(all?.Parts.FirstOrDefault(a => a.Id == p.Id), true)).Where(p => p != null).ToList();
+        }
 
         public async Task<List<AvatarPartItem>> GetUserCategoryPurchasableParts(string category)
         {

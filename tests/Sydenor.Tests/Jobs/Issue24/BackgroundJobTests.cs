@@ -25,13 +25,14 @@ namespace Sydenor.Tests.Jobs.Issue24
             File.WriteAllText(tokens, Regex.Replace(File.ReadAllText(tokens), "\"accessTokenSeconds\": \\d+", "\"accessTokenSeconds\": 305"));
             using var player = new PlayerRun();
 
-            player.Run(TimeSpan.FromSeconds(120), LogIn.Concat(new[] { "wait 12", "quit" }).ToArray());
+            // Then the routes tab, which the app asks the server for with the token it has by then.
+            player.Run(TimeSpan.FromSeconds(120), LogIn.Concat(new[] { "wait 12", "click CloseButton", "click RoutesButton", "quit" }).ToArray());
 
             var lines = servers.Lines.ToList();
             // The password grant, then at least two renewals with the refresh token.
             Assert.True(lines.Count(l => l.Contains("api POST /oauth/token 200")) >= 3, string.Join(Environment.NewLine, lines));
             var lastToken = lines.FindLastIndex(l => l.Contains("/oauth/token"));
-            Assert.Contains(lines.Skip(lastToken), l => l.Contains("bff GET") && l.EndsWith(" 200"));
+            Assert.Contains(lines.Skip(lastToken), l => l.Contains("bff GET /arapp-bff/content?path=DashboardScreen&active-tab=RouteTab 200"));
             Assert.DoesNotContain(lines, l => l.EndsWith(" 401"));
         }
 

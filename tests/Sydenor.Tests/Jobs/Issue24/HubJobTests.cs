@@ -30,6 +30,10 @@ namespace Sydenor.Tests.Jobs.Issue24
         private static string[][] Looks(System.Collections.Generic.List<string> lines) =>
             string.Join("\n", lines).Split("PLAYER > show").Skip(1).Select(s => s.Split('\n').Where(l => l.Contains("PLAYER show")).ToArray()).ToArray();
 
+        // The status bar's friends count: the last number before its devices and companion button.
+        private static string FriendsOnline(string[] look) =>
+            look.TakeWhile(l => !l.EndsWith("[click] CompanionButton")).Last(l => System.Text.RegularExpressions.Regex.IsMatch(l, " \"\\d+\"$")).Split(' ').Last();
+
         [Fact]
         public void A_pushed_friend_status_and_content_update_change_the_dashboard()
         {
@@ -39,11 +43,12 @@ namespace Sydenor.Tests.Jobs.Issue24
             // Once the first look is taken (the start-up device check closed), the server's data changes and it tells the app.
             Assert.True(servers.WaitForLine(l => l.Contains("AutoscanCheckScreen_CloseButton"), TimeSpan.FromSeconds(90)));
             Task.Delay(1000).Wait();
-            Directory.CreateDirectory(Path.Combine(servers.DataFolder, "accounts", "rider-anna", "friends"));
-            File.WriteAllText(Path.Combine(servers.DataFolder, "accounts", "rider-anna", "friends", "count.json"), "{\"onlineFriendsCount\": 1, \"offlineFriendsCount\": 0}");
+            // Dan comes online.
+            var friends = Path.Combine(servers.DataFolder, "accounts", "rider-anna", "friends.json");
+            File.WriteAllText(friends, File.ReadAllText(friends).Replace("\"state\": 0,", "\"state\": 2,"));
             var home = Path.Combine(servers.DataFolder, "bff", "content", "path=DashboardScreen", "active-tab=HomeTab.json");
             File.WriteAllText(home, File.ReadAllText(home).Replace("\"Featured routes\"", "\"Featured routes this week\""));
-            Send("5012", "FriendStatusUpdated", "[{\"friendFirebaseUID\":\"rider-ben\",\"status\":\"ONLINE\"}]");
+            Send("5012", "FriendStatusUpdated", "[{\"friendFirebaseUID\":\"rider-dan\",\"status\":\"ONLINE\"}]");
             Send("5012", "ContentUpdated", "[{\"addresses\":[{\"path\":\"DashboardScreen\",\"parameters\":{\"active-tab\":\"HomeTab\"}}]}]");
             Send("5012", "EntityUpdate", "[{\"name\":\"weather-changed\",\"itemId\":\"1\"}]");
 
@@ -52,8 +57,8 @@ namespace Sydenor.Tests.Jobs.Issue24
             Assert.Equal(2, looks.Length);
             Assert.Contains(looks[0], l => l.EndsWith("\"FEATURED ROUTES\""));
             Assert.Contains(looks[1], l => l.EndsWith("\"FEATURED ROUTES THIS WEEK\""));
-            // The friends online count in the status bar: none, then Ben.
-            Assert.Equal(looks[0].Count(l => l.EndsWith(" \"1\"")) + 1, looks[1].Count(l => l.EndsWith(" \"1\"")));
+            // The friends online count in the status bar: Carla, then Carla and Dan.
+            Assert.Equal(new[] { "\"1\"", "\"2\"" }, looks.Select(FriendsOnline));
             Assert.Contains(lines, l => l.Contains("Unable to process incoming message, Name:\"EntityUpdate\"") && l.Contains("weather-changed"));
         }
 
