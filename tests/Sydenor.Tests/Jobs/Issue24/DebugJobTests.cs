@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using System.Linq;
+using Sydenor.Tests.Support;
+using Xunit;
+
+namespace Sydenor.Tests.Jobs.Issue24
+{
+    /// <summary>
+    /// The developers' tools of a debug build (dotnet builds Debug), switched on by the user's ini.
+    /// </summary>
+    public class DebugJobTests
+    {
+        private static PlayerRun WithIni(string ini)
+        {
+            var player = new PlayerRun();
+            Directory.CreateDirectory(Path.Combine(player.Data, "persistent"));
+            File.WriteAllText(Path.Combine(player.Data, "persistent", "sydenor_debug.ini"), ini);
+            return player;
+        }
+
+        [Fact]
+        public void The_debug_bar_toggles_with_F3_and_fires_deep_links_and_the_simulator()
+        {
+            using var servers = AppServersProcess.Start();
+            using var player = WithIni("ShowDebugBar = true\n");
+
+            var lines = player.Run(TimeSpan.FromSeconds(120), PlayerRun.LogIn("anna@example.com", "anna-rides-1").Concat(new[]
+            {
+                "wait 2", "click CloseButton", "key F3", "show", "key F3",
+                "click DeepLinkButton", "type InputField show-route", "click TriggerButton",
+                "click DeepLinkButton", "type InputField show-about-app", "click TriggerButton",
+                "click Button", "show", "quit",
+            }).ToArray());
+
+            var looks = string.Join("\n", lines).Split("PLAYER > show").Skip(1).ToArray();
+            Assert.Equal(2, looks.Length);
+            Assert.DoesNotContain("PLAYER show DebugBar", looks[0]);
+            Assert.Contains("PLAYER show DebugBar", looks[1]);
+            // A link without its route is refused; the about link opens its screen; the simulator rides at 300 W.
+            Assert.Contains(lines, l => l.Contains("ERROR DeepLinkProcessor: Cannot process deeplink: 'show-route'. Missing parameter: 'route-id'"));
+            Assert.Contains(lines, l => l.EndsWith("PLAYER screens: DashboardContentScreen > AboutScreenDesktop"));
+            Assert.Contains("[click] Button \"Simulator ON\"", looks[1]);
+        }
+
+        [Fact]
+        public void Ini_switches_change_the_version_the_app_runs_as_and_how_often_it_checks_the_server()
+        {
+            using var servers = AppServersProcess.Start();
+            using var player = WithIni("FakeCurrentVersion = 0.9.0\nNetworkReachabilityCheckingInterval = 2\nApiCheckingInterval = 2\n");
+
+            var lines = player.Run(TimeSpan.FromSeconds(60), "wait 7", "show", "quit");
+
+            // The stand-in asks for 1.0.0 at least: the app, running as 0.9.0, asks for the update.
+            Assert.Contains(lines, l => l.Contains("INFO UpdateHelper: App version changed from \"0\" to \"0.9.0\""));
+            Assert.Contains(lines, l => l.EndsWith("PLAYER show   \"Please update the app to continue.\""));
+            // The server is checked every 2 s instead of 5 and 30 (the periodic refresh), and the server time comes over NTP.
+            Assert.True(servers.Lines.Count(l => l.Contains("reach HEAD / 200")) >= 3, string.Join(Environment.NewLine, servers.Lines));
+            Assert.Contains(lines, l => l.Contains("INFO NtpServerDateTimeProvider: Server time synchronization finished offset:"));
+        }
+    }
+}
