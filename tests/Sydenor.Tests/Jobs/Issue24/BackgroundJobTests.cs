@@ -16,6 +16,16 @@ namespace Sydenor.Tests.Jobs.Issue24
     {
         private static readonly string[] LogIn = PlayerRun.LogIn("anna@example.com", "anna-rides-1");
 
+        /// <summary>
+        /// Anna's typed login, then the start-up screens closed (the device check, the new user's tour): the dashboard.
+        /// </summary>
+        internal static readonly string[] ToDashboard = LogIn.Concat(new[] { "wait 2", "click CloseButton", "click closeTutorialButton" }).ToArray();
+
+        /// <summary>
+        /// The stand-in's line of the tour closed, the last of ToDashboard.
+        /// </summary>
+        internal static bool OnDashboard(string line) => line.Contains("interaction") && line.Contains("extended_tutorial_welcome");
+
         [Fact]
         public void The_token_is_renewed_before_the_stand_in_lets_it_expire_and_calls_go_on()
         {
@@ -26,7 +36,7 @@ namespace Sydenor.Tests.Jobs.Issue24
             using var player = new PlayerRun();
 
             // Then the routes tab, which the app asks the server for with the token it has by then.
-            player.Run(TimeSpan.FromSeconds(120), LogIn.Concat(new[] { "wait 12", "click CloseButton", "click RoutesButton", "quit" }).ToArray());
+            player.Run(TimeSpan.FromSeconds(120), LogIn.Concat(new[] { "wait 12", "click CloseButton", "click closeTutorialButton", "click RoutesButton", "quit" }).ToArray());
 
             var lines = servers.Lines.ToList();
             // The password grant, then at least two renewals with the refresh token.

@@ -25,9 +25,9 @@ namespace Sydenor.Tests.Jobs.Issue24
             using var servers = AppServersProcess.Start();
             using var player = WithIni("ShowDebugBar = true\n");
 
-            var lines = player.Run(TimeSpan.FromSeconds(120), PlayerRun.LogIn("anna@example.com", "anna-rides-1").Concat(new[]
+            var lines = player.Run(TimeSpan.FromSeconds(120), BackgroundJobTests.ToDashboard.Concat(new[]
             {
-                "wait 2", "click CloseButton", "key F3", "show", "key F3",
+                "key F3", "show", "key F3",
                 "click DeepLinkButton", "type InputField show-route", "click TriggerButton",
                 "click DeepLinkButton", "type InputField show-about-app", "click TriggerButton",
                 "click Button", "show", "quit",

@@ -17,8 +17,7 @@ namespace Sydenor.Tests.Jobs.Issue24
         private static readonly TimeSpan Bound = TimeSpan.FromSeconds(150);
 
         // The player's commands from a first start to the dashboard, then a look, time for the hub messages, another look.
-        private static readonly string[] Script = PlayerRun.LogIn("anna@example.com", "anna-rides-1")
-            .Concat(new[] { "wait 2", "click CloseButton", "show", "wait 12", "show", "quit" }).ToArray();
+        private static readonly string[] Script = BackgroundJobTests.ToDashboard.Concat(new[] { "show", "wait 12", "show", "quit" }).ToArray();
 
         private static void Send(string hubPort, string method, string json)
         {
@@ -40,8 +39,8 @@ namespace Sydenor.Tests.Jobs.Issue24
             using var servers = AppServersProcess.Start();
             using var player = new PlayerRun();
             var run = Task.Run(() => player.Run(Bound, Script));
-            // Once the first look is taken (the start-up device check closed), the server's data changes and it tells the app.
-            Assert.True(servers.WaitForLine(l => l.Contains("AutoscanCheckScreen_CloseButton"), TimeSpan.FromSeconds(90)));
+            // Once the first look is taken (the start-up screens closed), the server's data changes and it tells the app.
+            Assert.True(servers.WaitForLine(BackgroundJobTests.OnDashboard, TimeSpan.FromSeconds(90)));
             Task.Delay(1000).Wait();
             // Dan comes online.
             var friends = Path.Combine(servers.DataFolder, "accounts", "rider-anna", "friends.json");
@@ -68,7 +67,7 @@ namespace Sydenor.Tests.Jobs.Issue24
             using var servers = AppServersProcess.Start();
             using var player = new PlayerRun();
             var run = Task.Run(() => player.Run(Bound, Script));
-            Assert.True(servers.WaitForLine(l => l.Contains("AutoscanCheckScreen_CloseButton"), TimeSpan.FromSeconds(90)));
+            Assert.True(servers.WaitForLine(BackgroundJobTests.OnDashboard, TimeSpan.FromSeconds(90)));
             Task.Delay(1000).Wait();
             Send("5011", "ConnectionState", "[{\"status\":1,\"deviceInfo\":{\"deviceName\":\"Anna's phone\",\"version\":\"3.2.0\"}}]");
             Assert.True(servers.WaitForLine(l => l.Contains("comp-hub <- StateUpdate {\"state\":\"noRide\"}"), TimeSpan.FromSeconds(10)));
