@@ -81,7 +81,9 @@ namespace Sydenor.UI.UIToolkit.Dashboard
                 return;
             }
 
-            if (!Address.TryGetParameter("active-tab", out DashboardScreenTab tab))
+            // The tab comes typed from the app's own addresses and as its name from links (go-to) and server content.
+            if (!Address.TryGetParameter("active-tab", out DashboardScreenTab tab) &&
+                !(Address.TryGetParameter("active-tab", out string tabName) && Enum.TryParse(tabName, out tab)))
             {
                 Log.Error("Address doesn't include tab name param active-tab, address: {Address}", Address);
                 ShowError();
