@@ -44,6 +44,44 @@ namespace Sydenor.Tests.Jobs.Issue24
         }
 
         [Fact]
+        public void The_developer_settings_show_the_admin_debug_view()
+        {
+            using var servers = AppServersProcess.Start();
+            using var player = new PlayerRun();
+
+            var lines = player.Run(TimeSpan.FromSeconds(120), BackgroundJobTests.ToDashboard.Concat(new[]
+            {
+                "click MenuButton", "click MoreMenuSettingsLabelButton", "click Dev", "show", "click DebugInfoToggle", "show", "quit",
+            }).ToArray());
+
+            var looks = string.Join("\n", lines).Split("PLAYER > show").Skip(1).ToArray();
+            Assert.Equal(2, looks.Length);
+            Assert.Contains("PLAYER show   [click] DebugInfoToggle", looks[0]);
+            Assert.DoesNotContain("PLAYER show AdminDebugView", looks[0]);
+            Assert.Matches("PLAYER show AdminDebugView\n.*PLAYER show   \"FPS:\\d+\"", looks[1]);
+        }
+
+        [Fact]
+        public void The_device_debug_screen_sets_the_trainers_target_power()
+        {
+            using var servers = AppServersProcess.Start();
+            // The device adapters' debug switch shows the selected trainer's debug button.
+            using var player = WithIni("DebugDeviceAdapter = true\n");
+
+            var lines = player.Run(TimeSpan.FromSeconds(120), PlayerRun.LogIn("anna@example.com", "anna-rides-1").Concat(new[]
+            {
+                "wait 2", "click ConnectManuallyButton", "click controllableSourceView/ChangeButton", "wait 2", "click ScannedDeviceItemView[0]",
+                "wait 2", "click DebugButton", "click powerPlusButton", "click powerPlusButton", "wait 4", "show", "quit",
+            }).ToArray());
+
+            Assert.Contains(lines, l => l.EndsWith("> ScanDevicesScreenDesktop > DebugScreen"));
+            // The target went from 100 W to 120 W and the stand-in trainer's power followed it.
+            var look = lines.SkipWhile(l => !l.EndsWith("PLAYER > show")).ToList();
+            Assert.Contains(look, l => l.Contains("\"Stand-in Trainer Status: Connected"));
+            Assert.Equal(2, look.Count(l => l.EndsWith("PLAYER show   \"120 W\"")));
+        }
+
+        [Fact]
         public void Ini_switches_change_the_version_the_app_runs_as_and_how_often_it_checks_the_server()
         {
             using var servers = AppServersProcess.Start();

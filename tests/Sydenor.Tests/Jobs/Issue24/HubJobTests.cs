@@ -62,6 +62,31 @@ namespace Sydenor.Tests.Jobs.Issue24
         }
 
         [Fact]
+        public void A_feature_flag_the_stand_in_turns_on_adds_the_2K_video_quality()
+        {
+            using var servers = AppServersProcess.Start();
+            using var player = new PlayerRun();
+            var run = Task.Run(() => player.Run(Bound, BackgroundJobTests.ToDashboard.Concat(new[]
+            {
+                "click MenuButton", "click MoreMenuSettingsLabelButton", "click Graphics", "click VideoQualityButton", "show",
+                "click DropdownBackground", "wait 14", "click VideoQualityButton", "show", "quit",
+            }).ToArray()));
+            // While the settings show, the server turns the flag on and says so.
+            Assert.True(servers.WaitForLine(l => l.Contains("\"screen_name\":\"settings\""), TimeSpan.FromSeconds(90)));
+            Task.Delay(6000).Wait();
+            var flags = Path.Combine(servers.DataFolder, "bff", "feature-flags.json");
+            File.WriteAllText(flags, File.ReadAllText(flags).Replace("\"VideoStream2K\": false", "\"VideoStream2K\": true"));
+            Send("5012", "FeatureFlagChanged", "[{\"flagKey\":\"VideoStream2K\"}]");
+
+            var looks = Looks(run.Result);
+            Assert.Equal(2, looks.Length);
+            Assert.Contains(looks[0], l => l.EndsWith("\"1080 (HD)\""));
+            Assert.DoesNotContain(looks[0], l => l.EndsWith("\"1440 (2K)\""));
+            Assert.Contains(looks[1], l => l.EndsWith("\"1440 (2K)\""));
+            Assert.Contains(servers.Lines, l => l.Contains("bff POST /arapp-bff/feature-flags/VideoStream2K 200"));
+        }
+
+        [Fact]
         public void The_phones_companion_app_connects_and_starts_a_ride()
         {
             using var servers = AppServersProcess.Start();
