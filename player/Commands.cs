@@ -7,7 +7,8 @@
 //                    Backspace, Up/Down/Left/Right, A-Z, F1-F12)
 //   wait SECONDS     frames run for that long
 //   show             the visible texts of the top screen and its dialog, and what can be clicked ([click]) or typed in ([type]);
-//                    then the visible toasts' texts, then the debug bar's while the app shows it (the pointer reaches the bar first)
+//                    then the visible toasts' texts, then the debug bar's and the admin debug view's while the app shows them
+//                    (the pointer reaches the bar first)
 //   quit             the app quits
 // After each command frames run until the app settles (nothing posted to the main thread for half a second) or five seconds
 // pass, so that what the command started shows before the next one. Lines that are blank or start with # are skipped.
@@ -322,9 +323,17 @@ namespace Sydenor.Player
                 Say("show toast");
                 Show(toast, null, 1, false);
             }
-            if (DebugBarRoot() is not { } bar) return;
-            Say("show DebugBar");
-            Show(bar, null, 1, true);
+            if (DebugBarRoot() is { } bar)
+            {
+                Say("show DebugBar");
+                Show(bar, null, 1, true);
+            }
+            // The developers' overlay (frame rate, graphics quality) above the screens, while its views show.
+            if (UIController.Instance.transform.Find("AdminDebugView") is { } admin && admin.Cast<Transform>().Any(v => v.gameObject.activeSelf))
+            {
+                Say("show AdminDebugView");
+                Show(admin, null, 1, false, null);
+            }
         }
 
         // What a RectMask2D clips away to the side (a page view's other pages) is not shown: clip is the nearest mask's rect,
