@@ -21,13 +21,13 @@ namespace PeldaRia.UI.Controller
         public T AddComponent<T>() where T : UnityEngine.Component => gameObject.AddComponent<T>();
 
         /// <summary>
-        /// A controller that handles messages (IHandle) takes them while it lives.
+        /// A controller that handles messages (IHandle) takes them on the UI thread while it lives.
         /// </summary>
         protected override void Awake()
         {
             base.Awake();
             if (this is IHandle)
-                messenger?.Subscribe(this);
+                messenger?.SubscribeBeginOnUIThread(this);
         }
 
         protected override void OnDestroy()
