@@ -2,9 +2,11 @@
 // one a line, and plays each on the top screen of the app's stack, or on its open dialog, as the devices would:
 //   click NAME       the pointer pressed on the object (uGUI) or element (UI Toolkit) of that name, released a frame later
 //                    (PARENT/NAME: inside the first of that name; NAME#N: the N-th of that name; PARENT/#N: the N-th inside)
+//                    (else, where that text shows, on the nearest element there that takes clicks: a tile's title)
 //   type NAME TEXT   the text field of that name focused, its text set, the edit ended
 //   key KEY          one key pressed and released through the Input System keyboard (Enter/Return, Escape, Tab, Space,
 //                    Backspace, Up/Down/Left/Right, A-Z, F1-F12)
+//   pick FILE        the file dialog the app opened (SimpleFileBrowser, which draws nothing here) gets that file chosen
 //   wait SECONDS     frames run for that long
 //   show             the visible texts of the top screen and its dialog, and what can be clicked ([click]) or typed in ([type]);
 //                    then the visible toasts' texts, then the debug bar's and the admin debug view's while the app shows them
@@ -17,6 +19,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using PeldaRia.UI.Dialogs;
 using Sydenor.UI;
@@ -94,15 +97,16 @@ namespace Sydenor.Player
             var arg = parts.Length > 1 ? parts[1] : null;
             switch (parts[0].ToLowerInvariant())
             {
-                case "click" when arg != null: Click(arg); break;
+                case "click" when arg != null: Click(parts.Length > 2 ? arg + " " + parts[2] : arg); break;
                 case "type" when arg != null: Type(arg, parts.Length > 2 ? parts[2] : ""); break;
                 case "key" when arg != null: Key(arg); break;
                 case "wait" when float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out var seconds):
                     settleUntil = waitUntil = now + seconds;
                     break;
+                case "pick" when arg != null: Pick(parts.Length > 2 ? arg + " " + parts[2] : arg); break;
                 case "show": Show(); break;
                 case "quit": Application.Quit(); break;
-                default: Say($"unknown command \"{line}\" (click NAME, type NAME TEXT, key KEY, wait SECONDS, show, quit)"); break;
+                default: Say($"unknown command \"{line}\" (click NAME, type NAME TEXT, key KEY, pick FILE, wait SECONDS, show, quit)"); break;
             }
         }
 
@@ -208,6 +212,16 @@ namespace Sydenor.Player
             secondHalf = () => InputState.Change(button, 0f);
         }
 
+        private static void Pick(string file)
+        {
+            // The dialog shown last is the open one (the plugin keeps it as its instance).
+            var dialog = SimpleFileBrowser.FileBrowser.IsOpen
+                ? typeof(SimpleFileBrowser.FileBrowser).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic)?.GetValue(null) as SimpleFileBrowser.FileBrowser
+                : null;
+            if (dialog == null) Say("no file dialog open");
+            else if (!dialog.Submit(System.IO.Path.GetFullPath(file))) Say($"the file dialog does not take \"{file}\"");
+        }
+
         private void Press(float value)
         {
             InputState.Change(mouse.press, value);
@@ -258,13 +272,20 @@ namespace Sydenor.Player
                 // An element without a name (a button the app makes in code) is found by the text it shows.
                 VisualElement ve when path.SkipLast(1).Aggregate(ve, (e, p) => e?.Q(p)) is { } scope => scope.Query<VisualElement>(last[0] == "" ? null : last[0]).ToList()
                     .Where(e => (e != scope || path.Length == 1) && Displayed(e) && (typing ? Typable(e) : Clickable(e) || Covered(e) != null)).Skip(nth - 1).FirstOrDefault()
-                    ?? (typing ? null : ve.Query<TextElement>().ToList().FirstOrDefault(e => string.IsNullOrEmpty(e.name) && e.text == name && Displayed(e) && Clickable(e))),
+                    ?? (typing ? null : ve.Query<TextElement>().ToList().FirstOrDefault(e => string.IsNullOrEmpty(e.name) && e.text == name && Displayed(e) && Clickable(e)))
+                    // Else the pointer goes where that text shows (a tile's title): on the nearest element there that takes clicks.
+                    ?? (typing ? null : ve.Query<TextElement>().Where(e => e.text == name && Displayed(e)).ToList()
+                        .Select(e => Enumerable.Repeat(e as VisualElement, 1).Concat(Ancestors(e)).FirstOrDefault(Clickable)).FirstOrDefault(e => e != null)),
                 _ => (object)null,
             };
             if (found == null) Say(screen == null ? "no screen yet" : $"no \"{name}\" to {(typing ? "type in" : "click")} on {screen.GetType().Name}");
             return found;
         }
 
+        private static IEnumerable<VisualElement> Ancestors(VisualElement e)
+        {
+            for (var p = e.hierarchy.parent; p != null; p = p.hierarchy.parent) yield return p;
+        }
         /// <summary>
         /// The debug bar while the app shows it: an overlay above every screen and dialog, so the pointer reaches it first.
         /// </summary>
