@@ -10,8 +10,8 @@
 //   pick FILE        the file dialog the app opened (SimpleFileBrowser, which draws nothing here) gets that file chosen
 //   wait SECONDS     frames run for that long
 //   show             the visible texts of the top screen and its dialog (under an overlay screen, of the screens below it too),
-//                    and what can be clicked ([click]) or typed in ([type]);
-//                    then the visible toasts' texts, then the debug bar's while the app shows it (the pointer reaches the bar first)
+//                    and what can be clicked ([click]) or typed in ([type]); then the visible toasts' texts, then the debug
+//                    bar's and the admin debug view's while the app shows them (the pointer reaches the bar first)
 //   quit             the app quits
 // After each command frames run until the app settles (nothing posted to the main thread for half a second) or five seconds
 // pass, so that what the command started shows before the next one. Lines that are blank or start with # are skipped.
@@ -299,8 +299,8 @@ namespace Sydenor.Player
                     .GetComponentsInChildren<Transform>().Select(t => t.gameObject)
                     .Where(g => (g.name == last[0] || last[0] == "") && Reachable(g) && (typing ? g.GetComponent<TMP_InputField>() != null : Clickable(g))).Skip(nth - 1).FirstOrDefault(),
                 // An element without a name (a button the app makes in code) is found by the text it shows.
-                VisualElement ve => path.SkipLast(1).Aggregate(ve, (e, p) => e?.Q(p))?.Query<VisualElement>(last[0] == "" ? null : last[0]).ToList()
-                    .Where(e => Displayed(e) && (typing ? Typable(e) : Clickable(e) || Covered(e) != null)).Skip(nth - 1).FirstOrDefault()
+                VisualElement ve when path.SkipLast(1).Aggregate(ve, (e, p) => e?.Q(p)) is { } scope => scope.Query<VisualElement>(last[0] == "" ? null : last[0]).ToList()
+                    .Where(e => (e != scope || path.Length == 1) && Displayed(e) && (typing ? Typable(e) : Clickable(e) || Covered(e) != null)).Skip(nth - 1).FirstOrDefault()
                     ?? (typing ? null : ve.Query<TextElement>().ToList().FirstOrDefault(e => string.IsNullOrEmpty(e.name) && e.text == name && Displayed(e) && Clickable(e)))
                     // Else the pointer goes where that text shows (a tile's title): on the nearest element there that takes clicks.
                     ?? (typing ? null : ve.Query<TextElement>().Where(e => e.text == name && Displayed(e)).ToList()
@@ -376,13 +376,22 @@ namespace Sydenor.Player
                 Say("show toast");
                 Show(toast, null, 1, false);
             }
-            if (DebugBarRoot() is not { } bar) return;
-            Say("show DebugBar");
-            Show(bar, null, 1, true);
+            if (DebugBarRoot() is { } bar)
+            {
+                Say("show DebugBar");
+                Show(bar, null, 1, true);
+            }
+            // The developers' overlay (frame rate, graphics quality) above the screens, while its views show.
+            if (UIController.Instance.transform.Find("AdminDebugView") is { } admin && admin.Cast<Transform>().Any(v => v.gameObject.activeSelf))
+            {
+                Say("show AdminDebugView");
+                Show(admin, null, 1, false, null);
+            }
         }
 
-        // What a RectMask2D clips away (a page view's other pages, a scroll view's hidden rows) is not shown: clip is the
-        // nearest mask's rect, and an object wholly outside it is skipped with what it holds.
+        // What a RectMask2D clips away to the side (a page view's other pages) is not shown: clip is the nearest mask's rect,
+        // and an object wholly left or right of it is skipped with what it holds. Heights are not checked, since the
+        // stand-in lays scroll contents out only roughly.
         private static void Show(Transform t, object dialog, int depth, bool reach, Rect? clip)
         {
             var group = t.GetComponent<CanvasGroup>();
@@ -392,7 +401,7 @@ namespace Sydenor.Player
                 var c = new Vector3[4];
                 rt.GetWorldCorners(c);
                 var r = new Rect(c[0].x, c[0].y, c[2].x - c[0].x, c[2].y - c[0].y);
-                if (clip is { } m && !(r.xMin < m.xMax && r.xMax > m.xMin && r.yMin < m.yMax && r.yMax > m.yMin)) return;
+                if (clip is { } m && !(r.xMin < m.xMax && r.xMax > m.xMin)) return;
                 if (t.GetComponent<UnityEngine.UI.RectMask2D>() && r.width > 0 && r.height > 0) clip = r;
             }
             reach = (reach || ReferenceEquals(t.gameObject, dialog)) && (group == null || group.blocksRaycasts);
