@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using Sydenor.Tests.Support;
+using Xunit;
+
+namespace Sydenor.Tests.Jobs.Issue20
+{
+    /// <summary>
+    /// The ride jobs against the server stand-in. Cleo's tutorial ride is the one ride the device licence check lets an unpaid
+    /// rider take: on the stand-in trainer, through the in-ride menu, pause and end, to the rating, the summary and the upload.
+    /// Any other ride (a workout's) runs up to that check.
+    /// </summary>
+    public class RideJobTests
+    {
+        // The lines a show printed, from the command that asked for it up to the next command.
+        private static List<string> Shown(List<string> lines, int show) =>
+            lines.SkipWhile(l => !l.EndsWith("PLAYER > show") || show-- > 0).Skip(1).TakeWhile(l => !l.Contains("PLAYER > ")).ToList();
+
+        private static string Dump(IEnumerable<string> lines) => string.Join(Environment.NewLine, lines);
+
+        [Fact]
+        public void The_tutorial_ride_on_the_trainer_is_paused_ended_rated_and_its_activity_summed_up_and_uploaded()
+        {
+            using var servers = AppServersProcess.Start();
+            using var player = new PlayerRun();
+            // Once the activity is stored, the server tells the app it is processed (its id is the upload's).
+            var processed = Task.Run(() =>
+            {
+                var upload = "bff PUT /arapp-bff/uploads/";
+                if (!servers.WaitForLine(l => l.Contains(upload), TimeSpan.FromSeconds(240))) return;
+                var id = servers.Lines.First(l => l.Contains(upload)).Split(upload)[1].Split(' ')[0];
+                using var client = new HttpClient();
+                client.PostAsync("http://127.0.0.1:5012/control/EntityUpdate?user=rider-cleo",
+                    new StringContent($"[{{\"name\":\"activity-created\",\"itemId\":\"{id}\",\"firebaseUid\":\"rider-cleo\"}}]", Encoding.UTF8)).Result.EnsureSuccessStatusCode();
+            });
+
+            var lines = player.Run(TimeSpan.FromSeconds(240), PlayerRun.LogIn("cleo@example.com", "cleo-rides-3").Concat(new[]
+            {
+                "wait 4", "click acceptButton", "click CloseButton", "wait 2", "click StartRide", "wait 12", "click saveAndCloseButton",
+                "wait 5", "click StartButton", "wait 20", "click MenuButton", "show", "key Escape", "wait 15", "click PauseButton", "show",
+                "click EndButton", "click LEAVE", "click FinishButton", "wait 3", "click Star4", "click CloseButton", "wait 8", "show", "quit"
+            }).ToArray());
+            processed.Wait();
+
+            // The ride: the trainer's power and cadence, the speed they give, the riders list; the menu over it, then the pause.
+            var menu = Shown(lines, 0);
+            Assert.True(menu.Any(l => l.EndsWith("PLAYER show TrainingMenuScreen")) && menu.Any(l => l.EndsWith("[click] PauseButton \"PAUSE\"")) &&
+                        menu.Any(l => l.EndsWith("KM/H\"") && !l.EndsWith("\"0.0 KM/H\"")) && menu.Any(l => l.EndsWith("\"Cleo\"")), Dump(lines));
+            Assert.Contains(Shown(lines, 1), l => l.EndsWith("[click] EndButton \"ENDTHERIDEBUTTON\""));
+            Assert.Contains(lines, l => l.Contains("Training will be finished [State: Paused") && l.Contains("Type: Tutorial"));
+            Assert.Contains(lines, l => l.EndsWith("PLAYER screens: DashboardContentScreen > ActivitySummaryScreen > RatingScreen"));
+            Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/routes/101/rating 204"));
+            // The summary: the route, the ride's power and the upload, which the server's word marks processed.
+            var summary = Shown(lines, 2);
+            Assert.True(summary.Any(l => l.EndsWith("PLAYER show ActivitySummaryScreen")) && summary.Any(l => l.EndsWith("\"LAKESIDE LOOP\"")) &&
+                        summary.Any(l => l.EndsWith("\"149\"")) && summary.Any(l => l.EndsWith("\"ActivitySummaryUploadSuccessLabel\"")), Dump(lines));
+            Assert.Contains(servers.Lines, l => l.Contains("bff PUT /arapp-bff/uploads/") && l.EndsWith(" 200"));
+        }
+
+        [Fact]
+        public void A_workout_started_from_its_detail_runs_up_to_the_device_licence_check()
+        {
+            using var servers = AppServersProcess.Start();
+            using var player = new PlayerRun();
+
+            var lines = player.Run(TimeSpan.FromSeconds(150), PlayerRun.LogIn("anna@example.com", "anna-rides-1").Concat(new[]
+            {
+                "wait 3", "click CloseButton", "wait 1", "click closeTutorialButton", "wait 1", "click WorkoutsButton", "wait 2", "click Item-3",
+                "wait 2", "type SearchField sweet", "wait 1", "click SWEET SPOT 3X8", "wait 2", "click Start", "wait 10", "click saveAndCloseButton",
+                "wait 2", "quit"
+            }).ToArray());
+
+            // The workout's detail and its recommended route load; the unpaid rider's device is then refused.
+            Assert.Contains(lines, l => l.EndsWith("PLAYER screens: DashboardContentScreen > WorkoutSearchScreen > DetailContentScreen > TrainingLoadingScreen"));
+            Assert.Contains(lines, l => l.Contains("Error during training enter [Err: \"SubscriptionDeviceNotAllowed\"]"));
+            Assert.Equal("PLAYER screens: DashboardContentScreen > WorkoutSearchScreen > DetailContentScreen",
+                lines.Last(l => l.Contains("PLAYER screens: ")).Split(' ', 2)[1]);
+            Assert.Contains(servers.Lines, l => l.EndsWith("bff GET /arapp-bff/subscription 200"));
+        }
+    }
+}
