@@ -11,8 +11,8 @@ namespace Sydenor.Tests.Jobs.Issue20
 {
     /// <summary>
     /// The ride jobs against the server stand-in. Cleo's tutorial ride is the one ride the device licence check lets an unpaid
-    /// rider take: on the stand-in trainer, through the in-ride menu, pause and end, to the rating, the summary and the upload.
-    /// Any other ride (a workout's) runs up to that check.
+    /// rider take: on the stand-in trainer, through the in-ride menu, pause and end, to the records, the rating, the summary and
+    /// the upload. Any other ride (a workout's) runs up to that check.
     /// </summary>
     public class RideJobTests
     {
@@ -42,7 +42,8 @@ namespace Sydenor.Tests.Jobs.Issue20
             {
                 "wait 4", "click acceptButton", "click CloseButton", "wait 2", "click StartRide", "wait 12", "click saveAndCloseButton",
                 "wait 5", "click StartButton", "wait 20", "click MenuButton", "show", "key Escape", "wait 15", "click PauseButton", "show",
-                "click EndButton", "click LEAVE", "click FinishButton", "wait 3", "click Star4", "click CloseButton", "wait 8", "show", "quit"
+                "click EndButton", "click LEAVE", "click FinishButton", "wait 3", "show", "click CloseButton", "click Star4", "click CloseButton", "wait 8",
+                "show", "quit"
             }).ToArray());
             processed.Wait();
 
@@ -52,10 +53,14 @@ namespace Sydenor.Tests.Jobs.Issue20
                         menu.Any(l => l.EndsWith("KM/H\"") && !l.EndsWith("\"0.0 KM/H\"")) && menu.Any(l => l.EndsWith("\"Cleo\"")), Dump(lines));
             Assert.Contains(Shown(lines, 1), l => l.EndsWith("[click] EndButton \"ENDTHERIDEBUTTON\""));
             Assert.Contains(lines, l => l.Contains("Training will be finished [State: Paused") && l.Contains("Type: Tutorial"));
+            // The first ride's records over the summary's rating: its climb and energy, all-time and of 30 days.
+            var records = Shown(lines, 2);
+            Assert.True(records.Any(l => l.EndsWith("PLAYER show PersonalRecordsScreen")) && records.Any(l => l.EndsWith("\"PERSONALRECORDSCREENALLTIME\"")) &&
+                        records.Any(l => l.EndsWith("\"5 kJ\"")), Dump(lines));
             Assert.Contains(lines, l => l.EndsWith("PLAYER screens: DashboardContentScreen > ActivitySummaryScreen > RatingScreen"));
             Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/routes/101/rating 204"));
             // The summary: the route, the ride's power and the upload, which the server's word marks processed.
-            var summary = Shown(lines, 2);
+            var summary = Shown(lines, 3);
             Assert.True(summary.Any(l => l.EndsWith("PLAYER show ActivitySummaryScreen")) && summary.Any(l => l.EndsWith("\"LAKESIDE LOOP\"")) &&
                         summary.Any(l => l.EndsWith("\"149\"")) && summary.Any(l => l.EndsWith("\"ActivitySummaryUploadSuccessLabel\"")), Dump(lines));
             Assert.Contains(servers.Lines, l => l.Contains("bff PUT /arapp-bff/uploads/") && l.EndsWith(" 200"));
