@@ -67,6 +67,30 @@ namespace Sydenor.Tests.Jobs.Issue20
         }
 
         [Fact]
+        public void In_the_ride_the_riders_list_shows_the_rider_and_the_ride_screen_is_customised_and_saved()
+        {
+            using var servers = AppServersProcess.Start();
+            using var player = new PlayerRun();
+
+            var lines = player.Run(TimeSpan.FromSeconds(200), PlayerRun.LogIn("cleo@example.com", "cleo-rides-3").Concat(new[]
+            {
+                "wait 4", "click acceptButton", "click CloseButton", "wait 2", "click StartRide", "wait 12", "click saveAndCloseButton",
+                "wait 5", "click StartButton", "wait 18", "click MenuButton", "click Customize", "click ClimbWidget", "show", "click Pause/Toggle",
+                "click DoneButton", "click DoneButton", "click CloseButton", "show", "quit"
+            }).ToArray());
+
+            // The customisation screens over a preview of the ride screen: the climb widget's own, with its five settings.
+            Assert.Contains(lines, l => l.EndsWith("PLAYER screens: DashboardContentScreen > RouteTrainingScreen > TrainingMenuScreen > RouteTrainingScreen > CustomizationScreen > ClimbWidgetCustomizationScreen"));
+            Assert.Equal(5, Shown(lines, 0).Count(l => l.EndsWith("[click] Toggle")));
+            // The setting changed is saved to the user's data store at once; the ride goes on with the riders list.
+            var toggled = lines.First(l => l.EndsWith("PLAYER > click Pause/Toggle"))[..12];
+            Assert.Contains(servers.Lines, l => l.EndsWith("bff PUT /arapp-bff/user/data-store 204") && string.CompareOrdinal(l[..12], toggled) > 0);
+            var ride = Shown(lines, 1);
+            Assert.True(ride.Any(l => l.EndsWith("PLAYER show RouteTrainingScreen")) && ride.Any(l => l.EndsWith("\"RIDESCREENNUMBEROFRIDERS\"")) &&
+                        ride.Any(l => l.EndsWith("\"Cleo\"")), Dump(lines));
+        }
+
+        [Fact]
         public void A_workout_started_from_its_detail_runs_up_to_the_device_licence_check()
         {
             using var servers = AppServersProcess.Start();
