@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 
 namespace Sydenor.Tests.Support
 {
@@ -16,6 +17,8 @@ namespace Sydenor.Tests.Support
         public string Data { get; } = Path.Combine(Path.GetTempPath(), "sydenor-player-" + Guid.NewGuid().ToString("N"));
 
         private string Script => Data + ".script";
+
+        private List<string> output = new List<string>();
 
         /// <summary>
         /// More arguments after the data folder, as a user gives them (a deep link the app is started with).
@@ -46,13 +49,25 @@ namespace Sydenor.Tests.Support
         public List<string> Run(TimeSpan bound, params string[] commands)
         {
             File.WriteAllLines(Script, commands);
+            return Run(bound, new[] { "--script", Script }, null);
+        }
+
+        /// <summary>
+        /// Starts the player with its commands on standard input, each as play sends it (play may wait for the servers' lines
+        /// between them), and returns its output lines as Run does.
+        /// </summary>
+        public List<string> Run(TimeSpan bound, Action<Action<string>> play) => Run(bound, Array.Empty<string>(), play);
+
+        private List<string> Run(TimeSpan bound, string[] script, Action<Action<string>> play)
+        {
             var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
             {
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
+                RedirectStandardInput = play != null,
             };
-            foreach (var arg in new[] { typeof(Player.Program).Assembly.Location, Data }.Concat(Arguments).Concat(new[] { "--script", Script })) start.ArgumentList.Add(arg);
-            var lines = new List<string>();
+            foreach (var arg in new[] { typeof(Player.Program).Assembly.Location, Data }.Concat(Arguments).Concat(script)) start.ArgumentList.Add(arg);
+            var lines = output = new List<string>();
             using var process = new Process { StartInfo = start };
             DataReceivedEventHandler add = (_, e) =>
             {
@@ -63,10 +78,31 @@ namespace Sydenor.Tests.Support
             process.Start();
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
+            try
+            {
+                play?.Invoke(command =>
+                {
+                    process.StandardInput.WriteLine(command);
+                    process.StandardInput.Flush();
+                });
+            }
+            catch
+            {
+                process.Kill(true);
+                throw;
+            }
             if (!process.WaitForExit(bound)) process.Kill(true);
             process.WaitForExit();
             lock (lines) return lines.ToList();
         }
+
+        /// <summary>
+        /// Waits until the running player has printed a line that matches (for play, between the commands it sends).
+        /// </summary>
+        public bool WaitForLine(Func<string, bool> match, TimeSpan timeout) => SpinWait.SpinUntil(() =>
+        {
+            lock (output) return output.Any(match);
+        }, timeout);
 
         public void Dispose()
         {

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
-using System.Threading.Tasks;
 using Sydenor.Tests.Support;
 using Xunit;
 
@@ -34,15 +33,21 @@ namespace Sydenor.Tests.Jobs.Issue24
             var tokens = Path.Combine(servers.DataFolder, "tokens.json");
             File.WriteAllText(tokens, Regex.Replace(File.ReadAllText(tokens), "\"accessTokenSeconds\": \\d+", "\"accessTokenSeconds\": 305"));
             using var player = new PlayerRun();
+            bool Token(string l) => l.Contains("api POST /oauth/token 200");
 
-            // Then the routes tab, which the app asks the server for with the token it has by then.
-            player.Run(TimeSpan.FromSeconds(120), LogIn.Concat(new[] { "wait 12", "click CloseButton", "click closeTutorialButton", "click RoutesButton", "quit" }).ToArray());
+            // The dashboard, and the routes tab once the password grant and two renewals with the refresh token came: the app
+            // asks the server for it with the token it has by then.
+            player.Run(TimeSpan.FromSeconds(120), send =>
+            {
+                foreach (var command in ToDashboard) send(command);
+                Assert.True(SpinWait.SpinUntil(() => servers.Lines.Count(Token) >= 3, TimeSpan.FromSeconds(60)), string.Join(Environment.NewLine, servers.Lines));
+                send("click RoutesButton");
+                send("quit");
+            });
 
             var lines = servers.Lines.ToList();
-            // The password grant, then at least two renewals with the refresh token.
-            Assert.True(lines.Count(l => l.Contains("api POST /oauth/token 200")) >= 3, string.Join(Environment.NewLine, lines));
-            var lastToken = lines.FindLastIndex(l => l.Contains("/oauth/token"));
-            Assert.Contains(lines.Skip(lastToken), l => l.Contains("bff GET /arapp-bff/content?path=DashboardScreen&active-tab=RouteTab 200"));
+            var third = lines.Select((l, i) => (l, i)).Where(x => Token(x.l)).ElementAt(2).i;
+            Assert.Contains(lines.Skip(third), l => l.Contains("bff GET /arapp-bff/content?path=DashboardScreen&active-tab=RouteTab 200"));
             Assert.DoesNotContain(lines, l => l.EndsWith(" 401"));
         }
 
@@ -54,23 +59,29 @@ namespace Sydenor.Tests.Jobs.Issue24
             // The ini switch checks the server every 5 s instead of 30.
             Directory.CreateDirectory(Path.Combine(player.Data, "persistent"));
             File.WriteAllText(Path.Combine(player.Data, "persistent", "sydenor_debug.ini"), "ApiCheckingInterval = 5\n");
-            var run = Task.Run(() => player.Run(TimeSpan.FromSeconds(150), LogIn.Concat(new[] { "wait 40", "quit" }).ToArray()));
             try
             {
-                Assert.True(servers.WaitForLine(l => l.Contains("events-hub connected: user rider-anna"), TimeSpan.FromSeconds(60)));
-                servers.Dispose();
-                Thread.Sleep(TimeSpan.FromSeconds(12));
-                servers = AppServersProcess.Start();
-                var lines = run.Result;
+                var lines = player.Run(TimeSpan.FromSeconds(150), send =>
+                {
+                    foreach (var command in LogIn) send(command);
+                    Assert.True(servers.WaitForLine(l => l.Contains("events-hub connected: user rider-anna"), TimeSpan.FromSeconds(60)));
+                    servers.Dispose();
+                    servers = null;
+                    Assert.True(player.WaitForLine(l => l.Contains("Network status: Connected -> ReachableNotConnected"), TimeSpan.FromSeconds(30)));
+                    servers = AppServersProcess.Start();
+                    Assert.True(player.WaitForLine(l => l.Contains("Network status: ReachableNotConnected -> Connected"), TimeSpan.FromSeconds(30)));
+                    // The server events' hub connects again by itself.
+                    Assert.True(servers.WaitForLine(l => l.Contains("events-hub connected: user rider-anna"), TimeSpan.FromSeconds(60)));
+                    send("quit");
+                });
 
                 var offline = lines.FindIndex(l => l.Contains("Network status: Connected -> ReachableNotConnected"));
                 var online = lines.FindIndex(l => l.Contains("Network status: ReachableNotConnected -> Connected"));
                 Assert.True(offline >= 0 && online > offline, string.Join(Environment.NewLine, lines));
-                Assert.Contains(lines.Skip(online), l => l.Contains("[Hub:ServerEventHub, HubState: Connected] - Connected"));
             }
             finally
             {
-                servers.Dispose();
+                servers?.Dispose();
             }
         }
 

@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
-using System.Threading.Tasks;
+using System.Threading;
 using Sydenor.Tests.Support;
 using Xunit;
 
@@ -15,9 +15,6 @@ namespace Sydenor.Tests.Jobs.Issue24
     public class HubJobTests
     {
         private static readonly TimeSpan Bound = TimeSpan.FromSeconds(150);
-
-        // The player's commands from a first start to the dashboard, then a look, time for the hub messages, another look.
-        private static readonly string[] Script = BackgroundJobTests.ToDashboard.Concat(new[] { "show", "wait 12", "show", "quit" }).ToArray();
 
         private static void Send(string hubPort, string method, string json)
         {
@@ -38,20 +35,27 @@ namespace Sydenor.Tests.Jobs.Issue24
         {
             using var servers = AppServersProcess.Start();
             using var player = new PlayerRun();
-            var run = Task.Run(() => player.Run(Bound, Script));
-            // Once the first look is taken (the start-up screens closed), the server's data changes and it tells the app.
-            Assert.True(servers.WaitForLine(BackgroundJobTests.OnDashboard, TimeSpan.FromSeconds(90)));
-            Task.Delay(1000).Wait();
-            // Dan comes online.
-            var friends = Path.Combine(servers.DataFolder, "accounts", "rider-anna", "friends.json");
-            File.WriteAllText(friends, File.ReadAllText(friends).Replace("\"state\": 0,", "\"state\": 2,"));
-            var home = Path.Combine(servers.DataFolder, "bff", "content", "path=DashboardScreen", "active-tab=HomeTab.json");
-            File.WriteAllText(home, File.ReadAllText(home).Replace("\"Featured routes\"", "\"Featured routes this week\""));
-            Send("5012", "FriendStatusUpdated", "[{\"friendFirebaseUID\":\"rider-dan\",\"status\":\"ONLINE\"}]");
-            Send("5012", "ContentUpdated", "[{\"addresses\":[{\"path\":\"DashboardScreen\",\"parameters\":{\"active-tab\":\"HomeTab\"}}]}]");
-            Send("5012", "EntityUpdate", "[{\"name\":\"weather-changed\",\"itemId\":\"1\"}]");
+            bool Home(string l) => l.Contains("bff GET /arapp-bff/content?path=DashboardScreen&active-tab=HomeTab 200");
+            var lines = player.Run(Bound, send =>
+            {
+                // Once the first look is taken (the start-up screens closed), the server's data changes and it tells the app.
+                foreach (var command in BackgroundJobTests.ToDashboard.Append("show")) send(command);
+                Assert.True(player.WaitForLine(l => l.EndsWith("PLAYER > show"), TimeSpan.FromSeconds(90)));
+                var homeLoads = servers.Lines.Count(Home);
+                // Dan comes online.
+                var friends = Path.Combine(servers.DataFolder, "accounts", "rider-anna", "friends.json");
+                File.WriteAllText(friends, File.ReadAllText(friends).Replace("\"state\": 0,", "\"state\": 2,"));
+                var home = Path.Combine(servers.DataFolder, "bff", "content", "path=DashboardScreen", "active-tab=HomeTab.json");
+                File.WriteAllText(home, File.ReadAllText(home).Replace("\"Featured routes\"", "\"Featured routes this week\""));
+                Send("5012", "FriendStatusUpdated", "[{\"friendFirebaseUID\":\"rider-dan\",\"status\":\"ONLINE\"}]");
+                Send("5012", "ContentUpdated", "[{\"addresses\":[{\"path\":\"DashboardScreen\",\"parameters\":{\"active-tab\":\"HomeTab\"}}]}]");
+                Send("5012", "EntityUpdate", "[{\"name\":\"weather-changed\",\"itemId\":\"1\"}]");
+                // The home tab asked again, the last message taken: another look.
+                Assert.True(SpinWait.SpinUntil(() => servers.Lines.Count(Home) > homeLoads, TimeSpan.FromSeconds(30)));
+                Assert.True(player.WaitForLine(l => l.Contains("weather-changed"), TimeSpan.FromSeconds(30)));
+                foreach (var command in new[] { "wait 2", "show", "quit" }) send(command);
+            });
 
-            var lines = run.Result;
             var looks = Looks(lines);
             Assert.Equal(2, looks.Length);
             Assert.Contains(looks[0], l => l.EndsWith("\"FEATURED ROUTES\""));
@@ -66,19 +70,21 @@ namespace Sydenor.Tests.Jobs.Issue24
         {
             using var servers = AppServersProcess.Start();
             using var player = new PlayerRun();
-            var run = Task.Run(() => player.Run(Bound, BackgroundJobTests.ToDashboard.Concat(new[]
+            var lines = player.Run(Bound, send =>
             {
-                "click MenuButton", "click MoreMenuSettingsLabelButton", "click Graphics", "click VideoQualityButton", "show",
-                "click DropdownBackground", "wait 14", "click VideoQualityButton", "show", "quit",
-            }).ToArray()));
-            // While the settings show, the server turns the flag on and says so.
-            Assert.True(servers.WaitForLine(l => l.Contains("\"screen_name\":\"settings\""), TimeSpan.FromSeconds(90)));
-            Task.Delay(6000).Wait();
-            var flags = Path.Combine(servers.DataFolder, "bff", "feature-flags.json");
-            File.WriteAllText(flags, File.ReadAllText(flags).Replace("\"VideoStream2K\": false", "\"VideoStream2K\": true"));
-            Send("5012", "FeatureFlagChanged", "[{\"flagKey\":\"VideoStream2K\"}]");
+                foreach (var command in BackgroundJobTests.ToDashboard.Concat(new[]
+                         { "click MenuButton", "click MoreMenuSettingsLabelButton", "click Graphics", "click VideoQualityButton", "show", "click DropdownBackground" }))
+                    send(command);
+                // While the settings show, the server turns the flag on and says so; the app asks for the flag again.
+                Assert.True(player.WaitForLine(l => l.EndsWith("PLAYER > click DropdownBackground"), TimeSpan.FromSeconds(90)));
+                var flags = Path.Combine(servers.DataFolder, "bff", "feature-flags.json");
+                File.WriteAllText(flags, File.ReadAllText(flags).Replace("\"VideoStream2K\": false", "\"VideoStream2K\": true"));
+                Send("5012", "FeatureFlagChanged", "[{\"flagKey\":\"VideoStream2K\"}]");
+                Assert.True(servers.WaitForLine(l => l.Contains("bff POST /arapp-bff/feature-flags/VideoStream2K 200"), TimeSpan.FromSeconds(30)));
+                foreach (var command in new[] { "wait 2", "click VideoQualityButton", "show", "quit" }) send(command);
+            });
 
-            var looks = Looks(run.Result);
+            var looks = Looks(lines);
             Assert.Equal(2, looks.Length);
             Assert.Contains(looks[0], l => l.EndsWith("\"1080 (HD)\""));
             Assert.DoesNotContain(looks[0], l => l.EndsWith("\"1440 (2K)\""));
@@ -91,16 +97,19 @@ namespace Sydenor.Tests.Jobs.Issue24
         {
             using var servers = AppServersProcess.Start();
             using var player = new PlayerRun();
-            var run = Task.Run(() => player.Run(Bound, Script));
-            Assert.True(servers.WaitForLine(BackgroundJobTests.OnDashboard, TimeSpan.FromSeconds(90)));
-            Task.Delay(1000).Wait();
-            Send("5011", "ConnectionState", "[{\"status\":1,\"deviceInfo\":{\"deviceName\":\"Anna's phone\",\"version\":\"3.2.0\"}}]");
-            Assert.True(servers.WaitForLine(l => l.Contains("comp-hub <- StateUpdate {\"state\":\"noRide\"}"), TimeSpan.FromSeconds(10)));
-            // Pausing when no ride runs is refused; a start of route 101 goes to the devices, as a ride needs them.
-            Send("5011", "CompAppAction", "[\"Pause\",\"\"]");
-            Send("5011", "CompAppAction", "[\"StartTraining\",\"{\\\"itemId\\\":\\\"101\\\"}\"]");
+            var lines = player.Run(Bound, send =>
+            {
+                foreach (var command in BackgroundJobTests.ToDashboard.Append("show")) send(command);
+                Assert.True(player.WaitForLine(l => l.EndsWith("PLAYER > show"), TimeSpan.FromSeconds(90)));
+                Send("5011", "ConnectionState", "[{\"status\":1,\"deviceInfo\":{\"deviceName\":\"Anna's phone\",\"version\":\"3.2.0\"}}]");
+                Assert.True(servers.WaitForLine(l => l.Contains("comp-hub <- StateUpdate {\"state\":\"noRide\"}"), TimeSpan.FromSeconds(10)));
+                // Pausing when no ride runs is refused; a start of route 101 goes to the devices, as a ride needs them.
+                Send("5011", "CompAppAction", "[\"Pause\",\"\"]");
+                Send("5011", "CompAppAction", "[\"StartTraining\",\"{\\\"itemId\\\":\\\"101\\\"}\"]");
+                Assert.True(player.WaitForLine(l => l.EndsWith("PLAYER screens: DashboardContentScreen > AutoscanScreen"), TimeSpan.FromSeconds(30)));
+                send("quit");
+            });
 
-            var lines = run.Result;
             var looks = Looks(lines);
             Assert.Contains(looks[0], l => l.EndsWith("[click] CompanionButton"));
             Assert.Contains(lines, l => l.Contains("can not be processed because app state do not allow") && l.Contains("[Pause]"));
