@@ -86,12 +86,12 @@ namespace Sydenor.Tests.Jobs.Issue24
         }
 
         [Fact]
-        public void Screens_buttons_and_logins_reach_the_analytics_collector()
+        public void Screens_buttons_and_logins_reach_the_analytics_collector_and_the_metrics_the_log()
         {
             using var servers = AppServersProcess.Start();
             using var player = new PlayerRun();
 
-            player.Run(TimeSpan.FromSeconds(120), "click signInButton", "type EmailInput anna@example.com", "click LoginButton",
+            var lines = player.Run(TimeSpan.FromSeconds(120), "click signInButton", "type EmailInput anna@example.com", "click LoginButton",
                 "type PasswordInput not-her-password", "click LoginButton", "type PasswordInput anna-rides-1", "click LoginButton", "quit");
 
             var events = servers.Lines.Where(l => l.Contains("ANALYTICS snowplow ")).Select(l => l.Substring(l.IndexOf("ANALYTICS", StringComparison.Ordinal))).ToList();
@@ -104,6 +104,8 @@ namespace Sydenor.Tests.Jobs.Issue24
                 events.FindIndex(e => e.StartsWith("ANALYTICS snowplow login user=rider-anna")),
             };
             Assert.True(order.All(i => i >= 0) && order.SequenceEqual(order.OrderBy(i => i)), string.Join(Environment.NewLine, events));
+            // The metrics go to the app's log: the user's start-up data load, timed.
+            Assert.Contains(lines, l => l.Contains("INFO UserContainer: UserContainer | Mandatory data init execution"));
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Sydenor.Tests.Support;
 using Xunit;
 
@@ -87,14 +88,21 @@ namespace Sydenor.Tests.Jobs.Issue24
             using var servers = AppServersProcess.Start();
             using var player = WithIni("FakeCurrentVersion = 0.9.0\nNetworkReachabilityCheckingInterval = 2\nApiCheckingInterval = 2\n");
 
-            var lines = player.Run(TimeSpan.FromSeconds(60), "wait 7", "show", "quit");
+            bool Check(string l) => l.Contains("reach HEAD / 200");
+            var lines = player.Run(TimeSpan.FromSeconds(60), send =>
+            {
+                Assert.True(SpinWait.SpinUntil(() => servers.Lines.Count(Check) >= 3, TimeSpan.FromSeconds(20)));
+                Assert.True(player.WaitForLine(l => l.Contains("INFO NtpServerDateTimeProvider: Server time synchronization finished offset:"), TimeSpan.FromSeconds(20)));
+                foreach (var command in new[] { "show", "quit" }) send(command);
+            });
 
             // The stand-in asks for 1.0.0 at least: the app, running as 0.9.0, asks for the update.
             Assert.Contains(lines, l => l.Contains("INFO UpdateHelper: App version changed from \"0\" to \"0.9.0\""));
             Assert.Contains(lines, l => l.EndsWith("PLAYER show   \"Please update the app to continue.\""));
-            // The server is checked every 2 s instead of 5 and 30 (the periodic refresh), and the server time comes over NTP.
-            Assert.True(servers.Lines.Count(l => l.Contains("reach HEAD / 200")) >= 3, string.Join(Environment.NewLine, servers.Lines));
-            Assert.Contains(lines, l => l.Contains("INFO NtpServerDateTimeProvider: Server time synchronization finished offset:"));
+            // The server is checked every 2 s instead of 5 and 30 (the periodic refresh): three checks within 8 s, and the server
+            // time comes over NTP.
+            var checks = servers.Lines.Where(Check).Select(l => TimeSpan.Parse(l.Substring(0, 12))).ToList();
+            Assert.True(checks[2] - checks[0] < TimeSpan.FromSeconds(8), string.Join(Environment.NewLine, servers.Lines));
         }
     }
 }
