@@ -99,10 +99,25 @@ namespace Sydenor.Tests.Support
         /// <summary>
         /// Waits until the running player has printed a line that matches (for play, between the commands it sends).
         /// </summary>
-        public bool WaitForLine(Func<string, bool> match, TimeSpan timeout) => SpinWait.SpinUntil(() =>
+        public bool WaitForLine(Func<string, bool> match, TimeSpan timeout) => Until(() =>
         {
             lock (output) return output.Any(match);
         }, timeout);
+
+        /// <summary>
+        /// Waits until the condition holds, looking every 50 ms (the player and the stand-in share the few cores).
+        /// </summary>
+        public static bool Until(Func<bool> condition, TimeSpan timeout)
+        {
+            var end = DateTime.UtcNow + timeout;
+            while (!condition())
+            {
+                if (DateTime.UtcNow > end) return false;
+                Thread.Sleep(50);
+            }
+
+            return true;
+        }
 
         public void Dispose()
         {

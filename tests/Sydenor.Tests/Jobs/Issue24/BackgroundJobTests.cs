@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Sydenor.Tests.Support;
 using Xunit;
 
@@ -40,7 +39,7 @@ namespace Sydenor.Tests.Jobs.Issue24
             player.Run(TimeSpan.FromSeconds(120), send =>
             {
                 foreach (var command in ToDashboard) send(command);
-                Assert.True(SpinWait.SpinUntil(() => servers.Lines.Count(Token) >= 3, TimeSpan.FromSeconds(60)), string.Join(Environment.NewLine, servers.Lines));
+                Assert.True(PlayerRun.Until(() => servers.Lines.Count(Token) >= 3, TimeSpan.FromSeconds(60)), string.Join(Environment.NewLine, servers.Lines));
                 send("click RoutesButton");
                 send("quit");
             });

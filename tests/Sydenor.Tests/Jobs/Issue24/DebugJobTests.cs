@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Sydenor.Tests.Support;
 using Xunit;
 
@@ -91,7 +90,7 @@ namespace Sydenor.Tests.Jobs.Issue24
             bool Check(string l) => l.Contains("reach HEAD / 200");
             var lines = player.Run(TimeSpan.FromSeconds(60), send =>
             {
-                Assert.True(SpinWait.SpinUntil(() => servers.Lines.Count(Check) >= 3, TimeSpan.FromSeconds(20)));
+                Assert.True(PlayerRun.Until(() => servers.Lines.Count(Check) >= 3, TimeSpan.FromSeconds(20)));
                 Assert.True(player.WaitForLine(l => l.Contains("INFO NtpServerDateTimeProvider: Server time synchronization finished offset:"), TimeSpan.FromSeconds(20)));
                 foreach (var command in new[] { "show", "quit" }) send(command);
             });

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
-using System.Threading;
 using Sydenor.Tests.Support;
 using Xunit;
 
@@ -51,7 +50,7 @@ namespace Sydenor.Tests.Jobs.Issue24
                 Send("5012", "ContentUpdated", "[{\"addresses\":[{\"path\":\"DashboardScreen\",\"parameters\":{\"active-tab\":\"HomeTab\"}}]}]");
                 Send("5012", "EntityUpdate", "[{\"name\":\"weather-changed\",\"itemId\":\"1\"}]");
                 // The home tab asked again, the last message taken: another look.
-                Assert.True(SpinWait.SpinUntil(() => servers.Lines.Count(Home) > homeLoads, TimeSpan.FromSeconds(30)));
+                Assert.True(PlayerRun.Until(() => servers.Lines.Count(Home) > homeLoads, TimeSpan.FromSeconds(30)));
                 Assert.True(player.WaitForLine(l => l.Contains("weather-changed"), TimeSpan.FromSeconds(30)));
                 foreach (var command in new[] { "wait 2", "show", "quit" }) send(command);
             });
