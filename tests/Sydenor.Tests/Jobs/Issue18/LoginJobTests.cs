@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Sydenor.Tests.Support;
 using Xunit;
@@ -106,7 +107,7 @@ namespace Sydenor.Tests.Jobs.Issue18
         }
 
         [Fact]
-        public void German_picked_on_the_login_screen_comes_from_the_stand_in_and_stays_for_the_next_start()
+        public void German_picked_on_the_login_screen_comes_from_the_stand_in_stays_for_the_next_start_and_the_settings_change_it_back()
         {
             using var servers = AppServersProcess.Start();
             using var player = new PlayerRun();
@@ -115,7 +116,12 @@ namespace Sydenor.Tests.Jobs.Issue18
             var lines = player.Run(Bound, "click signInButton", "click LanguageDropdown", "click item0", "click LanguageDropdown", "click item1",
                 "show", "click signInButton", "type EmailInput anna@example.com", "click LoginButton", "type PasswordInput wrong", "click LoginButton", "show",
                 "quit");
-            var next = player.Run(Bound, "click signInButton", "show", "quit");
+            // In the settings, German again changes nothing; English asks first, in German.
+            var next = player.Run(Bound, new[] { "click signInButton", "show" }.Concat(PlayerRun.LogIn("anna@example.com", "anna-rides-1").Skip(1)).Concat(new[]
+            {
+                "wait 4", "click CloseButton", "click closeTutorialButton", "click MenuButton", "click MoreMenuSettingsLabelButton", "wait 2",
+                "click LanguageButton", "click Deutsch", "click LanguageButton", "click English", "show", "click JA", "wait 2", "quit"
+            }).ToArray());
 
             var shows = Shows(lines);
             Assert.True(shows.Count == 2, string.Join(Environment.NewLine, lines));
@@ -124,7 +130,13 @@ namespace Sydenor.Tests.Jobs.Issue18
             Assert.Contains("\"Bei Sydenor anmelden\"", shows[0]);
             Assert.Contains("\"Deutsch\"", shows[0]);
             Assert.Contains("\"Falsche E-Mail oder falsches Passwort.\"", shows[1]);
-            Assert.Contains("[click] LanguageDropdown\n    \"Deutsch\"", Shows(next).Single());
+            var settings = Shows(next);
+            Assert.True(settings.Count == 2, string.Join(Environment.NewLine, next));
+            Assert.Contains("[click] LanguageDropdown\n    \"Deutsch\"", settings[0]);
+            Assert.StartsWith("DashboardSettingsScreen", settings[1]);
+            Assert.Contains("\"DEUTSCH\"\n  \"Sprache auf English umstellen?\"", settings[1]);
+            Assert.Single(servers.Lines, l => l.Contains("bff PATCH /arapp-bff/user/profile 200"));
+            Assert.Contains("\"LocalFallbackLanguage\":\"en\"", File.ReadAllText(Path.Combine(player.Data, "persistent", "data", "settings.json")));
         }
 
         /// <summary>
