@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Sydenor.Tests.Support;
@@ -122,18 +123,24 @@ namespace Sydenor.Tests.Jobs.Issue18
 
             var lines = player.Run(Bound, PlayerRun.LogIn("cleo@example.com", "cleo-rides-3").Concat(new[]
             {
-                "wait 4", "click acceptButton", "click CloseButton", "wait 2", "show", "click StartRide", "wait 12", "click saveAndCloseButton", "wait 4", "quit"
+                "wait 4", "click acceptButton", "click CloseButton", "wait 2", "show", "click StartRide", "wait 12", "click saveAndCloseButton", "wait 4",
+                "click ScreenBackground", "click ScreenBackground", "show", "quit"
             }).ToArray());
 
             // The start-up screens come one after another: terms, trainer check, welcome.
             Assert.Contains(lines, l => l.EndsWith("PLAYER screens: DashboardContentScreen > TermsOfUseScreen"));
             Assert.Contains(servers.Lines, l => l.Contains("bff PUT /arapp-bff/terms-of-service/consents/confirm 204"));
-            var welcome = Shows(lines).Single();
+            var shows = Shows(lines);
+            Assert.True(shows.Count == 2, string.Join(Environment.NewLine, lines));
+            var welcome = shows[0];
             Assert.StartsWith("WelcomeToSydenorScreen", welcome);
             Assert.Contains("\"Cleo\"", welcome);
             Assert.Contains("[click] StartRide", welcome);
             Assert.Contains(lines, l => l.Contains("AutoscanController: Autoscan started from Tutorial"));
             Assert.Contains(lines, l => l.Contains("RouteTrainingScreen > TutorialScreen"));
+            // Clicks beside the tutorial's hints give one hint toast.
+            Assert.StartsWith("TutorialScreen", shows[1]);
+            Assert.Single(Regex.Matches(shows[1], "\"Follow the tutorial's hints to go on.\""));
             Assert.Contains(servers.Lines, l => l.Contains("ANALYTICS snowplow tutorial_ride_started user=rider-cleo"));
         }
     }
