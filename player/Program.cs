@@ -105,6 +105,10 @@ namespace Sydenor.Player
             var fileBrowser = new GameObject("SimpleFileBrowserCanvas");
             fileBrowser.transform.SetParent(prefabs.transform, false);
             Resources.AddPrefab("SimpleFileBrowserCanvas", fileBrowser.AddComponent<SimpleFileBrowser.FileBrowser>());
+            // The uGUI screens' loading indicator instantiates an animated bike (art): a blank placeholder here.
+            var bikeLoader = new GameObject("BikeLoaderPrefab", typeof(RectTransform));
+            bikeLoader.transform.SetParent(prefabs.transform, false);
+            Resources.AddPrefab("AnimatedObjects/Loading Icon/BikeLoaderPrefab", bikeLoader);
             ui.SetActive(true);
 
             // The debug bar the scene holds; UIController sets it up in a debug build with ShowDebugBar. Its views are

@@ -208,6 +208,8 @@ namespace TMPro
         {
             if (!IsActive() || !IsInteractable() || isFocused) return;
             isFocused = true;
+            // As the engine does, the field takes the selection (what was selected before is deselected).
+            if (EventSystem.current is { alreadySelecting: false } system && system.currentSelectedGameObject != gameObject) system.SetSelectedGameObject(gameObject);
             onSelect.Invoke(m_Text);
         }
 
