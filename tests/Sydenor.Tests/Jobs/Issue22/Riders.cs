@@ -18,7 +18,7 @@ namespace Sydenor.Tests.Jobs.Issue22
         /// Anna's typed login from a first start, past the start-up screens (trainer check, tutorial) to the dashboard.
         /// </summary>
         public static IEnumerable<string> AnnaOnDashboard() =>
-            PlayerRun.LogIn("anna@example.com", "anna-rides-1").Concat(new[] { "wait 2", "click CloseButton", "click closeTutorialButton", "wait 1" });
+            PlayerRun.LogIn("anna@example.com", "anna-rides-1").Concat(new[] { "wait 4", "click CloseButton", "click closeTutorialButton", "wait 1" });
 
         public static void AskFriend(string email, string password, string toFirebaseUid)
         {

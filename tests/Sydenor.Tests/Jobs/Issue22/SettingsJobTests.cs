@@ -23,7 +23,7 @@ namespace Sydenor.Tests.Jobs.Issue22
                 "click Graphics", "wait 1", "click VideoQualityButton", "wait 1", "click list/#1", "wait 1", "quit"
             }).ToArray());
             // The next start logs her in by itself.
-            var lines = player.Run(TimeSpan.FromSeconds(300), "wait 2", "click CloseButton", "wait 1", "click MenuButton",
+            var lines = player.Run(TimeSpan.FromSeconds(300), "wait 4", "click CloseButton", "wait 1", "click MenuButton",
                 "click MoreMenuSettingsLabelButton", "wait 2", "show", "click Ride", "wait 1", "show", "click Graphics", "wait 1", "show", "quit");
 
             Assert.Contains(first, l => l.EndsWith("PLAYER show   \"100%\""));

@@ -15,7 +15,7 @@ namespace Sydenor.Tests.Jobs.Issue22
 
             var lines = player.Run(TimeSpan.FromSeconds(300), PlayerRun.LogIn("ben@example.com", "ben-rides-2").Concat(new[]
             {
-                "wait 2", "click CloseButton", "click closeTutorialButton", "wait 2", "show",
+                "wait 4", "click CloseButton", "click closeTutorialButton", "wait 2", "show",
                 // The reverse trial screen comes at start-up: its call to action opens the account portal's plans. Then come
                 // his rides planned for today and his global challenge stage's reward.
                 "click ctaButton", "wait 2", "click CloseButton", "wait 8", "click continueButton", "wait 2",
