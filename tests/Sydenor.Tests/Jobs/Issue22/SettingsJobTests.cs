@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using Sydenor.Tests.Support;
 using Xunit;
 
@@ -13,18 +12,30 @@ namespace Sydenor.Tests.Jobs.Issue22
         {
             using var servers = AppServersProcess.Start();
             using var player = new PlayerRun();
-
-            var first = player.Run(TimeSpan.FromSeconds(300), Riders.AnnaOnDashboard().Concat(new[]
+            // Each step is sent once the screen it needs is open (a loaded machine opens them late).
+            void After(string screens, Action<string> send, params string[] commands)
             {
-                "click MenuButton", "click MoreMenuSettingsLabelButton", "wait 2",
-                "click SoundsToggle", "click MenuScaleButton", "wait 1", "click list/#4", "wait 1",
-                // The reality level is at its top already: one more step up leaves it there.
-                "click Ride", "wait 1", "click RealityLevel/PlusButton", "wait 1", "show", "click RealityLevel/MinusButton", "wait 1",
-                "click Graphics", "wait 1", "click VideoQualityButton", "wait 1", "click list/#1", "wait 1", "quit"
-            }).ToArray());
+                Assert.True(player.WaitForLine(l => l.EndsWith("PLAYER screens: " + screens), TimeSpan.FromSeconds(90)), screens);
+                foreach (var command in commands) send(command);
+            }
+
+            var first = player.Run(TimeSpan.FromSeconds(300), send =>
+            {
+                foreach (var command in PlayerRun.LogIn("anna@example.com", "anna-rides-1")) send(command);
+                After("DashboardContentScreen > AutoscanCheckScreenDesktop", send, "click CloseButton");
+                After("DashboardContentScreen > NewUserTutorialDesktopScreen", send, "click closeTutorialButton", "click MenuButton", "click MoreMenuSettingsLabelButton");
+                After("DashboardContentScreen > UserMenuScreen > DashboardSettingsScreen", send,
+                    "click SoundsToggle", "click MenuScaleButton", "click list/#4",
+                    // The reality level is at its top already: one more step up leaves it there.
+                    "click Ride", "click RealityLevel/PlusButton", "show", "click RealityLevel/MinusButton",
+                    "click Graphics", "click VideoQualityButton", "click list/#1", "wait 1", "quit");
+            });
             // The next start logs her in by itself.
-            var lines = player.Run(TimeSpan.FromSeconds(300), "wait 4", "click CloseButton", "wait 1", "click MenuButton",
-                "click MoreMenuSettingsLabelButton", "wait 2", "show", "click Ride", "wait 1", "show", "click Graphics", "wait 1", "show", "quit");
+            var lines = player.Run(TimeSpan.FromSeconds(300), send =>
+            {
+                After("DashboardContentScreen > AutoscanCheckScreenDesktop", send, "click CloseButton", "click MenuButton", "click MoreMenuSettingsLabelButton");
+                After("DashboardContentScreen > UserMenuScreen > DashboardSettingsScreen", send, "show", "click Ride", "show", "click Graphics", "show", "quit");
+            });
 
             Assert.Contains(first, l => l.EndsWith("PLAYER show   \"100%\""));
             Assert.Contains(lines, l => l.EndsWith("PLAYER show   [click] MenuScaleButton \"SETTINGSDESIGN3UISCALEL\""));
