@@ -15,14 +15,14 @@ namespace Sydenor.Tests.Jobs.Issue22
             Riders.AskFriend("ben@example.com", "ben-rides-2", "rider-anna");
             Riders.AskFriend("cleo@example.com", "cleo-rides-3", "rider-anna");
 
-            var lines = player.Run(TimeSpan.FromSeconds(300), Riders.AnnaOnDashboard().Concat(new[]
+            var lines = Riders.AnnaOnDashboard(player, new[]
             {
                 // The requests wait in her notifications, newest (Cleo's) first.
                 "click Notifications/Background", "wait 2", "click secondaryButton", "wait 1", "click primaryButton", "wait 1", "click closeButton",
                 "click MenuButton", "click UserMenuFriendsLabelButton", "wait 2", "show",
                 // Carla is riding Lakeside Loop: her detail, and a ride joining her (the sensors are found and kept first).
                 "click TileContainerView", "wait 2", "show", "click actionButton", "wait 12", "click saveAndCloseButton", "wait 5", "quit"
-            }).ToArray());
+            });
 
             Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/friends/requests/fr-2/reject 204"));
             Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/friends/requests/fr-1/accept 200"));

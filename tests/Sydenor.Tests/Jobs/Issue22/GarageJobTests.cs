@@ -13,7 +13,7 @@ namespace Sydenor.Tests.Jobs.Issue22
             using var servers = AppServersProcess.Start();
             using var player = new PlayerRun();
 
-            var lines = player.Run(TimeSpan.FromSeconds(300), Riders.AnnaOnDashboard().Concat(new[]
+            var lines = Riders.AnnaOnDashboard(player, new[]
             {
                 "click MenuButton", "click UserMenuCustomizationLabelButton", "wait 2",
                 // The ready-made presets: the second one is equipped as a preset of her own.
@@ -23,7 +23,7 @@ namespace Sydenor.Tests.Jobs.Issue22
                 "click Tile#2", "click BuyButton", "wait 2", "show",
                 // The time-trial frame costs 1,000 coins.
                 "click BackButton", "wait 2", "click Tile#3", "wait 2", "click Tile#2", "click BuyButton", "wait 2", "show", "quit"
-            }).ToArray());
+            });
 
             Assert.Contains(lines, l => l.EndsWith("PLAYER show     \"GaragePresetCopyName\""));
             Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/wallet/charges 200"));

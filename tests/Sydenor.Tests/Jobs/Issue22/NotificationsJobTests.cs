@@ -21,12 +21,12 @@ namespace Sydenor.Tests.Jobs.Issue22
                 Riders.AskFriend("ben@example.com", "ben-rides-2", "rider-anna");
             });
 
-            var lines = player.Run(TimeSpan.FromSeconds(300), Riders.AnnaOnDashboard().Concat(new[]
+            var lines = Riders.AnnaOnDashboard(player, new[]
             {
                 "click Notifications/Background", "wait 2", "show",
                 // Dan rode this morning and is offline now: there is no ride to join.
                 "click primaryButton#2", "wait 2", "show", "click closeButton", "wait 8", "show", "click Accept_button", "wait 2", "quit"
-            }).ToArray());
+            });
             ben.Wait();
 
             Assert.Contains(lines, l => l.EndsWith("PLAYER show   \"Carla is riding Lakeside Loop right now\""));

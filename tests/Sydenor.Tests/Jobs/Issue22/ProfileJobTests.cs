@@ -13,13 +13,13 @@ namespace Sydenor.Tests.Jobs.Issue22
             using var servers = AppServersProcess.Start();
             using var player = new PlayerRun();
 
-            var lines = player.Run(TimeSpan.FromSeconds(300), Riders.AnnaOnDashboard().Concat(new[]
+            var lines = Riders.AnnaOnDashboard(player, new[]
             {
                 "click MenuButton", "click UserMenuProfileLabelButton", "wait 3", "show",
                 "click WeightItem", "type EditField 500", "click SaveButton", "show",
                 "type WeightItem/EditField 64", "click WeightItem/SaveButton", "wait 1", "show",
                 "click ShowMoreButton", "wait 2", "show", "quit"
-            }).ToArray());
+            });
 
             var profile = lines.SkipWhile(l => !l.EndsWith("PLAYER > click UserMenuProfileLabelButton")).TakeWhile(l => !l.EndsWith("PLAYER > click WeightItem")).ToList();
             Assert.Contains(profile, l => l.EndsWith("PLAYER show   \"112.40 km\""));

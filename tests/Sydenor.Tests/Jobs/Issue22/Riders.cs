@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
@@ -5,6 +6,7 @@ using System.Net.Http.Headers;
 using System.Text;
 using System.Text.Json;
 using Sydenor.Tests.Support;
+using Xunit;
 
 namespace Sydenor.Tests.Jobs.Issue22
 {
@@ -15,10 +17,19 @@ namespace Sydenor.Tests.Jobs.Issue22
     internal static class Riders
     {
         /// <summary>
-        /// Anna's typed login from a first start, past the start-up screens (trainer check, tutorial) to the dashboard.
+        /// Runs the player from Anna's typed login at a first start, past the start-up screens (trainer check, tutorial), each
+        /// closed once it shows, then the commands on the dashboard.
         /// </summary>
-        public static IEnumerable<string> AnnaOnDashboard() =>
-            PlayerRun.LogIn("anna@example.com", "anna-rides-1").Concat(new[] { "wait 4", "click CloseButton", "click closeTutorialButton", "wait 1" });
+        public static List<string> AnnaOnDashboard(PlayerRun player, params string[] commands) => player.Run(TimeSpan.FromSeconds(300), send =>
+        {
+            foreach (var command in PlayerRun.LogIn("anna@example.com", "anna-rides-1")) send(command);
+            foreach (var (screen, close) in new[] { ("AutoscanCheckScreenDesktop", "click CloseButton"), ("NewUserTutorialDesktopScreen", "click closeTutorialButton") })
+            {
+                Assert.True(player.WaitForLine(l => l.EndsWith("PLAYER screens: DashboardContentScreen > " + screen), TimeSpan.FromSeconds(90)), screen);
+                send(close);
+            }
+            foreach (var command in commands) send(command);
+        });
 
         public static void AskFriend(string email, string password, string toFirebaseUid)
         {
