@@ -6,8 +6,8 @@ using Xunit;
 namespace Sydenor.Tests.Jobs.Issue21
 {
     /// <summary>
-    /// The Challenges tab: a monthly challenge joined and left, the long-term challenge joined, the trial challenge's tasks,
-    /// and a ride toward a route challenge, up to the sensors the ride needs.
+    /// The Challenges tab: a monthly challenge joined and left (a first Leave cancelled), the long-term challenge joined, the
+    /// trial challenge's tasks, and a ride toward a route challenge, up to the device licence.
     /// </summary>
     public class ChallengeJobTests
     {
@@ -20,10 +20,11 @@ namespace Sydenor.Tests.Jobs.Issue21
             var lines = player.Run(TimeSpan.FromSeconds(240), EventDetailJobTests.LogIn.Concat(new[]
             {
                 "click ChallengeButton", "wait 3", "click Item-3", "wait 3", "click JoinButton", "wait 4", "show",
+                "click LeaveButton", "wait 1", "click CHALLENGELEAVEDIALOGCANCEL", "wait 1",
                 "click LeaveButton", "wait 1", "click CHALLENGEDETAILBUTTONSLEAVECHALLENGEBUTTON", "wait 4", "show", "click BackButton", "wait 2",
                 "click Item-1", "wait 4", "click joinButton", "wait 4", "show", "click menuback_0", "wait 2",
                 "click Item-2", "wait 4", "show", "click menuback_0", "wait 2",
-                "click Item-4", "wait 3", "click JoinButton", "wait 4", "click RideNextButton", "wait 3", "quit"
+                "click Item-4", "wait 3", "click JoinButton", "wait 4", "click RideNextButton", "wait 12", "click saveAndCloseButton", "wait 3", "quit"
             }).ToArray());
 
             var all = string.Join(Environment.NewLine, lines);
@@ -41,13 +42,16 @@ namespace Sydenor.Tests.Jobs.Issue21
             var trial = Between("> click Item-2", "> click Item-4");
             Assert.Contains(trial, l => l.Contains("\"Ride any route for 20 minutes.\""));
             Assert.Contains(trial, l => l.Contains("[click] rideNextButton"));
-            // Riding toward the route challenge starts a training, which first looks for the sensors.
-            Assert.Contains(lines.SkipWhile(l => !l.Contains("> click RideNextButton")),
-                l => l.Contains("PLAYER screens: DashboardContentScreen > DetailContentScreen > AutoscanScreen"));
+            // Riding toward the route challenge starts a training, which first looks for the sensors, then stops at the
+            // device licence, which the stand-in refuses the unpaid rider.
+            var ride = lines.SkipWhile(l => !l.Contains("> click RideNextButton")).ToList();
+            Assert.Contains(ride, l => l.Contains("PLAYER screens: DashboardContentScreen > DetailContentScreen > AutoscanScreen"));
+            Assert.Contains(ride, l => l.Contains("Error during training enter [Err: \"SubscriptionDeviceNotAllowed\"]"));
 
             var server = servers.Lines.ToList();
             Assert.True(server.Any(l => l.EndsWith("bff POST /arapp-bff/challenges/ch-200km/registration 204")), all);
-            Assert.Contains(server, l => l.EndsWith("bff DELETE /arapp-bff/challenges/ch-200km/registration 204"));
+            // The first Leave is cancelled in its dialog: one leave only.
+            Assert.Single(server, l => l.EndsWith("bff DELETE /arapp-bff/challenges/ch-200km/registration 204"));
             Assert.Contains(server, l => l.EndsWith("bff POST /arapp-bff/challenges/ltc-alps/registration 204"));
             Assert.Contains(server, l => l.EndsWith("bff POST /arapp-bff/challenges/ch-loops/registration 204"));
         }

@@ -7,7 +7,7 @@ namespace Sydenor.Tests.Jobs.Issue21
 {
     /// <summary>
     /// The global challenge: Anna reads its description and joins; Ben, who finished its first stage, gets the stage's
-    /// reward when he starts the app.
+    /// reward when he starts the app, after his other start-up screens (the reverse trial, today's plan).
     /// </summary>
     public class GlobalChallengeJobTests
     {
@@ -35,7 +35,8 @@ namespace Sydenor.Tests.Jobs.Issue21
 
             using var ben = new PlayerRun();
             var benLines = ben.Run(TimeSpan.FromSeconds(120), PlayerRun.LogIn("ben@example.com", "ben-rides-2")
-                .Concat(new[] { "wait 5", "click CloseButton", "wait 2", "click closeTutorialButton", "wait 3", "show", "quit" }).ToArray());
+                .Concat(new[] { "wait 5", "click CloseButton", "wait 2", "click closeTutorialButton", "wait 3", "click closeButton", "wait 2",
+                    "click CloseButton", "wait 3", "show", "quit" }).ToArray());
 
             var reward = benLines.FindIndex(l => l.Contains("PLAYER show GlobalChallengeCompletionScreen"));
             Assert.True(reward >= 0, string.Join(Environment.NewLine, benLines));
