@@ -6,40 +6,47 @@ using Xunit;
 namespace Sydenor.Tests.Jobs.Issue21
 {
     /// <summary>
-    /// The Challenges tab: a monthly challenge joined and left (a first Leave cancelled), the long-term challenge joined, the
-    /// trial challenge's tasks, and a ride toward a route challenge, up to the device licence.
+    /// The long-term challenge offered at a stage route's Start and joined on its page; on the Challenges tab a monthly
+    /// challenge joined and left (a first Leave cancelled), the trial challenge's tasks, and a ride toward a route challenge,
+    /// up to the device licence.
     /// </summary>
     public class ChallengeJobTests
     {
         [Fact]
-        public void A_rider_joins_and_leaves_a_challenge_joins_the_long_term_one_sees_the_trial_tasks_and_rides_toward_a_challenge()
+        public void A_rider_joins_the_long_term_challenge_from_a_stage_joins_and_leaves_a_challenge_sees_the_trial_tasks_and_rides_toward_one()
         {
             using var servers = AppServersProcess.Start();
             using var player = new PlayerRun();
 
             var lines = player.Run(TimeSpan.FromSeconds(240), EventDetailJobTests.LogIn.Concat(new[]
             {
+                "click Item-2", "wait 3", "click Start", "wait 2", "show", "click JoinButton", "wait 4", "click joinButton", "wait 4", "show",
+                "click menuback_0", "wait 1", "click BackButton", "wait 2",
                 "click ChallengeButton", "wait 3", "click Item-3", "wait 3", "click JoinButton", "wait 4", "show",
                 "click LeaveButton", "wait 1", "click CHALLENGELEAVEDIALOGCANCEL", "wait 1",
                 "click LeaveButton", "wait 1", "click CHALLENGEDETAILBUTTONSLEAVECHALLENGEBUTTON", "wait 4", "show", "click BackButton", "wait 2",
-                "click Item-1", "wait 4", "click joinButton", "wait 4", "show", "click menuback_0", "wait 2",
                 "click Item-2", "wait 4", "show", "click menuback_0", "wait 2",
                 "click Item-4", "wait 3", "click JoinButton", "wait 4", "click RideNextButton", "wait 12", "click saveAndCloseButton", "wait 3", "quit"
             }).ToArray());
 
             var all = string.Join(Environment.NewLine, lines);
             string[] Between(string from, string to) => lines.SkipWhile(l => !l.Contains(from)).TakeWhile(l => !l.Contains(to)).ToArray();
-            // Joined: the tag and one more rider; left: the count back and the join button again.
-            var joined = Between("> click JoinButton", "> click LeaveButton");
-            Assert.Contains(joined, l => l.Contains("\"JOINEDTAG\""));
-            Assert.Contains(joined, l => l.Contains("\"49\""));
-            var left = Between("LEAVECHALLENGEBUTTON", "> click BackButton");
-            Assert.Contains(left, l => l.Contains("\"48\""));
-            Assert.Contains(left, l => l.Contains("[click] JoinButton"));
+            // The Harbour Sprint is a stage of the long-term challenge: its Start offers the challenge, whose page joins it.
+            var offer = Between("> click Start", "> click JoinButton");
+            Assert.True(offer.Any(l => l.Contains("\"LongTermChallengeDialogTitle\"")), all);
+            Assert.Contains(offer, l => l.Contains("\"YEAR IN THE ALPS\""));
             var longTerm = Between("> click joinButton", "> click menuback_0");
             Assert.Contains(longTerm, l => l.Contains("\"JoinedTag\""));
             Assert.Contains(longTerm, l => l.Contains("\"831\""));
-            var trial = Between("> click Item-2", "> click Item-4");
+            // Joined: the tag and one more rider; left: the count back and the join button again.
+            var joined = Between("> click Item-3", "> click LeaveButton");
+            Assert.Contains(joined, l => l.Contains("\"JOINEDTAG\""));
+            Assert.Contains(joined, l => l.Contains("\"49\""));
+            var left = Between("> click CHALLENGEDETAILBUTTONSLEAVECHALLENGEBUTTON", "> click BackButton");
+            Assert.Contains(left, l => l.Contains("\"48\""));
+            Assert.Contains(left, l => l.Contains("[click] JoinButton"));
+            var trial = lines.SkipWhile(l => !l.Contains("> click CHALLENGEDETAILBUTTONSLEAVECHALLENGEBUTTON")).SkipWhile(l => !l.Contains("> click Item-2"))
+                .TakeWhile(l => !l.Contains("> click Item-4")).ToList();
             Assert.Contains(trial, l => l.Contains("\"Ride any route for 20 minutes.\""));
             Assert.Contains(trial, l => l.Contains("[click] rideNextButton"));
             // Riding toward the route challenge starts a training, which first looks for the sensors, then stops at the
