@@ -6,8 +6,8 @@ using Xunit;
 namespace Sydenor.Tests.Jobs.Issue21
 {
     /// <summary>
-    /// Ben's two invitations on the Events tab: one accepted (the rider is registered and lands on the event's page), one
-    /// declined (it leaves the tab).
+    /// Ben's two invitations on the Events tab: one to a private event accepted (a wrong passphrase first; the rider is
+    /// registered and lands on the event's page), one declined (it leaves the tab).
     /// </summary>
     public class EventInvitationJobTests
     {
@@ -19,14 +19,17 @@ namespace Sydenor.Tests.Jobs.Issue21
 
             var lines = player.Run(TimeSpan.FromSeconds(180), EventDetailJobTests.LogIn.Concat(new[]
             {
-                "click EventsButton", "wait 3", "click Item-3", "wait 3", "click Accept", "wait 4", "show",
+                "click EventsButton", "wait 3", "click Item-3", "wait 3", "click Accept", "wait 1", "type PasswordField uphill", "click ConfirmButton",
+                "wait 2", "click Accept", "wait 1", "type PasswordField hills-7", "click ConfirmButton", "wait 4", "show",
                 "click BackButton", "wait 3", "click Item-3", "wait 3", "click Reject", "wait 4", "show", "quit"
             }).ToArray());
 
             var all = string.Join(Environment.NewLine, lines);
-            var accepted = lines.FindIndex(l => l.Contains("> click Accept"));
+            // The invited event is private: a wrong passphrase first, then the right one.
+            var wrong = lines.FindIndex(l => l.Contains("Event registration API error 401: Wrong password entered."));
+            var accepted = lines.FindIndex(wrong + 1, l => l.Contains("> click Accept"));
             var rejected = lines.FindIndex(l => l.Contains("> click Reject"));
-            Assert.True(accepted >= 0 && rejected > accepted, all);
+            Assert.True(wrong >= 0 && accepted > wrong && rejected > accepted, all);
             // The invitation's page gives way to the event's own, where the rider is registered.
             var eventPage = lines.Skip(accepted).Take(rejected - accepted).ToList();
             Assert.Contains(eventPage, l => l.Contains("\"HILL REPEATS WITH BEN\""));
@@ -39,6 +42,7 @@ namespace Sydenor.Tests.Jobs.Issue21
             Assert.DoesNotContain(tab, l => l.Contains("\"RECOVERY SPIN\"") || l.Contains("\"HILL REPEATS WITH BEN\""));
 
             var server = servers.Lines.ToList();
+            Assert.Contains(server, l => l.EndsWith("bff POST /arapp-bff/events/ev-hills/registration 400"));
             Assert.Contains(server, l => l.EndsWith("bff POST /arapp-bff/events/ev-hills/registration 200"));
             Assert.Contains(server, l => l.EndsWith("bff POST /arapp-bff/events/invitations/inv-recovery/reject 200"));
         }
