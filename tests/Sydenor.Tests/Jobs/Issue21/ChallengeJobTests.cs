@@ -20,7 +20,7 @@ namespace Sydenor.Tests.Jobs.Issue21
 
             var lines = player.Run(TimeSpan.FromSeconds(240), EventDetailJobTests.LogIn.Concat(new[]
             {
-                "click Item-2", "wait 3", "click Start", "wait 2", "show", "click JoinButton", "wait 4", "click joinButton", "wait 4", "show",
+                "click Item-0", "wait 3", "click Start", "wait 2", "show", "click JoinButton", "wait 4", "click joinButton", "wait 4", "show",
                 "click menuback_0", "wait 1", "click BackButton", "wait 2",
                 "click ChallengeButton", "wait 3", "click Item-3", "wait 3", "click JoinButton", "wait 4", "show",
                 "click LeaveButton", "wait 1", "click CHALLENGELEAVEDIALOGCANCEL", "wait 1",
@@ -31,7 +31,7 @@ namespace Sydenor.Tests.Jobs.Issue21
 
             var all = string.Join(Environment.NewLine, lines);
             string[] Between(string from, string to) => lines.SkipWhile(l => !l.Contains(from)).TakeWhile(l => !l.Contains(to)).ToArray();
-            // The Harbour Sprint is a stage of the long-term challenge: its Start offers the challenge, whose page joins it.
+            // The Lakeside Loop is a stage of the long-term challenge: its Start offers the challenge, whose page joins it.
             var offer = Between("> click Start", "> click JoinButton");
             Assert.True(offer.Any(l => l.Contains("\"LongTermChallengeDialogTitle\"")), all);
             Assert.Contains(offer, l => l.Contains("\"YEAR IN THE ALPS\""));
