@@ -52,6 +52,13 @@ namespace Sydenor.Tests
         }
 
         /// <summary>
+        /// The engine stand-in's data folder of this test process, before any test touches the app: AppConfig keeps the
+        /// settings files' paths of the first data folder it sees, and the stand-in's default folder holds no sydenor.ini.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void UseAppData() => Environment.SetEnvironmentVariable("SYDENOR_DATA", NewAppDataFolder());
+
+        /// <summary>
         /// A fresh copy of the start program's data folder (player/data), for an app run.
         /// </summary>
         public static string NewAppDataFolder() => CopyFolder(Path.Combine(AppContext.BaseDirectory, "player-data"), "sydenor-app-");

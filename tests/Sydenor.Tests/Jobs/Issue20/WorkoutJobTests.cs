@@ -85,7 +85,8 @@ namespace Sydenor.Tests.Jobs.Issue20
             }
 
             using var ben = new PlayerRun();
-            var start = Run(ben, "ben", "show");
+            // Ben is in his reverse trial: its screen comes first in the start-up queue, then the rides planned for today.
+            var start = Run(ben, "ben", "click closeButton", "wait 2", "show");
 
             var planned = Shown(start, 0);
             Assert.True(planned.Any(l => l.Contains("show PlannedCalendarEntriesScreen")) && planned.Any(l => l.Contains("\"ENDURANCE HOUR\"")), Dump(start));
