@@ -28,10 +28,21 @@ namespace Sydenor.Tests.Jobs.Issue19
                 PlayerRun.LogIn("anna@example.com", "anna-rides-1").Concat(StartupScreensClosed).Concat(commands).Append("quit").ToArray());
             Server = servers.Lines.ToList();
             Shows = new List<List<string>>();
-            foreach (var line in Lines.Where(l => l.Contains(" PLAYER show")))
+            // Under an overlay screen (the ride settings) a show prints the screens below it too: only the top one counts here.
+            bool screenShown = false, below = false;
+            foreach (var line in Lines)
             {
-                if (line.Contains(" PLAYER show ") && !line.Contains(" PLAYER show  ")) Shows.Add(new List<string>());
-                Shows.LastOrDefault()?.Add(line);
+                if (line.EndsWith("PLAYER > show")) screenShown = below = false;
+                if (!line.Contains(" PLAYER show")) continue;
+                if (line.Contains(" PLAYER show ") && !line.Contains(" PLAYER show  "))
+                {
+                    var toast = line.EndsWith(" PLAYER show toast");
+                    below = !toast && screenShown;
+                    screenShown |= !toast;
+                    if (!below) Shows.Add(new List<string>());
+                }
+
+                if (!below) Shows.LastOrDefault()?.Add(line);
             }
         }
 
