@@ -140,18 +140,21 @@ namespace Sydenor.Tests.Jobs.Issue18
         }
 
         /// <summary>
-        /// Each show's lines, joined, from the top screen's name on (its toasts too).
+        /// Each show's lines, joined, from the top screen's name on (under an overlay screen the screens below it, and the toasts too).
         /// </summary>
         internal static List<string> Shows(List<string> lines)
         {
             var shows = new List<string>();
+            var asked = false;
             foreach (var line in lines)
             {
+                if (line.EndsWith("PLAYER > show")) asked = true;
                 var at = line.IndexOf("PLAYER show ", StringComparison.Ordinal);
                 if (at < 0) continue;
                 var text = line.Substring(at + 12);
-                if (!text.StartsWith(" ") && text != "toast") shows.Add(text);
+                if (asked && !text.StartsWith(" ") && text != "toast") shows.Add(text);
                 else shows[^1] += "\n" + text;
+                asked = false;
             }
 
             return shows;
