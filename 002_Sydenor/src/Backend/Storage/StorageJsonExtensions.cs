@@ -31,9 +31,12 @@ namespace Sydenor.Backend.Storage
             }
         }
 
+        /// <summary>
+        /// Written as the data's own type, so data handed on under an interface (IActivityData) keeps all its members.
+        /// </summary>
         public static void SaveJson<T>(this IStorageManager storage, string key, T data, Action<JsonSerializerOptions> configure = null)
         {
-            storage.SaveString(key, JsonSerializer.Serialize(data, CreateOptions(configure)));
+            storage.SaveString(key, JsonSerializer.Serialize(data, data?.GetType() ?? typeof(T), CreateOptions(configure)));
         }
     }
 }

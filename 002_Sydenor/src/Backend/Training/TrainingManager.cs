@@ -140,6 +140,8 @@ namespace Sydenor.Backend.Training
         {
             var user = userProfileManager.GetUser();
             var zones = userProfileManager.GetUserZones();
+            // The activity made of the ride, and the stored copy it is uploaded again from, belong to this user.
+            rider.FirebaseUid = user.FirebaseUid;
             rider.FtpSource = user.FtpSource;
             rider.MaxHeartRate = user.MaxHeartRate;
             rider.Age = user.Age;

@@ -67,6 +67,45 @@ namespace Sydenor.Tests.Jobs.Issue20
         }
 
         [Fact]
+        public void An_upload_refused_while_the_server_is_down_shows_its_error_and_try_again_uploads_the_stored_activity()
+        {
+            var servers = AppServersProcess.Start();
+            using var player = new PlayerRun();
+            try
+            {
+                var lines = player.Run(TimeSpan.FromSeconds(240), send =>
+                {
+                    foreach (var command in PlayerRun.LogIn("cleo@example.com", "cleo-rides-3").Concat(new[]
+                             {
+                                 "wait 4", "click acceptButton", "click CloseButton", "wait 2", "click StartRide", "wait 12", "click saveAndCloseButton",
+                                 "wait 5", "click StartButton", "wait 20", "click MenuButton", "key Escape", "wait 15", "click PauseButton",
+                                 "click EndButton", "click LEAVE"
+                             })) send(command);
+                    // The server goes away before the ride is finished: the upload is refused, and the summary offers to try again.
+                    Assert.True(player.WaitForLine(l => l.EndsWith("PLAYER > click LEAVE"), TimeSpan.FromSeconds(150)));
+                    servers.Dispose();
+                    servers = null;
+                    foreach (var command in new[] { "click FinishButton", "wait 3", "click CloseButton", "click Star4", "click CloseButton", "wait 5", "show" })
+                        send(command);
+                    Assert.True(player.WaitForLine(l => l.EndsWith("PLAYER > show"), TimeSpan.FromSeconds(60)));
+                    servers = AppServersProcess.Start();
+                    foreach (var command in new[] { "click ActionButton", "wait 5", "quit" }) send(command);
+                });
+
+                Assert.Contains(lines, l => l.Contains("Activity upload failed") && l.Contains("Connection refused"));
+                var summary = Shown(lines, 0);
+                Assert.True(summary.Any(l => l.EndsWith("\"ActivitySummaryUploadErrorLabel\"")) &&
+                            summary.Any(l => l.EndsWith("\"ACTIVITYSUMMARYUPLOADTRYAGAINBUTTON\"")), Dump(lines));
+                // Try again uploads the activity the app kept on disk, to the server that is back.
+                Assert.Contains(servers.Lines, l => l.Contains("bff PUT /arapp-bff/uploads/") && l.EndsWith(" 200"));
+            }
+            finally
+            {
+                servers?.Dispose();
+            }
+        }
+
+        [Fact]
         public void In_the_ride_the_riders_list_shows_the_rider_and_the_ride_screen_is_customised_and_saved()
         {
             using var servers = AppServersProcess.Start();

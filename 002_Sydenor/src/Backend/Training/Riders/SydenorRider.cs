@@ -23,7 +23,7 @@ namespace Sydenor.Backend.Training.Riders
             PhysicalModel = new RiderPhysics(Weight, BikePhysicalModel);
         }
 
-        public string FirebaseUid { get; protected set; }
+        public string FirebaseUid { get; internal set; }
         public string Username { get; protected set; }
         public abstract string NameShort { get; }
         public abstract string NameLong { get; }
