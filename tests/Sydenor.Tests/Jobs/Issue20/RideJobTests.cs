@@ -106,15 +106,23 @@ namespace Sydenor.Tests.Jobs.Issue20
         }
 
         [Fact]
-        public void In_the_ride_the_riders_list_shows_the_rider_and_the_ride_screen_is_customised_and_saved()
+        public void In_the_ride_the_riders_list_shows_the_rider_a_snapshot_reaches_the_renderer_and_the_ride_screen_is_customised_and_saved()
         {
             using var servers = AppServersProcess.Start();
             using var player = new PlayerRun();
+            // After the kudos click, the companion app asks for a snapshot.
+            var snapshot = Task.Run(() =>
+            {
+                if (!player.WaitForLine(l => l.EndsWith("PLAYER > click KudosSimpleButtonWidget"), TimeSpan.FromSeconds(150))) return;
+                using var client = new HttpClient();
+                client.PostAsync("http://127.0.0.1:5011/control/CompAppAction?user=rider-cleo",
+                    new StringContent("[\"TakeSnapshot\",\"\"]", Encoding.UTF8)).Result.EnsureSuccessStatusCode();
+            });
 
             var lines = player.Run(TimeSpan.FromSeconds(200), PlayerRun.LogIn("cleo@example.com", "cleo-rides-3").Concat(new[]
             {
                 "wait 4", "click acceptButton", "click CloseButton", "wait 2", "click StartRide", "wait 12", "click saveAndCloseButton",
-                "wait 5", "click StartButton", "wait 18", "click MenuButton", "click Customize", "click ClimbWidget", "show", "click Pause/Toggle",
+                "wait 5", "click StartButton", "wait 18", "click KudosSimpleButtonWidget", "wait 3", "click MenuButton", "click Customize", "click ClimbWidget", "show", "click Pause/Toggle",
                 "click DoneButton", "click DoneButton", "click CloseButton", "show", "quit"
             }).ToArray());
 
@@ -124,6 +132,10 @@ namespace Sydenor.Tests.Jobs.Issue20
             // The setting changed is saved to the user's data store at once; the ride goes on with the riders list.
             var toggled = lines.First(l => l.EndsWith("PLAYER > click Pause/Toggle"))[..12];
             Assert.Contains(servers.Lines, l => l.EndsWith("bff PUT /arapp-bff/user/data-store 204") && string.CompareOrdinal(l[..12], toggled) > 0);
+            snapshot.Wait();
+            // The snapshot is taken up to the renderer stand-in, which gives no picture; a kudos with nobody to send it to sends nothing.
+            Assert.Contains(lines, l => l.Contains("ScreenshotMaker: Capturing screenshot"));
+            Assert.DoesNotContain(servers.Lines, l => l.Contains("kudos", StringComparison.OrdinalIgnoreCase));
             var ride = Shown(lines, 1);
             Assert.True(ride.Any(l => l.EndsWith("PLAYER show RouteTrainingScreen")) && ride.Any(l => l.EndsWith("\"RIDESCREENNUMBEROFRIDERS\"")) &&
                         ride.Any(l => l.EndsWith("\"Cleo\"")), Dump(lines));
