@@ -50,16 +50,18 @@ namespace Sydenor.Tests.Jobs.Issue20
         }
 
         [Fact]
-        public void A_workout_file_is_imported_and_saved_and_a_file_with_no_workout_is_refused()
+        public void A_workout_is_created_on_the_portal_a_file_imported_and_saved_and_a_file_with_no_workout_refused()
         {
             using var servers = AppServersProcess.Start();
             using var player = new PlayerRun();
             var files = Path.Combine(AppContext.BaseDirectory, "Jobs", "Issue20");
 
-            var lines = Run(player, "anna", "click ButtonImport", "wait 1", "pick " + Path.Combine(files, "shopping-list.erg"),
+            var lines = Run(player, "anna", "click ButtonCreate", "wait 1", "click ButtonImport", "wait 1", "pick " + Path.Combine(files, "shopping-list.erg"),
                 "wait 1", "show", "click ButtonImport", "pick " + Path.Combine(files, "over-unders.zwo"), "wait 1", "show",
                 "type TitleField Over-unders 3x4", "click UploadButton", "wait 2", "show");
 
+            // Create opens the riders' portal's workout editor in the browser, signed in with a one-time code.
+            Assert.Contains(lines, l => l.Contains("PLAYER opens URL ") && l.EndsWith("redirect=%2Fworkouts%2Fcreate"));
             Assert.Contains(Shown(lines, 0), l => l.Contains("\"WorkoutImportFailedInvalidFile\""));
             Assert.Contains(Shown(lines, 1), l => l.Contains("[type] TitleField \"Over-unders\""));
             var saved = Shown(lines, 2);
