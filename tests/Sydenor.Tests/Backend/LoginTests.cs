@@ -51,8 +51,9 @@ namespace Sydenor.Tests.Backend
         private static T Run<T>(Func<Task<T>> call)
         {
             var task = Task.Run(call);
-            UnityEngine.Player.Run(() => task.IsCompleted);
-            return task.GetAwaiter().GetResult();
+            var end = DateTime.UtcNow.AddMinutes(2);
+            UnityEngine.Player.Run(() => task.IsCompleted || DateTime.UtcNow > end);
+            return task.IsCompleted ? task.GetAwaiter().GetResult() : throw new TimeoutException("The call did not end in two minutes");
         }
     }
 }
