@@ -139,6 +139,8 @@ namespace Sydenor.Tests.Jobs.Issue20
             var ride = Shown(lines, 1);
             Assert.True(ride.Any(l => l.EndsWith("PLAYER show RouteTrainingScreen")) && ride.Any(l => l.EndsWith("\"RIDESCREENNUMBEROFRIDERS\"")) &&
                         ride.Any(l => l.EndsWith("\"Cleo\"")), Dump(lines));
+            // The pause toggled off in the tutorial ride's customisation hides the ride screen's Pause button.
+            Assert.DoesNotContain(ride, l => l.Contains("[click] PauseButton"));
         }
 
         [Fact]

@@ -331,6 +331,7 @@ namespace Sydenor.UI.UIToolkit.Training.Climb
 
 		void ICustomizableMock.MockInit(RideScreenVariant variant)
 		{
+			rideScreenVariant = variant;
 			route = CustomizationMockDataStore.Route;
 			var distance = (float)route.RouteOverview.DistanceMeters;
 			routeNameLabel.text = I18n.Get("ClimbWidgetRouteNamePlaceholder");
