@@ -109,6 +109,10 @@ namespace Sydenor.Player
             var bikeLoader = new GameObject("BikeLoaderPrefab", typeof(RectTransform));
             bikeLoader.transform.SetParent(prefabs.transform, false);
             Resources.AddPrefab("AnimatedObjects/Loading Icon/BikeLoaderPrefab", bikeLoader);
+            // A map ride's view instantiates its light (art): a blank placeholder here.
+            var mapLight = new GameObject("MapLight");
+            mapLight.transform.SetParent(prefabs.transform, false);
+            Resources.AddPrefab("MapView/MapLight", mapLight);
             ui.SetActive(true);
 
             // The debug bar the scene holds; UIController sets it up in a debug build with ShowDebugBar. Its views are

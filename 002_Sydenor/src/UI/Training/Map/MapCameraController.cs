@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using CesiumForUnity;
+using NLog;
+using PeldaRia.Logging;
 using Sydenor.Backend.Route.Model;
 using UnityEngine;
 
@@ -11,6 +13,8 @@ namespace Sydenor.UI.Training.Map
     /// </summary>
     public class MapCameraController : MonoBehaviour
     {
+        private static readonly ILogger Log = SydenorLogger.GetLogger();
+
         private const float ZoomStep = 1.5f;
         private const float MinElevation = 50f;
         private const float MaxElevation = 5000f;
@@ -33,6 +37,7 @@ namespace Sydenor.UI.Training.Map
         public void ZoomCamera(bool zoomIn)
         {
             elevation = Mathf.Clamp(zoomIn ? elevation / ZoomStep : elevation * ZoomStep, MinElevation, MaxElevation);
+            Log.Debug("Map zoom {Direction}: camera {Elevation:0.#} m above the rider", zoomIn ? "in" : "out", elevation);
         }
 
         public void SetCameraPosition(double longitude, double latitude, double altitude)
