@@ -45,7 +45,7 @@ namespace Sydenor.Tests.Backend.Device
         {
             Assert.Equal(DeviceAdapterState.On, adapter.State);
             Assert.True(adapter.StartScan());
-            Wait(() => found.Count >= 4);
+            Wait(() => new[] { "Stand-in HRM", "Stand-in Power", "Stand-in Speed Cadence", "Stand-in Trainer" }.All(found.ContainsKey));
 
             Assert.Equal(DeviceSourceType.HeartRate, found["Stand-in HRM"].SupportedSourceTypes);
             Assert.Equal(DeviceSourceType.CyclingPower | DeviceSourceType.CyclingCadence, found["Stand-in Power"].SupportedSourceTypes);
