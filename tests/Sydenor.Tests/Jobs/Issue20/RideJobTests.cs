@@ -27,15 +27,16 @@ namespace Sydenor.Tests.Jobs.Issue20
         {
             using var servers = AppServersProcess.Start();
             using var player = new PlayerRun();
-            // Once the activity is stored, the server tells the app it is processed (its id is the upload's).
+            // Once the activity is stored, the server tells the app it is processed (its id is the upload's); what was PUT is read back.
             var processed = Task.Run(() =>
             {
                 var upload = "bff PUT /arapp-bff/uploads/";
-                if (!servers.WaitForLine(l => l.Contains(upload), TimeSpan.FromSeconds(240))) return;
+                if (!servers.WaitForLine(l => l.Contains(upload), TimeSpan.FromSeconds(240))) return null;
                 var id = servers.Lines.First(l => l.Contains(upload)).Split(upload)[1].Split(' ')[0];
                 using var client = new HttpClient();
                 client.PostAsync("http://127.0.0.1:5012/control/EntityUpdate?user=rider-cleo",
                     new StringContent($"[{{\"name\":\"activity-created\",\"itemId\":\"{id}\",\"firebaseUid\":\"rider-cleo\"}}]", Encoding.UTF8)).Result.EnsureSuccessStatusCode();
+                return client.GetStringAsync($"http://127.0.0.1:5004/arapp-bff/uploads/{id}").Result;
             });
 
             var lines = player.Run(TimeSpan.FromSeconds(240), PlayerRun.LogIn("cleo@example.com", "cleo-rides-3").Concat(new[]
@@ -63,7 +64,17 @@ namespace Sydenor.Tests.Jobs.Issue20
             var summary = Shown(lines, 3);
             Assert.True(summary.Any(l => l.EndsWith("PLAYER show ActivitySummaryScreen")) && summary.Any(l => l.EndsWith("\"LAKESIDE LOOP\"")) &&
                         summary.Any(l => l.EndsWith("\"149\"")) && summary.Any(l => l.EndsWith("\"ActivitySummaryUploadSuccessLabel\"")), Dump(lines));
+            // The heart rate and cadence the strap and the trainer gave: their averages (not "-") and the time in heart-rate zones.
+            var bpm = summary.FindIndex(l => l.EndsWith("\"bpm\""));
+            var rpm = summary.FindIndex(l => l.EndsWith("\"rpm\""));
+            Assert.True(bpm > 0 && rpm > bpm && int.TryParse(summary[bpm - 1].Split('"')[^2], out _) && int.TryParse(summary[rpm - 1].Split('"')[^2], out _) &&
+                        summary.Skip(bpm).Take(rpm - bpm).Any(l => l.EndsWith("%\"") && !l.EndsWith("\"0%\"")), Dump(lines));
             Assert.Contains(servers.Lines, l => l.Contains("bff PUT /arapp-bff/uploads/") && l.EndsWith(" 200"));
+            // The uploaded activity holds both series, a reading a second.
+            var series = System.Text.Json.JsonDocument.Parse(processed.Result).RootElement.GetProperty("timeseries");
+            foreach (var name in new[] { "HeartRate", "Cadence" })
+                Assert.True(series.TryGetProperty(name, out var values) && values.GetArrayLength() == series.GetProperty("Power").GetArrayLength() &&
+                            values.EnumerateArray().Any(v => v.ValueKind == System.Text.Json.JsonValueKind.Number && v.GetDouble() > 0), series.ToString());
         }
 
         [Fact]

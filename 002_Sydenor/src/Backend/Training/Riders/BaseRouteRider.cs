@@ -124,6 +124,9 @@ namespace Sydenor.Backend.Training.Riders
                 AddSample(SydenorAttribute.Power, Power);
                 AddSample(SydenorAttribute.Speed, Speed);
                 AddSample(SydenorAttribute.Distance, ActivityDistance);
+                // What the rider's sensors read now; NaN (no reading) keeps the second's place.
+                AddSample(SydenorAttribute.HeartRate, GetCurrentValue(SydenorAttribute.HeartRate));
+                AddSample(SydenorAttribute.Cadence, GetCurrentValue(SydenorAttribute.Cadence));
                 OnSample();
             }
         }
