@@ -129,9 +129,7 @@ namespace Sydenor.UI.Notification
                     primaryButton.Hidden = false;
                     primaryButton.Text = primaryAction.Text;
                     primaryButton.SetPreferredSize();
-                    // The handler is added with +=, so each call to Set on the same view adds
-                    // another handler to the button.
-                    primaryButton.Action += () => OnActionPress(notificationId, primaryAction).AsyncCall();
+                    primaryButton.Action = () => OnActionPress(notificationId, primaryAction).AsyncCall();
                 }
                 else
                 {
@@ -145,7 +143,7 @@ namespace Sydenor.UI.Notification
                     secondaryButton.Hidden = false;
                     secondaryButton.Text = secondaryAction.Text;
                     secondaryButton.SetPreferredSize();
-                    secondaryButton.Action += () => OnActionPress(notificationId, secondaryAction).AsyncCall();
+                    secondaryButton.Action = () => OnActionPress(notificationId, secondaryAction).AsyncCall();
                 }
                 else
                 {
