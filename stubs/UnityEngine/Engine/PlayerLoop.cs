@@ -99,6 +99,8 @@ namespace UnityEngine
         {
             Init();
             if (!sceneLoaded) { sceneLoaded = true; RunInitializers(t => t == RuntimeInitializeLoadType.AfterSceneLoad); }
+            // The host's work between frames (input, as Unity's runs inside a frame's Update) has its Destroy done before Start.
+            RunDestroys();
             var now = (float)clock.Elapsed.TotalSeconds;
             var real = Time.frameCount == 0 ? 0 : Math.Min(now - lastFrameReal, Time.maximumDeltaTime);
             lastFrameReal = now;

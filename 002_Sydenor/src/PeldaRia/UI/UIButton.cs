@@ -46,7 +46,6 @@ namespace PeldaRia.UI
             set
             {
                 Label.Text = value;
-                Label.Active = !string.IsNullOrEmpty(value);
                 NeedsLayoutChildren = true;
             }
         }
