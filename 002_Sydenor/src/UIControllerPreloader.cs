@@ -126,6 +126,8 @@ namespace Sydenor
 
             // The UI controller is added only after the login attempt finishes, whether it
             // succeeded, failed or was skipped.
+            // The first screen is built with the texts: they are loaded while the splash shows.
+            await IoC.Get<Sydenor.Backend.Translation.I18nUpdateManager>().RefreshAsync();
             await CheckAndLoginUser();
             gameObjectToPlaceUIController.AddComponent<UIController>();
 
