@@ -217,6 +217,7 @@ namespace Sydenor.UI.Sys.User
             compAppHub = null;
             serverEventHub = null;
             recommendationManager = null;
+            userUiStartupCoordinator.FinishTutorial();
             userUiStartupCoordinator = null;
             rateboxManager = null;
             rateboxActivityUploadObserver.Dispose();

@@ -216,8 +216,8 @@ namespace Sydenor.UI.Sys.User {
                 return;
             }
 
-            // Stays Busy across the multi-step tutorial and is released only in FinishTutorial; if
-            // TutorialFinished never fires, the queue stalls.
+            // Stays Busy across the multi-step tutorial and is released in FinishTutorial, when
+            // TutorialFinished fires or the user logs out.
             stateMachine.ForceBusy();
             // Unsubscribing first keeps a handler from being attached twice if this runs again.
             tutorialManager.TutorialFinished -= FinishTutorial;
@@ -232,7 +232,11 @@ namespace Sydenor.UI.Sys.User {
             tutorialManager.TryStartNextStepNewUserDashboardTutorial();
         }
 
-        private void FinishTutorial() {
+        /// <summary>
+        /// Also called when the user logs out, so a tutorial left unfinished releases the app state
+        /// and the screen stack.
+        /// </summary>
+        public void FinishTutorial() {
             screenStack.AddressUpdated -= TryShowNextDashboardTutorial;
             tutorialManager.TutorialFinished -= FinishTutorial;
             stateMachine.EaseBusy();
