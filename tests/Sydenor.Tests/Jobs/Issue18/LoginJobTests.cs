@@ -94,10 +94,11 @@ namespace Sydenor.Tests.Jobs.Issue18
             var shows = Shows(lines);
             Assert.True(shows.Count == 3, string.Join(Environment.NewLine, lines));
             // Back from the first page stays there; two pages on, the third shows alone.
-            // The pages are made as the app starts, before or after the texts come from the stand-in.
-            Assert.Matches("LoginOnboardingTitleStepOne|Ride the world", shows[0]);
-            Assert.Matches("LoginOnboardingTitleStepThree|Ride together", shows[1]);
-            Assert.DoesNotMatch("LoginOnboardingTitleStepOne|Ride the world", shows[1]);
+            // The first screen shows the stand-in's texts: the splash loads them before it.
+            Assert.Contains("\"Ride the world\"", shows[0]);
+            Assert.Contains("[click] signInButton\n    \"Log in to Sydenor\"", shows[0]);
+            Assert.Contains("\"Ride together\"", shows[1]);
+            Assert.DoesNotContain("\"Ride the world\"", shows[1]);
             Assert.StartsWith("UnfinishedAccountScreenBase", shows[2]);
             Assert.Contains("\"Set up your profile on the web to start riding.\"", shows[2]);
             var web = lines.FindIndex(l => l.Contains("PLAYER opens URL http://127.0.0.1:5007/subscription/plans"));

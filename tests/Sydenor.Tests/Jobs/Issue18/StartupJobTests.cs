@@ -58,6 +58,9 @@ namespace Sydenor.Tests.Jobs.Issue18
                 Assert.True(shows.Count == 2, string.Join(Environment.NewLine, update));
                 Assert.Contains("\"Please update the app to continue.\"", shows[0]);
                 Assert.StartsWith("UpdateScreen", shows[1]);
+                // The download button shows its text, and the screen opens with no one logged in without an exception.
+                Assert.Contains("[click] downloadButton\n    \"INSTALL\"", shows[1]);
+                Assert.DoesNotContain(update, l => l.Contains("NullReferenceException"));
                 Assert.Contains("\"• First local release.\"", shows[1]);
                 Assert.Contains(servers.Lines, l => l.Contains("sydenor-com GET /download/windows 200"));
                 Assert.Contains(updated, l => l.Contains("UpdateHelper: App version changed for user from \"1.0.0\" to \"1.1.0\""));
@@ -101,10 +104,12 @@ namespace Sydenor.Tests.Jobs.Issue18
             using var servers = AppServersProcess.Start();
             using var player = new PlayerRun();
 
-            // The trainer check and the dashboard tutorial come first on her dashboard.
+            // The trainer check and the dashboard tutorial come first on her dashboard; she logs out while the tutorial goes
+            // on in the menu, and Ben logs in next.
             var lines = player.Run(Bound, LogInAnna.Concat(new[]
             {
-                "wait 4", "click CloseButton", "click closeTutorialButton", "click MenuButton", "click LogoutButton", "show", "quit"
+                "wait 4", "click CloseButton", "wait 2", "click MenuButton", "click LogoutButton", "show",
+                "type EmailInput ben@example.com", "click LoginButton", "type PasswordInput ben-rides-2", "click LoginButton", "wait 4", "quit"
             }).ToArray());
 
             var logout = lines.FindIndex(l => l.Contains("LoginManager: Logout of \"rider-anna\""));
@@ -113,6 +118,10 @@ namespace Sydenor.Tests.Jobs.Issue18
             var login = Shows(lines).Single();
             Assert.Contains("[click] UserListViewItem", login);
             Assert.Contains("\"Anna\"", login);
+            // Ben's start-up screens come: Anna's unfinished tutorial holds the app no longer.
+            var ben = lines.FindIndex(l => l.Contains("LoginManager: User \"rider-ben\" logged in"));
+            Assert.True(ben > logout, string.Join(Environment.NewLine, lines));
+            Assert.Contains(lines.Skip(ben), l => l.EndsWith("PLAYER screens: DashboardContentScreen > AutoscanCheckScreenDesktop"));
         }
 
         [Fact]

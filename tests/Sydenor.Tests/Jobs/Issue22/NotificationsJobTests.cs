@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Sydenor.Tests.Support;
@@ -14,6 +15,8 @@ namespace Sydenor.Tests.Jobs.Issue22
         {
             using var servers = AppServersProcess.Start();
             using var player = new PlayerRun();
+            // Dora has asked her 20 times: more notifications than the list shows, so it reuses its rows as it scrolls.
+            for (var i = 0; i < 20; i++) Riders.AskFriend("dora@example.com", "dora-rides-4", "rider-anna");
             // Once Anna has read her notifications, Ben asks her to be friends: the server pushes it to her app.
             var ben = Task.Run(() =>
             {
@@ -23,10 +26,13 @@ namespace Sydenor.Tests.Jobs.Issue22
 
             var lines = Riders.AnnaOnDashboard(player, new[]
             {
-                "click Notifications/Background", "wait 2", "show",
-                // Dan rode this morning and is offline now: there is no ride to join.
+                "click Notifications/Background", "wait 2", "key Tab"
+            }.Concat(Enumerable.Repeat("key Down", 24)).Concat(new[]
+            {
+                // Scrolled to the end. Dan rode this morning and is offline now: there is no ride to join.
+                "show",
                 "click primaryButton#2", "wait 2", "show", "click closeButton", "wait 8", "show", "click Accept_button", "wait 2", "quit"
-            });
+            }).ToArray());
             ben.Wait();
 
             Assert.Contains(lines, l => l.EndsWith("PLAYER show   \"Carla is riding Lakeside Loop right now\""));
@@ -34,7 +40,8 @@ namespace Sydenor.Tests.Jobs.Issue22
             Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/notifications/seen 204"));
             Assert.Contains(servers.Lines, l => l.Contains("events-hub -> EntityUpdate {\"name\":\"notification-created\"") && l.EndsWith("to user rider-anna"));
             Assert.Contains(lines, l => l.EndsWith("\"Ben wants to be your friend\""));
-            Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/friends/requests/fr-1/accept 200"));
+            // Ben's is the 21st request; the Join button of a reused row ran no request's action of an earlier row.
+            Assert.Equal("fr-21", Assert.Single(servers.Lines.Where(l => l.Contains("/accept ")).Select(l => Regex.Match(l, "requests/(fr-\\d+)/accept 200").Groups[1].Value)));
         }
     }
 }
