@@ -7,12 +7,17 @@
 // stop or pause (answered; the stand-in rider keeps pedalling), and reset, which gives control up. The trainer also
 // speaks the Zwift protocol beside the standard one, and a Zwift Click remote (v1, in the clear) stands beside it: both
 // answer the protocol's plain handshake ("RideOn" written to Rx, "RideOn" back on Tx); the remote then asks for the app's
-// authentication once (the manufacturer-specific message FF, type 0003, with a random challenge). Past that the
-// protocol's messages (trainer data, buttons, gears) are in a layout the program does not hold, so neither sends them.
+// authentication once (the manufacturer-specific message FF, type 0003, with a random challenge) and sends no buttons.
+// The program holds no layout for the protocol's messages, so the trainer reads and writes them in the stand-ins' own
+// (stubs/DeviceProtocols/ZwiftHub.cs): past the handshake it takes hub commands (gear ratio, rider and bike weight,
+// grade, target power) and answers the gear request with its gear, and it sends its riding data (power, cadence,
+// speed; no heart rate) each second. With a gear the rider turns a 700 x 23C wheel at it at a steady 88 rpm, so in a
+// simulation the gear sets the speed and so the power.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Sydenor.Backend.Device.Ble.Zwift;
+using Sydenor.Backend.Device.Ble.Zwift.ProtoBuffer;
 
 namespace Sydenor.Backend.Device.Ble.HwInterface.Win
 {
@@ -152,11 +157,15 @@ namespace Sydenor.Backend.Device.Ble.HwInterface.Win
         new[] { BleApi.Characteristics.FitnessMachineFeature, BleApi.Characteristics.IndoorBikeData, BleApi.Characteristics.FitnessMachineControlPoint }), ZwiftService)
     {
         private const double RiderSpeed = 25 / 3.6;
-        private const double SystemMass = 85;
+        private const double RiderCadence = 88;
+        private const double WheelCircumference = 2.096;
 
         private bool controlled;
+        private bool zwiftStarted;
         private double? targetPower;
         private (double Grade, double Crr, double Cw, double Wind)? simulation;
+        private double? gearRatio;
+        private double systemMass = 85;
         private double power = 150;
 
         // Features: cadence and power measured; targets: power and indoor bike simulation.
@@ -171,7 +180,7 @@ namespace Sydenor.Backend.Device.Ble.HwInterface.Win
         {
             if (characteristic != BleApi.Characteristics.FitnessMachineControlPoint)
             {
-                return ZwiftAnswer(characteristic, data);
+                return ZwiftWrite(characteristic, data);
             }
 
             var op = data is { Length: > 0 } ? data[0] : (byte)0xFF;
@@ -216,17 +225,71 @@ namespace Sydenor.Backend.Device.Ble.HwInterface.Win
             }
         }
 
+        /// <summary>
+        /// The Zwift protocol's writes to Rx: the handshake, then a hub command (04 and the command) or the gear request
+        /// (00 and the request), which is answered on Tx (3C and the gear) once the trainer has a gear.
+        /// </summary>
+        private (Guid, byte[])[] ZwiftWrite(Guid characteristic, byte[] data)
+        {
+            var answer = ZwiftAnswer(characteristic, data);
+            if (answer is not { Length: 0 } || data.Length < 2)
+            {
+                zwiftStarted |= answer is { Length: > 0 };
+                return answer;
+            }
+
+            var message = data.Skip(1).ToArray();
+            if (data[0] == 0x04)
+            {
+                var command = HubCommand.Parser.ParseFrom(message);
+                if (command.Physical is { } physical)
+                {
+                    gearRatio = physical.GearRatioX10000 > 0 ? physical.GearRatioX10000 / 10000.0 : gearRatio;
+                    systemMass = physical.RiderWeightx100 + physical.BikeWeightx100 > 0 ? (physical.RiderWeightx100 + physical.BikeWeightx100) / 100.0 : systemMass;
+                }
+
+                if (command.Simulation is { } sim)
+                {
+                    simulation = (sim.InclineX100 / 100.0, sim.Crr / 100000.0, sim.CWa / 10000.0, sim.Wind / 100.0);
+                    targetPower = null;
+                }
+
+                if (command.PowerTarget > 0)
+                {
+                    targetPower = command.PowerTarget;
+                    simulation = null;
+                }
+            }
+            else if (data[0] == 0x00 && HubRequest.Parser.ParseFrom(message).DataId == 0x208 && gearRatio is { } ratio)
+            {
+                var gear = new Zwift.ProtoBuffer.DeviceInformation { InformationId = 0x208, SubContent = new() { Content = new() } };
+                gear.SubContent.Content.ReplyData.Add((uint)Math.Round(ratio * 10000));
+                return new[] { (BleApi.Characteristics.ZwiftTx, Concat(new byte[] { 0x3C }, gear.ToByteArray())) };
+            }
+
+            return answer;
+        }
+
         public override IEnumerable<(Guid, byte[])> Tick(double seconds)
         {
+            // With a gear the rider's steady cadence sets the speed; without one they ride at 25 km/h.
+            var speed = gearRatio is { } ratio ? RiderCadence / 60 * ratio * WheelCircumference : RiderSpeed;
             // Before any target the rider rides at their own effort; the trainer's power then moves
             // most of the way to what it is asked for each second.
             var wanted = targetPower ?? (simulation is { } sim
-                ? Math.Max(0, RiderSpeed * (SystemMass * 9.81 * (sim.Grade / 100 + sim.Crr) + sim.Cw * Math.Pow(RiderSpeed + sim.Wind, 2)))
+                ? Math.Max(0, speed * (systemMass * 9.81 * (sim.Grade / 100 + sim.Crr) + sim.Cw * Math.Pow(speed + sim.Wind, 2)))
                 : 150 + 20 * Wave(seconds, 30));
             power += (wanted - power) * 0.6;
+            var speedKmh = gearRatio != null ? speed * 3.6 : RiderSpeed * 3.6 + Wave(seconds, 20);
+            var cadence = RiderCadence + 3 * Wave(seconds, 40);
             // Flags 0x0044: speed (always, bit 0 clear), cadence and power present.
-            yield return (BleApi.Characteristics.IndoorBikeData, Concat(new byte[] { 0x44, 0x00 }, UInt16((RiderSpeed * 3.6 + Wave(seconds, 20)) * 100),
-                UInt16((88 + 3 * Wave(seconds, 40)) * 2), BitConverter.GetBytes((short)Math.Round(power))));
+            yield return (BleApi.Characteristics.IndoorBikeData, Concat(new byte[] { 0x44, 0x00 }, UInt16(speedKmh * 100),
+                UInt16(cadence * 2), BitConverter.GetBytes((short)Math.Round(power))));
+            if (zwiftStarted)
+            {
+                var data = new HubRidingData { Power = (uint)Math.Round(power), Cadence = (uint)Math.Round(cadence), SpeedX100 = (uint)Math.Round(speedKmh * 100) };
+                yield return (BleApi.Characteristics.ZwiftAsync, Concat(new[] { (byte)ZwiftBarAsyncAddressCharacteristicValues.Trainer }, data.ToByteArray()));
+            }
         }
     }
 
