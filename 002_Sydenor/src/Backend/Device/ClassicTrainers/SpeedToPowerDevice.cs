@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using Sydenor.Backend.Training.Sample;
 using PeldaRia.Utils.Clocks;
 
@@ -20,6 +22,11 @@ namespace Sydenor.Backend.Device.ClassicTrainers
         public override SourceDeviceType Type => SourceDeviceType.ClassicTrainer;
 
         public override DeviceSourceType SupportedSourceTypes => DeviceSourceType.CyclingSpeedToPower;
+
+        /// <summary>
+        /// The sensor's attributes and the power it gives.
+        /// </summary>
+        public override IEnumerable<SydenorAttribute> SupportedAttributes => base.SupportedAttributes.Append(SydenorAttribute.Power).Distinct();
 
         public void InitTrainer(ClassicTrainerParameters classicTrainer)
         {
