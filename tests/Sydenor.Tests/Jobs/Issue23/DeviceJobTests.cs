@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Sydenor.Tests.Support;
 using Xunit;
 
@@ -102,20 +104,36 @@ namespace Sydenor.Tests.Jobs.Issue23
             using var servers = AppServersProcess.Start();
             using var player = new PlayerRun();
 
+            // The smart trainer, a classic trainer refused while it gives power; its power dropped, the speed sensor set up
+            // as a classic trainer: brand, trainer, resistance level, tyre size.
             var lines = player.Run(TimeSpan.FromSeconds(180), LogIn.Concat(new[]
             {
-                "wait 4", "click ConnectManuallyButton", "click speedSourceView/ChangeButton", "wait 2", "show", "click titleView/CloseButton",
-                "click controllableSourceView/ChangeButton", "wait 2", "click ScannedDeviceItemView[0]", "wait 2", "show", "click continueButton",
-                "click speedSourceView/ChangeButton", "show", "quit",
+                "wait 4", "click ConnectManuallyButton", "click controllableSourceView/ChangeButton", "wait 2", "click ScannedDeviceItemView[0]",
+                "wait 2", "show", "click continueButton", "click speedSourceView/ChangeButton", "show",
+                "click powerSourceView/ChangeButton", "wait 1", "click DisconnectButton", "wait 1", "click speedSourceView/ChangeButton", "wait 2", "show",
+                "click BrandView0", "click TrainerView1", "wait 1", "click LevelView1", "click FeatureView1", "click LevelView3", "click continueButton",
+                "wait 2", "click ScannedDeviceItemView[0]", "wait 3", "show", "click continueButton", "wait 1", "show", "quit",
             }).ToArray());
 
-            // The classic trainers' list (brand, trainer, then resistance and wheel size) has no trainer to offer.
-            var classic = Shown(lines, 0);
-            Assert.True(classic.Any(l => l.Contains("show SelectTrainerScreen")) && !classic.Any(l => l.Contains("BrandView")), Dump(lines));
-            var trainer = Shown(lines, 1);
+            var trainer = Shown(lines, 0);
             Assert.True(trainer.Any(l => l.EndsWith("\"devicesControllableSourceLabel\"")) && !trainer.Any(l => l.Contains("CalibrationButton")), Dump(lines));
             // A classic trainer is refused while the trainer gives power.
-            Assert.Contains(Shown(lines, 2), l => l.EndsWith("\"deviceChangeSpeedDeviceFailPowerDeviceConnectedMessage\""));
+            Assert.Contains(Shown(lines, 1), l => l.EndsWith("\"deviceChangeSpeedDeviceFailPowerDeviceConnectedMessage\""));
+            // The classic trainers' list offers its brands.
+            var brands = Shown(lines, 2);
+            Assert.True(brands.Any(l => l.Contains("show SelectTrainerScreen")) && brands.Any(l => l.EndsWith("\"Alderwick\"")) &&
+                        brands.Any(l => l.EndsWith("\"Brookfell\"")), Dump(lines));
+            // The chosen trainer with its level and tyre size, and the power its curve gives at the sensor's speed
+            // (5 v + 0.08 v², v in km/h, at level 2).
+            var picked = Shown(lines, 3);
+            var speed = picked.FindIndex(l => l.EndsWith("\"KM/H\""));
+            Assert.True(picked.Any(l => l.EndsWith("\"Alderwick Mag Five (2)\"")) && picked.Any(l => l.EndsWith("\"700 x 23C\"")) &&
+                        speed > 0 && picked[speed + 2].EndsWith("\"W\""), Dump(lines));
+            double Value(string l) => double.Parse(l.Split('"')[1], System.Globalization.CultureInfo.InvariantCulture);
+            var kmh = Value(picked[speed - 1]);
+            Assert.InRange(Value(picked[speed + 1]), 5 * kmh + 0.08 * kmh * kmh - 10, 5 * kmh + 0.08 * kmh * kmh + 10);
+            var paired = Shown(lines, 4);
+            Assert.True(paired.Any(l => l.EndsWith("\"Alderwick Mag Five (2)\"")) && paired.Any(l => l.EndsWith("\"700 x 23C\"")), Dump(lines));
         }
 
         [Fact]
@@ -123,13 +141,18 @@ namespace Sydenor.Tests.Jobs.Issue23
         {
             using var servers = AppServersProcess.Start();
             using var player = new PlayerRun();
+            // The device adapters' debug switch shows the selected trainer's debug button.
+            Directory.CreateDirectory(Path.Combine(player.Data, "persistent"));
+            File.WriteAllText(Path.Combine(player.Data, "persistent", "sydenor_debug.ini"), "DebugDeviceAdapter = true\n");
 
-            // A trainer with virtual shifting brings the shifting panel, whose scan finds the remote.
+            // A trainer with virtual shifting brings the shifting panel, whose scan finds the remote; with the remote the
+            // trainer's debug screen shifts, on a 1 % grade.
             var lines = player.Run(TimeSpan.FromSeconds(180), LogIn.Concat(new[]
             {
                 "wait 4", "click ConnectManuallyButton", "click controllableSourceView/ChangeButton", "wait 2", "click ScannedDeviceItemView[0]",
                 "wait 2", "click continueButton", "click shiftingSourceView/ChangeButton", "wait 2", "click ScannedDeviceItemView[0]", "wait 3",
-                "click continueButton", "wait 1", "show", "quit",
+                "click continueButton", "wait 1", "show", "click controllableSourceView/ChangeButton", "wait 2", "click DebugButton",
+                "click slopePlusButton", "wait 5", "show", "click gearPlusButton", "wait 5", "show", "quit",
             }).ToArray());
 
             var paired = Shown(lines, 0);
@@ -137,6 +160,13 @@ namespace Sydenor.Tests.Jobs.Issue23
             Assert.True(shifting >= 0 && paired[shifting + 1].EndsWith("\"Stand-in Click\"") && paired[shifting + 2].EndsWith("\"devicesConnected\""), Dump(lines));
             Assert.Contains(lines, l => l.Contains("Processing auth challenge for device type: ClickV1RemoteControl"));
             Assert.Contains(servers.Lines, l => l.Contains("POST /handshake/authenticate 404"));
+            // One gear down reaches the trainer: its rider slows at the same cadence, so its power drops.
+            int Power(List<string> shown) => int.Parse(shown.Select(l => Regex.Match(l, "show   \"(\\d+) W\"$")).First(m => m.Success).Groups[1].Value);
+            var before = Shown(lines, 1);
+            var after = Shown(lines, 2);
+            Assert.True(before.Any(l => l.EndsWith("\"Gear index: 12 - ratio: 2.61\"")) && after.Any(l => l.EndsWith("\"Gear index: 11 - ratio: 2.4\"")) &&
+                        Power(after) < Power(before) - 10, Dump(lines));
+            Assert.DoesNotContain(lines, l => l.Contains("NotSupportedException"));
         }
     }
 }
