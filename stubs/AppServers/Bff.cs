@@ -109,6 +109,12 @@ namespace Sydenor.AppServers
             this.data = data;
             this.tokens = tokens;
             this.baseUrl = baseUrl.ToString().TrimEnd('/');
+            // A registration the data already holds (a user's own global challenge, joined) shows in the shared answers too.
+            foreach (var account in data.Accounts())
+            {
+                if (JsonNode.Parse(data.Text($"accounts/{account.FirebaseUid}/global-challenge.json") ?? "{}") is { } own && own["userData"]?["joined"]?.GetValue<bool>() == true)
+                    Change(account.FirebaseUid, own["id"]!.ToString(), new JsonObject { ["joined"] = true, ["isJoined"] = true, ["hasUserJoined"] = true }, 0);
+            }
         }
 
         public async Task Answer(HttpContext context)
@@ -131,7 +137,7 @@ namespace Sydenor.AppServers
 
             var segments = path.Split('/');
             string Value(string name) => segments[Array.IndexOf(route.Segments, "{" + name + "}")];
-            if (await AnswerSocial(context, route, user, Value))
+            if (await AnswerSocial(context, route, user, Value) || await AnswerSearch(context, route, user))
             {
                 return;
             }
@@ -292,6 +298,11 @@ namespace Sydenor.AppServers
                             Change(user, routeId, new JsonObject { ["isFavourite"] = favourite }, 0);
                             await Push(user, routeId);
                         }
+                        else
+                        {
+                            // A local collection (the downloads) is the app's own list: its page reloads.
+                            await Push(user, Value("slug"));
+                        }
                     }
 
                     context.Response.StatusCode = StatusCodes.Status204NoContent;
@@ -301,9 +312,19 @@ namespace Sydenor.AppServers
                     // A claimed goal is no longer claimable and carries the time of its claim.
                     var claimed = Value(route.Segments[1].Trim('{', '}'));
                     Change(user, claimed, new JsonObject { ["isClaimable"] = false, ["completedAt"] = DateTime.UtcNow, ["unlockedAt"] = DateTime.UtcNow }, 0);
+                    // A claimed weekly goal counts among the week's completed goals (the header of the goals).
+                    var week = route.Segments[0] == "weekly-goals"
+                        ? JsonNode.Parse(Find(user, "weekly-goals", "weekly-goals", null) ?? "{}")?["fullCompletionReward"]?["id"]?.ToString() : null;
+                    if (week != null) Change(user, week, new JsonObject(), 1);
                     await Push(user, claimed);
                     context.Response.StatusCode = StatusCodes.Status204NoContent;
                     return;
+                case "POST training-plans/{trainingPlanId}/registration":
+                case "DELETE training-plans/{trainingPlanId}/registration":
+                    // A joined plan is the user's active one (state 1) in later answers, a left one not joined (0); answered below.
+                    Change(user, Value("trainingPlanId"), new JsonObject { ["state"] = request.Method == "POST" ? 1 : 0 }, 0);
+                    await Push(user, Value("trainingPlanId"));
+                    break;
             }
 
             var answer = Find(user, path, route.Template, request.Query) ?? route.Empty;
@@ -320,6 +341,8 @@ namespace Sydenor.AppServers
                 var merged = Merge(JsonNode.Parse(answer == "-" ? "{}" : answer), await JsonNode.ParseAsync(request.Body));
                 data.Write(user ?? "", path, merged?.ToJsonString() ?? "null");
                 answer = route.Empty == "-" ? "-" : merged?.ToJsonString() ?? "null";
+                // A changed profile changes the rider's values the pages show (Personal): the pages that carry them reload.
+                if (route.Template == "user/profile") await Push(user, "userFtp", "userWeight", "unitSystem");
             }
             else if (request.Method == "DELETE")
             {
@@ -333,7 +356,31 @@ namespace Sydenor.AppServers
                 return;
             }
 
-            await Send(context, 200, Overlay(user, answer));
+            await Send(context, 200, Overlay(user, Personal(user, answer)));
+        }
+
+        /// <summary>
+        /// The rider's own values in an answer: the FTP and weight a workout's pages show and the units a page's distances are
+        /// given in (a number: 0 metric, 1 English) are those of the user's profile.
+        /// </summary>
+        private string Personal(string user, string answer)
+        {
+            if (user == null || !new[] { "\"userFtp\"", "\"userWeight\"", "\"unitSystem\"" }.Any(answer.Contains)) return answer;
+            var profile = JsonNode.Parse(Find(user, "user/profile", "user/profile", null) ?? "{}");
+            void Fill(JsonNode node)
+            {
+                foreach (var child in node is JsonArray items ? items.ToList() : node is JsonObject fields ? fields.Select(f => f.Value).ToList() : new List<JsonNode>())
+                    if (child != null) Fill(child);
+                if (node is not JsonObject values) return;
+                if (values.ContainsKey("userFtp") && profile?["ftp"] is { } ftp) values["userFtp"] = ftp.DeepClone();
+                if (values.ContainsKey("userWeight") && profile?["weight"] is { } weight) values["userWeight"] = weight.DeepClone();
+                if (values["unitSystem"] is JsonValue units && units.GetValueKind() == JsonValueKind.Number && profile?["unitSystem"] is { } system)
+                    values["unitSystem"] = system.ToString() == "English" ? 1 : 0;
+            }
+
+            var root = JsonNode.Parse(answer);
+            if (root != null) Fill(root);
+            return root?.ToJsonString() ?? "null";
         }
 
         /// <summary>
@@ -377,10 +424,10 @@ namespace Sydenor.AppServers
             }
         }
 
-        private static readonly string[] CountFields = { "participantsCount", "registeredCount", "registeredUsersCount" };
+        private static readonly string[] CountFields = { "participantsCount", "registeredCount", "registeredUsersCount", "completedGoalsCount" };
 
         private static IEnumerable<string> Ids(JsonNode node) => node is JsonObject fields
-            ? fields.Where(f => (f.Key == "id" || f.Key.EndsWith("Id")) && f.Value is JsonValue v && v.GetValueKind() == JsonValueKind.String).Select(f => f.Value!.ToString())
+            ? fields.Where(f => (f.Key == "id" || f.Key.EndsWith("Id")) && f.Value is JsonValue v && v.GetValueKind() is JsonValueKind.String or JsonValueKind.Number).Select(f => f.Value!.ToString())
             : Enumerable.Empty<string>();
 
         /// <summary>

@@ -71,5 +71,12 @@ namespace Sydenor.AppServers
         public bool TryGetWritten(string account, string path, out string json) => written.TryGetValue(account + "|" + path, out json);
 
         public void Write(string account, string path, string json) => written[account + "|" + path] = json;
+
+        /// <summary>
+        /// The names written this run for an account right below a folder (prefix "workouts/": "9001").
+        /// </summary>
+        public IEnumerable<string> WrittenPaths(string account, string prefix) =>
+            written.Keys.Where(k => k.StartsWith(account + "|" + prefix, StringComparison.Ordinal))
+                .Select(k => k.Substring(account.Length + 1 + prefix.Length)).Where(k => !k.Contains('/'));
     }
 }
