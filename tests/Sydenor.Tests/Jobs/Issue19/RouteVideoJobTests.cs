@@ -10,7 +10,7 @@ namespace Sydenor.Tests.Jobs.Issue19
         {
             var run = new DashboardRun("click Item-0", "click Download", "show", "click QualityButton", "wait 1", "show",
                 "click BackButton", "click MenuButton", "click MoreMenuDownloadsLabelButton", "show",
-                "click StartEdit", "click Item-0", "click FinishEdit", "click BackButton", "click MoreMenuDownloadsLabelButton", "show");
+                "click StartEdit", "click Item-0", "click FinishEdit", "wait 2", "show");
 
             // The qualities of the route's video set, each with its name and resolution.
             var qualities = run.Texts(0);
@@ -21,9 +21,10 @@ namespace Sydenor.Tests.Jobs.Issue19
             Assert.Contains(run.Shows[1], l => l.Contains("[click] Start"));
             var downloads = run.Texts(2);
             Assert.True(downloads.IndexOf("2 KB - FULL HD") < downloads.IndexOf("LAKESIDE LOOP"), run.All);
-            // Deleted from the downloads: the file is gone and so is the route.
+            // Deleted from the downloads: the file is gone and so is the route, from the open list too (the server's push reloads it).
             Assert.Contains(run.Lines, l => l.Contains("RouteVideoManager: Deleting video for route 101"));
             Assert.Contains(run.Server, l => l.Contains("bff DELETE /arapp-bff/routes/collections/local_Downloaded/routes/101 204"));
+            Assert.Contains(run.Shows[3], l => l.EndsWith("PLAYER show CollectionScreen"));
             Assert.DoesNotContain("LAKESIDE LOOP", run.Texts(3));
         }
     }

@@ -28,24 +28,32 @@ namespace Sydenor.Tests.Jobs.Issue20
         private static string Dump(IEnumerable<string> lines) => string.Join(Environment.NewLine, lines);
 
         [Fact]
-        public void A_workout_is_found_by_its_name_shown_in_detail_and_the_riders_ftp_is_set_there()
+        public void A_workout_is_found_by_a_tag_and_part_of_its_name_shown_in_detail_and_the_riders_ftp_is_set_and_shown_there()
         {
             using var servers = AppServersProcess.Start();
             using var player = new PlayerRun();
 
-            var lines = Run(player, "anna", "click Item-3", "wait 2", "type SearchField sw", "show", "type SearchField sweet",
-                "wait 1", "show", "click SWEET SPOT 3X8", "wait 2", "show", "click EditFtpButton", "type ModifyFtpFieldContainer 2000", "show",
-                "type ModifyFtpFieldContainer 230", "click CloseButton", "click EditFtpButton", "show");
+            var lines = Run(player, "anna", "click Item-3", "wait 2", "click FTP test", "wait 1", "show", "click FTP test", "type SearchField sw", "show",
+                "type SearchField spot", "wait 1", "show", "click SWEET SPOT 3X8", "wait 2", "show", "click EditFtpButton", "type ModifyFtpFieldContainer 2000", "show",
+                "type ModifyFtpFieldContainer 230", "click CloseButton", "wait 2", "show", "click EditFtpButton", "show");
 
-            Assert.Contains(Shown(lines, 0), l => l.Contains("\"Type at least 3 characters\""));
-            var found = Shown(lines, 1);
+            // A tag and a part of a name find the workouts that carry them (no answer is kept for either query).
+            var tagged = Shown(lines, 0);
+            Assert.True(tagged.Any(l => l.Contains("\"1 workout\"")) && tagged.Any(l => l.Contains("\"FTP TEST 20\"")) &&
+                        !tagged.Any(l => l.Contains("SWEET SPOT")), Dump(lines));
+            Assert.Contains(Shown(lines, 1), l => l.Contains("\"Type at least 3 characters\""));
+            var found = Shown(lines, 2);
             Assert.True(found.Any(l => l.Contains("\"1 workout\"")) && found.Any(l => l.Contains("\"SWEET SPOT 3X8\"")) &&
                         !found.Any(l => l.Contains("ENDURANCE HOUR")), Dump(lines));
-            var detail = Shown(lines, 2);
+            var detail = Shown(lines, 3);
             Assert.True(detail.Any(l => l.Contains("show DetailContentScreen")) && detail.Any(l => l.Contains("[click] Start")), Dump(lines));
-            Assert.Contains(Shown(lines, 3), l => l.Contains("\"FtpOutOfRangeLabel\""));
-            Assert.Contains(Shown(lines, 4), l => l.Contains("[type] ModifyFtpFieldContainer \"230\""));
-            Assert.Contains(servers.Lines, l => l.Contains("bff GET /arapp-bff/workouts/search?searchTerm=sweet&"));
+            Assert.Contains(detail, l => l.Contains("\"210 w\""));
+            Assert.Contains(Shown(lines, 4), l => l.Contains("\"FtpOutOfRangeLabel\""));
+            // The saved FTP is the rider's on the workout's page.
+            Assert.True(Shown(lines, 5).Any(l => l.Contains("\"230 w\"")) && !Shown(lines, 5).Any(l => l.Contains("\"210 w\"")), Dump(lines));
+            Assert.Contains(Shown(lines, 6), l => l.Contains("[type] ModifyFtpFieldContainer \"230\""));
+            Assert.Contains(servers.Lines, l => l.Contains("bff GET /arapp-bff/workouts/search?searchTerm=spot&"));
+            Assert.Contains(servers.Lines, l => l.Contains("bff GET /arapp-bff/workouts/search?searchTerm=&searchRange=ownedAndOfficial&tags=ftp-test&"));
             Assert.Contains(servers.Lines, l => l.EndsWith("bff PATCH /arapp-bff/user/profile 200"));
         }
 

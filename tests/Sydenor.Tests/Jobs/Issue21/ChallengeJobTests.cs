@@ -48,6 +48,10 @@ namespace Sydenor.Tests.Jobs.Issue21
             var trial = lines.SkipWhile(l => !l.Contains("> click CHALLENGEDETAILBUTTONSLEAVECHALLENGEBUTTON")).SkipWhile(l => !l.Contains("> click Item-2"))
                 .TakeWhile(l => !l.Contains("> click Item-4")).ToList();
             Assert.Contains(trial, l => l.Contains("\"Ride any route for 20 minutes.\""));
+            // Each task tile reads its own kind: the second task (the ghost race on the Harbour Sprint) a time trial, the third a workout.
+            int Tile(string title, string text) => trial.Zip(trial.Skip(1)).ToList().FindIndex(p => p.First.EndsWith($"\"{title}\"") && p.Second.EndsWith($"\"{text}\""));
+            var ghosts = Tile("startRide", "Race two ghosts on the Harbour Sprint.");
+            Assert.True(ghosts > 0 && ghosts < Tile("trainingTypeWorkout", "Finish your first structured workout."), all);
             Assert.Contains(trial, l => l.Contains("[click] rideNextButton"));
             // Riding toward the route challenge starts a training, which first looks for the sensors, then stops at the
             // device licence, which the stand-in refuses the unpaid rider.

@@ -29,6 +29,11 @@ namespace Sydenor.Tests.Jobs.Issue21
             Assert.True(goals.Any(l => l.Contains("\"Ride 50 km\"")), all);
             Assert.Contains(goals, l => l.Contains("\"questLogCollectRewardButton\""));
             Assert.Contains(Between("> click ClaimButton", "> click TileContainerView"), l => l.Contains("\"questLogRewardCollected\""));
+            // The climb goal shows the metres reached of its target; the claimed goal counts among the week's completed ones.
+            bool Pair(string[] shown, string first, string second) =>
+                shown.Zip(shown.Skip(1)).Any(p => p.First.EndsWith($"\"{first}\"") && p.Second.EndsWith($"\"{second}\""));
+            Assert.True(Pair(goals, "200", " / 500 m") && Pair(goals, "0", "/3"), all);
+            Assert.True(Pair(Between("> click ClaimButton", "> click TileContainerView"), "1", "/3"), all);
             // The quest log: none of two collected, then the first quest collected.
             var log = Between("> click TileContainerView", "> click ClaimButton");
             Assert.Contains(log, l => l.Contains("\"First ride\""));
