@@ -8,7 +8,8 @@
 // is given. PUT and PATCH merge their JSON body into the path's answer (a null removes a field), DELETE
 // removes it; POST answers from the files and changes nothing, but for registrations, claims and turned-down invitations
 // (they change what the user's later answers show (Change) and push a reload of the content pages they touch), a
-// confirmed consent to the terms of use (those terms become the user's latest) and the social rules of Social.cs. The
+// confirmed consent to the terms of use (those terms become the user's latest) and the social rules of Social.cs; the
+// route and workout searches are made by Search.cs. Pages carry the user's FTP, weight and units from the profile. The
 // subscription is unpaid and the device limit refuses: billing and licence, answered here and by no file.
 using System;
 using System.Collections.Concurrent;
