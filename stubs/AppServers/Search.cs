@@ -133,7 +133,7 @@ namespace Sydenor.AppServers
             ["dataContainerType"] = 14, ["entityType"] = 22,
             ["data"] = new JsonObject
             {
-                ["routeId"] = int.Parse(route["id"]!.ToString()), ["name"] = route["name"]?.DeepClone(), ["distanceMeters"] = route["distanceMeters"]?.DeepClone(),
+                ["routeId"] = int.TryParse(route["id"]?.ToString(), out var id) ? id : 0, ["name"] = route["name"]?.DeepClone(), ["distanceMeters"] = route["distanceMeters"]?.DeepClone(),
                 ["ascendedMeters"] = route["ascendedMeters"]?.DeepClone(),
                 ["estimatedTime"] = TimeSpan.FromSeconds((double?)route["estimatedTimeSeconds"] ?? 0).ToString("c", CultureInfo.InvariantCulture),
                 ["rating"] = route["rating"]?.DeepClone(), ["flags"] = route["flags"]?.DeepClone(), ["isOfficialContent"] = route["isOfficialContent"]?.DeepClone(),
