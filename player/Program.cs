@@ -89,13 +89,15 @@ namespace Sydenor.Player
             {
                 Set(screensManager, asset, View(asset));
             }
-            // The manager's lists: a prefab per screen and composer type, a template per dialog type (named after it). Prefabs are
-            // assets, not scene objects: they sit under an inactive holder, so only their instances wake.
+            // The manager's lists: a prefab per screen and composer type, a template per dialog type (named after it; an abstract
+            // one too, as StartOverOrTeleportDialog asks its own for its subclasses). Prefabs are assets, not scene objects: they
+            // sit under an inactive holder, so only their instances wake.
             var types = typeof(UitkScreen).Assembly.GetTypes().Where(t => !t.IsAbstract && !t.IsGenericTypeDefinition).ToArray();
             var prefabs = new GameObject("Prefabs");
             prefabs.SetActive(false);
             Set(screensManager, "screenPrefabs", types.Where(t => t.IsSubclassOf(typeof(UitkScreen))).Select(t => (UitkScreen)Prefab(prefabs, t)).ToArray());
-            Set(screensManager, "dialogAssets", types.Where(t => t.IsSubclassOf(typeof(UitkDialog))).Select(t => View(t.Name)).ToArray());
+            Set(screensManager, "dialogAssets", typeof(UitkScreen).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(UitkDialog)) && !t.IsGenericTypeDefinition)
+                .Select(t => View(t.Name)).ToArray());
             Set(screensManager, "composers", types.Where(t => t.IsSubclassOf(typeof(UitkComposer))).Select(t => (UitkComposer)Prefab(prefabs, t)).ToArray());
             // The scene's holders of the content views: the tile layouts, and a view per detail container type (named after it).
             Prefab(ui, typeof(UitkTileAssets));
