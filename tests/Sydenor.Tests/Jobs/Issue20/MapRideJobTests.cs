@@ -9,7 +9,8 @@ namespace Sydenor.Tests.Jobs.Issue20
     /// <summary>
     /// The map of a ride: the tutorial that the user menu offers rides the app's tutorial route, a map route on the server
     /// stand-in, so the ride shows the map's zoom buttons and the menu its keep-north-up toggle; the rider rides it on the
-    /// app's own simulator device, picked on the settings' Dev page.
+    /// app's own simulator device, picked on the settings' Dev page. Its menu offers the riders list, and its customisation the
+    /// nearby-riders widget's settings.
     /// </summary>
     public class MapRideJobTests
     {
@@ -38,6 +39,12 @@ namespace Sydenor.Tests.Jobs.Issue20
                     "click ZoomInButton", "click ZoomOutButton", "click MenuButton", "show", "click KeepNorth");
                 Assert.True(player.WaitForLine(l => l.EndsWith("PLAYER > click KeepNorth"), TimeSpan.FromSeconds(60)));
                 servers.WaitForLine(l => l.EndsWith("bff PUT /arapp-bff/user/data-store 204"), TimeSpan.FromSeconds(10));
+                // The menu's riders list, and the nearby-riders widget's own settings in the ride screen's customisation.
+                foreach (var command in new[] { "click Riders", "show", "click CloseButton", "click Customize", "click NearbyRidersWidget", "show", "click FtpOption" })
+                    send(command);
+                var ftp = "";
+                Assert.True(player.WaitForLine(l => l.EndsWith("PLAYER > click FtpOption") && (ftp = l[..12]) != "", TimeSpan.FromSeconds(90)));
+                servers.WaitForLine(l => l.EndsWith("bff PUT /arapp-bff/user/data-store 204") && string.CompareOrdinal(l[..12], ftp) > 0, TimeSpan.FromSeconds(10));
                 send("quit");
             });
 
@@ -57,6 +64,16 @@ namespace Sydenor.Tests.Jobs.Issue20
             Assert.Contains(Shown(lines, 2), l => l.EndsWith("[click] KeepNorth \"Keep north up\""));
             var clicked = lines.First(l => l.EndsWith("PLAYER > click KeepNorth"))[..12];
             Assert.Contains(servers.Lines, l => l.EndsWith("bff PUT /arapp-bff/user/data-store 204") && string.CompareOrdinal(l[..12], clicked) > 0);
+            // Riders opens the riders list over the menu, with its search field; its back button returns to the menu.
+            Assert.Contains(lines, l => l.EndsWith("PLAYER screens: DashboardContentScreen > UserMenuScreen > RouteTrainingScreen > TrainingMenuScreen > FindRiderScreen"));
+            Assert.Contains(Shown(lines, 3), l => l.EndsWith("[type] SearchInput \"\""));
+            Assert.Contains(lines.SkipWhile(l => !l.EndsWith("PLAYER > click Riders")).SkipWhile(l => !l.EndsWith("PLAYER > click CloseButton")), l => l.EndsWith("PLAYER screens: DashboardContentScreen > UserMenuScreen > RouteTrainingScreen > TrainingMenuScreen"));
+            // The nearby-riders widget's settings preview the widget with sample riders and offer both power units; a pick is saved.
+            var nearby = Shown(lines, 4);
+            Assert.True(nearby.Any(l => l.EndsWith("PLAYER show NearbyRidersWidgetCustomizeScreen")) && nearby.Count(l => l.EndsWith("\"w/kg\"")) >= 6 &&
+                        nearby.Any(l => l.EndsWith("[click] WeightedPowerOption \"W/kg\"")) && nearby.Any(l => l.EndsWith("[click] FtpOption \"% of FTP\"")), string.Join(Environment.NewLine, lines));
+            var picked = lines.First(l => l.EndsWith("PLAYER > click FtpOption"))[..12];
+            Assert.Contains(servers.Lines, l => l.EndsWith("bff PUT /arapp-bff/user/data-store 204") && string.CompareOrdinal(l[..12], picked) > 0);
         }
     }
 }
