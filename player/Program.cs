@@ -124,6 +124,12 @@ namespace Sydenor.Player
                 Set(debugBar, asset, View(asset == "debugBarAsset" ? "DebugBar" : "DebugBar." + asset));
             }
 
+            // The main scene's reflection probe and its updater, which the rendered rider views re-bake.
+            var probe = new GameObject("ReflectionProbe", typeof(ReflectionProbe));
+            probe.SetActive(false);
+            Set(probe.AddComponent<Sydenor.UI.Utils.ReflectionProbeUpdater>(), "_reflectionProbe", probe.GetComponent<ReflectionProbe>());
+            probe.SetActive(true);
+
             new GameObject("EventSystem", typeof(EventSystem), typeof(InputSystemUIInputModule));
             var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
             var uiController = new GameObject(UIControllerObjectName);
