@@ -7,7 +7,10 @@ namespace Sydenor.Tests.Jobs.Issue19
         [Fact]
         public void Each_tab_loads_its_page_and_shows_its_swimlanes_of_tiles()
         {
-            var run = new DashboardRun("show", "click RoutesButton", "show", "click NewsButton", "show",
+            var run = new DashboardRun("show", "click RoutesButton", "show",
+                // A route a rider made (not official): its detail opens under a warning, closed with "don't show again".
+                "click CANAL PATH", "wait 2", "show", "click Toggle", "click ContinueButton", "wait 1", "click BackButton", "wait 1",
+                "click NewsButton", "show",
                 "click WorkoutsButton", "click EventsButton", "click ChallengeButton", "click SearchButton");
 
             var home = run.Texts(0);
@@ -18,7 +21,10 @@ namespace Sydenor.Tests.Jobs.Issue19
             // The popular lane's third tile shows all of it (see all); the short rides have two.
             Assert.Contains(run.Shows[1], l => l.EndsWith("[click] Item-2"));
             Assert.True(routes.IndexOf("SHORT RIDES") < routes.LastIndexOf("HARBOUR SPRINT"), run.All);
-            var news = run.Texts(2);
+            Assert.True(routes.IndexOf("COMMUNITY ROUTES") < routes.IndexOf("CANAL PATH"), run.All);
+            var warning = run.Texts(2);
+            Assert.True(warning.IndexOf("CANAL PATH") < warning.IndexOf("This route was made by a rider, not by Sydenor."), run.All);
+            var news = run.Texts(3);
             Assert.True(news.IndexOf("NEWCONTENTROUTESTITLE") < news.IndexOf("HARBOUR SPRINT"), run.All);
             foreach (var tab in new[] { "HomeTab", "RouteTab", "WorkoutTab", "EventTab", "ChallengesTab" })
                 Assert.Contains(run.Server, l => l.Contains($"bff GET /arapp-bff/content?path=DashboardScreen&active-tab={tab} 200"));

@@ -6,12 +6,13 @@ namespace Sydenor.Tests.Jobs.Issue19
     public class RouteDetailJobTests
     {
         [Fact]
-        public void A_route_detail_is_favoured_its_ride_settings_change_and_a_virtual_partner_is_found_and_added()
+        public void A_route_detail_is_favoured_its_ride_settings_change_a_virtual_partner_is_found_and_added_and_a_pace_partner_edited()
         {
             var run = new DashboardRun("click Item-1", "show", "click Favorite", "wait 1",
                 "click Setup", "click CloseButton", "show", "click PlusButton", "show",
-                "click ManageButton", "click AddButton", "type SearchField be", "show", "type SearchField ben", "wait 2", "show",
-                "click AddButton", "click BackButton", "show");
+                "click ManageButton", "click VirtualPartnersSection/AddButton", "type SearchField be", "show", "type SearchField ben", "wait 2", "show",
+                "click AddButton", "click BackButton", "show",
+                "click ManageButton", "wait 1", "click EditButton", "show", "click PlusButton", "click ConfirmButton", "wait 1", "show");
 
             var detail = run.Texts(0);
             Assert.True(detail.IndexOf("FOREST CLIMB") < detail.IndexOf("A steady climb through pine forest to a mountain pass."), run.All);
@@ -38,6 +39,10 @@ namespace Sydenor.Tests.Jobs.Issue19
             Assert.Contains("3.1 w/kg", found);
             Assert.Contains("ben", run.Texts(5));
             Assert.DoesNotContain("Bente", run.Texts(5));
+            // A pace partner's edit: its pass at 3.7 W/kg with power and time, one step up to 3.8, kept in the list.
+            var edit = run.Texts(6);
+            Assert.True(edit.IndexOf("Emma") < edit.IndexOf("3.7") && edit.Contains("229 w") && edit.Contains("0:20:37"), run.All);
+            Assert.Contains("3.8 w/kg", run.Texts(7));
         }
     }
 }

@@ -21,7 +21,7 @@ namespace Sydenor.Tests.Jobs.Issue21
             var lines = player.Run(TimeSpan.FromSeconds(240), EventDetailJobTests.LogIn.Concat(new[]
             {
                 "click Item-0", "wait 3", "click Start", "wait 2", "show", "click JoinButton", "wait 4", "click joinButton", "wait 4", "show",
-                "click menuback_0", "wait 1", "click BackButton", "wait 2",
+                "click subtitleWidget", "wait 1", "show", "click CloseButton", "wait 1", "click menuback_0", "wait 1", "click BackButton", "wait 2",
                 "click ChallengeButton", "wait 3", "click Item-3", "wait 3", "click JoinButton", "wait 4", "show",
                 "click LeaveButton", "wait 1", "click CHALLENGELEAVEDIALOGCANCEL", "wait 1",
                 "click LeaveButton", "wait 1", "click CHALLENGEDETAILBUTTONSLEAVECHALLENGEBUTTON", "wait 4", "show", "click BackButton", "wait 2",
@@ -38,6 +38,11 @@ namespace Sydenor.Tests.Jobs.Issue21
             var longTerm = Between("> click joinButton", "> click menuback_0");
             Assert.Contains(longTerm, l => l.Contains("\"JoinedTag\""));
             Assert.Contains(longTerm, l => l.Contains("\"831\""));
+            // Its header's description opens the explanation screen, which closes back to the page.
+            var explanation = Between("> click subtitleWidget", "> click menuback_0");
+            Assert.Contains(explanation, l => l.EndsWith("PLAYER show LongTermChallengeExplanationScreen"));
+            Assert.Contains(explanation, l => l.Contains("\"Twelve monthly stages across the Alps; a new one opens every month.\""));
+            Assert.Contains(explanation, l => l.EndsWith("PLAYER screens: DashboardContentScreen > DetailContentScreen > SimpleContentScreen"));
             // Joined: the tag and one more rider; left: the count back and the join button again.
             var joined = Between("> click Item-3", "> click LeaveButton");
             Assert.Contains(joined, l => l.Contains("\"JOINEDTAG\""));

@@ -23,7 +23,7 @@ namespace Sydenor.Tests.Jobs.Issue21
 
             var lines = player.Run(TimeSpan.FromSeconds(240), LogIn.Concat(new[]
             {
-                "click EventsButton", "wait 3", "click Item-1", "wait 3",
+                "click EventsButton", "wait 3", "click Create an event", "wait 1", "click Item-1", "wait 3",
                 "click Main", "wait 1", "type PasswordField guess", "click ConfirmButton", "wait 2",
                 "click Main", "wait 1", "type PasswordField club-night-42", "click ConfirmButton", "wait 4", "show",
                 "click StartList", "wait 3", "show", "click CloseButton", "wait 1",
@@ -32,6 +32,8 @@ namespace Sydenor.Tests.Jobs.Issue21
             }).ToArray());
 
             var all = string.Join(Environment.NewLine, lines);
+            // The Events tab's create-event box opens the riders' portal's event creation, signed in.
+            Assert.Contains(lines, l => l.Contains("PLAYER opens URL http://127.0.0.1:5006/auth/one-time-login?code=") && l.EndsWith("redirect=%2Fevents%2Fcreate"));
             var wrong = lines.FindIndex(l => l.Contains("Event registration API error 401: Wrong password entered."));
             var joined = lines.FindIndex(wrong + 1, l => l.Contains("\"JOINEDTAG\""));
             Assert.True(wrong >= 0 && joined > wrong, all);

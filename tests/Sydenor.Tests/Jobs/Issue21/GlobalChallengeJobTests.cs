@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Net.Http;
+using System.Text;
 using Sydenor.Tests.Support;
 using Xunit;
 
@@ -7,7 +9,8 @@ namespace Sydenor.Tests.Jobs.Issue21
 {
     /// <summary>
     /// The global challenge: Anna reads its description and joins; Ben, who finished its first stage, gets the stage's
-    /// reward when he starts the app, after his other start-up screens (the reverse trial, today's plan).
+    /// reward when he starts the app, after his other start-up screens (the reverse trial, today's plan). Anna's next start
+    /// shows the end of the stage she joined in; the server's completion notification pops up over Ben's dashboard.
     /// </summary>
     public class GlobalChallengeJobTests
     {
@@ -31,17 +34,36 @@ namespace Sydenor.Tests.Jobs.Issue21
                 Assert.Contains(joined, l => l.Contains("\"JoinedTag\""));
                 Assert.Contains(joined, l => l.Contains("\"2351\""));
                 Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/global-challenge/registration 204"));
+
+                // Her next start, in the second stage with nothing ridden in it: the first stage's end is shown, once.
+                var next = anna.Run(TimeSpan.FromSeconds(120), "wait 6", "click CloseButton", "wait 3", "show", "click actionButton", "wait 2", "quit");
+                var ended = next.FindIndex(l => l.EndsWith("\"GlobalChallengeStagePopupTitle\""));
+                Assert.True(ended >= 0, string.Join(Environment.NewLine, next));
+                Assert.Contains(next.Skip(ended), l => l.EndsWith("PLAYER screens: DashboardContentScreen"));
             }
 
             using var ben = new PlayerRun();
-            var benLines = ben.Run(TimeSpan.FromSeconds(120), PlayerRun.LogIn("ben@example.com", "ben-rides-2")
-                .Concat(new[] { "wait 5", "click CloseButton", "wait 2", "click closeTutorialButton", "wait 3", "click closeButton", "wait 2",
-                    "click CloseButton", "wait 3", "show", "quit" }).ToArray());
+            var benLines = ben.Run(TimeSpan.FromSeconds(150), send =>
+            {
+                foreach (var command in PlayerRun.LogIn("ben@example.com", "ben-rides-2").Concat(new[] { "wait 5", "click CloseButton", "wait 2",
+                             "click closeTutorialButton", "wait 3", "click closeButton", "wait 2", "click CloseButton", "wait 3", "show", "wait 2", "click continueButton", "wait 2" }))
+                    send(command);
+                // The server tells of a challenge he completed: its notification's pop-up shows over the dashboard.
+                Assert.True(ben.WaitForLine(l => l.EndsWith("PLAYER > click continueButton"), TimeSpan.FromSeconds(120)));
+                using var client = new HttpClient();
+                client.PostAsync("http://127.0.0.1:5012/control/EntityUpdate?user=rider-ben",
+                    new StringContent("[{\"name\":\"notification-created\",\"firebaseUid\":\"rider-ben\",\"itemId\":\"n-10\"}]", Encoding.UTF8)).Result.EnsureSuccessStatusCode();
+                foreach (var command in new[] { "wait 3", "show", "wait 2", "click continueButton", "wait 1", "quit" }) send(command);
+            });
 
             var reward = benLines.FindIndex(l => l.Contains("PLAYER show GlobalChallengeCompletionScreen"));
             Assert.True(reward >= 0, string.Join(Environment.NewLine, benLines));
             Assert.Contains(benLines.Skip(reward), l => l.Contains("\"GlobalChallengeRewardPopupTitleStage\""));
             Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/global-challenge/rewards/claim 204"));
+            var completed = benLines.FindIndex(l => l.EndsWith("PLAYER show CompletionOverlayScreen"));
+            Assert.True(completed >= 0, string.Join(Environment.NewLine, benLines));
+            Assert.Contains(benLines.Skip(completed), l => l.EndsWith("\"Challenge completed\""));
+            Assert.Contains(benLines.Skip(completed), l => l.EndsWith("PLAYER screens: DashboardContentScreen"));
         }
     }
 }

@@ -16,6 +16,8 @@ namespace Sydenor.Tests.Jobs.Issue22
             var lines = Riders.AnnaOnDashboard(player, new[]
             {
                 "click MenuButton", "click UserMenuCustomizationLabelButton", "wait 2",
+                // Edit avatar: the other gender's card swaps with the preview; back to her own, then Back returns to the presets.
+                "click EditAvatar", "wait 3", "show", "click SelectButton", "wait 1", "show", "click SelectButton", "wait 1", "click BackButton", "wait 2",
                 // The ready-made presets: the second one is equipped as a preset of her own.
                 "click SydenorPresetsButton", "wait 2", "click Tile#2", "click EquipButton", "wait 2", "show",
                 // The garage on that preset: the helmet in another colour, then the aero helmet (200 of her 300 coins).
@@ -25,6 +27,12 @@ namespace Sydenor.Tests.Jobs.Issue22
                 "click BackButton", "wait 2", "click Tile#3", "wait 2", "click Tile#2", "click BuyButton", "wait 2", "show", "quit"
             });
 
+            var gender = lines.SkipWhile(l => !l.EndsWith("PLAYER > click EditAvatar")).TakeWhile(l => !l.EndsWith("PLAYER > click SydenorPresetsButton")).ToList();
+            Assert.Contains(gender, l => l.EndsWith("PLAYER show GenderSelectionScreen"));
+            Assert.True(gender.FindIndex(l => l.EndsWith("PLAYER show   \"Male\"")) < gender.FindIndex(l => l.EndsWith("PLAYER show   \"Female\"")), string.Join(Environment.NewLine, lines));
+            Assert.Contains(gender, l => l.EndsWith("PLAYER screens: DashboardContentScreen > UserMenuScreen > AvatarPresetSetupScreen"));
+            // Each rendered rider re-bakes the scene's reflection probe through its updater, which the scene holds.
+            Assert.DoesNotContain(lines, l => l.Contains("at Sydenor.UI.Common.Models.RenderedRiderModelView.OnEnable()"));
             Assert.Contains(lines, l => l.EndsWith("PLAYER show     \"GaragePresetCopyName\""));
             Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/wallet/charges 200"));
             var afterPurchase = lines.SkipWhile(l => !l.EndsWith("PLAYER > click BuyButton")).ToList();
@@ -32,7 +40,9 @@ namespace Sydenor.Tests.Jobs.Issue22
             Assert.Contains(afterPurchase.Zip(afterPurchase.Skip(1)), p => p.First.EndsWith("\"SelectedTag\"") && p.Second.EndsWith("\"AERO HELMET\""));
             Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/wallet/charges 400"));
             Assert.Contains(lines, l => l.Contains("Charge of \"part\" \"frame-tt\" failed"));
-            Assert.Equal(3, servers.Lines.Count(l => l.EndsWith("bff PUT /arapp-bff/avatars 200")));
+            // Three from the garage, and one from Edit avatar's Back, which saves the body colour as its slider gives it (not
+            // in the served form), so the unchanged colour counts as a change.
+            Assert.Equal(4, servers.Lines.Count(l => l.EndsWith("bff PUT /arapp-bff/avatars 200")));
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Sydenor.Tests.Support;
 using Xunit;
 
@@ -28,7 +29,9 @@ namespace Sydenor.Tests.Jobs.Issue22
                     "click SoundsToggle", "click MenuScaleButton", "click list/#4",
                     // The reality level is at its top already: one more step up leaves it there.
                     "click Ride", "click RealityLevel/PlusButton", "show", "click RealityLevel/MinusButton",
-                    "click Graphics", "click VideoQualityButton", "click list/#1", "wait 1", "quit");
+                    "click Graphics", "click VideoQualityButton", "click list/#1", "wait 1",
+                    // The downloads folder, picked in the folder dialog over the settings.
+                    "click App", "click DownloadsButton", "wait 1", "show", "pick " + player.Data, "wait 1", "show", "quit");
             });
             // The next start logs her in by itself.
             var lines = player.Run(TimeSpan.FromSeconds(300), send =>
@@ -37,6 +40,8 @@ namespace Sydenor.Tests.Jobs.Issue22
                 After("DashboardContentScreen > UserMenuScreen > DashboardSettingsScreen", send, "show", "click Ride", "show", "click Graphics", "show", "quit");
             });
 
+            Assert.Contains(first, l => l.EndsWith("PLAYER show FolderSelectionScreen"));
+            Assert.Contains(first.SkipWhile(l => !l.Contains("PLAYER > pick")), l => l.EndsWith("PLAYER show   \"" + player.Data + "\""));
             Assert.Contains(first, l => l.EndsWith("PLAYER show   \"100%\""));
             Assert.Contains(lines, l => l.EndsWith("PLAYER show   [click] MenuScaleButton \"SETTINGSDESIGN3UISCALEL\""));
             Assert.Contains(lines, l => l.EndsWith("PLAYER show   \"75%\""));
