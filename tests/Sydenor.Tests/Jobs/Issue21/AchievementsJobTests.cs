@@ -20,6 +20,8 @@ namespace Sydenor.Tests.Jobs.Issue21
             var lines = player.Run(TimeSpan.FromSeconds(180), EventDetailJobTests.LogIn.Concat(new[]
             {
                 "key Escape", "wait 2", "click AchievementsHeaderTitleButton", "wait 4", "show", "click TileContainerView", "wait 4", "show",
+                // Its description, too long for the page's two lines, in full in a dialog.
+                "click subtitleWidget", "wait 1", "show", "click closeButton", "wait 1",
                 "click menuback_0", "wait 1", "click menuback_0", "wait 2",
                 "click WeeklyGoalsTitleButton", "wait 4", "click TileContainerView", "wait 4", "click CtaButton", "wait 4", "show", "quit"
             }).ToArray());
@@ -30,7 +32,13 @@ namespace Sydenor.Tests.Jobs.Issue21
             Assert.True(achievements.Any(l => l.Contains("\"Everesting\"")), all);
             Assert.Contains(achievements, l => l.Contains("\"1 / 3\""));
             var detail = Between("> click TileContainerView", "> click menuback_0");
-            Assert.Contains(detail, l => l.Contains("\"Ride 1000 km in total.\""));
+            Assert.Contains(detail, l => l.Contains("\"Ride 1000 km in total. Every ride counts"));
+            var description = Between("> click subtitleWidget", "> click closeButton");
+            Assert.Contains(description, l => l.EndsWith("PLAYER show   \"Ride 1000 km in total. Every ride counts, on any route, in a workout or an event, "
+                + "indoors with the app; the kilometres of a ride are added when it is saved, and the reward, a jersey for your avatar, is yours as soon as "
+                + "the thousandth kilometre is done.\""));
+            Assert.Contains(description, l => l.EndsWith("PLAYER show   [click] closeButton"));
+            Assert.DoesNotContain(Between("> click TileContainerView", "> click subtitleWidget"), l => l.EndsWith("[click] closeButton"));
             Assert.Contains(detail, l => l.Contains("\"1000 km jersey\""));
             var countries = lines.SkipWhile(l => !l.Contains("> click CtaButton")).ToList();
             Assert.Contains(countries, l => l.Contains("\"VisitedCountriesInfoDialogTitle\""));
