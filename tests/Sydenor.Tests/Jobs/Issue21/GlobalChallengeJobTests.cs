@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
@@ -10,7 +11,8 @@ namespace Sydenor.Tests.Jobs.Issue21
     /// <summary>
     /// The global challenge: Anna reads its description and joins; Ben, who finished its first stage, gets the stage's
     /// reward when he starts the app, after his other start-up screens (the reverse trial, today's plan). Anna's next start
-    /// shows the end of the stage she joined in; the server's completion notification pops up over Ben's dashboard.
+    /// shows the end of the stage she joined in, and a stage tile its rewards; the server's completion notification pops up
+    /// over Ben's dashboard.
     /// </summary>
     public class GlobalChallengeJobTests
     {
@@ -35,11 +37,26 @@ namespace Sydenor.Tests.Jobs.Issue21
                 Assert.Contains(joined, l => l.Contains("\"2351\""));
                 Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/global-challenge/registration 204"));
 
-                // Her next start, in the second stage with nothing ridden in it: the first stage's end is shown, once.
-                var next = anna.Run(TimeSpan.FromSeconds(120), "wait 6", "click CloseButton", "wait 3", "show", "click actionButton", "wait 2", "quit");
+                // Her next start, in the second stage with nothing ridden in it: the first stage's end is shown, once. Then, on a
+                // screen tall enough for the page's stage lane, the first stage's tile opens its rewards.
+                Environment.SetEnvironmentVariable("SYDENOR_SCREEN", "1920x3000");
+                List<string> next;
+                try
+                {
+                    next = anna.Run(TimeSpan.FromSeconds(150), "wait 6", "click CloseButton", "wait 3", "show", "click actionButton", "wait 2",
+                        "click ChallengeButton", "wait 3", "click Item-0", "wait 4", "click TileContainerView", "wait 2", "show", "click closeButton", "wait 1", "quit");
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("SYDENOR_SCREEN", null);
+                }
+                var nextAll = string.Join(Environment.NewLine, next);
                 var ended = next.FindIndex(l => l.EndsWith("\"GlobalChallengeStagePopupTitle\""));
-                Assert.True(ended >= 0, string.Join(Environment.NewLine, next));
+                Assert.True(ended >= 0, nextAll);
                 Assert.Contains(next.Skip(ended), l => l.EndsWith("PLAYER screens: DashboardContentScreen"));
+                var stage = next.FindIndex(l => l.EndsWith("PLAYER show GlobalChallengeStageRewardScreen"));
+                Assert.True(stage >= 0 && next[stage + 2].EndsWith("\"1000 km\""), nextAll);
+                Assert.Contains(next.Skip(stage), l => l.EndsWith("PLAYER screens: DashboardContentScreen > SimpleContentScreen"));
             }
 
             using var ben = new PlayerRun();
