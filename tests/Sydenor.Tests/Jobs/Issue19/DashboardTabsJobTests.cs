@@ -11,6 +11,8 @@ namespace Sydenor.Tests.Jobs.Issue19
                 // A route a rider made (not official): its detail opens under a warning, closed with "don't show again".
                 "click CANAL PATH", "wait 2", "show", "click Toggle", "click ContinueButton", "wait 1", "click BackButton", "wait 1",
                 "click NewsButton", "show",
+                // A new garage item's tile previews it on the rider.
+                "click AERO HELMET", "wait 2", "click menuback_0", "wait 1",
                 "click WorkoutsButton", "click EventsButton", "click ChallengeButton", "click SearchButton");
 
             var home = run.Texts(0);
@@ -26,6 +28,8 @@ namespace Sydenor.Tests.Jobs.Issue19
             Assert.True(warning.IndexOf("CANAL PATH") < warning.IndexOf("This route was made by a rider, not by Sydenor."), run.All);
             var news = run.Texts(3);
             Assert.True(news.IndexOf("NEWCONTENTROUTESTITLE") < news.IndexOf("HARBOUR SPRINT"), run.All);
+            Assert.True(news.IndexOf("NEWCONTENTITEMSTITLE") < news.IndexOf("AERO HELMET"), run.All);
+            Assert.Contains(run.Lines, l => l.EndsWith("PLAYER screens: DashboardContentScreen > AvatarPreviewScreen"));
             foreach (var tab in new[] { "HomeTab", "RouteTab", "WorkoutTab", "EventTab", "ChallengesTab" })
                 Assert.Contains(run.Server, l => l.Contains($"bff GET /arapp-bff/content?path=DashboardScreen&active-tab={tab} 200"));
             Assert.Contains(run.Server, l => l.Contains("bff GET /arapp-bff/content/new/routes?limit=10 200"));
