@@ -139,7 +139,8 @@ namespace UnityEngine
         public T[] GetComponents<T>() => Live.OfType<T>().ToArray();
         public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(Live.OfType<T>()); }
         public Component[] GetComponents(Type t) => Live.Where(t.IsInstanceOfType).ToArray();
-        IEnumerable<GameObject> Below(bool includeInactive) => transform.Walk(includeInactive ? null : t => t.gameObject.activeInHierarchy).Select(t => t.gameObject);
+        // The object asked is always searched; includeInactive decides only which children are (Unity's documented rule).
+        IEnumerable<GameObject> Below(bool includeInactive) => transform.Walk(includeInactive ? null : t => ReferenceEquals(t.gameObject, this) || t.gameObject.activeInHierarchy).Select(t => t.gameObject);
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => Below(includeInactive).SelectMany(g => g.Live.OfType<T>()).FirstOrDefault();
         public Component GetComponentInChildren(Type t, bool includeInactive = false) => Below(includeInactive).SelectMany(g => g.Live.Where(t.IsInstanceOfType)).FirstOrDefault();

@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 
 namespace Sydenor.Tests.Jobs.Issue19
@@ -11,8 +12,8 @@ namespace Sydenor.Tests.Jobs.Issue19
                 // A route a rider made (not official): its detail opens under a warning, closed with "don't show again".
                 "click CANAL PATH", "wait 2", "show", "click Toggle", "click ContinueButton", "wait 1", "click BackButton", "wait 1",
                 "click NewsButton", "show",
-                // A new garage item's tile previews it on the rider.
-                "click AERO HELMET", "wait 2", "click menuback_0", "wait 1",
+                // A new garage item's tile previews it on the rider; its back button closes the preview.
+                "click AERO HELMET", "wait 3", "show", "click menuback_0", "wait 1",
                 "click WorkoutsButton", "click EventsButton", "click ChallengeButton", "click SearchButton");
 
             var home = run.Texts(0);
@@ -30,6 +31,9 @@ namespace Sydenor.Tests.Jobs.Issue19
             Assert.True(news.IndexOf("NEWCONTENTROUTESTITLE") < news.IndexOf("HARBOUR SPRINT"), run.All);
             Assert.True(news.IndexOf("NEWCONTENTITEMSTITLE") < news.IndexOf("AERO HELMET"), run.All);
             Assert.Contains(run.Lines, l => l.EndsWith("PLAYER screens: DashboardContentScreen > AvatarPreviewScreen"));
+            var preview = run.Texts(4);
+            Assert.True(preview.IndexOf("Aero helmet") < preview.IndexOf("A smooth time-trial helmet.") && preview.Contains("Aero helmet"), run.All);
+            Assert.Contains(run.Lines.SkipWhile(l => !l.EndsWith("PLAYER > click menuback_0")), l => l.EndsWith("PLAYER screens: DashboardContentScreen"));
             foreach (var tab in new[] { "HomeTab", "RouteTab", "WorkoutTab", "EventTab", "ChallengesTab" })
                 Assert.Contains(run.Server, l => l.Contains($"bff GET /arapp-bff/content?path=DashboardScreen&active-tab={tab} 200"));
             Assert.Contains(run.Server, l => l.Contains("bff GET /arapp-bff/content/new/routes?limit=10 200"));

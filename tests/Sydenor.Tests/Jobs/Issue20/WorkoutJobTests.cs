@@ -86,12 +86,18 @@ namespace Sydenor.Tests.Jobs.Issue20
             using (var anna = new PlayerRun())
             {
                 var lines = Run(anna, "anna", "click Item-2", "wait 2", "click FilterButton-goal", "click FTP",
-                    "click ApplyButton", "wait 1", "show", "click FTP BOOSTER", "wait 1", "click Join", "wait 1", "show");
+                    "click ApplyButton", "wait 1", "show", "click FTP BOOSTER", "wait 1", "click Join", "wait 1", "show",
+                    // The joined plan's next unit is an FTP test: Ride next first offers the FTP tests, whose button opens their collection.
+                    "click RideNext", "wait 2", "show", "click WorkoutFtpTestPromoDialogButtonActionButton", "wait 2", "show");
 
                 var filtered = Shown(lines, 0);
                 Assert.True(filtered.Any(l => l.Contains("\"FTP BOOSTER\"")) && !filtered.Any(l => l.Contains("BASE BUILDER")), Dump(lines));
                 Assert.Contains(Shown(lines, 1), l => l.Contains("\"TrainingPlanDetailJoinedAndAddedToCalendar\""));
                 Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/training-plans/302/registration 200"));
+                var promo = Shown(lines, 2);
+                Assert.True(promo.Any(l => l.EndsWith("\"WorkoutFtpTestPromoDialogTitle\"")) && promo.Any(l => l.EndsWith("[click] WorkoutFtpTestPromoDialogButtonSkipButton")), Dump(lines));
+                var tests = Shown(lines, 3);
+                Assert.True(tests.Any(l => l.EndsWith("show CollectionScreen")) && tests.Any(l => l.EndsWith("\"FTP TEST 20\"")), Dump(lines));
             }
 
             using var ben = new PlayerRun();
