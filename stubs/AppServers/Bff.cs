@@ -216,8 +216,13 @@ namespace Sydenor.AppServers
                     await Send(context, 200, $"{{\"uploadUrl\":\"{baseUrl}/uploads/{id}\",\"activityId\":\"{id}\",\"ipAddress\":\"127.0.0.1\"}}");
                     return;
                 case "GET activities/{activitySessionId}/media/signed-url":
+                    // The name carries the session, the media type the app reads back from it, and the extension it encodes to.
                     context.Response.ContentType = "text/plain";
-                    await context.Response.WriteAsync($"{baseUrl}/uploads/{Guid.NewGuid():N}");
+                    await context.Response.WriteAsync($"{baseUrl}/uploads/{Value("activitySessionId")}_{request.Query["snapshotType"]}_{Guid.NewGuid():N}.jpg");
+                    return;
+                case "GET activities/{activitySessionId}/media":
+                    // The session's media: the uploads stored under its signed names.
+                    await Send(context, 200, JsonSerializer.Serialize(uploads.Keys.Where(k => k.StartsWith(Value("activitySessionId") + "_")).Select(k => $"{baseUrl}/uploads/{k}")));
                     return;
                 case "PUT uploads/{id}":
                     using (var copy = new MemoryStream())

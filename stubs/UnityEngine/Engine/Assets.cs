@@ -64,7 +64,9 @@ namespace UnityEngine
         { for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) if (x + i >= 0 && y + j >= 0 && x + i < w && y + j < h) pixels[(y + j) * w + x + i] = colors[j * blockWidth + i]; }
         public void Apply() { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
-        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true) { }
+        // A render read back: nothing is drawn, so the frame is blank, opaque black as a rendered camera's target reads.
+        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true) =>
+            SetPixels32(destX, destY, (int)source.width, (int)source.height, Enumerable.Repeat(new Color32(0, 0, 0, 255), (int)source.width * (int)source.height).ToArray());
 
         // Images keep their encoded bytes; the size is read from the PNG or JPEG header (pixels are not decoded: nothing is drawn).
         public bool LoadImage(byte[] data) => LoadImage(data, false);
