@@ -31,12 +31,22 @@ namespace Sydenor.Tests.Jobs.Issue20
             var processed = Task.Run(() =>
             {
                 var upload = "bff PUT /arapp-bff/uploads/";
-                if (!servers.WaitForLine(l => l.Contains(upload), TimeSpan.FromSeconds(240))) return null;
-                var id = servers.Lines.First(l => l.Contains(upload)).Split(upload)[1].Split(' ')[0];
+                // The activity's upload, not the ride snapshot's (a .jpg).
+                bool Activity(string l) => l.Contains(upload) && !l.Contains(".jpg");
+                if (!servers.WaitForLine(Activity, TimeSpan.FromSeconds(240))) return null;
+                var id = servers.Lines.First(Activity).Split(upload)[1].Split(' ')[0];
                 using var client = new HttpClient();
                 client.PostAsync("http://127.0.0.1:5012/control/EntityUpdate?user=rider-cleo",
                     new StringContent($"[{{\"name\":\"activity-created\",\"itemId\":\"{id}\",\"firebaseUid\":\"rider-cleo\"}}]", Encoding.UTF8)).Result.EnsureSuccessStatusCode();
                 return client.GetStringAsync($"http://127.0.0.1:5004/arapp-bff/uploads/{id}").Result;
+            });
+            // Back from the menu, the companion app asks for a snapshot of the ride.
+            var snapshot = Task.Run(() =>
+            {
+                if (!player.WaitForLine(l => l.EndsWith("PLAYER > key Escape"), TimeSpan.FromSeconds(150))) return;
+                using var client = new HttpClient();
+                client.PostAsync("http://127.0.0.1:5011/control/CompAppAction?user=rider-cleo",
+                    new StringContent("[\"TakeSnapshot\",\"\"]", Encoding.UTF8)).Result.EnsureSuccessStatusCode();
             });
 
             var lines = player.Run(TimeSpan.FromSeconds(240), PlayerRun.LogIn("cleo@example.com", "cleo-rides-3").Concat(new[]
@@ -47,6 +57,7 @@ namespace Sydenor.Tests.Jobs.Issue20
                 "show", "quit"
             }).ToArray());
             processed.Wait();
+            snapshot.Wait();
 
             // The ride: the trainer's power and cadence, the speed they give, the riders list; the menu over it, then the pause.
             var menu = Shown(lines, 0);
@@ -64,6 +75,8 @@ namespace Sydenor.Tests.Jobs.Issue20
             var summary = Shown(lines, 3);
             Assert.True(summary.Any(l => l.EndsWith("PLAYER show ActivitySummaryScreen")) && summary.Any(l => l.EndsWith("\"LAKESIDE LOOP\"")) &&
                         summary.Any(l => l.EndsWith("\"149\"")) && summary.Any(l => l.EndsWith("\"ActivitySummaryUploadSuccessLabel\"")), Dump(lines));
+            // The ride's snapshot, a blank frame uploaded as the session's media, is offered for selection.
+            Assert.True(summary.Any(l => l.EndsWith("\"SumScreenSnapshotsCount\"")) && summary.Any(l => l.EndsWith("[click] SelectSnapshotsButton")), Dump(lines));
             // The heart rate and cadence the strap and the trainer gave: their averages (not "-") and the time in heart-rate zones.
             var bpm = summary.FindIndex(l => l.EndsWith("\"bpm\""));
             var rpm = summary.FindIndex(l => l.EndsWith("\"rpm\""));
@@ -144,8 +157,9 @@ namespace Sydenor.Tests.Jobs.Issue20
             var toggled = lines.First(l => l.EndsWith("PLAYER > click Pause/Toggle"))[..12];
             Assert.Contains(servers.Lines, l => l.EndsWith("bff PUT /arapp-bff/user/data-store 204") && string.CompareOrdinal(l[..12], toggled) > 0);
             snapshot.Wait();
-            // The snapshot is taken up to the renderer stand-in, which gives no picture; a kudos with nobody to send it to sends nothing.
+            // The snapshot is taken (a blank frame) and uploaded as the session's media; a kudos with nobody to send it to sends nothing.
             Assert.Contains(lines, l => l.Contains("ScreenshotMaker: Capturing screenshot"));
+            Assert.Contains(servers.Lines, l => l.Contains("bff PUT /arapp-bff/uploads/") && l.Contains("_snapshot_") && l.EndsWith(".jpg 200"));
             Assert.DoesNotContain(servers.Lines, l => l.Contains("kudos", StringComparison.OrdinalIgnoreCase));
             var ride = Shown(lines, 1);
             Assert.True(ride.Any(l => l.EndsWith("PLAYER show RouteTrainingScreen")) && ride.Any(l => l.EndsWith("\"RIDESCREENNUMBEROFRIDERS\"")) &&
