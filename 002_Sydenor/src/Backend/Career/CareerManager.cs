@@ -53,8 +53,8 @@ namespace Sydenor.Backend.Career
         private static IEventAggregator Messenger => IoC.Get<IEventAggregator>();
 
         /// <summary>
-        /// Loads the levels tree, the career status and the overview once a session, on the first refresh cycle that
-        /// gets them all; later experience comes in through SaveSession.
+        /// Loads the levels tree, the career status, the overview and the achievements once a session, on the first
+        /// refresh cycle that gets them all; later experience comes in through SaveSession.
         /// </summary>
         public async Task RefreshAsync()
         {
@@ -95,7 +95,17 @@ namespace Sydenor.Backend.Career
                     Messenger?.PublishOnUIThread(new CareerHistogramRefreshedMessage(newHistogram));
                 }
 
-                loaded = levels != null && info != null && newHistogram != null;
+                var achievementsOp = new CareerAchievementsApiGatewayOperation();
+                achievementsOp.SetAuthHttpOperation(authTokenProvider);
+                var newAchievements = await achievementsOp.SendAsync(requestManager, QueueId.ServiceRequests);
+                if (newAchievements != null)
+                {
+                    achievements = newAchievements;
+                    dao.Save(newAchievements);
+                    Messenger?.PublishOnUIThread(new CareerAchievementsRefreshedMessage());
+                }
+
+                loaded = levels != null && info != null && newHistogram != null && newAchievements != null;
             }
             catch (Exception e)
             {

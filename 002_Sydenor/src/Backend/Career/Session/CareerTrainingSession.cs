@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Caliburn.Micro;
+using Sydenor.Backend.Achievement;
 using Sydenor.Backend.Career.Levels;
 
 namespace Sydenor.Backend.Career.Session
@@ -10,6 +13,11 @@ namespace Sydenor.Backend.Career.Session
     /// </summary>
     public class CareerTrainingSession
     {
+        // Each goal a ride moves takes the ride's value named by the goal's id.
+        private static readonly CareerAchievementGoalCalculationRule[] AchievementGoalRules = Enum.GetValues<CareerInAppUpdateableAchievementsGoals>()
+            .Where(name => name != CareerInAppUpdateableAchievementsGoals.Unknown)
+            .Select(name => new CareerAchievementGoalCalculationRule(name, (goal, ride) => goal.Value = ride.GetValueOrDefault(goal.Id))).ToArray();
+
         private readonly ICareerStatusProvider statusProvider;
 
         public CareerTrainingSessionState State { get; private set; } = CareerTrainingSessionState.Initialized;
@@ -37,6 +45,36 @@ namespace Sydenor.Backend.Career.Session
         public void AddPedallingExperience(double experience) => AddExperience(experience, false);
 
         public void AddAchievementExperience(double experience) => AddExperience(experience, true);
+
+        /// <summary>
+        /// The ride's values so far (distance and elevation in m, moving time in s, kcal) are the increments of the
+        /// unlocked achievements not yet completed. One they complete is marked completed (its UnlockedAt), so it is
+        /// published once, and its experience reward counts as achievement experience.
+        /// </summary>
+        public void UpdateAchievements(double distance, double elevation, double movingTime, double kcal)
+        {
+            if (State != CareerTrainingSessionState.Running) return;
+            var ride = new Dictionary<string, double>
+            {
+                [CareerInAppUpdateableAchievementsGoals.DistanceInMeters.ConvertToString()] = distance,
+                [CareerInAppUpdateableAchievementsGoals.ElevationInMeters.ConvertToString()] = elevation,
+                [CareerInAppUpdateableAchievementsGoals.MovingTimeInSeconds.ConvertToString()] = movingTime,
+                [CareerInAppUpdateableAchievementsGoals.KCalBurned.ConvertToString()] = kcal,
+            };
+            var increments = AchievementGoalRules.ToDictionary(rule => rule.Name, rule =>
+            {
+                var goal = new CareerAchievementGoalData { Id = rule.Name.ConvertToString() };
+                rule.CalculationFunc(goal, ride);
+                return goal;
+            });
+            var all = statusProvider.GetCareerAchievements();
+            foreach (var achievement in statusProvider.GetCareerAchievements(a => !a.IsCompleted() && a.IsUnlocked(all) && a.IsCompleted(increments)))
+            {
+                achievement.UnlockedAt = DateTime.UtcNow;
+                AddAchievementExperience(achievement.ExperienceReward);
+                IoC.Get<IEventAggregator>()?.PublishOnUIThread(new CareerAchievementCompletedMessage(achievement));
+            }
+        }
 
         private void AddExperience(double experience, bool achievement)
         {

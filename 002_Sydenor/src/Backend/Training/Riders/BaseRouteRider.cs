@@ -127,6 +127,7 @@ namespace Sydenor.Backend.Training.Riders
                 // What the rider's sensors read now; NaN (no reading) keeps the second's place.
                 AddSample(SydenorAttribute.HeartRate, GetCurrentValue(SydenorAttribute.HeartRate));
                 AddSample(SydenorAttribute.Cadence, GetCurrentValue(SydenorAttribute.Cadence));
+                CareerSession?.UpdateAchievements(ActivityDistance, Climb, TrainingTime, BurnedKCal);
                 OnSample();
             }
         }

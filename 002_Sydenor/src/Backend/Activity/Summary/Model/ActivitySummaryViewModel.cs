@@ -70,7 +70,7 @@ namespace Sydenor.Backend.Activity.Summary.Model
 			// Only the session whose ActivityLocalId matches counts; a null or empty sessions list
 			// gives 0 experience.
 			var careerInfo = sessions?.FirstOrDefault(s => s.ActivityLocalId == activity.LocalId);
-			var rawExperience = careerInfo?.PedallingExperience ?? 0;
+			var rawExperience = careerInfo?.Experience ?? 0;
 			EarnedExperience = CareerHelper.RoundExperience(rawExperience);
 
 			Stats = new ActivitySummaryStatsViewModel(activity);
