@@ -84,7 +84,7 @@ namespace Sydenor.AppServers
             "GET providers/strava/live-segments/routes/{routeId} {}",
             "GET recommendation/next-routes {}", "GET recommendation/next-workouts {}", "GET recommendation/routes-to-item {}",
             "GET recommendation/routes-to-user {}", "GET recommendation/workouts-to-user {}",
-            "GET career/levels []", "GET career/user-overview {}", "GET career/user-status {}",
+            "GET career/levels []", "GET career/user-overview {}", "GET career/user-status {}", "GET career/achievements []",
             "GET routes/trending []", "GET routes/riders/count {}",
             // The signed upload addresses this program hands out.
             "PUT uploads/{id} -", "GET uploads/{id}"

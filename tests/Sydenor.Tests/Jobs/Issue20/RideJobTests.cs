@@ -63,6 +63,8 @@ namespace Sydenor.Tests.Jobs.Issue20
             var menu = Shown(lines, 0);
             Assert.True(menu.Any(l => l.EndsWith("PLAYER show TrainingMenuScreen")) && menu.Any(l => l.EndsWith("[click] PauseButton \"PAUSE\"")) &&
                         menu.Any(l => l.EndsWith("KM/H\"") && !l.EndsWith("\"0.0 KM/H\"")) && menu.Any(l => l.EndsWith("\"Cleo\"")), Dump(lines));
+            // Cleo's 10 km achievement, 75 m short, is completed some 16 s into the ride: its alert (5 s) names it over the menu.
+            Assert.Contains(menu, l => l.EndsWith("\"First 10 km\""));
             Assert.Contains(Shown(lines, 1), l => l.EndsWith("[click] EndButton \"ENDTHERIDEBUTTON\""));
             Assert.Contains(lines, l => l.Contains("Training will be finished [State: Paused") && l.Contains("Type: Tutorial"));
             // The first ride's records over the summary's rating: its climb and energy, all-time and of 30 days.
@@ -75,6 +77,8 @@ namespace Sydenor.Tests.Jobs.Issue20
             var summary = Shown(lines, 3);
             Assert.True(summary.Any(l => l.EndsWith("PLAYER show ActivitySummaryScreen")) && summary.Any(l => l.EndsWith("\"LAKESIDE LOOP\"")) &&
                         summary.Any(l => l.EndsWith("\"149\"")) && summary.Any(l => l.EndsWith("\"ActivitySummaryUploadSuccessLabel\"")), Dump(lines));
+            // The summary's experience counts the achievement's 100 besides the pedalling's few.
+            Assert.Contains(summary, l => System.Text.RegularExpressions.Regex.IsMatch(l, "\"\\+10\\d\"$"));
             // The ride's snapshot, a blank frame uploaded as the session's media, is offered for selection.
             Assert.True(summary.Any(l => l.EndsWith("\"SumScreenSnapshotsCount\"")) && summary.Any(l => l.EndsWith("[click] SelectSnapshotsButton")), Dump(lines));
             // The heart rate and cadence the strap and the trainer gave: their averages (not "-") and the time in heart-rate zones.
