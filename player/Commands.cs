@@ -47,6 +47,7 @@ namespace Sydenor.Player
         private readonly Mouse mouse = InputSystem.AddDevice<Mouse>();
         private readonly Keyboard keyboard = InputSystem.AddDevice<Keyboard>();
         private Action secondHalf;
+        private object hovered;
         private float waitUntil, settleUntil, quietSince;
         private long work = -1;
 
@@ -156,7 +157,12 @@ namespace Sydenor.Player
             switch (Find(name, false))
             {
                 case GameObject go:
-                    var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = mouse.position.ReadValue() };
+                    var corners = new Vector3[4];
+                    (go.transform as RectTransform)?.GetWorldCorners(corners);
+                    var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = (corners[0] + corners[2]) / 2 };
+                    if (hovered is GameObject left && left && left != go) Send<IPointerExitHandler>(left, h => h.OnPointerExit(data));
+                    hovered = go;
+                    InputState.Change(mouse.position, data.position);
                     Press(1);
                     Send<IPointerEnterHandler>(go, h => h.OnPointerEnter(data));
                     Send<IPointerDownHandler>(go, h => h.OnPointerDown(data));
@@ -172,7 +178,7 @@ namespace Sydenor.Player
                     // An element that takes no pointer events itself is covered by what it holds: the pointer lands on that.
                     ve = Covered(ve) ?? ve;
                     var at = ve.worldBound.center;
-                    InputState.Change(mouse.position, new Vector2(at.x, Screen.height - at.y));
+                    Hover(ve, at);
                     Press(1);
                     Dispatch(ve, PointerDownEvent.GetPooled(at, 0, 1), MouseDownEvent.GetPooled(at));
                     if (ve.focusable) ve.Focus();
@@ -183,6 +189,21 @@ namespace Sydenor.Player
                     };
                     break;
             }
+        }
+
+        /// <summary>
+        /// The pointer moves onto the element it clicks and rests there, as a mouse does: the Input System's pointer moves (the
+        /// app's Point action: tooltips, the highlight hidden), the elements it leaves and enters hear it, the element a move.
+        /// </summary>
+        private void Hover(VisualElement ve, Vector2 at)
+        {
+            InputState.Change(mouse.position, new Vector2(at.x, Screen.height - at.y));
+            var under = Ancestors(ve).Prepend(ve).ToList();
+            var before = hovered is VisualElement last ? Ancestors(last).Prepend(last).ToList() : new List<VisualElement>();
+            hovered = ve;
+            foreach (var e in before.Except(under).Where(e => e.panel != null)) Dispatch(e, PointerLeaveEvent.GetPooled(at), MouseLeaveEvent.GetPooled(at));
+            foreach (var e in Enumerable.Reverse(under.Except(before).ToList())) Dispatch(e, PointerEnterEvent.GetPooled(at), MouseEnterEvent.GetPooled(at));
+            Dispatch(ve, PointerMoveEvent.GetPooled(at), MouseMoveEvent.GetPooled(at));
         }
 
         private void Type(string name, string text)

@@ -228,10 +228,10 @@ namespace UnityEngine
         public string[] GetAllDependencies(string assetBundleName) => Array.Empty<string>();
     }
 
-    // No input device is read: buttons are up, the pointer rests at the origin.
+    // The old input manager reads the Input System's mouse (the player's): the pointer rests where it was moved last; buttons are up.
     public static class Input
     {
-        public static Vector3 mousePosition => Vector3.zero;
+        public static Vector3 mousePosition => InputSystem.Mouse.current?.position.ReadValue() ?? Vector2.zero;
         public static Vector2 mouseScrollDelta => Vector2.zero;
         public static bool GetMouseButtonDown(int button) => false;
         public static bool GetMouseButtonUp(int button) => false;

@@ -270,7 +270,9 @@ namespace UnityEngine.InputSystem
         {
             phase = newPhase;
             if (newPhase == InputActionPhase.Performed) performedFrame = Time.frameCount;
-            handlers?.Invoke(new CallbackContext(this, newPhase));
+            // As Unity's, an exception in a callback is logged and the other callbacks still run.
+            foreach (var h in handlers?.GetInvocationList() ?? Array.Empty<Delegate>())
+                try { ((Action<CallbackContext>)h)(new CallbackContext(this, newPhase)); } catch (Exception e) { Debug.LogException(e); }
         }
 
         public struct CallbackContext
