@@ -64,9 +64,13 @@ namespace Sydenor.Player
                 var now = stack == null ? "" : string.Join(" > ", stack.Select(s => s.GetType().Name));
                 if (now != screens) Console.WriteLine($"{DateTime.Now:HH:mm:ss.fff} PLAYER screens: {now}");
                 screens = now;
-                // Commands wait for the app's first screen, as a user waits for the app to show.
-                if (screens != "") commands.Step();
                 return Time.frameCount >= frames;
+            },
+            // Commands play inside the frame, as Unity handles input, so that the frame's end places what they open (a dialog)
+            // before it starts; they wait for the app's first screen, as a user waits for the app to show.
+            () =>
+            {
+                if (screens != "") commands.Step();
             });
             return 0;
         }

@@ -12,7 +12,7 @@ using System.Threading;
 namespace UnityEngine
 {
     // The host's frame loop. A start program calls Player.Init() once on its main thread, builds its objects, then Player.Run()
-    // (or Player.RunFrame() in its own loop). Application.Quit() ends Run.
+    // (or Player.RunFrame() in its own loop) with its input. Application.Quit() ends Run.
     public static class Player
     {
         static readonly List<GameObject> roots = new();
@@ -29,6 +29,7 @@ namespace UnityEngine
         static bool sceneLoaded;
         internal static bool quitRequested;
         static float lastFrameReal, fixedLag;
+        static Action hostInput;
 
         internal static List<GameObject> Roots => roots;
         public static SynchronizationContext Context => context;
@@ -87,19 +88,21 @@ namespace UnityEngine
         }
 
         // Runs frames until Application.Quit() is called or until() answers true, then shuts down as Unity does on quit.
-        public static void Run(Func<bool> until = null)
+        // input() plays the host's devices inside each frame, where Unity's Input System updates (after FixedUpdate, before Update).
+        public static void Run(Func<bool> until = null, Action input = null)
         {
             Init();
+            hostInput = input;
             while (!quitRequested && (until == null || !until())) RunFrame();
             if (quitRequested) Shutdown();
         }
 
-        // One frame: Start, FixedUpdate, main-thread work, Invoke, Update, coroutines, LateUpdate, canvases, end of frame, destruction; then waits for Application.targetFrameRate.
+        // One frame: Start, FixedUpdate, input, main-thread work, Invoke, Update, coroutines, LateUpdate, canvases, end of frame, destruction; then waits for Application.targetFrameRate.
         public static void RunFrame()
         {
             Init();
             if (!sceneLoaded) { sceneLoaded = true; RunInitializers(t => t == RuntimeInitializeLoadType.AfterSceneLoad); }
-            // The host's work between frames (input, as Unity's runs inside a frame's Update) has its Destroy done before Start.
+            // The host's work between frames has its Destroy done before Start.
             RunDestroys();
             var now = (float)clock.Elapsed.TotalSeconds;
             var real = Time.frameCount == 0 ? 0 : Math.Min(now - lastFrameReal, Time.maximumDeltaTime);
@@ -116,6 +119,7 @@ namespace UnityEngine
                 Broadcast("FixedUpdate");
                 if (fixedLag > Time.maximumDeltaTime) fixedLag = Time.fixedDeltaTime;
             }
+            hostInput?.Invoke();
             context.Drain();
             RunInvokes();
             Broadcast("Update");
