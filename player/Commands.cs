@@ -4,13 +4,14 @@
 //   click NAME       the pointer pressed on the object (uGUI) or element (UI Toolkit) of that name, released a frame later
 //                    (PARENT/NAME: inside the first of that name; NAME#N: the N-th of that name; PARENT/#N: the N-th inside)
 //                    (else, where that text shows, on the nearest element there that takes clicks: a tile's title)
+//                    (else a toast's; toast/NAME: the toasts' only); the pointer then rests there, as a mouse does (hover)
 //   type NAME TEXT   the text field of that name focused, its text set, the edit ended
 //   key KEY          one key pressed and released through the Input System keyboard (Enter/Return, Escape, Tab, Space,
 //                    Backspace, Up/Down/Left/Right, A-Z, F1-F12)
 //   pick FILE        the file dialog the app opened (SimpleFileBrowser, which draws nothing here) gets that file chosen
 //   wait SECONDS     frames run for that long
 //   show             the visible texts of the top screen and its dialog (under an overlay screen, of the screens below it too),
-//                    and what can be clicked ([click]) or typed in ([type]); then the visible toasts' texts, then the debug
+//                    and what can be clicked ([click]) or typed in ([type]); then the visible toasts' texts and buttons, then the debug
 //                    bar's and the admin debug view's while the app shows them (the pointer reaches the bar first)
 //   quit             the app quits
 // After each command frames run until the app settles (nothing posted to the main thread for half a second) or five seconds
@@ -68,7 +69,7 @@ namespace Sydenor.Player
         }
 
         /// <summary>
-        /// Called between frames: plays the second half of a click or key press, else the next command once the last has settled.
+        /// Called inside each frame, where Unity handles input: plays the second half of a click or key press, else the next command once the last has settled.
         /// </summary>
         public void Step()
         {
@@ -299,15 +300,28 @@ namespace Sydenor.Player
         private static object Find(string name, bool typing)
         {
             var (screen, _, dialog) = Top();
+            // "toast/NAME" reaches the toasts alone (their CloseButton where the screen has one too).
+            if (name.StartsWith("toast/")) return Toasts().Select(t => Reach(t, name[6..], typing)).FirstOrDefault(f => f != null) ?? Missing(screen, name, typing);
             object found = DebugBarRoot()?.Query<VisualElement>(name).ToList().FirstOrDefault(e => Displayed(e) && (typing ? Typable(e) : Clickable(e)));
-            // An open dialog takes the clicks alone; else the top screen, then what an overlay leaves uncovered.
+            // An open dialog takes the clicks alone; else the top screen, then what an overlay leaves uncovered, then the toasts.
             foreach (var layer in dialog != null ? new List<(IScreen screen, object root, object dialog)> { Top() } : Layers())
             {
                 found ??= Reach(layer.dialog ?? layer.root, name, typing);
             }
-            if (found == null) Say(screen == null ? "no screen yet" : $"no \"{name}\" to {(typing ? "type in" : "click")} on {screen.GetType().Name}");
-            return found;
+            return found ?? Toasts().Select(t => Reach(t, name, typing)).FirstOrDefault(f => f != null) ?? Missing(screen, name, typing);
         }
+
+        private static object Missing(IScreen screen, string name, bool typing)
+        {
+            Say(screen == null ? "no screen yet" : $"no \"{name}\" to {(typing ? "type in" : "click")} on {screen.GetType().Name}");
+            return null;
+        }
+
+        /// <summary>
+        /// The toasts the app shows, on their own panel above every screen and dialog.
+        /// </summary>
+        private static List<VisualElement> Toasts() =>
+            UIController.Instance ? UIController.Instance.ToastController.GetComponent<UIDocument>().rootVisualElement.Query(className: "toast").Where(Displayed).ToList() : new List<VisualElement>();
 
         private static object Reach(object root, string name, bool typing)
         {
@@ -391,11 +405,11 @@ namespace Sydenor.Player
                 if (root is GameObject go) Show(go.transform, dialog, 1, !dialogOpen && dialog == null, null);
                 else if (root is VisualElement ve) Show(ve, dialog, 1, !dialogOpen && dialog == null);
             }
-            // Toasts sit on their own panel, over every screen.
-            foreach (var toast in UIController.Instance.ToastController.GetComponent<UIDocument>().rootVisualElement.Query(className: "toast").ToList())
+            // Toasts sit on their own panel, over every screen; the pointer reaches their buttons.
+            foreach (var toast in Toasts())
             {
                 Say("show toast");
-                Show(toast, null, 1, false);
+                Show(toast, null, 1, true);
             }
             if (DebugBarRoot() is { } bar)
             {

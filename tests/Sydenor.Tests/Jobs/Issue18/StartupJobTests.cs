@@ -48,8 +48,11 @@ namespace Sydenor.Tests.Jobs.Issue18
             Environment.SetEnvironmentVariable("SYDENOR_APP_VERSION", "1.1.0");
             try
             {
-                // Logged out by the update, she picks her account in the updated app.
-                var updated = player.Run(Bound, "click UserListViewItem", "wait 4", "click CloseButton", "click closeTutorialButton", "wait 2", "show", "quit");
+                // Logged out by the update, she picks her account in the updated app; a newer optional version is offered by a
+                // toast, whose Update opens the update screen.
+                File.WriteAllText(versions, File.ReadAllText(versions).Replace("\"latest_version\": \"1.1.0\"", "\"latest_version\": \"1.2.0\""));
+                var updated = player.Run(Bound, "click UserListViewItem", "wait 4", "click CloseButton", "click closeTutorialButton", "wait 2", "show",
+                    "click UPDATE", "wait 2", "quit");
 
                 var logout = update.FindIndex(l => l.Contains("LoginManager: Logout of \"rider-anna\""));
                 Assert.True(logout > 0, string.Join(Environment.NewLine, update));
@@ -67,6 +70,8 @@ namespace Sydenor.Tests.Jobs.Issue18
                 var news = Shows(updated).Single();
                 Assert.StartsWith("AppUpdatedScreenDesktop", news);
                 Assert.Contains("Pick a virtual partner on a route's detail and ride beside them.", news);
+                Assert.Contains("\"A new version of the app is available. (1.2.0)\"\n  [click] (Button) \"UPDATE\"", news);
+                Assert.Contains(updated.SkipWhile(l => !l.EndsWith("> click UPDATE")), l => l.EndsWith("> AppUpdatedScreenDesktop > UpdateScreen"));
             }
             finally
             {

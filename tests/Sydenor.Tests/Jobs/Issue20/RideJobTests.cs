@@ -178,7 +178,7 @@ namespace Sydenor.Tests.Jobs.Issue20
             {
                 "wait 3", "click CloseButton", "wait 1", "click closeTutorialButton", "wait 1", "click WorkoutsButton", "wait 2", "click Item-3",
                 "wait 2", "type SearchField sweet", "wait 1", "click SWEET SPOT 3X8", "wait 2", "click Start", "wait 10", "click saveAndCloseButton",
-                "wait 2", "quit"
+                "wait 1", "show", "click HELP", "click toast/CloseButton", "show", "quit"
             }).ToArray());
 
             // The workout's detail and its recommended route load; the unpaid rider's device is then refused.
@@ -187,6 +187,10 @@ namespace Sydenor.Tests.Jobs.Issue20
             Assert.Equal("PLAYER screens: DashboardContentScreen > WorkoutSearchScreen > DetailContentScreen",
                 lines.Last(l => l.Contains("PLAYER screens: ")).Split(' ', 2)[1]);
             Assert.Contains(servers.Lines, l => l.EndsWith("bff GET /arapp-bff/subscription 200"));
+            // Its toast's help opens the signed-in devices page; its close button takes the toast away before its 6 s are up.
+            Assert.Contains("[click] (Button) \"HELP\"", Dump(Shown(lines, 0)));
+            Assert.Contains(lines.SkipWhile(l => !l.EndsWith("> click HELP")), l => l.Contains("PLAYER opens URL http://127.0.0.1:5006/auth/one-time-login?code=") && l.EndsWith("&redirect=%2Fsettings%2Fdevices"));
+            Assert.DoesNotContain(Shown(lines, 1), l => l.EndsWith("PLAYER show toast"));
         }
     }
 }
