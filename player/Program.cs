@@ -200,7 +200,21 @@ namespace Sydenor.Player
                             items.SetValue(item, i);
                         }
                     }
-                    else if (f.FieldType.IsArray && f.GetValue(component) == null) f.SetValue(component, Array.CreateInstance(f.FieldType.GetElementType()!, 0));
+                    else if (f.FieldType.IsArray && f.GetValue(component) == null)
+                    {
+                        // A list of named templates (a screen's tooltipAssets): an item per <Type>.<field>/<name>.uxml, under its name.
+                        var element = f.FieldType.GetElementType()!;
+                        var named = element.GetField("Name") == null ? Array.Empty<VisualTreeAsset>() : Resources.LoadAll<VisualTreeAsset>("UIToolkit/" + type.Name + "." + f.Name);
+                        var list = Array.CreateInstance(element, named.Length);
+                        for (var i = 0; i < named.Length; i++)
+                        {
+                            var item = Activator.CreateInstance(element)!;
+                            element.GetField("Name")!.SetValue(item, named[i].name);
+                            element.GetFields().First(x => x.FieldType == typeof(VisualTreeAsset)).SetValue(item, named[i]);
+                            list.SetValue(item, i);
+                        }
+                        f.SetValue(component, list);
+                    }
                     else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>) && f.GetValue(component) == null)
                         f.SetValue(component, Activator.CreateInstance(f.FieldType));
                     else if (f.FieldType.IsSubclassOf(typeof(MonoBehaviour)) && f.FieldType.Assembly == type.Assembly && f.GetValue(component) == null)
