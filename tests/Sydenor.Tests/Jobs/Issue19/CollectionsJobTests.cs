@@ -14,7 +14,8 @@ namespace Sydenor.Tests.Jobs.Issue19
                 "click Item-2", "click Download", "click QualityButton", "click BackButton",
                 "click Item-0", "click Download", "click QualityButton", "click BackButton", "click BackButton",
                 "click MenuButton", "click MoreMenuDownloadsLabelButton", "show", "click SortButton", "show",
-                "key Down", "key Down", "key Down", "key Down", "key Return", "click ApplyButton", "show");
+                "key Down", "key Down", "key Down", "key Down", "key Return", "click ApplyButton", "show",
+                "click SortButton", "click Ascending", "click ApplyButton", "show");
 
             // See all: the lane's detail holds all three routes, one more than the lane.
             Assert.Contains(run.Server, l => l.Contains("bff GET /arapp-bff/content?path=SwimLaneDetailScreen&swimlane-id=popular-routes&forceLoad=true 200"));
@@ -25,6 +26,9 @@ namespace Sydenor.Tests.Jobs.Issue19
             Assert.Contains(run.Server, l => l.Contains("collection-slug=local_Downloaded") && l.Contains("sort-settings-sort-key=distance"));
             Assert.Contains("SortButton: SortOrderTypeDistance", run.Texts(3));
             Assert.Equal(new[] { "LAKESIDE LOOP", "HARBOUR SPRINT" }, run.Texts(3).Where(Names.Contains));
+            // Then ascending: the shortest first.
+            Assert.Contains(run.Server, l => l.Contains("collection-slug=local_Downloaded") && l.Contains("sort-settings-sort-order=asc&sort-settings-sort-key=distance"));
+            Assert.Equal(new[] { "HARBOUR SPRINT", "LAKESIDE LOOP" }, run.Texts(4).Where(Names.Contains));
         }
     }
 }

@@ -19,6 +19,13 @@ namespace Sydenor.Tests.Jobs.Issue19
             var home = run.Texts(0);
             Assert.True(home.IndexOf("FEATURED ROUTES") < home.IndexOf("LAKESIDE LOOP"), run.All);
             Assert.Contains("HARBOUR SPRINT", home);
+            // The week's grid (its tiles in no lane's slots): the weekly goals, an achievement, a reward; the square shortcuts (a
+            // custom tile, the weekly goals again) and the large discoveries (a promo, the quest log's tile).
+            var week = run.Shows[0].SkipWhile(l => !l.EndsWith("\"YOUR WEEK\"")).TakeWhile(l => !l.EndsWith("\"SHORTCUTS\"")).ToList();
+            Assert.True(week.Count > 1 && !week.Any(l => l.Contains("[click] Item-")), run.All);
+            string[] tiles = { "YOUR WEEK", "WeeklyGoalsRewardToCollect", "1000 KM", "SUN JERSEY", "SHORTCUTS", "ACHIEVEMENTS", "80 of 170 points",
+                "WeeklyGoalsRewardToCollect", "DISCOVER", "POWER CONTROL", "+70" };
+            Assert.Equal(tiles, home.Where(tiles.Contains));
             var routes = run.Texts(1);
             Assert.True(routes.IndexOf("POPULAR ROUTES") < routes.IndexOf("FOREST CLIMB"), run.All);
             // The popular lane's third tile shows all of it (see all); the short rides have two.

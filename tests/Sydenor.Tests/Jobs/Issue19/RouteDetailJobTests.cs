@@ -8,7 +8,7 @@ namespace Sydenor.Tests.Jobs.Issue19
         [Fact]
         public void A_route_detail_is_favoured_its_ride_settings_change_a_virtual_partner_is_found_and_added_and_a_pace_partner_edited()
         {
-            var run = new DashboardRun("click Item-1", "show", "click Favorite", "wait 1",
+            var run = new DashboardRun("click Item-1", "show", "click Pine Pass", "click Favorite", "wait 1",
                 "click Setup", "click CloseButton", "show", "click PlusButton", "show",
                 "click ManageButton", "click VirtualPartnersSection/AddButton", "type SearchField be", "show", "type SearchField ben", "wait 2", "show",
                 "click AddButton", "click BackButton", "show",
@@ -20,6 +20,10 @@ namespace Sydenor.Tests.Jobs.Issue19
             Assert.Contains("(87x)", detail);
             Assert.Contains("AR 2K", detail);
             Assert.Contains("Austria", detail);
+            // Its segments' leaderboards: the climb's top three and Anna among her friends; the sprint's top six, no friends.
+            Assert.Equal(new[] { "SEGMENTS", "Pine Pass", "Emma", "Will", "Carla", "Friends", "Carla", "anna", "Dan", "Meadow Sprint", "Will", "Jonas", "Emma", "Mia", "Carla", "Dan" },
+                detail.SkipWhile(t => t != "SEGMENTS").Where(t => t.Length > 2 && !t.Contains(':') && t != "Overall"));
+            Assert.Contains(run.Lines, l => l.EndsWith("PLAYER opens URL http://127.0.0.1:5006/routes/102/segments/seg-102-pass/leaderboard"));
             // Favoured: the stand-in takes the route into the favourites, pushes the change, and the open detail reloads.
             Assert.Contains(run.Server, l => l.Contains("bff POST /arapp-bff/routes/collections/") && l.EndsWith("/routes 204"));
             var pushed = run.Server.FindIndex(l => l.Contains("events-hub -> ContentUpdated") && l.Contains("\"route-id\":\"102\""));
