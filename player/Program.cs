@@ -157,7 +157,8 @@ namespace Sydenor.Player
         /// <summary>
         /// A screen's or composer's prefab: the component with its serialized fields as the scene holds them. Its own view
         /// (a screen's screenAsset, a composer's document) is Resources/UIToolkit/&lt;Type&gt;.uxml, any other template field
-        /// &lt;Type&gt;.&lt;field&gt;.uxml, else a blank placeholder; serialized arrays and lists start empty, as a scene loads them.
+        /// &lt;Type&gt;.&lt;field&gt;.uxml, else a blank placeholder; serialized arrays and lists start empty, as a scene loads them,
+        /// but for a list of named templates (a screen's tooltipAssets) &lt;Type&gt;.&lt;field&gt;/&lt;name&gt;.uxml.
         /// A composer draws into a screen-sized render texture.
         /// </summary>
         private static Component Prefab(GameObject holder, Type type)
