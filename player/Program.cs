@@ -161,7 +161,8 @@ namespace Sydenor.Player
         /// <summary>
         /// A screen's or composer's prefab: the component with its serialized fields as the scene holds them. Its own view
         /// (a screen's screenAsset, a composer's document) is Resources/UIToolkit/&lt;Type&gt;.uxml, any other template field
-        /// &lt;Type&gt;.&lt;field&gt;.uxml, else a blank placeholder; serialized arrays and lists start empty, as a scene loads them.
+        /// &lt;Type&gt;.&lt;field&gt;.uxml, else a blank placeholder; serialized arrays and lists start empty, as a scene loads them,
+        /// but for a list of named templates (a screen's tooltipAssets) &lt;Type&gt;.&lt;field&gt;/&lt;name&gt;.uxml.
         /// A composer draws into a screen-sized render texture.
         /// </summary>
         private static Component Prefab(GameObject holder, Type type)
@@ -204,7 +205,21 @@ namespace Sydenor.Player
                             items.SetValue(item, i);
                         }
                     }
-                    else if (f.FieldType.IsArray && f.GetValue(component) == null) f.SetValue(component, Array.CreateInstance(f.FieldType.GetElementType()!, 0));
+                    else if (f.FieldType.IsArray && f.GetValue(component) == null)
+                    {
+                        // A list of named templates (a screen's tooltipAssets): an item per <Type>.<field>/<name>.uxml, under its name.
+                        var element = f.FieldType.GetElementType()!;
+                        var named = element.GetField("Name") == null ? Array.Empty<VisualTreeAsset>() : Resources.LoadAll<VisualTreeAsset>("UIToolkit/" + type.Name + "." + f.Name);
+                        var list = Array.CreateInstance(element, named.Length);
+                        for (var i = 0; i < named.Length; i++)
+                        {
+                            var item = Activator.CreateInstance(element)!;
+                            element.GetField("Name")!.SetValue(item, named[i].name);
+                            element.GetFields().First(x => x.FieldType == typeof(VisualTreeAsset)).SetValue(item, named[i]);
+                            list.SetValue(item, i);
+                        }
+                        f.SetValue(component, list);
+                    }
                     else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>) && f.GetValue(component) == null)
                         f.SetValue(component, Activator.CreateInstance(f.FieldType));
                     else if (f.FieldType.IsSubclassOf(typeof(MonoBehaviour)) && f.FieldType.Assembly == type.Assembly && f.GetValue(component) == null)
