@@ -20,6 +20,8 @@ namespace Sydenor.Tests.Jobs.Issue22
                 "click EditAvatar", "wait 3", "show", "click SelectButton", "wait 1", "show", "click SelectButton", "wait 1", "click BackButton", "wait 2",
                 // The ready-made presets: the second one is equipped as a preset of her own.
                 "click SydenorPresetsButton", "wait 2", "click Tile#2", "click EquipButton", "wait 2", "show",
+                // Edit avatar again, her presets all of her own gender: the other gender's card is the default preset's.
+                "click EditAvatar", "wait 3", "show", "click BackButton", "wait 2",
                 // The garage on that preset: the helmet in another colour, then the aero helmet (200 of her 300 coins).
                 "click EditButton", "wait 3", "click Tile", "wait 2", "click ColorPicker/#1", "click EquipButton", "wait 2",
                 "click Tile#2", "click BuyButton", "wait 2", "show",
@@ -34,6 +36,8 @@ namespace Sydenor.Tests.Jobs.Issue22
             // Each rendered rider re-bakes the scene's reflection probe through its updater, which the scene holds.
             Assert.DoesNotContain(lines, l => l.Contains("at Sydenor.UI.Common.Models.RenderedRiderModelView.OnEnable()"));
             Assert.Contains(lines, l => l.EndsWith("PLAYER show     \"GaragePresetCopyName\""));
+            var again = lines.SkipWhile(l => !l.EndsWith("PLAYER > click EquipButton")).SkipWhile(l => !l.EndsWith("PLAYER > click EditAvatar")).TakeWhile(l => !l.EndsWith("PLAYER > click BackButton")).ToList();
+            Assert.True(again.Any(l => l.EndsWith("PLAYER show   \"Male\"")) && !again.Any(l => l.EndsWith("PLAYER show   \"Female\"")), string.Join(Environment.NewLine, lines));
             Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/wallet/charges 200"));
             var afterPurchase = lines.SkipWhile(l => !l.EndsWith("PLAYER > click BuyButton")).ToList();
             Assert.Contains(afterPurchase, l => l.EndsWith("PLAYER show   \"100\""));

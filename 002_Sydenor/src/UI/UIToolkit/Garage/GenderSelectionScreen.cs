@@ -265,18 +265,17 @@ namespace Sydenor.UI.UIToolkit.Garage
             
             var presets = await avatarInfoManager.GetCustomUserAvatarPresetsAsync();
             
-            // Without custom presets the other gender's default preset is used and
+            // Without a custom preset of the other gender, that gender's default preset is used and
             // otherGenderPreset stays null; Save checks that null to pick the default preset
             // again.
-            if (presets.IsNullOrEmpty())
+            otherGenderPreset = presets?.FirstOrDefault(p => p.Gender == (maleSelected ? "female" : "male"));
+            if (otherGenderPreset == null)
             {
                 var defaultPreset = await userAvatarManager.GetDefaultPresetForGender(maleSelected ? "female" : "male");
                 otherGenderSetup = new UserAvatarSetupBuilder().WithPreset(defaultPreset).Build();
             }
             else
             {
-                // First throws if the custom presets hold no entry for the other gender.
-                otherGenderPreset = presets.First(p => p.Gender == (maleSelected ? "female" : "male"));
                 otherGenderSetup = new UserAvatarSetupBuilder().WithGaragePreset(otherGenderPreset).Build();
             }
 
