@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using Sydenor.Backend.AR.Avatar;
@@ -16,7 +17,7 @@ namespace Sydenor.Backend.Avatar
     /// The current user's avatar: owned parts per category, the setup and its changes, built on the
     /// part catalog and the user's avatar data.
     /// </summary>
-    public class UserAvatarManager : IUserAvatarManager
+    public class UserAvatarManager : IUserAvatarManager, IUserDataLoader
     {
         private const string FrameCategory = "frame";
         private static readonly string[] RoadSubcategories = { "road", "gravel" };
@@ -106,6 +107,11 @@ namespace Sydenor.Backend.Avatar
         public async Task<UserAvatarSetupBuilder> GetAvatarSetupBuilderAsync() => new UserAvatarSetupBuilder(await GetCurrentUserAvatarSetupAsync());
 
         public UserAvatarSetup GetCurrentUserAvatarSetup() => currentSetup;
+
+        // Loaded once the user is signed in, so the synchronous read above has the setup (a ride's own rider reads it).
+        public bool WaitForDataInit => false;
+
+        public Task DataInit(CancellationToken ct) => GetCurrentUserAvatarSetupAsync();
 
         public async Task<UserAvatarSetup> GetCurrentUserAvatarSetupAsync() =>
             currentSetup = await avatarInfoManager.GetCurrentUserAvatarSetupAsync() ?? currentSetup;

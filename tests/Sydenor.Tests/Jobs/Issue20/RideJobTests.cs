@@ -141,13 +141,16 @@ namespace Sydenor.Tests.Jobs.Issue20
                 using var client = new HttpClient();
                 client.PostAsync("http://127.0.0.1:5011/control/CompAppAction?user=rider-cleo",
                     new StringContent("[\"TakeSnapshot\",\"\"]", Encoding.UTF8)).Result.EnsureSuccessStatusCode();
+                // And adds a pace partner (the server's PacePartnerFixedPower is off: it rides a recorded pass).
+                client.PostAsync("http://127.0.0.1:5011/control/CompAppAction?user=rider-cleo",
+                    new StringContent("[\"PacePartnerAdd\",\"\"]", Encoding.UTF8)).Result.EnsureSuccessStatusCode();
             });
 
             var lines = player.Run(TimeSpan.FromSeconds(200), PlayerRun.LogIn("cleo@example.com", "cleo-rides-3").Concat(new[]
             {
                 "wait 4", "click acceptButton", "click CloseButton", "wait 2", "click StartRide", "wait 12", "click saveAndCloseButton",
                 "wait 5", "click StartButton", "wait 18", "click KudosSimpleButtonWidget", "wait 3", "click MenuButton", "click Customize", "click ClimbWidget", "show", "click Pause/Toggle",
-                "click DoneButton", "click DoneButton", "click CloseButton", "show", "quit"
+                "click DoneButton", "click DoneButton", "click CloseButton", "show", "click MenuButton", "click EditPacePartners", "wait 1", "show", "quit"
             }).ToArray());
 
             // The customisation screens over a preview of the ride screen: the climb widget's own, with its five settings.
@@ -166,6 +169,10 @@ namespace Sydenor.Tests.Jobs.Issue20
                         ride.Any(l => l.EndsWith("\"Cleo\"")), Dump(lines));
             // The pause toggled off in the tutorial ride's customisation hides the ride screen's Pause button.
             Assert.DoesNotContain(ride, l => l.Contains("[click] PauseButton"));
+            // The pace partner rides its recorded pass: the menu offers the partners' screen only while they ride.
+            Assert.Contains(servers.Lines, l => l.EndsWith("cdn GET /pace-partners/101/3.4.txt 200"));
+            var partners = Shown(lines, 2);
+            Assert.True(partners.Any(l => l.EndsWith("PLAYER show RidePartnerManagementScreen")) && partners.Any(l => l.EndsWith("\"3.4 w/kg\"")), Dump(lines));
         }
 
         [Fact]

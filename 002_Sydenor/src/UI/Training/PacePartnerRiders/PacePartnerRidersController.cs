@@ -141,9 +141,7 @@ namespace Sydenor.UI.Training.PacePartnerRiders
 
         private async Task AddPacePartner(int id, float wkg)
         {
-            // The pass table is needed only for fixed-power riders; otherwise a single recorded
-            // pass is downloaded below.
-            PacePartnerPassTable table = shouldRidersHaveFixedPower ? await GetPassTable() : null;
+            PacePartnerPassTable table = await GetPassTable();
             PacePartnerRiderDefinition riderDefinition = new PacePartnerRiderDefinition(id, wkg,
                 user.Ftp, user.Weight, table);
             if (shouldRidersHaveFixedPower)
@@ -151,8 +149,7 @@ namespace Sydenor.UI.Training.PacePartnerRiders
                 AddPacePartnerRider(riderDefinition)?.TeleportTo(MainRider.RouteDistance);
                 return;
             }
-            // This branch reads the cached field directly rather than calling GetPassTable.
-            PacePartnerPassMetaData passInfo = pacePartnerPassTable.GetClosestPass(riderDefinition.Wkg);
+            PacePartnerPassMetaData passInfo = table.GetClosestPass(riderDefinition.Wkg);
             if (passInfo == null)
             {
                 Log.Warn("Failed to find closest pass for pace partner with {Wkg}, out of options {WkgOptions}", 
