@@ -79,7 +79,7 @@ namespace Sydenor.Backend.DeviceSet
                     // Wrapped with the current classic trainer parameters; a later change of
                     // ClassicTrainer does not touch an already created wrapper.
                     DoSetSource(DeviceSourceType.CyclingSpeedToPower,
-                        new SpeedToPowerDevice(baseDevice, ClassicTrainer));
+                        new SpeedToPowerDevice(baseDevice, ClassicTrainer, TireSize));
                     break;
                 case DeviceSourceType.RemoteControl:
                     if (source == null)
@@ -228,6 +228,7 @@ namespace Sydenor.Backend.DeviceSet
                 }
 
                 tireSize = value ?? throw new ArgumentException("Unable to set TireSize to null value");
+                (GetSource(DeviceSourceType.CyclingSpeedToPower) as SpeedToPowerDevice)?.InitTireSize(value);
                 SafeInvoke(deviceSetChanged, this);
             }
         }

@@ -106,13 +106,19 @@ namespace Sydenor.Tests.Jobs.Issue23
 
             // The smart trainer, a classic trainer refused while it gives power; its power dropped, the speed sensor set up
             // as a classic trainer: brand, trainer, resistance level, tyre size.
-            var lines = player.Run(TimeSpan.FromSeconds(180), LogIn.Concat(new[]
+            var lines = player.Run(TimeSpan.FromSeconds(240), LogIn.Concat(new[]
             {
                 "wait 4", "click ConnectManuallyButton", "click controllableSourceView/ChangeButton", "wait 2", "click ScannedDeviceItemView[0]",
                 "wait 2", "show", "click continueButton", "click speedSourceView/ChangeButton", "show",
                 "click powerSourceView/ChangeButton", "wait 1", "click DisconnectButton", "wait 1", "click speedSourceView/ChangeButton", "wait 2", "show",
                 "click BrandView0", "click TrainerView1", "wait 1", "click LevelView1", "click FeatureView1", "click LevelView3", "click continueButton",
-                "wait 2", "click ScannedDeviceItemView[0]", "wait 3", "show", "click continueButton", "wait 1", "show", "quit",
+                "wait 2", "click ScannedDeviceItemView[0]", "wait 3", "show",
+                // The tyre changed to 700 x 44C, its speed watched over the stand-in sensor's 35 s cycle.
+                "click ChangeTrainerButton", "wait 1", "click BrandView0", "click TrainerView1", "wait 1", "click LevelView1", "click FeatureView1",
+                "click LevelView12", "click continueButton",
+            }).Concat(Enumerable.Repeat(new[] { "wait 2", "show" }, 15).SelectMany(c => c)).Concat(new[]
+            {
+                "click continueButton", "wait 1", "show", "quit",
             }).ToArray());
 
             var trainer = Shown(lines, 0);
@@ -132,8 +138,15 @@ namespace Sydenor.Tests.Jobs.Issue23
             double Value(string l) => double.Parse(l.Split('"')[1], System.Globalization.CultureInfo.InvariantCulture);
             var kmh = Value(picked[speed - 1]);
             Assert.InRange(Value(picked[speed + 1]), 5 * kmh + 0.08 * kmh * kmh - 10, 5 * kmh + 0.08 * kmh * kmh + 10);
-            var paired = Shown(lines, 4);
-            Assert.True(paired.Any(l => l.EndsWith("\"Alderwick Mag Five (2)\"")) && paired.Any(l => l.EndsWith("\"700 x 23C\"")), Dump(lines));
+            // The sensor turns the 700 x 23C wheel at 28-32 km/h; the 44C tyre's circumference gives up to 34 km/h, and the power
+            // its curve gives at that speed.
+            var wide = Enumerable.Range(4, 15).Select(n => Shown(lines, n)).Where(s => s.Any(l => l.EndsWith("\"700 x 44C\""))).ToList();
+            (double kmh, double w) Reading(List<string> shown) { var i = shown.FindIndex(l => l.EndsWith("\"KM/H\"")); return (Value(shown[i - 1]), Value(shown[i + 1])); }
+            var fastest = wide.Select(Reading).MaxBy(r => r.kmh);
+            Assert.True(wide.Count == 15 && fastest.kmh > 33, Dump(lines));
+            Assert.InRange(fastest.w, 5 * fastest.kmh + 0.08 * fastest.kmh * fastest.kmh - 10, 5 * fastest.kmh + 0.08 * fastest.kmh * fastest.kmh + 10);
+            var paired = Shown(lines, 19);
+            Assert.True(paired.Any(l => l.EndsWith("\"Alderwick Mag Five (2)\"")) && paired.Any(l => l.EndsWith("\"700 x 44C\"")), Dump(lines));
         }
 
         [Fact]

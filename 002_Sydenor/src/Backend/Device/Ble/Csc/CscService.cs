@@ -14,9 +14,11 @@ namespace Sydenor.Backend.Device.Ble.Csc
     public class CscService : BleService
     {
         /// <summary>
-        /// A 700 x 23C wheel, in metres.
+        /// A 700 x 23C wheel, in metres, until SetCircumference gives the wheel's own.
         /// </summary>
         public const double WheelCircumference = 2.096;
+
+        private double wheelCircumference = WheelCircumference;
 
         private readonly RevolutionRate wheelRate = new(1024, false);
         private readonly RevolutionRate crankRate = new(1024, true);
@@ -28,6 +30,22 @@ namespace Sydenor.Backend.Device.Ble.Csc
         {
             CheckAndAddCapabilities(SydenorAttribute.Speed, DeviceSourceType.CyclingSpeedToPower, false);
             CheckAndAddCapabilities(SydenorAttribute.Cadence, DeviceSourceType.CyclingCadence, false);
+            AddSupportedCommand(CommandType.SetCircumference);
+        }
+
+        /// <summary>
+        /// The sensor counts revolutions only, so the wheel's circumference (mm) is kept here.
+        /// </summary>
+        public override bool SendCommand(Command command)
+        {
+            if (command?.Type != CommandType.SetCircumference)
+            {
+                return base.SendCommand(command);
+            }
+
+            wheelCircumference = (int)command.Parameters / 1000.0;
+            command.InvokeSuccessAction();
+            return true;
         }
 
         protected override bool CheckState() => measurementSubscribed;
@@ -64,7 +82,7 @@ namespace Sydenor.Backend.Device.Ble.Csc
 
             if (value.WheelRevolutions != null && wheelRate.Next(value.WheelRevolutions.Value, value.WheelEventTime) is { } wheel)
             {
-                RecordValue(SydenorAttribute.Speed, wheel * WheelCircumference);
+                RecordValue(SydenorAttribute.Speed, wheel * wheelCircumference);
             }
 
             if (value.CrankRevolutions != null && crankRate.Next(value.CrankRevolutions.Value, value.CrankEventTime) is { } crank)
