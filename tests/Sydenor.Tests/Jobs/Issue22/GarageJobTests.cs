@@ -20,7 +20,7 @@ namespace Sydenor.Tests.Jobs.Issue22
                 "click EditAvatar", "wait 3", "show", "click SelectButton", "wait 1", "show", "click SelectButton", "wait 1", "click BackButton", "wait 2",
                 // The ready-made presets: the second one is equipped as a preset of her own.
                 "click SydenorPresetsButton", "wait 2", "click Tile#2", "click EquipButton", "wait 2", "show",
-                // Edit avatar again, her presets all of her own gender: the other gender's card is the default preset's.
+                // Edit avatar again, now with a preset of her own (of her gender only): it loads, the other gender's card alone shown.
                 "click EditAvatar", "wait 3", "show", "click BackButton", "wait 2",
                 // The garage on that preset: the helmet in another colour, then the aero helmet (200 of her 300 coins).
                 "click EditButton", "wait 3", "click Tile", "wait 2", "click ColorPicker/#1", "click EquipButton", "wait 2",
