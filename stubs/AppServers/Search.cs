@@ -1,8 +1,8 @@
 // Part of the server stand-in (see Program.cs): the BFF's route and workout searches. They read every route and workout the
 // BFF serves by id (data/bff/routes/<id>.json, data/bff/workouts/<id>.json, the user's own and the workouts imported this
 // run), keep those that match the values the app sends (text in the name, ranges, countries, tags: one of each tag group
-// asked for, creators, content source, AR) and answer a page of them as tiles, sorted as asked. An unfiltered first page
-// of routes asks the app to put its local collections in front.
+// asked for, creators, content source, AR) and answer a page of them as tiles, sorted as asked (what a route lacks is left
+// out of its tile). An unfiltered first page of routes asks the app to put its local collections in front.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -128,10 +128,9 @@ namespace Sydenor.AppServers
             return (ascending ? items.OrderBy(Key) : items.OrderByDescending(Key)).ToList();
         }
 
-        private static JsonNode RouteTile(JsonObject route) => new JsonObject
+        private static JsonNode RouteTile(JsonObject route)
         {
-            ["dataContainerType"] = 14, ["entityType"] = 22,
-            ["data"] = new JsonObject
+            var data = new JsonObject
             {
                 ["routeId"] = int.TryParse(route["id"]?.ToString(), out var id) ? id : 0, ["name"] = route["name"]?.DeepClone(), ["distanceMeters"] = route["distanceMeters"]?.DeepClone(),
                 ["ascendedMeters"] = route["ascendedMeters"]?.DeepClone(),
@@ -140,8 +139,11 @@ namespace Sydenor.AppServers
                 ["accessibility"] = route["accessibility"]?.DeepClone(), ["coinsForCompletion"] = route["coinsForCompletion"]?.DeepClone(),
                 ["onlineRidersCount"] = route["onlineRidersCount"]?.DeepClone(), ["thumbnail"] = route["thumbnails"]?["small"]?.DeepClone(),
                 ["simplifiedGeometryPoints"] = route["simplifiedGeometryPoints"]?.DeepClone()
-            }
-        };
+            };
+            // What the route lacks (the tutorial route has no rating) is left out of its tile, which takes its default (0).
+            foreach (var missing in data.Where(f => f.Value == null).Select(f => f.Key).ToList()) data.Remove(missing);
+            return new JsonObject { ["dataContainerType"] = 14, ["entityType"] = 22, ["data"] = data };
+        }
 
         private static JsonNode WorkoutTile(JsonObject workout) => new JsonObject
         {

@@ -11,7 +11,8 @@ namespace Sydenor.Tests.Jobs.Issue19
             var run = new DashboardRun("click SearchButton", "show",
                 "type SearchField fo", "show", "type SearchField loop", "show", "type SearchField",
                 "click FiltersButton", "type DistanceMax 10", "click Apply", "show", "click Coast", "wait 1", "show",
-                "click FiltersButton", "type DistanceMax", "type DistanceMin 50", "click Apply", "show");
+                "click FiltersButton", "type DistanceMax", "type DistanceMin 50", "click Apply", "show",
+                "click FiltersButton", "click Clear", "click IncludeCommunityToggle", "click IncludeNonArToggle", "click Apply", "wait 1", "show");
 
             // All routes, after the downloaded collection's tile.
             var all = run.Texts(0);
@@ -36,6 +37,9 @@ namespace Sydenor.Tests.Jobs.Issue19
             Assert.Contains("SearchFilterDistance > 50 km", none);
             Assert.Contains("No routes found", none);
             Assert.DoesNotContain("LAKESIDE LOOP", none);
+            // With community and non-AR routes, a rider's route and the tutorial route (which no one has rated) are found too.
+            var wider = run.Texts(6);
+            Assert.True(wider.Contains("CANAL PATH") && wider.Contains("TUTORIAL RIDE") && wider.Contains("LAKESIDE LOOP"), run.All);
         }
     }
 }
