@@ -213,10 +213,12 @@ namespace Sydenor.AppServers
         }
 
         /// <summary>
-        /// Puts the other rider in the user's list (offline, as the profile gives them) and returns the entry.
+        /// Puts the other rider in the user's list (offline, as the profile gives them), unless already there, and returns the entry.
         /// </summary>
         private JsonNode AddFriend(string user, string other)
         {
+            var friends = Friends(user);
+            if (friends.FirstOrDefault(f => (string)f["firebaseUid"] == other) is { } known) return known.DeepClone();
             var profile = Profile(other);
             var friend = new JsonObject
             {
@@ -225,7 +227,6 @@ namespace Sydenor.AppServers
                 ["careerLevel"] = new JsonObject { ["id"] = "1", ["title"] = "Level 1", ["badgeUrl"] = null },
                 ["onlineState"] = new JsonObject { ["state"] = 0, ["entityType"] = 0 }
             };
-            var friends = Friends(user);
             friends.Add(friend);
             data.Write(user, "friends", friends.ToJsonString());
             return friend.DeepClone();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -24,13 +25,24 @@ namespace Sydenor.Tests.Jobs.Issue18
         {
             using var servers = AppServersProcess.Start();
             using var player = new PlayerRun();
-            player.Run(Bound, LogInAnna.Concat(new[] { "wait 2", "quit" }).ToArray());
-
-            var lines = player.Run(Bound, "wait 2", "quit");
+            // On an Apple TV, whose update check finds its platform's versions.
+            Environment.SetEnvironmentVariable("SYDENOR_PLATFORM", "tvOS");
+            List<string> lines;
+            try
+            {
+                player.Run(Bound, LogInAnna.Concat(new[] { "wait 2", "quit" }).ToArray());
+                lines = player.Run(Bound, "wait 2", "quit");
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("SYDENOR_PLATFORM", null);
+            }
 
             Assert.Contains(lines, l => l.Contains("UIControllerPreloader: Login of the last logged user: \"logged in\""));
             Assert.Contains(lines, l => l.Contains("PLAYER screens: DashboardContentScreen"));
             Assert.DoesNotContain(lines, l => l.Contains("PLAYER screens: Login"));
+            Assert.Contains(lines, l => l.Contains("AppVersionManager: App is up to date version: \"1.0.0\""));
+            Assert.DoesNotContain(lines, l => l.Contains("has not been found in app-versions.json"));
         }
 
         [Fact]
