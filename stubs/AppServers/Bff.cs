@@ -9,8 +9,10 @@
 // removes it; POST answers from the files and changes nothing, but for registrations, claims and turned-down invitations
 // (they change what the user's later answers show (Change) and push a reload of the content pages they touch), a
 // confirmed consent to the terms of use (those terms become the user's latest) and the social rules of Social.cs; the
-// route and workout searches are made by Search.cs. Pages carry the user's FTP, weight and units from the profile. The
-// subscription is unpaid and the device limit refuses: billing and licence, answered here and by no file.
+// route and workout searches are made by Search.cs, the answers made from the riders' rides by Rides.cs. Pages carry the
+// user's FTP, weight and units from the profile and the user's global challenge stage meters; an event's registered count
+// and the user's registration are those of its start list. The subscription is unpaid and the device limit refuses: billing
+// and licence, answered here and by no file.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -138,7 +140,7 @@ namespace Sydenor.AppServers
 
             var segments = path.Split('/');
             string Value(string name) => segments[Array.IndexOf(route.Segments, "{" + name + "}")];
-            if (await AnswerSocial(context, route, user, Value) || await AnswerSearch(context, route, user))
+            if (await AnswerSocial(context, route, user, Value) || await AnswerSearch(context, route, user) || await AnswerRides(context, route, user, Value))
             {
                 return;
             }
@@ -213,6 +215,7 @@ namespace Sydenor.AppServers
                     return;
                 case "GET activities/signed-url":
                     var id = Guid.NewGuid().ToString("N");
+                    activityRiders[id] = user;
                     await Send(context, 200, $"{{\"uploadUrl\":\"{baseUrl}/uploads/{id}\",\"activityId\":\"{id}\",\"ipAddress\":\"127.0.0.1\"}}");
                     return;
                 case "GET activities/{activitySessionId}/media/signed-url":
@@ -256,7 +259,6 @@ namespace Sydenor.AppServers
 
                     var invitations = JsonNode.Parse(Overlay(user, Find(user, "events/invitations", "events/invitations", null) ?? "[]"))?.AsArray()
                         .Where(i => joins && i?["event"]?["id"]?.ToString() == eventId).Select(i => i?["id"]?.ToString()).ToList();
-                    Change(user, eventId, new JsonObject { ["isUserRegistered"] = joins }, joins ? 1 : -1);
                     invitations?.ForEach(i => Change(user, i, null, 0));
                     var startList = JsonNode.Parse(Find(user, $"events/{eventId}/start-list", "events/{eventId}/start-list", null) ?? "[]")!.AsArray();
                     foreach (var rider in startList.Where(r => r?["firebaseUid"]?.ToString() == user).ToList()) startList.Remove(rider);
@@ -347,8 +349,11 @@ namespace Sydenor.AppServers
                 var merged = Merge(JsonNode.Parse(answer == "-" ? "{}" : answer), await JsonNode.ParseAsync(request.Body));
                 data.Write(user ?? "", path, merged?.ToJsonString() ?? "null");
                 answer = route.Empty == "-" ? "-" : merged?.ToJsonString() ?? "null";
+                // A renamed imported workout's page shows its new name.
+                if (route.Template == "workouts/{workoutId}" && data.TryGetWritten(user, $"content/path=WorkoutDetailScreen/workout-id={Value("workoutId")}", out _))
+                    WorkoutPage(user, merged);
                 // A changed profile changes the rider's values the pages show (Personal): the pages that carry them reload.
-                if (route.Template == "user/profile") await Push(user, "userFtp", "userWeight", "unitSystem");
+                if (route.Template == "user/profile") await Push(user, "userFtp", "ftp", "userWeight", "unitSystem");
             }
             else if (request.Method == "DELETE")
             {
@@ -362,23 +367,30 @@ namespace Sydenor.AppServers
                 return;
             }
 
-            await Send(context, 200, Overlay(user, Personal(user, answer)));
+            await Send(context, 200, Overlay(user, Personal(user, answer, route.Template == "content")));
         }
 
         /// <summary>
-        /// The rider's own values in an answer: the FTP and weight a workout's pages show and the units a page's distances are
-        /// given in (a number: 0 metric, 1 English) are those of the user's profile.
+        /// The rider's own values in an answer: the FTP and weight a workout's pages show (on a content page its "ftp" too) and
+        /// the units a page's distances are given in (a number: 0 metric, 1 English) are those of the user's profile; the meters
+        /// the user rode in the global challenge's active stage are those of the user's challenge data.
         /// </summary>
-        private string Personal(string user, string answer)
+        private string Personal(string user, string answer, bool page)
         {
-            if (user == null || !new[] { "\"userFtp\"", "\"userWeight\"", "\"unitSystem\"" }.Any(answer.Contains)) return answer;
+            var keys = new[] { "\"userFtp\"", "\"userWeight\"", "\"unitSystem\"", "\"currentStageUserContributedMeters\"" }.Concat(page ? new[] { "\"ftp\"" } : Array.Empty<string>());
+            if (user == null || !keys.Any(answer.Contains)) return answer;
             var profile = JsonNode.Parse(Find(user, "user/profile", "user/profile", null) ?? "{}");
+            var challenge = JsonNode.Parse(Find(user, "global-challenge", "global-challenge", null) ?? "{}");
+            var stage = (challenge?["stages"] as JsonArray)?.FirstOrDefault(s => (int?)s?["state"] == 0)?["id"]?.ToString();
+            var ridden = (challenge?["userData"]?["stages"] as JsonArray)?.FirstOrDefault(s => s?["id"]?.ToString() == stage)?["meters"];
             void Fill(JsonNode node)
             {
                 foreach (var child in node is JsonArray items ? items.ToList() : node is JsonObject fields ? fields.Select(f => f.Value).ToList() : new List<JsonNode>())
                     if (child != null) Fill(child);
                 if (node is not JsonObject values) return;
                 if (values.ContainsKey("userFtp") && profile?["ftp"] is { } ftp) values["userFtp"] = ftp.DeepClone();
+                if (page && values.ContainsKey("ftp") && profile?["ftp"] is { } pageFtp) values["ftp"] = pageFtp.DeepClone();
+                if (values.ContainsKey("currentStageUserContributedMeters")) values["currentStageUserContributedMeters"] = ridden?.DeepClone() ?? 0;
                 if (values.ContainsKey("userWeight") && profile?["weight"] is { } weight) values["userWeight"] = weight.DeepClone();
                 if (values["unitSystem"] is JsonValue units && units.GetValueKind() == JsonValueKind.Number && profile?["unitSystem"] is { } system)
                     values["unitSystem"] = system.ToString() == "English" ? 1 : 0;
@@ -402,10 +414,26 @@ namespace Sydenor.AppServers
 
         private string Overlay(string user, string answer)
         {
-            if (user == null || answer == "-" || !changes.TryGetValue(user, out var list)) return answer;
+            var entries = answer.Contains("\"participantsCount\"") || answer.Contains("\"isUserRegistered\"");
+            if (user == null || answer == "-" || !changes.TryGetValue(user, out var list) && !entries) return answer;
             var root = JsonNode.Parse(answer);
-            lock (list) list.ForEach(change => Apply(root, change, false));
+            if (list != null) lock (list) list.ForEach(change => Apply(root, change, false));
+            if (entries) Entered(user, root);
             return root?.ToJsonString() ?? "null";
+        }
+
+        /// <summary>
+        /// An event's registered riders and whether the user is one of them are those of its start list (with this run's registrations).
+        /// </summary>
+        private void Entered(string user, JsonNode node)
+        {
+            foreach (var child in node is JsonArray items ? items.ToList() : node is JsonObject fields ? fields.Select(f => f.Value).ToList() : new List<JsonNode>())
+                if (child != null) Entered(user, child);
+            if (node is not JsonObject values || !values.ContainsKey("participantsCount") && !values.ContainsKey("isUserRegistered") ||
+                (values["eventId"] ?? values["id"])?.ToString() is not { } id || Find(user, $"events/{id}/start-list", "events/{eventId}/start-list", null) is not { } riders) return;
+            var list = JsonNode.Parse(riders)!.AsArray();
+            if (values.ContainsKey("participantsCount")) values["participantsCount"] = list.Count;
+            if (values.ContainsKey("isUserRegistered")) values["isUserRegistered"] = list.Any(r => r?["firebaseUid"]?.ToString() == user);
         }
 
         private static void Apply(JsonNode node, (string Id, JsonObject Fields, int Count) change, bool inside)
@@ -450,20 +478,35 @@ namespace Sydenor.AppServers
         }
 
         /// <summary>
-        /// An imported workout: kept as the user's (its detail, and the detail page's header, graph and buttons) for the run.
+        /// An imported workout: kept as the user's (its detail, and the detail page's header, graph and buttons) for the run. It
+        /// rides the official route whose riding time is nearest its own.
         /// </summary>
         private string Imported(string user, string name, string description, List<JsonObject> intervals)
         {
             var id = Interlocked.Increment(ref importedWorkouts);
             var duration = intervals.Sum(i => (double)i["duration"]);
-            var ftp = JsonNode.Parse(Find(user, "user/profile", "user/profile", null) ?? "{}")?["ftp"]?.GetValue<double>() ?? 200;
             JsonArray Intervals() => new JsonArray(intervals.Select(i => (JsonNode)i.DeepClone()).ToArray());
+            var route = Served(user, "routes").Where(r => r["isOfficialContent"]?.GetValue<bool>() == true)
+                .MinBy(r => Math.Abs(((double?)r["estimatedTimeSeconds"] ?? 0) - duration));
             var detail = new JsonObject
             {
                 ["id"] = id, ["workoutId"] = id, ["name"] = name, ["description"] = description, ["workoutType"] = 0, ["duration"] = duration,
-                ["durationType"] = 4, ["routeCanBeChanged"] = true, ["intervals"] = Intervals(), ["segments"] = Intervals()
+                ["durationType"] = 4, ["routeCanBeChanged"] = true, ["intervals"] = Intervals(), ["segments"] = Intervals(), ["recommendedRouteDetail"] = route?.DeepClone()
             };
             data.Write(user, $"workouts/{id}", detail.ToJsonString());
+            WorkoutPage(user, detail);
+            return detail.ToJsonString();
+        }
+
+        /// <summary>
+        /// The detail page of a workout the user imported, made from its detail (again when it is renamed).
+        /// </summary>
+        private void WorkoutPage(string user, JsonNode detail)
+        {
+            var id = (int)detail["id"];
+            var ftp = JsonNode.Parse(Find(user, "user/profile", "user/profile", null) ?? "{}")?["ftp"]?.GetValue<double>() ?? 200;
+            var route = detail["recommendedRouteDetail"];
+            JsonNode Field(string name) => detail[name]?.DeepClone();
             JsonObject Part(string part, int type, JsonObject value) => new JsonObject
             {
                 ["address"] = new JsonObject { ["path"] = "WorkoutDetailScreen/" + part }, ["dataContainerType"] = type, ["entityType"] = 35, ["data"] = value
@@ -471,14 +514,21 @@ namespace Sydenor.AppServers
             var page = new JsonObject
             {
                 ["address"] = new JsonObject { ["path"] = "WorkoutDetailScreen", ["parameters"] = new JsonObject { ["workout-id"] = id.ToString() } },
-                ["compositeContainerType"] = 0, ["metaData"] = new JsonObject { ["title"] = name },
+                ["compositeContainerType"] = 0, ["metaData"] = new JsonObject { ["title"] = Field("name") },
                 ["containers"] = new JsonArray(
-                    Part("Header", 4, new JsonObject { ["name"] = name, ["description"] = description, ["duration"] = duration, ["tags"] = new JsonArray() }),
-                    Part("Chart", 2, new JsonObject { ["id"] = id, ["userFtp"] = ftp, ["duration"] = duration, ["durationType"] = 4, ["segments"] = Intervals() }),
-                    Part("Buttons", 1, new JsonObject { ["id"] = id, ["userFtp"] = ftp, ["routeCanBeChanged"] = true, ["workoutType"] = 0 }))
+                    Part("Header", 4, new JsonObject { ["name"] = Field("name"), ["description"] = Field("description"), ["duration"] = Field("duration"), ["tags"] = new JsonArray() }),
+                    Part("Chart", 2, new JsonObject
+                    {
+                        ["id"] = id, ["userFtp"] = ftp, ["duration"] = Field("duration"), ["durationType"] = 4, ["segments"] = Field("intervals"),
+                        ["routeId"] = int.TryParse(route?["id"]?.ToString(), out var routeId) ? routeId : 0, ["routeAscendedMeters"] = route?["ascendedMeters"]?.DeepClone(),
+                        ["routeGeometry"] = route?["simplifiedGeometryPoints"]?.DeepClone()
+                    }),
+                    Part("Buttons", 1, new JsonObject
+                    {
+                        ["id"] = id, ["userFtp"] = ftp, ["routeCanBeChanged"] = true, ["workoutType"] = 0, ["routeId"] = routeId, ["routeName"] = route?["name"]?.DeepClone()
+                    }))
             };
             data.Write(user, $"content/path=WorkoutDetailScreen/workout-id={id}", page.ToJsonString());
-            return detail.ToJsonString();
         }
 
         /// <summary>

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
@@ -6,6 +8,8 @@ using Sydenor.Backend;
 using Sydenor.Backend.Auth;
 using Sydenor.Backend.Auth.AuthService;
 using Sydenor.Backend.Auth.OAuth2;
+using Sydenor.Backend.Route.VirtualPartner;
+using Sydenor.Backend.Training.Riders.VirtualPartner;
 using Sydenor.Backend.User.Subscription;
 using Xunit;
 
@@ -41,6 +45,15 @@ namespace Sydenor.Tests.Backend
                 var subscription = Run(() => IoC.Get<IUserSubscriptionManager>().GetUserSubscriptionAsync(true));
                 Assert.False(subscription.IsValid);
                 Assert.False(subscription.IsDeviceAllowed);
+
+                // A virtual partner found by name and chosen on a route is downloaded with his ride, as a ride's start does past
+                // the licence check, and so is her personal best there: each with the series that moves the rider.
+                var partners = IoC.Get<IVirtualPartnerManager>();
+                var ben = Run(() => partners.GetVirtualPartners(102, "ben")).Friends.Single(p => p.UserName == "Ben");
+                partners.SaveChosenVirtualPartners(102, new List<VirtualPartnerData> { ben });
+                var riders = Run(() => partners.GetVirtualPartnerRiderDefinitions(102, true));
+                Assert.Equal(new[] { "Anna", "Ben" }, riders.Select(r => r.UserName));
+                Assert.All(riders, r => Assert.True(r.Weight > 0 && r.TimeSeries.TryGetValue(SydenorAttribute.Speed, out var speed) && speed[0] > 0));
             }
             finally
             {

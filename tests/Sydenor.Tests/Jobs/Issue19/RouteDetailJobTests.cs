@@ -10,8 +10,9 @@ namespace Sydenor.Tests.Jobs.Issue19
         {
             var run = new DashboardRun("click Item-1", "show", "click Favorite", "wait 1",
                 "click Setup", "click CloseButton", "show", "click PlusButton", "show",
-                "click ManageButton", "click VirtualPartnersSection/AddButton", "type SearchField be", "show", "type SearchField ben", "wait 2", "show",
-                "click AddButton", "click BackButton", "show",
+                "click ManageButton", "click VirtualPartnersSection/AddButton", "type SearchField be", "show", "type SearchField bente", "wait 2", "show",
+                "type SearchField ben", "wait 2", "show",
+                "click AddButton#3", "click BackButton", "show",
                 "click ManageButton", "wait 1", "click EditButton", "show", "click PlusButton", "click ConfirmButton", "wait 1", "show");
 
             var detail = run.Texts(0);
@@ -31,18 +32,23 @@ namespace Sydenor.Tests.Jobs.Issue19
             Assert.Equal(3, before.Count);
             Assert.Equal(int.Parse(before[1]) + 1, int.Parse(after[1]));
             Assert.Equal(new[] { before[0], before[2] }, new[] { after[0], after[2] });
-            // Virtual partners: two characters are not enough, three find Ben and Bente; Ben is added to the ride.
-            Assert.Contains("Type at least 3 characters", run.Texts(3));
+            // Virtual partners, from the riders' rides of the route: her own best (21 min), her friend Carla's; two characters are
+            // not enough, a name finds its rider, and "ben" Ben and Bente; Ben is added to the ride.
+            var picker = run.Texts(3);
+            Assert.True(picker.IndexOf("Anna") < picker.IndexOf("21m") && picker.IndexOf("21m") < picker.IndexOf("Carla"), run.All);
+            Assert.DoesNotContain("VirtualPartnersNoFriendsAvailable", picker);
+            Assert.Contains("Type at least 3 characters", picker);
             Assert.DoesNotContain(run.Server, l => l.Contains("searchString=be&"));
-            var found = run.Texts(4);
-            Assert.True(found.IndexOf("ben") < found.IndexOf("Bente"), run.All);
+            Assert.True(run.Texts(4).IndexOf("Bente") > run.Texts(4).IndexOf("Carla") && !run.Texts(4).Contains("Ben"), run.All);
+            var found = run.Texts(5);
+            Assert.True(found.IndexOf("Ben") > found.IndexOf("Carla") && found.IndexOf("Ben") < found.IndexOf("Bente"), run.All);
             Assert.Contains("3.1 w/kg", found);
-            Assert.Contains("ben", run.Texts(5));
-            Assert.DoesNotContain("Bente", run.Texts(5));
+            Assert.Contains("Ben", run.Texts(6));
+            Assert.DoesNotContain("Bente", run.Texts(6));
             // A pace partner's edit: its pass at 3.7 W/kg with power and time, one step up to 3.8, kept in the list.
-            var edit = run.Texts(6);
+            var edit = run.Texts(7);
             Assert.True(edit.IndexOf("Emma") < edit.IndexOf("3.7") && edit.Contains("229 w") && edit.Contains("0:20:37"), run.All);
-            Assert.Contains("3.8 w/kg", run.Texts(7));
+            Assert.Contains("3.8 w/kg", run.Texts(8));
         }
     }
 }

@@ -49,6 +49,10 @@ namespace Sydenor.Tests.Jobs.Issue20
             Assert.True(detail.Any(l => l.Contains("show DetailContentScreen")) && detail.Any(l => l.Contains("[click] Start")), Dump(lines));
             Assert.Contains(detail, l => l.Contains("\"210 w\""));
             Assert.Contains(Shown(lines, 4), l => l.Contains("\"FtpOutOfRangeLabel\""));
+            // The estimate is 95 % of her best 20 minutes' power among her records (236 W).
+            var settings = Shown(lines, 4);
+            var estimate = settings.FindIndex(l => l.EndsWith("\"Estimate my FTP\""));
+            Assert.True(estimate > 0 && settings[estimate + 1].EndsWith("\"224\""), Dump(lines));
             // The saved FTP is the rider's on the workout's page.
             Assert.True(Shown(lines, 5).Any(l => l.Contains("\"230 w\"")) && !Shown(lines, 5).Any(l => l.Contains("\"210 w\"")), Dump(lines));
             Assert.Contains(Shown(lines, 6), l => l.Contains("[type] ModifyFtpFieldContainer \"230\""));
@@ -73,14 +77,17 @@ namespace Sydenor.Tests.Jobs.Issue20
             Assert.Contains(Shown(lines, 0), l => l.Contains("\"WorkoutImportFailedInvalidFile\""));
             Assert.Contains(Shown(lines, 1), l => l.Contains("[type] TitleField \"Over-unders\""));
             var saved = Shown(lines, 2);
-            Assert.True(saved.Any(l => l.Contains("show DetailContentScreen")) && saved.Any(l => l.Contains("\"OVER-UNDERS\"")), Dump(lines));
+            // Its page shows the name it was saved with and the route it rides (the official one nearest its 27 minutes).
+            Assert.True(saved.Any(l => l.Contains("show DetailContentScreen")) && saved.Any(l => l.Contains("\"OVER-UNDERS 3X4\"")), Dump(lines));
+            var start = saved.FindIndex(l => l.EndsWith("[click] Start \"Start\""));
+            Assert.True(start > 0 && saved[start + 1].EndsWith("\"Forest Climb\""), Dump(lines));
             var requests = servers.Lines.Where(l => l.Contains("workouts/")).ToList();
             Assert.True(requests.Any(l => l.EndsWith("POST /arapp-bff/workouts/import 400")) && requests.Any(l => l.EndsWith("POST /arapp-bff/workouts/import 200"))
                         && requests.Any(l => l.EndsWith("PUT /arapp-bff/workouts/9001 204")), Dump(requests));
         }
 
         [Fact]
-        public void A_training_plan_is_filtered_and_joined_and_a_planned_ride_waits_at_the_start()
+        public void A_training_plan_is_filtered_and_joined_a_planned_ride_waits_at_the_start_and_pages_show_the_riders_own_power_and_rides()
         {
             using var servers = AppServersProcess.Start();
             using (var anna = new PlayerRun())
@@ -101,11 +108,19 @@ namespace Sydenor.Tests.Jobs.Issue20
             }
 
             using var ben = new PlayerRun();
-            // Ben is in his reverse trial: its screen comes first in the start-up queue, then the rides planned for today.
-            var start = Run(ben, "ben", "click closeButton", "wait 2", "show");
+            // Ben is in his reverse trial: its screen comes first in the start-up queue, then the rides planned for today. The
+            // power-control workout's link he started the app with opens after them; then his profile.
+            ben.Arguments.Add("com.sydenor://show-power-control-workout");
+            var start = Run(ben, "ben", "click closeButton", "wait 2", "show", "click CloseButton", "wait 3", "click continueButton", "wait 3", "show",
+                "click BackButton", "wait 1", "click MenuButton", "click UserMenuProfileLabelButton", "wait 3", "show");
 
             var planned = Shown(start, 0);
             Assert.True(planned.Any(l => l.Contains("show PlannedCalendarEntriesScreen")) && planned.Any(l => l.Contains("\"ENDURANCE HOUR\"")), Dump(start));
+            // The power-control page starts at 60 % of his FTP (250 W), and his statistics are those of his rides (all time: 17.52 mi).
+            Assert.Contains(Shown(start, 1), l => l.EndsWith("\"150 w\""));
+            var profile = Shown(start, 2);
+            Assert.True(profile.Any(l => l.EndsWith("\"AllTimeStatisticsColumnTitle\"")) && profile.Any(l => l.EndsWith("\"17.52 mi\"")), Dump(start));
+            Assert.DoesNotContain(start, l => l.Contains("Failed to get user statistics"));
         }
     }
 }

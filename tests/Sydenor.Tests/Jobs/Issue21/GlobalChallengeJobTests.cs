@@ -70,7 +70,8 @@ namespace Sydenor.Tests.Jobs.Issue21
                 using var client = new HttpClient();
                 client.PostAsync("http://127.0.0.1:5012/control/EntityUpdate?user=rider-ben",
                     new StringContent("[{\"name\":\"notification-created\",\"firebaseUid\":\"rider-ben\",\"itemId\":\"n-10\"}]", Encoding.UTF8)).Result.EnsureSuccessStatusCode();
-                foreach (var command in new[] { "wait 3", "show", "wait 2", "click continueButton", "wait 1", "quit" }) send(command);
+                foreach (var command in new[] { "wait 3", "show", "wait 2", "click continueButton", "wait 1",
+                             "click ChallengeButton", "wait 3", "show", "click Item-0", "wait 4", "show", "quit" }) send(command);
             });
 
             var reward = benLines.FindIndex(l => l.Contains("PLAYER show GlobalChallengeCompletionScreen"));
@@ -81,6 +82,11 @@ namespace Sydenor.Tests.Jobs.Issue21
             Assert.True(completed >= 0, string.Join(Environment.NewLine, benLines));
             Assert.Contains(benLines.Skip(completed), l => l.EndsWith("\"Challenge completed\""));
             Assert.Contains(benLines.Skip(completed), l => l.EndsWith("PLAYER screens: DashboardContentScreen"));
+            // What he rode in the active (second) stage, 6 km, is the same on the Challenges tab's tile as on the challenge's page.
+            var tab = benLines.SkipWhile(l => !l.EndsWith("PLAYER > click ChallengeButton")).ToList();
+            var tile = tab.FindIndex(l => l.EndsWith("\" / 12 mi\""));
+            var page = tab.FindIndex(l => l.EndsWith("\" / 12.43 mi\""));
+            Assert.True(tile > 0 && tab[tile - 1].EndsWith("\"4\"") && page > tile && tab[page - 1].EndsWith("\"3.73 mi\""), string.Join(Environment.NewLine, benLines));
         }
     }
 }

@@ -11,14 +11,17 @@ namespace Sydenor.Tests.Jobs.Issue25
         {
             var run = new RoomRun(
                 new[] { "click EventsButton", "wait 3", "click Item-2", "wait 3", "click Main", "wait 12", "click saveAndCloseButton", "wait 3" },
-                new[] { "wait 3", "click StartList", "wait 2", "show", "click CloseButton", "wait 1", "click Main", "wait 12", "click saveAndCloseButton", "wait 3" },
+                new[] { "wait 3", "show", "click StartList", "wait 2", "show", "click CloseButton", "wait 1", "click Main", "wait 12", "click saveAndCloseButton", "wait 3" },
                 "com.sydenor://show-event-detail?event-session-id=ev-duel");
 
-            // The race's start list shows Anna, who is registered; Ben registers on his way in.
+            // The race's start list shows Anna and Ben, both registered: its page counts them and shows him joined, so he enters
+            // with no registration.
+            var detail = run.Ben.SkipWhile(l => !l.EndsWith("PLAYER > show")).TakeWhile(l => !l.Contains("> click StartList")).ToList();
+            Assert.True(detail.Any(l => l.EndsWith("\"JOINEDTAG\"")) && detail.Any(l => l.EndsWith("\"2/10\"")), run.All);
             var startList = run.Ben.SkipWhile(l => !l.Contains("PLAYER show StartListScreenDesktop")).TakeWhile(l => !l.Contains("> click CloseButton")).ToList();
-            Assert.True(startList.Any(l => l.Contains("\"Anna\"")), run.All);
+            Assert.True(startList.Any(l => l.Contains("\"Anna\"")) && startList.Any(l => l.Contains("\"Ben\"")), run.All);
             Assert.Contains(run.Server, l => l.EndsWith("bff POST /arapp-bff/events/ev-morning/registration 200"));
-            Assert.Contains(run.Server, l => l.EndsWith("bff POST /arapp-bff/events/ev-duel/registration 200"));
+            Assert.DoesNotContain(run.Server, l => l.Contains("bff POST /arapp-bff/events/ev-duel/registration"));
             Assert.Contains(run.Server, l => l.EndsWith("bff GET /arapp-bff/multiplayer/events/ev-morning/endpoint 200"));
             Assert.Contains(run.Server, l => l.EndsWith("bff GET /arapp-bff/multiplayer/events/ev-duel/endpoint 200"));
             Assert.Contains(run.Anna, l => l.Contains("Error during training enter [Err: \"SubscriptionDeviceNotAllowed\"]"));
