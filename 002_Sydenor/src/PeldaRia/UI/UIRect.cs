@@ -32,7 +32,6 @@ namespace PeldaRia.UI
         private RectTransform rectTransform;
         private CanvasGroup canvasGroup;
         private bool initialized;
-        private bool hidden;
         private float alpha = 1;
         private FloatAnimation alphaAnimation;
         private Coroutine alphaCoroutine;
@@ -108,16 +107,13 @@ namespace PeldaRia.UI
         public bool ActiveInHierarchy => gameObject.activeInHierarchy;
 
         /// <summary>
-        /// A hidden rect keeps its place and size but is not seen and takes no input.
+        /// The other side of Active: a hidden rect's object is inactive, so it is not seen, takes no input and is
+        /// left out of GetLowestItemBottom until Active or Hidden = false shows it again.
         /// </summary>
         public bool Hidden
         {
-            get => hidden;
-            set
-            {
-                hidden = value;
-                ApplyAlpha();
-            }
+            get => !Active;
+            set => Active = !value;
         }
 
         public float Alpha
@@ -472,14 +468,13 @@ namespace PeldaRia.UI
         {
             if (canvasGroup == null)
             {
-                if (!hidden && Mathf.Approximately(alpha, 1))
+                if (Mathf.Approximately(alpha, 1))
                 {
                     return;
                 }
                 canvasGroup = GetComponent<CanvasGroup>() ?? gameObject.AddComponent<CanvasGroup>();
             }
-            canvasGroup.alpha = hidden ? 0 : alpha;
-            canvasGroup.blocksRaycasts = !hidden;
+            canvasGroup.alpha = alpha;
         }
 
         private Coroutine Animate(float duration, Action<float> step, Action completion)

@@ -11,8 +11,8 @@ namespace Sydenor.Tests.Jobs.Issue21
     /// <summary>
     /// The global challenge: Anna reads its description and joins; Ben, who finished its first stage, gets the stage's
     /// reward when he starts the app, after his other start-up screens (the reverse trial, today's plan). Anna's next start
-    /// shows the end of the stage she joined in, and a stage tile its rewards; the server's completion notification pops up
-    /// over Ben's dashboard.
+    /// shows the end of the stage she joined in, and a stage tile its rewards (the stage's coins); the server's completion
+    /// notification pops up over Ben's dashboard.
     /// </summary>
     public class GlobalChallengeJobTests
     {
@@ -55,7 +55,7 @@ namespace Sydenor.Tests.Jobs.Issue21
                 Assert.True(ended >= 0, nextAll);
                 Assert.Contains(next.Skip(ended), l => l.EndsWith("PLAYER screens: DashboardContentScreen"));
                 var stage = next.FindIndex(l => l.EndsWith("PLAYER show GlobalChallengeStageRewardScreen"));
-                Assert.True(stage >= 0 && next[stage + 2].EndsWith("\"1000 km\""), nextAll);
+                Assert.True(stage >= 0 && next[stage + 2].EndsWith("\"1000 km\"") && next[stage + 3].EndsWith("\"+50\""), nextAll);
                 Assert.Contains(next.Skip(stage), l => l.EndsWith("PLAYER screens: DashboardContentScreen > SimpleContentScreen"));
             }
 

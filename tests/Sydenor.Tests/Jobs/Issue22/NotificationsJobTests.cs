@@ -31,7 +31,7 @@ namespace Sydenor.Tests.Jobs.Issue22
             {
                 // Scrolled to the end. Dan rode this morning and is offline now: there is no ride to join.
                 "show",
-                "click primaryButton#2", "wait 2", "show", "click closeButton", "wait 8", "show", "click Accept_button", "wait 2", "quit"
+                "key Return", "wait 2", "show", "click closeButton", "wait 8", "show", "click Accept_button", "wait 2", "quit"
             }).ToArray());
             ben.Wait();
 
