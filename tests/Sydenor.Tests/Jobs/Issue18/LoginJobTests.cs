@@ -120,7 +120,7 @@ namespace Sydenor.Tests.Jobs.Issue18
             // In the settings, German again changes nothing; English asks first, in German.
             var next = player.Run(Bound, new[] { "click signInButton", "show" }.Concat(PlayerRun.LogIn("anna@example.com", "anna-rides-1").Skip(1)).Concat(new[]
             {
-                "wait 4", "click CloseButton", "click closeTutorialButton", "click MenuButton", "click MoreMenuSettingsLabelButton", "wait 2",
+                "wait 4", "click CloseButton", "click closeTutorialButton", "click MenuButton", "click SettingsButton", "wait 2",
                 "click LanguageButton", "click Deutsch", "click LanguageButton", "click English", "show", "click JA", "wait 2", "quit"
             }).ToArray());
 

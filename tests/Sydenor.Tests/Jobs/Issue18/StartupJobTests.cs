@@ -44,7 +44,7 @@ namespace Sydenor.Tests.Jobs.Issue18
 
             // The update check logs the remembered user out to the login screen. Later closes its dialog, a login asks again,
             // Update downloads the installer.
-            var update = player.Run(Bound, "wait 1", "click cancelButtonButton", "click UserListViewItem", "show", "click UpdateButton", "wait 3", "show", "quit");
+            var update = player.Run(Bound, "wait 1", "click CancelButton", "click UserListViewItem", "show", "click UpdateButton", "wait 3", "show", "quit");
             Environment.SetEnvironmentVariable("SYDENOR_APP_VERSION", "1.1.0");
             try
             {

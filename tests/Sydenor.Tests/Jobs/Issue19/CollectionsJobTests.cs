@@ -13,7 +13,7 @@ namespace Sydenor.Tests.Jobs.Issue19
             var run = new DashboardRun("click RoutesButton", "click Item-2", "show",
                 "click Item-2", "click Download", "click QualityButton", "click BackButton",
                 "click Item-0", "click Download", "click QualityButton", "click BackButton", "click BackButton",
-                "click MenuButton", "click MoreMenuDownloadsLabelButton", "show", "click SortButton", "show",
+                "click MenuButton", "click DownloadsButton", "show", "click SortButton", "show",
                 "key Down", "key Down", "key Down", "key Down", "key Return", "click ApplyButton", "show");
 
             // See all: the lane's detail holds all three routes, one more than the lane.
@@ -21,9 +21,9 @@ namespace Sydenor.Tests.Jobs.Issue19
             Assert.Equal(Names, run.Texts(0).Where(Names.Contains));
             // The downloads in the order they were made, then by distance, longest first.
             Assert.Equal(new[] { "HARBOUR SPRINT", "LAKESIDE LOOP" }, run.Texts(1).Where(Names.Contains));
-            Assert.Contains("SortOrderTypeDistance", run.Texts(2));
+            Assert.Contains("Distance", run.Texts(2));
             Assert.Contains(run.Server, l => l.Contains("collection-slug=local_Downloaded") && l.Contains("sort-settings-sort-key=distance"));
-            Assert.Contains("SortButton: SortOrderTypeDistance", run.Texts(3));
+            Assert.Contains("Sort: Distance", run.Texts(3));
             Assert.Equal(new[] { "LAKESIDE LOOP", "HARBOUR SPRINT" }, run.Texts(3).Where(Names.Contains));
         }
     }

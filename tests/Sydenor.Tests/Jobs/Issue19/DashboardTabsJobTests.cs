@@ -28,8 +28,8 @@ namespace Sydenor.Tests.Jobs.Issue19
             var warning = run.Texts(2);
             Assert.True(warning.IndexOf("CANAL PATH") < warning.IndexOf("This route was made by a rider, not by Sydenor."), run.All);
             var news = run.Texts(3);
-            Assert.True(news.IndexOf("NEWCONTENTROUTESTITLE") < news.IndexOf("HARBOUR SPRINT"), run.All);
-            Assert.True(news.IndexOf("NEWCONTENTITEMSTITLE") < news.IndexOf("AERO HELMET"), run.All);
+            Assert.True(news.IndexOf("NEW ROUTES") < news.IndexOf("HARBOUR SPRINT"), run.All);
+            Assert.True(news.IndexOf("NEW ITEMS") < news.IndexOf("AERO HELMET"), run.All);
             Assert.Contains(run.Lines, l => l.EndsWith("PLAYER screens: DashboardContentScreen > AvatarPreviewScreen"));
             var preview = run.Texts(4);
             Assert.True(preview.IndexOf("Aero helmet") < preview.IndexOf("A smooth time-trial helmet.") && preview.Contains("Aero helmet"), run.All);

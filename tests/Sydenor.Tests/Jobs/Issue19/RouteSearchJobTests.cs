@@ -15,7 +15,7 @@ namespace Sydenor.Tests.Jobs.Issue19
 
             // All routes, after the downloaded collection's tile.
             var all = run.Texts(0);
-            Assert.True(all.IndexOf("COLLECTIONNAMEDOWNLOADED") < all.IndexOf("LAKESIDE LOOP"), run.All);
+            Assert.True(all.IndexOf("DOWNLOADED") < all.IndexOf("LAKESIDE LOOP"), run.All);
             Assert.Contains("FOREST CLIMB", all);
             Assert.Contains("HARBOUR SPRINT", all);
             // Two characters ask for a third, and no search goes out for them.
@@ -26,14 +26,14 @@ namespace Sydenor.Tests.Jobs.Issue19
             Assert.Contains("LAKESIDE LOOP", named);
             Assert.DoesNotContain("FOREST CLIMB", named);
             var shortOnes = run.Texts(3);
-            Assert.Contains("SearchFilterDistance < 10 km", shortOnes);
+            Assert.Contains("Distance < 10 km", shortOnes);
             Assert.Equal(new[] { "FOREST CLIMB", "HARBOUR SPRINT" }, shortOnes.Where(t => t.EndsWith("CLIMB") || t.EndsWith("SPRINT") || t.EndsWith("LOOP")));
             Assert.Contains(run.Server, l => l.Contains("routes/search?searchTerm=&maxDistance=10000&"));
             // A landscape tag keeps the short routes by the coast.
             Assert.Equal(new[] { "HARBOUR SPRINT" }, run.Texts(4).Where(t => t.EndsWith("CLIMB") || t.EndsWith("SPRINT") || t.EndsWith("LOOP")));
             Assert.Contains(run.Server, l => l.Contains("&maxDistance=10000&") && l.Contains("&tags=coast&"));
             var none = run.Texts(5);
-            Assert.Contains("SearchFilterDistance > 50 km", none);
+            Assert.Contains("Distance > 50 km", none);
             Assert.Contains("No routes found", none);
             Assert.DoesNotContain("LAKESIDE LOOP", none);
         }

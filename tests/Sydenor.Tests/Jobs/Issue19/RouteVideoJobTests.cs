@@ -9,7 +9,7 @@ namespace Sydenor.Tests.Jobs.Issue19
         public void A_route_video_is_downloaded_in_a_chosen_quality_from_the_cdn_and_deleted_again()
         {
             var run = new DashboardRun("click Item-0", "click Download", "show", "click QualityButton", "wait 1", "show",
-                "click BackButton", "click MenuButton", "click MoreMenuDownloadsLabelButton", "show",
+                "click BackButton", "click MenuButton", "click DownloadsButton", "show",
                 "click StartEdit", "click Item-0", "click FinishEdit", "wait 2", "show");
 
             // The qualities of the route's video set, each with its name and resolution.

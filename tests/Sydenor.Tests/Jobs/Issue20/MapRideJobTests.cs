@@ -32,9 +32,9 @@ namespace Sydenor.Tests.Jobs.Issue20
                 foreach (var command in PlayerRun.LogIn("anna@example.com", "anna-rides-1")) send(command);
                 After("DashboardContentScreen > AutoscanCheckScreenDesktop", "click CloseButton");
                 After("DashboardContentScreen > NewUserTutorialDesktopScreen", "click closeTutorialButton", "wait 1", "click MenuButton");
-                After("DashboardContentScreen > UserMenuScreen", "click MoreMenuSettingsLabelButton");
+                After("DashboardContentScreen > UserMenuScreen", "click SettingsButton");
                 After("DashboardContentScreen > UserMenuScreen > DashboardSettingsScreen", "click Dev", "click UseSimulatorToggle",
-                    "type SimulatorInputField 210", "click BackButton", "wait 1", "click MenuButton", "click MoreMenuStartTutorialLabelButton");
+                    "type SimulatorInputField 210", "click BackButton", "wait 1", "click MenuButton", "click TutorialButton");
                 After("DashboardContentScreen > UserMenuScreen > RouteTrainingScreen", "wait 2", "show", "click StartButton", "wait 2", "show",
                     "click ZoomInButton", "click ZoomOutButton", "click MenuButton", "show", "click KeepNorth");
                 Assert.True(player.WaitForLine(l => l.EndsWith("PLAYER > click KeepNorth"), TimeSpan.FromSeconds(60)));

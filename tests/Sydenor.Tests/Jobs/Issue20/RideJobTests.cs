@@ -63,20 +63,20 @@ namespace Sydenor.Tests.Jobs.Issue20
             var menu = Shown(lines, 0);
             Assert.True(menu.Any(l => l.EndsWith("PLAYER show TrainingMenuScreen")) && menu.Any(l => l.EndsWith("[click] PauseButton \"PAUSE\"")) &&
                         menu.Any(l => l.EndsWith("KM/H\"") && !l.EndsWith("\"0.0 KM/H\"")) && menu.Any(l => l.EndsWith("\"Cleo\"")), Dump(lines));
-            Assert.Contains(Shown(lines, 1), l => l.EndsWith("[click] EndButton \"ENDTHERIDEBUTTON\""));
+            Assert.Contains(Shown(lines, 1), l => l.EndsWith("[click] EndButton \"END THE RIDE\""));
             Assert.Contains(lines, l => l.Contains("Training will be finished [State: Paused") && l.Contains("Type: Tutorial"));
             // The first ride's records over the summary's rating: its climb and energy, all-time and of 30 days.
             var records = Shown(lines, 2);
-            Assert.True(records.Any(l => l.EndsWith("PLAYER show PersonalRecordsScreen")) && records.Any(l => l.EndsWith("\"PERSONALRECORDSCREENALLTIME\"")) &&
+            Assert.True(records.Any(l => l.EndsWith("PLAYER show PersonalRecordsScreen")) && records.Any(l => l.EndsWith("\"ALL TIME\"")) &&
                         records.Any(l => l.EndsWith("\"5 kJ\"")), Dump(lines));
             Assert.Contains(lines, l => l.EndsWith("PLAYER screens: DashboardContentScreen > ActivitySummaryScreen > RatingScreen"));
             Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/routes/101/rating 204"));
             // The summary: the route, the ride's power and the upload, which the server's word marks processed.
             var summary = Shown(lines, 3);
             Assert.True(summary.Any(l => l.EndsWith("PLAYER show ActivitySummaryScreen")) && summary.Any(l => l.EndsWith("\"LAKESIDE LOOP\"")) &&
-                        summary.Any(l => l.EndsWith("\"149\"")) && summary.Any(l => l.EndsWith("\"ActivitySummaryUploadSuccessLabel\"")), Dump(lines));
+                        summary.Any(l => l.EndsWith("\"149\"")) && summary.Any(l => l.EndsWith("\"Uploaded\"")), Dump(lines));
             // The ride's snapshot, a blank frame uploaded as the session's media, is offered for selection.
-            Assert.True(summary.Any(l => l.EndsWith("\"SumScreenSnapshotsCount\"")) && summary.Any(l => l.EndsWith("[click] SelectSnapshotsButton")), Dump(lines));
+            Assert.True(summary.Any(l => l.EndsWith(" selected\"")) && summary.Any(l => l.EndsWith("[click] SelectSnapshotsButton")), Dump(lines));
             // The heart rate and cadence the strap and the trainer gave: their averages (not "-") and the time in heart-rate zones.
             var bpm = summary.FindIndex(l => l.EndsWith("\"bpm\""));
             var rpm = summary.FindIndex(l => l.EndsWith("\"rpm\""));
@@ -118,8 +118,8 @@ namespace Sydenor.Tests.Jobs.Issue20
 
                 Assert.Contains(lines, l => l.Contains("Activity upload failed") && l.Contains("Connection refused"));
                 var summary = Shown(lines, 0);
-                Assert.True(summary.Any(l => l.EndsWith("\"ActivitySummaryUploadErrorLabel\"")) &&
-                            summary.Any(l => l.EndsWith("\"ACTIVITYSUMMARYUPLOADTRYAGAINBUTTON\"")), Dump(lines));
+                Assert.True(summary.Any(l => l.EndsWith("\"Upload failed\"")) &&
+                            summary.Any(l => l.EndsWith("\"TRY AGAIN\"")), Dump(lines));
                 // Try again uploads the activity the app kept on disk, to the server that is back.
                 Assert.Contains(servers.Lines, l => l.Contains("bff PUT /arapp-bff/uploads/") && l.EndsWith(" 200"));
             }
@@ -162,7 +162,7 @@ namespace Sydenor.Tests.Jobs.Issue20
             Assert.Contains(servers.Lines, l => l.Contains("bff PUT /arapp-bff/uploads/") && l.Contains("_snapshot_") && l.EndsWith(".jpg 200"));
             Assert.DoesNotContain(servers.Lines, l => l.Contains("kudos", StringComparison.OrdinalIgnoreCase));
             var ride = Shown(lines, 1);
-            Assert.True(ride.Any(l => l.EndsWith("PLAYER show RouteTrainingScreen")) && ride.Any(l => l.EndsWith("\"RIDESCREENNUMBEROFRIDERS\"")) &&
+            Assert.True(ride.Any(l => l.EndsWith("PLAYER show RouteTrainingScreen")) && ride.Any(l => l.EndsWith("\"RIDERS: 1\"")) &&
                         ride.Any(l => l.EndsWith("\"Cleo\"")), Dump(lines));
             // The pause toggled off in the tutorial ride's customisation hides the ride screen's Pause button.
             Assert.DoesNotContain(ride, l => l.Contains("[click] PauseButton"));

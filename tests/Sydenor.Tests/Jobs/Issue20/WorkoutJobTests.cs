@@ -48,7 +48,7 @@ namespace Sydenor.Tests.Jobs.Issue20
             var detail = Shown(lines, 3);
             Assert.True(detail.Any(l => l.Contains("show DetailContentScreen")) && detail.Any(l => l.Contains("[click] Start")), Dump(lines));
             Assert.Contains(detail, l => l.Contains("\"210 w\""));
-            Assert.Contains(Shown(lines, 4), l => l.Contains("\"FtpOutOfRangeLabel\""));
+            Assert.Contains(Shown(lines, 4), l => l.Contains("\"Enter an FTP between 50 and 999 W.\""));
             // The saved FTP is the rider's on the workout's page.
             Assert.True(Shown(lines, 5).Any(l => l.Contains("\"230 w\"")) && !Shown(lines, 5).Any(l => l.Contains("\"210 w\"")), Dump(lines));
             Assert.Contains(Shown(lines, 6), l => l.Contains("[type] ModifyFtpFieldContainer \"230\""));
@@ -70,7 +70,7 @@ namespace Sydenor.Tests.Jobs.Issue20
 
             // Create opens the riders' portal's workout editor in the browser, signed in with a one-time code.
             Assert.Contains(lines, l => l.Contains("PLAYER opens URL ") && l.EndsWith("redirect=%2Fworkouts%2Fcreate"));
-            Assert.Contains(Shown(lines, 0), l => l.Contains("\"WorkoutImportFailedInvalidFile\""));
+            Assert.Contains(Shown(lines, 0), l => l.Contains("\"This file holds no workout we can read.\""));
             Assert.Contains(Shown(lines, 1), l => l.Contains("[type] TitleField \"Over-unders\""));
             var saved = Shown(lines, 2);
             Assert.True(saved.Any(l => l.Contains("show DetailContentScreen")) && saved.Any(l => l.Contains("\"OVER-UNDERS\"")), Dump(lines));
@@ -88,14 +88,14 @@ namespace Sydenor.Tests.Jobs.Issue20
                 var lines = Run(anna, "anna", "click Item-2", "wait 2", "click FilterButton-goal", "click FTP",
                     "click ApplyButton", "wait 1", "show", "click FTP BOOSTER", "wait 1", "click Join", "wait 1", "show",
                     // The joined plan's next unit is an FTP test: Ride next first offers the FTP tests, whose button opens their collection.
-                    "click RideNext", "wait 2", "show", "click WorkoutFtpTestPromoDialogButtonActionButton", "wait 2", "show");
+                    "click RideNext", "wait 2", "show", "click Take the FTP testButton", "wait 2", "show");
 
                 var filtered = Shown(lines, 0);
                 Assert.True(filtered.Any(l => l.Contains("\"FTP BOOSTER\"")) && !filtered.Any(l => l.Contains("BASE BUILDER")), Dump(lines));
-                Assert.Contains(Shown(lines, 1), l => l.Contains("\"TrainingPlanDetailJoinedAndAddedToCalendar\""));
+                Assert.Contains(Shown(lines, 1), l => l.Contains("\"You joined the plan. Its rides are in your calendar.\""));
                 Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/training-plans/302/registration 200"));
                 var promo = Shown(lines, 2);
-                Assert.True(promo.Any(l => l.EndsWith("\"WorkoutFtpTestPromoDialogTitle\"")) && promo.Any(l => l.EndsWith("[click] WorkoutFtpTestPromoDialogButtonSkipButton")), Dump(lines));
+                Assert.True(promo.Any(l => l.EndsWith("\"Know your FTP\"")) && promo.Any(l => l.EndsWith("[click] SkipButton")), Dump(lines));
                 var tests = Shown(lines, 3);
                 Assert.True(tests.Any(l => l.EndsWith("show CollectionScreen")) && tests.Any(l => l.EndsWith("\"FTP TEST 20\"")), Dump(lines));
             }

@@ -19,16 +19,16 @@ namespace Sydenor.Tests.Jobs.Issue21
 
             var lines = player.Run(TimeSpan.FromSeconds(180), EventDetailJobTests.LogIn.Concat(new[]
             {
-                "key Escape", "wait 2", "click AchievementsHeaderTitleButton", "wait 4", "show", "click TileContainerView", "wait 4", "show",
+                "key Escape", "wait 2", "click AchievementsButton", "wait 4", "show", "click TileContainerView", "wait 4", "show",
                 // Its description, too long for the page's two lines, in full in a dialog.
                 "click subtitleWidget", "wait 1", "show", "click closeButton", "wait 1",
                 "click menuback_0", "wait 1", "click menuback_0", "wait 2",
-                "click WeeklyGoalsTitleButton", "wait 4", "click TileContainerView", "wait 4", "click CtaButton", "wait 4", "show", "quit"
+                "click Weekly goalsButton", "wait 4", "click TileContainerView", "wait 4", "click CtaButton", "wait 4", "show", "quit"
             }).ToArray());
 
             var all = string.Join(Environment.NewLine, lines);
             string[] Between(string from, string to) => lines.SkipWhile(l => !l.Contains(from)).TakeWhile(l => !l.Contains(to)).ToArray();
-            var achievements = Between("> click AchievementsHeaderTitleButton", "> click TileContainerView");
+            var achievements = Between("> click AchievementsButton", "> click TileContainerView");
             Assert.True(achievements.Any(l => l.Contains("\"Everesting\"")), all);
             Assert.Contains(achievements, l => l.Contains("\"1 / 3\""));
             var detail = Between("> click TileContainerView", "> click menuback_0");
@@ -41,7 +41,7 @@ namespace Sydenor.Tests.Jobs.Issue21
             Assert.DoesNotContain(Between("> click TileContainerView", "> click subtitleWidget"), l => l.EndsWith("[click] closeButton"));
             Assert.Contains(detail, l => l.Contains("\"1000 km jersey\""));
             var countries = lines.SkipWhile(l => !l.Contains("> click CtaButton")).ToList();
-            Assert.Contains(countries, l => l.Contains("\"VisitedCountriesInfoDialogTitle\""));
+            Assert.Contains(countries, l => l.Contains("\"Countries visited\""));
             Assert.Contains(countries, l => l.Contains("[click] CountryItemView_Sweden"));
             Assert.Contains(countries, l => l.Contains("[click] CountryItemView_Austria"));
             Assert.Contains(servers.Lines, l => l.EndsWith("bff GET /arapp-bff/career/visited-countries 200"));

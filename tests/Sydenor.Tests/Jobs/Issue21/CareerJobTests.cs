@@ -19,7 +19,7 @@ namespace Sydenor.Tests.Jobs.Issue21
 
             var lines = player.Run(TimeSpan.FromSeconds(180), EventDetailJobTests.LogIn.Concat(new[]
             {
-                "key Escape", "wait 2", "click AchievementsHeaderTitleButton", "wait 3", "click LevelProgressView", "wait 6", "show", "quit"
+                "key Escape", "wait 2", "click AchievementsButton", "wait 3", "click LevelProgressView", "wait 6", "show", "quit"
             }).ToArray());
 
             var career = lines.SkipWhile(l => !l.Contains("PLAYER show CareerDetailScreenDesktop")).ToList();

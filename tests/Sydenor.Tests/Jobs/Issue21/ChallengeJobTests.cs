@@ -23,8 +23,8 @@ namespace Sydenor.Tests.Jobs.Issue21
                 "click Item-0", "wait 3", "click Start", "wait 2", "show", "click JoinButton", "wait 4", "click joinButton", "wait 4", "show",
                 "click subtitleWidget", "wait 1", "show", "click CloseButton", "wait 1", "click menuback_0", "wait 1", "click BackButton", "wait 2",
                 "click ChallengeButton", "wait 3", "click Item-3", "wait 3", "click JoinButton", "wait 4", "show",
-                "click LeaveButton", "wait 1", "click CHALLENGELEAVEDIALOGCANCEL", "wait 1",
-                "click LeaveButton", "wait 1", "click CHALLENGEDETAILBUTTONSLEAVECHALLENGEBUTTON", "wait 4", "show", "click BackButton", "wait 2",
+                "click LeaveButton", "wait 1", "click STAY", "wait 1",
+                "click LeaveButton", "wait 1", "click LEAVE THE CHALLENGE", "wait 4", "show", "click BackButton", "wait 2",
                 "click Item-2", "wait 4", "show", "click menuback_0", "wait 2",
                 "click Item-4", "wait 3", "click JoinButton", "wait 4", "click RideNextButton", "wait 12", "click saveAndCloseButton", "wait 3", "quit"
             }).ToArray());
@@ -33,10 +33,10 @@ namespace Sydenor.Tests.Jobs.Issue21
             string[] Between(string from, string to) => lines.SkipWhile(l => !l.Contains(from)).TakeWhile(l => !l.Contains(to)).ToArray();
             // The Lakeside Loop is a stage of the long-term challenge: its Start offers the challenge, whose page joins it.
             var offer = Between("> click Start", "> click JoinButton");
-            Assert.True(offer.Any(l => l.Contains("\"LongTermChallengeDialogTitle\"")), all);
+            Assert.True(offer.Any(l => l.Contains("\"This route is part of a challenge\"")), all);
             Assert.Contains(offer, l => l.Contains("\"YEAR IN THE ALPS\""));
             var longTerm = Between("> click joinButton", "> click menuback_0");
-            Assert.Contains(longTerm, l => l.Contains("\"JoinedTag\""));
+            Assert.Contains(longTerm, l => l.Contains("\"Joined\""));
             Assert.Contains(longTerm, l => l.Contains("\"831\""));
             // Its header's description opens the explanation screen, which closes back to the page.
             var explanation = Between("> click subtitleWidget", "> click menuback_0");
@@ -45,18 +45,18 @@ namespace Sydenor.Tests.Jobs.Issue21
             Assert.Contains(explanation, l => l.EndsWith("PLAYER screens: DashboardContentScreen > DetailContentScreen > SimpleContentScreen"));
             // Joined: the tag and one more rider; left: the count back and the join button again.
             var joined = Between("> click Item-3", "> click LeaveButton");
-            Assert.Contains(joined, l => l.Contains("\"JOINEDTAG\""));
+            Assert.Contains(joined, l => l.Contains("\"JOINED\""));
             Assert.Contains(joined, l => l.Contains("\"49\""));
-            var left = Between("> click CHALLENGEDETAILBUTTONSLEAVECHALLENGEBUTTON", "> click BackButton");
+            var left = Between("> click LEAVE THE CHALLENGE", "> click BackButton");
             Assert.Contains(left, l => l.Contains("\"48\""));
             Assert.Contains(left, l => l.Contains("[click] JoinButton"));
-            var trial = lines.SkipWhile(l => !l.Contains("> click CHALLENGEDETAILBUTTONSLEAVECHALLENGEBUTTON")).SkipWhile(l => !l.Contains("> click Item-2"))
+            var trial = lines.SkipWhile(l => !l.Contains("> click LEAVE THE CHALLENGE")).SkipWhile(l => !l.Contains("> click Item-2"))
                 .TakeWhile(l => !l.Contains("> click Item-4")).ToList();
             Assert.Contains(trial, l => l.Contains("\"Ride any route for 20 minutes.\""));
             // Each task tile reads its own kind: the second task (the ghost race on the Harbour Sprint) a time trial, the third a workout.
             int Tile(string title, string text) => trial.Zip(trial.Skip(1)).ToList().FindIndex(p => p.First.EndsWith($"\"{title}\"") && p.Second.EndsWith($"\"{text}\""));
-            var ghosts = Tile("startRide", "Race two ghosts on the Harbour Sprint.");
-            Assert.True(ghosts > 0 && ghosts < Tile("trainingTypeWorkout", "Finish your first structured workout."), all);
+            var ghosts = Tile("Start a ride", "Race two ghosts on the Harbour Sprint.");
+            Assert.True(ghosts > 0 && ghosts < Tile("Workout", "Finish your first structured workout."), all);
             Assert.Contains(trial, l => l.Contains("[click] rideNextButton"));
             // Riding toward the route challenge starts a training, which first looks for the sensors, then stops at the
             // device licence, which the stand-in refuses the unpaid rider.

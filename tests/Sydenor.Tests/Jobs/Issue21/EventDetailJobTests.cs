@@ -35,12 +35,12 @@ namespace Sydenor.Tests.Jobs.Issue21
             // The Events tab's create-event box opens the riders' portal's event creation, signed in.
             Assert.Contains(lines, l => l.Contains("PLAYER opens URL http://127.0.0.1:5006/auth/one-time-login?code=") && l.EndsWith("redirect=%2Fevents%2Fcreate"));
             var wrong = lines.FindIndex(l => l.Contains("Event registration API error 401: Wrong password entered."));
-            var joined = lines.FindIndex(wrong + 1, l => l.Contains("\"JOINEDTAG\""));
+            var joined = lines.FindIndex(wrong + 1, l => l.Contains("\"JOINED\""));
             Assert.True(wrong >= 0 && joined > wrong, all);
             Assert.Contains(lines.Skip(joined).TakeWhile(l => !l.Contains("> click StartList")), l => l.Contains("\"2/20\""));
             var startList = lines.FindIndex(joined, l => l.Contains("PLAYER show StartListScreenDesktop"));
             Assert.Contains(lines.Skip(startList).TakeWhile(l => !l.Contains("> click CloseButton")), l => l.Contains("\"Anna\""));
-            var left = lines.FindIndex(startList, l => l.Contains("[click] Main \"EVENTDETAILBUTTONSREGISTERBUTTON\""));
+            var left = lines.FindIndex(startList, l => l.Contains("[click] Main \"SIGN UP\""));
             Assert.True(left > startList, all);
             Assert.Contains(lines.Skip(startList).Take(left - startList), l => l.Contains("\"1/20\""));
             // The open event registers the rider on the way in; the ride stops at the device licence, which the stand-in refuses.

@@ -33,8 +33,8 @@ namespace Sydenor.Tests.Jobs.Issue21
             // The invitation's page gives way to the event's own, where the rider is registered.
             var eventPage = lines.Skip(accepted).Take(rejected - accepted).ToList();
             Assert.Contains(eventPage, l => l.Contains("\"HILL REPEATS WITH BEN\""));
-            Assert.Contains(eventPage, l => l.Contains("\"JOINEDTAG\""));
-            Assert.Contains(eventPage, l => l.Contains("[click] Main \"EVENTDETAILBUTTONSUNREGISTERBUTTON\""));
+            Assert.Contains(eventPage, l => l.Contains("\"JOINED\""));
+            Assert.Contains(eventPage, l => l.Contains("[click] Main \"CANCEL SIGN-UP\""));
             // After declining, the tab holds neither invitation.
             var tab = lines.Skip(rejected).ToList();
             Assert.Contains(tab, l => l.Contains("PLAYER show DashboardContentScreen"));

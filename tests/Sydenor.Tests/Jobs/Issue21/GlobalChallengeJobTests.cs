@@ -31,9 +31,9 @@ namespace Sydenor.Tests.Jobs.Issue21
                 var all = string.Join(Environment.NewLine, lines);
                 var description = lines.FindIndex(l => l.Contains("PLAYER show GlobalChallengeDescriptionScreen"));
                 Assert.True(description >= 0, all);
-                Assert.Contains(lines.Skip(description), l => l.Contains("\"GlobalChallengeHowItWorksStep1Title\""));
+                Assert.Contains(lines.Skip(description), l => l.Contains("\"Join\""));
                 var joined = lines.SkipWhile(l => !l.Contains("> click joinButton")).ToList();
-                Assert.Contains(joined, l => l.Contains("\"JoinedTag\""));
+                Assert.Contains(joined, l => l.Contains("\"Joined\""));
                 Assert.Contains(joined, l => l.Contains("\"2351\""));
                 Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/global-challenge/registration 204"));
 
@@ -51,7 +51,7 @@ namespace Sydenor.Tests.Jobs.Issue21
                     Environment.SetEnvironmentVariable("SYDENOR_SCREEN", null);
                 }
                 var nextAll = string.Join(Environment.NewLine, next);
-                var ended = next.FindIndex(l => l.EndsWith("\"GlobalChallengeStagePopupTitle\""));
+                var ended = next.FindIndex(l => l.EndsWith(" to go\""));
                 Assert.True(ended >= 0, nextAll);
                 Assert.Contains(next.Skip(ended), l => l.EndsWith("PLAYER screens: DashboardContentScreen"));
                 var stage = next.FindIndex(l => l.EndsWith("PLAYER show GlobalChallengeStageRewardScreen"));
@@ -75,7 +75,7 @@ namespace Sydenor.Tests.Jobs.Issue21
 
             var reward = benLines.FindIndex(l => l.Contains("PLAYER show GlobalChallengeCompletionScreen"));
             Assert.True(reward >= 0, string.Join(Environment.NewLine, benLines));
-            Assert.Contains(benLines.Skip(reward), l => l.Contains("\"GlobalChallengeRewardPopupTitleStage\""));
+            Assert.Contains(benLines.Skip(reward), l => l.Contains("\"Stage 1 done!\""));
             Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/global-challenge/rewards/claim 204"));
             var completed = benLines.FindIndex(l => l.EndsWith("PLAYER show CompletionOverlayScreen"));
             Assert.True(completed >= 0, string.Join(Environment.NewLine, benLines));

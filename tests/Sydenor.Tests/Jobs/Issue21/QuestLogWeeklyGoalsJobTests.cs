@@ -18,17 +18,17 @@ namespace Sydenor.Tests.Jobs.Issue21
 
             var lines = player.Run(TimeSpan.FromSeconds(180), EventDetailJobTests.LogIn.Concat(new[]
             {
-                "key Escape", "wait 2", "click WeeklyGoalsTitleButton", "wait 4", "show", "click ClaimButton", "wait 4", "show",
+                "key Escape", "wait 2", "click Weekly goalsButton", "wait 4", "show", "click ClaimButton", "wait 4", "show",
                 "click TileContainerView", "wait 4", "show", "click ClaimButton", "wait 4", "show", "quit"
             }).ToArray());
 
             var all = string.Join(Environment.NewLine, lines);
             string[] Between(string from, string to) => lines.SkipWhile(l => !l.Contains(from)).TakeWhile(l => !l.Contains(to)).ToArray();
             // The weekly goals: the distance goal is finished and claimable, then collected.
-            var goals = Between("> click WeeklyGoalsTitleButton", "> click ClaimButton");
+            var goals = Between("> click Weekly goalsButton", "> click ClaimButton");
             Assert.True(goals.Any(l => l.Contains("\"Ride 50 km\"")), all);
-            Assert.Contains(goals, l => l.Contains("\"questLogCollectRewardButton\""));
-            Assert.Contains(Between("> click ClaimButton", "> click TileContainerView"), l => l.Contains("\"questLogRewardCollected\""));
+            Assert.Contains(goals, l => l.Contains("\"Collect reward\""));
+            Assert.Contains(Between("> click ClaimButton", "> click TileContainerView"), l => l.Contains("\"Reward collected\""));
             // The climb goal shows the metres reached of its target; the claimed goal counts among the week's completed ones.
             bool Pair(string[] shown, string first, string second) =>
                 shown.Zip(shown.Skip(1)).Any(p => p.First.EndsWith($"\"{first}\"") && p.Second.EndsWith($"\"{second}\""));
@@ -37,9 +37,9 @@ namespace Sydenor.Tests.Jobs.Issue21
             // The quest log: none of two collected, then the first quest collected.
             var log = Between("> click TileContainerView", "> click ClaimButton");
             Assert.Contains(log, l => l.Contains("\"First ride\""));
-            Assert.Contains(log, l => l.Contains("\"questLogCollectRewardButton\""));
+            Assert.Contains(log, l => l.Contains("\"Collect reward\""));
             var claimed = lines.SkipWhile(l => !l.Contains("> click TileContainerView")).Skip(1).SkipWhile(l => !l.Contains("> click ClaimButton")).ToList();
-            Assert.Contains(claimed, l => l.Contains("\"questLogRewardCollected\""));
+            Assert.Contains(claimed, l => l.Contains("\"Reward collected\""));
             Assert.Contains(claimed, l => l.EndsWith("\"1\""));
 
             var server = servers.Lines.ToList();

@@ -19,14 +19,14 @@ namespace Sydenor.Tests.Jobs.Issue22
             {
                 // The requests wait in her notifications, newest (Cleo's) first.
                 "click Notifications/Background", "wait 2", "click secondaryButton", "wait 1", "click primaryButton", "wait 1", "click closeButton",
-                "click MenuButton", "click UserMenuFriendsLabelButton", "wait 2", "show",
+                "click MenuButton", "click FriendsButton", "wait 2", "show",
                 // Carla is riding Lakeside Loop: her detail, and a ride joining her (the sensors are found and kept first).
                 "click TileContainerView", "wait 2", "show", "click actionButton", "wait 12", "click saveAndCloseButton", "wait 5", "quit"
             });
 
             Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/friends/requests/fr-2/reject 204"));
             Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/friends/requests/fr-1/accept 200"));
-            var friends = lines.SkipWhile(l => !l.EndsWith("PLAYER > click UserMenuFriendsLabelButton")).TakeWhile(l => !l.EndsWith("PLAYER > click TileContainerView")).ToList();
+            var friends = lines.SkipWhile(l => !l.EndsWith("PLAYER > click FriendsButton")).TakeWhile(l => !l.EndsWith("PLAYER > click TileContainerView")).ToList();
             Assert.Contains(friends, l => l.EndsWith("PLAYER show     \"Ben\""));
             Assert.Contains(friends, l => l.EndsWith("PLAYER show     \"Dan\""));
             Assert.DoesNotContain(friends, l => l.EndsWith("\"Cleo\""));

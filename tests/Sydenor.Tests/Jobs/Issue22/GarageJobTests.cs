@@ -15,7 +15,7 @@ namespace Sydenor.Tests.Jobs.Issue22
 
             var lines = Riders.AnnaOnDashboard(player, new[]
             {
-                "click MenuButton", "click UserMenuCustomizationLabelButton", "wait 2",
+                "click MenuButton", "click CustomisationButton", "wait 2",
                 // Edit avatar: the other gender's card swaps with the preview; back to her own, then Back returns to the presets.
                 "click EditAvatar", "wait 3", "show", "click SelectButton", "wait 1", "show", "click SelectButton", "wait 1", "click BackButton", "wait 2",
                 // The ready-made presets: the second one is equipped as a preset of her own.
@@ -33,11 +33,11 @@ namespace Sydenor.Tests.Jobs.Issue22
             Assert.Contains(gender, l => l.EndsWith("PLAYER screens: DashboardContentScreen > UserMenuScreen > AvatarPresetSetupScreen"));
             // Each rendered rider re-bakes the scene's reflection probe through its updater, which the scene holds.
             Assert.DoesNotContain(lines, l => l.Contains("at Sydenor.UI.Common.Models.RenderedRiderModelView.OnEnable()"));
-            Assert.Contains(lines, l => l.EndsWith("PLAYER show     \"GaragePresetCopyName\""));
+            Assert.Contains(lines, l => l.EndsWith("PLAYER show     \"Rainy day (copy)\""));
             Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/wallet/charges 200"));
             var afterPurchase = lines.SkipWhile(l => !l.EndsWith("PLAYER > click BuyButton")).ToList();
             Assert.Contains(afterPurchase, l => l.EndsWith("PLAYER show   \"100\""));
-            Assert.Contains(afterPurchase.Zip(afterPurchase.Skip(1)), p => p.First.EndsWith("\"SelectedTag\"") && p.Second.EndsWith("\"AERO HELMET\""));
+            Assert.Contains(afterPurchase.Zip(afterPurchase.Skip(1)), p => p.First.EndsWith("\"Selected\"") && p.Second.EndsWith("\"AERO HELMET\""));
             Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/wallet/charges 400"));
             Assert.Contains(lines, l => l.Contains("Charge of \"part\" \"frame-tt\" failed"));
             // Three from the garage, and one from Edit avatar's Back, which saves the body colour as its slider gives it (not

@@ -36,7 +36,7 @@ namespace Sydenor.Tests.Jobs.Issue22
             ben.Wait();
 
             Assert.Contains(lines, l => l.EndsWith("PLAYER show   \"Carla is riding Lakeside Loop right now\""));
-            Assert.Contains(lines, l => l.EndsWith("\"DeeplinkTeleportToFriendFailedMessage\""));
+            Assert.Contains(lines, l => l.EndsWith("\"Your friend could not be joined right now.\""));
             Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/notifications/seen 204"));
             Assert.Contains(servers.Lines, l => l.Contains("events-hub -> EntityUpdate {\"name\":\"notification-created\"") && l.EndsWith("to user rider-anna"));
             Assert.Contains(lines, l => l.EndsWith("\"Ben wants to be your friend\""));

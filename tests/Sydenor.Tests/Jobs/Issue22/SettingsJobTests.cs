@@ -24,7 +24,7 @@ namespace Sydenor.Tests.Jobs.Issue22
             {
                 foreach (var command in PlayerRun.LogIn("anna@example.com", "anna-rides-1")) send(command);
                 After("DashboardContentScreen > AutoscanCheckScreenDesktop", send, "click CloseButton");
-                After("DashboardContentScreen > NewUserTutorialDesktopScreen", send, "click closeTutorialButton", "click MenuButton", "click MoreMenuSettingsLabelButton");
+                After("DashboardContentScreen > NewUserTutorialDesktopScreen", send, "click closeTutorialButton", "click MenuButton", "click SettingsButton");
                 After("DashboardContentScreen > UserMenuScreen > DashboardSettingsScreen", send,
                     "click SoundsToggle", "click MenuScaleButton", "click list/#4",
                     // The reality level is at its top already: one more step up leaves it there.
@@ -36,14 +36,14 @@ namespace Sydenor.Tests.Jobs.Issue22
             // The next start logs her in by itself.
             var lines = player.Run(TimeSpan.FromSeconds(300), send =>
             {
-                After("DashboardContentScreen > AutoscanCheckScreenDesktop", send, "click CloseButton", "click MenuButton", "click MoreMenuSettingsLabelButton");
+                After("DashboardContentScreen > AutoscanCheckScreenDesktop", send, "click CloseButton", "click MenuButton", "click SettingsButton");
                 After("DashboardContentScreen > UserMenuScreen > DashboardSettingsScreen", send, "show", "click Ride", "show", "click Graphics", "show", "quit");
             });
 
             Assert.Contains(first, l => l.EndsWith("PLAYER show FolderSelectionScreen"));
             Assert.Contains(first.SkipWhile(l => !l.Contains("PLAYER > pick")), l => l.EndsWith("PLAYER show   \"" + player.Data + "\""));
             Assert.Contains(first, l => l.EndsWith("PLAYER show   \"100%\""));
-            Assert.Contains(lines, l => l.EndsWith("PLAYER show   [click] MenuScaleButton \"SETTINGSDESIGN3UISCALEL\""));
+            Assert.Contains(lines, l => l.EndsWith("PLAYER show   [click] MenuScaleButton \"LARGE\""));
             Assert.Contains(lines, l => l.EndsWith("PLAYER show   \"75%\""));
             Assert.Contains(lines, l => l.EndsWith("PLAYER show   [click] VideoQualityButton \"540\""));
             Assert.Contains("\"SoundsEnabled\":false", File.ReadAllText(Path.Combine(player.Data, "persistent", "data", "settings.json")));

@@ -24,13 +24,13 @@ namespace Sydenor.Tests.Jobs.Issue22
             }).ToArray());
 
             Assert.Contains(lines, l => l.EndsWith("PLAYER screens: DashboardContentScreen > ReverseTrialScreenBase"));
-            Assert.Contains(lines, l => l.EndsWith("PLAYER show   \"ReverseTrialMaxKmTitle\""));
+            Assert.Contains(lines, l => l.EndsWith("PLAYER show   \"You've used up your free miles\""));
             var portal = lines.Where(l => l.Contains("PLAYER opens URL http://127.0.0.1:5007/")).ToList();
             Assert.Equal(4, portal.Count);
             Assert.Equal(3, portal.Count(l => l.EndsWith("&redirect=%2Fsubscription%2Fchange-plan")));
             Assert.Contains(portal, l => l.EndsWith("/loyalty"));
             // Nothing unlocks the subscription: the status bar still offers the upgrade.
-            Assert.Contains(lines.SkipWhile(l => !l.EndsWith("PLAYER > click closeButton")), l => l.EndsWith("[click] SubscriptionButton \"SUBSCRIPTIONBUTTONUPGRADETEXT\""));
+            Assert.Contains(lines.SkipWhile(l => !l.EndsWith("PLAYER > click closeButton")), l => l.EndsWith("[click] SubscriptionButton \"UPGRADE\""));
         }
     }
 }

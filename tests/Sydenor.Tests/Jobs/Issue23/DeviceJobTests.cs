@@ -45,7 +45,7 @@ namespace Sydenor.Tests.Jobs.Issue23
                 "click continueButton", "wait 1", "show", "click titleView/CloseButton", "quit",
             }).ToArray());
 
-            Assert.Contains(Shown(first, 0), l => l.EndsWith("\"deviceAsSourceFailMessage\""));
+            Assert.Contains(Shown(first, 0), l => l.EndsWith("\"This device can't be used as the Heart rate source.\""));
             var paired = Shown(first, 1);
             Assert.True(paired.Any(l => l.EndsWith("\"Stand-in HRM\"")) && paired.Any(l => l.EndsWith("\"BPM\"")) &&
                         paired.Count(l => l.EndsWith("\"Stand-in Trainer\"")) == 3 && paired.Any(l => l.EndsWith("\"W\"")), Dump(first));
@@ -54,7 +54,7 @@ namespace Sydenor.Tests.Jobs.Issue23
 
             var again = Shown(second, 0);
             Assert.True(again.Any(l => l.EndsWith("\"Stand-in HRM\"")) && again.Any(l => l.EndsWith("\"Stand-in Trainer\"")) &&
-                        again.Count(l => l.EndsWith("\"devicesConnected\"")) == 4, Dump(second));
+                        again.Count(l => l.EndsWith("\"Connected\"")) == 4, Dump(second));
         }
 
         [Fact]
@@ -68,7 +68,7 @@ namespace Sydenor.Tests.Jobs.Issue23
                 var lines = player.Run(TimeSpan.FromSeconds(120), LogIn.Concat(ToHeartRateScan).Concat(new[] { "show", "quit" }).ToArray());
 
                 var scan = Shown(lines, 0);
-                Assert.True(scan.Any(l => l.EndsWith("\"adapterAntBleTurnedOffError\"")) && !scan.Any(l => l.Contains("ScannedDeviceItemView")), Dump(lines));
+                Assert.True(scan.Any(l => l.EndsWith("\"ANT+ and Bluetooth are turned off. Turn them on to connect your devices.\"")) && !scan.Any(l => l.Contains("ScannedDeviceItemView")), Dump(lines));
             }
             finally
             {
@@ -95,7 +95,7 @@ namespace Sydenor.Tests.Jobs.Issue23
                         found.Any(l => l.EndsWith("\"Stand-in Trainer\"")) && found.Any(l => l.EndsWith("\"RPM\"")), Dump(lines));
             Assert.Contains(lines, l => l.Contains("AutoscanController: Autoscan started from NewRide"));
             // The server stand-in's device limit refuses every device of an unpaid rider.
-            Assert.Contains(Shown(lines, 1), l => l.EndsWith("\"subscriptionLimitedAccessDeviceNotAllowedMessage\""));
+            Assert.Contains(Shown(lines, 1), l => l.EndsWith("\"Your subscription can't be used on this device.\""));
         }
 
         [Fact]
@@ -116,9 +116,9 @@ namespace Sydenor.Tests.Jobs.Issue23
             }).ToArray());
 
             var trainer = Shown(lines, 0);
-            Assert.True(trainer.Any(l => l.EndsWith("\"devicesControllableSourceLabel\"")) && !trainer.Any(l => l.Contains("CalibrationButton")), Dump(lines));
+            Assert.True(trainer.Any(l => l.EndsWith("\"Trainer control\"")) && !trainer.Any(l => l.Contains("CalibrationButton")), Dump(lines));
             // A classic trainer is refused while the trainer gives power.
-            Assert.Contains(Shown(lines, 1), l => l.EndsWith("\"deviceChangeSpeedDeviceFailPowerDeviceConnectedMessage\""));
+            Assert.Contains(Shown(lines, 1), l => l.EndsWith("\"Your power source already gives your speed, so the speed sensor can't be changed.\""));
             // The classic trainers' list offers its brands.
             var brands = Shown(lines, 2);
             Assert.True(brands.Any(l => l.Contains("show SelectTrainerScreen")) && brands.Any(l => l.EndsWith("\"Alderwick\"")) &&
@@ -156,8 +156,8 @@ namespace Sydenor.Tests.Jobs.Issue23
             }).ToArray());
 
             var paired = Shown(lines, 0);
-            var shifting = paired.FindIndex(l => l.EndsWith("\"VirtualShiftingLabel\""));
-            Assert.True(shifting >= 0 && paired[shifting + 1].EndsWith("\"Stand-in Click\"") && paired[shifting + 2].EndsWith("\"devicesConnected\""), Dump(lines));
+            var shifting = paired.FindIndex(l => l.EndsWith("\"Virtual shifting\""));
+            Assert.True(shifting >= 0 && paired[shifting + 1].EndsWith("\"Stand-in Click\"") && paired[shifting + 2].EndsWith("\"Connected\""), Dump(lines));
             Assert.Contains(lines, l => l.Contains("Processing auth challenge for device type: ClickV1RemoteControl"));
             Assert.Contains(servers.Lines, l => l.Contains("POST /handshake/authenticate 404"));
             // One gear down reaches the trainer: its rider slows at the same cadence, so its power drops.

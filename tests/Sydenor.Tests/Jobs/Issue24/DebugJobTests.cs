@@ -51,7 +51,7 @@ namespace Sydenor.Tests.Jobs.Issue24
 
             var lines = player.Run(TimeSpan.FromSeconds(120), BackgroundJobTests.ToDashboard.Concat(new[]
             {
-                "click MenuButton", "click MoreMenuSettingsLabelButton", "click Dev", "show", "click DebugInfoToggle", "show", "quit",
+                "click MenuButton", "click SettingsButton", "click Dev", "show", "click DebugInfoToggle", "show", "quit",
             }).ToArray());
 
             var looks = string.Join("\n", lines).Split("PLAYER > show").Skip(1).ToArray();

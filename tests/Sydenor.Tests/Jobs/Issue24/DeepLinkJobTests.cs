@@ -54,7 +54,7 @@ namespace Sydenor.Tests.Jobs.Issue24
             Assert.Contains(slope.SkipWhile(l => !l.EndsWith("> click PlusButton")).TakeWhile(l => !l.Contains("show-video")), l => l.EndsWith("PLAYER show     \"3.1%\""));
             Assert.Contains(slope.SkipWhile(l => !l.EndsWith("> click FOREST CLIMB")).TakeWhile(l => !l.Contains("show-video")), l => l.EndsWith("PLAYER show     \"Forest Climb\""));
             var video = lines.SkipWhile(l => !l.EndsWith("PLAYER screens: DashboardContentScreen > VideoPlayerScreen")).ToList();
-            Assert.Contains(video, l => l.EndsWith("\"errorScreenTitle\""));
+            Assert.Contains(video, l => l.EndsWith("\"Oops\""));
             Assert.Contains(video.SkipWhile(l => !l.EndsWith("> click closeButton")), l => l.EndsWith("PLAYER screens: DashboardContentScreen"));
         }
     }

@@ -72,7 +72,7 @@ namespace Sydenor.Tests.Jobs.Issue24
             var lines = player.Run(Bound, send =>
             {
                 foreach (var command in BackgroundJobTests.ToDashboard.Concat(new[]
-                         { "click MenuButton", "click MoreMenuSettingsLabelButton", "click Graphics", "click VideoQualityButton", "show", "click DropdownBackground" }))
+                         { "click MenuButton", "click SettingsButton", "click Graphics", "click VideoQualityButton", "show", "click DropdownBackground" }))
                     send(command);
                 // While the settings show, the server turns the flag on and says so; the app asks for the flag again.
                 Assert.True(player.WaitForLine(l => l.EndsWith("PLAYER > click DropdownBackground"), TimeSpan.FromSeconds(90)));
