@@ -42,7 +42,7 @@ namespace Sydenor.Tests
             }
 
             Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/ratebox/rating 200"));
-            Assert.Contains(lines, l => l.EndsWith("PLAYER show   \"RatingThankYou\""));
+            Assert.Contains(lines, l => l.EndsWith("PLAYER show   \"Thank you!\""));
             Assert.DoesNotContain(lines, l => l.Contains("NullReferenceException"));
         }
     }

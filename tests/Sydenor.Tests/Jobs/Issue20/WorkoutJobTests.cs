@@ -48,7 +48,7 @@ namespace Sydenor.Tests.Jobs.Issue20
             var detail = Shown(lines, 3);
             Assert.True(detail.Any(l => l.Contains("show DetailContentScreen")) && detail.Any(l => l.Contains("[click] Start")), Dump(lines));
             Assert.Contains(detail, l => l.Contains("\"210 w\""));
-            Assert.Contains(Shown(lines, 4), l => l.Contains("\"FtpOutOfRangeLabel\""));
+            Assert.Contains(Shown(lines, 4), l => l.Contains("\"Enter an FTP between 50 and 999 W.\""));
             // The estimate is 95 % of her best 20 minutes' power among her records (236 W).
             var settings = Shown(lines, 4);
             var estimate = settings.FindIndex(l => l.EndsWith("\"Estimate my FTP\""));
@@ -74,7 +74,7 @@ namespace Sydenor.Tests.Jobs.Issue20
 
             // Create opens the riders' portal's workout editor in the browser, signed in with a one-time code.
             Assert.Contains(lines, l => l.Contains("PLAYER opens URL ") && l.EndsWith("redirect=%2Fworkouts%2Fcreate"));
-            Assert.Contains(Shown(lines, 0), l => l.Contains("\"WorkoutImportFailedInvalidFile\""));
+            Assert.Contains(Shown(lines, 0), l => l.Contains("\"This file holds no workout we can read.\""));
             Assert.Contains(Shown(lines, 1), l => l.Contains("[type] TitleField \"Over-unders\""));
             var saved = Shown(lines, 2);
             // Its page shows the name it was saved with and the route it rides (the official one nearest its 27 minutes).
@@ -95,14 +95,14 @@ namespace Sydenor.Tests.Jobs.Issue20
                 var lines = Run(anna, "anna", "click Item-2", "wait 2", "click FilterButton-goal", "click FTP",
                     "click ApplyButton", "wait 1", "show", "click FTP BOOSTER", "wait 1", "click Join", "wait 1", "show",
                     // The joined plan's next unit is an FTP test: Ride next first offers the FTP tests, whose button opens their collection.
-                    "click RideNext", "wait 2", "show", "click WorkoutFtpTestPromoDialogButtonActionButton", "wait 2", "show");
+                    "click RideNext", "wait 2", "show", "click Take the FTP testButton", "wait 2", "show");
 
                 var filtered = Shown(lines, 0);
                 Assert.True(filtered.Any(l => l.Contains("\"FTP BOOSTER\"")) && !filtered.Any(l => l.Contains("BASE BUILDER")), Dump(lines));
-                Assert.Contains(Shown(lines, 1), l => l.Contains("\"TrainingPlanDetailJoinedAndAddedToCalendar\""));
+                Assert.Contains(Shown(lines, 1), l => l.Contains("\"You joined the plan. Its rides are in your calendar.\""));
                 Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/training-plans/302/registration 200"));
                 var promo = Shown(lines, 2);
-                Assert.True(promo.Any(l => l.EndsWith("\"WorkoutFtpTestPromoDialogTitle\"")) && promo.Any(l => l.EndsWith("[click] WorkoutFtpTestPromoDialogButtonSkipButton")), Dump(lines));
+                Assert.True(promo.Any(l => l.EndsWith("\"Know your FTP\"")) && promo.Any(l => l.EndsWith("[click] SkipButton")), Dump(lines));
                 var tests = Shown(lines, 3);
                 Assert.True(tests.Any(l => l.EndsWith("show CollectionScreen")) && tests.Any(l => l.EndsWith("\"FTP TEST 20\"")), Dump(lines));
             }
@@ -112,14 +112,14 @@ namespace Sydenor.Tests.Jobs.Issue20
             // power-control workout's link he started the app with opens after them; then his profile.
             ben.Arguments.Add("com.sydenor://show-power-control-workout");
             var start = Run(ben, "ben", "click closeButton", "wait 2", "show", "click CloseButton", "wait 3", "click continueButton", "wait 3", "show",
-                "click BackButton", "wait 1", "click MenuButton", "click UserMenuProfileLabelButton", "wait 3", "show");
+                "click BackButton", "wait 1", "click MenuButton", "click ProfileButton", "wait 3", "show");
 
             var planned = Shown(start, 0);
             Assert.True(planned.Any(l => l.Contains("show PlannedCalendarEntriesScreen")) && planned.Any(l => l.Contains("\"ENDURANCE HOUR\"")), Dump(start));
             // The power-control page starts at 60 % of his FTP (250 W), and his statistics are those of his rides (all time: 17.52 mi).
             Assert.Contains(Shown(start, 1), l => l.EndsWith("\"150 w\""));
             var profile = Shown(start, 2);
-            Assert.True(profile.Any(l => l.EndsWith("\"AllTimeStatisticsColumnTitle\"")) && profile.Any(l => l.EndsWith("\"17.52 mi\"")), Dump(start));
+            Assert.True(profile.Any(l => l.EndsWith("\"All time\"")) && profile.Any(l => l.EndsWith("\"17.52 mi\"")), Dump(start));
             Assert.DoesNotContain(start, l => l.Contains("Failed to get user statistics"));
         }
     }
