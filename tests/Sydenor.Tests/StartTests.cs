@@ -1,13 +1,11 @@
 using System;
 using System.IO;
-using System.Threading;
 using Sydenor.Player;
+using Sydenor.Tests.Support;
 using Sydenor.UI;
 using Sydenor.UI.Login;
 using UnityEngine;
 using Xunit;
-
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Sydenor.Tests
 {
@@ -25,20 +23,15 @@ namespace Sydenor.Tests
                 File.Copy(file, target);
             }
 
-            var context = SynchronizationContext.Current;
-            try
+            InProcessApp.Run(() =>
             {
-                Environment.SetEnvironmentVariable("SYDENOR_PLATFORM", nameof(RuntimePlatform.WindowsPlayer));
                 UnityEngine.Player.Init(data);
                 Program.BuildSplashScene();
-                UnityEngine.Player.Run(() => UIController.Instance?.ScreenStack?.Screens.Count > 0 || Time.frameCount > 3000);
+                var end = Time.frameCount + 3000;
+                UnityEngine.Player.Run(() => UIController.Instance?.ScreenStack?.Screens.Count > 0 || Time.frameCount > end);
 
                 Assert.IsAssignableFrom<LoginScreenBase>(UIController.Instance.ScreenStack.Screens[0]);
-            }
-            finally
-            {
-                SynchronizationContext.SetSynchronizationContext(context);
-            }
+            });
         }
     }
 }

@@ -7,6 +7,7 @@ using Sydenor.Backend.Auth;
 using Sydenor.Backend.Auth.AuthService;
 using Sydenor.Backend.Auth.OAuth2;
 using Sydenor.Backend.User.Subscription;
+using Sydenor.Tests.Support;
 using Xunit;
 
 namespace Sydenor.Tests.Backend
@@ -17,11 +18,9 @@ namespace Sydenor.Tests.Backend
         public void The_login_manager_signs_in_against_the_server_stand_in()
         {
             using var servers = AppServersProcess.Start();
-            var context = SynchronizationContext.Current;
-            try
+            InProcessApp.Run(() =>
             {
                 // The app's back end as the splash starts it; the engine runs frames (main-thread work) while a call is under way.
-                Environment.SetEnvironmentVariable("SYDENOR_PLATFORM", nameof(UnityEngine.RuntimePlatform.WindowsPlayer));
                 UnityEngine.Player.Init(AppServersProcess.NewAppDataFolder());
                 AppBootstrapper.Init();
                 var loginManager = IoC.Get<ILoginManager>();
@@ -41,11 +40,10 @@ namespace Sydenor.Tests.Backend
                 var subscription = Run(() => IoC.Get<IUserSubscriptionManager>().GetUserSubscriptionAsync(true));
                 Assert.False(subscription.IsValid);
                 Assert.False(subscription.IsDeviceAllowed);
-            }
-            finally
-            {
-                SynchronizationContext.SetSynchronizationContext(context);
-            }
+
+                // The engine stand-in keeps its data folder for the test process: a later start there is a first run again.
+                loginManager.RemoveRememberMe(user.FirebaseUid);
+            });
         }
 
         private static T Run<T>(Func<Task<T>> call)
