@@ -11,6 +11,7 @@ using Sydenor.Backend.Auth.OAuth2;
 using Sydenor.Backend.Route.VirtualPartner;
 using Sydenor.Backend.Training.Riders.VirtualPartner;
 using Sydenor.Backend.User.Subscription;
+using Sydenor.Tests.Support;
 using Xunit;
 
 namespace Sydenor.Tests.Backend
@@ -21,11 +22,9 @@ namespace Sydenor.Tests.Backend
         public void The_login_manager_signs_in_against_the_server_stand_in()
         {
             using var servers = AppServersProcess.Start();
-            var context = SynchronizationContext.Current;
-            try
+            InProcessApp.Run(() =>
             {
                 // The app's back end as the splash starts it; the engine runs frames (main-thread work) while a call is under way.
-                Environment.SetEnvironmentVariable("SYDENOR_PLATFORM", nameof(UnityEngine.RuntimePlatform.WindowsPlayer));
                 UnityEngine.Player.Init(AppServersProcess.NewAppDataFolder());
                 AppBootstrapper.Init();
                 var loginManager = IoC.Get<ILoginManager>();
@@ -54,11 +53,10 @@ namespace Sydenor.Tests.Backend
                 var riders = Run(() => partners.GetVirtualPartnerRiderDefinitions(102, true));
                 Assert.Equal(new[] { "Anna", "Ben" }, riders.Select(r => r.UserName));
                 Assert.All(riders, r => Assert.True(r.Weight > 0 && r.TimeSeries.TryGetValue(SydenorAttribute.Speed, out var speed) && speed[0] > 0));
-            }
-            finally
-            {
-                SynchronizationContext.SetSynchronizationContext(context);
-            }
+
+                // The engine stand-in keeps its data folder for the test process: a later start there is a first run again.
+                loginManager.RemoveRememberMe(user.FirebaseUid);
+            });
         }
 
         private static T Run<T>(Func<Task<T>> call)
