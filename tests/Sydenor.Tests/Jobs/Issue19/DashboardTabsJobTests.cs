@@ -23,8 +23,8 @@ namespace Sydenor.Tests.Jobs.Issue19
             // custom tile, the weekly goals again) and the large discoveries (a promo, the quest log's tile).
             var week = run.Shows[0].SkipWhile(l => !l.EndsWith("\"YOUR WEEK\"")).TakeWhile(l => !l.EndsWith("\"SHORTCUTS\"")).ToList();
             Assert.True(week.Count > 1 && !week.Any(l => l.Contains("[click] Item-")), run.All);
-            string[] tiles = { "YOUR WEEK", "WeeklyGoalsRewardToCollect", "1000 KM", "SUN JERSEY", "SHORTCUTS", "ACHIEVEMENTS", "80 of 170 points",
-                "WeeklyGoalsRewardToCollect", "DISCOVER", "POWER CONTROL", "+70" };
+            string[] tiles = { "YOUR WEEK", "Reward to collect", "1000 KM", "SUN JERSEY", "SHORTCUTS", "ACHIEVEMENTS", "80 of 170 points",
+                "Reward to collect", "DISCOVER", "POWER CONTROL", "+70" };
             Assert.Equal(tiles, home.Where(tiles.Contains));
             var routes = run.Texts(1);
             Assert.True(routes.IndexOf("POPULAR ROUTES") < routes.IndexOf("FOREST CLIMB"), run.All);

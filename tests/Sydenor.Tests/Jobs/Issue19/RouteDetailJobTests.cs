@@ -40,7 +40,7 @@ namespace Sydenor.Tests.Jobs.Issue19
             // not enough, a name finds its rider, and "ben" Ben and Bente; Ben is added to the ride.
             var picker = run.Texts(3);
             Assert.True(picker.IndexOf("Anna") < picker.IndexOf("21m") && picker.IndexOf("21m") < picker.IndexOf("Carla"), run.All);
-            Assert.DoesNotContain("VirtualPartnersNoFriendsAvailable", picker);
+            Assert.DoesNotContain("None of your friends can be a partner on this route yet.", picker);
             Assert.Contains("Type at least 3 characters", picker);
             Assert.DoesNotContain(run.Server, l => l.Contains("searchString=be&"));
             Assert.True(run.Texts(4).IndexOf("Bente") > run.Texts(4).IndexOf("Carla") && !run.Texts(4).Contains("Ben"), run.All);

@@ -168,8 +168,9 @@ namespace Sydenor.Tests.Jobs.Issue20
             Assert.Contains(lines, l => l.Contains("ScreenshotMaker: Capturing screenshot"));
             Assert.Contains(servers.Lines, l => l.Contains("bff PUT /arapp-bff/uploads/") && l.Contains("_snapshot_") && l.EndsWith(".jpg 200"));
             Assert.DoesNotContain(servers.Lines, l => l.Contains("kudos", StringComparison.OrdinalIgnoreCase));
+            // The riders list counts Cleo and her pace partners: the three of her settings and the one the companion added.
             var ride = Shown(lines, 1);
-            Assert.True(ride.Any(l => l.EndsWith("PLAYER show RouteTrainingScreen")) && ride.Any(l => l.EndsWith("\"RIDERS: 1\"")) &&
+            Assert.True(ride.Any(l => l.EndsWith("PLAYER show RouteTrainingScreen")) && ride.Any(l => l.EndsWith("\"RIDERS: 5\"")) &&
                         ride.Any(l => l.EndsWith("\"Cleo\"")), Dump(lines));
             // The pause toggled off in the tutorial ride's customisation hides the ride screen's Pause button.
             Assert.DoesNotContain(ride, l => l.Contains("[click] PauseButton"));

@@ -17,7 +17,7 @@ namespace Sydenor.Tests.Jobs.Issue25
             // The race's start list shows Anna and Ben, both registered: its page counts them and shows him joined, so he enters
             // with no registration.
             var detail = run.Ben.SkipWhile(l => !l.EndsWith("PLAYER > show")).TakeWhile(l => !l.Contains("> click StartList")).ToList();
-            Assert.True(detail.Any(l => l.EndsWith("\"JOINEDTAG\"")) && detail.Any(l => l.EndsWith("\"2/10\"")), run.All);
+            Assert.True(detail.Any(l => l.EndsWith("\"JOINED\"")) && detail.Any(l => l.EndsWith("\"2/10\"")), run.All);
             var startList = run.Ben.SkipWhile(l => !l.Contains("PLAYER show StartListScreenDesktop")).TakeWhile(l => !l.Contains("> click CloseButton")).ToList();
             Assert.True(startList.Any(l => l.Contains("\"Anna\"")) && startList.Any(l => l.Contains("\"Ben\"")), run.All);
             Assert.Contains(run.Server, l => l.EndsWith("bff POST /arapp-bff/events/ev-morning/registration 200"));
