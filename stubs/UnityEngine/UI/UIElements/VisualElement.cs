@@ -1,4 +1,4 @@
-// Stand-in for Unity's UI Toolkit element tree (UnityEngine.UIElements.VisualElement, queries, scheduler, panel): plain objects, no layout engine or renderer.
+// Stand-in for Unity's UI Toolkit element tree (UnityEngine.UIElements.VisualElement, queries, scheduler, panel): plain objects, a default column layout, no flex engine or renderer.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -95,26 +95,30 @@ namespace UnityEngine.UIElements
         public bool enabledInHierarchy => enabledSelf && (parent == null || parent.enabledInHierarchy);
         public void SetEnabled(bool value) => enabledSelf = value;
 
-        // No flex layout runs: a panel's root fills the screen, other elements take their own left/top/right/bottom/width/height styles;
-        // an element in no panel has not been laid out (NaN).
-        public Rect layout
+        // No flex engine runs: a panel's root fills the screen, other elements take their own left/top/right/bottom/width/height
+        // styles, else UI Toolkit's default column: an element spans its parent's width, stands below the siblings before it
+        // (those absolute or not displayed aside) and is as high as its content (a text, or a text element that holds nothing, a
+        // line of its font size, 12 px unless set; else its children); an element in no panel has not been laid out (NaN).
+        public Rect layout =>
+            ownPanel != null ? new Rect(0, 0, Screen.width, Screen.height)
+            : panel == null ? new Rect(float.NaN, float.NaN, float.NaN, float.NaN)
+            : LayoutIn(parent.layout, parent.children.TakeWhile(c => c != this).Where(c => c.InFlow).Sum(c => c.FlowHeight));
+
+        // The rect in the parent's rect pl, below the height above of the siblings before it.
+        private Rect LayoutIn(Rect pl, float above)
         {
-            get
-            {
-                if (ownPanel != null) return new Rect(0, 0, Screen.width, Screen.height);
-                if (panel == null) return new Rect(float.NaN, float.NaN, float.NaN, float.NaN);
-                var s = style;
-                var pl = parent?.layout;
-                var pw = pl?.width ?? 0f;
-                var ph = pl?.height ?? 0f;
-                float x = Px(s.left, pw), y = Px(s.top, ph);
-                var w = s.width.keyword == StyleKeyword.Undefined || s.left.keyword != StyleKeyword.Undefined || s.right.keyword != StyleKeyword.Undefined
-                    ? Px(s.width, pw) : pw - x - Px(s.right, pw);
-                var h = s.height.keyword == StyleKeyword.Undefined || s.top.keyword != StyleKeyword.Undefined || s.bottom.keyword != StyleKeyword.Undefined
-                    ? Px(s.height, ph) : ph - y - Px(s.bottom, ph);
-                return new Rect(x, y, w, h);
-            }
+            var s = style;
+            float pw = pl.width, ph = pl.height, x = Px(s.left, pw), y = Px(s.top, ph);
+            var w = Set(s.width) ? Px(s.width, pw) : Set(s.left) && Set(s.right) ? pw - x - Px(s.right, pw) : pw;
+            var h = Set(s.height) ? Px(s.height, ph) : Set(s.top) && Set(s.bottom) ? ph - y - Px(s.bottom, ph) : ContentHeight;
+            return new Rect(x, InFlow ? y + above : y, w, h);
         }
+
+        private bool InFlow => style.position.value != Position.Absolute && style.display.value != DisplayStyle.None;
+        private float FlowHeight => Set(style.height) && style.height.value.unit == LengthUnit.Pixel ? style.height.value.value : ContentHeight;
+        private float ContentHeight => this is TextElement t && (!string.IsNullOrEmpty(t.text) || children.Count == 0) ? Set(style.fontSize) ? style.fontSize.value.value : 12f
+            : children.Where(c => c.InFlow).Sum(c => c.FlowHeight);
+        private static bool Set(StyleLength l) => l.keyword == StyleKeyword.Undefined;
 
         // An element without a width (height) but with both edges set spans between them.
         public void StretchToParentSize()
@@ -124,16 +128,23 @@ namespace UnityEngine.UIElements
         }
 
         // The layout pass of a frame: sends GeometryChangedEvent to each element first laid out or whose layout changed.
-        internal void UpdateLayout()
+        internal void UpdateLayout() => UpdateLayout(layout);
+
+        private void UpdateLayout(Rect now)
         {
-            var now = layout;
             if (lastLayout != now)
             {
                 using var e = GeometryChangedEvent.GetPooled(lastLayout ?? default, now);
                 lastLayout = now;
                 SendEvent(e);
             }
-            foreach (var c in children.ToArray()) c.UpdateLayout();
+            var above = 0f;
+            foreach (var c in children.ToArray())
+            {
+                if (c.parent != this) continue;
+                c.UpdateLayout(c.LayoutIn(now, above));
+                if (c.InFlow) above += c.FlowHeight;
+            }
         }
 
         private static float Px(StyleLength l, float of) =>
