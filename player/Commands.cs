@@ -176,9 +176,10 @@ namespace Sydenor.Player
                     };
                     break;
                 case VisualElement ve:
-                    // An element that takes no pointer events itself is covered by what it holds: the pointer lands on that.
+                    // An element that takes no pointer events itself is covered by what it holds: the pointer lands on that (on the
+                    // text where the click found one by its text).
                     ve = Covered(ve) ?? ve;
-                    var at = ve.worldBound.center;
+                    var at = textAt ?? ve.worldBound.center;
                     Hover(ve, at);
                     Press(1);
                     Dispatch(ve, PointerDownEvent.GetPooled(at, 0, 1), MouseDownEvent.GetPooled(at));
@@ -291,6 +292,10 @@ namespace Sydenor.Player
             }
         }
 
+        // Where the text that a click found by its text shows: the pointer goes there (a summary's zone column), not to the middle
+        // of what takes the click.
+        private static Vector2? textAt;
+
         /// <summary>
         /// What the pointer can reach by that name on the top screen or its dialog: the first that can be clicked (or typed in).
         /// "PARENT/NAME" looks inside the first element (or object) named PARENT only, "NAME#N" takes the N-th of those that can
@@ -299,6 +304,7 @@ namespace Sydenor.Player
         /// </summary>
         private static object Find(string name, bool typing)
         {
+            textAt = null;
             var (screen, _, dialog) = Top();
             // "toast/NAME" reaches the toasts alone (their CloseButton where the screen has one too).
             if (name.StartsWith("toast/")) return Toasts().Select(t => Reach(t, name[6..], typing)).FirstOrDefault(f => f != null) ?? Missing(screen, name, typing);
@@ -339,7 +345,8 @@ namespace Sydenor.Player
                     ?? (typing ? null : ve.Query<TextElement>().ToList().FirstOrDefault(e => string.IsNullOrEmpty(e.name) && e.text == name && Displayed(e) && Clickable(e)))
                     // Else the pointer goes where that text shows (a tile's title): on the nearest element there that takes clicks.
                     ?? (typing ? null : ve.Query<TextElement>().Where(e => e.text == name && Displayed(e)).ToList()
-                        .Select(e => Enumerable.Repeat(e as VisualElement, 1).Concat(Ancestors(e)).FirstOrDefault(Clickable)).FirstOrDefault(e => e != null)),
+                        .Select(e => (text: e, target: Enumerable.Repeat(e as VisualElement, 1).Concat(Ancestors(e)).FirstOrDefault(Clickable)))
+                        .Where(t => t.target != null).Select(t => { textAt = t.text.worldBound.center; return t.target; }).FirstOrDefault()),
                 _ => (object)null,
             };
         }
