@@ -8,7 +8,8 @@ namespace Sydenor.Tests.Jobs.Issue19
         [Fact]
         public void A_route_detail_is_favoured_its_ride_settings_change_a_virtual_partner_is_found_and_added_and_a_pace_partner_edited()
         {
-            var run = new DashboardRun("click Item-1", "show", "click Pine Pass", "click Favorite", "wait 1",
+            var run = new DashboardRun("click Item-1", "show", "click Pine Pass",
+                "key Down", "key Right", "key Right", "key Down", "key Down", "key Down", "show", "click Favorite", "wait 1",
                 "click Setup", "click CloseButton", "show", "click PlusButton", "show",
                 "click ManageButton", "click VirtualPartnersSection/AddButton", "type SearchField be", "show", "type SearchField ben", "wait 2", "show",
                 "click AddButton", "click BackButton", "show",
@@ -24,29 +25,32 @@ namespace Sydenor.Tests.Jobs.Issue19
             Assert.Equal(new[] { "SEGMENTS", "Pine Pass", "Emma", "Will", "Carla", "Friends", "Carla", "anna", "Dan", "Meadow Sprint", "Will", "Jonas", "Emma", "Mia", "Carla", "Dan" },
                 detail.SkipWhile(t => t != "SEGMENTS").Where(t => t.Length > 2 && !t.Contains(':') && t != "Overall"));
             Assert.Contains(run.Lines, l => l.EndsWith("PLAYER opens URL http://127.0.0.1:5006/routes/102/segments/seg-102-pass/leaderboard"));
+            // The arrow keys move the highlight from the back button through the status bar to the page's buttons, one below the
+            // other in the stand-in's column: the Favorite's tooltip, its title's text.
+            Assert.Equal("AddToFavouritesButton", run.Texts(1).Last());
             // Favoured: the stand-in takes the route into the favourites, pushes the change, and the open detail reloads.
             Assert.Contains(run.Server, l => l.Contains("bff POST /arapp-bff/routes/collections/") && l.EndsWith("/routes 204"));
             var pushed = run.Server.FindIndex(l => l.Contains("events-hub -> ContentUpdated") && l.Contains("\"route-id\":\"102\""));
             Assert.True(pushed >= 0, run.All);
             Assert.Contains(run.Server.Skip(pushed), l => l.Contains("bff GET /arapp-bff/content?path=RouteDetailScreen&route-id=102 200"));
             // Ride settings (partners, ghost riders, reality level): one ghost rider more.
-            var before = run.Texts(1);
-            var after = run.Texts(2);
+            var before = run.Texts(2);
+            var after = run.Texts(3);
             Assert.Equal(3, before.Count);
             Assert.Equal(int.Parse(before[1]) + 1, int.Parse(after[1]));
             Assert.Equal(new[] { before[0], before[2] }, new[] { after[0], after[2] });
             // Virtual partners: two characters are not enough, three find Ben and Bente; Ben is added to the ride.
-            Assert.Contains("Type at least 3 characters", run.Texts(3));
+            Assert.Contains("Type at least 3 characters", run.Texts(4));
             Assert.DoesNotContain(run.Server, l => l.Contains("searchString=be&"));
-            var found = run.Texts(4);
+            var found = run.Texts(5);
             Assert.True(found.IndexOf("ben") < found.IndexOf("Bente"), run.All);
             Assert.Contains("3.1 w/kg", found);
-            Assert.Contains("ben", run.Texts(5));
-            Assert.DoesNotContain("Bente", run.Texts(5));
+            Assert.Contains("ben", run.Texts(6));
+            Assert.DoesNotContain("Bente", run.Texts(6));
             // A pace partner's edit: its pass at 3.7 W/kg with power and time, one step up to 3.8, kept in the list.
-            var edit = run.Texts(6);
+            var edit = run.Texts(7);
             Assert.True(edit.IndexOf("Emma") < edit.IndexOf("3.7") && edit.Contains("229 w") && edit.Contains("0:20:37"), run.All);
-            Assert.Contains("3.8 w/kg", run.Texts(7));
+            Assert.Contains("3.8 w/kg", run.Texts(8));
         }
     }
 }

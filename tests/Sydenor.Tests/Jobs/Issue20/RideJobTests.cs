@@ -54,7 +54,7 @@ namespace Sydenor.Tests.Jobs.Issue20
                 "wait 4", "click acceptButton", "click CloseButton", "wait 2", "click StartRide", "wait 12", "click saveAndCloseButton",
                 "wait 5", "click StartButton", "wait 20", "click MenuButton", "show", "key Escape", "wait 15", "click PauseButton", "show",
                 "click EndButton", "click LEAVE", "click FinishButton", "wait 3", "show", "click CloseButton", "click Star4", "click CloseButton", "wait 8",
-                "show", "quit"
+                "show", "click Endurance", "show", "quit"
             }).ToArray());
             processed.Wait();
             snapshot.Wait();
@@ -87,6 +87,10 @@ namespace Sydenor.Tests.Jobs.Issue20
             Assert.True(bpm > 0 && rpm > bpm && int.TryParse(summary[bpm - 1].Split('"')[^2], out _) && int.TryParse(summary[rpm - 1].Split('"')[^2], out _) &&
                         summary.Skip(bpm).Take(rpm - bpm).Any(l => l.EndsWith("%\"") && !l.EndsWith("\"0%\"")), Dump(lines));
             Assert.Contains(servers.Lines, l => l.Contains("bff PUT /arapp-bff/uploads/") && l.EndsWith(" 200"));
+            // The pointer on a power zone's column (its name): the zone's tooltip, its range and power.
+            var zone = Shown(lines, 4);
+            Assert.True(zone.Any(l => l.EndsWith("\"Endurance zone\"")) && zone.Any(l => l.EndsWith("\"(56 - 75% FTP)\"")) &&
+                        zone.Any(l => l.EndsWith("\"101 - 135 W\"")), Dump(lines));
             // The uploaded activity holds both series, a reading a second.
             var series = System.Text.Json.JsonDocument.Parse(processed.Result).RootElement.GetProperty("timeseries");
             foreach (var name in new[] { "HeartRate", "Cadence" })

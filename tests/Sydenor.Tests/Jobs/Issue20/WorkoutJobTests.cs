@@ -34,8 +34,8 @@ namespace Sydenor.Tests.Jobs.Issue20
             using var player = new PlayerRun();
 
             var lines = Run(player, "anna", "click Item-3", "wait 2", "click FTP test", "wait 1", "show", "click FTP test", "type SearchField sw", "show",
-                "type SearchField spot", "wait 1", "show", "click SWEET SPOT 3X8", "wait 2", "show", "click EditFtpButton", "type ModifyFtpFieldContainer 2000", "show",
-                "type ModifyFtpFieldContainer 230", "click CloseButton", "wait 2", "show", "click EditFtpButton", "show");
+                "type SearchField spot", "wait 1", "show", "click SWEET SPOT 3X8", "wait 2", "click Favorite", "show", "click EditFtpButton",
+                "type ModifyFtpFieldContainer 2000", "show", "type ModifyFtpFieldContainer 230", "click CloseButton", "wait 2", "show", "click EditFtpButton", "show");
 
             // A tag and a part of a name find the workouts that carry them (no answer is kept for either query).
             var tagged = Shown(lines, 0);
@@ -48,6 +48,8 @@ namespace Sydenor.Tests.Jobs.Issue20
             var detail = Shown(lines, 3);
             Assert.True(detail.Any(l => l.Contains("show DetailContentScreen")) && detail.Any(l => l.Contains("[click] Start")), Dump(lines));
             Assert.Contains(detail, l => l.Contains("\"210 w\""));
+            // The pointer rests on the Favorite it clicked: its tooltip, over the page, with its title's text.
+            Assert.Contains(detail, l => l.EndsWith("PLAYER show   \"AddToFavouritesButton\""));
             Assert.Contains(Shown(lines, 4), l => l.Contains("\"FtpOutOfRangeLabel\""));
             // The saved FTP is the rider's on the workout's page.
             Assert.True(Shown(lines, 5).Any(l => l.Contains("\"230 w\"")) && !Shown(lines, 5).Any(l => l.Contains("\"210 w\"")), Dump(lines));
