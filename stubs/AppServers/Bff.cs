@@ -383,11 +383,9 @@ namespace Sydenor.AppServers
             var challenge = JsonNode.Parse(Find(user, "global-challenge", "global-challenge", null) ?? "{}");
             var stage = (challenge?["stages"] as JsonArray)?.FirstOrDefault(s => (int?)s?["state"] == 0)?["id"]?.ToString();
             var ridden = (challenge?["userData"]?["stages"] as JsonArray)?.FirstOrDefault(s => s?["id"]?.ToString() == stage)?["meters"];
-            void Fill(JsonNode node)
+            var root = JsonNode.Parse(answer);
+            foreach (var values in Objects(root))
             {
-                foreach (var child in node is JsonArray items ? items.ToList() : node is JsonObject fields ? fields.Select(f => f.Value).ToList() : new List<JsonNode>())
-                    if (child != null) Fill(child);
-                if (node is not JsonObject values) return;
                 if (values.ContainsKey("userFtp") && profile?["ftp"] is { } ftp) values["userFtp"] = ftp.DeepClone();
                 if (page && values.ContainsKey("ftp") && profile?["ftp"] is { } pageFtp) values["ftp"] = pageFtp.DeepClone();
                 if (values.ContainsKey("currentStageUserContributedMeters")) values["currentStageUserContributedMeters"] = ridden?.DeepClone() ?? 0;
@@ -396,8 +394,6 @@ namespace Sydenor.AppServers
                     values["unitSystem"] = system.ToString() == "English" ? 1 : 0;
             }
 
-            var root = JsonNode.Parse(answer);
-            if (root != null) Fill(root);
             return root?.ToJsonString() ?? "null";
         }
 
@@ -418,22 +414,32 @@ namespace Sydenor.AppServers
             if (user == null || answer == "-" || !changes.TryGetValue(user, out var list) && !entries) return answer;
             var root = JsonNode.Parse(answer);
             if (list != null) lock (list) list.ForEach(change => Apply(root, change, false));
-            if (entries) Entered(user, root);
+            if (entries) Objects(root).ForEach(values => Entered(user, values));
             return root?.ToJsonString() ?? "null";
         }
 
         /// <summary>
         /// An event's registered riders and whether the user is one of them are those of its start list (with this run's registrations).
         /// </summary>
-        private void Entered(string user, JsonNode node)
+        private void Entered(string user, JsonObject values)
         {
-            foreach (var child in node is JsonArray items ? items.ToList() : node is JsonObject fields ? fields.Select(f => f.Value).ToList() : new List<JsonNode>())
-                if (child != null) Entered(user, child);
-            if (node is not JsonObject values || !values.ContainsKey("participantsCount") && !values.ContainsKey("isUserRegistered") ||
+            if (!values.ContainsKey("participantsCount") && !values.ContainsKey("isUserRegistered") ||
                 (values["eventId"] ?? values["id"])?.ToString() is not { } id || Find(user, $"events/{id}/start-list", "events/{eventId}/start-list", null) is not { } riders) return;
             var list = JsonNode.Parse(riders)!.AsArray();
             if (values.ContainsKey("participantsCount")) values["participantsCount"] = list.Count;
             if (values.ContainsKey("isUserRegistered")) values["isUserRegistered"] = list.Any(r => r?["firebaseUid"]?.ToString() == user);
+        }
+
+        /// <summary>
+        /// Every object of an answer, those below an object before it.
+        /// </summary>
+        private static List<JsonObject> Objects(JsonNode node)
+        {
+            var found = new List<JsonObject>();
+            foreach (var child in node is JsonArray items ? items.ToList() : node is JsonObject fields ? fields.Select(f => f.Value).ToList() : new List<JsonNode>())
+                if (child != null) found.AddRange(Objects(child));
+            if (node is JsonObject values) found.Add(values);
+            return found;
         }
 
         private static void Apply(JsonNode node, (string Id, JsonObject Fields, int Count) change, bool inside)
