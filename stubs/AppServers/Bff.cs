@@ -9,7 +9,8 @@
 // removes it; POST answers from the files and changes nothing, but for registrations, claims and turned-down invitations
 // (they change what the user's later answers show (Change) and push a reload of the content pages they touch), a
 // confirmed consent to the terms of use (those terms become the user's latest) and the social rules of Social.cs; the
-// route and workout searches are made by Search.cs, the answers made from the riders' rides by Rides.cs. Pages carry the
+// route and workout searches are made by Search.cs, the answers made from the riders' rides by Rides.cs. A collection's
+// page lists its tiles in the sort asked for (sort-settings-sort-key and -order). Pages carry the
 // user's FTP, weight and units from the profile and the user's global challenge stage meters; an event's registered count
 // and the user's registration are those of its start list. The subscription is unpaid and the device limit refuses: billing
 // and licence, answered here and by no file.
@@ -341,6 +342,17 @@ namespace Sydenor.AppServers
                 // A content answer carries the address that was asked for, with its values (a collection's sort settings).
                 address["parameters"] = new JsonObject(request.Query.Where(q => q.Key is not ("path" or "forceLoad"))
                     .Select(q => KeyValuePair.Create(q.Key, (JsonNode)JsonValue.Create(q.Value.ToString()))));
+                // A collection's tiles come in the sort asked for (a local collection's the app sorts itself).
+                if (page["containers"] is JsonArray tiles && request.Query["sort-settings-sort-key"].ToString() is { Length: > 0 } sortKey)
+                {
+                    var sorted = Sorted(tiles.Select(t => (JsonObject)t["data"]).ToList(), sortKey, request.Query["sort-settings-sort-order"] == "asc", new Dictionary<string, string>
+                    {
+                        ["name"] = "name", ["distance"] = "distanceMeters", ["elevation"] = "ascendedMeters", ["eta"] = "estimatedTime", ["rating"] = "rating", ["duration"] = "duration"
+                    }).Select(t => t.Parent).ToList();
+                    tiles.Clear();
+                    sorted.ForEach(tiles.Add);
+                }
+
                 answer = page.ToJsonString();
             }
 

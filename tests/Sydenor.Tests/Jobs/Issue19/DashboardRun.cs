@@ -20,10 +20,16 @@ namespace Sydenor.Tests.Jobs.Issue19
         /// </summary>
         private static readonly string[] StartupScreensClosed = { "wait 5", "click CloseButton", "click closeTutorialButton", "wait 1" };
 
-        public DashboardRun(params string[] commands)
+        public DashboardRun(params string[] commands) : this(Array.Empty<string>(), commands) { }
+
+        /// <summary>
+        /// The player started with these arguments after its data folder (a deep link, as Windows starts the app for one).
+        /// </summary>
+        public DashboardRun(string[] arguments, params string[] commands)
         {
             using var servers = AppServersProcess.Start();
             using var player = new PlayerRun();
+            player.Arguments.AddRange(arguments);
             Lines = player.Run(TimeSpan.FromSeconds(300),
                 PlayerRun.LogIn("anna@example.com", "anna-rides-1").Concat(StartupScreensClosed).Concat(commands).Append("quit").ToArray());
             Server = servers.Lines.ToList();

@@ -9,14 +9,15 @@ using ArApp.Bff.Model.Content.Response.Workout.Collection;
 namespace Sydenor.Backend.ContentProvider.Container.Builder
 {
     /// <summary>
-    /// Builds containers for both regular and control workouts; both share one set of data types.
+    /// Builds containers for regular and control workouts and workout collection tiles; the workouts share one set of data types.
     /// </summary>
     public class WorkoutContainerBuilder : IContainerBuilder
     {
         public bool CanBuild(ContentEntityType entityType)
         {
             return entityType == ContentEntityType.Workout ||
-                   entityType == ContentEntityType.ControlWorkout;
+                   entityType == ContentEntityType.ControlWorkout ||
+                   entityType == ContentEntityType.WorkoutCollection;
         }
 
         public IContentContainer Build(ContentDataContainerContractData dataContainer)
