@@ -12,7 +12,7 @@
 // route and workout searches are made by Search.cs, the answers made from the riders' rides by Rides.cs. Pages carry the
 // user's FTP, weight and units from the profile and the user's global challenge stage meters; an event's registered count
 // and the user's registration are those of its start list. The subscription is unpaid and the device limit refuses: billing
-// and licence, answered here and by no file.
+// and licence, answered here and by no file. The workout favourites' PUT changes and pushes as a route's favourite does.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -310,6 +310,24 @@ namespace Sydenor.AppServers
                         {
                             // A local collection (the downloads) is the app's own list: its page reloads.
                             await Push(user, Value("slug"));
+                        }
+                    }
+
+                    context.Response.StatusCode = StatusCodes.Status204NoContent;
+                    return;
+                case "PUT workouts/collections/{collectionSlug}":
+                    // The app's only workout collection is the user's favourites: the workouts added (addWorkoutIds) and removed
+                    // (removeWorkoutIds, the other list null) are marked so in the user's later answers and the pages that show them reload.
+                    using (var body = await JsonDocument.ParseAsync(request.Body))
+                    {
+                        foreach (var (ids, added) in new[] { ("addWorkoutIds", true), ("removeWorkoutIds", false) })
+                        {
+                            var workoutIds = body.RootElement.TryGetProperty(ids, out var list) && list.ValueKind == JsonValueKind.Array ? list.EnumerateArray().Select(i => i.ToString()) : Enumerable.Empty<string>();
+                            foreach (var workoutId in workoutIds)
+                            {
+                                Change(user, workoutId, new JsonObject { ["isFavourite"] = added }, 0);
+                                await Push(user, workoutId);
+                            }
                         }
                     }
 

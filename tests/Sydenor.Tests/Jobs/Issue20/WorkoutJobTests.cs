@@ -16,6 +16,9 @@ namespace Sydenor.Tests.Jobs.Issue20
         // The start-up queue's trainer check and dashboard tour are closed, then the workouts tab is opened.
         private static readonly string[] StartUp = { "wait 3", "click CloseButton", "wait 1", "click closeTutorialButton", "wait 1", "click WorkoutsButton", "wait 2" };
 
+        // The arrow keys' way from the back button to a workout page's Favorite, one below the other in the stand-in's column.
+        private static readonly string[] ToFavorite = { "key Down", "key Right", "key Right", "key Down", "key Down", "key Down", "key Down", "key Down" };
+
         private static string[] LogIn(string who) => PlayerRun.LogIn($"{who}@example.com", who == "anna" ? "anna-rides-1" : "ben-rides-2");
 
         private static List<string> Run(PlayerRun player, string who, params string[] commands) =>
@@ -33,9 +36,11 @@ namespace Sydenor.Tests.Jobs.Issue20
             using var servers = AppServersProcess.Start();
             using var player = new PlayerRun();
 
-            var lines = Run(player, "anna", "click Item-3", "wait 2", "click FTP test", "wait 1", "show", "click FTP test", "type SearchField sw", "show",
-                "type SearchField spot", "wait 1", "show", "click SWEET SPOT 3X8", "wait 2", "click Favorite", "show", "click EditFtpButton",
-                "type ModifyFtpFieldContainer 2000", "show", "type ModifyFtpFieldContainer 230", "click CloseButton", "wait 2", "show", "click EditFtpButton", "show");
+            var lines = Run(player, "anna", new[] { "click Item-3", "wait 2", "click FTP test", "wait 1", "show", "click FTP test", "type SearchField sw", "show",
+                    "type SearchField spot", "wait 1", "show", "click SWEET SPOT 3X8", "wait 2" }.Concat(ToFavorite)
+                .Concat(new[] { "show", "click Favorite", "wait 1", "key Down", "show", "key Escape", "wait 2", "click SWEET SPOT 3X8", "wait 2" }).Concat(ToFavorite)
+                .Concat(new[] { "show", "click Favorite", "wait 1", "key Down", "show", "click EditFtpButton",
+                    "type ModifyFtpFieldContainer 2000", "show", "type ModifyFtpFieldContainer 230", "click CloseButton", "wait 2", "show", "click EditFtpButton", "show" }).ToArray());
 
             // A tag and a part of a name find the workouts that carry them (no answer is kept for either query).
             var tagged = Shown(lines, 0);
@@ -48,16 +53,22 @@ namespace Sydenor.Tests.Jobs.Issue20
             var detail = Shown(lines, 3);
             Assert.True(detail.Any(l => l.Contains("show DetailContentScreen")) && detail.Any(l => l.Contains("[click] Start")), Dump(lines));
             Assert.Contains(detail, l => l.Contains("\"210 w\""));
-            // The pointer rests on the Favorite it clicked: its tooltip, over the page, with its title's text.
-            Assert.Contains(detail, l => l.EndsWith("PLAYER show   \"Add to favourites\""));
-            Assert.Contains(Shown(lines, 4), l => l.Contains("\"Enter an FTP between 50 and 999 W.\""));
+            // The highlighted Favorite's tooltip, over the page, tells its state: a click favours the workout, the stand-in keeps it and
+            // pushes the change, the open page reloads; opened again the page shows it favoured, and a second click removes it.
+            Assert.Equal(new[] { "Add to favourites", "Remove from favourites", "Remove from favourites", "Add to favourites" },
+                new[] { 3, 4, 5, 6 }.Select(n => Shown(lines, n).LastOrDefault(l => l.EndsWith("favourites\""))?.Split('"')[1]));
+            Assert.Equal(2, servers.Lines.Count(l => l.Contains("bff PUT /arapp-bff/workouts/collections/") && l.EndsWith(" 204")));
+            var server = servers.Lines.ToList();
+            var pushed = server.FindIndex(l => l.Contains("events-hub -> ContentUpdated") && l.Contains("\"workout-id\":\"201\""));
+            Assert.True(pushed >= 0 && server.Skip(pushed).Any(l => l.Contains("bff GET /arapp-bff/content?path=WorkoutDetailScreen&workout-id=201 200")), Dump(server));
+            Assert.Contains(Shown(lines, 7), l => l.Contains("\"Enter an FTP between 50 and 999 W.\""));
             // The estimate is 95 % of her best 20 minutes' power among her records (236 W).
-            var settings = Shown(lines, 4);
+            var settings = Shown(lines, 7);
             var estimate = settings.FindIndex(l => l.EndsWith("\"Estimate my FTP\""));
             Assert.True(estimate > 0 && settings[estimate + 1].EndsWith("\"224\""), Dump(lines));
             // The saved FTP is the rider's on the workout's page.
-            Assert.True(Shown(lines, 5).Any(l => l.Contains("\"230 w\"")) && !Shown(lines, 5).Any(l => l.Contains("\"210 w\"")), Dump(lines));
-            Assert.Contains(Shown(lines, 6), l => l.Contains("[type] ModifyFtpFieldContainer \"230\""));
+            Assert.True(Shown(lines, 8).Any(l => l.Contains("\"230 w\"")) && !Shown(lines, 8).Any(l => l.Contains("\"210 w\"")), Dump(lines));
+            Assert.Contains(Shown(lines, 9), l => l.Contains("[type] ModifyFtpFieldContainer \"230\""));
             Assert.Contains(servers.Lines, l => l.Contains("bff GET /arapp-bff/workouts/search?searchTerm=spot&"));
             Assert.Contains(servers.Lines, l => l.Contains("bff GET /arapp-bff/workouts/search?searchTerm=&searchRange=ownedAndOfficial&tags=ftp-test&"));
             Assert.Contains(servers.Lines, l => l.EndsWith("bff PATCH /arapp-bff/user/profile 200"));

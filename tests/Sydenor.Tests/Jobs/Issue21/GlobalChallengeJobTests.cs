@@ -11,8 +11,8 @@ namespace Sydenor.Tests.Jobs.Issue21
     /// <summary>
     /// The global challenge: Anna reads its description and joins; Ben, who finished its first stage, gets the stage's
     /// reward when he starts the app, after his other start-up screens (the reverse trial, today's plan). Anna's next start
-    /// shows the end of the stage she joined in, and a stage tile its rewards (the stage's coins); the server's completion
-    /// notification pops up over Ben's dashboard.
+    /// shows the end of the stage she joined in, a stage tile its rewards (the stage's coins), the final stage's tile its page on the
+    /// portal; the server's completion notification pops up over Ben's dashboard.
     /// </summary>
     public class GlobalChallengeJobTests
     {
@@ -44,7 +44,8 @@ namespace Sydenor.Tests.Jobs.Issue21
                 try
                 {
                     next = anna.Run(TimeSpan.FromSeconds(150), "wait 6", "click CloseButton", "wait 3", "show", "click actionButton", "wait 2",
-                        "click ChallengeButton", "wait 3", "click Item-0", "wait 4", "click TileContainerView", "wait 2", "show", "click closeButton", "wait 1", "quit");
+                        "click ChallengeButton", "wait 3", "click Item-0", "wait 4", "click TileContainerView", "wait 2", "show", "click closeButton", "wait 1",
+                        "click TileContainerView#3", "wait 2", "click moreInfo", "wait 1", "quit");
                 }
                 finally
                 {
@@ -57,6 +58,12 @@ namespace Sydenor.Tests.Jobs.Issue21
                 var stage = next.FindIndex(l => l.EndsWith("PLAYER show GlobalChallengeStageRewardScreen"));
                 Assert.True(stage >= 0 && next[stage + 2].EndsWith("\"1000 km\"") && next[stage + 3].EndsWith("\"+50\""), nextAll);
                 Assert.Contains(next.Skip(stage), l => l.EndsWith("PLAYER screens: DashboardContentScreen > SimpleContentScreen"));
+                // The final stage's "more on the website" opens its page on the portal, which the portal serves.
+                var opened = next.Single(l => l.Contains("PLAYER opens URL ")).Split("PLAYER opens URL ")[1];
+                Assert.Equal("http://127.0.0.1:5005/global-challenge/gc-stage-3.html", opened);
+                using var portal = new HttpClient();
+                Assert.Contains("Around the World: Stage 3", portal.GetStringAsync(opened).Result);
+                Assert.Contains(servers.Lines, l => l.EndsWith("sydenor-com GET /global-challenge/gc-stage-3.html 200"));
             }
 
             using var ben = new PlayerRun();
