@@ -24,7 +24,10 @@ namespace Sydenor.Tests
             // A second start as an Android phone (its server table in persistent/), with the servers: Anna's app-rating prompt.
             // Clicks play inside the frame, so the dialog each click opens is placed on its placeholder screen before it starts:
             // two stars open the feedback dialog, its send the thank-you dialog, with no exception.
+            // Then her route's pace partner's edit, with no power zones of hers (an empty answer), throws in its click: the
+            // exception is logged, as the engine does, and the next command runs.
             using var servers = AppServersProcess.Start();
+            File.WriteAllText(Path.Combine(servers.DataFolder, "accounts", "rider-anna", "user", "zones.json"), "[]");
             Directory.CreateDirectory(Path.Combine(player.Data, "persistent"));
             File.Copy(Path.Combine(player.Data, "app", "StreamingAssets", "sydenor.ini"), Path.Combine(player.Data, "persistent", "sydenor_debug.ini"));
             Environment.SetEnvironmentVariable("SYDENOR_PLATFORM", "Android");
@@ -33,7 +36,8 @@ namespace Sydenor.Tests
                 lines = player.Run(TimeSpan.FromSeconds(150), PlayerRun.LogIn("anna@example.com", "anna-rides-1").Concat(new[]
                 {
                     "wait 5", "click CloseButton", "click closeTutorialButton", "wait 2", "click ratebutton_2", "type feedbackInput The map could be bigger",
-                    "click sendButton", "show", "click doneButton", "quit"
+                    "click sendButton", "show", "click doneButton", "click Item-1", "click Setup", "click CloseButton", "click ManageButton",
+                    "wait 1", "click EditButton", "show", "quit"
                 }).ToArray());
             }
             finally
@@ -43,7 +47,13 @@ namespace Sydenor.Tests
 
             Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/ratebox/rating 200"));
             Assert.Contains(lines, l => l.EndsWith("PLAYER show   \"Thank you!\""));
-            Assert.DoesNotContain(lines, l => l.Contains("NullReferenceException"));
+            var edit = lines.FindIndex(l => l.EndsWith("PLAYER > click EditButton"));
+            Assert.True(edit > 0, string.Join(Environment.NewLine, lines));
+            Assert.DoesNotContain(lines.Take(edit), l => l.Contains("NullReferenceException"));
+            var clicked = lines.Skip(edit).TakeWhile(l => !l.EndsWith("PLAYER > show")).ToList();
+            Assert.True(clicked.Any(l => l.StartsWith("[Exception] System.NullReferenceException")) && clicked.Any(l => l.Contains("EditPacePartnerScreen.Set")),
+                string.Join(Environment.NewLine, lines));
+            Assert.Contains(lines.Skip(edit), l => l.EndsWith("PLAYER show RidePartnerManagementScreen"));
         }
     }
 }

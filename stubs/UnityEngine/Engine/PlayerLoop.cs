@@ -119,7 +119,7 @@ namespace UnityEngine
                 Broadcast("FixedUpdate");
                 if (fixedLag > Time.maximumDeltaTime) fixedLag = Time.fixedDeltaTime;
             }
-            hostInput?.Invoke();
+            try { hostInput?.Invoke(); } catch (Exception e) { Debug.LogException(e); }
             context.Drain();
             RunInvokes();
             Broadcast("Update");

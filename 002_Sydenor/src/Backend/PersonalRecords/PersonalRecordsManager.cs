@@ -38,6 +38,8 @@ namespace Sydenor.Backend.PersonalRecords
         {
             this.client = client ?? throw new ArgumentNullException(nameof(client));
             this.dateTimeProvider = dateTimeProvider;
+            // The user's records are known before a ride ends, so a beaten record keeps its kind's name and badge.
+            _ = GetPersonalRecordsAsync();
         }
 
         public async Task<List<PersonalRecordItem>?> GetPersonalRecordsAsync()

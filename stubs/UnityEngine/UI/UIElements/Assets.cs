@@ -12,7 +12,7 @@ namespace UnityEngine.UIElements
     // the type of its namespace-qualified name (UnityEngine.UIElements for a bare name; the app's [UxmlElement] and UxmlFactory
     // classes too), else VisualElement. Each gets name, class, text, label, tooltip, focusable and picking-mode and the attributes
     // its type declares ([UxmlAttribute] members by their kebab-case names, a template one naming a .uxml file; UxmlTraits descriptions),
-    // and from its style attribute the transition (transition-property, transition-duration) that a class change runs. <Instance template="T"> clones
+    // and from its style attribute its width and height (px or %) and the transition (transition-property, transition-duration) that a class change runs. <Instance template="T"> clones
     // the <Template name="T" src="..."> whose file, by its name alone, is read from the folder of the including file.
     public class VisualTreeAsset : ScriptableObject
     {
@@ -58,6 +58,12 @@ namespace UnityEngine.UIElements
                 else if (rule[0].Trim() == "transition-duration")
                     ve.transitionSeconds = setting.EndsWith("ms") ? float.Parse(setting[..^2], CultureInfo.InvariantCulture) / 1000
                         : float.Parse(setting.TrimEnd('s'), CultureInfo.InvariantCulture);
+                else if (rule[0].Trim() is "width" or "height")
+                {
+                    var length = setting.EndsWith('%') ? Length.Percent(float.Parse(setting[..^1], CultureInfo.InvariantCulture))
+                        : new Length(float.Parse(setting.Replace("px", ""), CultureInfo.InvariantCulture));
+                    if (rule[0].Trim() == "width") ve.style.width = length; else ve.style.height = length;
+                }
             }
             foreach (var child in e.Elements()) if (child.Name.LocalName != "AttributeOverrides") ve.Add(Build(child, templates));
             return ve;

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UI Toolkit events (EventBase, callbacks, ChangeEvent, pointer, mouse, focus, navigation, panel and transition events): sent by SendEvent, dispatched trickle-down, at target, bubble-up.
+// Stand-in for Unity's UI Toolkit events (EventBase, callbacks, ChangeEvent, pointer, mouse, focus, navigation, panel and transition events): sent by SendEvent, dispatched trickle-down, at target, bubble-up; a callback that throws is logged.
 using System;
 using System.Collections.Generic;
 
@@ -71,7 +71,8 @@ namespace UnityEngine.UIElements
             {
                 if (!c.type.IsInstanceOfType(evt)) continue;
                 var wanted = phase == PropagationPhase.AtTarget || (c.phase == TrickleDown.TrickleDown) == (phase == PropagationPhase.TrickleDown);
-                if (wanted) c.call(evt);
+                // A callback that throws is logged and the dispatch goes on, as in the engine.
+                if (wanted) try { c.call(evt); } catch (Exception e) { Debug.LogException(e); }
             }
         }
     }

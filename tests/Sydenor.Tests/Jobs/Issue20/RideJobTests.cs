@@ -79,8 +79,13 @@ namespace Sydenor.Tests.Jobs.Issue20
                         summary.Any(l => l.EndsWith("\"149\"")) && summary.Any(l => l.EndsWith("\"Uploaded\"")), Dump(lines));
             // The summary's experience counts the achievement's 100 besides the pedalling's few.
             Assert.Contains(summary, l => System.Text.RegularExpressions.Regex.IsMatch(l, "\"\\+10\\d\"$"));
-            // The ride's snapshot, a blank frame uploaded as the session's media, is offered for selection.
-            Assert.True(summary.Any(l => l.EndsWith(" selected\"")) && summary.Any(l => l.EndsWith("[click] SelectSnapshotsButton")), Dump(lines));
+            // The ride's snapshot, a blank frame uploaded as the session's media, is offered for selection, and so is the picture
+            // of the records over the route's thumbnail, with their badges: blank images from the image service, uploaded.
+            Assert.True(summary.Any(l => l.EndsWith("\"2 selected\"")) && summary.Any(l => l.EndsWith("[click] SelectSnapshotsButton")), Dump(lines));
+            Assert.Contains(servers.Lines, l => l.Contains("images GET /") && l.EndsWith("%2Froutes%2F101%2Fthumbnail.jpg 200"));
+            Assert.Contains(servers.Lines, l => l.Contains("images GET /") && l.EndsWith("%2Fpersonal-records%2Fmost-energy.png 200"));
+            Assert.Contains(servers.Lines, l => l.Contains("bff PUT /arapp-bff/uploads/") && l.Contains("_personalrecord_") && l.EndsWith(".jpg 200"));
+            Assert.DoesNotContain(lines, l => l.Contains("Image loading failed"));
             // The heart rate and cadence the strap and the trainer gave: their averages (not "-") and the time in heart-rate zones.
             var bpm = summary.FindIndex(l => l.EndsWith("\"bpm\""));
             var rpm = summary.FindIndex(l => l.EndsWith("\"rpm\""));
