@@ -9,9 +9,10 @@
 // removes it; POST answers from the files and changes nothing, but for registrations, claims and turned-down invitations
 // (they change what the user's later answers show (Change) and push a reload of the content pages they touch), a
 // confirmed consent to the terms of use (those terms become the user's latest) and the social rules of Social.cs; the
-// route and workout searches are made by Search.cs, the answers made from the riders' rides by Rides.cs. Pages carry the
-// user's FTP, weight and units from the profile and the user's global challenge stage meters; an event's registered count
-// and the user's registration are those of its start list. The subscription is unpaid and the device limit refuses: billing
+// route and workout searches are made by Search.cs, the answers made from the riders' rides by Rides.cs. A rider's zones
+// are the shared bands (data/bff/user/zones.json) at the profile's FTP and heart rate. Pages carry the user's FTP, weight
+// and units from the profile and the user's global challenge stage meters; an event's registered count and the user's
+// registration are those of its start list. The subscription is unpaid and the device limit refuses: billing
 // and licence, answered here and by no file.
 using System;
 using System.Collections.Concurrent;
@@ -117,6 +118,8 @@ namespace Sydenor.AppServers
             {
                 if (JsonNode.Parse(data.Text($"accounts/{account.FirebaseUid}/global-challenge.json") ?? "{}") is { } own && own["userData"]?["joined"]?.GetValue<bool>() == true)
                     Change(account.FirebaseUid, own["id"]!.ToString(), new JsonObject { ["joined"] = true, ["isJoined"] = true, ["hasUserJoined"] = true }, 0);
+                // A friendship the data holds in one rider's list is in the other rider's too.
+                foreach (var friend in Friends(account.FirebaseUid).Select(f => (string)f["firebaseUid"]).Where(f => Profile(f) != null).ToList()) AddFriend(friend, account.FirebaseUid);
             }
         }
 
@@ -189,6 +192,23 @@ namespace Sydenor.AppServers
                         await Send(context, 200, value ?? (body.RootElement.TryGetProperty("defaultValue", out var d) ? d.GetRawText() : "null"));
                     }
 
+                    return;
+                case "GET user/zones":
+                    // The bands (percentages) in the rider's own watts, of the profile's FTP, and beats, of the threshold heart rate
+                    // (nine tenths of the profile's maximum), so a changed profile changes them.
+                    var riderProfile = Profile(user);
+                    var zones = JsonNode.Parse(Find(user, path, route.Template, null) ?? route.Empty)!.AsArray();
+                    foreach (var zone in zones)
+                    {
+                        var threshold = (string)zone!["type"] == "Power" ? (double?)riderProfile?["ftp"] ?? 0 : Math.Round(0.9 * ((double?)riderProfile?["maxHeartRate"] ?? 0));
+                        foreach (var band in zone["items"]!.AsArray())
+                        {
+                            band!["absMin"] = Math.Round((double)band["percentMin"] * threshold / 100);
+                            band["absMax"] = Math.Round((double)band["percentMax"] * threshold / 100);
+                        }
+                    }
+
+                    await Send(context, 200, zones.ToJsonString());
                     return;
                 case "POST workouts/import":
                     // The file is read as the BFF reads it; a workout it holds becomes the user's own, with its detail page.

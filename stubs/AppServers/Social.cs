@@ -1,10 +1,11 @@
 // Part of the server stand-in (see Program.cs): the BFF's answers whose writes show up in later reads where the generic rule
 // (POST changes nothing) doesn't do it. Friend requests: a request is pending until its receiver accepts or declines it;
 // the receiver gets a notification with both actions, pushed as "notification-created"; accepting makes the two friends
-// (each in the other's list, read by GET friends, friends/{uid}, friends/count and the friends overview page) and pushes
+// (each in the other's list, read by GET friends, friends/{uid}, friends/count and the friends overview page; a friendship
+// in one rider's list of the data is put in the other's at the start) and pushes
 // "ContentUpdated" for that page. Notifications: a page of the list is given by offset and limit; seen marks and impressions are kept. Avatar: a saved setup is the one
-// GET avatars/<user id> reads. Wallet: a charge buys a catalog part or preset with coins (the balance drops, the item is
-// owned); with too few coins it is refused and nothing changes.
+// GET avatars/<user id> reads (a rider with none wears the default preset of the profile's gender). Wallet: a charge buys
+// a catalog part or preset with coins (the balance drops, the item is owned); with too few coins it is refused and nothing changes.
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
@@ -157,10 +158,13 @@ namespace Sydenor.AppServers
                     context.Response.StatusCode = StatusCodes.Status204NoContent;
                     return true;
                 }
+                case "GET avatars/{firebaseUid}":
+                    await Send(context, 200, Setup(user, value("firebaseUid")).ToJsonString());
+                    return true;
                 case "PUT avatars":
                 {
                     // The user's own setup is what GET avatars/<user id> reads.
-                    var setup = Merge(Json(user, "avatars/" + user), await JsonNode.ParseAsync(request.Body));
+                    var setup = Merge(Setup(user, user), await JsonNode.ParseAsync(request.Body));
                     data.Write(user, "avatars/" + user, setup.ToJsonString());
                     await Send(context, 200, setup.ToJsonString());
                     return true;
@@ -201,6 +205,15 @@ namespace Sydenor.AppServers
         private JsonNode Json(string user, string path) => Find(user, path, path, null) is { } json ? JsonNode.Parse(json) : null;
 
         private JsonNode Profile(string uid) => uid == null ? null : Json(uid, "user/profile");
+
+        /// <summary>
+        /// A rider's avatar setup: the saved one, else that of the rider's gender's default preset (the first of that gender,
+        /// as the app takes it), else none.
+        /// </summary>
+        private JsonNode Setup(string user, string uid) => Json(user, "avatars/" + uid) ??
+            (Json(user, "avatars/presets")?["presets"]?.AsArray().FirstOrDefault(p => string.Equals((string)p["gender"], (string)Profile(uid)?["gender"], StringComparison.OrdinalIgnoreCase)) is { } preset
+                ? new JsonObject { ["presetId"] = preset["id"]?.DeepClone(), ["parts"] = preset["parts"]?.DeepClone() }
+                : new JsonObject());
 
         private JsonArray Friends(string user) => Json(user, "friends") as JsonArray ?? new JsonArray();
 

@@ -6,7 +6,8 @@ using Sydenor.Tests.Support;
 namespace Sydenor.Tests.Jobs.Issue19
 {
     /// <summary>
-    /// One run of a dashboard job: the server stand-in and the app from a typed login as Anna, the job's commands, then quit.
+    /// One run of a dashboard job: the server stand-in and the app from a typed login (Anna's unless another rider's is given), the
+    /// job's commands, then quit.
     /// Shows holds the player's show blocks in order, each as its lines; Server what the stand-in printed.
     /// </summary>
     public sealed class DashboardRun
@@ -20,12 +21,16 @@ namespace Sydenor.Tests.Jobs.Issue19
         /// </summary>
         private static readonly string[] StartupScreensClosed = { "wait 5", "click CloseButton", "click closeTutorialButton", "wait 1" };
 
-        public DashboardRun(params string[] commands)
+        public DashboardRun(params string[] commands) : this(("anna@example.com", "anna-rides-1"), commands)
+        {
+        }
+
+        public DashboardRun((string Email, string Password) rider, params string[] commands)
         {
             using var servers = AppServersProcess.Start();
             using var player = new PlayerRun();
             Lines = player.Run(TimeSpan.FromSeconds(300),
-                PlayerRun.LogIn("anna@example.com", "anna-rides-1").Concat(StartupScreensClosed).Concat(commands).Append("quit").ToArray());
+                PlayerRun.LogIn(rider.Email, rider.Password).Concat(StartupScreensClosed).Concat(commands).Append("quit").ToArray());
             Server = servers.Lines.ToList();
             Shows = new List<List<string>>();
             // Under an overlay screen (the ride settings) a show prints the screens below it too: only the top one counts here.

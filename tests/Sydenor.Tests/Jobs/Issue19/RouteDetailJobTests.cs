@@ -6,15 +6,17 @@ namespace Sydenor.Tests.Jobs.Issue19
     public class RouteDetailJobTests
     {
         [Fact]
-        public void A_route_detail_is_favoured_its_ride_settings_change_a_virtual_partner_is_found_and_added_and_a_pace_partner_edited()
+        public void A_route_detail_is_favoured_its_ride_settings_change_a_virtual_partner_is_found_and_added_and_a_pace_partner_edited_by_Carla_whose_friends_page_shows_Anna()
         {
-            var run = new DashboardRun("click Item-1", "show", "click Pine Pass",
+            // Carla: a rider with no zones, avatar setup or friends list of her own in the stand-in's data.
+            var run = new DashboardRun(("carla@example.com", "carla-rides-6"), "click Item-1", "show", "click Pine Pass",
                 "key Down", "key Right", "key Right", "key Down", "key Down", "key Down", "show", "click Favorite", "wait 1",
                 "click Setup", "click CloseButton", "show", "click PlusButton", "show",
                 "click ManageButton", "click VirtualPartnersSection/AddButton", "type SearchField be", "show", "type SearchField bente", "wait 2", "show",
                 "type SearchField ben", "wait 2", "show",
                 "click AddButton#3", "click BackButton", "show",
-                "click ManageButton", "wait 1", "click EditButton", "show", "click PlusButton", "click ConfirmButton", "wait 1", "show");
+                "click ManageButton", "wait 1", "click EditButton", "show", "click PlusButton", "click ConfirmButton", "wait 1", "show",
+                "click BackButton", "wait 1", "click Backdrop", "wait 1", "click BackButton", "wait 1", "click MenuButton", "click FriendsButton", "wait 2", "show");
 
             var detail = run.Texts(0);
             Assert.True(detail.IndexOf("FOREST CLIMB") < detail.IndexOf("A steady climb through pine forest to a mountain pass."), run.All);
@@ -22,7 +24,7 @@ namespace Sydenor.Tests.Jobs.Issue19
             Assert.Contains("(87x)", detail);
             Assert.Contains("AR 2K", detail);
             Assert.Contains("Austria", detail);
-            // Its segments' leaderboards: the climb's top three and Anna among her friends; the sprint's top six, no friends.
+            // Its segments' leaderboards: the climb's top three and its board of friends; the sprint's top six, no friends.
             Assert.Equal(new[] { "SEGMENTS", "Pine Pass", "Emma", "Will", "Carla", "Friends", "Carla", "anna", "Dan", "Meadow Sprint", "Will", "Jonas", "Emma", "Mia", "Carla", "Dan" },
                 detail.SkipWhile(t => t != "SEGMENTS").Where(t => t.Length > 2 && !t.Contains(':') && t != "Overall"));
             Assert.Contains(run.Lines, l => l.EndsWith("PLAYER opens URL http://127.0.0.1:5006/routes/102/segments/seg-102-pass/leaderboard"));
@@ -40,10 +42,11 @@ namespace Sydenor.Tests.Jobs.Issue19
             Assert.Equal(3, before.Count);
             Assert.Equal(int.Parse(before[1]) + 1, int.Parse(after[1]));
             Assert.Equal(new[] { before[0], before[2] }, new[] { after[0], after[2] });
-            // Virtual partners, from the riders' rides of the route: her own best (21 min), her friend Carla's; two characters are
-            // not enough, a name finds its rider, and "ben" Ben and Bente; Ben is added to the ride.
+            // Virtual partners, from the riders' rides of the route: her own best (20 min), her friend Anna's (Anna's list holds
+            // the friendship); two characters are not enough, a name finds its rider, and "ben" Ben and Bente; Ben is added to the ride.
             var picker = run.Texts(4);
-            Assert.True(picker.IndexOf("Anna") < picker.IndexOf("21m") && picker.IndexOf("21m") < picker.IndexOf("Carla"), run.All);
+            Assert.True(picker.IndexOf("Carla") < picker.IndexOf("20m") && picker.IndexOf("20m") < picker.IndexOf("Anna") &&
+                        picker.IndexOf("Anna") < picker.IndexOf("Type at least 3 characters"), run.All);
             Assert.DoesNotContain("None of your friends can be a partner on this route yet.", picker);
             Assert.Contains("Type at least 3 characters", picker);
             Assert.DoesNotContain(run.Server, l => l.Contains("searchString=be&"));
@@ -53,10 +56,14 @@ namespace Sydenor.Tests.Jobs.Issue19
             Assert.Contains("3.1 w/kg", found);
             Assert.Contains("Ben", run.Texts(7));
             Assert.DoesNotContain("Bente", run.Texts(7));
-            // A pace partner's edit: its pass at 3.7 W/kg with power and time, one step up to 3.8, kept in the list.
+            // A pace partner's edit: its pass at 3.8 W/kg with power (of her 58 kg), zone (of her FTP) and time, one step up to 3.9,
+            // kept in the list.
             var edit = run.Texts(8);
-            Assert.True(edit.IndexOf("Emma") < edit.IndexOf("3.7") && edit.Contains("229 w") && edit.Contains("0:20:37"), run.All);
-            Assert.Contains("3.8 w/kg", run.Texts(9));
+            Assert.True(edit.IndexOf("Emma") < edit.IndexOf("3.8") && edit.Contains("220 w") && edit.Contains("VO2 max") && edit.Contains("0:20:17"), run.All);
+            Assert.Contains("3.9 w/kg", run.Texts(9));
+            // Her friends page shows Anna, under the status bar's frame and wheels of her setup (her gender's default preset).
+            var friends = run.Texts(10);
+            Assert.True(friends.IndexOf("Anna") >= 0 && friends.IndexOf("Anna") < friends.IndexOf("Road frame") && friends.Contains("Alloy wheels"), run.All);
         }
     }
 }

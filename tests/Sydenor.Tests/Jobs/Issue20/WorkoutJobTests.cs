@@ -64,21 +64,26 @@ namespace Sydenor.Tests.Jobs.Issue20
         }
 
         [Fact]
-        public void A_workout_is_created_on_the_portal_a_file_imported_and_saved_and_a_file_with_no_workout_refused()
+        public void A_workout_is_created_on_the_portal_a_file_imported_and_saved_and_a_file_with_no_workout_refused_by_a_rider_with_no_zones_of_her_own()
         {
             using var servers = AppServersProcess.Start();
             using var player = new PlayerRun();
             var files = Path.Combine(AppContext.BaseDirectory, "Jobs", "Issue20");
 
-            var lines = Run(player, "anna", "click ButtonCreate", "wait 1", "click ButtonImport", "wait 1", "pick " + Path.Combine(files, "shopping-list.erg"),
+            // Carla's zones are the stand-in's bands at her FTP: the tab's workout tiles draw their graphs, and her import finishes.
+            var lines = player.Run(TimeSpan.FromSeconds(150), PlayerRun.LogIn("carla@example.com", "carla-rides-6").Concat(StartUp).Concat(new[]
+            {
+                "show", "click ButtonCreate", "wait 1", "click ButtonImport", "wait 1", "pick " + Path.Combine(files, "shopping-list.erg"),
                 "wait 1", "show", "click ButtonImport", "pick " + Path.Combine(files, "over-unders.zwo"), "wait 1", "show",
-                "type TitleField Over-unders 3x4", "click UploadButton", "wait 2", "show");
+                "type TitleField Over-unders 3x4", "click UploadButton", "wait 2", "show", "quit"
+            }).ToArray());
 
+            Assert.True(Shown(lines, 0).Any(l => l.EndsWith("\"SWEET SPOT 3X8\"")) && !lines.Any(l => l.Contains("NullReferenceException")), Dump(lines));
             // Create opens the riders' portal's workout editor in the browser, signed in with a one-time code.
             Assert.Contains(lines, l => l.Contains("PLAYER opens URL ") && l.EndsWith("redirect=%2Fworkouts%2Fcreate"));
-            Assert.Contains(Shown(lines, 0), l => l.Contains("\"This file holds no workout we can read.\""));
-            Assert.Contains(Shown(lines, 1), l => l.Contains("[type] TitleField \"Over-unders\""));
-            var saved = Shown(lines, 2);
+            Assert.Contains(Shown(lines, 1), l => l.Contains("\"This file holds no workout we can read.\""));
+            Assert.Contains(Shown(lines, 2), l => l.Contains("[type] TitleField \"Over-unders\""));
+            var saved = Shown(lines, 3);
             // Its page shows the name it was saved with and the route it rides (the official one nearest its 27 minutes).
             Assert.True(saved.Any(l => l.Contains("show DetailContentScreen")) && saved.Any(l => l.Contains("\"OVER-UNDERS 3X4\"")), Dump(lines));
             var start = saved.FindIndex(l => l.EndsWith("[click] Start \"Start\""));
