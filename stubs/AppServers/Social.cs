@@ -4,8 +4,9 @@
 // (each in the other's list, read by GET friends, friends/{uid}, friends/count and the friends overview page; a friendship
 // in one rider's list of the data is put in the other's at the start) and pushes
 // "ContentUpdated" for that page. Notifications: a page of the list is given by offset and limit; seen marks and impressions are kept. Avatar: a saved setup is the one
-// GET avatars/<user id> reads (a rider with none wears the default preset of the profile's gender). Wallet: a charge buys
-// a catalog part or preset with coins (the balance drops, the item is owned); with too few coins it is refused and nothing changes.
+// GET avatars/<user id> reads (a rider with none wears the default preset of the profile's gender); a rider with no owned list
+// of a category owns the parts of her setup in it. Wallet: a charge buys a catalog part or preset with coins (the balance
+// drops, the item is owned); with too few coins it is refused and nothing changes.
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
@@ -161,6 +162,9 @@ namespace Sydenor.AppServers
                 case "GET avatars/{firebaseUid}":
                     await Send(context, 200, Setup(user, value("firebaseUid")).ToJsonString());
                     return true;
+                case "GET avatars/parts/categories/{categoryId}":
+                    await Send(context, 200, Owned(user, value("categoryId")).ToJsonString());
+                    return true;
                 case "PUT avatars":
                 {
                     // The user's own setup is what GET avatars/<user id> reads.
@@ -187,7 +191,7 @@ namespace Sydenor.AppServers
                         var amount = new JsonObject { ["amount"] = balance - price };
                         data.Write(user, "wallet/balance", amount.ToJsonString());
                         var owned = presets ? "avatars/presets/available" : "avatars/parts/categories/" + item["category"];
-                        var list = Json(user, owned) ?? new JsonObject();
+                        var list = presets ? Json(user, owned) ?? new JsonObject() : Owned(user, (string)item["category"]);
                         var key = presets ? "presets" : "parts";
                         list[key] ??= new JsonArray();
                         list[key].AsArray().Add(presets ? item.DeepClone() : new JsonObject { ["id"] = id });
@@ -214,6 +218,13 @@ namespace Sydenor.AppServers
             (Json(user, "avatars/presets")?["presets"]?.AsArray().FirstOrDefault(p => string.Equals((string)p["gender"], (string)Profile(uid)?["gender"], StringComparison.OrdinalIgnoreCase)) is { } preset
                 ? new JsonObject { ["presetId"] = preset["id"]?.DeepClone(), ["parts"] = preset["parts"]?.DeepClone() }
                 : new JsonObject());
+
+        /// <summary>
+        /// The parts a rider owns in a category: her list of it, else the parts of her setup in it.
+        /// </summary>
+        private JsonNode Owned(string user, string category) => Json(user, "avatars/parts/categories/" + category) ??
+            new JsonObject { ["parts"] = new JsonArray(Setup(user, user)["parts"]?.AsArray().Where(p => (string)p["category"] == category)
+                .Select(p => (JsonNode)new JsonObject { ["id"] = p["id"]?.DeepClone() }).ToArray() ?? Array.Empty<JsonNode>()) };
 
         private JsonArray Friends(string user) => Json(user, "friends") as JsonArray ?? new JsonArray();
 
