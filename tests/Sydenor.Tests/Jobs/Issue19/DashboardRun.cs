@@ -6,7 +6,8 @@ using Sydenor.Tests.Support;
 namespace Sydenor.Tests.Jobs.Issue19
 {
     /// <summary>
-    /// One run of a dashboard job: the server stand-in and the app from a typed login as Anna, the job's commands, then quit.
+    /// One run of a dashboard job: the server stand-in and the app from a typed login (Anna's unless another rider's is given), the
+    /// job's commands, then quit.
     /// Shows holds the player's show blocks in order, each as its lines; Server what the stand-in printed.
     /// </summary>
     public sealed class DashboardRun
@@ -25,13 +26,17 @@ namespace Sydenor.Tests.Jobs.Issue19
         /// <summary>
         /// The player started with these arguments after its data folder (a deep link, as Windows starts the app for one).
         /// </summary>
-        public DashboardRun(string[] arguments, params string[] commands)
+        public DashboardRun(string[] arguments, params string[] commands) : this(("anna@example.com", "anna-rides-1"), arguments, commands) { }
+
+        public DashboardRun((string Email, string Password) rider, params string[] commands) : this(rider, Array.Empty<string>(), commands) { }
+
+        private DashboardRun((string Email, string Password) rider, string[] arguments, string[] commands)
         {
             using var servers = AppServersProcess.Start();
             using var player = new PlayerRun();
             player.Arguments.AddRange(arguments);
             Lines = player.Run(TimeSpan.FromSeconds(300),
-                PlayerRun.LogIn("anna@example.com", "anna-rides-1").Concat(StartupScreensClosed).Concat(commands).Append("quit").ToArray());
+                PlayerRun.LogIn(rider.Email, rider.Password).Concat(StartupScreensClosed).Concat(commands).Append("quit").ToArray());
             Server = servers.Lines.ToList();
             Shows = new List<List<string>>();
             // Under an overlay screen (the ride settings) a show prints the screens below it too: only the top one counts here.
