@@ -507,7 +507,9 @@ namespace Sydenor.AppServers
                 inside |= Ids(fields).Contains(change.Id);
                 foreach (var (key, value) in fields.ToList())
                 {
-                    if (inside && change.Fields?.ContainsKey(key) == true) fields[key] = change.Fields[key]?.DeepClone();
+                    // A favourite is the mark of the object whose own id it is (not of a workout that rides the route, nor of its route).
+                    if (inside && change.Fields?.ContainsKey(key) == true && (key != "isFavourite" || fields["id"]?.ToString() == change.Id))
+                        fields[key] = change.Fields[key]?.DeepClone();
                     else if (inside && CountFields.Contains(key)) fields[key] = value!.GetValue<int>() + change.Count;
                     else Apply(value, change, inside);
                 }
