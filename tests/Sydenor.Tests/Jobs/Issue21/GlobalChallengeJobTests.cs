@@ -63,7 +63,7 @@ namespace Sydenor.Tests.Jobs.Issue21
                 Assert.Equal("http://127.0.0.1:5005/global-challenge/gc-stage-3.html", opened);
                 using var portal = new HttpClient();
                 Assert.Contains("Around the World: Stage 3", portal.GetStringAsync(opened).Result);
-                Assert.Contains(servers.Lines, l => l.EndsWith("sydenor-com GET /global-challenge/gc-stage-3.html 200"));
+                Assert.True(servers.WaitForLine(l => l.EndsWith("sydenor-com GET /global-challenge/gc-stage-3.html 200"), TimeSpan.FromSeconds(10)));
             }
 
             using var ben = new PlayerRun();
