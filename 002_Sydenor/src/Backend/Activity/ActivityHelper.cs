@@ -53,7 +53,7 @@ namespace Sydenor.Backend.Activity
             int[] result = new int[zonesPercentage.Count];
             for(int i = zonesPercentage.Count - 1; i >= 0; i--)
             {
-                double zonePercentage = zonesPercentage[i];
+                double zonePercentage = double.IsNaN(zonesPercentage[i]) ? 0 : zonesPercentage[i];
                 int rounded = (int)System.Math.Round(zonePercentage + accumulate);
                 accumulate = zonePercentage + accumulate - rounded;
                 result[i] = rounded;
