@@ -102,12 +102,18 @@ namespace Sydenor.Backend.Activity
         public string GetServerId(Guid localId)
         {
             // Returns null until an upload in this session has succeeded.
-            return activityLocalIdToServerId.GetValueOrDefault(localId);
+            lock (stateLock)
+            {
+                return activityLocalIdToServerId.GetValueOrDefault(localId);
+            }
         }
         
         public ActivityUploadState GetActivityUploadState(Guid localId)
         {
-            return activityUploadState.GetValueOrDefault(localId, ActivityUploadState.None);
+            lock (stateLock)
+            {
+                return activityUploadState.GetValueOrDefault(localId, ActivityUploadState.None);
+            }
         }
 
         public void ClearCachedData()
@@ -204,7 +210,10 @@ namespace Sydenor.Backend.Activity
                 await operation.SendAsync(requestManager, QueueId.Activities).ConfigureAwait(false);
                 // The server id is recorded before the state change, so the Uploaded message
                 // carries it.
-                activityLocalIdToServerId[trainingActivity.LocalId] = contractResponse.ActivityId;
+                lock (stateLock)
+                {
+                    activityLocalIdToServerId[trainingActivity.LocalId] = contractResponse.ActivityId;
+                }
                 UpdateActivityUploadState(trainingActivity, ActivityUploadState.Uploaded);
                 // Deleted only after success; on any failure the stored copy remains for the next
                 // retry.
@@ -256,7 +265,10 @@ namespace Sydenor.Backend.Activity
                         .Build())
                     .SendAsync(requestManager, QueueId.Activities).ConfigureAwait(false);
 
-                activityLocalIdToServerId[trainingActivity.LocalId] = serverId;
+                lock (stateLock)
+                {
+                    activityLocalIdToServerId[trainingActivity.LocalId] = serverId;
+                }
                 UpdateActivityUploadState(trainingActivity, ActivityUploadState.Uploaded);
                 Delete(trainingActivity.LocalId);
                 return serverId;
@@ -293,16 +305,20 @@ namespace Sydenor.Backend.Activity
         private void UpdateActivityUploadState(IActivityData trainingActivity, ActivityUploadState newState)
         {
             Guid localActivityId = trainingActivity.LocalId;
+            string? serverActivityId;
 
-            if (activityUploadState.TryGetValue(localActivityId, out ActivityUploadState oldState)
-                && newState == oldState)
+            lock (stateLock)
             {
-                // No change, do nothing
-                return;
-            }
+                if (activityUploadState.TryGetValue(localActivityId, out ActivityUploadState oldState)
+                    && newState == oldState)
+                {
+                    // No change, do nothing
+                    return;
+                }
 
-            activityUploadState[localActivityId] = newState;
-            string? serverActivityId = activityLocalIdToServerId.GetValueOrDefault(localActivityId);
+                activityUploadState[localActivityId] = newState;
+                serverActivityId = activityLocalIdToServerId.GetValueOrDefault(localActivityId);
+            }
             messenger?.PublishOnCurrentThread(new ActivityUploadStatusMessage(localActivityId, serverActivityId, newState, ActivityDataAdapter.GetRouteId(trainingActivity)));
         }
 
@@ -317,8 +333,11 @@ namespace Sydenor.Backend.Activity
 
         private bool IsActivitySending(Guid localId)
         {
-            return activityUploadState.TryGetValue(localId, out ActivityUploadState state) 
-                   && state == ActivityUploadState.Uploading;
+            lock (stateLock)
+            {
+                return activityUploadState.TryGetValue(localId, out ActivityUploadState state) 
+                       && state == ActivityUploadState.Uploading;
+            }
         }
 
         /// <summary>
@@ -355,6 +374,7 @@ namespace Sydenor.Backend.Activity
 
         private readonly Dictionary<Guid, string> activityLocalIdToServerId = new();
         private readonly Dictionary<Guid, ActivityUploadState> activityUploadState = new();
+        private readonly object stateLock = new();
         private readonly IFeatureFlagManager featureFlagManager;
         private readonly IHttpRequestManager requestManager;
         private readonly IBffActivityClient bffActivityClient;
