@@ -57,8 +57,8 @@ namespace Sydenor.Backend.Activity.Summary.Model
             var limitedLapsList = limitedLaps.ToList();
             var userWeight = activity.UserSnapshot.WeightInKg;
             var userFtp = (float)activity.UserSnapshot.Ftp;
-            // With a workout, lap index i is matched to workout interval i, so there must be at
-            // least as many intervals as laps.
+            // With a workout, lap index i is matched to workout interval i; laps beyond the last
+            // interval get no zone.
             Laps = workout == null ? SetLapsForRouteRide(limitedLapsList, activity) : SetLapsForWorkoutRide(limitedLapsList, activity, workout, userWeight, userFtp);
         }
 
@@ -71,6 +71,11 @@ namespace Sydenor.Backend.Activity.Summary.Model
         {
             return laps.Select((lap, index) =>
             {
+                if (index >= workout.Intervals.Count())
+                {
+                    return new ActivitySummaryLapViewModel(lap, activity.Timeseries);
+                }
+
                 var workoutSegment = workout.Intervals[index];
                 // Ramp intervals have no single target value, so they get no zone.
                 var segmentZone = workoutSegment.IntervalType == IntervalType.Ramp ? null : FtpZoneInfo.GetSegmentZone(workoutSegment.PrimaryValue, ftp, weight, workoutSegment.PrimaryType);
