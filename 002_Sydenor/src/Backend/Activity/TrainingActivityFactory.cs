@@ -446,9 +446,9 @@ namespace Sydenor.Backend.Activity
 
         private static void SetWorkoutCompletionPercent(TrainingActivityImpl activity, WorkoutTraining training)
         {
-            // Casting to int truncates the value, so any ratio below 1 becomes 0.
+            // Casting to int truncates the percentage to a whole number.
             activity.CompletionPercentage = training.MainRider.TrainingTime > 0
-                ? (int)Math.Clamp(training.MainRider.TrainingTime / training.Workout.Duration, 0, 100)
+                ? (int)Math.Clamp(100.0 * training.MainRider.TrainingTime / training.Workout.Duration, 0, 100)
                 : null;
         }
 
