@@ -10,8 +10,8 @@ using PeldaRia.Logging;
 namespace Sydenor.Backend.Auth.AuthProvider.Apple
 {
     /// <summary>
-    /// The single TaskCompletionSource is created per instance, so each provider supports one
-    /// sign-in; a second call returns the first result.
+    /// A new TaskCompletionSource is created for each sign-in call, so the provider can be
+    /// used again after a previous sign-in completes.
     /// </summary>
     public class NativeAppleAuthProvider : IAppleAuthProvider
     {
@@ -20,7 +20,7 @@ namespace Sydenor.Backend.Auth.AuthProvider.Apple
         private static bool IsDebugLoggingEnabled => Log.IsDebugEnabled && AppConfig.DebugUserAuth;
 
         private readonly IAppleAuthManager appleAuthManager;
-        private readonly TaskCompletionSource<AppleAuthResult> result;
+        private TaskCompletionSource<AppleAuthResult> result;
 
         public NativeAppleAuthProvider()
         {
@@ -38,6 +38,7 @@ namespace Sydenor.Backend.Auth.AuthProvider.Apple
                 return new AppleAuthResult(SignInWithAppleStatus.Unsupported);
             }
 
+            this.result = new TaskCompletionSource<AppleAuthResult>();
             AppleLoginSessionNonce appleSessionNonce = CreateAppleSessionNonce();
             AppleAuthResult result;
             var args = new AppleAuthLoginArgs(LoginOptions.IncludeEmail | LoginOptions.IncludeFullName, appleSessionNonce.Nonce);
