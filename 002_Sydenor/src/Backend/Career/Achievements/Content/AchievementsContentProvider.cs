@@ -172,12 +172,12 @@ namespace Sydenor.Backend.Career.Achievements.Content {
 
         /// <summary>
         /// The page background uses the badge image when the achievement is completed and the
-        /// locked image otherwise. The model returned for an unknown id carries null data, so the
-        /// Data access here expects a known id.
+        /// locked image otherwise. The model returned for an unknown id carries null data, in which
+        /// case no background image is set.
         /// </summary>
         async Task<IContentContainer> CreateAchievementDetailContentContainer(IAddressable addr, CancellationToken ct) {
             var model = await GetAchievementDetail(addr);
-            var background = model.Data.IsCompleted() ? model.Data.Badge.Url : model.Data.Badge.LockedUrl;
+            var background = model.Data?.IsCompleted() == true ? model.Data.Badge.Url : model.Data?.Badge?.LockedUrl;
             var meta = new ContentContainerMetaData(null, null, new BackgroundImageViewModel(background, BackgroundImageViewModel.BackgroundType.Dynamic, true));
             // Order in this list is the on-screen order: header first, then rewards.
             var containers = new List<IContentContainer> {
@@ -312,14 +312,13 @@ namespace Sydenor.Backend.Career.Achievements.Content {
             var containers = new List<IContentContainer>();
             var allAchievements = GetAchievements();
 
-            allAchievements.Where(a => !a.IsOutdoor && a.GetAchievementType() == type)
+            foreach (var a in allAchievements.Where(a => !a.IsOutdoor && a.GetAchievementType() == type)
                 .OrderByDescending(a => a.IsUnlocked(allAchievements))
-                .ThenBy(a => a.GetTotalGoalTargetValue())
-                .ForEach(async a => {
+                .ThenBy(a => a.GetTotalGoalTargetValue())) {
                     var viewModel = await CreateAchievementViewModel(a, allAchievements, userAvatarManager);
 
                     containers.Add(new AchievementTileContainer(addr, viewModel));
-                });
+                }
 
             return await Task.FromResult(containers);
         }
@@ -332,14 +331,13 @@ namespace Sydenor.Backend.Career.Achievements.Content {
             var containers = new List<IContentContainer>();
             var allAchievements = GetAchievements();
 
-            allAchievements.Where(a => a.IsOutdoor)
+            foreach (var a in allAchievements.Where(a => a.IsOutdoor)
                 .OrderByDescending(a => a.IsUnlocked(allAchievements))
-                .ThenBy(a => a.GetTotalGoalTargetValue())
-                .ForEach(async a => {
+                .ThenBy(a => a.GetTotalGoalTargetValue())) {
                     var viewModel = await CreateAchievementViewModel(a, allAchievements, userAvatarManager);
 
                     containers.Add(new AchievementTileContainer(addr, viewModel));
-                });
+                }
 
             return await Task.FromResult(containers);
         }
@@ -353,14 +351,13 @@ namespace Sydenor.Backend.Career.Achievements.Content {
             var containers = new List<IContentContainer>();
             var allAchievements = GetAchievements();
 
-            allAchievements
+            foreach (var a in allAchievements
                 .Where(a => !a.IsCompleted() && a.IsUnlocked(allAchievements))
-                .OrderByDescending(a => a.GetProgress()).Take(7)
-                .ForEach(async a => {
+                .OrderByDescending(a => a.GetProgress()).Take(7)) {
                     var viewModel = await CreateAchievementViewModel(a, allAchievements, userAvatarManager);
 
                     containers.Add(new AchievementTileContainer(addr, viewModel));
-                });
+                }
 
             return await Task.FromResult(containers);
         }
