@@ -33,7 +33,7 @@ namespace Sydenor.Backend.Challenge.Api
                 firebaseUid = firebaseUid,
                 offset = pagination?.Offset,
                 limit = pagination?.Limit,
-                status = filter?.Status.ToString().ToLower(),
+                status = filter?.Status?.ToString().ToLower(),
             };
         }
     }
