@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ArApp.Bff.Model.Content.Response.Challenge;
 using ArApp.Bff.Model.Response;
+using PeldaRia.Utils.Units;
 using Sydenor.Backend.Challenge.Models;
 using Xunit;
 
@@ -48,6 +49,16 @@ namespace Sydenor.Tests.Backend.Goals
             });
             Assert.False(done.IsSigned);
             Assert.True(done.IsCompleted);
+        }
+
+        [Fact]
+        public void A_time_or_attribute_segment_that_comes_without_a_unit_still_shows_its_progress()
+        {
+            // Time values carry their own formatting; an attribute shows its bare numbers.
+            var time = new ChallengeSegmentItem(Segment(ChallengeContractSegmentType.Time, 18000, 3600));
+            Assert.Equal(" ", time.GetProgressParts(UnitSystem.Metric).Unit);
+            var attribute = new ChallengeSegmentItem(Segment(ChallengeContractSegmentType.Attribute, 10, 4));
+            Assert.Equal(("10", "4", (string)null), attribute.GetProgressParts(UnitSystem.Metric));
         }
     }
 }

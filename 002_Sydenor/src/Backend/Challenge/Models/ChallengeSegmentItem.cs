@@ -197,7 +197,7 @@ namespace Sydenor.Backend.Challenge.Models
 
         public (string TargetValue, string Value, string Unit) GetProgressParts(UnitSystem unitSystem)
         {
-            if (Unit.Equals(Kilometers))
+            if (Kilometers.Equals(Unit))
             {
                 // Km values are turned back into metres before they are formatted again in the
                 // chosen unit system.
@@ -205,7 +205,7 @@ namespace Sydenor.Backend.Challenge.Models
                 return (formatedDistance[0], formatedDistance[1], formatedDistance[2]);
             }
 
-            if (Unit.Equals(Meters))
+            if (Meters.Equals(Unit))
             {
                 var formatedDistance = Units.FormatClimbParts(unitSystem, TargetValue, Value);
                 return (formatedDistance[0], formatedDistance[1], formatedDistance[2]);
