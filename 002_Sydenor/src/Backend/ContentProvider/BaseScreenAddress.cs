@@ -21,10 +21,11 @@ namespace Sydenor.Backend.ContentProvider
         protected BaseScreenAddress(IAddressable address)
             : base(address.Components.First(), address.Parameters, address.Type)
         {
-            // When the source is already a screen address the parsing below is skipped and
-            // ScreenType keeps its default value.
-            if (address is IScreenAddress)
+            // When the source is already a screen address the checks below are skipped and
+            // ScreenType is copied from it.
+            if (address is IScreenAddress screenAddress)
             {
+                ScreenType = screenAddress.ScreenType;
                 return;
             }
             if (address.Components.Count != 1)
