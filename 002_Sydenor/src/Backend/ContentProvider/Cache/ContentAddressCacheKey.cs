@@ -58,12 +58,12 @@ namespace Sydenor.Backend.ContentProvider.Cache
                 .Where(kvp => kvp.Length == 2)
                 .ToDictionary(kvp => kvp[0], kvp => kvp[1]);
 
-            // Only the literal "force" sets this; "True" from the serialized bool does not.
-            ForceLoad = partials.Length > 2 && partials[2] == "force";
+            // The literal "force" or the serialized bool text "True" sets this.
+            ForceLoad = partials.Length > 2 && (partials[2] == "force" || (bool.TryParse(partials[2], out var force) && force));
 
             // Rebuilt the same way as in the constructor so a restored key matches a fresh one.
             Key = Path + CacheKeySeparator + string.Join(ParametersSeparator, Parameters.Select(kvp => kvp.Key + '=' + kvp.Value)) +
-                  (partials.Length > 2 && partials[2] == "force" ? CacheKeySeparator + "force" : string.Empty);
+                  (ForceLoad ? CacheKeySeparator + "force" : string.Empty);
         }
     }
 }
