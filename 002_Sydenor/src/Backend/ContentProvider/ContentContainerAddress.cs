@@ -274,8 +274,8 @@ namespace Sydenor.Backend.ContentProvider
                 return false;
             }
 
-            // Passes when either side has a single component, not only this one.
-            if (Components.Count != 1 && address.Components.Count != 1)
+            // Only an address with a single component can be the screen itself.
+            if (Components.Count != 1)
             {
                 return false;
             }
