@@ -203,6 +203,11 @@ namespace Sydenor.Backend.ContentProvider
                             // its siblings still load.
                             composite.SetAsFaulted(e);
                         }
+                        catch (ContentAddressNotSupportedException e)
+                        {
+                            composite.SetAsFaulted(new FailedToLoadContentException(this, composite.Address,
+                                $"No provider supports the child container address: {composite.Address}", e));
+                        }
                     }
                 }
                 else if (child is ICompositeContentContainer childComposite)
