@@ -212,6 +212,7 @@ namespace Sydenor.Backend.Device.Ble.Bkool
                     (source, info, response) =>
                     {
                         targetPowerOnDevice = powerParams;
+                        simParamsActive = false;
                         // A power target replaces sim mode on the device, so the cached slope and
                         // wind are dropped.
                         targetSimParamsOnDevice = null;
@@ -305,6 +306,7 @@ namespace Sydenor.Backend.Device.Ble.Bkool
                             windParams);
                         // Wind is the last step, so the command is completed directly instead of
                         // re-entering.
+                        simParamsActive = true;
                         RemoveAndInvokeCommandSuccess(command, characteristic, SimModeParamsOnDevice());
                     });
             }
