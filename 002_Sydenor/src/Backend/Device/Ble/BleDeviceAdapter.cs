@@ -29,7 +29,7 @@ namespace Sydenor.Backend.Device.Ble {
         /// Disposal counts as finished only when the base adapter and the hardware interface are
         /// both disposed.
         /// </summary>
-        public override bool IsDisposed => base.IsDisposed && hwInterface.IsDisposed;
+        public override bool IsDisposed => base.IsDisposed && (hwInterface == null || hwInterface.IsDisposed);
 
         #endregion
 
