@@ -231,15 +231,22 @@ namespace Sydenor.Backend.Device.Ble.Wattbike
             {
                 return WriteCharacteristic(characteristic, WattbikeFactory.SetSystemWeightPacket(wattbikeModel, systemWeightParams), BleCharacteristicWriteType.WriteWithResponse, (hwInterface, info, response) =>
                 {
-                    // Set in the write callback so a failed send leaves the old value and the next
-                    // request writes again.
-                    systemWeightOnDevice = systemWeightParams;
+                    // Set only after a confirmed write so a failed write leaves the old value and
+                    // the next request writes again.
+                    if (response.IsSuccess)
+                    {
+                        systemWeightOnDevice = systemWeightParams;
+                    }
+                    else
+                    {
+                        Log.Warn("[{Device}] Set system weight command failed", characteristic.ToLogObject());
+                    }
 
                     // Completes the command only if it is still the one at the head of this
-                    // characteristic's queue.
+                    // characteristic's queue; a failed write fails it.
                     if (ReferenceEquals(command, GetAndRemoveCommand(characteristic)?.Command))
                     {
-                        command.InvokeSuccessAction();
+                        command.InvokeAction(response.IsSuccess ? CommandResponseCode.Success : CommandResponseCode.OperationFailed);
                     }
                 });
             }
