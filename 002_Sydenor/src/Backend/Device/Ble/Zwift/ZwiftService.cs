@@ -196,7 +196,8 @@ namespace Sydenor.Backend.Device.Ble.Zwift
             // is returned and the command fails in CheckServiceCanSendCommand.
             if (type.HasFlag(CommandType.SetSimParameters) || type.HasFlag(CommandType.SetTargetGear) ||
                 type.HasFlag(CommandType.GetCurrentGear) || type.HasFlag(CommandType.SetTargetPower) || 
-                type.HasFlag(CommandType.SetResistanceControlType) || type.HasFlag(CommandType.SetAuthChallengeResponse))
+                type.HasFlag(CommandType.SetResistanceControlType) || type.HasFlag(CommandType.SetAuthChallengeResponse) ||
+                type.HasFlag(CommandType.SetSystemWeight))
                 return _zwiftRxCharacteristic;
             return null;
         }
@@ -352,9 +353,17 @@ namespace Sydenor.Backend.Device.Ble.Zwift
 
                 if (RequireEncryption)
                 {
-                    // This runs before the validity check and throws if no 64-byte key follows the
-                    // prefix. In that case neither completed nor Failed is set here.
-                    ProcessDevicePublicKeyResponse(response.Data);
+                    // This runs before the validity check. If no 64-byte key follows the prefix,
+                    // the handshake is treated as failed.
+                    try
+                    {
+                        ProcessDevicePublicKeyResponse(response.Data);
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Warn(ex, "Failed to process Zwift device public key. Error: {ErrorMsg}", ex.Message);
+                        handShakeValid = false;
+                    }
                 }
 
                 _handShakeCompleted = handShakeValid;
