@@ -124,9 +124,13 @@ namespace Sydenor.Backend.Device.RemoteControl
 
         protected override void UnSubscribeRemoteControlEvents()
         {
-            // After a reconnect the table is empty, so every button's first event is only a
-            // baseline; a press held across reconnect does not fire.
+            // After a reconnect buttons 1 to 20 start as released again, so their first reported
+            // press fires a command.
             buttonStates.Clear();
+            for (int i = 1; i <= 20; i++)
+            {
+                buttonStates[i] = false;
+            }
             base.UnSubscribeRemoteControlEvents();
         }
     }
