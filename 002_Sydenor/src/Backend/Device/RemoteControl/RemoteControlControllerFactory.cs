@@ -52,8 +52,8 @@ namespace Sydenor.Backend.Device.RemoteControl
                     }
 
                     // Service ids are compared without regard to case.
-                    if (bleDevice.DeviceInfo.BleServices.Any(service => string.Equals(service, Services.CycplusBc2.ToString(),
-                            StringComparison.OrdinalIgnoreCase)))
+                    if (bleDevice.DeviceInfo.BleServices?.Any(service => string.Equals(service, Services.CycplusBc2.ToString(),
+                            StringComparison.OrdinalIgnoreCase)) == true)
                     {
                         return new CycplusBc2RemoteControl(bleDevice);
                     }
