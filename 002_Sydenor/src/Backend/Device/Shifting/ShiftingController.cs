@@ -141,6 +141,11 @@ namespace Sydenor.Backend.Device.Shifting
 
         void IHandle<RemoteControlCommandReceivedMessage>.Handle(RemoteControlCommandReceivedMessage message)
         {
+            if (!ShiftingActive)
+            {
+                return;
+            }
+
             switch (message.Command)
             {
                 case RemoteControlCommandType.ShiftUp:
@@ -182,7 +187,7 @@ namespace Sydenor.Backend.Device.Shifting
                     CurrentGear :
                     null;
 
-            if (CurrentGear == null)
+            if (CurrentGear == null && GearsCount != 0)
             {
                 CurrentGear = InitGear();
             }
