@@ -54,8 +54,8 @@ namespace Sydenor.Backend.Device.WahooFtnp
 
                 if (netServiceBrowser != null)
                 {
-                    // An idle or stopping browser is stopped here; a running one is only logged
-                    // before a new browser replaces it in the field.
+                    // An idle or stopping browser is stopped here; a running one is logged, stopped
+                    // and disposed before a new browser replaces it in the field.
                     if (netServiceBrowser.State == NetServiceBrowserState.Stopped || netServiceBrowser.State == NetServiceBrowserState.Stopping)
                     {
                         StopBrowsingInternal();
@@ -63,6 +63,8 @@ namespace Sydenor.Backend.Device.WahooFtnp
                     else
                     {
                         Log.Warn("Net service browser is still running [state: {State}]", netServiceBrowser.State);
+                        StopBrowsingInternal();
+                        DisposeServiceBrowser();
                     }
                 }
                
