@@ -150,7 +150,11 @@ namespace Sydenor.Backend.DeviceSet
                     $"{string.Join(", ", device.SourceDevices.SelectMany(baseDevice => baseDevice.SupportedAttributes).Distinct())}");
             }
 
-            (GetSource(type) as WrapperDevice)?.Release();
+            var oldSource = GetSource(type);
+            if (!Equals(oldSource, device) && sampleSourceMapping.Values.Count(s => Equals(s, oldSource)) <= 1)
+            {
+                (oldSource as WrapperDevice)?.Release();
+            }
             SetSourceInternal(device, type);
 
             // With multiple sources enabled, each underlying device also fills any other slots
@@ -178,10 +182,9 @@ namespace Sydenor.Backend.DeviceSet
             {
                 if (sampleSourceMapping.ContainsKey(type))
                 {
-                    // Passes the new source, not the old one; the slot and its cached values are
-                    // cleared, and the handler is unhooked only when the new device is mapped
-                    // nowhere else.
-                    RemoveSourceInternal(source, type);
+                    // Passes the old source; the slot and its cached values are cleared, and the
+                    // handler is unhooked only when the old device is mapped nowhere else.
+                    RemoveSourceInternal(GetSource(type), type);
                 }
 
                 AddSourceInternal(source, type);
