@@ -281,7 +281,7 @@ namespace Sydenor.Backend.Event.Content
                 async (addr, preload, ct) =>
                 {
                     var data = preload
-                        ? await GetEventDetailContentAsync(addr, ct)
+                        ? new EventDetailViewModel((await eventManager.GetEventInvitationDetailAsync(addr.GetParameter("event-invitation-id"), ct: ct)).Event)
                         : null;
 
                     return ContentContainerFactory.CreateDetailPageRouteProfile(addr, data);
