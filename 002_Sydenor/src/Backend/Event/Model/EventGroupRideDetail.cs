@@ -24,9 +24,9 @@ namespace Sydenor.Backend.Event.Model {
                 return;
             
             VirtualLeaderSetting = VirtualRiderSettings.DefaultVirtualLeaderSettings(timeSeries);
-            // From here on VirtualLeaderData is expected to be non-null. When the leader has no
+            // When there is no leader data or the leader has no
             // uid, the default settings are kept.
-            if (container.VirtualLeaderData.FirebaseUid.IsNullOrEmpty())
+            if (LeaderId.IsNullOrEmpty())
                 return;
             
             VirtualLeaderSetting.Gender = container.VirtualLeaderData.Gender.ToSydenorGender();
