@@ -76,8 +76,8 @@ namespace Sydenor.Backend.Friend.Content
             // the header and grids are never requested.
             if (friendsCounts.Total == 0)
             {
-                containers.Add(new NoFriendsContainer(addr));
-                return new PageCompositeContentContainer(addr.WithComponent(DetailAddress.Friends.NoFriendsContainerId), containers);
+                containers.Add(new NoFriendsContainer(addr.WithComponent(DetailAddress.Friends.NoFriendsContainerId)));
+                return new PageCompositeContentContainer(addr, containers);
             }
 
             // The parts are requested without preload, so the grids are created with no items and
