@@ -107,7 +107,7 @@ namespace Sydenor.Backend.Multiplayer
             var value = Math.Round(realityLevel, 2) * 100;
             if (value < byte.MinValue) return 0;
             if (value > byte.MaxValue) return 255;
-            return (byte)value;
+            return (byte)Math.Round(value);
         }
 
         /// <summary>
