@@ -114,5 +114,19 @@ namespace Sydenor.Tests.Jobs.Issue24
             Assert.Contains(lines, l => l.Contains("can not be processed because app state do not allow") && l.Contains("[Pause]"));
             Assert.Contains(lines, l => l.EndsWith("PLAYER screens: DashboardContentScreen > AutoscanScreen"));
         }
+
+        [Fact]
+        public void The_hub_reconnects_after_each_of_several_disconnects()
+        {
+            var policy = new Sydenor.Backend.Network.SignalR.SignalRProvider.SignalRDefaultRetryPolicy();
+            // Three disconnects in one app run, each reconnected on its sixth attempt.
+            for (var disconnect = 0; disconnect < 3; disconnect++)
+            {
+                for (uint attempt = 0; attempt < 6; attempt++)
+                {
+                    Assert.NotNull(policy.GetNextRetryDelay(new BestHTTP.SignalRCore.RetryContext { PreviousRetryCount = attempt }));
+                }
+            }
+        }
     }
 }

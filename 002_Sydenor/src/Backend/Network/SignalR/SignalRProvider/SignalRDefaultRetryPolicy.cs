@@ -9,8 +9,8 @@ namespace Sydenor.Backend.Network.SignalR.SignalRProvider
     public class SignalRDefaultRetryPolicy : IRetryPolicy
     {
         /// <summary>
-        /// After ten attempts null is returned, which stops reconnecting; the count is never reset,
-        /// so one instance allows ten retries in its lifetime.
+        /// After ten attempts null is returned, which stops reconnecting; the count is reset
+        /// when a new reconnection sequence starts.
         /// </summary>
         private const int MaxCount = 10;
 
@@ -20,6 +20,11 @@ namespace Sydenor.Backend.Network.SignalR.SignalRProvider
 
         public TimeSpan? GetNextRetryDelay(RetryContext context)
         {
+            if (context.PreviousRetryCount == 0)
+            {
+                count = 0;
+            }
+
             if (count >= MaxCount)
             {
                 return null;
