@@ -70,6 +70,8 @@ namespace Sydenor.Backend.Network.Tcp.Basic
 			catch (Exception e)
 			{
 				Log.Error(e, "Connection failed. Reason: {Message}", e.Message);
+				client?.Close();
+				client = null;
 				SetStatus(TcpClientConnectionStatusType.Disconnected);
 				throw; // rethrow to the caller
 			}
