@@ -119,7 +119,7 @@ namespace Sydenor.Backend.Route.Content
                         title: I18n.Get("RecommendedRoutesRouteSectionSwimLaneTitle"),
                         swimLaneItems: GetRoutesAsync(
                             address,
-                            fetchFunc: recommendationManager.GetLatestSydenorRoutesAsync,
+                            fetchFunc: recommendationManager.GetRouteSectionTrendingRoutesAsync,
                             ct: ct),
                         containerSize: SwimLanePresentationStyle.Medium,
                         showLoadMore: true)
