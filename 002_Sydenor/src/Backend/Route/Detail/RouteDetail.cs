@@ -37,10 +37,10 @@ namespace Sydenor.Backend.Route.Detail
         public bool HasVideo => VideoSet?.Count > 0;
 
         /// <summary>
-        /// This throws if ArProperties is null, which is possible on the preview path when the
+        /// This is false if ArProperties is null, which is possible on the preview path when the
         /// container has none.
         /// </summary>
-        public bool IsAr => !string.IsNullOrEmpty(ArProperties.ArFileUrl);
+        public bool IsAr => !string.IsNullOrEmpty(ArProperties?.ArFileUrl);
 
         private int? UserRouteRating { get; }
         
