@@ -136,14 +136,14 @@ namespace Sydenor.Backend.Route.Model
             var hashCode = new HashCode();
             hashCode.Add(base.GetHashCode());
             hashCode.Add(RouteId);
-            // Lists are hashed as the list object rather than element by element.
-            hashCode.Add(Geometry);
+            // Lists contribute only their length, which stays consistent with element-wise equality.
+            hashCode.Add(Geometry?.Count ?? 0);
             hashCode.Add(PersonalRecordSeconds);
             hashCode.Add(AvgPercent);
             hashCode.Add(MaxPercent);
             hashCode.Add(HasVideo);
             hashCode.Add(IsAr);
-            hashCode.Add(VideoSet);
+            hashCode.Add(VideoSet?.Count ?? 0);
             hashCode.Add(IsFavourite);
             hashCode.Add(Description);
             hashCode.Add(Name);
