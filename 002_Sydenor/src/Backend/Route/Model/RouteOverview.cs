@@ -177,8 +177,8 @@ namespace Sydenor.Backend.Route.Model
 
 		public bool Equals(RouteOverview other)
 		{
-			// Throws when other is null. Lists and flags are compared item by item, but
-			// GetHashCode hashes those same list references.
+			// Throws when other is null. Lists and flags are compared item by item, and
+			// GetHashCode hashes only their counts.
 			return Id == other.Id && Name == other.Name && DistanceMeters == other.DistanceMeters && LapDistanceMeters == other.LapDistanceMeters && AscendedMeters == other.AscendedMeters && CoinsForCompletion == other.CoinsForCompletion && OnlineRidersCount == other.OnlineRidersCount && SimplifiedGeometryPoints.NullableSequenceEqual(other.SimplifiedGeometryPoints) && EqualityComparer<RouteThumbnails>.Default.Equals(Thumbnails, other.Thumbnails) && Rating == other.Rating && EstimatedTime.Equals(other.EstimatedTime) && Flags.NullableSequenceEqual(other.Flags) && CountryCodeIso == other.CountryCodeIso && LastPosition == other.LastPosition && UserProgress == other.UserProgress && Accessibility == other.Accessibility;
 		}
 
@@ -192,11 +192,11 @@ namespace Sydenor.Backend.Route.Model
 			hashCode.Add(AscendedMeters);
 			hashCode.Add(CoinsForCompletion);
 			hashCode.Add(OnlineRidersCount);
-			hashCode.Add(SimplifiedGeometryPoints);
+			hashCode.Add(SimplifiedGeometryPoints?.Count ?? 0);
 			hashCode.Add(Thumbnails);
 			hashCode.Add(Rating);
 			hashCode.Add(EstimatedTime);
-			hashCode.Add(Flags);
+			hashCode.Add(Flags?.Count ?? 0);
 			hashCode.Add(CountryCodeIso);
 			hashCode.Add(LastPosition);
 			hashCode.Add(UserProgress);
