@@ -177,21 +177,20 @@ namespace Sydenor.Backend.Route.Model
         {
             var hashCode = new HashCode();
             hashCode.Add(base.GetHashCode());
-            hashCode.Add(RouteId);
             hashCode.Add(ChallengeTaskCompleted);
             hashCode.Add(Name);
             hashCode.Add(DistanceMeters);
             hashCode.Add(AscendedMeters);
             hashCode.Add(CoinsForCompletion);
             hashCode.Add(OnlineRidersCount);
-            // The lists are hashed by reference while Equals compares them element by element, so
-            // two equal tiles can produce different hash codes.
-            hashCode.Add(SimplifiedGeometryPoints);
+            // The lists are hashed by their element count, which agrees with the element-by-element
+            // comparison in Equals.
+            hashCode.Add(SimplifiedGeometryPoints?.Count);
             hashCode.Add(Thumbnail);
             hashCode.Add(Rating);
             hashCode.Add(EstimatedTime);
             hashCode.Add(SegmentsCount);
-            hashCode.Add(Flags);
+            hashCode.Add(Flags?.Count);
             hashCode.Add(UserProgress);
             hashCode.Add(Accessibility);
             return hashCode.ToHashCode();
