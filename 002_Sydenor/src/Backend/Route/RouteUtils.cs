@@ -435,6 +435,8 @@ namespace Sydenor.Backend.Route
             // Distinct keeps the first of each group of duplicates, so the split that came earlier
             // in the sorted list wins.
             splits = splits.Distinct(SplitDataComparer).ToList();
+            // The final split carries the finish flags, so it replaces its duplicate at the end.
+            splits[^1] = lastSplit;
             if (splitsCountBefore > splits.Count)
             {
                 Log.OncePerApp("SplitDuplicity", routeDetail.Id)?.Warn(

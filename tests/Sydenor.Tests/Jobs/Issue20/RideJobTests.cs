@@ -213,5 +213,23 @@ namespace Sydenor.Tests.Jobs.Issue20
             Assert.Contains(lines.SkipWhile(l => !l.EndsWith("> click HELP")), l => l.Contains("PLAYER opens URL http://127.0.0.1:5006/auth/one-time-login?code=") && l.EndsWith("&redirect=%2Fsettings%2Fdevices"));
             Assert.DoesNotContain(Shown(lines, 1), l => l.EndsWith("PLAYER show toast"));
         }
+
+        [Fact]
+        public void A_route_with_two_splits_at_its_end_still_has_a_finish_split()
+        {
+            var detail = new Sydenor.Backend.Route.Detail.RouteDetail(
+                new ArApp.Bff.Model.Response.RouteDetailContractData { Id = 7, DistanceMeters = 1000, SupportedOptions = new(), VideoSet = new() },
+                new Sydenor.Backend.Route.Detail.RouteGeometryVideoPointsData());
+            var geometry = new[] { new Sydenor.Backend.Route.Model.RouteGeometryPointData { Distance = 0 }, new Sydenor.Backend.Route.Model.RouteGeometryPointData { Distance = 1000 } };
+            detail.ToMultiLapRouteDetail(detail, 1, geometry, new List<Sydenor.Backend.Route.Detail.RouteSplitData>
+            {
+                new() { Name = "Bridge", DistanceMeters = 500 }, new() { Name = "Top", DistanceMeters = 1000 }, new() { Name = "End", DistanceMeters = 1000 },
+            });
+
+            var splits = Sydenor.Backend.Route.RouteUtils.InitSplitsFromRoute(detail);
+
+            Assert.Equal(new[] { "Bridge", "End" }, splits.Select(s => s.Name));
+            Assert.True(splits.Last().IsFinish);
+        }
     }
 }
