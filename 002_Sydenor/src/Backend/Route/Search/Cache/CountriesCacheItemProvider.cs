@@ -38,9 +38,9 @@ namespace Sydenor.Backend.Route.Search.Cache
             {
                 var translatedCountryName = I18n.Get("Country" + code);
                 var cachedCountry = CountryIso3166Extensions.Countries.Values.FirstOrDefault(c => string.Equals(c.TwoLetterCode, code, StringComparison.OrdinalIgnoreCase));
-                // Uses the known country name when no translation exists or when the translation
-                // differs from it in more than case.
-                if (string.IsNullOrEmpty(translatedCountryName) || cachedCountry != null && !string.Equals(translatedCountryName, cachedCountry.Name, StringComparison.OrdinalIgnoreCase))
+                // Uses the known country name when no translation exists; I18n then returns the
+                // key itself.
+                if (string.IsNullOrEmpty(translatedCountryName) || translatedCountryName == "Country" + code)
                 {
                     // Falls back to the raw code when the country is unknown, but unknown codes
                     // are never added below.
