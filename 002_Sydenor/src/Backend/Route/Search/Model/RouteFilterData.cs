@@ -225,19 +225,27 @@ namespace Sydenor.Backend.Route.Search.Model
         }
 
         /// <summary>
-        /// The lists are hashed by reference while Equals compares their contents. Nesting is
+        /// The lists are hashed by their contents in order, as Equals compares them. Nesting is
         /// needed because HashCode.Combine takes at most eight values.
         /// </summary>
         public override int GetHashCode()
         {
             return HashCode.Combine(
-                HashCode.Combine(Distance, Ascended, MaxSlope, AvgSlope, SearchedText, SelectedTags,
-                    Countries, Authors),
+                HashCode.Combine(Distance, Ascended, MaxSlope, AvgSlope, SearchedText, ListHash(SelectedTags),
+                    ListHash(Countries), ListHash(Authors)),
                 CreatedByFriends,
                 CreatedByMe,
                 IncludeCommunityRoutes,
                 IncludeNonArRoutes,
                 SortBy, SortOrder);
+        }
+
+        private static int ListHash<T>(List<T> list)
+        {
+            if (list == null) return 0;
+            var hash = new HashCode();
+            foreach (var item in list) hash.Add(item);
+            return hash.ToHashCode();
         }
     }
 }
