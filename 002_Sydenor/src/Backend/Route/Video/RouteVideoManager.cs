@@ -413,7 +413,7 @@ namespace Sydenor.Backend.Route.Video
                 return;
             }
 
-            if (!data.CancellationTokenSource.IsCancellationRequested)
+            if (data.CancellationTokenSource != null && !data.CancellationTokenSource.IsCancellationRequested)
             {
                 data.Paused = pause;
                 data.Downloader.KeepTempFile = pause;
@@ -586,7 +586,7 @@ namespace Sydenor.Backend.Route.Video
                 {
                     // Custom folders are shared by many routes, so the file name pattern is
                     // narrowed to the route id.
-                    return Path.GetDirectoryName(url).GetFiles($"{routeId}*{TempExtension}*");
+                    return Path.GetDirectoryName(url).GetFiles($"{routeId}.*{TempExtension}*");
                 }
             }
 
