@@ -62,7 +62,7 @@ namespace Sydenor.Backend.Settings
         {
             // When the function returns false, nothing is written or published. Edits made to the
             // loaded instance are not persisted.
-            var appSettingsData = Load();
+            var appSettingsData = dao.Load() ?? fallbackSettings;
             if (dataActionsFunc.Invoke(appSettingsData))
             {
                 dao.Save(appSettingsData);
