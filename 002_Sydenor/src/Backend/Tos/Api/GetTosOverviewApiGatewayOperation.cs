@@ -13,7 +13,7 @@ namespace Sydenor.Backend.Tos.Api
         private const string Endpoint = "/terms-of-service/users/{0}/latest-consent-overview";
         
         public GetTosOverviewApiGatewayOperation(string firebaseUid, CancellationToken cancellationToken = default)
-            : base(HttpMethod.Put, string.Format(Endpoint, firebaseUid), cancellationToken)
+            : base(HttpMethod.Get, string.Format(Endpoint, firebaseUid), cancellationToken)
         {
         }
     }
