@@ -311,7 +311,7 @@ namespace Sydenor.Backend.Training
         private bool ShouldUpdateVirtualGear()
         {
             if (InProgress == false
-                || deviceSetManager.BikeDeviceSet.RemoteControlController == null
+                || deviceSetManager.BikeDeviceSet?.RemoteControlController == null
                 || deviceSetManager.BikeDeviceSet?.ResistanceController is { SupportVirtualGearing: false })
             {
                 return false;
