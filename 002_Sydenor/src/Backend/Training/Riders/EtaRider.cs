@@ -171,8 +171,8 @@ namespace Sydenor.Backend.Training.Riders
         static private readonly NLog.ILogger Log = SydenorLogger.GetLogger();
 
         /// <summary>
-        /// Resets position and the mode flags only. referenceOffset, the Up/Down indices and
-        /// alreadyFinished keep their values.
+        /// Resets position, the mode flags and the finish flag. referenceOffset and the Up/Down
+        /// indices keep their values.
         /// </summary>
         public void BackToStart()
         {
@@ -183,6 +183,7 @@ namespace Sydenor.Backend.Training.Riders
             magnetModeTimer = 0;
             seekMode = false;
             seekModeTimer = 0;
+            alreadyFinished = false;
         }
 
         /// <summary>
