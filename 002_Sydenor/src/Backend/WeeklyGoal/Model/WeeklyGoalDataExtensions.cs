@@ -54,9 +54,8 @@ namespace Sydenor.Backend.WeeklyGoal.Model
                 return 0;
             }
 
-            // Completed goals are excluded even when their flag is still set, so a goal claimable
-            // after completion is never counted.
-            return weeklyGoals.Count(wg => wg.IsClaimable && !wg.IsComplete());
+            // Only the IsClaimable flag decides, so a goal claimable after completion is counted.
+            return weeklyGoals.Count(wg => wg.IsClaimable);
         }
 
         /// <summary>
