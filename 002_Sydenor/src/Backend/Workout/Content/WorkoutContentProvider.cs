@@ -496,7 +496,7 @@ namespace Sydenor.Backend.Workout.Content
                     address.WithComponent("WorkoutGlobalCollections"),
                     I18n.Get("WorkoutsTabSwimLaneGlobalCollections"),
                     style: SwimLanePresentationStyle.MediumSquare,
-                    loaded: true
+                    loaded: false
                 ),
                 await GetContentContainerAsync(
                     address.WithComponent("TrendingWorkouts"),
