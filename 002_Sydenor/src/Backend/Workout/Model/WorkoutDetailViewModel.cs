@@ -88,9 +88,9 @@ namespace Sydenor.Backend.Workout.Model
 
             Description = data.Description;
             CreatedBy = data.CreatedBy != null ? new CreatedByViewModel(data.CreatedBy) : null;
-            // Unlike the distance and ascent lines below, this does not null-check RouteOverview,
-            // so a route detail without an overview throws here.
-            Thumbnails = data.RecommendedRouteDetail?.RouteOverview.Thumbnails;
+            // Like the distance and ascent lines below, this null-checks RouteOverview,
+            // so a route detail without an overview yields null here.
+            Thumbnails = data.RecommendedRouteDetail?.RouteOverview?.Thumbnails;
             IntensityFactor = (float)data.IntensityFactor;
             // Uses -1 when there is no recommended route. The default route set by the detail
             // constructor usually fills this, but a detail from the copy constructor can still
@@ -115,7 +115,7 @@ namespace Sydenor.Backend.Workout.Model
             UserFtp = userFtp;
             UserWeight = userWeight;
 
-            RouteName = data.RecommendedRouteDetail?.RouteOverview.Name;
+            RouteName = data.RecommendedRouteDetail?.RouteOverview?.Name;
             RouteDistance = data.RecommendedRouteDetail?.RouteOverview?.DistanceMeters ?? 0;
             RouteAscended = data.RecommendedRouteDetail?.RouteOverview?.AscendedMeters ?? 0;
         }
