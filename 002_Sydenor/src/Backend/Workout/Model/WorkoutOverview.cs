@@ -220,11 +220,10 @@ namespace Sydenor.Backend.Workout.Model
             hashCode.Add(Tss);
             hashCode.Add(CoinsForCompletion);
             hashCode.Add(Duration);
-            // Tags and Intervals are added as references, so two equal overviews with separate
-            // lists usually hash differently. That breaks the usual rule that equal objects hash
-            // alike.
-            hashCode.Add(Tags);
-            hashCode.Add(Intervals);
+            // Tags and Intervals contribute only their counts, so two equal overviews with
+            // separate lists hash alike.
+            hashCode.Add(Tags?.Count);
+            hashCode.Add(Intervals?.Count);
             return hashCode.ToHashCode();
         }
 
