@@ -365,7 +365,7 @@ namespace Sydenor
             // HTTP clients are disposed after the cancellation manager, near the end of shutdown.
             container.GetInstance<IHttpClientFactory>().Dispose();
             container.GetInstance<IFeatureFlagManager>().Dispose();
-            container.GetInstance<IAnalyticEventPublisher>().Dispose();
+            container.GetInstance<IAnalyticEventPublisher>()?.Dispose();
         }
 
         /// <summary>
