@@ -29,6 +29,7 @@ namespace PeldaRia.Map
         public static MapCamera Create()
         {
             var cameraObject = new GameObject("MapCamera");
+            cameraObject.AddComponent<Camera>();
             return cameraObject.AddComponent<MapCamera>();
         }
 
@@ -86,13 +87,13 @@ namespace PeldaRia.Map
             var axis = Vector3.Cross(Quaternion.Euler(0, bearing, 0) * Vector3.forward, Vector3.up);
             
             // Move camera aiming at the map marked by Distance
+            // Position is set first at the height chosen above, so RotateAround tilts it around
+            // the target.
+            UnityCamera.transform.position = cameraPos;
             UnityCamera.transform.rotation = Quaternion.Euler(90, bearing, 0);
             // Rotation has to be set before RotateAround: pitch 90 with the bearing looks down,
             // then the tilt is applied around the target.
             UnityCamera.transform.RotateAround(position, axis, 90 - Angle);
-            // Position is set after the rotation so the height chosen above wins over the position
-            // RotateAround produced.
-            UnityCamera.transform.position = cameraPos;
         }
     }
 }
