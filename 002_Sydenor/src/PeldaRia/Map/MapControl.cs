@@ -108,6 +108,10 @@ namespace PeldaRia.Map
             tileProvider.SetOptions(tileOptions);
             
             tileProvider.UpdateTileExtent();
+            trajectoryTileIds = Mode == MapMode.Line
+                ? TrajectoryTileProvider.GetLineTileIds(Trajectory, ZoomLevel, Dilation)
+                : TrajectoryTileProvider.GetBoundingBoxTileIds(Trajectory, ZoomLevel, Dilation);
+            TilesLoaded = false;
             NeedsUpdateTrajectory = true;
         }
 
