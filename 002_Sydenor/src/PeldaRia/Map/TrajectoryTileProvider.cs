@@ -186,6 +186,11 @@ namespace PeldaRia.Map
                 }
             }
             
+            left -= dilation;
+            right += dilation;
+            top -= dilation;
+            bottom += dilation;
+
             // Both bounds are inclusive, so a width difference of n covers n + 1 tiles.
             for (int x = left; x <= right; x++)
             {
