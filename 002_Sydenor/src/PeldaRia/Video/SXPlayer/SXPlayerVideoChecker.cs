@@ -182,10 +182,12 @@ namespace PeldaRia.Video.SXPlayer
             Log.Info(line);
         }
 
+        private static readonly unsafe av_log_set_callback_callback LogCallbackDelegate = new av_log_set_callback_callback(logCallback);
+
         private static unsafe void SetupLogging()
         {
             ffmpeg.av_log_set_level(ffmpeg.AV_LOG_QUIET);
-            ffmpeg.av_log_set_callback(new av_log_set_callback_callback(logCallback));
+            ffmpeg.av_log_set_callback(LogCallbackDelegate);
         }
     }
 }
