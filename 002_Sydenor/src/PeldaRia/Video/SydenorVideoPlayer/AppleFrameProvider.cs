@@ -201,6 +201,7 @@ namespace PeldaRia.Video.SydenorVideoPlayer
                 // seek.
                 isWaitingForTexture = false;   
                 targetFrame = lastTargetFrame;
+                FirstFrameRecieved = true;
 
                 return true;
             }
