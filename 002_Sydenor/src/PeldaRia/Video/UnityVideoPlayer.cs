@@ -264,7 +264,7 @@ namespace PeldaRia.Video
 			if (seeking)
 			{
 				if (force)
-					forceSeekFrame = frame;
+					forceSeekFrame = IntendedRear ? frame - StreamFrameCount : frame;
 				return false;
 			}
 			
@@ -506,6 +506,7 @@ namespace PeldaRia.Video
 			// A queued forced seek runs at once and the player stays in seeking state.
 			if (forceSeekFrame >= 0)
 			{
+				lastSeek = DateTime.MinValue;
 				Seek(forceSeekFrame);
 				forceSeekFrame = -1;
 				return;
