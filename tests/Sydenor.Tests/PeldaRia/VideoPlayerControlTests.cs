@@ -73,6 +73,20 @@ namespace Sydenor.Tests.PeldaRia
         }
 
         [Fact]
+        public void VideoInSyncWithAFrameOffsetKeepsTheRidersSpeed()
+        {
+            // The video file starts 60 frames later than the ride file; the player shows the target frame.
+            var rider = new Rider { LapDistance = 500, RouteDistance = 500, Speed = 10 };
+            var player = new Player { CurrentFrame = 1498 + 60 };
+            var control = Control(rider, player);
+            control.VideoFrameOffset = 60;
+
+            control.UpdateVideoPlaybackSpeed();
+            Assert.Null(player.SeekedTo);
+            Assert.Equal(1f, player.PlaybackSpeed, 1);
+        }
+
+        [Fact]
         public void ArRouteMapsFramesToPathDistanceBothWaysAndClampsAtItsEnds()
         {
             // Steps of 1, 3 and 0 m between the four camera positions.

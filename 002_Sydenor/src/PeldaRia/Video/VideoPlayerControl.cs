@@ -344,7 +344,7 @@ namespace PeldaRia.Video
 
 			// Half the frame gap is made up per second, e.g. 30 frames behind at 30 fps adds 0.5
 			// to the speed before clamping to 0 to 3.
-			float playbackSpeedCorrection = (videoFrameTarget - (VideoPlayer.CurrentFrame - VideoFrameOffset)) / 2;
+			float playbackSpeedCorrection = (videoFrameTarget - VideoPlayer.CurrentFrame) / 2;
 			playbackSpeed += playbackSpeedCorrection / VideoPlayer.FrameRate;
 			playbackSpeed = Mathf.Clamp(playbackSpeed, 0, MaxPlaybackSpeed);
 
