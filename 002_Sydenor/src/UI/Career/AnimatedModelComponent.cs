@@ -17,8 +17,9 @@ namespace Sydenor.UI.Career
         public void Play(int index)
         {
             if (animationNames == null
-                || index < 0 || animationNames.Length <= index || animationNames[index] == null
-                || string.IsNullOrWhiteSpace(animationNames[index]))
+                || index < 0 || index + indexOffset < 0 || animationNames.Length <= index + indexOffset
+                || animationNames[index + indexOffset] == null
+                || string.IsNullOrWhiteSpace(animationNames[index + indexOffset]))
                 return;
 
             // The offset shifts both the state name and the controller clip index, so both arrays
