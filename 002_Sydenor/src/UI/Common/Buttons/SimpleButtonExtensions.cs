@@ -71,8 +71,11 @@ namespace Sydenor.UI.Common.Buttons
             {
                 comp = button.AddComponent<SimpleButtonHoldDownExtension>();
             }
-            // Without create on a button lacking the component, comp is null and this line throws.
-            comp.Action = action;
+            // Without create on a button lacking the component, comp is null and no action is set.
+            if (comp)
+            {
+                comp.Action = action;
+            }
 
             return comp;
         }
