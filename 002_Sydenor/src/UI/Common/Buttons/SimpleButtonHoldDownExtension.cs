@@ -112,6 +112,7 @@ namespace Sydenor.UI.Common.Buttons
         public void OnDeselect(BaseEventData eventData)
         {
             this.selected = false;
+            this.ReleaseHold();
         }
     }
 }
