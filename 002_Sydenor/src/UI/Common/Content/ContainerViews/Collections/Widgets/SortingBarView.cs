@@ -91,6 +91,7 @@ namespace Sydenor.UI.Common.Content.ContainerViews.Collections.Widgets {
         private void SortSet(SortSettings sort) {
             this.sort = sort;
             this.SortingButton.Text = sort.IsDefault ? I18n.Get("SortButton") : I18n.Get("SortButton") + ": " + SortSettingsOptions.GetSortKeyText(sort.SortKey);
+            NeedsLayoutChildren = true;
 
             OnSortApply?.Invoke(sort);
         }
