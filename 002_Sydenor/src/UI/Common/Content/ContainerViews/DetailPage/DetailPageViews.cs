@@ -260,12 +260,16 @@ namespace Sydenor.UI.Common.Content.ContainerViews.DetailPage
             // defaults a 300-unit main box gives 464 + 48 = 512, and a 600-unit box gives 648.
             Height = Mathf.Max(MinHeight, mainBoxHeight) + BottomMargin;
             // A short main box is centred vertically in the space above the bottom margin; a box
-            // taller than MinHeight stays at its default top position.
+            // taller than MinHeight is placed at the top.
             if (mainBox.Height < MinHeight)
             {
                 // With defaults and a 300-unit box, Height is 512 and the centre is (512 - 48) *
                 // 0.5 = 232.
                 mainBox.CenterY = (Height - BottomMargin) * 0.5f;
+            }
+            else
+            {
+                mainBox.Top = 0f;
             }
         }
 
