@@ -139,8 +139,8 @@ namespace Sydenor.UI.Common.Content.ContainerViews.DetailPage
             var topRow = nodes[0];
             var topRight = topRow[topRow.Count - 1];
             var bottomLeft = nodes[nodes.Count - 1][0];
-            // Bottom-right is the first node, not the last one of the grid.
-            var bottomRight = nodes[0][0];
+            // Bottom-right is the last node of the grid.
+            var bottomRight = nodes[nodes.Count - 1][nodes[nodes.Count - 1].Count - 1];
 
             return new(topLeft, topRight, bottomLeft, bottomRight, null, null, null, null, @default);
         }
@@ -167,7 +167,7 @@ namespace Sydenor.UI.Common.Content.ContainerViews.DetailPage
                         nodes[y][x].Right(nodes[y][x + 1]);
 
                     if (y > 0)
-                        nodes[y][x].Up(nodes[y - 1][x]);
+                        nodes[y][x].Up(nodes[y - 1][Mathf.Min(x, nodes[y - 1].Count - 1)]);
                     else
                         nodes[y][x].Up(surroundings.TopRect);
 
