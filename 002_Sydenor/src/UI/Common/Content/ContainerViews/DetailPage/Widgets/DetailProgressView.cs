@@ -70,8 +70,7 @@ namespace Sydenor.UI.Common.Content.ContainerViews.DetailPage.Widgets
         /// </summary>
         public void SetProgress(int total, int completed)
         {
-            // Throws when completed exceeds total; total 0 with completed 0 still reaches the
-            // division.
+            // Throws when completed exceeds total; total 0 with completed 0 shows an empty bar.
             if (completed > total)
             {
                 throw new ArgumentOutOfRangeException("completed");
@@ -79,7 +78,7 @@ namespace Sydenor.UI.Common.Content.ContainerViews.DetailPage.Widgets
 
             Icon.Active = true;
             // The bar is given a 0–1 fraction, e.g. 3 of 12 gives 0.25.
-            ProgressBarView.Set((float)completed / total);
+            ProgressBarView.Set(total == 0 ? 0f : (float)completed / total);
 
             SetLabels(total, completed);
         }
