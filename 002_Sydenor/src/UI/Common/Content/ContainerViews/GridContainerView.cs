@@ -111,8 +111,7 @@ namespace Sydenor.UI.Common.Content.ContainerViews
 
             UpdateTileSize(container.PresentationStyle);
             SetTitles(container.MetaData.Title, container.MetaData.Description);
-            // With no app action the info button is left as it is, so an earlier button keeps its
-            // old handler.
+            // With no app action an earlier info button is removed.
             SetInfoButton(container.RemoteAppAction);
         }
 
@@ -120,6 +119,13 @@ namespace Sydenor.UI.Common.Content.ContainerViews
         {
             if (appAction == null)
             {
+                if (infoButton != null)
+                {
+                    infoButton.OnClick.RemoveAllListeners();
+                    Destroy(infoButton.gameObject);
+                    infoButton = null;
+                    NeedsLayoutChildren = true;
+                }
                 return;
             }
 
@@ -160,8 +166,8 @@ namespace Sydenor.UI.Common.Content.ContainerViews
                 recycling.ClearIsNeeded = true;
             }
 
-            ITileContainer lastContainer = CurrentDataContainers.FirstOrDefault();
-            // Only the first tile's recommendation id is kept; it switches load-more to token
+            ITileContainer lastContainer = CurrentDataContainers.LastOrDefault();
+            // Only the last tile's recommendation id is kept; it switches load-more to token
             // paging.
             recommendationId = lastContainer is { ViewModel: { RecommendationId: var id } } ? id : null;
             
