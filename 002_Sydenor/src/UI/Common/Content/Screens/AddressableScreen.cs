@@ -85,11 +85,11 @@ namespace Sydenor.UI.Common.Content.Screens
         }
 
         /// <summary>
-        /// Reloads without the screen's token, so an address change does not cancel this load.
+        /// Reloads with the screen's token, so an address change cancels this load.
         /// </summary>
         protected void ReloadContainers()
         {
-            controller.LoadData();
+            controller.LoadData(cancellationTokenSource.Token);
         }
 
         private void Set(IContentContainer container)
