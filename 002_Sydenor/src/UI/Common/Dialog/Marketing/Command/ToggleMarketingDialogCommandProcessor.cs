@@ -58,7 +58,7 @@ namespace Sydenor.UI.Common.Dialog.Marketing.Command
 
         private void HideMarketingDialog(HideMarketingDialogCommand hideDialogCommand)
         {
-            commandDispatcher.Dispatch(new HideDialogCommand(hideDialogCommand.Dialog));
+            commandDispatcher.Dispatch(new HideDialogCommand(hideDialogCommand.Dialog, () => hideDialogCommand.Completed?.Invoke()));
         }
     }
 }
