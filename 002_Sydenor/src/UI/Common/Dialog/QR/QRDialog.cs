@@ -96,9 +96,9 @@ namespace Sydenor.UI.Common.Dialog.QR
             }
             
             float imageWidth = Width - Insets.leftRight;
-            // Width 960 with zero insets gives a 960 by 720 box (3:4 ratio) that the image is
-            // trimmed into.
-            imageView.TrimSize(imageWidth, imageWidth * 3f /4f, true);
+            // Width 960 with zero insets gives a 960 by 720 box (3:4 ratio), its height capped by
+            // maxHeight, that the image is trimmed into.
+            imageView.TrimSize(imageWidth, Mathf.Min(imageWidth * 3f /4f, maxHeight), true);
             Height += imageView.Height + VerticalSpacing;
         }
 
