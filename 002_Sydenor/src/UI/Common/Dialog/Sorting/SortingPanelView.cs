@@ -227,14 +227,21 @@ namespace Sydenor.UI.Common.Dialog.Sorting
             closeNode.Down(orderToggleBarNode);
 
             // The vertical chain goes close, toggle bar, each sort key button in order, then
-            // cancel. Save and cancel both link up to the last button.
-            orderToggleBarNode.Up(closeNode).Down(nodes.First());
-            nodes.First().Up(orderToggleBarNode).Down(nodes[1]);
-            for (int i = 1; i < nodes.Count - 1; i++)
+            // cancel. Save and cancel both link up to the last button, or to the toggle bar when
+            // there are no buttons.
+            if (nodes.Count == 0)
             {
-                nodes[i].Up(nodes[i - 1]).Down(nodes[i + 1]);
+                orderToggleBarNode.Up(closeNode).Down(cancelButtonNode);
+                saveButtonNode.Up(orderToggleBarNode);
+                cancelButtonNode.Up(orderToggleBarNode);
+                return;
             }
-            nodes.Last().Up(nodes[nodes.Count - 2]).Down(cancelButtonNode);
+            orderToggleBarNode.Up(closeNode).Down(nodes.First());
+            for (int i = 0; i < nodes.Count - 1; i++)
+            {
+                nodes[i].Up(i > 0 ? nodes[i - 1] : orderToggleBarNode).Down(nodes[i + 1]);
+            }
+            nodes.Last().Up(nodes.Count > 1 ? nodes[nodes.Count - 2] : orderToggleBarNode).Down(cancelButtonNode);
 
             saveButtonNode.Up(nodes.Last());
             cancelButtonNode.Up(nodes.Last());
