@@ -381,7 +381,7 @@ namespace Sydenor.UI.Common.Formatting
                 }
                 else
                 {
-                    qualityList.Add("RouteDetailTableNoVideoLabel");
+                    qualityList.Add(I18n.Get("RouteDetailTableNoVideoLabel"));
                 }
 
                 // Entries are joined with ", ". One entry gives no separator, and an empty list
