@@ -62,7 +62,7 @@ namespace Sydenor.UI.Common.Navigation
         {
             // The sign keeps corners with zero radius at zero while the others grow by half the
             // border width.
-            var k = new Vector4(Mathf.Sign(cornerRadius.x), Mathf.Sign(cornerRadius.y), Mathf.Sign(cornerRadius.z), Mathf.Sign(cornerRadius.w));
+            var k = new Vector4(System.Math.Sign(cornerRadius.x), System.Math.Sign(cornerRadius.y), System.Math.Sign(cornerRadius.z), System.Math.Sign(cornerRadius.w));
 
             return UIUtils.CreateSprite(cornerRadius + k * borderWidth / 2, CreateTexture2D, borderWidth);
         }
