@@ -557,7 +557,7 @@ namespace Sydenor.UI.Common.Navigation
             // control.
             bool changed = selected != selectedGameObject;
             // refresh node on each restoration
-            if (changed || position != lastPosition || GetTargetSize(currentContainer) != currentContainer.Size)
+            if (changed || position != lastPosition || (currentContainer != null && GetTargetSize(currentContainer) != currentContainer.Size))
             {
                 lastPosition                 = position;
                 selectedGameObject = selected;
@@ -666,7 +666,7 @@ namespace Sydenor.UI.Common.Navigation
         {
             // Uses Default unless a selection exists. Resetting lastPosition to negative infinity
             // forces the next HandleSelectedChanged to refresh.
-            GameObject go = Default.Rect.gameObject;
+            GameObject go = Default != null ? Default.Rect.gameObject : null;
             if (Selected != null && Selected.Rect.gameObject != null)
             {
                 go = Selected.Rect.gameObject;
