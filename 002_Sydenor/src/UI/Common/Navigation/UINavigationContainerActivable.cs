@@ -135,7 +135,7 @@ namespace Sydenor.UI.Common.Navigation
                     configTypesBackup = currentNode.DirectedNavigation.Types;
 
                     // Legacy nodes are disabled as well so legacy navigation also stops moving
-                    // focus. They are not re-enabled when keys mode ends.
+                    // focus. They are re-enabled when keys mode ends.
                     if (currentNode.Legacy)
                         currentNode.Enable = false;
 
@@ -146,7 +146,11 @@ namespace Sydenor.UI.Common.Navigation
                     // Restoring only a saved backup keeps a deactivate call without a prior
                     // activate from overwriting the config with null.
                     if (configTypesBackup != null)
+                    {
                         currentNode.DirectedNavigation.Types = configTypesBackup;
+                        if (currentNode.Legacy)
+                            currentNode.Enable = true;
+                    }
 
                     configTypesBackup = null;
                 }
