@@ -39,6 +39,7 @@ namespace Sydenor.UI.Common.Progress
                     return;
 
                 progressBar.Value = Mathf.Clamp01(value);
+                NeedsLayoutChildren = true;
             }
         }
         
