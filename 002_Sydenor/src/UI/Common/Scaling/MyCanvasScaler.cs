@@ -98,6 +98,8 @@ namespace Sydenor.UI.Common.Scaling
                 lastKnownResolution = Platform.ScreenResolution;
                 UpdateScalingSettings();
             }
+
+            Handle();
         }
 
         private static readonly NLog.ILogger Log = SydenorLogger.GetLogger();
