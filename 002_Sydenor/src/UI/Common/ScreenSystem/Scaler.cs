@@ -85,6 +85,7 @@ namespace Sydenor.UI.Common.ScreenSystem
         {
             scaler.uiScaleMode = scaling.ScaleMode;
             scaler.screenMatchMode = scaling.ScreenMatchMode;
+            scaler.matchWidthOrHeight = scaling.MatchWidthOrHeight;
             scaler.referenceResolution = scaling.ReferenceResolution;
         }
 
