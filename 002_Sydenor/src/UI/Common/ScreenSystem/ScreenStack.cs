@@ -363,15 +363,15 @@ namespace Sydenor.UI.Common.ScreenSystem
 
         /// <summary>
         /// Runs after every change. It drops destroyed screens, whose Unity null check is true, and
-        /// then recomputes address, order, visibility, scaling and navigation.
+        /// then recomputes order, address, visibility, scaling and navigation.
         /// </summary>
         private void ScreenStackModified(bool pushedNewScreen)
         {
-            Stack.RemoveAll(s => s == null);
-
-            CurrentAddress = TopScreen is IAddressableScreen addressable ? addressable.Address : null;
+            Stack.RemoveAll(s => s == null || (s is UnityEngine.Object unityObject && unityObject == null));
 
             SetScreenOrder();
+
+            CurrentAddress = TopScreen is IAddressableScreen addressable ? addressable.Address : null;
 
             // Walks from the top down. A screen stays visible only while every screen above it is
             // an overlay; KeepActive screens stay active regardless.
