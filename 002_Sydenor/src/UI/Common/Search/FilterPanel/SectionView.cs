@@ -61,7 +61,7 @@ namespace Sydenor.UI.Common.Search.FilterPanel
             }
             else if (!items.Contains(header))
             {
-                items.Add(header);
+                items.Insert(0, header);
             }
             NeedsLayoutChildren = true;
         }
@@ -134,9 +134,9 @@ namespace Sydenor.UI.Common.Search.FilterPanel
                                            null);
                 section.Navigation(navigation, neighbour, panel, last && i == navBoxes.Count - 1);
             }
-            // Header down targets the first child box, which may be null when the first section
-            // has nothing to focus.
-            headerNode?.Up(neighbours.Top).Down(childNavigableItems.FirstOrDefault()?.Top ?? neighbours.Bottom);
+            // Header down targets the first focusable child box, or the outer bottom when there
+            // is none.
+            headerNode?.Up(neighbours.Top).Down(navBoxes.FirstOrDefault()?.Top ?? neighbours.Bottom);
         }
 
         public Action NeedsNavigationUpdate { get; set; }
