@@ -117,7 +117,7 @@ namespace Sydenor.UI.Common.Search {
             // Update reports the cleared text immediately.
             lastUpdate = DateTime.Now - DelayedUpdate; // so the search apply happens instantly
             InputField.Text = string.Empty;
-            ClearButton.Hidden = true;
+            ClearButton.Active = false;
         }
 
         public void Clear() {
