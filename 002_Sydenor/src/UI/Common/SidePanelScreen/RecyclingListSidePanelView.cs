@@ -293,9 +293,9 @@ namespace Sydenor.UI.Common.SidePanelScreen
                 top = item.Bottom;
             }
                 
-            // Content height ends at the last visible item, so it grows as later rows become
-            // visible.
-            scrollView.Content.Height = top;
+            // Content height spans every item, using measured heights where known and the data
+            // source's maximum height elsewhere.
+            scrollView.Content.Height = Mathf.Max(top, TopByIndex(recycling.TotalItemCount));
 
             loadingView.Position = scrollView.Position;
             loadingView.Size = scrollView.Size;
