@@ -238,12 +238,12 @@ namespace Sydenor.UI.Common
                 closeButton.Right = Width - 40;
             }
 
-            // In portrait the action button takes the same top-right spot as the close button, so
-            // they overlap when both are visible.
+            // In portrait the action button takes the top-right spot, moving left of the close
+            // button when both are visible.
             if (actionButton.Active)
             {
                 actionButton.Top = 40;
-                actionButton.Right = Width - 40;
+                actionButton.Right = closeButton.Active ? closeButton.Left - 40 : Width - 40;
             }
 
             Label.TrimSize(Width - 80);
