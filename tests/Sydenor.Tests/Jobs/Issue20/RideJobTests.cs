@@ -4,7 +4,10 @@ using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
+using Sydenor.Backend.Activity;
+using Sydenor.Backend.Training;
 using Sydenor.Tests.Support;
+using Sydenor.UI.Common.Training;
 using Xunit;
 
 namespace Sydenor.Tests.Jobs.Issue20
@@ -230,6 +233,26 @@ namespace Sydenor.Tests.Jobs.Issue20
 
             Assert.Equal(new[] { "Bridge", "End" }, splits.Select(s => s.Name));
             Assert.True(splits.Last().IsFinish);
+        }
+
+        [Fact]
+        public void The_backup_forced_at_the_finish_line_saves_the_ride_while_a_periodic_backup_is_still_saving()
+        {
+            InProcessApp.Run(() =>
+            {
+                // A minute into the ride; the periodic save does not end (a slow disk), the forced one must still start.
+                var saves = 0;
+                var activities = Fake<IActivityManager>.Of((name, _) => name == nameof(IActivityManager.SaveAsync) && ++saves > 0 ? new TaskCompletionSource().Task : null);
+                var training = Fake<ITraining>.Of((name, _) => name switch { "get_Time" or "get_TotalTime" => 60.0, "get_InProgress" => true, _ => null });
+                using var ioc = new TestIoC(activities, Fake<ITrainingActivityFactory>.Of());
+                var backup = new UnityEngine.GameObject("backup").AddComponent<ActivityBackupController>();
+                backup.StartMonitoring(training);
+
+                UnityEngine.Player.RunFrame();
+                Assert.Equal(1, saves);
+                backup.ForceBackup(training);
+                Assert.Equal(2, saves);
+            });
         }
     }
 }

@@ -60,9 +60,9 @@ namespace Sydenor.UI.Common.Training
                 return;
             }
             
-            // Cancels a running save, but backupCancellationToken is cleared only in the
-            // continuation, so while it is still set Backup returns without saving.
+            // Cancels a running save and clears its token so Backup starts a new save right away.
             backupCancellationToken?.Cancel();
+            backupCancellationToken = null;
             // double.MaxValue passes the due-time check, so the save does not wait for the next
             // step.
             Backup(double.MaxValue, targetTraining);
@@ -84,13 +84,17 @@ namespace Sydenor.UI.Common.Training
                 nextBackupTimeInSeconds = targetTraining.Time + ActivityBackUpTimeStepInSeconds;
 
                 var activity = trainingActivityFactory.CreateActivity(targetTraining);
-                backupCancellationToken = new CancellationTokenSource();
+                var cts = new CancellationTokenSource();
+                backupCancellationToken = cts;
                 // The continuation runs on the Unity synchronization context, so the token is
                 // cleared on the main thread that reads it in Backup.
-                activityManager.SaveAsync(activity, backupCancellationToken.Token).ContinueWith((resultedTask) =>
+                activityManager.SaveAsync(activity, cts.Token).ContinueWith((resultedTask) =>
                 {
-                    backupCancellationToken?.Dispose();
-                    backupCancellationToken = null;
+                    cts.Dispose();
+                    if (backupCancellationToken == cts)
+                    {
+                        backupCancellationToken = null;
+                    }
 
                     if (resultedTask.IsFaulted)
                     {
