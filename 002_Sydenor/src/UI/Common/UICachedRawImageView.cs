@@ -305,7 +305,10 @@ namespace Sydenor.UI.Common
             {
                 if (texture.isReadable)
                 {
-                    texture = ApplyBlur(texture);
+                    var blurredTexture = ApplyBlur(texture);
+                    if (blurredTexture != texture)
+                        Destroy(texture);
+                    texture = blurredTexture;
                 }
                 else
                 {
