@@ -144,7 +144,7 @@ namespace Sydenor.UI.Common {
                 sliderLower.HandleSlideArea.Left = sliderUpper.HandleSlideArea.Left = HandleLower.Width;
             } else {
                 sliderLower.HandleSlideArea.Height = sliderUpper.HandleSlideArea.Height = Height - HandleLower.Height - HandleUpper.Height;
-                sliderLower.HandleSlideArea.Top = HandleLower.Height;
+                sliderLower.HandleSlideArea.Top = sliderUpper.HandleSlideArea.Top = HandleLower.Height;
             }
 
             // With the default inset of -1 and size 200x40, the background is 160 long.
