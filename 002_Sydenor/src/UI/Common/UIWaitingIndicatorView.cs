@@ -79,7 +79,7 @@ namespace Sydenor.UI.Common {
             isStarted = true;
 
             if (!Hidden) {
-                Show(cancelAction);
+                transform.SetAsLastSibling();
             }
         }
 
