@@ -220,9 +220,9 @@ namespace Sydenor.UI.Common.Views
             reset.Left(action).Down(action);
             action?.Right(reset).Up(reset);
 
-            // The tuple is returned as (action, reset), in the opposite order to the declared
+            // The tuple is returned as (reset, action), in the same order as the declared
             // names (reset, action).
-            return (action, reset);
+            return (reset, action);
         }
 
         protected Node GetCloseNode(UINavigation navigation)

@@ -144,7 +144,7 @@ namespace Sydenor.UI.Common.Search.FilterPanel
       }
 
       actionNode
-        .Up(Content.RectTransform).Right(resetNode)
+        ?.Up(Content.RectTransform).Right(resetNode)
         .Down(closeNode);
       resetNode?.Up(Content.RectTransform).Left(actionNode).Down(closeNode);
       // Up from close wraps around to the bottom buttons, and down from them returns to close,
