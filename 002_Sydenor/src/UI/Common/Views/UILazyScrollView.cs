@@ -236,6 +236,7 @@ namespace Sydenor.UI.Common.Views
             // Starts one spacing above the top margin so that the first row lands exactly at
             // Margins.top after Spacing is added back below.
             var offset = Margins.top - spacing;
+            var heightSet = false;
             // Walks existing rows and keeps creating new ones while more are needed; stops as soon
             // as a layout pass is pending, or when CreateItem returns null, which ends lazy
             // loading for this pass.
@@ -258,12 +259,16 @@ namespace Sydenor.UI.Common.Views
                 {
                     offset = item.Bottom;
                     Content.Height = offset;
+                    heightSet = true;
                 }
             }
 
-            // Applied after every pass, including the early stop, so the bottom margin is only
-            // correct when the loop has set Content.Height first.
-            Content.Height += Margins.bottom;
+            // Applied only after a pass in which the loop has set Content.Height, so the bottom
+            // margin is added once.
+            if (heightSet)
+            {
+                Content.Height += Margins.bottom;
+            }
         }
 
         /// <summary>
