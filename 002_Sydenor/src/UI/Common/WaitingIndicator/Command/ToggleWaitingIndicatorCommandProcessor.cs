@@ -18,6 +18,8 @@ namespace Sydenor.UI.Common.WaitingIndicator.Command
 
 		private UIWaitingIndicatorView waitingIndicator;
 
+		private BaseScreen indicatorScreen;
+
 		public override void Process(BaseWaitingIndicatorCommand command)
 		{
 			if (!IsSupported(command))
@@ -65,6 +67,7 @@ namespace Sydenor.UI.Common.WaitingIndicator.Command
                 // Screen navigation is turned off while the indicator is up, so controller input
                 // cannot reach the screen underneath.
                 UINavigationToggler.TryDisableScreenNavigation(screen);
+                indicatorScreen = screen;
                 waitingIndicator = UIRect.Create<UIWaitingIndicatorView>();
 
                 waitingIndicator.SetTarget(screen);
@@ -86,7 +89,8 @@ namespace Sydenor.UI.Common.WaitingIndicator.Command
         /// </summary>
         private void ProcessHideCommand(IScreen topScreen)
         {
-            if (topScreen is BaseScreen screen)
+            IScreen target = indicatorScreen != null ? indicatorScreen : topScreen;
+            if (target is BaseScreen screen)
             {
                 UINavigationToggler.TryEnableScreenNavigation(screen);
             }
@@ -96,6 +100,7 @@ namespace Sydenor.UI.Common.WaitingIndicator.Command
                 Object.Destroy(waitingIndicator.gameObject);
             }
             waitingIndicator = null;
+            indicatorScreen = null;
         }
 
         /// <summary>
