@@ -79,10 +79,11 @@ namespace Sydenor.UI.ContentMenu
 
             navigation.Default = topBorderLeft;
 
-            // Uses the panel's first list node when the panel reports no border. First() throws if
-            // the panel's list is null or empty.
-            var topBorder = topBorderRight ?? rightList.First();
-            ContentMenuView.Navigation(navigation, topBorder, rightList.First(), rightList);
+            // Uses the panel's first list node when the panel reports no border. That node is null
+            // if the panel's list is null or empty.
+            var rightFirst = rightList?.FirstOrDefault();
+            var topBorder = topBorderRight ?? rightFirst;
+            ContentMenuView.Navigation(navigation, topBorder, rightFirst, rightList);
             ExtendedPanelView.Navigation(navigation, topBorderLeft, leftList.First());
 
             navigation.UpdateTopology();
