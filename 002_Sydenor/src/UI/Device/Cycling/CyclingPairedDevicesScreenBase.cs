@@ -249,8 +249,8 @@ namespace Sydenor.UI.Device.Cycling
         }
         
         /// <summary>
-        /// Close runs when it is not a first ride or training is in progress, but StartFirstRide is
-        /// called in every case.
+        /// Close runs when it is not a first ride or training is in progress; StartFirstRide is
+        /// called only when no training is in progress.
         /// </summary>
         protected void StartRide()
         {
@@ -258,7 +258,10 @@ namespace Sydenor.UI.Device.Cycling
             {
                 Close();
             }
-            Controller.StartFirstRide();
+            if (!Controller.IsTrainingInProgress())
+            {
+                Controller.StartFirstRide();
+            }
         }
 
         protected override void LayoutChildren()
