@@ -143,6 +143,7 @@ namespace Sydenor.UI.Device
             else
             {
                 headlineLabel.TrimSize();
+                messageLabel.TrimSize();
                 connectedLabel.TrimSize();
 
                 headlineLabel.CenterX = Width / 2f;
