@@ -239,6 +239,8 @@ namespace Sydenor.UI.Friend.Dialogs
             FriendOnlineState onlineState, UserGender gender, int age, string countryCode)
         {
             routeBackground.Active = false;
+            tags.ForEach(x => x.gameObject.Destroy());
+            tags.Clear();
 
             avatarImage.Url = avatarUrl;
             avatarBackground.Url = avatarUrl;
@@ -259,8 +261,9 @@ namespace Sydenor.UI.Friend.Dialogs
             actionButton.Text = string.Format(onlineState.GetActionButtonText(), userName);
 
             var countryFormatter = new FriendFormatter(countryCode);
-            // Builds a new value view on every call, and the view from an earlier call is not
-            // removed.
+            // Builds a new value view on every call, and the view from an earlier call is
+            // destroyed first.
+            countryValueRect.gameObject.Destroy();
             countryValueRect = countryFormatter.CountryCode.CreateValueView(scrollView.Content.transform,
                 LabelStyles.Text32ExtraBold, Colors.Design3.Text.Default);
 
@@ -280,7 +283,7 @@ namespace Sydenor.UI.Friend.Dialogs
             actionButton.Icon = Resources.Load<Sprite>(ActionButtonWatchIconPath);
             actionButton.Image.Active = true;
             // The watch button is clickable only when the event is watchable. The route overload
-            // never sets Interactable, so it keeps whatever value it had before.
+            // makes it clickable again.
             actionButton.Interactable = eventDetail.IsWatchable;
 
             routeImage.Url = eventDetail.ImageUrl;
@@ -298,8 +301,8 @@ namespace Sydenor.UI.Friend.Dialogs
                 text: EventTypeTag(eventDetail.Type),
                 backgroundColor: Colors.Design3.NonContextual.DarkInkBlue.Default);
 
-            // Tags are added to a list that is never cleared. If Set is called again with an
-            // event, new tag views stack up next to the old ones.
+            // Tags from an earlier call are destroyed in the base Set, so new tag views don't
+            // stack up next to the old ones.
             if (eventDetail.IsOfficial)
             {
                 AddTag(routeImage.transform, "officialTag",
@@ -332,6 +335,7 @@ namespace Sydenor.UI.Friend.Dialogs
 
             actionButton.Icon = Resources.Load<Sprite>(ActionButtonRideIconPath);
             actionButton.Image.Active = true;
+            actionButton.Interactable = true;
 
             routeImage.Url = routeOverview.Thumbnails.Medium.ToString();
 
@@ -341,6 +345,7 @@ namespace Sydenor.UI.Friend.Dialogs
                 routeOverview.AscendedMeters);
 
             nameLabel.Text = routeOverview.Name;
+            infoLabel.Active = false;
 
             var formatter = new RouteTileFormatter(new RouteTileViewModel(routeOverview));
             ClearAttributes();
