@@ -65,6 +65,7 @@ namespace Sydenor.UI.Friend.Dialogs
             // friend has loaded.
             this.friendFirebaseUid = friendFirebaseUid;
             FriendOnlineStateData onlineState = friendData.OnlineState;
+            this.eventId = null;
 
             switch (onlineState.State)
             {
@@ -84,8 +85,8 @@ namespace Sydenor.UI.Friend.Dialogs
                     view.Set(friendData.UserName, friendData.AvatarUrl, friendData.CareerLevel.BadgeUrl, onlineState.State, friendData.Gender, friendData.Age, friendData.CountryCode, routeDetail.RouteOverview);
                     break;
                 case FriendOnlineState.InEvent:
-                    // eventId is not reset in the other branches. An earlier event id therefore
-                    // keeps the action in "watch" mode after the friend leaves the event.
+                    // eventId is cleared before the switch, so the action returns to "join" mode
+                    // after the friend leaves the event.
                     this.eventId = onlineState.EventId;
 
                     if (this.eventId.IsNullOrEmpty())
