@@ -196,9 +196,9 @@ namespace Sydenor.UI.GlobalChallenge.Dialogs
                 entries[i].Left = titleLabel.Left;
                 entries[i].Width = CommonWidth;
                 entries[i].SetPrefferedHeight();
-                // Every entry is spaced by its own height but multiplied by its index. Entries of
-                // different heights could therefore overlap or leave gaps.
-                entries[i].Top = titleLabel.Bottom + 40 + (entries[i].Size.y + 40) * i;
+                // Each entry starts 40 units below the previous entry, or below the title for the
+                // first one.
+                entries[i].Top = (i == 0 ? titleLabel.Bottom : entries[i - 1].Bottom) + 40;
             }
             
             // Content height ends 120 units below the last entry, or below the title if there are
