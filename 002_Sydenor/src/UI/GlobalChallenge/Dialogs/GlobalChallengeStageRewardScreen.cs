@@ -66,6 +66,7 @@ namespace Sydenor.UI.GlobalChallenge.Dialogs {
         List<GlobalChallengeEntryView> virtualRewardsList = new List<GlobalChallengeEntryView>();
         List<GlobalChallengeEntryView> realRewardsList = new List<GlobalChallengeEntryView>();
         GlobalChallengeStageRewardController Controller { get; set; }
+        private int setVersion;
         /// <summary>
         /// Width shared by the description labels and reward rows, e.g. 640 on an 800-wide screen.
         /// </summary>
@@ -202,8 +203,9 @@ namespace Sydenor.UI.GlobalChallenge.Dialogs {
             if (data == null) {
                 return;
             }
+            var version = ++setVersion;
             // Final stages show a title instead of a distance and replace both description texts;
-            // regular stages keep the descriptions set in Initialize.
+            // regular stages restore the normal descriptions.
             if (data.IsFinalStage) {
                 SetAsFinalStage();
             } else {
@@ -246,6 +248,9 @@ namespace Sydenor.UI.GlobalChallenge.Dialogs {
                 // Parts are fetched one after another, so rows keep the order of
                 // data.VirtualRewards.Parts. The token here never cancels the request.
                 var part = await avatarPartsManager.GetPartAsync(data.VirtualRewards.Parts[i].Id, new CancellationToken());
+                if (version != setVersion) {
+                    return;
+                }
                 var vr = UIRect.Create<GlobalChallengeEntryView>(contentScrollView.Content.transform);
                 vr.Set(part.Title, part.Description, data.VirtualRewards.Parts[i].ImageUrl, EntryType.StageReward);
                 virtualRewardsList.Add(vr);
@@ -275,6 +280,10 @@ namespace Sydenor.UI.GlobalChallenge.Dialogs {
         private void SetAsRegularStage(GlobalChallengeStageViewModel data, UnitSystem unitSystem) {
             stageTargetLabel.Text = Units.FormatDistance(data.TargetMeters, unitSystem);
             stageTargetLabel.TrimSize();
+            virtualRewardsDescLabel.Text = I18n.Get("GlobalChallengeVirtualRewardsDescription");
+            virtualRewardsDescLabel.TrimSize(CommonWidth);
+            realRewardsDescLabel.Text = I18n.Get("GlobalChallengeRealRewardsDescription");
+            realRewardsDescLabel.TrimSize(CommonWidth);
         }
 
         /// <summary>
@@ -316,10 +325,9 @@ namespace Sydenor.UI.GlobalChallenge.Dialogs {
                 virtualRewardsList[i].Left = virtualRewardsDescLabel.Left;
                 virtualRewardsList[i].Width = CommonWidth;
                 virtualRewardsList[i].SetPrefferedHeight();
-                // Rows are spaced from the height of each row itself, which assumes all rows share
-                // one height. With a 200px row, row 2 starts 40 + 240 * 2 = 520 below the
-                // description.
-                virtualRewardsList[i].Top = virtualRewardsDescLabel.Bottom + 40 + (virtualRewardsList[i].Size.y + 40) * i;
+                // Each row starts 40px below the previous row, or 40px below the description for
+                // the first row.
+                virtualRewardsList[i].Top = i == 0 ? virtualRewardsDescLabel.Bottom + 40 : virtualRewardsList[i - 1].Bottom + 40;
             }
 
             realRewardsLabel.TrimSize(CommonWidth);
@@ -337,7 +345,7 @@ namespace Sydenor.UI.GlobalChallenge.Dialogs {
                 realRewardsList[i].Left = realRewardsDescLabel.Left;
                 realRewardsList[i].Width = CommonWidth;
                 realRewardsList[i].SetPrefferedHeight();
-                realRewardsList[i].Top = moreInfo.Bottom + 40 + (realRewardsList[i].Size.y + 40) * i;
+                realRewardsList[i].Top = i == 0 ? moreInfo.Bottom + 40 : realRewardsList[i - 1].Bottom + 40;
             }
             // Content height ends 120px below the last visible element so the bottom can be
             // scrolled clear.
