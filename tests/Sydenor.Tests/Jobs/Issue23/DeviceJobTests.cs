@@ -65,7 +65,12 @@ namespace Sydenor.Tests.Jobs.Issue23
             Environment.SetEnvironmentVariable("SYDENOR_BLUETOOTH", "off");
             try
             {
-                var lines = player.Run(TimeSpan.FromSeconds(120), LogIn.Concat(ToHeartRateScan).Concat(new[] { "show", "quit" }).ToArray());
+                // The startup's connect buttons are off while both adapters are; the scan is reached from the status bar.
+                var lines = player.Run(TimeSpan.FromSeconds(120), LogIn.Concat(new[]
+                {
+                    "wait 4", "click CloseButton", "wait 2", "click closeTutorialButton", "click Devices/Background", "wait 2",
+                    "click heartRateSourceView/ChangeButton", "wait 2", "show", "quit",
+                }).ToArray());
 
                 var scan = Shown(lines, 0);
                 Assert.True(scan.Any(l => l.EndsWith("\"ANT+ and Bluetooth are turned off. Turn them on to connect your devices.\"")) && !scan.Any(l => l.Contains("ScannedDeviceItemView")), Dump(lines));

@@ -18,6 +18,7 @@ namespace Sydenor.UI.Login.Segmentation
         private AutoscanCheckScreenBase screen;
         public bool IsAnyAdapterOn { get; private set; }
         private DeviceSetManager deviceSetManager;
+        private bool stateApplied;
 
         /// <summary>
         /// The screen counts as ready when either ANT or BLE reports On.
@@ -35,8 +36,7 @@ namespace Sydenor.UI.Login.Segmentation
         {
             base.Start();
             // Called in Start as well so the first state is set before the first Update.
-            // IsAnyAdapterOn starts false, so if adapters are off, SetState is not called and the
-            // screen keeps its initial interactable state.
+            // The first call always passes the state to the screen, even when adapters are off.
             UpdateState();
         }
 
@@ -63,9 +63,10 @@ namespace Sydenor.UI.Login.Segmentation
         {
             var adapterOn = interfaces.Any(i => deviceSetManager.DeviceAdapter.GetState(i) == DeviceAdapterState.On);
             
-            if (IsAnyAdapterOn == adapterOn)
+            if (stateApplied && IsAnyAdapterOn == adapterOn)
                 return;
 
+            stateApplied = true;
             IsAnyAdapterOn = adapterOn;
 
             screen.SetState(IsAnyAdapterOn);
