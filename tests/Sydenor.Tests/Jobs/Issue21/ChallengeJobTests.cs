@@ -71,5 +71,27 @@ namespace Sydenor.Tests.Jobs.Issue21
             Assert.Contains(server, l => l.EndsWith("bff POST /arapp-bff/challenges/ltc-alps/registration 204"));
             Assert.Contains(server, l => l.EndsWith("bff POST /arapp-bff/challenges/ch-loops/registration 204"));
         }
+    
+
+        [Fact]
+        public void A_long_term_challenge_tile_with_a_stage_without_unlock_date_shows_no_stages()
+        {
+            InProcessApp.Run(() =>
+            {
+                UnityEngine.Player.Init(AppServersProcess.NewAppDataFolder());
+                var progress = global::PeldaRia.UI.UIRect.Create<Sydenor.UI.LongTermChallenge.Tiles.Widgets.LongTermChallengeProgressView>();
+                Sydenor.Backend.LongTermChallenge.Model.LongTermChallengeStageData Stage(int? day) =>
+                    new() { Id = $"stage-{day}", UnlockDate = day == null ? null : new DateTime(2026, 1, 1).AddDays(day.Value) };
+                int Images() => progress.GetComponentsInChildren<Sydenor.UI.Common.UICachedImageView>(true).Length;
+                var bar = Images();
+
+                // A first or a middle stage without a date leaves the bar without stage markers, with no exception.
+                progress.SetStages(new() { Stage(null), Stage(5), Stage(10) });
+                progress.SetStages(new() { Stage(0), Stage(null), Stage(10) });
+                Assert.Equal(bar, Images());
+                progress.SetStages(new() { Stage(0), Stage(5), Stage(10) });
+                Assert.Equal(bar + 3, Images());
+            });
+        }
     }
 }

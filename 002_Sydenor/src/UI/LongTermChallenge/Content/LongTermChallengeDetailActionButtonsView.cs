@@ -146,7 +146,7 @@ namespace Sydenor.UI.LongTermChallenge.Content
                 }
                 stageLabel.Text = I18n.Get("LongTermChallengeNextStageTitle");
                 routeLabel.Text = stageRouteData.Name;
-                rideNowButton.Text = I18n.Get("LongTermChallengeOpensIn",
+                rideNowButton.Text = nextStage.UnlockDate == null ? string.Empty : I18n.Get("LongTermChallengeOpensIn",
                     (nextStage.UnlockDate.Value - System.DateTime.UtcNow).Abbreviate());
                 var xLargeColors = ButtonStyles.Accent.XLarge.ButtonColors;
                 // The muted yellow background marks the countdown state; border, text and icon

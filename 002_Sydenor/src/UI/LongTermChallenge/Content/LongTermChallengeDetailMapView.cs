@@ -289,9 +289,11 @@ namespace Sydenor.UI.LongTermChallenge.Content
             var nextToUnlockStage = challenge.GetNextToUnlockStage();
             if (nextToUnlockStage != null)
             {
-                // This relies on the next stage to unlock always having an unlock date. The
-                // countdown text is set once here and is not refreshed while the view stays open.
-                opensInLabel.Text = I18n.Get("LongTermChallengeOpensIn", TimeTextHelper.Abbreviate(nextToUnlockStage.UnlockDate.Value - DateTime.UtcNow));
+                // The countdown text is set once here and is not refreshed while the view stays
+                // open; it is empty for a stage without an unlock date.
+                opensInLabel.Text = nextToUnlockStage.UnlockDate == null
+                    ? string.Empty
+                    : I18n.Get("LongTermChallengeOpensIn", TimeTextHelper.Abbreviate(nextToUnlockStage.UnlockDate.Value - DateTime.UtcNow));
                 // Once the current stage is finished, the view opens on the stage that unlocks
                 // next, so the user sees the upcoming countdown.
                 if (currentSelectedStage != null && challenge.UserCompletedStage(currentSelectedStage.Id))
@@ -426,7 +428,7 @@ namespace Sydenor.UI.LongTermChallenge.Content
             opensInRouteTileLabel.Bottom = routeTile.RatingViewTop - 24;
             
             var nextToUnlockStage = challenge.GetNextToUnlockStage();
-            if (nextToUnlockStage == null)
+            if (nextToUnlockStage?.UnlockDate == null)
             {
                 opensInBackground.Active = false;
             }

@@ -175,11 +175,10 @@ namespace Sydenor.UI.LongTermChallenge.Content
 				stages.Add(stage.Id, longTermChallengeStageRewardItem);
 			}
 			nextStageToUnlock = challenge.GetNextToUnlockStage();
-			opensInLabel.Active = nextStageToUnlock != null;
-			if (nextStageToUnlock != null)
+			// A next stage without an unlock date shows no countdown.
+			opensInLabel.Active = nextStageToUnlock?.UnlockDate != null;
+			if (opensInLabel.Active)
 			{
-				// The unlock date is read with .Value, so any stage returned here must have an
-				// UnlockDate.
 				opensInLabel.Text = Sydenor.Backend.Translation.I18n.Get("LongTermChallengeOpensIn", TimeTextHelper.Abbreviate(nextStageToUnlock.UnlockDate.Value - DateTime.UtcNow));
 			}
 			NeedsLayoutChildren = true;

@@ -23,9 +23,9 @@ namespace Sydenor.UI.LongTermChallenge.Tiles.Widgets
                 return;
             }
 
-            var firstUnlock = stages.FirstOrDefault()?.UnlockDate.Value;
-            var lastUnlock = stages.LastOrDefault()?.UnlockDate.Value;
-            if (!firstUnlock.HasValue || !lastUnlock.HasValue)
+            var firstUnlock = stages.FirstOrDefault()?.UnlockDate;
+            var lastUnlock = stages.LastOrDefault()?.UnlockDate;
+            if (!firstUnlock.HasValue || !lastUnlock.HasValue || stages.Any(s => s?.UnlockDate == null))
             {
                 return;
             }
