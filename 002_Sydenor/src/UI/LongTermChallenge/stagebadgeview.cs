@@ -107,6 +107,7 @@ namespace Sydenor.UI.LongTermChallenge
                 buttonComponent.onClick.RemoveAllListeners();
                 // Without a click action the button is removed, so the badge is not clickable.
                 Destroy(buttonComponent);
+                buttonComponent = null;
             }
         }
 
