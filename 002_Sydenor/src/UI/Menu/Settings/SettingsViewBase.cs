@@ -618,6 +618,11 @@ namespace Sydenor.UI.Menu.Settings
                 GameObject.Destroy(HideNetRidesToggle.transform.parent.gameObject);
             }
 
+            if (showWorkoutInstructionsLabel != null)
+            {
+                GameObject.Destroy(showWorkoutInstructionsLabel.gameObject);
+            }
+
             if (ShowWorkoutInstructionsToggle != null)
             {
                 GameObject.Destroy(ShowWorkoutInstructionsToggle.transform.parent.gameObject);
