@@ -44,8 +44,7 @@ namespace Sydenor.UI.Quest.Content
                 LabelStyles.Text24Bold, Colors.Design3.Text.Muted, I18n.Get("questLogEmptyOrNotAvailable"));
             emptyQuestLogButton = ButtonFactory.Design3.Create(emptyQuestLogContainer.transform, "emptyQuestLogContainer", 
                 ButtonStyles.Secondary.Large, I18n.Get("questLogEmptyButton"), onClick: BackToHomePage);
-            // Hidden until SetGoals gets an empty list; nothing here hides it again once it has
-            // been shown.
+            // Hidden until SetGoals gets an empty list; a later non-empty list hides it again.
             emptyQuestLogContainer.Active = false;
         }
 
@@ -109,6 +108,7 @@ namespace Sydenor.UI.Quest.Content
                 return;
             }
             
+            emptyQuestLogContainer.Active = false;
             base.SetGoals(goals);
         }
     }
