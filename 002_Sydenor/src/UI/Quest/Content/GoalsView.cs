@@ -75,19 +75,23 @@ namespace Sydenor.UI.Quest.Content
 
         public virtual void SetGoals(List<TData> goals)
         {
-            // A null or empty list leaves the existing views untouched; views are never removed
-            // here.
+            // A null or empty list leaves the existing views untouched.
             if (IsDestroyed() || goals.IsNullOrEmpty())
             {
                 return;
             }
 
-            // Views are reused by index, so a shorter list later leaves the extra old views in
-            // place and still laid out.
+            // Views are reused by index; if the new list is shorter, extra old views are removed.
             for (var i = 0; i < goals.Count ; i++)
             {
                 var view = CreateOrGetView(i);
                 SetGoalView(view, goals[i]);
+            }
+
+            for (var i = goalViews.Count - 1; i >= goals.Count; i--)
+            {
+                Destroy(goalViews[i].gameObject);
+                goalViews.RemoveAt(i);
             }
             
             NeedsLayoutChildren = true;

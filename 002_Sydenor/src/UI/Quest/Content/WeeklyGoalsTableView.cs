@@ -61,24 +61,32 @@ namespace Sydenor.UI.Quest.Content
             if (data == null) 
                 return;
 
-            // An empty list returns early, so views from an earlier populate stay as they were.
+            // An empty list clears the views from an earlier populate.
             if (data.Goals.IsNullOrEmpty())
+            {
+                SetGoals(new List<WeeklyGoalData>());
                 return;
+            }
             
             SetGoals(data.Goals.ToList());
         }
 
         private void SetGoals(List<WeeklyGoalData> goals)
         {
-            if (IsDestroyed() || goals.IsNullOrEmpty())
+            if (IsDestroyed() || goals == null)
                 return;
 
-            // Views are reused by index and only ever added; if the new list is shorter, extra old
-            // views remain and are still laid out.
+            // Views are reused by index; if the new list is shorter, extra old views are removed.
             for (int i = 0; i < goals.Count; i++)
             {
                 var view = CreateOrGetView(i);
                 SetGoalView(view, goals[i]);
+            }
+
+            for (int i = goalViews.Count - 1; i >= goals.Count; i--)
+            {
+                UnityEngine.Object.Destroy(goalViews[i].gameObject);
+                goalViews.RemoveAt(i);
             }
             
             NeedsLayoutChildren = true;
