@@ -29,14 +29,16 @@ namespace Sydenor.UI.Route.Content
         
         public void SetData(RouteHeaderViewModel data)
         {
-            // A null model maps to -1, which matches the starting value and returns early before
-            // data is used.
+            // A null model maps to -1, the same value as no route, and is never passed on to the
+            // warning.
             var id = data?.RouteId ?? -1;
             // The warning is shown once per route change, not on every refresh with the same
             // route.
             if (routeId == id)
                 return;
             routeId = id;
+            if (data == null)
+                return;
             
             TryShowUGCWarning(data);
         }
