@@ -96,8 +96,8 @@ namespace Sydenor.UI.Route.Content.VirtualPartners
 
         public void RemoveItem(VirtualPartnerData virtualPartner)
         {
-            // If no item matches, Remove gets null and returns false, so the view is not reloaded.
-            if (Data.Remove(Data.SingleOrDefault(vp => vp.ActivityId == virtualPartner.ActivityId)))
+            // Every copy of the rider is removed; if no item matches, the view is not reloaded.
+            if (Data.RemoveAll(vp => vp.ActivityId == virtualPartner.ActivityId) > 0)
                 view.ReloadData();
         }
 
