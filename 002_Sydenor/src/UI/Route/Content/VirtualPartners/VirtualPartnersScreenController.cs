@@ -134,8 +134,8 @@ namespace Sydenor.UI.Route.Content.VirtualPartners
 
         private void LoadVirtualPartners(int page)
         {
-            // Page loads after the first pass an empty filter, not the stored search text.
-            LoadVirtualPartners(page, false, string.Empty);
+            // Page loads after the first pass the stored search text.
+            LoadVirtualPartners(page, false, filter);
         }
 
         /// <summary>
