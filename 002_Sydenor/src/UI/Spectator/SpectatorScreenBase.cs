@@ -239,8 +239,8 @@ namespace Sydenor.UI.Spectator
         
         public void ShowNoRiderDialog()
         {
-            // Only one no-rider dialog at a time; the field keeps its reference after HideDialog,
-            // so later calls return here.
+            // Only one no-rider dialog at a time; the field is cleared by HideNoRiderDialog, so
+            // calls return here only while a dialog is shown.
             if (noRiderDialog != null)
             {
                 return;
@@ -258,6 +258,7 @@ namespace Sydenor.UI.Spectator
             if (noRiderDialog != null)
             {
                 noRiderDialog.HideDialog();
+                noRiderDialog = null;
             }
         }
 
