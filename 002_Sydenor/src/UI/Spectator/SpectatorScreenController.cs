@@ -720,8 +720,8 @@ namespace Sydenor.UI.Spectator
         private int GetNearestRiderId(IRouteRider disconnectedRider)
         {
             var nearestRider = riders.Values
-                .Where(rider => rider.Id != disconnectedRider.Id && !rider.IsAtFinish)
-                .OrderBy(rider => Math.Abs(rider.RouteDistance - disconnectedRider.RouteDistance))
+                .Where(rider => rider.Id != disconnectedRider?.Id && !rider.IsAtFinish)
+                .OrderBy(rider => disconnectedRider == null ? 0 : Math.Abs(rider.RouteDistance - disconnectedRider.RouteDistance))
                 .FirstOrDefault();
             return nearestRider?.Id ?? -1;
         }
