@@ -164,9 +164,9 @@ namespace Sydenor.UI.Spotlight
 
                 newLabelView.Active = true;
             }
-            else
+            else if (newLabelView != null)
             {
-                // Hiding before any show dereferences the tag view while it is still null.
+                // Hiding before any show leaves the tag uncreated.
                 newLabelView.Active = false;
             }
         }
