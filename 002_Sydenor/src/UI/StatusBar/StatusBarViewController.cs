@@ -100,17 +100,17 @@ public class StatusBarViewController : ViewController,
         }
         // Find frame part
         var framePart = avatarSetup.Parts.FirstOrDefault(x => x.Category == "frame");
-        // FirstOrDefault yields null when the setup has no "frame" part, so reading framePart.Id
-        // depends on that part being present.
-        var frameInfo = await userAvatarManager.GetAvatarPartItemById(framePart.Id);
+        // FirstOrDefault yields null when the setup has no "frame" part, so the item lookup is
+        // skipped then.
+        var frameInfo = framePart == null ? null : await userAvatarManager.GetAvatarPartItemById(framePart.Id);
         if (IsDestroyed) {
             return;
         }
 
         // Find wheels part
         var wheelsPart = avatarSetup.Parts.FirstOrDefault(x => x.Category == "wheels");
-        // The same dependency holds here for a part in the "wheels" category.
-        var wheelInfo = await userAvatarManager.GetAvatarPartItemById(wheelsPart.Id);
+        // The same holds here for a part in the "wheels" category.
+        var wheelInfo = wheelsPart == null ? null : await userAvatarManager.GetAvatarPartItemById(wheelsPart.Id);
         if (IsDestroyed) {
             return;
         }
