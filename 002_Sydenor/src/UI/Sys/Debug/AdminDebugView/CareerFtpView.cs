@@ -127,9 +127,8 @@ namespace Sydenor.UI.Sys.Debug.AdminDebugView
 
         private void UpdateCareerFtp()
         {
-            // Update never calls GetTrainingScreenController, so this stays null unless some other
-            // code calls it first.
-            if (trainingScreenController == null)
+            // Asked each frame; GetTrainingScreenController searches once per training screen.
+            if (GetTrainingScreenController() == null)
             {
                 return;
             }
