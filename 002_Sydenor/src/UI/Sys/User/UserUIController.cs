@@ -154,7 +154,7 @@ namespace Sydenor.UI.Sys.User
             rateboxActivityUploadObserver = new RateboxActivityUploadObserver(messenger, rateboxManager);
 
             notificationPopUpController = userContainer.Get<INotificationPopUpController>();
-            // Only logged; a null controller makes later pop-up checks throw in Update.
+            // Only logged; with a null controller later pop-up checks in Update show nothing.
             if (notificationPopUpController == null)
             {
                 Log.Warn("Falied to get instance of {" + $"{nameof(INotificationPopUpController)}" + "} " +
@@ -312,7 +312,7 @@ namespace Sydenor.UI.Sys.User
                 return;
             }
 
-            PopUpViewModel notification = notificationPopUpController.GetNextPopUp();
+            PopUpViewModel notification = notificationPopUpController?.GetNextPopUp();
             if (notification == null)
             {
                 return;
