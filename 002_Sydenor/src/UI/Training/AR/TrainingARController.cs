@@ -722,6 +722,7 @@ namespace Sydenor.UI.Training.AR
                         // A bundle that fails to load is dropped from the list so it is not
                         // retried every frame.
                         panoramas.Remove(selectedPanorama);
+                        return;
                     }
                 }
 
