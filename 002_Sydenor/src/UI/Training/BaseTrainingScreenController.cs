@@ -562,9 +562,14 @@ namespace Sydenor.UI.Training
 
         var videos = RouteUtils.GetVideos(settings.Route, quality);
         var urls = videos?.Select(v => v.Url).ToList();
+        if (urls == null)
+        {
+          Log.Warn("No stream videos for quality {Quality}", quality);
+          return;
+        }
+
         // With auto quality the player starts at track index 1. With a fixed quality it starts at
-        // the last URL returned. If the route has no videos for the quality, urls is null and this
-        // line throws.
+        // the last URL returned. If the route has no videos for the quality, no stream is set up.
         var startingQualityIndex = appSettingsData.VideoAutoQuality ? 1 : urls.Count - 1;
 
         video.SetVideoUrl(urls, startingQualityIndex, VideoSource.Stream,
