@@ -68,7 +68,7 @@ namespace Sydenor.UI.Training.Climbs
 
         public void Update()
         {
-            if (climbs.Count == 0)
+            if (climbs == null || climbs.Count == 0)
             {
                 return;
             }
@@ -117,7 +117,7 @@ namespace Sydenor.UI.Training.Climbs
                 activeClimb = newClimb;
                 
                 activeClimbStartTime = training.Time;
-                activeClimbStartDistance = training.MainRider.RouteDistance;
+                activeClimbStartDistance = training.MainRider.LapDistance;
                 approachingClimb = null;
                 
                 OnClimbStarted?.Invoke(activeClimb, GetRemainingData(newClimb, training, true));
@@ -195,9 +195,8 @@ namespace Sydenor.UI.Training.Climbs
             
             lastUpdateTime = Time.time;
 
-            // RouteDistance is compared with lap-based climb points here, unlike Update, which
-            // uses LapDistance.
-            float distanceTo = (float)(climb.StartPointDistanceMeters - training.MainRider.RouteDistance);
+            // LapDistance is compared with lap-based climb points here, as in Update.
+            float distanceTo = (float)(climb.StartPointDistanceMeters - training.MainRider.LapDistance);
 
             var speedValues = training.MainRider
                 .GetSamplesBuffer(SydenorAttribute.Speed)
@@ -226,7 +225,7 @@ namespace Sydenor.UI.Training.Climbs
             // for a failed one.
             ClimbSamples samples = climbSamples[climbIndex];
             
-            float currentDistance = (float)training.MainRider.RouteDistance;
+            float currentDistance = (float)training.MainRider.LapDistance;
             float distanceDone = (float)(currentDistance - climb.StartPointDistanceMeters);
             float remainingDistance = (float)(climb.EndPointDistanceMeters - currentDistance);
             
@@ -254,7 +253,7 @@ namespace Sydenor.UI.Training.Climbs
             int climbIndex = climbs.IndexOf(climb);
             ClimbSamples samples = climbSamples[climbIndex];
             
-            float currentDistance = (float)training.MainRider.RouteDistance;
+            float currentDistance = (float)training.MainRider.LapDistance;
             float distanceToEnd = (float)(climb.EndPointDistanceMeters - currentDistance);
             var (currentRemainingElevation, currentClimbGrade) = samples?.GetRemainingData(currentDistance) ?? (0f, 0f);
             
