@@ -85,14 +85,14 @@ namespace Sydenor.UI.Training.Dialog.Results
             avatar.Url = avatarUrl;
             userNameLabel.Text = userName;
             userTimeLabel.Text = TimeFormatter.Format(userTime, TimeFormat.Style13);
-            // Position 1 hides the gap label, and nothing in this method sets it active again, so
-            // a reused row that was once the leader keeps its gap hidden.
+            // Position 1 hides the gap label, and any other position shows it again.
             if (position == 1)
             {
                 userTimeDiffLabel.Active = false;
             }
             else
             {
+                userTimeDiffLabel.Active = true;
                 userTimeDiffLabel.Text = "+" + TimeFormatter.Format(timeDiff, TimeFormat.Style13);
             }
             

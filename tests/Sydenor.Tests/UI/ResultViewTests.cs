@@ -1,0 +1,24 @@
+using System.Reflection;
+using PeldaRia.UI;
+using Sydenor.UI.Training.Dialog.Results;
+using UnityEngine;
+using Xunit;
+
+namespace Sydenor.Tests.UI
+{
+    public class ResultViewTests
+    {
+        [Fact]
+        public void A_row_set_for_the_leader_and_then_for_a_later_position_shows_its_gap()
+        {
+            var row = UIRect.Create<ResultView>("result");
+            var gap = (UIRect)typeof(ResultView).GetField("userTimeDiffLabel", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(row);
+
+            row.Set(Color.white, 1, Color.red, null, "Anna", 600, 0);
+            Assert.False(gap.Active);
+
+            row.Set(Color.white, 2, Color.blue, null, "Ben", 612, 12);
+            Assert.True(gap.Active);
+        }
+    }
+}
