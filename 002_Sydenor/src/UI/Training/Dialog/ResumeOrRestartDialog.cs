@@ -246,6 +246,7 @@ namespace Sydenor.UI.Training.Dialog
             {
                 // Pause time is capped at elapsed countdown time, so progress never drops below
                 // zero.
+                elapsedCountdownTime += timeDelta;
                 if (elapsedPauseTime < elapsedCountdownTime)
                     elapsedPauseTime += timeDelta;
             }
