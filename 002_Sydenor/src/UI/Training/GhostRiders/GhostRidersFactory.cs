@@ -60,7 +60,7 @@ namespace Sydenor.UI.Training.GhostRiders
             IAssetInstanceManager assetInstanceManager, IUserAvatarManager userAvatarManager)
         {
             return Characters
-                .GetRange(Mathf.Clamp(from, 0, Characters.Count - 1), Mathf.Clamp(to - from, 0, Characters.Count - 1))
+                .GetRange(Mathf.Clamp(from, 0, Characters.Count), Mathf.Clamp(to, Mathf.Clamp(from, 0, Characters.Count), Characters.Count) - Mathf.Clamp(from, 0, Characters.Count))
                 .Select(rider => CreateRider(rider.Item1, rider.Item2, mainRiderFtp, mainRiderWeight, random.Next(70, 90), route, routeMaxSpeed, mainRiderAvatarSetup,
                     assetInstanceManager, userAvatarManager))
                 .ToList();
@@ -177,9 +177,9 @@ namespace Sydenor.UI.Training.GhostRiders
             }
 
             genderedPart.Color = part.Color;
-            // Any existing entry with the same id is removed before the gendered version is added,
+            // Any existing entry with the same id or category is removed before the gendered version is added,
             // so the part does not appear twice.
-            setup.Parts.RemoveAll(p => p.Id == part.Id);
+            setup.Parts.RemoveAll(p => p.Id == part.Id || p.Category == part.Category);
             setup.Parts.Add(genderedPart);
         }
 
