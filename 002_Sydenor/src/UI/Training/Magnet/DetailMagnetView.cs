@@ -139,6 +139,12 @@ namespace Sydenor.UI.Training.Magnet
                 leaderRouteDistance = leaderDistance;
             }
             
+            // A zero gap gives no distance-per-second scale, so the last layout is kept.
+            if (mainRiderGapSeconds == 0)
+            {
+                return;
+            }
+
             // limits for equal distance of magnet view sides from leader icon
             var delta = (leaderRouteDistance - mainRiderDistance) / mainRiderGapSeconds * MaxGapSeconds;
             var minDistance = leaderRouteDistance - delta;
@@ -208,23 +214,24 @@ namespace Sydenor.UI.Training.Magnet
                 maxDistance -= width * (groupIndex  < 3 ? 2 : 0.57);
                 
                 var riders = groupRideRiders.Where(r => r.RouteDistance > groupMinDistance && r.RouteDistance < groupMaxDistance).ToList();
-                // True when no Group exists yet at this index, so one is appended; groups is
-                // assumed to stay index-aligned with bands.
-                var ghostGroup = groups.Count < groupIndex + 1;
+                // The group of a band is found through its pin's band id; true when no Group
+                // exists yet for this band, so one is appended.
+                var bandGroup = groups.FirstOrDefault(g => g.Pin != null && g.Pin.GroupId == groupIndex);
+                var ghostGroup = bandGroup == null;
                 
                 if (riders.Count == 0)
                 {
                     // An empty band frees its pin and drops its group, but removal waits until
-                    // after the loop so indexes for later bands are not shifted during it.
-                    if(groupIndex + 1 <= groups.Count && groups[groupIndex].Pin != null)
+                    // after the loop.
+                    if(bandGroup != null)
                     {
-                        FreePin(groups[groupIndex].Pin);
-                        obsoleteGroups.Add(groups[groupIndex]);
+                        FreePin(bandGroup.Pin);
+                        obsoleteGroups.Add(bandGroup);
                     }
                     continue; 
                 }
 
-                var grp = ghostGroup ? CreateGroup() : groups[groupIndex];
+                var grp = ghostGroup ? CreateGroup() : bandGroup;
                 grp.Pin = GetOrCreatePin(groupIndex);
                 grp.Size = riders.Count;
                 grp.RouteDistance = riders.Average(r => r.RouteDistance);

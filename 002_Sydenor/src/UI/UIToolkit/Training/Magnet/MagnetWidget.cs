@@ -162,6 +162,12 @@ namespace Sydenor.UI.UIToolkit.Training.Magnet
                 leaderRouteDistance = leaderDistance;
             }
 
+            // A zero gap gives no distance-per-second scale, so the last layout is kept.
+            if (training.RideReality.TimeGap == 0)
+            {
+                return;
+            }
+
             // Converts the seconds window into metres using the main rider's pace toward the
             // leader. Example: 100 m behind at a 10 s gap with max 20 s gives a 200 m range each
             // side of the leader.
