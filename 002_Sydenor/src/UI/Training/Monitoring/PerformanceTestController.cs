@@ -107,9 +107,10 @@ namespace Sydenor.UI.Training.Monitoring
         {
             if (IsPerformanceTestRoute(performanceTestRouteId))
             {
-                // ContinuousMetrics is null when the monitoring built no FpsMeasurer, so this line
-                // throws on a test route in that case.
+                // ContinuousMetrics is null when the monitoring built no FpsMeasurer, in which case
+                // there is nothing to collect.
                 var fpsMetrics = frameRateMonitoring!.ContinuousMetrics;
+                if (fpsMetrics is null) return;
 
                 // The list only grows, so a count at or below what was already sent means nothing
                 // new.
