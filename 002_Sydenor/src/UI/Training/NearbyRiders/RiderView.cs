@@ -145,6 +145,8 @@ namespace Sydenor.UI.Training.NearbyRiders
         public void SetRiderItems(IRouteRider rider, bool groupRideLeader)
         {
             shownRider = rider;
+            riderValueLabel.Hidden = false;
+            riderValueUnitsLabel.Hidden = false;
             
             // The avatar source depends on the rider type. Ghost, Strava and AI-buddy riders use
             // built-in icons, and everyone else uses AvatarUrl.
@@ -175,8 +177,8 @@ namespace Sydenor.UI.Training.NearbyRiders
             }
             else if (rider is EtaRider)
             {
-                // Hidden is set only for AI-buddy riders and never cleared here, so a recycled row
-                // keeps the value labels hidden. UpdateValues also toggles Active on the same
+                // Hidden is set only for AI-buddy riders and is cleared above for every other
+                // rider. UpdateValues also toggles Active on the same
                 // labels.
                 riderValueLabel.Hidden = true;
                 riderValueUnitsLabel.Hidden = true;
