@@ -59,6 +59,8 @@ namespace Sydenor.UI.Training.Notifications
 
         private void CreateNotificationView(INotificationData data)
         {
+            DestroyNotificationView();
+            HidingStarted = false;
             ContentView = data switch
             {
                 BasicNotificationData _ => Create<BasicNotificationContentView>(transform, "ContentView"),
@@ -119,7 +121,15 @@ namespace Sydenor.UI.Training.Notifications
             ContentView.Size = Phase0.Size;
             ContentView.Position = Phase0.Position;
             // Grows in two steps: point to square, then square to full size, 0.5 s each.
-            AnimationPhase(Phase1, AnimationPhaseDuration, () => AnimationPhase(Phase2, AnimationPhaseDuration));
+            var view = ContentView;
+            AnimationPhase(Phase1, AnimationPhaseDuration, () =>
+            {
+                if (ContentView != view)
+                {
+                    return;
+                }
+                AnimationPhase(Phase2, AnimationPhaseDuration);
+            });
         }
 
         private void HideAnimation()
@@ -131,14 +141,26 @@ namespace Sydenor.UI.Training.Notifications
 
             // Stops a second hide from starting while the 1 s hide animation is still running.
             HidingStarted = true;
-            AnimationPhase(Phase1, AnimationPhaseDuration, () => AnimationPhase(Phase0, AnimationPhaseDuration, () =>
+            var view = ContentView;
+            AnimationPhase(Phase1, AnimationPhaseDuration, () =>
             {
-                // The content is destroyed only after the shrink ends, so the next show builds a
-                // new one.
-                ContentView.Active = false;
-                HidingStarted = false;
-                DestroyNotificationView();
-            }));
+                if (ContentView != view)
+                {
+                    return;
+                }
+                AnimationPhase(Phase0, AnimationPhaseDuration, () =>
+                {
+                    if (ContentView != view)
+                    {
+                        return;
+                    }
+                    // The content is destroyed only after the shrink ends, so the next show builds a
+                    // new one.
+                    ContentView.Active = false;
+                    HidingStarted = false;
+                    DestroyNotificationView();
+                });
+            });
         }
 
         public void AnimationPhase(NotificationPhase phase, float duration, Action next = null)
