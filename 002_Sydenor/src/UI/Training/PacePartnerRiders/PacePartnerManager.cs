@@ -57,10 +57,10 @@ namespace Sydenor.UI.Training.PacePartnerRiders
 
         public void AddPacePartner()
         {
-            var pps = userSettingsManager.GetRemoteSettings().PacePartners;
+            var pps = userSettingsManager.GetRemoteSettings().PacePartners ?? Array.Empty<(int id, float wkg)>();
             var limit = PacePartnerRidersFactory.MaxCount;
             
-            // A null PacePartners array is not handled here and would throw.
+            // A null PacePartners array is treated as empty.
             if (pps.Length >= limit)
             {
                 return;

@@ -183,8 +183,8 @@ namespace Sydenor.UI.UIToolkit.RideSettings.PacePartners {
                 return;
             }
 
-            var allPartners = userSettingsManager.GetRemoteSettings().PacePartners;
-            var orderedPartners = userSettingsManager.GetRemoteSettings().PacePartners.Select(pp => {
+            var allPartners = userSettingsManager.GetRemoteSettings().PacePartners ?? Array.Empty<(int Kit, float Weight)>();
+            var orderedPartners = allPartners.Select(pp => {
                 var data = PacePartnerRidersFactory.GetProfileData(pp.Kit);
                 var name = data.name;
                 var avatarUrl = data.avatarUrl;
