@@ -829,12 +829,12 @@ namespace Sydenor.UI.Training
         }
 
         /// <summary>
-        /// A competitive ride cannot start until multiplayer data has arrived. In that case it sets
-        /// needsStartTraining, and UpdateTraining retries every frame.
+        /// A competitive ride with a network controller cannot start until multiplayer data has
+        /// arrived. In that case it sets needsStartTraining, and UpdateTraining retries every frame.
         /// </summary>
         private void StartTrainingInternal()
         {
-            if (IsCompetitiveMode && !networkController!.DataReceived)
+            if (IsCompetitiveMode && networkController != null && !networkController.DataReceived)
             {
                 needsStartTraining = true;
                 UitkScreenController.Log.Info("Training (event) cannot be started, because MP server connection is not established yet. Will try to start training later.");
@@ -1263,9 +1263,10 @@ namespace Sydenor.UI.Training
 
         private async Task SendTrainingAndPerformanceAnalyticsAsync()
         {
+            var networkMonitoring = trainingNetworkMonitoring;
             await trainingAnalyticsManager.SendActivityCompletedAsync(this);
             await SendPerformanceAnalyticEventsAsync();
-            trainingNetworkMonitoring?.Send(TrainingSessionId);
+            networkMonitoring?.Send(TrainingSessionId);
         }
 
         private void EndNetworkConnection()
@@ -1655,7 +1656,7 @@ namespace Sydenor.UI.Training
                 StartTrainingInternal();
             }
 
-            return isOnTop && ((IsCompetitiveMode && networkController!.DataReceived) || !IsCompetitiveMode);
+            return isOnTop && ((IsCompetitiveMode && (networkController == null || networkController.DataReceived)) || !IsCompetitiveMode);
         }
 
         public override void ShowRideAlert(RideAlertData data)

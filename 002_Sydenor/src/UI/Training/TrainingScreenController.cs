@@ -1065,9 +1065,9 @@ namespace Sydenor.UI.Training
 
         private void StartTrainingInternal()
         {
-            // An event is not started until the first multiplayer data has arrived, so riders do
-            // not start from positions the server has not yet confirmed.
-            if (EventMode && !networkController.DataReceived)
+            // A connected event is not started until the first multiplayer data has arrived, so
+            // riders do not start from positions the server has not yet confirmed.
+            if (EventMode && networkController != null && !networkController.DataReceived)
                 return;
             
             // training.Start returning false means the training cannot start now. Nothing after
@@ -1120,7 +1120,7 @@ namespace Sydenor.UI.Training
                 screenDesktop.UpdateNavigation();
             }
 
-            if (training is EventTraining eventTraining && networkController.IsRace && eventTraining.EventTime > 10)
+            if (training is EventTraining eventTraining && networkController != null && networkController.IsRace && eventTraining.EventTime > 10)
             {
                 // A rider who starts more than 10 seconds into a race asks for the finish split
                 // results at once. Riders who already finished then rank correctly, where
@@ -1498,9 +1498,10 @@ namespace Sydenor.UI.Training
         {
             // Performance analytics are sent only after the activity analytics finish, and network
             // monitoring data last.
+            var networkMonitoring = _trainingNetworkMonitoring;
             await _trainingAnalyticsManager.SendActivityCompletedAsync(this);
             await SendPerformanceAnalyticEventsAsync();
-            _trainingNetworkMonitoring?.Send(TrainingSessionId);
+            networkMonitoring?.Send(TrainingSessionId);
         }
 
         private void EndNetworkConnection()
@@ -2313,7 +2314,7 @@ namespace Sydenor.UI.Training
                 }
 
                 // Display the countdown only after the training start time has been reached and the riders data has been received.
-                if ((EventMode && networkController.DataReceived) || !EventMode) 
+                if ((EventMode && (networkController == null || networkController.DataReceived)) || !EventMode) 
                     Screen.ShowCountDown(_countDown, CountDownTimeSeconds);
 
                 // Reaching zero calls StartTrainingInternal every frame until the training
