@@ -184,7 +184,7 @@ namespace Sydenor.UI.Training.Shifting
             oldGearLabel.StopAllAnimations();
            
             //Stop imidiate original animation
-            gearLabel.Center = Size / 2f;
+            gearLabel.Center = new Vector2(Width / 2f, Height - TextCenterVOffset);
             gearUpImage.Active = false;
             gearDownImage.Active = false;
             oldGearLabel.Active = false;
