@@ -81,9 +81,11 @@ namespace Sydenor.UI.Training.Snapshots
             Texture2D screenshotWithOverlay = ScreenshotMaker.Capture(uiCamera, screenshot.width, screenshot.height);
             uiCamera.enabled = false;
             
-            // Destroys only the component, so the notification GameObject stays under uiCanvas
-            // until the canvas is destroyed.
-            Destroy(notification);
+            // Destroys the notification GameObject so it does not appear in later captures.
+            if (notification != null)
+            {
+                Destroy(notification.gameObject);
+            }
             
             // blend with screenshot, destroying second screenshot
             BlendOn(screenshot, screenshotWithOverlay);
@@ -127,7 +129,7 @@ namespace Sydenor.UI.Training.Snapshots
             if (rectTransform == null)
             {
                 Log.Warn("Composing level up image failed! Could not get notification transform");
-                Destroy(notification);
+                Destroy(notification.gameObject);
                 return null;
             }
             rectTransform.anchorMin = new Vector2(0.5f, 1);
