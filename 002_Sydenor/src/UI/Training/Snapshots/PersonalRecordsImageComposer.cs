@@ -85,7 +85,7 @@ namespace Sydenor.UI.Training.Snapshots
             Texture2D image = ScreenshotMaker.Capture(uiCamera, Mathf.RoundToInt(imageSize.x), Mathf.RoundToInt(imageSize.y));
             uiCamera.enabled = false;
 
-            Destroy(personalRecordsView);
+            Destroy(personalRecordsView.gameObject);
 
             resultAction(image);
         }
