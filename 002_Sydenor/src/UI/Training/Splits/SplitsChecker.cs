@@ -61,12 +61,12 @@ namespace Sydenor.UI.Training.Splits
             for (int i = 0; i < splits.Count; i++)
             {
                 // Returns the split before the first one with no user results; if every split has
-                // results it returns -1, the same as when none has.
+                // results it returns the last split index.
                 if (splitResults == null || splitResults[i].UserResults == null || splitResults[i].UserResults.Count <= 0)
                     return i - 1;
             }
 
-            return -1;
+            return splits.Count - 1;
         }
 
         public RouteSplitData GetSplit(int index)
