@@ -419,6 +419,9 @@ namespace Sydenor.UI.Training.Splits
 
         private void RequestFinishSplitResults()
         {
+            if (splits == null || splits.Count == 0)
+                return;
+            
             if (Debug)
                 log.Info("Splits - Request MP split results [splitIndex: {SplitIndex}]", splits.Count - 1);
             
