@@ -1050,11 +1050,12 @@ namespace Sydenor.UI.Training
 
         public void ShowResultsDialog(List<UserSplitResultData> splitResults, UserSplitResultData userResult)
         {
-            // An existing results dialog gets the new results first. The checks below still decide
-            // whether another one is created.
+            // An existing results dialog gets the new results and stays open; no other one is
+            // created.
             if (resultsDialog != null)
             {
                 resultsDialog.Controller.SetResults(splitResults, userResult);
+                return;
             }
 
             // No results dialog is opened over the "do not exit race" confirmation.
