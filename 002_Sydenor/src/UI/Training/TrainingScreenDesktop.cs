@@ -192,8 +192,9 @@ namespace Sydenor.UI.Training
       Node kudosButton = kudosActive ? navigation.Add(kudosView.KudosButton.ButtonComponent) : null;
       Node takePullButton = kudosActive ? navigation.Add(kudosView.TakePullButton.ButtonComponent) : null;
       Node followMeButton = kudosActive ? navigation.Add(kudosView.FollowMeButton.ButtonComponent) : null;
-      Node rideNextNodeA = kudosButton;
-      Node rideNextNodeB = followMeButton;
+      var variantNodes = GetVariantNodes();
+      Node rideNextNodeA = variantNodes.Item1 != null ? variantNodes.Item1 : kudosButton;
+      Node rideNextNodeB = variantNodes.Item2 != null ? variantNodes.Item2 : followMeButton;
 
       var riderListNodes = GetRiderListNodes();
 
