@@ -103,8 +103,8 @@ namespace Sydenor.UI.Tutorial.NewUserTutorial
             transparentButton.AddComponent<MouseOverPointer>();
             // Clicking the highlighted area advances the tutorial just like the Next button does.
             transparentButton.Action += NextStep;
-            // Set per step in SetStep, but only the Focused style turns it on. Other styles leave
-            // it as the previous step left it.
+            // Set per step in SetStep, but only the Focused style turns it on. Other styles keep
+            // it off.
             transparentButton.Active = false;
 
             backgroundImage = UIRect.Create<UIImage>(transform);
@@ -203,6 +203,7 @@ namespace Sydenor.UI.Tutorial.NewUserTutorial
             descriptionLabel.Active = false;
             closeTutorialButton.Active = false;
             completeTutorialButton.Active = false;
+            transparentButton.Active = false;
             
             // Checked before any overlay is switched, so a misconfigured Focused step throws
             // before the screen shows a half-configured overlay.
@@ -450,7 +451,7 @@ namespace Sydenor.UI.Tutorial.NewUserTutorial
                     break;
                 case PointerLocation.BottomLeft:
                     infoView.Top = focusedView.Top - InfoViewOffset;
-                    infoView.Right = focusedView.Right + InfoViewOffset;
+                    infoView.Left = focusedView.Right + InfoViewOffset;
                     break;
                 case PointerLocation.BottomRight:
                     infoView.Top = focusedView.Top - InfoViewOffset;
