@@ -347,8 +347,8 @@ namespace Sydenor.UI.UIToolkit.ActivitySummary
         {
             var data = await snapshotManager.GetUploadedSnapshots(trainingSessionId);
             // Stores the starting count so the close analytics can report original against new.
-            // SelectedMedia is read here without a null check, while the call below checks it.
-            originalSnaphotCount = data.SelectedMedia.Count;
+            // A missing SelectedMedia list counts as zero snapshots.
+            originalSnaphotCount = data.SelectedMedia?.Count ?? 0;
 
             signalRAppStateProvider?.UpdateSnapshots(data.UploadedImages?.Select(x => x.Name), data.SelectedMedia?.ToList());
             
