@@ -76,9 +76,13 @@ namespace Sydenor.UI.UIToolkit.ActivitySummary.EventLeaderboard
       {
         if (i >= PodiumRidersCount)
         {
-          resultsList.Add(emptyLine);
-          // First() throws if no entry is the current user while there are more than five results.
-          resultsList.Add(CreateResultRow(leaderboard.RidersResults.Where(r => r.IsCurrentUser).First(), addFriendAction).Root);
+          // Below the podium only the current user's own row follows, if they are in the results.
+          var currentUser = leaderboard.RidersResults.FirstOrDefault(r => r.IsCurrentUser);
+          if (currentUser != null)
+          {
+            resultsList.Add(emptyLine);
+            resultsList.Add(CreateResultRow(currentUser, addFriendAction).Root);
+          }
           break;
         }
         
