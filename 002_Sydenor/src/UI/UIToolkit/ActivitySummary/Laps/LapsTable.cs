@@ -31,6 +31,7 @@ namespace Sydenor.UI.UIToolkit.ActivitySummary.Laps
                 SetDisplay(false);
                 return;
             }
+            SetDisplay(true);
             lapsList.Clear();
             
             // The summary row always comes first, above the individual laps.
