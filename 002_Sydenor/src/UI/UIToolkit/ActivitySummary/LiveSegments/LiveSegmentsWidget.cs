@@ -45,6 +45,7 @@ namespace Sydenor.UI.UIToolkit.ActivitySummary.LiveSegments
                 SetDisplay(false);
                 return;
             }
+            SetDisplay(true);
             currentConnectionStatus = liveSegmentsResults.ConnectionType;
 
             if (NotConnected)
