@@ -29,6 +29,7 @@ namespace Sydenor.UI.UIToolkit.ActivitySummary.RouteSegments
                 SetDisplay(false);
                 return;
             }
+            SetDisplay(true);
             scrollViewContent.Clear();
 
             for (int i = 0; i < data.SegmentsResults.Count; i++)
