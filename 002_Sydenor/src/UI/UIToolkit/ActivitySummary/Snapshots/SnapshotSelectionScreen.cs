@@ -181,7 +181,7 @@ namespace Sydenor.UI.UIToolkit.ActivitySummary.Snapshots
 
                     // The order badge shows the 1-based position in the selection, so removing an
                     // image renumbers the ones picked after it.
-                    deselectIcon.AssertQ<Label>("Order").text = $"{selectedImages.IndexOf(image.name) + 1}";
+                    selectIcon.AssertQ<Label>("Order").text = $"{selectedImages.IndexOf(image.name) + 1}";
                 }
                 else
                 {
