@@ -8,6 +8,7 @@ using Sydenor.Backend.Activity;
 using Sydenor.Backend.Training;
 using Sydenor.Tests.Support;
 using Sydenor.UI.Common.Training;
+using UnityEngine.UIElements;
 using Xunit;
 
 namespace Sydenor.Tests.Jobs.Issue20
@@ -253,6 +254,34 @@ namespace Sydenor.Tests.Jobs.Issue20
                 backup.ForceBackup(training);
                 Assert.Equal(2, saves);
             });
+        }
+
+        [Fact]
+        public void The_summary_of_a_control_ride_that_recorded_no_power_draws_its_workout_graph_on_the_minimum_scale()
+        {
+            var resources = Environment.GetEnvironmentVariable("SYDENOR_RESOURCES");
+            Environment.SetEnvironmentVariable("SYDENOR_RESOURCES", System.IO.Path.Combine(AppContext.BaseDirectory, "player-data", "app", "Resources"));
+            try
+            {
+                using var ioc = new TestIoC();
+                var root = UnityEngine.Resources.Load<VisualTreeAsset>("UIToolkit/ActivitySummaryScreen").CloneTree()
+                    .Q("WorkoutGraph");
+                var graph = new Sydenor.UI.UIToolkit.ActivitySummary.WorkoutGraph(root, _ => { });
+                // The summary's stand-in workout for a control ride: no intervals, and no power samples to plot.
+                var workout = new Sydenor.Backend.Workout.Model.WorkoutDetail(new ArApp.Bff.Model.Response.WorkoutDetailContractData
+                {
+                    Id = -1, Name = "Control Workout Dummy Workout", WorkoutType = ArApp.Bff.Model.Response.WorkoutType.STANDARD, Duration = -1,
+                    Intervals = new List<ArApp.Bff.Model.Response.WorkoutSegment>()
+                }, false);
+
+                graph.Set(workout, new Sydenor.Backend.Workout.Model.WorkoutRunEffortData(new List<double>(), new List<double>()), null, 75, 250);
+
+                Assert.Equal(Sydenor.Backend.Utils.Units.FormatPower(200d), root.Q("WorkoutPlot").Q("VerticalRuler").Q<Label>("TopLabel").text);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("SYDENOR_RESOURCES", resources);
+            }
         }
     }
 }

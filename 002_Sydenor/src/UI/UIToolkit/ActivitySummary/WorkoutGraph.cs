@@ -260,7 +260,7 @@ public class WorkoutGraph : UitkTemplateScript {
         // stretched to fill the full height. It also covers both the highest recorded power and
         // the highest planned target.
         graphRange = Mathf.Max(
-            (float)effort.PowerSamples.Max(), 
+            effort.PowerSamples.Any() ? (float)effort.PowerSamples.Max() : 0f, 
             intervalMax,
             MinimumWattRange
         );
@@ -274,8 +274,9 @@ public class WorkoutGraph : UitkTemplateScript {
         effortGraph.BringToFront();
         hoverIndicator.BringToFront();
 
-        // Only the effort graph is repainted here. That repaint rebuilds effortMapper with the new
-        // data and range.
+        // The interval blocks and the effort graph are repainted here. The effort repaint rebuilds
+        // effortMapper with the new data and range.
+        graphCanvas.contentContainer.MarkDirtyRepaint();
         effortGraph.MarkDirtyRepaint();
     }
 
