@@ -178,6 +178,10 @@ namespace Sydenor.UI.UIToolkit.ActivitySummary
             }
             else
             {
+                if (unitSystem == UnitSystem.English)
+                {
+                    d *= 3.28084f;
+                }
                 return FormatDistance(d, unitSystem);
             }
         }
