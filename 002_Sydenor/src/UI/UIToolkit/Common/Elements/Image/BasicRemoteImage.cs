@@ -241,9 +241,14 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Image
 
         protected virtual void SetTexture(Texture2D texture)
         {
+            var previous = loadedImage;
             loadedImage = texture;
             ImageSize = new Vector2(texture.width, texture.height);
             style.backgroundImage = texture;
+            if (previous != null && previous != texture)
+            {
+                UnityEngine.Object.Destroy(previous);
+            }
             IsLoaded = true;
             ImageLoaded?.Invoke();
             // Run layout right away so the Dynamic modes size themselves without waiting for the

@@ -153,7 +153,7 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Image
         {
             MediaCache.ItemRefreshed -= MediaCache_ItemRefreshed;
             MediaCache.ItemRefreshed += MediaCache_ItemRefreshed;
-            ReloadImage();
+            ReloadImage(force: !IsLoaded);
         }
 
         public new class UxmlFactory : UxmlFactory<RemoteImage, UxmlTraits>
@@ -332,9 +332,14 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Image
 
         void SetTexture(Texture2D texture)
         {
+            var previous = loadedImage;
             loadedImage = texture;
             IsLoaded = true;
             style.backgroundImage = texture;
+            if (previous != null && previous != texture)
+            {
+                UnityEngine.Object.Destroy(previous);
+            }
             ImageLoaded?.Invoke();
         }
 
