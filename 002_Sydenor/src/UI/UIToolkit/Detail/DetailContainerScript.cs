@@ -37,6 +37,7 @@ namespace Sydenor.UI.UIToolkit.Detail
         private CancellationTokenSource cts;
 
         private bool deferredLoad;
+        private IVisualElementScheduledItem deferredLoadCheck;
 
         private bool alreadyLoaded;
 
@@ -180,8 +181,9 @@ namespace Sydenor.UI.UIToolkit.Detail
         protected override void OnAttach(AttachToPanelEvent a)
         {
             base.OnAttach(a);
-            // Polls every 100 ms. Once deferredLoad is cleared the check returns at once.
-            Root.schedule.Execute(CheckVisibilityForDeferredLoad).Every(100);
+            // Polls every 100 ms. Once deferredLoad is cleared the check returns at once. The one
+            // poll is kept across detach and attach, so a reattach does not add another.
+            deferredLoadCheck ??= Root.schedule.Execute(CheckVisibilityForDeferredLoad).Every(100);
         }
 
         private void CheckVisibilityForDeferredLoad()

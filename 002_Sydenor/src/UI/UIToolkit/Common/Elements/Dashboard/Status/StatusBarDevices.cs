@@ -41,6 +41,8 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Dashboard.Status
     private readonly Button companionButton;
 
     private bool compactMode;
+    private IVisualElementScheduledItem blinkTimer;
+    private IVisualElementScheduledItem statusTimer;
 
     public StatusBarDevices(VisualElement root)
       : base(root)
@@ -92,9 +94,16 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Dashboard.Status
 
     private void OnAttachToPanel()
     {
+      if (blinkTimer != null)
+      {
+        blinkTimer.Resume();
+        statusTimer.Resume();
+        return;
+      }
+
       // Toggling every 500 ms gives a full blink cycle of one second.
-      Root.schedule.Execute(IndicatorBlink).Every(500);
-      Root.schedule.Execute(TriggerStatusUpdate).Every(500);
+      blinkTimer = Root.schedule.Execute(IndicatorBlink).Every(500);
+      statusTimer = Root.schedule.Execute(TriggerStatusUpdate).Every(500);
     }
 
     private void TriggerStatusUpdate()
