@@ -269,15 +269,19 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Dropdown {
                 list.style.bottom = StyleKeyword.Auto;
             } else if (placement == Positioning.Above || placement == Positioning.Bellow) {
                 style.left = targetRect.x + targetRect.width / 2 + PlacementOffset.x;
+                list.style.left = StyleKeyword.Auto;
+                list.style.right = StyleKeyword.Auto;
             }
             if (placement == Positioning.Right) {
                 // The anchor sits 16 pixels plus the target's right padding beyond the target
                 // edge, and the list grows away from it.
                 style.left = targetRect.xMax + placementTarget.resolvedStyle.paddingRight + 16;
                 list.style.left = 0;
+                list.style.right = StyleKeyword.Auto;
             } else if (placement == Positioning.Left) {
                 style.left = targetRect.xMin - placementTarget.resolvedStyle.paddingRight - 16;
                 list.style.right = 0;
+                list.style.left = StyleKeyword.Auto;
             } else if (placement == Positioning.Bellow) {
                 style.top = targetRect.yMax + PlacementOffset.y;
                 list.style.bottom = StyleKeyword.Auto;
