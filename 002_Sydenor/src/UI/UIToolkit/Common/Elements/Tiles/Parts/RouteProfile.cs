@@ -12,6 +12,8 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Tiles.Parts
     {
         [UxmlAttribute]
         public float Thickness { get; set; } = 4;
+
+        private Texture2D _texture;
         
         public void SetData(IReadOnlyList<RouteGeometryPointData> geometry, float ascendedMeters, float progress = 0)
         {
@@ -31,7 +33,10 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Tiles.Parts
                 Colors.Design3.NonContextual.ElectricIndigo.Default, progress);
             
             // Each call creates a new texture with mipmaps enabled.
+            if (_texture != null)
+                UnityEngine.Object.Destroy(_texture);
             var texture = new Texture2D(width, height, TextureFormat.RGBA32, true);
+            _texture = texture;
             // The ascent is truncated to whole metres, so 12.9 becomes 12.
             TileRouteProfileGenerator.CreateProfileTexture(texture, 4, geometry, (int) ascendedMeters, provider);
             
