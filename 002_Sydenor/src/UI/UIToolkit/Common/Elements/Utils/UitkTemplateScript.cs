@@ -55,7 +55,13 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Utils
             public void Update()
             {
                 float currentTime = Time.time;
-                registrations.ForEach(x => x.Update(currentTime));
+                registrations.ToList().ForEach(x =>
+                {
+                    if (registrations.Contains(x))
+                    {
+                        x.Update(currentTime);
+                    }
+                });
             }
 
             public void Register(float updateIntervalSec, Action action)
