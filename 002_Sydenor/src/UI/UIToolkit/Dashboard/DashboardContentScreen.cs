@@ -177,7 +177,9 @@ namespace Sydenor.UI.UIToolkit.Dashboard
             // unchanged.
             if (TryUpdateCurrentContainers(ccc.Containers))
             {
-                //we updated in place, nothing more to do
+                //we updated in place, only make sure the content is visible
+                if (!content.GetDisplay())
+                    ShowContent();
                 return;
             }
 
