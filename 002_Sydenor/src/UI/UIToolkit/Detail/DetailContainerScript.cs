@@ -112,10 +112,10 @@ namespace Sydenor.UI.UIToolkit.Detail
             // A newer reload cancels the one still running, so only the latest result is applied.
             cts?.Cancel();
             cts = new CancellationTokenSource();
+            var ct = cts.Token;
             // The fetch runs off the main thread. UI is touched only after switching back with
             // MainThreadAsync below.
             await Awaitable.BackgroundThreadAsync();
-            var ct = cts.Token;
             IContentContainer result = null;
             try
             {
@@ -145,7 +145,7 @@ namespace Sydenor.UI.UIToolkit.Detail
             await Awaitable.MainThreadAsync();
             // The element may have left its panel while loading. In that case the result is
             // dropped.
-            if (Root?.panel == null)
+            if (Root?.panel == null || ct.IsCancellationRequested)
                 return;
 
             if (result == null)
