@@ -159,7 +159,11 @@ namespace Sydenor.UI.UIToolkit.Detail
             // views would skip it.
             SetBackground(compContainer);
             if (TryUpdateCurrentContainers(compContainer.Containers))
+            {
+                if (!content.GetDisplay())
+                    ShowContent();
                 return;
+            }
 
             // Clear everything and create it again
 
