@@ -221,10 +221,10 @@ namespace Sydenor.Backend.Route.Video
         }
 
         /// <summary>
-        /// Returns false without side effects if an info already exists for the route. Otherwise it
-        /// clears leftover files and the saved info before creating a new info. unauthorizedAccess
-        /// is true only when a folder check explicitly returned false; a null result counts as
-        /// allowed.
+        /// Returns false without side effects if an info already exists for the route, unless its
+        /// download was cancelled. Otherwise it clears leftover files and the saved info before
+        /// creating a new info. unauthorizedAccess is true only when a folder check explicitly
+        /// returned false; a null result counts as allowed.
         /// </summary>
         public bool StartVideoDownloadAsync(int routeId, RouteVideoSetData routeVideoData, string name, out bool unauthorizedAccess)
         {
@@ -234,7 +234,7 @@ namespace Sydenor.Backend.Route.Video
             }
 
             RouteVideoInfo videoInfo = GetVideoInfo(routeId);
-            if (videoInfo != null)
+            if (videoInfo != null && GetVideoDownloadStatus(routeId) != RouteVideoDownloadStatus.Cancelled)
             {
                 unauthorizedAccess = false;
                 return false;

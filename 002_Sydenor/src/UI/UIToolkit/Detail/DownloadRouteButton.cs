@@ -114,6 +114,7 @@ namespace Sydenor.UI.UIToolkit.Detail {
       var status = videoManager.GetVideoDownloadStatus(routeId.Value);
       switch (status) {
         case RouteVideoDownloadStatus.None:
+        case RouteVideoDownloadStatus.Cancelled:
           StartVideoDownload();
           break;
         case RouteVideoDownloadStatus.Paused:

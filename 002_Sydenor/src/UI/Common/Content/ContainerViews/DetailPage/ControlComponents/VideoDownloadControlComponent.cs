@@ -87,6 +87,7 @@ namespace Sydenor.UI.Common.Content.ContainerViews.DetailPage.ControlComponents
             switch (videoManager.GetVideoDownloadStatus(routeId))
             {
                 case RouteVideoDownloadStatus.None:
+                case RouteVideoDownloadStatus.Cancelled:
                     StartVideoDownload();
                     break;
 
