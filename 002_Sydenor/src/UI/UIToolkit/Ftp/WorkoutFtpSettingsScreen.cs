@@ -38,7 +38,8 @@ namespace Sydenor.UI.UIToolkit.Ftp
         /// Amount the plus and minus buttons add to or subtract from the FTP field.
         /// </summary>
         private const int ModifyFtpStep = 5;
-        private const int MinBirthYear = 2000;
+        private const int MinBirthYear = 1900;
+        private const int DefaultBirthYear = 2000;
         private const int MinAthleteId = 1;
 
         private Button closeButton;
@@ -84,7 +85,7 @@ namespace Sydenor.UI.UIToolkit.Ftp
         private int athleteIdValue;
 
         private readonly int maxBirthYear = DateTime.Now.Year;
-        private int birthYearValue = MinBirthYear;
+        private int birthYearValue = DefaultBirthYear;
 
         private Dictionary<UserGender, string> categoryDropdownOptions;
 
