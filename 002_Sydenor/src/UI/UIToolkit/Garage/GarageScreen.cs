@@ -136,8 +136,15 @@ namespace Sydenor.UI.UIToolkit.Garage {
 		}
 
 		private async Task SetCurrentPresetAsync(AvatarGaragePresetData preset) {
-			UserAvatarSetup userAvatarSetup = await this.avatarInfoManager.GetCurrentUserAvatarSetupAsync();
-			UserAvatarSetup equippedSetup = userAvatarSetup?.DeepCopy();
+			UserAvatarSetup equippedSetup;
+			try {
+				UserAvatarSetup userAvatarSetup = await this.avatarInfoManager.GetCurrentUserAvatarSetupAsync();
+				equippedSetup = userAvatarSetup?.DeepCopy();
+			}
+			catch (Exception e) {
+				Log.Warn(e, "Loading current avatar setup failed: {Message}", e.Message);
+				equippedSetup = new UserAvatarSetupBuilder().Build();
+			}
 			try {
 				List<AvatarGaragePresetData> presets = await this.avatarInfoManager.GetCustomUserAvatarPresetsAsync();
 				// Preset source, in order: the one passed in the address, then the saved custom
