@@ -92,8 +92,8 @@ namespace Sydenor.UI.UIToolkit.Garage.Menu
 
         public void SetSelectedCategory(string selectedCategoryId)
         {
-            // Repeating the current id does nothing, so after categories load the same id must
-            // change before the menu is rebuilt.
+            // Repeating the current id does nothing; an id with no matching category is not kept,
+            // so it can be set again once categories load.
             if (this.selectedCategoryId == selectedCategoryId) return;
 
             this.selectedCategoryId = selectedCategoryId;
@@ -107,16 +107,17 @@ namespace Sydenor.UI.UIToolkit.Garage.Menu
             var selectedCategory = categories.FirstOrDefault(c => c.Id == selectedCategoryId);
             if (selectedCategory == null)
             {
+                this.selectedCategoryId = string.Empty;
                 menu.Clear();
                 return;
             }
 
-            // The menu is cleared only when the category type differs from the stored one; since
-            // the stored type is only written when they already match, a type change always
-            // rebuilds from empty.
+            // The menu is cleared only when the category type differs from the stored one; a type
+            // change stores the new type and rebuilds from empty.
             if (selectedCategoryType != selectedCategory.CategoryType)
             {
                 menu.Clear();
+                selectedCategoryType = selectedCategory.CategoryType;
             }
             else
             {
