@@ -106,13 +106,13 @@ namespace Sydenor.UI.UIToolkit.Garage
             equipButton.Clicked(() => { EquipPresetAsync(currentlySelectedPresetId).AsyncCall(); });
 
             // The spinner stays up until SetupPresets finishes and hides it. If setup fails it
-            // stays up.
+            // is hidden as well.
             ToggleLoading(true);
             try
             {
                 // SetupPresets is async and not awaited, so this catch only sees exceptions thrown
-                // before its first await. Later failures end up in the returned task.
-                SetupPresets();
+                // before its first await. Later failures are logged by AsyncCall.
+                SetupPresets().AsyncCall(_ => ToggleLoading(false));
             }
             catch (Exception e)
             {
@@ -174,7 +174,7 @@ namespace Sydenor.UI.UIToolkit.Garage
             renderRider.AutoResize();
             renderRider.SetRenderTargetToVisualElement(avatarContainer);
             // Assumes at least one preset for this gender. With an empty list, indexing [0] throws
-            // and loading never ends.
+            // and the failure ends the loading.
             await SetPresetView(allGenderedPresets[0]);
             if (idToPreset.TryGetValue(allGenderedPresets[0].Id, out var presetTileAndTile))
             {
