@@ -164,8 +164,8 @@ namespace Sydenor.UI.UIToolkit.Garage.Tiles
 
         /// <summary>
         /// Rank is on a 0–100 scale, with one dot per 10, rounded. For example, 47 becomes 5 dots
-        /// and 44 becomes 4. Dots are only ever filled, never cleared, so on a reused tile any
-        /// extra filled dots remain.
+        /// and 44 becomes 4. Every dot is either filled or cleared, so a reused tile shows only
+        /// the new rank.
         /// </summary>
         private static void SetDots(List<VisualElement> dots, int rank)
         {
@@ -173,11 +173,7 @@ namespace Sydenor.UI.UIToolkit.Garage.Tiles
             rank = (int)Math.Round(rank / 10.0);
             for (int i = 0; i < dots.Count; i++)
             {
-                if (i >= rank)
-                {
-                    break;
-                }
-                dots[i].EnableInClassList("filled", true);
+                dots[i].EnableInClassList("filled", i < rank);
             }
         }
     }
