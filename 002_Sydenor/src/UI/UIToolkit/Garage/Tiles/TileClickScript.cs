@@ -30,8 +30,8 @@ namespace Sydenor.UI.UIToolkit.Garage.Tiles
         }
         
         /// <summary>
-        /// Each call registers the pointer and submit callbacks again, so calling it twice makes
-        /// one click invoke the newest action once per registration.
+        /// Each call replaces the action; registering the same handlers again has no effect, so
+        /// one click invokes only the newest action once.
         /// </summary>
         public void Set(Action? onClick)
         {
@@ -39,7 +39,12 @@ namespace Sydenor.UI.UIToolkit.Garage.Tiles
             
             tile.RegisterCallback<PointerDownEvent>(PointerDown);
             tile.RegisterCallback<PointerUpEvent>(PointerUp);
-            tile.RegisterCallback<NavigationSubmitEvent>(_ => onClick?.Invoke());
+            tile.RegisterCallback<NavigationSubmitEvent>(NavigationSubmit);
+        }
+
+        private void NavigationSubmit(NavigationSubmitEvent evt)
+        {
+            onClick?.Invoke();
         }
         
         private void PointerDown(PointerDownEvent evt)
