@@ -169,9 +169,10 @@ namespace Sydenor.UI.UIToolkit.Search.RouteSearch
       }
       finally
       {
-        // Clearing cts also runs after cancellation, and this may clear the source of a newer
-        // request started by Reload.
-        cts = null;
+        // Clearing cts also runs after cancellation, but only when cts still belongs to this
+        // request.
+        if (cts != null && cts.Token == ct)
+          cts = null;
       }
     }
 
@@ -210,7 +211,8 @@ namespace Sydenor.UI.UIToolkit.Search.RouteSearch
       }
       finally
       {
-        cts = null;
+        if (cts != null && cts.Token == ct)
+          cts = null;
       }
     }
 

@@ -113,7 +113,8 @@ namespace Sydenor.UI.UIToolkit.Search.WorkoutSearch
       }
       finally
       {
-        cts = null;
+        if (cts != null && cts.Token == ct)
+          cts = null;
       }
     }
   }
