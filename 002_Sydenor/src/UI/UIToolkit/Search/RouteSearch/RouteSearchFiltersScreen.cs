@@ -373,6 +373,7 @@ namespace Sydenor.UI.UIToolkit.Search.RouteSearch
             foreach ((string _, string _, List<SearchFilterButton> categoryButtons, SearchFilterButton toggleButton) in tags.Categories)
             {
                 categoryButtons.ForEach(x => x.Selected = selectedTags.Contains(x.Slug));
+                categoryButtons.ForEach(x => x.SetDisplay(true));
                 // The toggle button is not hidden again here, so a category that once showed "+N"
                 // keeps it visible after a later refresh until it is clicked.
                 if (categoryButtons.Count >= 6)
