@@ -283,5 +283,51 @@ namespace Sydenor.Tests.Jobs.Issue20
                 Environment.SetEnvironmentVariable("SYDENOR_RESOURCES", resources);
             }
         }
+
+        // A view from the player's data (the app's art is not part of the project).
+        private static VisualElement View(string name)
+        {
+            var resources = Environment.GetEnvironmentVariable("SYDENOR_RESOURCES");
+            Environment.SetEnvironmentVariable("SYDENOR_RESOURCES", System.IO.Path.Combine(AppContext.BaseDirectory, "player-data", "app", "Resources"));
+            try
+            {
+                return UnityEngine.Resources.Load<VisualTreeAsset>("UIToolkit/" + name).CloneTree();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("SYDENOR_RESOURCES", resources);
+            }
+        }
+
+        [Fact]
+        public void In_a_classic_ride_one_click_on_the_in_ride_reality_level_minus_button_lowers_the_level_one_step()
+        {
+            using var ioc = new TestIoC(Fake<Sydenor.UI.Sys.RemoteAnalytics.IUiAnalyticsManager>.Of());
+            var remote = new Sydenor.Backend.User.Settings.UserSettingsDataRemote { RealityLevel = 1f };
+            var local = new Sydenor.Backend.User.Settings.UserSettingsDataLocal();
+            var settings = Fake<Sydenor.Backend.User.IUserSettingsManager>.Of((name, args) =>
+            {
+                switch (name)
+                {
+                    case "GetRemoteSettings": return remote;
+                    case "GetLocalSettings": return local;
+                    case "SaveRemoteSettingsIf": ((Func<Sydenor.Backend.User.Settings.UserSettingsDataRemote, bool>)args[0])(remote); return null;
+                    default: return null;
+                }
+            });
+            var controller = new Sydenor.UI.UIToolkit.Settings.SettingsController(null, settings, null, null, null, null, null, null,
+                Fake<ArApp.Bff.Client.IBffMiscClient>.Of(), null);
+            var root = View("SettingsPanel").Q("RideSection");
+            var section = new Sydenor.UI.UIToolkit.Settings.RideSection(root);
+            section.Init(controller);
+            section.Set(Sydenor.Backend.Training.Settings.TrainingScreenSettings.CreateTraining(null, null, null, null, null, null, null, null, null, null,
+                Guid.NewGuid(), null), false);
+
+            root.Q("AdjustButtons").Q<Button>("MinusButton").SendEvent(NavigationSubmitEvent.GetPooled());
+
+            Assert.Equal(0.75f, remote.RealityLevel);
+            Assert.Equal("75%", root.Q("RealityLevel").Q<Label>("Value").text);
+        }
+
     }
 }

@@ -38,6 +38,7 @@ namespace Sydenor.UI.UIToolkit.Settings
 		private readonly Toggle routeSegmentsToggle;
 
         private bool realityLevelChangedMidRide;
+        private bool realityLevelButtonsMidRide;
         private bool openedAsLongTermChallengeStage;
         private string analyticsName;
 
@@ -96,10 +97,10 @@ namespace Sydenor.UI.UIToolkit.Settings
 				UpdateGhostRiders();
 			});
 
-			// These handlers record a change as not mid-ride; SetRealityLevelSection adds handlers
-			// that record it as mid-ride.
-			increaseRealityLevelButton.Clicked(() => OnRealityLevelButtonClicked(true));
-			decreaseRealityLevelButton.Clicked(() => OnRealityLevelButtonClicked(false));
+			// These handlers record a change as not mid-ride until SetRealityLevelSection marks
+			// later changes as mid-ride.
+			increaseRealityLevelButton.Clicked(() => OnRealityLevelButtonClicked(true, realityLevelButtonsMidRide));
+			decreaseRealityLevelButton.Clicked(() => OnRealityLevelButtonClicked(false, realityLevelButtonsMidRide));
 
 			SetItemValues();
 			cameraDistanceButton.Clicked(() => OpenCameraDistanceDropdown(cameraDistanceButton));
@@ -195,10 +196,8 @@ namespace Sydenor.UI.UIToolkit.Settings
                 });
             }
 
-            // These add to the handlers from Init, so one click can call UpdateRealityLevel twice;
-            // the last handler marks the change as mid-ride.
-            this.increaseRealityLevelButton.Clicked(() => OnRealityLevelButtonClicked(true, true));
-            this.decreaseRealityLevelButton.Clicked(() => OnRealityLevelButtonClicked(false, true));
+            // From here on, the handlers from Init mark each change as mid-ride.
+            this.realityLevelButtonsMidRide = true;
             this.UpdateRealityLevel();
         }
 
