@@ -329,5 +329,26 @@ namespace Sydenor.Tests.Jobs.Issue20
             Assert.Equal("75%", root.Q("RealityLevel").Q<Label>("Value").text);
         }
 
+        [Fact]
+        public void The_braking_widget_stays_shown_when_its_background_ends_the_transition_to_the_braking_style()
+        {
+            using var ioc = new TestIoC();
+            var root = View("TrainingBrakingWidget");
+            var widget = new Sydenor.UI.UIToolkit.Training.Braking.BrakingWidget(root);
+            var shown = new List<bool>();
+            widget.OnDisplayChanged = shown.Add;
+            var background = root.Q("Background");
+
+            // Braking: the background is not hidden and turns red; its transition ends.
+            background.RemoveFromClassList("hidden");
+            background.AddToClassList("red");
+            background.SendEvent(TransitionEndEvent.GetPooled());
+            Assert.Empty(shown);
+
+            // Braking over: the background fades out to hidden, and the widget goes off display then.
+            background.AddToClassList("hidden");
+            background.SendEvent(TransitionEndEvent.GetPooled());
+            Assert.Equal(new[] { false }, shown);
+        }
     }
 }

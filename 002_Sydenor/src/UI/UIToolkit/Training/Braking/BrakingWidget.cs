@@ -84,7 +84,7 @@ namespace Sydenor.UI.UIToolkit.Training.Braking
         {
             // The widget hides only when the background finishes a transition while it carries the
             // hidden class.
-            if (evt.target != background && !background.ClassListContains(HiddenStyleSheetClassName))
+            if (evt.target != background || !background.ClassListContains(HiddenStyleSheetClassName))
             {
                 return;
             }
