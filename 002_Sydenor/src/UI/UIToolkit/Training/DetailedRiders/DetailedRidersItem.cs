@@ -260,6 +260,11 @@ namespace Sydenor.UI.UIToolkit.Training.DetailedRiders
                 powerValue.SetDisplay(false);
                 powerUnit.SetDisplay(false);
             }
+            else
+            {
+                powerValue.SetDisplay(true);
+                powerUnit.SetDisplay(true);
+            }
 
             switch (data.PowerUnit)
             {
@@ -316,6 +321,11 @@ namespace Sydenor.UI.UIToolkit.Training.DetailedRiders
             {
                 speedValue.SetDisplay(false);
                 speedUnit.SetDisplay(false);
+            }
+            else
+            {
+                speedValue.SetDisplay(true);
+                speedUnit.SetDisplay(true);
             }
 
             var speedParts = Units.FormatSpeedParts(speed, UnitSystem, 1);
