@@ -1104,7 +1104,7 @@ namespace Sydenor.UI.Training
                     Screen.ShowGroupRideLeaderDisconnectedToast();
                 }
 
-                if (Screen.MagnetView is DetailMagnetView magnetView)
+                if (Screen.MagnetView is DetailMagnetView magnetView && GroupRideTraining.MaxMagnetTimeGap > 0)
                 {
                     // The magnet view scale is set once from the training's allowed time gap.
                     magnetView.MaxGapSeconds = (float) GroupRideTraining.MaxMagnetTimeGap;

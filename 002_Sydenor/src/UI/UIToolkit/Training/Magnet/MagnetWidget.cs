@@ -95,7 +95,7 @@ namespace Sydenor.UI.UIToolkit.Training.Magnet
                 this.training = typedTraining;
                 // A zero gap from the training would make the ratio in UpdateMainRider a division
                 // by zero.
-                MaxGapSeconds = (float)typedTraining.MaxMagnetTimeGap;
+                MaxGapSeconds = typedTraining.MaxMagnetTimeGap > 0 ? (float)typedTraining.MaxMagnetTimeGap : DefaultMaxGapSeconds;
                 var detail = typedTraining.GroupRide;
                 // The leader never sees the magnet view of themselves.
                 useMagnet = detail is not null && detail.Mode == GroupRideMode.Magnet && !detail.LeaderId.Equals(this.training.MainRider.FirebaseUid);
