@@ -260,7 +260,7 @@ namespace Sydenor.UI.UIToolkit.Training.Main
             horizontalRouteMeters = (routeMaxAscent - routeMinAscent);
 
             // Calculate rider position
-            var riderGeometryPoint = relevantGeometry.FirstOrDefault(x => x.Distance <= riderDistance);
+            var riderGeometryPoint = relevantGeometry.LastOrDefault(x => x.Distance <= riderDistance);
             var riderGeometryPointAfter = relevantGeometry.FirstOrDefault(x => x.Distance >= riderDistance);
             if (riderGeometryPoint != null && riderGeometryPointAfter != null)
             {
