@@ -218,6 +218,7 @@ namespace Sydenor.UI.UIToolkit.Training.Profile
             if (rider == null || rider is FreeRideRider)
             {
                 mainRider = null;
+                AllowTeleport(teleportAllowed);
                 return;
             }
 
