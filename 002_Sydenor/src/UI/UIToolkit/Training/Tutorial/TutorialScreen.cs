@@ -407,9 +407,9 @@ namespace Sydenor.UI.UIToolkit.Training.Tutorial
 
             messageRect.AddToClassList("fade");
             await Task.Delay(TimeSpan.FromSeconds(FadeDurationSec));
-            // The display check stops this from hiding a message that was shown again during the
-            // fade.
-            if (this == null || !messageRect.GetDisplay())
+            // The display and fade class checks stop this from hiding a message that was shown
+            // again during the fade.
+            if (this == null || !messageRect.GetDisplay() || !messageRect.ClassListContains("fade"))
             {
                 return;
             }
