@@ -11,9 +11,12 @@ using Sydenor.Backend.Activity;
 using Sydenor.Backend.Activity.Model;
 using Sydenor.Backend.Device;
 using Sydenor.Backend.Device.Commands;
+using Sydenor.Backend.Network.SignalR.Hubs.CompApp;
+using Sydenor.Backend.Network.SignalR.Hubs.CompApp.Messages;
 using Sydenor.Backend.PlatformSpecific;
 using Sydenor.Backend.Route;
 using Sydenor.Backend.Training;
+using Sydenor.Backend.Training.Customization;
 using Sydenor.Backend.Training.FreeRide;
 using Sydenor.Backend.Training.Physics;
 using Sydenor.Backend.Training.Riders;
@@ -21,10 +24,17 @@ using Sydenor.Backend.Training.Riders.Settings;
 using Sydenor.Backend.Training.Sample;
 using Sydenor.Backend.Training.Workout;
 using Sydenor.Backend.Training.Workout.ControlWorkout;
+using Sydenor.Backend.User;
+using Sydenor.Backend.User.Model;
 using Sydenor.Backend.Workout;
 using Sydenor.Backend.Workout.Model;
+using Sydenor.Tests.Support;
+using Sydenor.UI.UIToolkit.Common.Elements.Utils;
+using Sydenor.UI.UIToolkit.Training.WorkoutAdjust;
+using Sydenor.UI.UIToolkit.Training.WorkoutAdjustment;
 using Sydenor.UI.Workout.Training;
 using Sydenor.UI.Workout.Training.FtpTest;
+using UnityEngine.UIElements;
 using Xunit;
 using SegmentType = Sydenor.Backend.Workout.Model.SegmentType;
 using WorkoutSegment = Sydenor.Backend.Workout.Model.WorkoutSegment;
@@ -205,6 +215,29 @@ namespace Sydenor.Tests.Backend.Training
             quit.Terminate();
             Assert.False(quit.FtpResult.Success);
             Assert.Throws<ArgumentException>(() => WorkoutFtpTestControllerFactory.Create(WorkoutType.Workout, new Workout(quitter)));
+        }
+
+        [Fact]
+        public void TheFreeStyleTargetCannotBeRaisedOnAScreenGivenAnotherTraining()
+        {
+            var zones = new UserZonesContainer { Zones = new[] { new UserZoneItemsContainer { Type = ZoneType.Power } } };
+            using var ioc = new TestIoC(new EventAggregator(), Fake<IUserProfileManager>.Of((name, _) => name == nameof(IUserProfileManager.GetUserZones) ? zones : null));
+            var root = new VisualElement();
+            var increase = new Button { name = "Increase" };
+            var decrease = new Button { name = "Decrease" };
+            var valueLine = new VisualElement { name = "ValueLine" };
+            valueLine.Add(new Label { name = "Value" });
+            var zoneLine = new VisualElement { name = "ZoneLine" };
+            zoneLine.Add(new VisualElement());
+            foreach (var part in new[] { increase, decrease, valueLine, zoneLine }) root.Add(part);
+            var widget = new FreeStyleWorkoutAdjustWidget(root);
+
+            var workout = new Workout(new WorkoutRider(Flat(), new PowerSensor(), 1, "anna", Ftp, Plan(WorkoutType.Workout, Interval(600, SegmentType.Ftp, 60))));
+            widget.SetTraining(workout);
+            Assert.False(increase.IsSoftEnabled());
+            Assert.False(decrease.IsSoftEnabled());
+            widget.SetTraining(null);
+            Assert.False(increase.IsSoftEnabled());
         }
 
         [Fact]

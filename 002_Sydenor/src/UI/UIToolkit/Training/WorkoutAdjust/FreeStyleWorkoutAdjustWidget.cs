@@ -111,7 +111,7 @@ namespace Sydenor.UI.UIToolkit.Training.WorkoutAdjust
             // At 0 decrease is disabled and at 2000 increase is disabled, matching the clamp in
             // Increase and Decrease.
             decreaseButton.SetSoftEnabled(currentPower > 0);
-            increaseButton.SetSoftEnabled(currentPower < TrainingPowerMax);
+            increaseButton.SetSoftEnabled(training != null && currentPower < TrainingPowerMax);
             // A zone index outside the loaded list leaves the highlight unchanged.
             SetActiveZone(training?.MainRider?.PowerZones.GetZone(currentPower) ?? 0);
         }
