@@ -218,6 +218,56 @@ namespace Sydenor.Tests.Backend.Training
         }
 
         [Fact]
+        public void TheCompanionAppChangesTheResistanceOnlyWhenTheRidersButtonsWouldAllowIt()
+        {
+            using var ioc = new TestIoC(new EventAggregator(), Fake<IRideScreenCustomizationManager>.Of((name, args) =>
+                name == nameof(IRideScreenCustomizationManager.GetPauseButtonWidget) ? PauseButtonWidgetCustomization.CreateDefault((RideScreenVariant)args[0]) : null));
+            IHandle<CompAppActionMessage> Widget(WorkoutTraining training, WorkoutEffortController effort, IWorkoutFtpTestController test)
+            {
+                var controls = new VisualElement { name = "AdjustmentControls" };
+                foreach (var name in new[] { "Increase", "Decrease", "PauseButton", "Skip" }) controls.Add(new Button { name = name });
+                var valueBox = new VisualElement { name = "AdjustedValueBox" };
+                valueBox.Add(new Label { name = "Label" });
+                var root = new VisualElement();
+                root.Add(controls);
+                root.Add(valueBox);
+                var widget = new WorkoutAdjustmentWidget(root);
+                widget.Init(effort, test);
+                widget.SetTraining(training);
+                return widget;
+            }
+
+            void Refused(IHandle<CompAppActionMessage> app, WorkoutTraining training, CompAppIncomingActionType action)
+            {
+                var thrown = Record.Exception(() => app.Handle(new CompAppActionMessage(action)));
+                Assert.Equal(1, training.EffortMultiplicator, 6);
+                Assert.Null(thrown);
+            }
+
+            // A workout not yet started: the on-screen buttons are off, so is the app's.
+            var sensor = new PowerSensor();
+            var workout = new Workout(new WorkoutRider(Flat(), sensor, 1, "anna", Ftp, Plan(WorkoutType.Workout, Interval(600, SegmentType.Ftp, 60))));
+            Refused(Widget(workout, new WorkoutEffortController(workout), null), workout, CompAppIncomingActionType.IncreasePower);
+
+            // A ramp test: the effort may be reset before the test, not while it runs.
+            var rampRider = new WorkoutRider(Flat(), sensor, 1, "anna", Ftp, Plan(WorkoutType.RampTest,
+                Interval(60, SegmentType.Power, 100), Interval(60, SegmentType.Power, 200, test: true), Interval(60, SegmentType.Power, 100)));
+            var ramp = new Workout(rampRider);
+            var effort = new WorkoutEffortController(ramp);
+            var test = WorkoutFtpTestControllerFactory.Create(WorkoutType.RampTest, ramp);
+            test.TestInfoViewUpdateAction = _ => { };
+            var app = Widget(ramp, effort, test);
+            effort.DecreaseResistance();
+            app.Handle(new CompAppActionMessage(CompAppIncomingActionType.ResetPower));
+            Assert.Equal(1, ramp.EffortMultiplicator, 6);
+
+            Ride(rampRider, sensor, 250, 0, 61);
+            Assert.Equal(FtpTestState.Running, test.UpdateTest());
+            Refused(app, ramp, CompAppIncomingActionType.IncreasePower);
+            Refused(app, ramp, CompAppIncomingActionType.DecreasePower);
+        }
+
+        [Fact]
         public void TheFreeStyleTargetCannotBeRaisedOnAScreenGivenAnotherTraining()
         {
             var zones = new UserZonesContainer { Zones = new[] { new UserZoneItemsContainer { Type = ZoneType.Power } } };

@@ -182,11 +182,15 @@ namespace Sydenor.UI.UIToolkit.Training.WorkoutAdjustment
         }
 
         /// <summary>
-        /// CompApp actions are applied without checking training; a null training or effort
-        /// controller would throw here.
+        /// CompApp actions are applied only when a training is set and the resistance buttons
+        /// would be enabled.
         /// </summary>
         void Caliburn.Micro.IHandle<CompAppActionMessage>.Handle(CompAppActionMessage message)
         {
+            if (training == null || effortController == null ||
+                !(training.Workout.IsFtpTest ? ftpTestController.ResistanceButtonsEnabled : training.State == TrainingState.Running))
+                return;
+
             switch (message.Action)
             {
                 case CompAppIncomingActionType.IncreasePower:
