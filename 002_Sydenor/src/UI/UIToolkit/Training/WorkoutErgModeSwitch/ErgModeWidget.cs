@@ -84,6 +84,7 @@ namespace Sydenor.UI.UIToolkit.Training.WorkoutErgModeSwitch
             }
 
             isErgOn = training.ClassicWorkoutControlMode == ResistanceControlMode.ErgMode;
+            ergButton.EnableInClassList("off", !isErgOn);
             // Polled because whether switching is allowed can change during the training without
             // notice to this widget.
             RegisterUpdateFunc(EnableControls, TimeSpan.FromMilliseconds(500));
