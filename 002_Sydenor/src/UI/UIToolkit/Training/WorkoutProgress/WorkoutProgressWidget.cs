@@ -236,7 +236,8 @@ namespace Sydenor.UI.UIToolkit.Training.WorkoutProgress
             var pos = riderPosFunc.Invoke(time);
             // Smaller y is higher on screen, so the pin sits at whichever is higher: the profile
             // or the current power.
-            pos.y = Mathf.Min(pos.y, GetVerticalPosition(rect.height, y));
+            if (!float.IsNaN(y))
+                pos.y = Mathf.Min(pos.y, GetVerticalPosition(rect.height, y));
             playerPositionMarker.style.left = (int)pos.x;
             playerPositionMarker.style.top = (int)pos.y;
             // The tail stretches from the marker down to the bottom of the background.
