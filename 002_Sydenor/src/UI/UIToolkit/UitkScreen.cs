@@ -388,7 +388,9 @@ namespace Sydenor.UI.UIToolkit
         {
             // Removes the background layer that wraps the dropdown element; safe to call with no
             // open dropdown because of the null checks.
-            root.Remove(dropDown?.Element?.parent);
+            var dropdownBackground = dropDown?.Element?.parent;
+            if (dropdownBackground != null)
+                root.Remove(dropdownBackground);
             dropDown?.OnCloseAction?.Invoke();
             dropDown = null;
             if (IsOnTop)
