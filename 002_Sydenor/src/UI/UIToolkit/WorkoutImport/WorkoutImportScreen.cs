@@ -114,6 +114,9 @@ namespace Sydenor.UI.UIToolkit.WorkoutImport {
             ImportWorkoutDialogViewModel loadWorkoutResponse;
             try {
                 loadWorkoutResponse = await workoutManager.ImportWorkoutAsync(fileName, content, importCts.Token);
+            } catch (System.Exception) when (importCts.IsCancellationRequested) {
+                // The rider's cancel already closed the screen, so it shows no error.
+                return;
             } catch (BffApiException e) {
                 // A 400 status means the file content was rejected, so the rider gets a distinct
                 // message.
@@ -145,7 +148,7 @@ namespace Sydenor.UI.UIToolkit.WorkoutImport {
                 importBox.SetDisplay(true);
                 Focus(uploadButton);
             }
-            else if (importCts.IsCancellationRequested) {
+            else if (!importCts.IsCancellationRequested) {
                 OnFail(null, "Failed to import workout", "WorkoutImportFailed");
             } else {
                 Close();
