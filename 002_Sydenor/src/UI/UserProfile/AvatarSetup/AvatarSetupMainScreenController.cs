@@ -140,7 +140,7 @@ namespace Sydenor.UI.UserProfile.AvatarSetup
 				else
 					messenger.PublishOnCurrentThread(new CategoriesRefreshedMessage(getTypesTask.Result,
 						getCategoriesTask.Result));
-			});
+			}, TaskScheduler.FromCurrentSynchronizationContext());
 		}
 
 		private void SetCategories(List<AvatarCategoryTypeData> categoryTypes, List<AvatarCategoryData> categories)
