@@ -24,11 +24,11 @@ namespace Sydenor.UI.UserProfile.AvatarSetup.Preset
         /// </summary>
         public bool ShowRestore => Data.IsNullOrEmpty() ? false : 
             currentSelectedItemId == currentSetup.PresetId && 
-            Data.First(d => d.Id == currentSelectedItemId).Parts.Any(part =>
+            Data.FirstOrDefault(d => d.Id == currentSelectedItemId)?.Parts.Any(part =>
             {
                 var currentPart = localAvatarSetup.Parts.FirstOrDefault(p => p.Category == part.Category);
                 return currentPart != null && currentPart.Id != part.Id;
-            });
+            }) == true;
 
         protected override void Awake()
         {
@@ -123,8 +123,8 @@ namespace Sydenor.UI.UserProfile.AvatarSetup.Preset
 
             Data = genderFilteredPresets;
 
-            // The saved preset becomes the initial selection, so it must be among the loaded
-            // presets for ShowRestore.
+            // The saved preset becomes the initial selection; ShowRestore is false when it is not
+            // among the loaded presets.
             currentSelectedItemId = currentSetup.PresetId;
 
             return !Data.IsNullOrEmpty();
