@@ -1,5 +1,7 @@
 using System.Reflection;
 using PeldaRia.UI;
+using Sydenor.UI.Common.Tiles;
+using Sydenor.UI.NewContent.Tiles;
 using Sydenor.UI.Training.Dialog.Results;
 using UnityEngine;
 using Xunit;
@@ -19,6 +21,20 @@ namespace Sydenor.Tests.UI
 
             row.Set(Color.white, 2, Color.blue, null, "Ben", 612, 12);
             Assert.True(gap.Active);
+        }
+
+        [Fact]
+        public void A_garage_item_tile_away_from_its_row_start_centres_its_part_image_on_itself()
+        {
+            var tile = UIRect.Create<GarageItemTileView>("garageItem");
+            var image = (UIRect)typeof(BaseTileView).GetField("backgroundImage", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(tile);
+            typeof(AdvancedTileView).GetMethod("SetTitle", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(tile, new object[] { "Aero helmet" });
+
+            tile.Size = new Vector2(400, 400);
+            tile.Left = 840;
+            tile.LayoutChildrenIfNeeded();
+
+            Assert.Equal(200f, image.CenterX);
         }
     }
 }

@@ -163,7 +163,7 @@ namespace Sydenor.UI.NewContent.Tiles
             backgroundMaskedImage.SetAsFirstSibling();
 
             backgroundImage.Size = new Vector2(ImageSize, ImageSize);
-            backgroundImage.CenterX = CenterX;
+            backgroundImage.CenterX = Width / 2;
             backgroundImage.Top = 0;
 
             backgroundMaskedImage.Size = new Vector2(600, 600);

@@ -197,7 +197,7 @@ namespace Sydenor.UI.UserProfile.Career.Achievement.Tiles
             {
                 badgeImage.Top = MediumTile ? 64 : 48;
                 // Without a reward, the badge is centred horizontally on the tile.
-                badgeImage.CenterX = CenterX;
+                badgeImage.CenterX = Width / 2f;
             }
         }
 
