@@ -54,6 +54,7 @@ namespace Sydenor.UI.Utils
         
         private GameObject currentPrefab;
         private List<MeshRenderer> allActiveObjects;
+        private List<SkinnedMeshRenderer> allActiveSkinned = new List<SkinnedMeshRenderer>();
 
         private RenderTexture texture;
         private RenderTexture textureTransparencyBlack;
@@ -178,6 +179,10 @@ namespace Sydenor.UI.Utils
 
                 ErrorLine.gameObject.SetActive(false);
                 allBundles.Clear();
+                for (int i = 0; i < ListToSave.Count; i++)
+                {
+                    Destroy(ListToSave[i]);
+                }
                 ListToSave.Clear();
                 lastDisplayID = singleObjectsInput.text.Trim();
                 DownloadPrefabsAsync();
@@ -259,12 +264,14 @@ namespace Sydenor.UI.Utils
             tempTexture.ReadPixels(new Rect(0, 0, texture.width, texture.height), 0, 0);
             tempTexture.Apply();
             allValuesBlack = tempTexture.GetPixels();
+            Destroy(tempTexture);
             
             RenderTexture.active = textureTransparencyWhite;
             tempTexture = new Texture2D(texture.width, texture.height, TextureFormat.RGBA32, mipChain: false);
             tempTexture.ReadPixels(new Rect(0, 0, texture.width, texture.height), 0, 0);
             tempTexture.Apply();
             allValuesWhite = tempTexture.GetPixels();
+            Destroy(tempTexture);
             
             RenderTexture.active = texture;
             tempTexture = new Texture2D(texture.width, texture.height, TextureFormat.RGBA32, mipChain: false);
@@ -293,6 +300,7 @@ namespace Sydenor.UI.Utils
             // The corrected pixels are written back into the shared render texture, so
             // RenderActivePart's later readback picks up the rebuilt alpha.
             Graphics.Blit(tempTexture, texture);
+            Destroy(tempTexture);
 
         }
         private async Task DownloadAndSaveMultipleIcons(CancellationToken ct = default)
@@ -319,6 +327,10 @@ namespace Sydenor.UI.Utils
                     }
 
                     allBundles.Clear();
+                    for (int i = 0; i < ListToSave.Count; i++)
+                    {
+                        Destroy(ListToSave[i]);
+                    }
                     ListToSave.Clear();
                     lastDisplayID = VARIABLE;
 
@@ -501,6 +513,13 @@ namespace Sydenor.UI.Utils
 
             allActiveObjects = new List<MeshRenderer>();
 
+            for (int i = 0; i < allActiveSkinned.Count; i++)
+            {
+                Destroy(allActiveSkinned[i].gameObject);
+            }
+
+            allActiveSkinned.Clear();
+
             partType = AvatarConstants.StringToPartType(category);
             RenderExtraDownscaled = false;
             switch (partType)
@@ -637,7 +656,9 @@ namespace Sydenor.UI.Utils
                 texture.Release();
                 if (RenderExtraDownscaled)
                 {
-                    tempTexture = DownscaleTexture(tempTexture);
+                    var fullTexture = tempTexture;
+                    tempTexture = DownscaleTexture(fullTexture);
+                    Destroy(fullTexture);
                 }
                 ListToSave.Add(tempTexture);
 
@@ -682,6 +703,7 @@ namespace Sydenor.UI.Utils
                 }
 
             }
+            ListToSave.Clear();
         }
         
         /// <summary>
@@ -815,6 +837,7 @@ namespace Sydenor.UI.Utils
                     // root is destroyed at the end. Otherwise they would be destroyed along with
                     // it.
                     r.SkinnedMeshRenderer.transform.parent = transform;
+                    allActiveSkinned.Add(r.SkinnedMeshRenderer);
 
                     Transform[] subsetBones = new Transform[r.SkinnedMeshRenderer.bones.Length];
     
