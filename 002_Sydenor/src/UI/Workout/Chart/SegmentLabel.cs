@@ -83,6 +83,7 @@ namespace Sydenor.UI.Workout.Chart
                 // A null range string becomes empty so the label text is never null.
                 primaryValue = formatter.PrimaryRangeToPower.GetFormattedValue() ?? "";
                 primaryValueLabel.Active = true;
+                primaryValueLabel.Hidden = false;
             }
             else if (segment.IntervalType == IntervalType.FreeRide)
             {
@@ -99,6 +100,7 @@ namespace Sydenor.UI.Workout.Chart
                 segmentZone = $"<color={segmentColor}>{segmentZoneInfo.Name}</color>";
                 primaryValue = formatter.PrimaryToPower.GetFormattedValue();
                 primaryValueLabel.Active = true;
+                primaryValueLabel.Hidden = false;
             }
 
             // TrimWidth shrinks the label to its text so the layout below can place the next part
