@@ -110,6 +110,10 @@ namespace Sydenor.UI.Workout.Chart
 
                 routeProfile.Active = true;
             }
+            else
+            {
+                routeProfile.Active = false;
+            }
 
 
             // Keeps the label drawn on top of everything generated for the plot.
