@@ -47,7 +47,7 @@ namespace Sydenor.UI.Workout.Common.Cards
         /// A Button is added on first access if one is missing, so the card always has a focus and
         /// click target.
         /// </summary>
-        public Button ButtonComponent => transform.GetComponent<Button>() ?? Unity.VisualScripting.ComponentHolderProtocol.AddComponent<Button>(transform);
+        public Button ButtonComponent => transform.TryGetComponent(out Button button) ? button : Unity.VisualScripting.ComponentHolderProtocol.AddComponent<Button>(transform);
 
         public bool Interactable
         {
