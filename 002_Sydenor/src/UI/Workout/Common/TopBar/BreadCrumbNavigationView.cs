@@ -178,8 +178,8 @@ namespace Sydenor.UI.Workout.Common.TopBar
         /// </summary>
         public NavBox Navigation(UINavigation navigation, NavBox surrounding)
         {
-            // Only an empty list is caught here; if items exist but none has a Selectable, items
-            // is empty and items[0] throws.
+            // Only an empty list is caught here; items with no Selectable are caught after
+            // filtering.
             if (navigationItems.Count == 0)
             {
                 return new NavBox();
@@ -188,6 +188,11 @@ namespace Sydenor.UI.Workout.Common.TopBar
             var items = navigationItems.Where(itm => itm.GetComponent<Selectable>() != null)
                 .Select(itm => navigation.Add(itm.GetComponent<Selectable>()))
                 .ToList();
+
+            if (items.Count == 0)
+            {
+                return new NavBox();
+            }
 
             for (var i = 0; i < items.Count; i++)
             {
