@@ -102,16 +102,19 @@ namespace Sydenor.UI.Workout.Common.TopBar
                 Resources.Load<Sprite>(HeartRateIconPath), Colors.Design3.NonContextual.Eucalyptus.Default, iconSpacing:-1);
             heartRateLabel.Image.Size = heartRateLabel.Image.NativeSize / 2f;
             heartRateLabel.Label.Hidden = true;
+            heartRateLabel.Image.Color = Colors.Workouts.White24;
 
             cadenceLabel = ImageLabelFactory.Design3.Create(transform, "cadenceLabel", LabelStyles.Text18Bold,
                 Resources.Load<Sprite>(CadenceIconPath), Colors.Design3.NonContextual.Eucalyptus.Default, iconSpacing:-1);
             cadenceLabel.Image.Size = cadenceLabel.Image.NativeSize / 2f;
             cadenceLabel.Label.Hidden = true;
+            cadenceLabel.Image.Color = Colors.Workouts.White24;
 
             powerLabel = ImageLabelFactory.Design3.Create(transform, "powerLabel", LabelStyles.Text18Bold,
                 Resources.Load<Sprite>(PowerIconPath), Colors.Design3.NonContextual.Eucalyptus.Default, iconSpacing:-1);
             powerLabel.Image.Size = powerLabel.Image.NativeSize / 2f;
             powerLabel.Label.Hidden = true;
+            powerLabel.Image.Color = Colors.Workouts.White24;
 
             sensorLabels.Add(UiSydenorAttribute.HeartRate, heartRateLabel);
             // Every sensor starts in the disconnected group, matching its hidden label.
