@@ -124,6 +124,12 @@ namespace Sydenor.UI.Workout.Content
                     createButton.CenterY = label.CenterY;
                 }
             }
+            else
+            {
+                background.Height = 80 + Mathf.Max(createButton.Height, label.Height);
+                label.CenterY = background.Height / 2;
+                createButton.CenterY = label.CenterY;
+            }
 
             Height = background.Bottom + 80;
         }
