@@ -2,7 +2,19 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using ArApp.Bff.Model.Content.Response.Workout;
+using Sydenor.Backend.Challenge;
+using Sydenor.Backend.Challenge.Models;
+using Sydenor.Backend.Sys.AppCommand;
+using Sydenor.Backend.Training.Command;
+using Sydenor.Backend.Workout;
+using Sydenor.Backend.Workout.Model;
 using Sydenor.Tests.Support;
+using Sydenor.UI;
+using Sydenor.UI.UIToolkit.Detail;
 using Xunit;
 
 namespace Sydenor.Tests.Jobs.Issue20
@@ -102,6 +114,39 @@ namespace Sydenor.Tests.Jobs.Issue20
             var requests = servers.Lines.Where(l => l.Contains("workouts/")).ToList();
             Assert.True(requests.Any(l => l.EndsWith("POST /arapp-bff/workouts/import 400")) && requests.Any(l => l.EndsWith("POST /arapp-bff/workouts/import 200"))
                         && requests.Any(l => l.EndsWith("PUT /arapp-bff/workouts/9001 204")), Dump(requests));
+        }
+
+        [Fact]
+        public void Start_on_a_workouts_page_starts_it_when_its_challenges_cannot_be_looked_up()
+        {
+            var dispatched = new List<IAppCommand>();
+            var dispatcher = Fake<IAppCommandDispatcher>.Of((name, args) =>
+            {
+                if (name == nameof(IAppCommandDispatcher.Dispatch)) dispatched.Add((IAppCommand)args[0]);
+                return null;
+            });
+            var challenges = Fake<IChallengeManager>.Of((name, _) => name == nameof(IChallengeManager.GetWorkoutChallengesAsync)
+                ? Task.FromException<IReadOnlyList<ChallengeItem>>(new HttpRequestException("No network")) : null);
+            using var ioc = new TestIoC(challenges, Fake<IWorkoutManager>.Of());
+            // The page's Start hands its command to the app's dispatcher.
+            var ui = (UIController)RuntimeHelpers.GetUninitializedObject(typeof(UIController));
+            typeof(UIController).GetProperty(nameof(UIController.AppCommandDispatcher))!.SetValue(ui, dispatcher);
+            var instance = typeof(UIController).GetProperty(nameof(UIController.Instance))!;
+            instance.SetValue(null, ui);
+            try
+            {
+                var page = new WorkoutControlComponent();
+                page.Set(new WorkoutButtonsViewModel(new WorkoutButtonsViewModelContractData { Id = 201, RouteId = 102 }), false);
+
+                page.StartButtonClicked().GetAwaiter().GetResult();
+
+                var start = Assert.IsType<StartTrainingCommand>(Assert.Single(dispatched));
+                Assert.Equal(201, start.TrainingSettings.WorkoutId);
+            }
+            finally
+            {
+                instance.SetValue(null, null);
+            }
         }
 
         [Fact]

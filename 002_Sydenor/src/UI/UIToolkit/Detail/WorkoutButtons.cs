@@ -10,6 +10,7 @@ using Sydenor.UI.Common;
 using Sydenor.UI.UIToolkit.Common.Dialogs;
 using Sydenor.UI.UIToolkit.Common.Elements;
 using Sydenor.UI.UIToolkit.Common.Elements.Utils;
+using PeldaRia.Logging;
 using PeldaRia.Utils.Formatters;
 using UnityEngine;
 using UnityEngine.UIElements;
@@ -106,6 +107,8 @@ namespace Sydenor.UI.UIToolkit.Detail
     /// </summary>
     public class WorkoutControlComponent
     {
+        private static readonly NLog.ILogger Log = SydenorLogger.GetLogger();
+
         public bool IsFavourite { get; private set; }
 
         /// <summary>
@@ -201,10 +204,16 @@ namespace Sydenor.UI.UIToolkit.Detail
                 }
             }
             
-            // Unlike the other actions, this has no null guard, so it throws if the start button
-            // is pressed before Set.
-            var relevantChallenges = await challengeManager.GetWorkoutChallengesAsync(workout.Id);
-            var challenge = relevantChallenges.FirstOrDefault();
+            // A failed lookup only skips the challenge offer; the workout still starts.
+            var challenge = default(Backend.Challenge.Models.ChallengeItem);
+            try
+            {
+                challenge = (await challengeManager.GetWorkoutChallengesAsync(workout.Id)).FirstOrDefault();
+            }
+            catch (System.Exception e)
+            {
+                Log.Error(e, "Challenge lookup failed, the workout starts without the offer");
+            }
 
             if (challenge != null)
             {

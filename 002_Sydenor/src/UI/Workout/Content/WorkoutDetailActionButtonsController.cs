@@ -19,6 +19,7 @@ using Sydenor.UI.Common.ScreenSystem;
 using Sydenor.UI.UIToolkit;
 using Sydenor.UI.UIToolkit.Search.RouteSearch;
 using Sydenor.UI.Workout.Content.Components;
+using PeldaRia.Logging;
 using PeldaRia.UI;
 using PeldaRia.UI.Controller;
 using PeldaRia.UI.Dialogs;
@@ -34,6 +35,8 @@ namespace Sydenor.UI.Workout.Content
     /// </summary>
     public class WorkoutDetailActionButtonsController : ViewController
     {
+        private static readonly NLog.ILogger Log = SydenorLogger.GetLogger();
+
         private WorkoutDetailActionButtonsView view = default!;
         private WorkoutFavoritesControlComponent favoritesComponent = default!;
 
@@ -159,31 +162,37 @@ namespace Sydenor.UI.Workout.Content
         }
 
         /// <summary>
-        /// Async void: exceptions from the lookups are not observed by the caller. Only the first
+        /// If a lookup fails, the error is logged and the workout starts without the prompt. Only the first
         /// linked challenge is offered. Already-signed challenges start the workout directly.
         /// </summary>
         private async void CheckAndJoinChallenge(Action callback)
         {
-            var challenges = await challengeManager.GetWorkoutChallengesAsync(workout.Id);
-            var challenge = challenges.FirstOrDefault();
-            var workoutDetail = await workoutManager.GetWorkoutAsync(workout.Id);
-            IUserProfile user = await IoC.Get<IUserProfileManager>().GetUserAsync();
-            
-            if (challenge != null && !challenge.IsSigned)
+            try
             {
-                var dialog = UIRect.Create<ChallengeJoinQuestionDialog>();
-                dialog.SetWorkout(challenge, new WorkoutDetailViewModel(workoutDetail, user.Ftp, user.Weight), () =>
+                var challenges = await challengeManager.GetWorkoutChallengesAsync(workout.Id);
+                var challenge = challenges.FirstOrDefault();
+                var workoutDetail = await workoutManager.GetWorkoutAsync(workout.Id);
+                IUserProfile user = await IoC.Get<IUserProfileManager>().GetUserAsync();
+
+                if (challenge != null && !challenge.IsSigned)
                 {
-                    // Registration runs in the background. The dialog's skip callback starts the
-                    // workout without waiting for it.
-                    challengeManager.RegisterToChallengeAsync(challenge.Id).AsyncCall();
-                }, callback);
-                dialog.ShowDialog();
+                    var dialog = UIRect.Create<ChallengeJoinQuestionDialog>();
+                    dialog.SetWorkout(challenge, new WorkoutDetailViewModel(workoutDetail, user.Ftp, user.Weight), () =>
+                    {
+                        // Registration runs in the background. The dialog's skip callback starts the
+                        // workout without waiting for it.
+                        challengeManager.RegisterToChallengeAsync(challenge.Id).AsyncCall();
+                    }, callback);
+                    dialog.ShowDialog();
+                    return;
+                }
             }
-            else
+            catch (Exception ex)
             {
-                callback();
+                Log.Error(ex, "Challenge lookup for workout {WorkoutId} failed: {Message}", workout.Id, ex.Message);
             }
+
+            callback();
         }
 
         private async Task SetRoute(int routeId, bool routeCanBeChanged)
