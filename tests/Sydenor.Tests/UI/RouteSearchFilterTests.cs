@@ -1,5 +1,11 @@
+using PeldaRia.UI;
+using PeldaRia.UI.Analytics.Basic;
 using PeldaRia.Utils.Units;
+using Sydenor.Backend.Workout.Search;
+using Sydenor.Tests.Support;
+using Sydenor.UI.Sys.RemoteAnalytics;
 using Sydenor.UI.Common.Search.FilterPanel;
+using Sydenor.UI.Workout.Search.FilterPanel;
 using Xunit;
 
 namespace Sydenor.Tests.UI
@@ -34,6 +40,21 @@ namespace Sydenor.Tests.UI
             Assert.Equal(1f, FilterDataConvertor.ConvertToRelative(steps, 500));
             Assert.Equal(100, FilterDataConvertor.ConvertFromRelative(steps, 1.5f));
             Assert.Equal(0, FilterDataConvertor.ConvertFromRelative(steps, -1f));
+        }
+
+        [Fact]
+        public void The_workout_filter_panel_is_filled_from_a_setup_with_no_tag_groups()
+        {
+            using var ioc = new TestIoC(Fake<IUiAnalyticsManager>.Of((name, _) =>
+                name == nameof(IUiAnalyticsManager.CreateInteractionDataCollector) ? new InteractionAnalyticsEventDataCollector() : null));
+            var panel = UIRect.Create<WorkoutFilterPanelView>(name: "filterPanel");
+
+            var filter = WorkoutFilterData.DefaultState;
+
+            // No tag sections, and the panel holds the filter it was given.
+            panel.SetData(filter, new WorkoutFilterSetup { DurationRange = (1, 180), Tags = null });
+
+            Assert.Equal(filter, panel.FilterData);
         }
     }
 }

@@ -54,7 +54,7 @@ namespace Sydenor.UI.Workout.Search.FilterPanel
             durationSliderView.Values = (data.Duration.Item1, data.Duration.Item2);
             durationSliderView.Unit = UnitFormatter.FormatUnit(Unit.Minute);
 
-            PopulateTagSections(setup.Tags);
+            PopulateTagSections(setup.Tags ?? Array.Empty<WorkoutTagGroup>());
             CreatePublicToggleSection(data.AllPublic);
             
             // Handlers ignore changes until now, so filling the controls above does not rebuild
@@ -83,7 +83,7 @@ namespace Sydenor.UI.Workout.Search.FilterPanel
         
         /// <summary>
         /// The duration group is skipped because duration has its own slider. Groups must not be
-        /// null here, since setup.Tags is not checked.
+        /// null here; SetData passes an empty list when setup.Tags is null.
         /// </summary>
         private void PopulateTagSections(IEnumerable<WorkoutTagGroup> groups)
         {
