@@ -125,7 +125,7 @@ namespace Sydenor.UI.Workout.Tiles
                 descriptionIcon.Url = null;
                 // A loaded description icon also reveals the pill, which may have been hidden when
                 // the description text was empty.
-                descriptionIcon.Loaded = () => { descriptionIcon.Active = true; descriptionBackground.Active = true; };
+                descriptionIcon.Loaded = () => { descriptionIcon.Active = true; descriptionBackground.Active = true; NeedsLayoutChildren = true; };
                 descriptionIcon.Url = data.DescriptionIconUrl;
             }
 
