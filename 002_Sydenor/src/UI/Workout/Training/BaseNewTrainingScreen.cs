@@ -290,7 +290,7 @@ namespace Sydenor.UI.Workout.Training
             Color[] gradientColors = Graphics2DUtils.GetEasedLinearGradient(size, color1, color2, EasingFunction.Ease.EaseInOutSine);
             // The gradient is a single pixel column. Clamp wrapping stops the edge rows from
             // bleeding together when the texture is stretched across the width.
-            var texture = new Texture2D(1, size, TextureFormat.RGB24, false);
+            var texture = new Texture2D(1, size, TextureFormat.RGBA32, false);
             texture.wrapMode = TextureWrapMode.Clamp;
             texture.SetPixels(gradientColors);
             // The second argument frees the CPU-side copy. After this the texture can no longer be
