@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
+using PeldaRia.UI;
 using Sydenor.Backend.Activity;
 using Sydenor.Backend.Training;
 using Sydenor.Tests.Support;
@@ -349,6 +350,21 @@ namespace Sydenor.Tests.Jobs.Issue20
             background.AddToClassList("hidden");
             background.SendEvent(TransitionEndEvent.GetPooled());
             Assert.Equal(new[] { false }, shown);
+        }
+
+        [Fact]
+        public void In_a_workout_ride_the_effort_marker_reaches_the_top_of_its_gauge_at_120_percent_of_the_target_and_the_bottom_at_80()
+        {
+            var gauge = UIRect.Create<Sydenor.UI.Workout.Training.EffortView>("effort");
+            var marker = (UIRect)typeof(Sydenor.UI.Workout.Training.EffortView)
+                .GetField("effortLabel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(gauge);
+            // A gauge not shown moves its marker at once rather than over 1.5 s. The bar is 320 px high.
+            gauge.gameObject.SetActive(false);
+
+            gauge.UpdateEffort(200, 240);
+            Assert.Equal(0f, marker.Position.y, 3);
+            gauge.UpdateEffort(200, 160);
+            Assert.Equal(320f, marker.Position.y, 3);
         }
     }
 }

@@ -89,8 +89,8 @@ namespace Sydenor.UI.Workout.Training
             effort = Mathf.Clamp(effort, EffortMin, EffortMax);
             float range = EffortMax - EffortMin;
             // Maps 0.8–1.2 onto 320–0 px, with higher effort placed higher. For example, 1.1 gives
-            // 160 − 0.1 / 0.4 × 160 = 120.
-            float position = ViewHeight / 2f - (effort - 1) / range * ViewHeight / 2f;
+            // 160 − 0.1 / 0.4 × 320 = 80.
+            float position = ViewHeight / 2f - (effort - 1) / range * ViewHeight;
 
             Vector2 pos = effortLabel.Position;
             effortLabel.SetPositionAnimated(new Vector2(pos.x, position), 1.5f);
