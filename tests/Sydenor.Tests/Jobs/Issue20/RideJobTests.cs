@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using PeldaRia.UI;
+using PeldaRia.Utils.Units;
 using Sydenor.Backend.Activity;
 using Sydenor.Backend.Training;
 using Sydenor.Tests.Support;
@@ -365,6 +366,18 @@ namespace Sydenor.Tests.Jobs.Issue20
             Assert.Equal(0f, marker.Position.y, 3);
             gauge.UpdateEffort(200, 160);
             Assert.Equal(320f, marker.Position.y, 3);
+        }
+
+        [Fact]
+        public void In_a_workout_ride_speed_reported_before_power_leaves_one_separator_between_the_values()
+        {
+            using var ioc = new TestIoC();
+            var values = UIRect.Create<Sydenor.UI.Workout.Training.MainTrainingValuesView>("values");
+
+            values.UpdateValue(Sydenor.UI.Device.UiSydenorAttribute.Speed, 8.5, UnitSystem.Metric);
+            values.UpdateValue(Sydenor.UI.Device.UiSydenorAttribute.Power, 200, UnitSystem.Metric);
+
+            Assert.Single(values.GetComponentsInChildren<UnityEngine.Transform>(true), t => t.name == "separator");
         }
     }
 }

@@ -70,7 +70,7 @@ namespace Sydenor.UI.Workout.Training
 
             // The separator is made only when the first right-hand view appears; a second one
             // leaves the count at 2 and reuses it.
-            if (rightValueViews.Count == 1) CreateSeparator();
+            if (separator == null && rightValueViews.Count == 1) CreateSeparator();
 
             LayoutChildren();
             valuesView.LayoutChildrenIfNeeded();
