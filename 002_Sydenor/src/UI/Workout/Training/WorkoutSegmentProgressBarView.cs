@@ -140,11 +140,11 @@ namespace Sydenor.UI.Workout.Training
         {
             float targetValueToPrint = segment.PrimaryValue * currentModificatorValue;
             var secondaryValueToPrint = segment.GetSecondaryValue();
-            // For a ramp-test segment, a multiplier that moves the target by more than 0.01 leaves
-            // the labels unchanged. The test target then always shows its base value.
+            // For a ramp-test segment, a multiplier that moves the target by more than 0.01 is
+            // ignored. The test target then always shows its base value.
             if (workoutType == WorkoutType.RampTest && segment.IsTestSegment && Math.Abs(targetValueToPrint - segment.PrimaryValue) > 0.01f)
             {
-                return;
+                targetValueToPrint = segment.PrimaryValue;
             }
 
             targetValue.Text = segment.PrimaryType.GetUnitFormatter().Format(targetValueToPrint);
