@@ -330,10 +330,7 @@ namespace Sydenor.UI.Workout.Training
             signalRAppStateProvider.SwitchWorkoutControlMode(targetMode);
             Training.ClassicWorkoutControlMode = targetMode;
             
-            if (targetMode == ResistanceControlMode.VirtualGearsMode)
-            {
-                UpdateShiftingControlsVisibility();
-            }
+            UpdateShiftingControlsVisibility();
         }
 
         #endregion
