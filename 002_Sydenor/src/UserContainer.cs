@@ -406,7 +406,7 @@ namespace Sydenor
             var challengeDataProvider = new ChallengeBffDataProvider(
                 IoC.Get<IBffChallengeClient>(),
                 IoC.Get<ICancellationSourceProvider>());
-            Set(challengeDataProvider);
+            Set<IChallengeDataProvider>(challengeDataProvider);
             var challengeManager = new ChallengeManager(challengeDataProvider, eventAggregator);
             Set<IChallengeManager>(challengeManager);
 
