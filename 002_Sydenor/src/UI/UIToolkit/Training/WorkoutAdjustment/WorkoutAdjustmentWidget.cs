@@ -126,11 +126,15 @@ namespace Sydenor.UI.UIToolkit.Training.WorkoutAdjustment
             // running.
             SkipButton.SetSoftEnabled(training.Workout.IsFtpTest ? ftpTestController.SegmentControlButtonsEnabled : training.State == TrainingState.Running);
 
-            var adjustButtonsEnabled = training.Workout.IsFtpTest ? ftpTestController.ResistanceButtonsEnabled : training.State == TrainingState.Running;
+            var adjustButtonsEnabled = AdjustButtonsEnabled;
             // Non-short-circuit & here; both operands are plain bools so the result matches &&.
             adjustDecreaseButton.SetSoftEnabled(!effortController.MultiplicatorAtMinimum & adjustButtonsEnabled);
             adjustIncreaseButton.SetSoftEnabled(!effortController.MultiplicatorAtMaximum & adjustButtonsEnabled);
         }
+
+        // During an FTP test the controller decides, otherwise resistance is only adjustable while
+        // running.
+        private bool AdjustButtonsEnabled => training.Workout.IsFtpTest ? ftpTestController.ResistanceButtonsEnabled : training.State == TrainingState.Running;
 
         /// <summary>
         /// Reads the multiplier before and after so the analytics event records the actual change,
@@ -188,7 +192,7 @@ namespace Sydenor.UI.UIToolkit.Training.WorkoutAdjustment
         void Caliburn.Micro.IHandle<CompAppActionMessage>.Handle(CompAppActionMessage message)
         {
             if (training == null || effortController == null ||
-                !(training.Workout.IsFtpTest ? ftpTestController.ResistanceButtonsEnabled : training.State == TrainingState.Running))
+                !AdjustButtonsEnabled)
                 return;
 
             switch (message.Action)
