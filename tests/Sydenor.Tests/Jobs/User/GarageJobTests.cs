@@ -1,0 +1,52 @@
+using System;
+using System.Linq;
+using Sydenor.Tests.Support;
+using Xunit;
+
+namespace Sydenor.Tests.Jobs.User
+{
+    public class GarageJobTests
+    {
+        [Fact]
+        public void Anna_equips_a_preset_recolours_a_part_buys_a_helmet_and_is_refused_a_frame_she_cannot_afford()
+        {
+            using var servers = AppServersProcess.Start();
+            using var player = new PlayerRun();
+
+            var lines = Riders.AnnaOnDashboard(player, new[]
+            {
+                "click MenuButton", "click CustomisationButton", "wait 2",
+                // Edit avatar: the other gender's card swaps with the preview; back to her own, then Back returns to the presets.
+                "click EditAvatar", "wait 3", "show", "click SelectButton", "wait 1", "show", "click SelectButton", "wait 1", "click BackButton", "wait 2",
+                // The ready-made presets: the second one is equipped as a preset of her own.
+                "click SydenorPresetsButton", "wait 2", "click Tile#2", "click EquipButton", "wait 2", "show",
+                // Edit avatar again, now with a preset of her own (of her gender only): it loads, the other gender's card alone shown.
+                "click EditAvatar", "wait 3", "show", "click BackButton", "wait 2",
+                // The garage on that preset: the helmet in another colour, then the aero helmet (200 of her 300 coins).
+                "click EditButton", "wait 3", "click Tile", "wait 2", "click ColorPicker/#1", "click EquipButton", "wait 2",
+                "click Tile#2", "click BuyButton", "wait 2", "show",
+                // The time-trial frame costs 1,000 coins.
+                "click BackButton", "wait 2", "click Tile#3", "wait 2", "click Tile#2", "click BuyButton", "wait 2", "show", "quit"
+            });
+
+            var gender = lines.SkipWhile(l => !l.EndsWith("PLAYER > click EditAvatar")).TakeWhile(l => !l.EndsWith("PLAYER > click SydenorPresetsButton")).ToList();
+            Assert.Contains(gender, l => l.EndsWith("PLAYER show GenderSelectionScreen"));
+            Assert.True(gender.FindIndex(l => l.EndsWith("PLAYER show   \"Male\"")) < gender.FindIndex(l => l.EndsWith("PLAYER show   \"Female\"")), string.Join(Environment.NewLine, lines));
+            Assert.Contains(gender, l => l.EndsWith("PLAYER screens: DashboardContentScreen > UserMenuScreen > AvatarPresetSetupScreen"));
+            // Each rendered rider re-bakes the scene's reflection probe through its updater, which the scene holds.
+            Assert.DoesNotContain(lines, l => l.Contains("at Sydenor.UI.Common.Models.RenderedRiderModelView.OnEnable()"));
+            Assert.Contains(lines, l => l.EndsWith("PLAYER show     \"Rainy day (copy)\""));
+            var again = lines.SkipWhile(l => !l.EndsWith("PLAYER > click EquipButton")).SkipWhile(l => !l.EndsWith("PLAYER > click EditAvatar")).TakeWhile(l => !l.EndsWith("PLAYER > click BackButton")).ToList();
+            Assert.True(again.Any(l => l.EndsWith("PLAYER show   \"Male\"")) && !again.Any(l => l.EndsWith("PLAYER show   \"Female\"")), string.Join(Environment.NewLine, lines));
+            Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/wallet/charges 200"));
+            var afterPurchase = lines.SkipWhile(l => !l.EndsWith("PLAYER > click BuyButton")).ToList();
+            Assert.Contains(afterPurchase, l => l.EndsWith("PLAYER show   \"100\""));
+            Assert.Contains(afterPurchase.Zip(afterPurchase.Skip(1)), p => p.First.EndsWith("\"Selected\"") && p.Second.EndsWith("\"AERO HELMET\""));
+            Assert.Contains(servers.Lines, l => l.EndsWith("bff POST /arapp-bff/wallet/charges 400"));
+            Assert.Contains(lines, l => l.Contains("Charge of \"part\" \"frame-tt\" failed"));
+            // Three from the garage, and one from Edit avatar's Back, which saves the body colour as its slider gives it (not
+            // in the served form), so the unchanged colour counts as a change.
+            Assert.Equal(4, servers.Lines.Count(l => l.EndsWith("bff PUT /arapp-bff/avatars 200")));
+        }
+    }
+}
