@@ -543,7 +543,7 @@ namespace Sydenor.AppServers
         {
             var id = Interlocked.Increment(ref importedWorkouts);
             var duration = intervals.Sum(i => (double)i["duration"]);
-            JsonArray Intervals() => new JsonArray(intervals.Select(i => (JsonNode)i.DeepClone()).ToArray());
+            JsonArray Intervals() => new JsonArray(intervals.Select(i => i.DeepClone()).ToArray());
             var route = Served(user, "routes").Where(r => r["isOfficialContent"]?.GetValue<bool>() == true)
                 .MinBy(r => Math.Abs(((double?)r["estimatedTimeSeconds"] ?? 0) - duration));
             var detail = new JsonObject
