@@ -194,8 +194,8 @@ namespace Sydenor.UI.Login
             VersionLabel.TrimSize();
             VersionLabel.CenterY = LanguageDropdown.CenterY;
             VersionLabel.Right = Splitter.Left - 14;
-            eeu.CenterY = VersionLabel.CenterY;
-            eeu.Left = 40;
+            logoImage.CenterY = VersionLabel.CenterY;
+            logoImage.Left = 40;
             VersionLabel.Hidden = currentState != LoginViewState.Login;
 
             UserList.Top = LogInToSydenorSubTitle.Bottom + 64;

@@ -57,7 +57,7 @@ namespace Sydenor.UI.Login.Segmentation
         protected override void Initialize()
         {
             base.Initialize();
-            eeu.Size = logoSize;
+            logoImage.Size = logoSize;
             
             line = Create<UIView>(transform,"line");
             line.BackgroundColor = Colors.Design3.Background.Inset;
@@ -207,8 +207,8 @@ namespace Sydenor.UI.Login.Segmentation
             CloseButton.Top = 40f;
             CloseButton.Right = Width - 40f;
             
-            eeu.CenterY =  CloseButton.CenterY;
-            eeu.Left = 40f;
+            logoImage.CenterY =  CloseButton.CenterY;
+            logoImage.Left = 40f;
             
             bottomWrapper.Width = Width - 80f;
             bottomWrapper.Left = 40f;

@@ -26,7 +26,7 @@ namespace Sydenor.UI.Login.SignUp
         private AppVersionManager updater;
         private Design3Dialog updateRequiredDialog;
 
-        protected UIRawImage eeu;
+        protected UIRawImage logoImage;
 
         protected override void Awake()
         {
@@ -53,9 +53,9 @@ namespace Sydenor.UI.Login.SignUp
             base.Initialize();
             CreateBackgroundImage();
 
-            eeu = UIRect.Create<UIRawImage>(transform);
-            eeu.Texture = UnityEngine.Resources.Load<Texture2D>(SydenorLogoPath);
-            eeu.Size = new Vector2(238, 34);
+            logoImage = UIRect.Create<UIRawImage>(transform);
+            logoImage.Texture = UnityEngine.Resources.Load<Texture2D>(SydenorLogoPath);
+            logoImage.Size = new Vector2(238, 34);
         }
 
         /// <summary>
