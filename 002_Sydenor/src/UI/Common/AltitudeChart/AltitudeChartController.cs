@@ -26,7 +26,7 @@ namespace Sydenor.UI.Common.AltitudeChart {
         private RouteDetail routeDetail;
         private IFeatureManager featureManager;
 
-        protected BaseAltitudeChartView dvt;
+        protected BaseAltitudeChartView chartView;
 
         public UnitSystem UnitSystem { get; set; }
 
@@ -38,7 +38,7 @@ namespace Sydenor.UI.Common.AltitudeChart {
         
         protected override void Awake() {
             base.Awake();
-            dvt = GetComponent<BaseAltitudeChartView>();
+            chartView = GetComponent<BaseAltitudeChartView>();
             userSettingsManager = IoC.Get<IUserSettingsManager>();
             arManager = IoC.Get<ARManager>();
             featureManager = IoC.Get<IFeatureManager>();
@@ -55,18 +55,18 @@ namespace Sydenor.UI.Common.AltitudeChart {
             // A null route hides the chart but still clears routeDetail, so a later settings
             // change does not redraw the hash.
             if (route == null) {
-                dvt.Hidden = true;
+                chartView.Hidden = true;
                 return;
             }
             
-            dvt.Hidden = false;
-            dvt.SetRoute(route, timeTrial);
+            chartView.Hidden = false;
+            chartView.SetRoute(route, timeTrial);
             await ShowRouteHash(route);
         }
 
         private async Task ShowRouteHash(RouteDetail route) {
             // Only the concrete AltitudeChartView can show a hash; other chart views skip it.
-            if (!(dvt is AltitudeChartView altitudeChart))
+            if (!(chartView is AltitudeChartView altitudeChart))
                 return;
             if (!CanShowRouteHash || !userSettingsManager.GetLocalSettings().ShowRouteHash) {
                 altitudeChart.SetRouteHash(null);
@@ -122,7 +122,7 @@ namespace Sydenor.UI.Common.AltitudeChart {
         }
 
         public void SetVisibility(bool visible) {
-            dvt.Active = visible;
+            chartView.Active = visible;
         }
     }
 }

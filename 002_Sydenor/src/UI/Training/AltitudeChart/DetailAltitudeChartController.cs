@@ -15,7 +15,7 @@ namespace Sydenor.UI.Training.AltitudeChart
     {
         private IReadOnlyList<RouteGeometryPointData> geometry;
 
-        private DetailAltitudeChartView view => dvt as DetailAltitudeChartView;
+        private DetailAltitudeChartView view => chartView as DetailAltitudeChartView;
 
         public override void SetData(RouteDetail data, UnitSystem unitSystem, bool omniMode, bool timeTrial = false)
         {

@@ -21,12 +21,12 @@ namespace Sydenor.UI.Training.AltitudeChart
 
         public bool MainRiderDragging => View.MainRiderDragging;
 
-        private TrainingAltitudeChartView View => dvt as TrainingAltitudeChartView;
+        private TrainingAltitudeChartView View => chartView as TrainingAltitudeChartView;
 
         protected override void Awake()
         {
             base.Awake();
-            dvt = GetComponent<TrainingAltitudeChartView>();
+            chartView = GetComponent<TrainingAltitudeChartView>();
         }
 
         public void SetUpdateResolver(RidersUpdateResolver updateResolver)
