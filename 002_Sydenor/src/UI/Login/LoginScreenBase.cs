@@ -199,9 +199,8 @@ namespace Sydenor.UI.Login
             VersionLabel.Hidden = currentState != LoginViewState.Login;
 
             UserList.Top = LogInToSydenorSubTitle.Bottom + 64;
-            // At most three remembered accounts are visible at once; this matches
-            // MaxUsersOnScreen, but the literal is used here.
-            UserList.VisiblePageCount = Mathf.Min(3, UserList.PageCount);
+            // At most three remembered accounts are visible at once.
+            UserList.VisiblePageCount = Mathf.Min(MaxUsersOnScreen, UserList.PageCount);
             var itemWidth = 124 + UserList.PageInsets.leftRight;
             // Each item is 124 wide plus its left and right insets (12 + 12), so three items need
             // 444, clamped to the screen width.

@@ -500,7 +500,7 @@ namespace Sydenor.UI.Menu
       // Column height is the taller content column, but never less than 406 (the same value as
       // MinTopFrameHeight), plus spacing above and below. Example: content 350 gives 406 + 24 + 24
       // = 454.
-      float num = Mathf.Max(leftHeight, rightHeight, 406);
+      float num = Mathf.Max(leftHeight, rightHeight, MinTopFrameHeight);
       TopFramesHeight = Mathf.RoundToInt(num + (float)spacing + (float)spacing);
       mainInfoBackgroundLeft.Size = new Vector2(TopFramesWidth, TopFramesHeight);
       mainInfoBackgroundRight.Size = new Vector2(TopFramesWidth, TopFramesHeight);

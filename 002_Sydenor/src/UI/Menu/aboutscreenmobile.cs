@@ -53,7 +53,7 @@ namespace Sydenor.UI.Menu
 		/// </summary>
 		protected override void UpdateBackgroundColumnsHeight(int leftHeight, int rightHeight)
 		{
-			float num = Mathf.Max(leftHeight, rightHeight, 300);
+			float num = Mathf.Max(leftHeight, rightHeight, MinTopFrameHeight);
 			TopFramesHeight = Mathf.RoundToInt(num + (float)spacing + (float)spacing);
 			mainInfoBackgroundLeft.Size = new Vector2(TopFramesWidth, TopFramesHeight);
 			mainInfoBackgroundRight.Size = new Vector2(TopFramesWidth, TopFramesHeight);

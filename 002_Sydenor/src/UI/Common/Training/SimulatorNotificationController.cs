@@ -40,7 +40,7 @@ namespace Sydenor.UI.Common.Training
 			}
 			// Polling runs at most once per CheckTimeStep interval (five seconds); in debug builds
 			// the check never runs, so no warning appears there.
-			nextCheckTimestamp = num + 5f;
+			nextCheckTimestamp = num + CheckTimeStep;
 			// Only a training whose InProgress is true counts; null means no ride is active.
 			var training = trainingManager.GetTraining<ITraining>((ITraining training) => training.InProgress);
 			if (training != lastTraining)

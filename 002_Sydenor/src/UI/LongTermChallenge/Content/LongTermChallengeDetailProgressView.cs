@@ -226,12 +226,12 @@ namespace Sydenor.UI.LongTermChallenge.Content
 		{
 			// Scrolls by one column width, 192, so the stride is a little short of a column plus
 			// its gap.
-			progressScrollView.SetContentOffsetXAnimated(progressScrollView.ContentOffsetX - 192f);
+			progressScrollView.SetContentOffsetXAnimated(progressScrollView.ContentOffsetX - ColumnWidth);
 		}
 
 		private void ScrollContentRight()
 		{
-			progressScrollView.SetContentOffsetXAnimated(progressScrollView.ContentOffsetX + 192f);
+			progressScrollView.SetContentOffsetXAnimated(progressScrollView.ContentOffsetX + ColumnWidth);
 		}
 
 		protected override void LayoutChildren()
@@ -244,7 +244,7 @@ namespace Sydenor.UI.LongTermChallenge.Content
 			// When the opens-in label is visible, the header column moves down by the label's
 			// height so it stays level with the stage columns, which move down as well.
 			headerColumn.Top = titleLabel.Bottom + (opensInLabel.Active ? opensInLabel.Height : 0f) + 48f;
-			headerColumn.Size = new Vector2(192f, 500f);
+			headerColumn.Size = new Vector2(ColumnWidth, ColumnHeight);
 			headerColumn.Left = LeftMargin + 40f;
 			monthlyPlanLabel.TrimSize(113f);
 			monthlyPlanLabel.CenterX = headerColumn.Width / 2f;
@@ -267,11 +267,11 @@ namespace Sydenor.UI.LongTermChallenge.Content
 			monthlyPlanLabel.CenterY = progressLabel.Top / 2f;
 			progressScrollView.Left = divider.Right;
 			progressScrollView.Top = headerColumn.Top - ((!opensInLabel.Active) ? 0f : (opensInLabel.Height - 8f));
-			progressScrollView.Height = 500f + (opensInLabel.Active ? opensInLabel.Height : 0f);
+			progressScrollView.Height = ColumnHeight + (opensInLabel.Active ? opensInLabel.Height : 0f);
 			progressScrollView.Width = Width - 2f * LeftMargin - headerColumn.Width - 40f;
 			// Each stage takes a 24 gap plus a 192 column, and one more 24 gap is added at the
 			// end. For 12 stages that is 12·24 + 12·192 + 24 = 2616.
-			progressScrollView.Content.Width = (float)stages.Count * 24f + (float)stages.Count * 192f + 24f;
+			progressScrollView.Content.Width = (float)stages.Count * Space + (float)stages.Count * ColumnWidth + Space;
 			progressScrollView.Content.Height = progressScrollView.Height;
 			progressBar.Left = 0f;
 			progressBar.CenterY = progressScrollView.Content.CenterY + ((!opensInLabel.Active) ? (-2f) : (opensInLabel.Height - 6f));
@@ -291,11 +291,11 @@ namespace Sydenor.UI.LongTermChallenge.Content
 			// left to right in stage order.
 			foreach (KeyValuePair<string, LongTermChallengeStageRewardItem> stage in stages)
 			{
-				stage.Value.Size = new Vector2(192f, 500f);
+				stage.Value.Size = new Vector2(ColumnWidth, ColumnHeight);
 				stage.Value.Top = progressScrollView.Content.Top + (opensInLabel.Active ? (opensInLabel.Height + 8f) : 0f);
 				// Each column starts 24 past the right edge of the previous one, so the first
 				// column starts at 24.
-				stage.Value.Left = num + 24f;
+				stage.Value.Left = num + Space;
 				if (stage.Key == lastCompletedStageId)
 				{
 					num2 = stage.Value.CenterX;

@@ -133,7 +133,7 @@ namespace Sydenor.UI.LongTermChallenge.Content
 			rewardsView.CenterY = background.Height / 2f;
 			rewardsView.Left = (background.Width - x) / 2f;
 			rewardsView.NeedsLayoutChildren = true;
-			infoLabel.TrimSize(640f);
+			infoLabel.TrimSize(InfoLabelMaxWidth);
 			upgradeButton.SetPreferredSize();
 			// Centers the label and button vertically as a group, with a 16 gap between them. The
 			// background height is 248 − 48 = 200.

@@ -36,7 +36,7 @@ namespace Sydenor.UI.UserProfile.Career
 
       careerLevelImage = UIRect.Create<UICachedRawImageView>(transform);
       careerLevelImage.name = "careerLevelImage";
-      careerLevelImage.Size = new Vector2(160, 160);
+      careerLevelImage.Size = new Vector2(LogoSize, LogoSize);
       careerLevelImage.Loaded = UpdateCareerLevelImageColor;
       UpdateCareerLevelImageColor();
 

@@ -28,9 +28,9 @@ namespace Sydenor.UI.Workout.Training
     /// </summary>
     public class WorkoutSegmentProgressBarView : UIRect
     {
-        public static readonly Vector2 DefaultSize = new Vector2(420, 88.0f);
-        private static readonly Vector2 SliderSize = new Vector2(420, 8.0f);
-        private static readonly Vector2 SliderSizeBackground = new Vector2(420, 6.0f);
+        public static readonly Vector2 DefaultSize = new Vector2(FixedWidth, 88.0f);
+        private static readonly Vector2 SliderSize = new Vector2(FixedWidth, 8.0f);
+        private static readonly Vector2 SliderSizeBackground = new Vector2(FixedWidth, 6.0f);
         private const float FixedWidth = 420.0f;
 
         public UnitFormatter WorkoutTargetFormatter;
