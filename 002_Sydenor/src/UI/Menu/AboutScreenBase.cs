@@ -435,17 +435,17 @@ namespace Sydenor.UI.Menu
         // PingPong over 0.7 gives t in [0, 0.7], so alpha runs from 0.8 to 0.94 and scale from 1x
         // to 1.07x of the original, never reaching the full Lerp end values.
         float t = Mathf.PingPong(Time.time, 0.7f);
-        float num = Mathf.Lerp(0.8f, 1f, t);
-        rateUsButton.Alpha = num;
+        float alpha = Mathf.Lerp(0.8f, 1f, t);
+        rateUsButton.Alpha = alpha;
         // Scaling relies on originRateUsScale captured in LayoutRateUs. If the animation runs
         // before the first layout, the origin is still zero and the button collapses to zero
         // scale.
-        float num2 = Mathf.Lerp(originRateUsScale.x, originRateUsScale.x * 1.1f, t);
-        float num3 = Mathf.Lerp(originRateUsScale.y, originRateUsScale.y * 1.1f, t);
+        float scaleX = Mathf.Lerp(originRateUsScale.x, originRateUsScale.x * 1.1f, t);
+        float scaleY = Mathf.Lerp(originRateUsScale.y, originRateUsScale.y * 1.1f, t);
         // The icon spins at 50 degrees per second, scaled by deltaTime so the speed does not
         // depend on frame rate.
         rateUsButton.Image.transform.Rotate(0f, 0f, -50f * Time.deltaTime);
-        rateUsButton.transform.localScale = new Vector3(num2, num3);
+        rateUsButton.transform.localScale = new Vector3(scaleX, scaleY);
         // This repeats LayoutRateUs placement but 45 rather than 20 units below the right column,
         // so an animated button sits lower than a static one.
         rateUsButton.CenterX = ((!Platform.IsIos) ? CenterX : mainInfoBackgroundRight.CenterX);
@@ -500,8 +500,8 @@ namespace Sydenor.UI.Menu
       // Column height is the taller content column, but never less than 406 (the same value as
       // MinTopFrameHeight), plus spacing above and below. Example: content 350 gives 406 + 24 + 24
       // = 454.
-      float num = Mathf.Max(leftHeight, rightHeight, MinTopFrameHeight);
-      TopFramesHeight = Mathf.RoundToInt(num + (float)spacing + (float)spacing);
+      float columnHeight = Mathf.Max(leftHeight, rightHeight, MinTopFrameHeight);
+      TopFramesHeight = Mathf.RoundToInt(columnHeight + (float)spacing + (float)spacing);
       mainInfoBackgroundLeft.Size = new Vector2(TopFramesWidth, TopFramesHeight);
       mainInfoBackgroundRight.Size = new Vector2(TopFramesWidth, TopFramesHeight);
     }

@@ -53,8 +53,8 @@ namespace Sydenor.UI.Menu
 		/// </summary>
 		protected override void UpdateBackgroundColumnsHeight(int leftHeight, int rightHeight)
 		{
-			float num = Mathf.Max(leftHeight, rightHeight, MinTopFrameHeight);
-			TopFramesHeight = Mathf.RoundToInt(num + (float)spacing + (float)spacing);
+			float columnHeight = Mathf.Max(leftHeight, rightHeight, MinTopFrameHeight);
+			TopFramesHeight = Mathf.RoundToInt(columnHeight + (float)spacing + (float)spacing);
 			mainInfoBackgroundLeft.Size = new Vector2(TopFramesWidth, TopFramesHeight);
 			mainInfoBackgroundRight.Size = new Vector2(TopFramesWidth, TopFramesHeight);
 		}

@@ -33,14 +33,14 @@ namespace Sydenor.UI.Common.Training
 
 		private void Update()
 		{
-			var num = Time.time;
-			if (num < nextCheckTimestamp || buildConfig.IsDebug)
+			var now = Time.time;
+			if (now < nextCheckTimestamp || buildConfig.IsDebug)
 			{
 				return;
 			}
 			// Polling runs at most once per CheckTimeStep interval (five seconds); in debug builds
 			// the check never runs, so no warning appears there.
-			nextCheckTimestamp = num + CheckTimeStep;
+			nextCheckTimestamp = now + CheckTimeStep;
 			// Only a training whose InProgress is true counts; null means no ride is active.
 			var training = trainingManager.GetTraining<ITraining>((ITraining training) => training.InProgress);
 			if (training != lastTraining)
@@ -52,7 +52,7 @@ namespace Sydenor.UI.Common.Training
 				lastTraining = training;
 				// Resetting the timestamp to now makes the next frame check again instead of
 				// waiting another five seconds after a training change.
-				nextCheckTimestamp = num;
+				nextCheckTimestamp = now;
 			}
 			// The flag limits the toast to one per training, even though UsedSimulators stays true
 			// on every later poll.

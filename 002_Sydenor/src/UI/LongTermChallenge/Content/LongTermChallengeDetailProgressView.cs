@@ -285,8 +285,8 @@ namespace Sydenor.UI.LongTermChallenge.Content
 			arrowLeftBackground.Left = 0f;
 			arrowLeft.Size = new Vector2(64f, 64f);
 			arrowLeft.Center = arrowLeftBackground.Size / 2f;
-			float num = 0f;
-			float num2 = 0f;
+			float previousRight = 0f;
+			float lastCompletedCenterX = 0f;
 			// Iterates the dictionary in insertion order, which the code relies on to lay columns
 			// left to right in stage order.
 			foreach (KeyValuePair<string, LongTermChallengeStageRewardItem> stage in stages)
@@ -295,12 +295,12 @@ namespace Sydenor.UI.LongTermChallenge.Content
 				stage.Value.Top = progressScrollView.Content.Top + (opensInLabel.Active ? (opensInLabel.Height + 8f) : 0f);
 				// Each column starts 24 past the right edge of the previous one, so the first
 				// column starts at 24.
-				stage.Value.Left = num + Space;
+				stage.Value.Left = previousRight + Space;
 				if (stage.Key == lastCompletedStageId)
 				{
-					num2 = stage.Value.CenterX;
+					lastCompletedCenterX = stage.Value.CenterX;
 				}
-				num = stage.Value.Right;
+				previousRight = stage.Value.Right;
 			}
 			if (challenge.UserCompletedAllStages())
 			{
@@ -309,8 +309,8 @@ namespace Sydenor.UI.LongTermChallenge.Content
 			else
 			{
 				// Fills up to the center of the last completed column plus 24. If no stage is
-				// completed, num2 stays 0 and the fill is 24 wide.
-				progressBar.FillView.Width = num2 + 24f;
+				// completed, lastCompletedCenterX stays 0 and the fill is 24 wide.
+				progressBar.FillView.Width = lastCompletedCenterX + 24f;
 			}
 			if (nextStageToUnlock != null)
 			{

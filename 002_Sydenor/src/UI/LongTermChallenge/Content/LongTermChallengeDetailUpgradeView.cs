@@ -85,32 +85,32 @@ namespace Sydenor.UI.LongTermChallenge.Content
 
 		public void SetRewards(LongTermChallengeData challenge)
 		{
-			int num = challenge.UserData.Stages.Count((LongTermChallengeUserStageData s) => s.HasCompleted);
-			bool flag = num > 0;
+			int completedStageCount = challenge.UserData.Stages.Count((LongTermChallengeUserStageData s) => s.HasCompleted);
+			bool hasCompletedStages = completedStageCount > 0;
 			// With no completed stages the reward summary stays hidden and the placeholder image
 			// remains.
-			rewardsView.Hidden = !flag;
-			if (!flag)
+			rewardsView.Hidden = !hasCompletedStages;
+			if (!hasCompletedStages)
 			{
 				return;
 			}
 			rewardsBackground.Sprite = Resources.Load<Sprite>("Images/Design3/LongTermChallenge/upgrade-stars");
-			int num2 = 0;
-			int num3 = 0;
+			int coins = 0;
+			int experience = 0;
 			System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string>();
-			// Assumes stages are completed in order: the first num stages are summed, whichever
-			// stage is actually completed. num must not exceed challenge.Stages.Count.
-			for (int i = 0; i < num; i++)
+			// Assumes stages are completed in order: the first completedStageCount stages are summed, whichever
+			// stage is actually completed. completedStageCount must not exceed challenge.Stages.Count.
+			for (int i = 0; i < completedStageCount; i++)
 			{
 				LongTermChallengeStageRewardData yearlyPlanRewards = challenge.Stages[i].YearlyPlanRewards;
-				num2 += yearlyPlanRewards.Coins;
-				num3 += yearlyPlanRewards.Experience;
+				coins += yearlyPlanRewards.Coins;
+				experience += yearlyPlanRewards.Experience;
 				yearlyPlanRewards.Parts.ForEach(delegate(LongTermChallengeStageRewardAvatarPartData p)
 				{
 					list.Add(p.ImageUrl);
 				});
 			}
-			rewardsView.SetRewards(num2, num3, list.ToArray());
+			rewardsView.SetRewards(coins, experience, list.ToArray());
 			NeedsLayoutChildren = true;
 		}
 
@@ -137,8 +137,8 @@ namespace Sydenor.UI.LongTermChallenge.Content
 			upgradeButton.SetPreferredSize();
 			// Centers the label and button vertically as a group, with a 16 gap between them. The
 			// background height is 248 − 48 = 200.
-			float num = (background.Height - infoLabel.Height - upgradeButton.Height - 16f) / 2f;
-			infoLabel.Top = num;
+			float infoTop = (background.Height - infoLabel.Height - upgradeButton.Height - 16f) / 2f;
+			infoLabel.Top = infoTop;
 			infoLabel.Left = rewardsBackground.Right + 40f;
 			upgradeButton.Top = infoLabel.Bottom + 16f;
 			upgradeButton.Left = infoLabel.Left;

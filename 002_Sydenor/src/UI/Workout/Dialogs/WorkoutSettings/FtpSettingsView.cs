@@ -100,17 +100,17 @@ namespace Sydenor.UI.Workout.Dialogs.WorkoutSettings
         {
             // Out of range or unparsable input hides the start button, so a workout cannot start
             // with an invalid FTP.
-            if (int.TryParse(s, out int num) && UserConstants.MmdFtp.IsValid(num))
+            if (int.TryParse(s, out int ftp) && UserConstants.MmdFtp.IsValid(ftp))
             {
                 ShowFtpErrorMessage(false);
                 ShowStartButton?.Invoke(true);
 
                 // Estimate button is hidden only while the field already holds the estimated
                 // value.
-                autoEstimateButton.Active = !(num == Controller.EstimatedFtp);
+                autoEstimateButton.Active = !(ftp == Controller.EstimatedFtp);
 
                 // Controller is only told about valid values.
-                Controller.OnFtpChange(num);
+                Controller.OnFtpChange(ftp);
             }
             else
             {
