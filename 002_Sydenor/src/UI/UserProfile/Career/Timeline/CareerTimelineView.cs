@@ -460,7 +460,7 @@ namespace Sydenor.UI.UserProfile.Career.Timeline
 
         #endregion
 
-        #region Rifrel
+        #region Navigation
 
         /// <summary>
         /// Collapsed groups contribute only their main button because their sublevel views are
