@@ -29,17 +29,17 @@ namespace Sydenor.UI.Workout.Search
         /// </summary>
         public override void UpdateButtons(ISearchFilterData filterState, bool showOnlyCheckedTags)
         {
-            WorkoutFilterData searchedText;
-            if (filterState is WorkoutFilterData _d)
+            WorkoutFilterData workoutFilter;
+            if (filterState is WorkoutFilterData data)
             {
-                searchedText = _d;
+                workoutFilter = data;
             }
             else
             {
                 throw new ArgumentException("Workout specific filter group must be set by WorkoutFilterData");
             }
 
-            UpdateButtons(searchedText, showOnlyCheckedTags);
+            UpdateButtons(workoutFilter, showOnlyCheckedTags);
         }
         
         private void UpdateButtons(WorkoutFilterData filterState, bool showOnlyCheckedTags)
