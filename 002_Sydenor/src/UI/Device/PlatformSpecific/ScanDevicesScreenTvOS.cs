@@ -21,9 +21,7 @@ namespace Sydenor.UI.Device.PlatformSpecific
         {
             base.Initialize();
 
-            // The cast yields null if the factory returns some other type, and then the next line
-            // throws.
-            supportLabel = LabelFactory.Create(transform, 16) as UILabel;
+            supportLabel = LabelFactory.Create(transform, 16);
             supportLabel.name = "supportLabel";
             supportLabel.Text = I18n.Settings.Get("needHelpGoTo ", true) + " https://bit.ly/KBGetStarted";
             supportLabel.Color = Colors.White;

@@ -97,7 +97,7 @@ namespace Sydenor.UI.NewContent.Tiles
             weightRankView.Hidden = true;
             aeroRankView.Hidden = true;
             Data = dataContainer;
-            var assetInstanceData = dataContainer.Data.Data as AvatarPartItem;
+            var assetInstanceData = dataContainer.Data.Data;
 
             if (assetInstanceData is null)
             {

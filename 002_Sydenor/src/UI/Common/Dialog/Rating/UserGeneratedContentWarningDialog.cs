@@ -125,12 +125,10 @@ namespace Sydenor.UI.Common.Dialog.Rating
                 return;
             var userSettingsManager = IoC.Get<IUserSettingsManager>();
 
-            // Nothing is saved if no settings manager is registered. The cast expects the remote
-            // settings to be UserSettingsDataRemote; any other type gives null and then fails on
-            // the assignment.
+            // Nothing is saved if no settings manager is registered.
             userSettingsManager?.SaveRemoteSettings((s =>
             {
-                var userSettilngsDataRemote = s as UserSettingsDataRemote;
+                var userSettilngsDataRemote = s;
                 userSettilngsDataRemote.ShowUserGeneratedContentWarning = false;
             }));
         }
