@@ -124,8 +124,7 @@ namespace Sydenor.UI.Common.Buttons
                 ? 0
                 : label.GetTrimmedSize().x;
 
-            Vector2 size = new Vector2(Mathf.Clamp(button.LeftInset + button.RightInset + labelWidth, button.MinWidth, button.CorrectMaxWidth), button.Height);
-            return size;
+            return new Vector2(Mathf.Clamp(button.LeftInset + button.RightInset + labelWidth, button.MinWidth, button.CorrectMaxWidth), button.Height);
         }
 
         /// <summary>
@@ -158,8 +157,7 @@ namespace Sydenor.UI.Common.Buttons
                 ? 0
                 : image.Width;
 
-            Vector2 size = new Vector2(Mathf.Clamp(button.LeftInset + button.RightInset + imageWidth, button.MinWidth, button.CorrectMaxWidth), button.Height);
-            return size;
+            return new Vector2(Mathf.Clamp(button.LeftInset + button.RightInset + imageWidth, button.MinWidth, button.CorrectMaxWidth), button.Height);
         }
 
         private static void ImageOnlyLayout(SimpleButton button, UIImage image, UILabel label)

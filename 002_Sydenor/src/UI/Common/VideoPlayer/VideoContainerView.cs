@@ -71,8 +71,7 @@ namespace Sydenor.UI.Common.VideoPlayer {
 
         public override NavBox GetBorderNodes(UINavigation navigation) {
             NavBox baseBox = base.GetBorderNodes(navigation);
-            NavBox box = new NavBox(navigation.Add(playButton.ButtonComponent), baseBox);
-            return box;
+            return new NavBox(navigation.Add(playButton.ButtonComponent), baseBox);
         }
     }
 }

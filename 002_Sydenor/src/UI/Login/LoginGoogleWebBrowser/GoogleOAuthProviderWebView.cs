@@ -162,8 +162,7 @@ namespace Sydenor.UI.Login.LoginGoogleWebBrowser
             // ASCII is enough here because the verifier contains only base64url characters.
             byte[] bytes = System.Text.Encoding.ASCII.GetBytes(inputStirng);
             var sha256 = new System.Security.Cryptography.SHA256Managed();
-            byte[] hash = sha256.ComputeHash(bytes);
-            return hash;
+            return sha256.ComputeHash(bytes);
         }
 
         /// <summary>

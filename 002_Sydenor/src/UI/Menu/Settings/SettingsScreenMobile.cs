@@ -26,8 +26,7 @@ namespace Sydenor.UI.Menu.Settings
 		/// </summary>
 		protected override TitleViewBase CreateTitleView()
 		{
-			var view = UIRect.Create<TitleViewMobile>(transform, null);
-			return view;
+			return UIRect.Create<TitleViewMobile>(transform, null);
 		}
 		#endregion // AppScreenBase implementation
 

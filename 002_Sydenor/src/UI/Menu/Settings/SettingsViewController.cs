@@ -404,8 +404,7 @@ namespace Sydenor.UI.Menu.Settings {
 
     private string GetLangForIndex(int index) {
       // An index outside the supported list maps to the default language instead of throwing.
-      string lang = (index < 0 || index >= SupportedLanguages.Length) ? i18n.DefaultLang : SupportedLanguages[index];
-      return lang;
+      return (index < 0 || index >= SupportedLanguages.Length) ? i18n.DefaultLang : SupportedLanguages[index];
     }
 
     public void UpdateDrafting(DraftingDisplayUnit displayUnit) {

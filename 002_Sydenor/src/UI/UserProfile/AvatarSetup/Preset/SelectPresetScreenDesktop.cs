@@ -17,8 +17,7 @@ namespace Sydenor.UI.UserProfile.AvatarSetup.Preset
 
         protected override UIColorSlider CreateColorSlider()
         {
-            var slider = UIRect.Create<AvatarSetupColorSliderWithNavigation>(transform);
-            return slider;
+            return UIRect.Create<AvatarSetupColorSliderWithNavigation>(transform);
         }
 
         protected override void Initialize()
