@@ -461,7 +461,7 @@ namespace Sydenor.UI.CompletionScreen
                 // One row or two, plus the row gap. Tiles share one fixed width from
                 // RewardView.TrimSize, so the first tile stands for all.
                 rewardsBox.Height = Rewards[0].Height * (Rewards.Count <= MaxRewardsInRow ? 1 : 2) + RewardsRowOffset;
-                rewardsBox.Width = Mathf.Max(System.MathF.Min(Rewards.Count, 4) * Rewards[0].Width, Width);
+                rewardsBox.Width = Mathf.Max(System.MathF.Min(Rewards.Count, MaxRewardsInRow) * Rewards[0].Width, Width);
             }
 
             // Minimum height needed for all blocks; if the screen is smaller, content is scaled

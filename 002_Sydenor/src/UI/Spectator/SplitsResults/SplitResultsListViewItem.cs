@@ -73,7 +73,7 @@ namespace Sydenor.UI.Spectator.SplitsResults
             var rankLabelLayoutElement = rankLabel.AddComponent<LayoutElement>();
             rankLabelLayoutElement.preferredWidth = 45;
             rankLabelLayoutElement.minWidth = 45;
-            rankLabelLayoutElement.preferredHeight = 45;
+            rankLabelLayoutElement.preferredHeight = ViewHeight;
 
             avatarView = UIRect.Create<AvatarView>(layoutRect.transform);
             avatarView.BorderWidth = 2;
@@ -87,7 +87,7 @@ namespace Sydenor.UI.Spectator.SplitsResults
             var countryHolderLayoutElement = countryHolder.AddComponent<LayoutElement>();
             countryHolderLayoutElement.preferredWidth = 39;
             countryHolderLayoutElement.minWidth = 39;
-            countryHolderLayoutElement.preferredHeight = 45;
+            countryHolderLayoutElement.preferredHeight = ViewHeight;
             
             countryFlagImage = UIRect.Create<CountryFlagImage>(countryHolder.transform, "countryFlagImage");
             countryFlagImage.Size = new Vector2(33, 22);

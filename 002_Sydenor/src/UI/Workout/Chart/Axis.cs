@@ -36,7 +36,7 @@ namespace Sydenor.UI.Workout.Chart
                 {
                     Label = LabelFactory.Design3.Create(transform, "AxisLabel", LabelStyles.Text20, Colors.Design3.Text.Subtle, text);
                     Label.EnableWordWrapping = false;
-                    Label.Height = 24;
+                    Label.Height = LabelHeight;
                     Label.Alignment = LabelAlignment;
                 }
 

@@ -156,7 +156,7 @@ namespace Sydenor.UI.Workout.Training
         public void TrimSize()
         {
             // Restores the fixed 670 x 112 footprint and defers relayout to the next pass.
-            Size = new Vector2(670, 112);
+            Size = new Vector2(ViewWidth, ViewHeight);
             NeedsLayoutChildren = true;
         }
 

@@ -50,7 +50,7 @@ namespace Sydenor.UI.Common.Content.ContainerViews.DetailPage
             // Allocates an empty mipmapped RGBA texture at the graph resolution for the profile
             // image to be drawn into.
             item.RawImage.Texture = new Texture2D(GraphWidth, GraphHeight, TextureFormat.RGBA32, true);
-            item.Height = 168;
+            item.Height = GraphHeight;
             return item;
         }
     }
