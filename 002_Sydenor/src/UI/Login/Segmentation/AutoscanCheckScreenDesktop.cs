@@ -33,8 +33,8 @@ namespace Sydenor.UI.Login.Segmentation
         {
             RequirementCard1.Top = ConnectTrainerCheckLabel.Bottom + BiggerSpacing;
             // Centres three cards with two 24 gaps: 3 * 552 + 48 = 1704 wide, so on a 1920 screen
-            // Left = 108. The literal 24 must match Gap.
-            RequirementCard1.Left = (Width -(RequirementCard1.Width * 3 + 2 * 24))/2;
+            // Left = 108.
+            RequirementCard1.Left = (Width -(RequirementCard1.Width * 3 + 2 * Gap))/2;
         }
 
         protected override float GetHeaderTrimSize() => Width;
