@@ -12,9 +12,6 @@ namespace Sydenor.UI.Workout.Training
     public class PerformanceValueView : UIView
     {
         private const float HorizontalPadding = 12;
-        /// <summary>
-        /// Declared, but the widths below use a literal 3 for this spacing.
-        /// </summary>
         private const float HorizontalSpacing = 3;
         private const float DefaultHeight = 36;
         private const string PowerIconPath = "Images/Workouts/Icons/icon-power";
@@ -71,7 +68,7 @@ namespace Sydenor.UI.Workout.Training
             maxValueLabel.HorizontalOverflow = HorizontalWrapMode.Overflow;
             // The fixed part of the width: both captions, a spacing of 3 and 24 of padding for
             // each of the two segments; only the value labels vary.
-            fixedWidthBase = avgLabel.Width + maxLabel.Width + 2 * 3 + 2 * 24;
+            fixedWidthBase = avgLabel.Width + maxLabel.Width + 2 * HorizontalSpacing + 2 * 24;
             Height = DefaultHeight;
 
         }
@@ -121,7 +118,7 @@ namespace Sydenor.UI.Workout.Training
             iconImage.Center = iconBackground.Size * 0.5f;
             
             // Each segment is value + caption + 3 + 24, the 24 being 12 padding on each side.
-            avgBackground.Size = new Vector2(avgValueLabel.Width + avgLabel.Width + 3 + 24, DefaultHeight);
+            avgBackground.Size = new Vector2(avgValueLabel.Width + avgLabel.Width + HorizontalSpacing + 24, DefaultHeight);
             avgBackground.Position = iconBackground.Position + new Vector2(iconBackground.Width, 0);
             avgValueLabel.CenterY = avgBackground.Height * .5f;
             // Nudged up by a sixteenth of the caption font (1 at size 16) so the smaller caption
@@ -130,7 +127,7 @@ namespace Sydenor.UI.Workout.Training
             avgValueLabel.Right = avgBackground.Width - HorizontalPadding;
             avgLabel.Left = HorizontalPadding;
 
-            maxBackground.Size = new Vector2(maxValueLabel.Width + maxLabel.Width + 3 + 24, DefaultHeight);
+            maxBackground.Size = new Vector2(maxValueLabel.Width + maxLabel.Width + HorizontalSpacing + 24, DefaultHeight);
             // The max segment starts where the avg segment ends, so avg must be sized first.
             maxBackground.Position = avgBackground.Position + new Vector2(avgBackground.Width, 0);
             maxValueLabel.CenterY = maxBackground.Height * .5f;
