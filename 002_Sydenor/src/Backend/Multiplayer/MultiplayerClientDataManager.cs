@@ -318,7 +318,7 @@ namespace Sydenor.Backend.Multiplayer
                 return true;
             }
 
-            return ((IPeerToFirebaseMapper)riderInfoDataAdapter).TryGetFirebaseUidByPeerId(peerId, out firebaseUid);
+            return riderInfoDataAdapter.TryGetFirebaseUidByPeerId(peerId, out firebaseUid);
         }
 
         public string MainRiderFirebaseUid => mainRiderDataAdapter.MainRiderFirebaseUid;

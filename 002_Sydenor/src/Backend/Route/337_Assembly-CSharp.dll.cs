@@ -164,7 +164,7 @@ namespace Sydenor.Backend.Route
 			int currentLap = GetCurrentLap(distance, lapLength);
 			// Because of the rounding in GetCurrentLap, this returns a value in (0, lapLength]
 			// rather than [0, lapLength). For example, 1000 gives 1000 and 2000 gives 1000, not 0.
-			return distance - (double)currentLap * lapLength;
+			return distance - currentLap * lapLength;
 		}
 
 		private static IReadOnlyList<RouteGeometryPointData> CreateMultiLapRouteGeometry(IReadOnlyList<RouteGeometryPointData> geometry, int lapCount)
@@ -197,7 +197,7 @@ namespace Sydenor.Backend.Route
 							Latitude = routeGeometryPointData.Latitude,
 							Longitude = routeGeometryPointData.Longitude,
 							Altitude = routeGeometryPointData.Altitude,
-							Distance = routeGeometryPointData.Distance + (double)i * distance
+							Distance = routeGeometryPointData.Distance + i * distance
 						};
 						list.Add(item);
 					}
@@ -214,12 +214,12 @@ namespace Sydenor.Backend.Route
 				RouteSplitData routeSplitData = list.LastOrDefault();
 				// A new split is added unless the previous one already sits at this lap's end
 				// within 0.0001 m. In that case the previous split is reused and marked again.
-				if (routeSplitData == null || Math.Abs(routeSplitData.DistanceMeters - (double)(i + 1) * lapLength) > 0.0001)
+				if (routeSplitData == null || Math.Abs(routeSplitData.DistanceMeters - (i + 1) * lapLength) > 0.0001)
 				{
 					routeSplitData = new RouteSplitData
 					{
 						Name = I18n.Route.Get("LapFinish", true) + string.Format(" {0}", i + 1),
-						DistanceMeters = (double)(i + 1) * lapLength
+						DistanceMeters = (i + 1) * lapLength
 					};
 					list.Add(routeSplitData);
 				}

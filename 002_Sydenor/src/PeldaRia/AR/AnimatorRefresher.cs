@@ -21,7 +21,7 @@ namespace PeldaRia.AR
                     {
                         AnimatorControllerParameterType.Bool => animator.GetBool(p.name),
                         AnimatorControllerParameterType.Int => animator.GetInteger(p.name),
-                        _ => (object)animator.GetFloat(p.name)
+                        _ => animator.GetFloat(p.name)
                     };
             }
 

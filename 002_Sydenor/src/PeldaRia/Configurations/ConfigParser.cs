@@ -32,10 +32,10 @@ namespace PeldaRia.Configurations
         public DateTime? GetDateTimeValue(string key) =>
             DateTime.TryParse(GetValue(key), CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out var result)
                 ? result
-                : (DateTime?)null;
+                : null;
 
         public T? GetEnum<T>(string key) where T : struct, Enum =>
-            Enum.TryParse<T>(GetValue(key), true, out var result) ? result : (T?)null;
+            Enum.TryParse<T>(GetValue(key), true, out var result) ? result : null;
 
         /// <summary>
         /// A comma separated list; an entry that names no value of T stands as unknownValue.

@@ -34,7 +34,7 @@ namespace Sydenor.UI.Device
         /// </summary>
         internal static IEnumerable<DeviceSourceType> ToSingleValueList(this DeviceSourceType thiz) =>
             EnumUtils<DeviceSourceType>.GetValues()
-                .Where(eValue => thiz.HasFlag(eValue) && (ushort)eValue != 0).ToList();
+                .Where(eValue => thiz.HasFlag(eValue) && eValue != 0).ToList();
 
         /// <summary>
         /// Unlike ToAnalyticsValue, this drops flags that have no analytics name.

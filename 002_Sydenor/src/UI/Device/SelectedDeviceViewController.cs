@@ -102,7 +102,7 @@ namespace Sydenor.UI.Device
             // start refresh straight away.
             if (Clock.SecondsSince(updateValuesTimestamp) > 0.5)
             {
-                UpdateValues(device as ISampleSource);
+                UpdateValues(device);
                 updateValuesTimestamp = Clock.Now;
             }
         }

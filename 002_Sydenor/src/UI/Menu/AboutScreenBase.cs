@@ -227,12 +227,12 @@ namespace Sydenor.UI.Menu
     {
       // Content is centred vertically: half the spare frame height becomes the top offset.
       // Example: frame 454, content 300 gives a top of 77.
-      customerCareLabel.Layout(0.5f, 0f, 0.5f, 0f, 0f, ((float)TopFramesHeight - contentHeight) / 2f, 0f, 0f);
-      supportInfoDescriptionLabel.Layout(0.5f, 0f, 0.5f, 0f, 0f, customerCareLabel.Bottom + (float)sp24, 0f, 0f);
-      mailValueLabel.Layout(0.5f, 0f, 0.5f, 0f, 0f, supportInfoDescriptionLabel.Bottom + (float)sp8, 0f, 0f);
+      customerCareLabel.Layout(0.5f, 0f, 0.5f, 0f, 0f, (TopFramesHeight - contentHeight) / 2f, 0f, 0f);
+      supportInfoDescriptionLabel.Layout(0.5f, 0f, 0.5f, 0f, 0f, customerCareLabel.Bottom + sp24, 0f, 0f);
+      mailValueLabel.Layout(0.5f, 0f, 0.5f, 0f, 0f, supportInfoDescriptionLabel.Bottom + sp8, 0f, 0f);
       if (getHelpButton.Active)
       {
-        getHelpButton.Top = mailValueLabel.Bottom + (float)sp24;
+        getHelpButton.Top = mailValueLabel.Bottom + sp24;
         getHelpButton.CenterX = mailValueLabel.CenterX;
       }
     }
@@ -309,7 +309,7 @@ namespace Sydenor.UI.Menu
         upToDateLabel.Text = I18n.Other.Get("aboutApplicationUpToDateLabel");
         upToDateLabel.Color = Colors.White;
         upToDateLabel.TrimSize(contentWidth);
-        newVersionAvailable = UIRect.Create<UIRect>(mainInfoBackgroundLeft.transform, (string)null);
+        newVersionAvailable = UIRect.Create<UIRect>(mainInfoBackgroundLeft.transform, null);
         newVersionAvailable.name = "newVersionAvailable";
         newVersionAvailable.Size = new Vector2(mainInfoBackgroundLeft.Width, 44f);
         newVersionLabel = LabelFactory.Create(newVersionAvailable.transform, regularSize, Fonts.WorkSansBold);
@@ -327,14 +327,14 @@ namespace Sydenor.UI.Menu
 
     private void LayoutLeft(float contentHeight)
     {
-      developedTitleLabel.Layout(0.5f, 0f, 0.5f, 0f, 0f, ((float)TopFramesHeight - contentHeight) / 2f, 0f, 0f);
-      companyLabel.Layout(0.5f, 0f, 0.5f, 0f, 0f, developedTitleLabel.Bottom + (float)sp24, 0f, 0f);
-      moreInfoTitleLabel.Layout(0.5f, 0f, 0.5f, 0f, 0f, companyLabel.Bottom + (float)sp16, 0f, 0f);
+      developedTitleLabel.Layout(0.5f, 0f, 0.5f, 0f, 0f, (TopFramesHeight - contentHeight) / 2f, 0f, 0f);
+      companyLabel.Layout(0.5f, 0f, 0.5f, 0f, 0f, developedTitleLabel.Bottom + sp24, 0f, 0f);
+      moreInfoTitleLabel.Layout(0.5f, 0f, 0.5f, 0f, 0f, companyLabel.Bottom + sp16, 0f, 0f);
       moreInfoLinkLabel.Layout(0.5f, 0f, 0.5f, 0f, 0f, moreInfoTitleLabel.Bottom, 0f, 0f);
-      thirdPartyLibrariesLabel.Layout(0.5f, 0f, 0.5f, 0f, 0f, moreInfoLinkLabel.Bottom + (float)sp16, 0f, 0f);
+      thirdPartyLibrariesLabel.Layout(0.5f, 0f, 0.5f, 0f, 0f, moreInfoLinkLabel.Bottom + sp16, 0f, 0f);
       thirdPartyLinkLabel.Layout(0.5f, 0f, 0.5f, 0f, 0f, thirdPartyLibrariesLabel.Bottom, 0f, 0f);
-      versionTitleLabel.Layout(0.5f, 0f, 0.5f, 0f, 0f, thirdPartyLinkLabel.Bottom + (float)sp40, 0f, 0f);
-      versionLabel.Layout(0.5f, 0f, 0.5f, 0f, 0f, versionTitleLabel.Bottom + (float)sp16, 0f, 0f);
+      versionTitleLabel.Layout(0.5f, 0f, 0.5f, 0f, 0f, thirdPartyLinkLabel.Bottom + sp40, 0f, 0f);
+      versionLabel.Layout(0.5f, 0f, 0.5f, 0f, 0f, versionTitleLabel.Bottom + sp16, 0f, 0f);
       if (controller.UpdateSupported)
       {
         updateCheckInProgressLabel.TrimSize();
@@ -342,21 +342,21 @@ namespace Sydenor.UI.Menu
         // The new-version block is sized to its wider child, and its height is the button plus
         // label plus an 8-unit gap. The button is then placed directly under the label without
         // that gap, so the gap ends up as slack at the bottom.
-        newVersionAvailable.Size = new Vector2(Mathf.Max(updateButton.Width, newVersionLabel.Width), (float)updateButton.Height + (float)sp8 + newVersionLabel.Height);
+        newVersionAvailable.Size = new Vector2(Mathf.Max(updateButton.Width, newVersionLabel.Width), (float)updateButton.Height + sp8 + newVersionLabel.Height);
         newVersionLabel.Top = 0f;
         newVersionLabel.CenterX = newVersionAvailable.Width * 0.5f;
         updateButton.Top = newVersionLabel.Bottom;
         updateButton.CenterX = newVersionAvailable.Width * 0.5f;
         // Width is the spinner plus an 8-unit gap plus the label. The label is re-trimmed first so
         // that a changed translation gives the right width.
-        updateCheckInProgress.Size = new Vector2(waitingIndicatorPlaceholder.Width + (float)sp8 + updateCheckInProgressLabel.Width, 40f);
-        updateCheckInProgressLabel.Left = waitingIndicatorPlaceholder.Right + (float)sp8;
+        updateCheckInProgress.Size = new Vector2(waitingIndicatorPlaceholder.Width + sp8 + updateCheckInProgressLabel.Width, 40f);
+        updateCheckInProgressLabel.Left = waitingIndicatorPlaceholder.Right + sp8;
         updateCheckInProgressLabel.CenterY = waitingIndicatorPlaceholder.CenterY;
-        checkForUpdateButton.Layout(0.5f, 0f, 0.5f, 0f, 0f, versionLabel.Bottom + (float)sp16, 0f, 0f);
+        checkForUpdateButton.Layout(0.5f, 0f, 0.5f, 0f, 0f, versionLabel.Bottom + sp16, 0f, 0f);
         // Anchored to the frame's right edge, unlike the other rows, which are centred.
-        upToDateLabel.Layout(1f, 0f, 1f, 0f, 0f, versionLabel.Bottom + (float)sp22, 0f, 0f);
-        newVersionAvailable.Layout(0.5f, 0f, 0.5f, 0f, 0f, versionLabel.Bottom + (float)sp8, 0f, 0f);
-        updateCheckInProgress.Layout(0.5f, 0f, 0.5f, 0f, 0f, versionLabel.Bottom + (float)sp22, 0f, 0f);
+        upToDateLabel.Layout(1f, 0f, 1f, 0f, 0f, versionLabel.Bottom + sp22, 0f, 0f);
+        newVersionAvailable.Layout(0.5f, 0f, 0.5f, 0f, 0f, versionLabel.Bottom + sp8, 0f, 0f);
+        updateCheckInProgress.Layout(0.5f, 0f, 0.5f, 0f, 0f, versionLabel.Bottom + sp22, 0f, 0f);
       }
     }
 
@@ -501,19 +501,19 @@ namespace Sydenor.UI.Menu
       // MinTopFrameHeight), plus spacing above and below. Example: content 350 gives 406 + 24 + 24
       // = 454.
       float columnHeight = Mathf.Max(leftHeight, rightHeight, MinTopFrameHeight);
-      TopFramesHeight = Mathf.RoundToInt(columnHeight + (float)spacing + (float)spacing);
+      TopFramesHeight = Mathf.RoundToInt(columnHeight + spacing + spacing);
       mainInfoBackgroundLeft.Size = new Vector2(TopFramesWidth, TopFramesHeight);
       mainInfoBackgroundRight.Size = new Vector2(TopFramesWidth, TopFramesHeight);
     }
 
     protected virtual void LayoutBackgroundColumns()
     {
-      mainInfoBackgroundLeft.Layout(0.5f, 0f, 1f, 0f, 0f, logo.Bottom + (float)sp40, 0f, 0f);
+      mainInfoBackgroundLeft.Layout(0.5f, 0f, 1f, 0f, 0f, logo.Bottom + sp40, 0f, 0f);
       // Each column's inner edge is put half the spacing from the screen centre, leaving a 24-unit
       // gutter between the two 420-wide frames.
-      mainInfoBackgroundLeft.Right = Width * 0.5f - (float)halfSpacing;
-      mainInfoBackgroundRight.Layout(0.5f, 0f, 0f, 0f, 0f, logo.Bottom + (float)sp40, 0f, 0f);
-      mainInfoBackgroundRight.Left = Width * 0.5f + (float)halfSpacing;
+      mainInfoBackgroundLeft.Right = Width * 0.5f - halfSpacing;
+      mainInfoBackgroundRight.Layout(0.5f, 0f, 0f, 0f, 0f, logo.Bottom + sp40, 0f, 0f);
+      mainInfoBackgroundRight.Left = Width * 0.5f + halfSpacing;
     }
 
     protected virtual void LayoutDeactivateAccountBackground()
@@ -522,7 +522,7 @@ namespace Sydenor.UI.Menu
       {
         deactivateAccountBackground.Height = BottomFrameHeight;
         deactivateAccountBackground.Width = mainInfoBackgroundLeft.Width;
-        deactivateAccountBackground.Top = mainInfoBackgroundLeft.Bottom + (float)spacing;
+        deactivateAccountBackground.Top = mainInfoBackgroundLeft.Bottom + spacing;
         deactivateAccountBackground.CenterX = mainInfoBackgroundLeft.CenterX;
         deactivateAccountButton.Center = deactivateAccountBackground.Size / 2f;
       }
@@ -547,14 +547,14 @@ namespace Sydenor.UI.Menu
     {
       // Gaps here must match those in LayoutLeft (24, 16, 16, 40, 16). The update area counts the
       // in-progress row height, 40 after layout and 44 before.
-      return Mathf.RoundToInt(developedTitleLabel.Height + (float)sp24 + companyLabel.Height + (float)sp16 + moreInfoTitleLabel.Height + moreInfoLinkLabel.Height + (float)sp16 + thirdPartyLibrariesLabel.Height + thirdPartyLinkLabel.Height + (float)sp40 + versionTitleLabel.Height + (float)sp16 + versionLabel.Height + (controller.UpdateSupported ? updateCheckInProgress.Height : 0f));
+      return Mathf.RoundToInt(developedTitleLabel.Height + sp24 + companyLabel.Height + sp16 + moreInfoTitleLabel.Height + moreInfoLinkLabel.Height + sp16 + thirdPartyLibrariesLabel.Height + thirdPartyLinkLabel.Height + sp40 + versionTitleLabel.Height + sp16 + versionLabel.Height + (controller.UpdateSupported ? updateCheckInProgress.Height : 0f));
     }
 
     private int GetRightColumnHeight()
     {
       // Must mirror LayoutRight. The help button counts only while active, and it is inactive on
       // tvOS.
-      return Mathf.RoundToInt(customerCareLabel.Height + (float)sp24 + supportInfoDescriptionLabel.Height + (float)sp8 + mailValueLabel.Height + (getHelpButton.Active ? ((float)sp24 + getHelpButton.Height) : 0f));
+      return Mathf.RoundToInt(customerCareLabel.Height + sp24 + supportInfoDescriptionLabel.Height + sp8 + mailValueLabel.Height + (getHelpButton.Active ? (sp24 + getHelpButton.Height) : 0f));
     }
 
     protected void InitializeRateUs()

@@ -37,14 +37,14 @@ namespace Sydenor.UI.Menu
 			TopFramesHeight = 300;
 			BottomFrameHeight = 32;
 			// 344.4 rounds to 344; 344 − 22.96 = 321.04, which becomes 321.
-			contentWidth = Mathf.RoundToInt((float)TopFramesWidth - 22.96f);
+			contentWidth = Mathf.RoundToInt(TopFramesWidth - 22.96f);
 		}
 
 		protected override void LayoutHeader()
 		{
 			title.Size = new Vector2(Width, 32f);
 			title.Layout(0.5f, 0f, 0.5f, 0f);
-			logo.Layout(0.5f, 0f, 0.5f, 0f, 0f, title.Bottom + (float)sp40);
+			logo.Layout(0.5f, 0f, 0.5f, 0f, 0f, title.Bottom + sp40);
 		}
 
 		/// <summary>
@@ -54,7 +54,7 @@ namespace Sydenor.UI.Menu
 		protected override void UpdateBackgroundColumnsHeight(int leftHeight, int rightHeight)
 		{
 			float columnHeight = Mathf.Max(leftHeight, rightHeight, MinTopFrameHeight);
-			TopFramesHeight = Mathf.RoundToInt(columnHeight + (float)spacing + (float)spacing);
+			TopFramesHeight = Mathf.RoundToInt(columnHeight + spacing + spacing);
 			mainInfoBackgroundLeft.Size = new Vector2(TopFramesWidth, TopFramesHeight);
 			mainInfoBackgroundRight.Size = new Vector2(TopFramesWidth, TopFramesHeight);
 		}

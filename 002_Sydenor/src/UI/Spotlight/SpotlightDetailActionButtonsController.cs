@@ -52,7 +52,7 @@ namespace Sydenor.UI.Spotlight
             {
                 // The dialog is filled in the show callback, after the dispatcher has shown it,
                 // rather than before dispatching.
-                var dialog = UIRect.Create<QRDialog>((string?)null);
+                var dialog = UIRect.Create<QRDialog>(null);
                 UIController.Instance.AppCommandDispatcher.Dispatch(
                     new ShowDialogCommand(dialog, () =>
                     {

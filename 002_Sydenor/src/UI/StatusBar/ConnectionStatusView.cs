@@ -135,7 +135,7 @@ namespace Sydenor.UI.StatusBar
         
         private static void DisplayCompAppDialog()
         {
-            var compAppDialog = Create<QRDialog>((string?)null);
+            var compAppDialog = Create<QRDialog>(null);
             compAppDialog.SetData(QRDialogViewModelFactory.CreateCompanionApp());
             DialogExtension.ShowDialog(compAppDialog);
         }

@@ -68,7 +68,7 @@ namespace Sydenor.UI.StatusBar
             wheelsLabel.EnableWordWrapping = false;
             wheelsLabel.OverflowMode = TextOverflowModes.Ellipsis;
             
-            AddComponent<Button>().onClick.AddListener(() => Screens.NavigateTo((IScreenAddress) new GarageScreenAddress(null, true)));
+            AddComponent<Button>().onClick.AddListener(() => Screens.NavigateTo(new GarageScreenAddress(null, true)));
             AddComponent<MouseOverPointer>();
         }
         

@@ -1312,7 +1312,7 @@ namespace Sydenor.UI.Training
                     break;
                 case ActivityTrainingType.Race:
                 case ActivityTrainingType.GroupRide:
-                    activitySummaryViewModel = new Backend.Activity.Summary.Model.EventActivitySummaryViewModel(activity, trainingCareerSessions, RouteData!, (EventDetail)EventData!, routeSegments, personalRecords, careerLevels, splitsController?.FinishSplitResults);
+                    activitySummaryViewModel = new Backend.Activity.Summary.Model.EventActivitySummaryViewModel(activity, trainingCareerSessions, RouteData!, EventData!, routeSegments, personalRecords, careerLevels, splitsController?.FinishSplitResults);
                     break;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(activity.ActivityType), $"The controller does not support this type of training activity [Type: {activity.ActivityType}]");

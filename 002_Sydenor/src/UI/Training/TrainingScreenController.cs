@@ -185,7 +185,7 @@ namespace Sydenor.UI.Training
         private LiveSegmentConnectionType StravaConnectionType { get; set; }
         private bool EventMode => settings.IsEventMode();
 
-        private EventDetail EventData => OnlineRace != null ? (EventDetail)OnlineRace : GroupRide;
+        private EventDetail EventData => OnlineRace != null ? OnlineRace : GroupRide;
 
         private bool JustRide => settings.IsJustRide();
 

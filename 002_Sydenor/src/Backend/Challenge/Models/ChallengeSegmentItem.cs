@@ -29,7 +29,7 @@ namespace Sydenor.Backend.Challenge.Models
             this.TargetValue = segment.Target.GetValueOrDefault();
             // Value is clamped into 0..TargetValue; a missing target gives 0, which pins Value to
             // 0.
-            this.Value = Math.Clamp((double)segment.Value.GetValueOrDefault(), 0, this.TargetValue);
+            this.Value = Math.Clamp(segment.Value.GetValueOrDefault(), 0, this.TargetValue);
 
             // These run after SegmentType is set; each one returns at once unless the segment is
             // of its own type.
@@ -52,7 +52,7 @@ namespace Sydenor.Backend.Challenge.Models
             this.SegmentType = segmentType;
             this.Unit = segment.Unit;
             this.TargetValue = segment.Target.GetValueOrDefault();
-            this.Value = Math.Clamp((double)segment.Value.GetValueOrDefault(), 0, this.TargetValue);
+            this.Value = Math.Clamp(segment.Value.GetValueOrDefault(), 0, this.TargetValue);
 
             // Contract segments have no separate route or workout id, so Target is passed in their
             // place.
@@ -92,7 +92,7 @@ namespace Sydenor.Backend.Challenge.Models
             // Converts the raw distance into the display unit picked for the target. Example: 500
             // achieved against a 2000 target formats as "500" "m" and "2" "km", so Value becomes
             // 0.5 and TargetValue becomes 2 with Unit "km".
-            this.DistanceAchieved = Math.Clamp((double)segmentValue.GetValueOrDefault(), 0, this.TargetValue);
+            this.DistanceAchieved = Math.Clamp(segmentValue.GetValueOrDefault(), 0, this.TargetValue);
             var formattedValueParts = Units.FormatDistanceParts(this.DistanceAchieved, UnitSystem.Metric, null);
             var formattedTargetParts = Units.FormatDistanceParts(this.TargetValue, UnitSystem.Metric, null);
             // Commas are turned into dots so the invariant culture can parse numbers formatted
@@ -119,7 +119,7 @@ namespace Sydenor.Backend.Challenge.Models
             {
                 return;
             }
-            this.TimeAchieved = Math.Clamp((double)segmentValue.GetValueOrDefault(), 0, this.TargetValue);
+            this.TimeAchieved = Math.Clamp(segmentValue.GetValueOrDefault(), 0, this.TargetValue);
         }
 
         private void TryParseAttribute(int? segmentId)

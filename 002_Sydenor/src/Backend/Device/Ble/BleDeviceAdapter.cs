@@ -53,7 +53,7 @@ namespace Sydenor.Backend.Device.Ble {
             }
 
             // register event handlers
-            RegisterEvent((BluetoothStateChangedCallback) OnHwInterfaceBluetoothStateChanged);
+            RegisterEvent(OnHwInterfaceBluetoothStateChanged);
 
             // update state based on native platform state
             State = StateFromNativeState(hwInterface.BleState);
@@ -165,7 +165,7 @@ namespace Sydenor.Backend.Device.Ble {
 
             // unregister to events
             if (hwInterface != null) {
-                UnRegisterEvent((BluetoothStateChangedCallback) OnHwInterfaceBluetoothStateChanged);
+                UnRegisterEvent(OnHwInterfaceBluetoothStateChanged);
             }
 
             base.DoDisposeManaged();

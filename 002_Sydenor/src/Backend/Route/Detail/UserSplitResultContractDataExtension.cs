@@ -45,7 +45,7 @@ namespace Sydenor.Backend.Route.Detail
             thiz.CountryCode = riderInfo.CountryCode;
             // The explicit cast is needed because the career level index here has a type that is
             // not int.
-            thiz.CareerLevelIndex = (int) riderInfo.CareerLevelIndex;
+            thiz.CareerLevelIndex = riderInfo.CareerLevelIndex;
             return thiz;
         }
 

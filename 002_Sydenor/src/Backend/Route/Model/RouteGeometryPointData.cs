@@ -44,7 +44,7 @@ namespace Sydenor.Backend.Route.Model
 			{
 				return false;
 			}
-			if ((object)other != null)
+			if (other != null)
 			{
 				RouteGeometryPointData routeGeometryPointData = other;
 				// Uses exact double comparison, so points that differ only by rounding are not

@@ -131,7 +131,7 @@ namespace Sydenor.Backend.Route.Model
 			Partner = container.Partners?.FirstOrDefault();
 			// A null or empty point list becomes an empty list, so SimplifiedGeometryPoints is
 			// never null after this constructor.
-			SimplifiedGeometryPoints = container.SimplifiedGeometryPoints.IsNullOrEmpty() ? ((IReadOnlyList<RouteGeometryPointData>)new List<RouteGeometryPointData>()) : new ReadOnlyCollection<RouteGeometryPointData>(container.SimplifiedGeometryPoints.Select((RouteGeometryPointContractData p) => new RouteGeometryPointData
+			SimplifiedGeometryPoints = container.SimplifiedGeometryPoints.IsNullOrEmpty() ? new List<RouteGeometryPointData>() : new ReadOnlyCollection<RouteGeometryPointData>(container.SimplifiedGeometryPoints.Select((RouteGeometryPointContractData p) => new RouteGeometryPointData
 			{
 				Latitude = p.Latitude,
 				Longitude = p.Longitude,

@@ -11,7 +11,7 @@ namespace PeldaRia.Analytics.Common
     public abstract class AnalyticItemPool<T> where T : class, IAnalyticItem, new()
     {
         private readonly Stack<T> free = new Stack<T>();
-        private readonly HashSet<T> taken = new HashSet<T>(ReferenceEqualityComparer.Instance as IEqualityComparer<T>);
+        private readonly HashSet<T> taken = new HashSet<T>(ReferenceEqualityComparer.Instance);
 
         public int Size
         {

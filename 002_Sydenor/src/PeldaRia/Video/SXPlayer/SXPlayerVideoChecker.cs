@@ -108,7 +108,7 @@ namespace PeldaRia.Video.SXPlayer
                     if ((*packet).size >= 4)
                     {
                         // Hot fix for corrupted packets: https://ffmpeg.org/pipermail/ffmpeg-devel/2019-March/241978.html
-                        var frameSize = ((uint)(*packet).data[0] << 24) | ((uint)(*packet).data[1] << 16) | ((uint)(*packet).data[2] << 8) | (uint)(*packet).data[3];
+                        var frameSize = ((uint)(*packet).data[0] << 24) | ((uint)(*packet).data[1] << 16) | ((uint)(*packet).data[2] << 8) | (*packet).data[3];
                         if (frameSize > (*packet).size - 4)
                         {
                             Log.Warn($"Corrupted packet {loadResult} found: Invalid packet payload size ({frameSize} > {(*packet).size - 4})");

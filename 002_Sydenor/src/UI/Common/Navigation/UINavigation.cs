@@ -644,11 +644,11 @@ namespace Sydenor.UI.Common.Navigation
             {
                 return;
             }
-            UIScrollView view = ((Component)uiRect).GetComponentInParent<UIScrollView>();
+            UIScrollView view = uiRect.GetComponentInParent<UIScrollView>();
             if (view != null)
             {
                 // Use the parent UIListViewItem if there is one
-                var listViewItem = ((Component)uiRect).GetComponentInParent<UIListViewItem>();
+                var listViewItem = uiRect.GetComponentInParent<UIListViewItem>();
                 UIRect rect = listViewItem != null ? listViewItem : uiRect;
 
                 if (rect.TryGetPositionInParent(view.Content, out Vector2 contentPos))
@@ -771,7 +771,7 @@ namespace Sydenor.UI.Common.Navigation
                 return false;
             }
 
-            var listView = ((Component)Selected.Rect).GetComponentInParent<UIListView>();
+            var listView = Selected.Rect.GetComponentInParent<UIListView>();
             if (listView == null)
             {
                 return false;
@@ -793,7 +793,7 @@ namespace Sydenor.UI.Common.Navigation
 
         private void TryUpdateScrollView()
         {
-            UIScrollView scrollView = ((Component)Selected.Rect).GetComponentInParent<UIScrollView>();
+            UIScrollView scrollView = Selected.Rect.GetComponentInParent<UIScrollView>();
             if (scrollView != null)
             {
                 // The item is treated as visible when it is active in the hierarchy. Only inactive
@@ -854,7 +854,7 @@ namespace Sydenor.UI.Common.Navigation
                 }
 
                 // Animate
-                ((UIRect)container).SetPositionAnimated(targetPosition, AnimationDuration);
+                container.SetPositionAnimated(targetPosition, AnimationDuration);
                 container.SetSizeAnimated(size, AnimationDuration);
                 container.SetScaleAnimated(scale, AnimationDuration);
             }

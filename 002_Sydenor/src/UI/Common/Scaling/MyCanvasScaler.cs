@@ -289,7 +289,7 @@ namespace Sydenor.UI.Common.Scaling
                 Vector2 normalScreenRes = lastScreenResolution / Platform.Dpi * 25.4f;
                 // Logs the reference DPI value for the DPI strategy and the reference resolution
                 // otherwise.
-                object scalingSetting = lastScalingStrategy == ScalingUtils.ScalingStrategy.DPI ? (object)ScalingConstants.DefaultDPIs[lastScalingPlatform] : ScalingConstants.DefaultResolutions[lastScalingPlatform];
+                object scalingSetting = lastScalingStrategy == ScalingUtils.ScalingStrategy.DPI ? ScalingConstants.DefaultDPIs[lastScalingPlatform] : ScalingConstants.DefaultResolutions[lastScalingPlatform];
 
                 Log.Info("Design3 Scaling update:\n" +
                          "Screen: {ScreenSizePx}@{Dpi}DPI, approx. {ScreenSizeMm}mm\n" +

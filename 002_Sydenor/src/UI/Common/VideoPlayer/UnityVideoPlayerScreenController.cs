@@ -38,7 +38,7 @@ namespace Sydenor.UI.Common.VideoPlayer
         public Action<bool> VideoToggles { get; set; }
         public bool IsPlaying => videoPlayer.isPlaying;
         public float FrameRate => (float)videoPlayer.frameRate;
-        public float FrameCount => (float)videoPlayer.frameCount;
+        public float FrameCount => videoPlayer.frameCount;
         public RenderTexture TargetTexture => videoPlayer.targetTexture;
         
         private GameObject videoContainer;
@@ -78,7 +78,7 @@ namespace Sydenor.UI.Common.VideoPlayer
             // Fits the video inside the screen while keeping its aspect ratio, e.g. a 1920x1080
             // screen and a 4:3 video give 1440x1080; a wider video fills the width instead.
             float targetRatio = videoPlayerScreen.Width / videoPlayerScreen.Height;
-            float originalRatio = (float) videoPlayer.width / (float) videoPlayer.height;
+            float originalRatio = videoPlayer.width / (float) videoPlayer.height;
 
             if (originalRatio > targetRatio)
             {

@@ -141,8 +141,8 @@ namespace Sydenor.UI.Event.Content
                     ButtonStyles.Accent.Jumbo, true),
                 EventDetailButtonState.EnterEvent => (spriteStartEvent, I18n.Get("EventDetailButtonsEnterButton"),
                     ButtonStyles.Accent.Jumbo, true),
-                EventDetailButtonState.Hidden => (null as Sprite, string.Empty, ButtonStyles.Accent.Jumbo, false),
-                EventDetailButtonState.CannotJoin => (null as Sprite, string.Empty, ButtonStyles.Accent.Jumbo, false),
+                EventDetailButtonState.Hidden => (null, string.Empty, ButtonStyles.Accent.Jumbo, false),
+                EventDetailButtonState.CannotJoin => (null, string.Empty, ButtonStyles.Accent.Jumbo, false),
                 EventDetailButtonState.Loading => throw new System.NotImplementedException("This state should be handled in a different way"),
                 _ => throw new System.NotImplementedException()
             };

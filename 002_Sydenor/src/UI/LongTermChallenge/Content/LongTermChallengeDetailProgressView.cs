@@ -271,7 +271,7 @@ namespace Sydenor.UI.LongTermChallenge.Content
 			progressScrollView.Width = Width - 2f * LeftMargin - headerColumn.Width - 40f;
 			// Each stage takes a 24 gap plus a 192 column, and one more 24 gap is added at the
 			// end. For 12 stages that is 12·24 + 12·192 + 24 = 2616.
-			progressScrollView.Content.Width = (float)stages.Count * Space + (float)stages.Count * ColumnWidth + Space;
+			progressScrollView.Content.Width = stages.Count * Space + stages.Count * ColumnWidth + Space;
 			progressScrollView.Content.Height = progressScrollView.Height;
 			progressBar.Left = 0f;
 			progressBar.CenterY = progressScrollView.Content.CenterY + ((!opensInLabel.Active) ? (-2f) : (opensInLabel.Height - 6f));

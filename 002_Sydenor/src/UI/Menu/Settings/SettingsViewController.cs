@@ -562,7 +562,7 @@ namespace Sydenor.UI.Menu.Settings {
       appSettingsManager.Save(data => data.UseGlobalBike = useGlobalBike);
       // The device sets are switched between global and per-user storage to match the saved flag.
       this.deviceSetManager.SetStorage(
-        useGlobalBike ? IoC.Get<GlobalDeviceSetsDao>() : (IDeviceSetsDao)IoC.Get<UserDeviceSetsDao>());
+        useGlobalBike ? IoC.Get<GlobalDeviceSetsDao>() : IoC.Get<UserDeviceSetsDao>());
     }
 
     #region Ghost Rider Count

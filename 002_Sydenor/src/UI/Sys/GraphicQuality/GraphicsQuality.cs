@@ -45,9 +45,9 @@ namespace Sydenor.UI.Sys.GraphicQuality
                 return nativeXY;
             }
 
-            float aspectRatio = (float)nativeXY.x / (float)nativeXY.y;
+            float aspectRatio = nativeXY.x / (float)nativeXY.y;
             // For example, width 1280 on a 1920x1080 display gives 1280 / 1.777 ≈ 720.
-            int height = Mathf.RoundToInt((float)width / aspectRatio);
+            int height = Mathf.RoundToInt(width / aspectRatio);
             reason = $"standard aspect calculation for height";
             return new Vector2Int(width, height);
         }

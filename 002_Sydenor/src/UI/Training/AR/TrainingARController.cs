@@ -227,7 +227,7 @@ namespace Sydenor.UI.Training.AR
 
             // Overtaking threshold comes from remote settings and is refreshed by the handler
             // below.
-            OvertakingThreshold = (float)userSettingsManager.GetRemoteSettings().OvertakingDistance;
+            OvertakingThreshold = userSettingsManager.GetRemoteSettings().OvertakingDistance;
 
             RiderLabelsEnabled            = ForceRiderLabelsVisibility ?? rideScreenCustomizationManager.GetRiderLabels(rideScreenVariant).Visibility;
             assetManager.UpdateAssetsUnloadingStrategy();
@@ -797,7 +797,7 @@ namespace Sydenor.UI.Training.AR
                             panoRatationAnim.UpdateTargetValue(quaternion);
                         }
 
-                        PanoramaCamera.transform.rotation = (Quaternion)panoRatationAnim.GetValue();
+                        PanoramaCamera.transform.rotation = panoRatationAnim.GetValue();
                     }
                     else
                     {
@@ -1956,7 +1956,7 @@ namespace Sydenor.UI.Training.AR
         public void Handle(UserSettingsRemoteChangedMessage message)
         {
             UserSettingsDataRemote newSettings = message.Data;
-            OvertakingThreshold    = (float)newSettings.OvertakingDistance;
+            OvertakingThreshold    = newSettings.OvertakingDistance;
             if (AllowPanorama != newSettings.AllowPanorama)
             {
                 AllowPanorama = newSettings.AllowPanorama;

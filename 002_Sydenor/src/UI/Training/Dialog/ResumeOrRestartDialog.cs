@@ -264,7 +264,7 @@ namespace Sydenor.UI.Training.Dialog
             
             // Ratio from 0 to 1; with a 10 s duration and 4 s of active time, fill is 0.4 and the
             // label shows 6.
-            countdownRatio = (float)(elapsedCountdownTime - elapsedPauseTime) / (float) CountdownDuration;
+            countdownRatio = (float)(elapsedCountdownTime - elapsedPauseTime) / CountdownDuration;
             countdownBackground.FillAmount = countdownRatio;
             // Rounded up so the label shows the full duration until a whole second passes, clamped
             // so it never goes above it.

@@ -41,7 +41,7 @@ namespace Sydenor.UI.Training.Snapshots
             if (targetResolution.y > MaxScreenshotHeight)
             {
                 // (MaxScreenshotHeight / curr_y) * curr_x
-                targetResolution = new Vector2Int((int)(((float)targetResolution.x * MaxScreenshotHeight) / ((float)targetResolution.y)), MaxScreenshotHeight);
+                targetResolution = new Vector2Int((int)(((float)targetResolution.x * MaxScreenshotHeight) / targetResolution.y), MaxScreenshotHeight);
             }
 
             // Example: a 1920x1080 camera gives 1600x900, since 1920*900/1080 = 1600; the width is
@@ -94,7 +94,7 @@ namespace Sydenor.UI.Training.Snapshots
             Texture2D resultTexture = new Texture2D(width, height, TextureFormat.RGBA32, false);
 
             // Destination rect is always whole texture dimensions(in current state)
-            Rect targetRect = new Rect(0, 0, (float)width, (float)height);
+            Rect targetRect = new Rect(0, 0, width, height);
 
             targetCamera.targetTexture = atArgs;
             RenderTexture.active = atArgs;

@@ -85,7 +85,7 @@ namespace Sydenor.UI.Training.Trial
             var mobileoffset = global::PeldaRia.UI.Util.Platform.IsMobile ? 263 : gradientSize.x;
             // With max 0 this division gives NaN or infinity. E.g. 30 of 120 on desktop gives 0.25
             // * 363 = 90.75 px.
-            var scale = (float)elapsed / (float)max * mobileoffset;
+            var scale = elapsed / (float)max * mobileoffset;
             StretchView(scale);
 
             NeedsLayoutChildren = true;

@@ -124,7 +124,7 @@ namespace Sydenor.UI.UIToolkit.ActivitySummary
                     // with max 40 and a zone at 10, top is 75 percent, and the largest zone
                     // reaches the top. If every zone is 0, top stays at 100 percent and no column
                     // shows.
-                    sizeMultiplier = 1.0f - ((float) zone.Percentage / (float) maxValue);
+                    sizeMultiplier = 1.0f - (zone.Percentage / (float) maxValue);
                 }
 
                 column.style.top = new StyleLength(new Length(sizeMultiplier * 100.0f, LengthUnit.Percent));

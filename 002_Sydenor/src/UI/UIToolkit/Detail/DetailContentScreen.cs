@@ -407,7 +407,7 @@ namespace Sydenor.UI.UIToolkit.Detail
 
             if (Log.IsDebugEnabled && AppConfig.DebugLog.DebugContentProviders)
                 Log.Debug("Updating {What} of address {Addr}", GetType().Name, Address);
-            ((IAddressable)Address).WithCacheOmit(true);
+            Address.WithCacheOmit(true);
             Reload(true);
         }
     }

@@ -160,12 +160,12 @@ namespace Sydenor.UI.UIToolkit.Ftp
             // the stored mode if that assignment raises a change. In auto mode the manual field
             // and its error label are hidden. The error label reappears only when switching back
             // with an invalid value.
-            autoEstimateFtpToggle.Toggled((Action<bool>) (enabled =>
+            autoEstimateFtpToggle.Toggled(enabled =>
             {
                 autoEstimateFtpValueLabel.SetDisplay(enabled);
                 ftpValueFieldContainer.SetDisplay(!enabled);
                 ftpValueErrorLabel.SetDisplay(!enabled && !UserConstants.MmdFtp.IsValid(ftpValueFieldContainer.Value.GetValueOrDefault()));
-            }), null);
+            }, null);
             autoEstimateFtpToggle.value = user.AutoEstimatedFtpMode;
 
             SetAutoEstimateFtp().AsyncCall();

@@ -94,7 +94,7 @@ namespace Sydenor.UI.UIToolkit.Toasts {
 
 		private void CreatePanelSettings() {
 			var panelSettings = Instantiate(UitkScreensManager.Instance.PanelSettings);
-			panelSettings.sortingOrder = (int)ScreenOrder.Toasts;
+			panelSettings.sortingOrder = ScreenOrder.Toasts;
 			// The subscription is never removed, so the panel rescales whenever the dashboard
 			// scaling changes.
 			Scaler.OnScalingChanged += () => Scaler.ApplyScaling(panelSettings, Scaler.DashboardScaling);

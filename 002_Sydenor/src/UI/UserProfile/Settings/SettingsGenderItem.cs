@@ -106,7 +106,7 @@ namespace Sydenor.UI.UserProfile.Settings
 
       // The saved value is the index, 0 for male and 1 for female, in the order the items were
       // added.
-      changeValueAction((double)Dropdown.SelectedIndex);
+      changeValueAction(Dropdown.SelectedIndex);
       var newValue = Dropdown.GetItem(Dropdown.SelectedIndex).Text;
       Dropdown.Text = newValue;
 

@@ -197,7 +197,7 @@ namespace Sydenor.UI.Workout.Training
             {
                 DurationContractType.TIME => TimeFormatter.Format(durationLeft, TimeFormat.Style15),
                 DurationContractType.DISTANCE => Units.FormatDistance(durationLeft, unitSystem),
-                _ => throw new ArgumentException(string.Format("Workout duration type of unknown type {0:G}", (object) this.durationType), "DurationType")
+                _ => throw new ArgumentException(string.Format("Workout duration type of unknown type {0:G}", this.durationType), "DurationType")
             };
         }
 

@@ -42,7 +42,7 @@ namespace Sydenor.Backend.Activity.Summary.Model
 				Id = -1,
 				Name = "Control Workout Dummy Workout",
 				WorkoutType = WorkoutType.STANDARD,
-				Duration = (float)maximumSeconds,
+				Duration = maximumSeconds,
 				Intervals = new List<WorkoutSegment>()
 			};
 

@@ -19,7 +19,7 @@ namespace Sydenor.Backend.Device.Ble.Muov
         /// distinct from zero.
         /// </summary>
         public BikeStatus? Status => msg.HasStatus
-            ? (BikeStatus?)msg.Status
+            ? msg.Status
             : null;
 
         /// <summary>
@@ -27,11 +27,11 @@ namespace Sydenor.Backend.Device.Ble.Muov
         /// </summary>
         public double? TiltAngleDegrees => msg.HasTiltAngle
             ? msg.TiltAngle / 100.0
-            : (double?)null;
+            : null;
 
         public double? SteeringAngleDegrees => msg.HasSteerAngle
             ? msg.SteerAngle / 100.0
-            : (double?)null;
+            : null;
 
         public int? LeftBrakePercent => msg.HasLeftBrake
             ? (int?)msg.LeftBrake
@@ -48,7 +48,7 @@ namespace Sydenor.Backend.Device.Ble.Muov
         /// </summary>
         public double? SpeedKmh => msg.HasSpeed
             ? msg.Speed / 100.0
-            : (double?)null;
+            : null;
         
         /// <summary>
         /// Null propagates through the division when speed is absent.
@@ -60,7 +60,7 @@ namespace Sydenor.Backend.Device.Ble.Muov
         /// </summary>
         public double? CadenceRpm => msg.HasCadence
             ? msg.Cadence / 10.0
-            : (double?)null;
+            : null;
 
         public int? FrontCranksetGearIndex => msg.HasFrontCrancksetGearIndex
             ? (int?)msg.FrontCrancksetGearIndex

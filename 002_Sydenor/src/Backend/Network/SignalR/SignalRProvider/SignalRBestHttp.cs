@@ -139,13 +139,13 @@ namespace Sydenor.Backend.Network.SignalR.SignalRProvider
         {
             // The library's send task is cast to Task<object>; the cast fails if the returned task
             // has another type.
-            return await (Task<object>) signalRConnection.SendAsync(target, args);
+            return await signalRConnection.SendAsync(target, args);
         }
 
         /// <inheritdoc />
         public async Task<object> SendAsync(string target, CancellationToken cancellationToken = default(CancellationToken), params object[] args)
         {
-            return await (Task<object>)signalRConnection.SendAsync(target, cancellationToken, args);
+            return await signalRConnection.SendAsync(target, cancellationToken, args);
         }
 
         /// <summary>

@@ -538,7 +538,7 @@ namespace Sydenor.UI.Common.Content.Layouts
             // its parents.
             isSelectionInContainer =
                 navigation.Selected
-                && ((Component)navigation.Selected.Rect)
+                && navigation.Selected.Rect
                 .GetComponentInParent<RowContentView>() != null;
         }
 

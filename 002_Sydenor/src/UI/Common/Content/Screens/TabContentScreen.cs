@@ -17,15 +17,15 @@ namespace Sydenor.UI.Common.Content.Screens
             base.OnAddressChanged();
 
             // Only dashboard addresses are accepted; any other address throws.
-            if (!((IAddressable)Address).IsOfScreen(DashboardScreenAddress.Any))
+            if (!Address.IsOfScreen(DashboardScreenAddress.Any))
                 throw new ArgumentOutOfRangeException("Address", $"For TabContentScreen is expected address of root DashboardScreen");
 
             string parameterName = null;
 
             // The tab comes either as a typed tab value or as a plain string; a missing parameter
             // throws.
-            if (!((IAddressable)Address).TryGetParameter<DashboardScreenTab>("active-tab", out var parameter) &&
-                !((IAddressable)Address).TryGetParameter("active-tab", out parameterName))
+            if (!Address.TryGetParameter<DashboardScreenTab>("active-tab", out var parameter) &&
+                !Address.TryGetParameter("active-tab", out parameterName))
                 throw new ArgumentOutOfRangeException("Address", "For TabContentScreen is expected parameter active-tab.");
 
             // The string form wins when present, otherwise the enum name is used for the view

@@ -194,7 +194,7 @@ namespace Sydenor.UI.Common.Dialog.Marketing
         /// </summary>
         protected override SimpleButton CreateButton(Dialogs.DialogAction action)
         {
-            var buttonStyle = (int) action.Style == 0
+            var buttonStyle = action.Style == 0
                 ? ButtonStyles.Accent.Large
                 : ButtonStyles.Tertiary.Large;
 

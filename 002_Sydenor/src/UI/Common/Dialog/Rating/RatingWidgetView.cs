@@ -35,7 +35,7 @@ namespace Sydenor.UI.Common.Dialog.Rating
                 // The loop variable is captured per iteration (foreach closure), so each handler
                 // reports its own button.
                 pointerEnterEvent.callback
-                    .AddListener(eventData => OnHoverIn(((MonoBehaviour) button).gameObject));
+                    .AddListener(eventData => OnHoverIn(button.gameObject));
                 onHover.triggers.Add(pointerEnterEvent);
 
                 EventTrigger.Entry pointerExitEvent = new EventTrigger.Entry
@@ -53,7 +53,7 @@ namespace Sydenor.UI.Common.Dialog.Rating
             // Index is zero-based, so hovering the first star sets rating 1; a button not found in
             // Buttons leaves the rating unchanged.
             int buttonIndex =
-                Array.FindIndex(Buttons, button => ((MonoBehaviour) button).gameObject == hoveredButton);
+                Array.FindIndex(Buttons, button => button.gameObject == hoveredButton);
 
             if (buttonIndex != -1)
                 SetRating(buttonIndex + 1);

@@ -45,7 +45,7 @@ namespace Sydenor.UI.Route.Content.Widgets
                 buttonTooltips[button].TooltipText = tooltipText;
                 // The comparison goes through UnityEngine.Object so that a destroyed button
                 // compares by Unity's rules.
-                if (Active && (UnityEngine.Object) currentTarget == (UnityEngine.Object) button)
+                if (Active && currentTarget == button)
                 {
                     label.Text = tooltipText;
                     label.TrimWidth();

@@ -78,7 +78,7 @@ namespace Sydenor.UI.Route.Dialogs.RideSettings
             analyticsData = viewAnalyticDataFactory.ScreenAnalyticsData(Address);
             controller.OnAddressChanged();
             rideSettingsPanelView.Controller.Set(rideSettingsPanelAddress.RouteId);
-            rideSettingsPanelView.AnalyticPath = new ViewAddressableViewAnalyticsData(((IAddressable)Address).WithComponent(nameof(RideSettingsPanelView)).Path);
+            rideSettingsPanelView.AnalyticPath = new ViewAddressableViewAnalyticsData(Address.WithComponent(nameof(RideSettingsPanelView)).Path);
             NeedsLayoutChildren = true;
         }
 

@@ -96,7 +96,7 @@ namespace Sydenor.UI.Sys.Debug.DebugBar
             document.visualTreeAsset = debugBarAsset;
             // Sorting order places the bar relative to other screens via the shared ScreenOrder
             // values.
-            document.panelSettings.sortingOrder = (float) ScreenOrder.DebugBar;
+            document.panelSettings.sortingOrder = ScreenOrder.DebugBar;
 
             root = document.rootVisualElement;
 

@@ -486,10 +486,10 @@ namespace Sydenor.UI.Sys.Debug.DebugBar
             var data = new[] {
                 ("NEW LEVEL", "REACHED!", "STARTER 5", "https://cdn.example/career/badges/CareerBadge__5.png", careerManager?.GetLeveViewModelByIndex(4)),
                 ("NEW LEVEL", "REACHED!", "LEGENDARY 100", "https://cdn.example/career/badges/CareerBadge__99.png", careerManager?.GetLeveViewModelByIndex(99)),
-                ("CHALLENGE", "COMPLETE!", "CLIMB 100 KM", "https://cdn.example/career/achievements/badges/new/elevation-le_tour_elevation_gain_2022-inactive.png", (CareerLevelViewModel)null),
-                ("ACHIEVEMENT", "UNLOCKED!", "FIND LOST GLASSES", "https://cdn.example/career/achievements/badges/outdoor003.png", (CareerLevelViewModel)null),
-                ("SHORT", "ANNOUNCEMENT", null, "https://cdn.example/career/achievements/badges/outdoor001.png", (CareerLevelViewModel)null),
-                ("LONG", "ANNOUNCEMENT", "THIS IS A PRETTY LONG TEXT TO DISPLAY", "https://cdn.example/career/achievements/badges/outdoor002.png", (CareerLevelViewModel)null),
+                ("CHALLENGE", "COMPLETE!", "CLIMB 100 KM", "https://cdn.example/career/achievements/badges/new/elevation-le_tour_elevation_gain_2022-inactive.png", null),
+                ("ACHIEVEMENT", "UNLOCKED!", "FIND LOST GLASSES", "https://cdn.example/career/achievements/badges/outdoor003.png", null),
+                ("SHORT", "ANNOUNCEMENT", null, "https://cdn.example/career/achievements/badges/outdoor001.png", null),
+                ("LONG", "ANNOUNCEMENT", "THIS IS A PRETTY LONG TEXT TO DISPLAY", "https://cdn.example/career/achievements/badges/outdoor002.png", null),
             };
 
             var item = data[UnityEngine.Random.Range(0, data.Length)]; 

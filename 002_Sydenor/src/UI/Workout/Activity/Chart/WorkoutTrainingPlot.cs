@@ -123,7 +123,7 @@ namespace Sydenor.UI.Workout.Activity.Chart
 			// This scale uses the peak before curve filtering; the effort points are drawn with it
 			// later.
 			float maxValuePerColumnHeight = columnMaxHeight / maxValue;
-			float thinLineThickness = (float)EffortCurveThickness;
+			float thinLineThickness = EffortCurveThickness;
 			var curves = FilterEffortData(effort, effortData.Skips, pps, maxValuePerColumnHeight, thinLineThickness);
 
 			// The peak is taken again from the filtered curves, since bucket averages sit lower

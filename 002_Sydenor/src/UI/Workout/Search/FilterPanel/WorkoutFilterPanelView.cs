@@ -48,7 +48,7 @@ namespace Sydenor.UI.Workout.Search.FilterPanel
             // FilterData.SelectedTags.
             FilterData = data;
 
-            durationSliderView.SetRange(((float)setup.DurationRange.Min, (float)setup.DurationRange.Max));
+            durationSliderView.SetRange((setup.DurationRange.Min, setup.DurationRange.Max));
             
             // Bounds are set first, then values, so the values are applied against the new range.
             durationSliderView.Values = (data.Duration.Item1, data.Duration.Item2);

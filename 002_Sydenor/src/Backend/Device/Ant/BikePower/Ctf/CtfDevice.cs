@@ -122,7 +122,7 @@ namespace Sydenor.Backend.Device.Ant.BikePower.Ctf
 
             if (pageProcessor.Offset.HasValue)
             {
-                var currentOffsetDiff = Math.Abs((double)pageProcessor.Offset.Value - ma.Value);
+                var currentOffsetDiff = Math.Abs(pageProcessor.Offset.Value - ma.Value);
 
                 if (currentOffsetDiff > MaxAllowedAvgOffsetDiff) return;
             }

@@ -61,8 +61,8 @@ public class DebugBarScreens : UitkTemplateScript
             // The label shows the scaling type, the current reference resolution rounded to whole
             // numbers, and any limits.
             this.scalingInfoLabel.text = string.Format("{0} @ {1:0}x{2:0}. {3}",
-                (object)scaling.ScalingType.Name, (object)vector2.x, (object)vector2.y,
-                (object)GetResolutionLimitsDescription(scaling));
+                scaling.ScalingType.Name, vector2.x, vector2.y,
+                GetResolutionLimitsDescription(scaling));
             this.scalingInfoLabel.AddToClassList("muted");
             this.scalingInfoLabel.RemoveFromClassList("negative");
             this.scalingButtonsList.SetDisplay(true);
@@ -91,7 +91,7 @@ public class DebugBarScreens : UitkTemplateScript
                     : screen.name + " (type " + screen.GetType().Name + ")";
                 // A screen without an address passes null, which string.Format renders as an empty
                 // string.
-                screenElement.Q<Label>("Address").text = string.Format("{0:C}", (object)screenAddress);
+                screenElement.Q<Label>("Address").text = string.Format("{0:C}", screenAddress);
                 screenElement.Q<Button>("Link").SetDisplay((weblink != null));
                 // Handlers are replaced on every refresh so each row's buttons act on the screen
                 // and weblink currently at that index, not on the ones captured at an earlier
@@ -205,13 +205,13 @@ public class DebugBarScreens : UitkTemplateScript
         VisualElement visualElement1 = root.AssertQ("Scaling");
         this.scalingInfoLabel = visualElement1.AssertQ<Label>("InfoLabel");
         this.scalingButtonsList = visualElement1.AssertQ("List");
-        this.scalingButtonsList.AssertQ<Button>("Max").clicked += (Action)(() => this.SetResolution(this.MaxResolution));
-        this.scalingButtonsList.AssertQ<Button>("L").clicked += (Action)(() => this.SetResolution(ScalingConstants.DefaultResolutions[ScalingUtils.ScalingPlatformType.BigPC]));
-        this.scalingButtonsList.AssertQ<Button>("Default").clicked += (Action)(() => this.SetResolution(ScalingConstants.DefaultResolutions[ScalingUtils.ScalingPlatformType.SmallPC]));
-       this.scalingButtonsList.AssertQ<Button>("S").clicked += (Action)(() => this.SetResolution(ScalingConstants.DefaultResolutions[ScalingUtils.ScalingPlatformType.Phone]));
-        this.scalingButtonsList.AssertQ<Button>("Min").clicked += (Action)(() => this.SetResolution(ScalingConstants.MinScalingReferenceResolution));
-        this.scalingButtonsList.AssertQ<Button>("Plus").clicked += (Action)(() => this.ModifyResolution(1.1f));
-        this.scalingButtonsList.AssertQ<Button>("Minus").clicked += (Action)(() => this.ModifyResolution(1f / 1.1f));
+        this.scalingButtonsList.AssertQ<Button>("Max").clicked += () => this.SetResolution(this.MaxResolution);
+        this.scalingButtonsList.AssertQ<Button>("L").clicked += () => this.SetResolution(ScalingConstants.DefaultResolutions[ScalingUtils.ScalingPlatformType.BigPC]);
+        this.scalingButtonsList.AssertQ<Button>("Default").clicked += () => this.SetResolution(ScalingConstants.DefaultResolutions[ScalingUtils.ScalingPlatformType.SmallPC]);
+       this.scalingButtonsList.AssertQ<Button>("S").clicked += () => this.SetResolution(ScalingConstants.DefaultResolutions[ScalingUtils.ScalingPlatformType.Phone]);
+        this.scalingButtonsList.AssertQ<Button>("Min").clicked += () => this.SetResolution(ScalingConstants.MinScalingReferenceResolution);
+        this.scalingButtonsList.AssertQ<Button>("Plus").clicked += () => this.ModifyResolution(1.1f);
+        this.scalingButtonsList.AssertQ<Button>("Minus").clicked += () => this.ModifyResolution(1f / 1.1f);
         VisualElement visualElement2 = root.AssertQ("Stack");
         this.screenStack = visualElement2.AssertQ("Screens");
         // The first authored child serves as the row template. It is removed so that only the
@@ -219,13 +219,13 @@ public class DebugBarScreens : UitkTemplateScript
         this.screenStackItemAsset = this.screenStack[0].GetTemplate();
         this.screenStack.Clear();
         for (int index = 0; index < 20; ++index)
-            this.screenStack.Add((VisualElement)this.screenStackItemAsset.CloneTree());
+            this.screenStack.Add(this.screenStackItemAsset.CloneTree());
         // Reads the non-public "Stack" property by reflection, so renaming that property breaks
         // this panel. The reference is taken once, so the rows follow stack changes only while the
         // property keeps returning the same list instance.
         this.screenStackList =
             typeof(ScreenStack).GetProperty("Stack", BindingFlags.Instance | BindingFlags.NonPublic)
-                .GetValue((object)UIController.Instance.ScreenStack) as List<IScreen>;
+                .GetValue(UIController.Instance.ScreenStack) as List<IScreen>;
         this.navigation = root.AssertQ("Navigation");
         this.navigationSelection = this.navigation.AssertQ<Label>("SelectedInfo");
         this.navigationRectShown = this.navigation.AssertQ("RectShown");
@@ -234,12 +234,12 @@ public class DebugBarScreens : UitkTemplateScript
         this.navigationSelectDefault = this.navigation.AssertQ<Button>("SelectDefault");
         this.navigationSelectDefault.clicked += new Action(this.SelectDefaultInNavigation);
         VisualElement visualElement3 = root.AssertQ("Dragger");
-        visualElement3.AddManipulator((IManipulator)new CapturingPointerManipulator()
+        visualElement3.AddManipulator(new CapturingPointerManipulator()
         {
             // Adds each pointer delta to the current translate so the panel follows the drag.
-            OnDrag = (Action<Vector2, Vector2>)((_, delta) => root.style.translate = new Translate(
+            OnDrag = (_, delta) => root.style.translate = new Translate(
                     root.style.translate.value.x.value + delta.x,
-                    (Length)(root.style.translate.value.y.value + delta.y)))
+                    (Length)(root.style.translate.value.y.value + delta.y))
         });
         // Refreshes every 500 ms, matching UpdateIntervalMs. The direct call fills the panel
         // immediately instead of leaving it empty until the first tick.
@@ -347,15 +347,15 @@ public class DebugBarScreens : UitkTemplateScript
         // Returns an empty string when the screen has neither limit, so the label ends after the
         // resolution.
         return scalingReferenceResolution1.HasValue && scalingReferenceResolution2.HasValue
-            ? string.Format("Clamped between {0}x{1} - {2}x{3}", (object)scalingReferenceResolution1.Value.x,
-                (object)scalingReferenceResolution1.Value.y, (object)scalingReferenceResolution2.Value.x,
-                (object)scalingReferenceResolution2.Value.y)
+            ? string.Format("Clamped between {0}x{1} - {2}x{3}", scalingReferenceResolution1.Value.x,
+                scalingReferenceResolution1.Value.y, scalingReferenceResolution2.Value.x,
+                scalingReferenceResolution2.Value.y)
             : scalingReferenceResolution1.HasValue
-                ? string.Format("Minimum {0}x{1}", (object)scalingReferenceResolution1.Value.x,
-                    (object)scalingReferenceResolution1.Value.y)
+                ? string.Format("Minimum {0}x{1}", scalingReferenceResolution1.Value.x,
+                    scalingReferenceResolution1.Value.y)
                 : scalingReferenceResolution2.HasValue
-                    ? string.Format("Maximum {0}x{1}", (object)scalingReferenceResolution2.Value.x,
-                        (object)scalingReferenceResolution2.Value.y)
+                    ? string.Format("Maximum {0}x{1}", scalingReferenceResolution2.Value.x,
+                        scalingReferenceResolution2.Value.y)
                     : "";
     }
 }

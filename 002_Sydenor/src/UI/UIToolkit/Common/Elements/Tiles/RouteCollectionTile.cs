@@ -24,7 +24,7 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Tiles {
         private readonly RemoteImage emptyViewIcon;
         private readonly VisualElement emptyViewLink;
         
-        public RouteCollectionTile(RouteCollectionTileViewModel data = null) : this((VisualElement)UitkTileAssets.GetRouteCollectionTile(TileSizeType.Square).CloneTree(), data) { }
+        public RouteCollectionTile(RouteCollectionTileViewModel data = null) : this(UitkTileAssets.GetRouteCollectionTile(TileSizeType.Square).CloneTree(), data) { }
 
         public RouteCollectionTile(VisualElement root, RouteCollectionTileViewModel data = null) : base(root) {
             title = root.AssertQ<Label>("TitleLabel");

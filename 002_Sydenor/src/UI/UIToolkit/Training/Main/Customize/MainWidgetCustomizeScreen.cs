@@ -221,7 +221,7 @@ namespace Sydenor.UI.UIToolkit.Training.Main.Customize
 
             Button[] buttons = { finishButton, resetButton };
             var lines = indicatorLines.ToList();
-            var allTargets = lines.Select(x => (VisualElement)x.Root).Concat(buttons).ToList();
+            var allTargets = lines.Select(x => x.Root).Concat(buttons).ToList();
             // Every table line can move to any other line or to the two buttons.
             lines.ForEach(x => x.AutoNestedNavigation(dng, allTargets, allTargets));
 

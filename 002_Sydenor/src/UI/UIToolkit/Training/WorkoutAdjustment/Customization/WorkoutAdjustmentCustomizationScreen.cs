@@ -133,7 +133,7 @@ public class WorkoutAdjustmentCustomizationScreen : UitkScreen, IScaling<Dashboa
 
 	protected override void SetUpNavigation(UitkNavigation navigationToSet)
 	{
-		navigationToSet.Default = (VisualElement)doneButton;
+		navigationToSet.Default = doneButton;
 		var focusableElements = root.Query().Where(x => x.focusable).ToList();
 		foreach (var visualElement in focusableElements)
 		{
