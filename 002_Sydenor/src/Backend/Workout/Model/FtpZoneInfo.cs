@@ -36,7 +36,7 @@ namespace Sydenor.Backend.Workout.Model
             var segmentValueInWatts = WorkoutExtensions.ConvertWorkoutUnitsToWatts(workoutType, value, weight, ftp);
             // Whole percent of FTP, e.g. 150 W at an FTP of 200 gives 75. An FTP of 0 gives no
             // finite percentage.
-            var percentage = Mathf.RoundToInt((float)(segmentValueInWatts / ftp * 100f));
+            var percentage = Mathf.RoundToInt(segmentValueInWatts / ftp * 100f);
 
             var allPowerZones = GetAllUserPowerZoneItems();
             
