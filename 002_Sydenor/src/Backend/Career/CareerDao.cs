@@ -55,8 +55,7 @@ namespace Sydenor.Backend.Career {
         /// Loads career levels tree from storage
         /// </summary>
         public List<CareerMainLevelData> LoadCareerLevelsTree() {
-            var careerTreeLevels = storage.LoadJson<List<CareerMainLevelData>>(CareerLevelsTreeKey);
-            return careerTreeLevels;
+            return storage.LoadJson<List<CareerMainLevelData>>(CareerLevelsTreeKey);
         }
 
         /// <summary>
@@ -138,8 +137,7 @@ namespace Sydenor.Backend.Career {
         #region CareerAchievementData
 
         public List<CareerAchievementData> LoadCareerAchievements() {
-            var achievements = storage.LoadJson<List<CareerAchievementData>>(CareerAchievementsDataKey);
-            return achievements;
+            return storage.LoadJson<List<CareerAchievementData>>(CareerAchievementsDataKey);
         }
 
         /// <summary>

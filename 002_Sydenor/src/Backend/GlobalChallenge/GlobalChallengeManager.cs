@@ -142,8 +142,7 @@ namespace Sydenor.Backend.GlobalChallenge
             try
             {
                 var response = await this.client.GetLeaderboardAsync(friendsOnly);
-                var modelData = GlobalChallengeConverter.ConvertToModel(response);
-                return modelData;
+                return GlobalChallengeConverter.ConvertToModel(response);
             }
             catch (BffApiErrorException bffException)
             {

@@ -142,8 +142,7 @@ namespace Sydenor.Backend.LiveSegment
 					var file2 = Resources.Load<TextAsset>("Other/segments_78756_overlapping").text;
 					// This sample is stored already in app-model form, so it skips conversion and
 					// validation.
-					var conv2 = JsonUtils.ToObject<RouteLiveSegments>(file2);
-					return conv2;
+					return JsonUtils.ToObject<RouteLiveSegments>(file2);
 			}
 
 			return liveSegments;

@@ -95,9 +95,7 @@ namespace Sydenor.Backend.QuestLog
         private async Task<QuestContractData> GetRewardQuest(CancellationToken ct = default)
         {
             List<QuestContractData> quests = await GetQuestsInternal(ct);
-            QuestContractData rewardQuest = quests?.FirstOrDefault(q => !string.IsNullOrEmpty(q.RewardItemId));
-
-            return rewardQuest;
+            return quests?.FirstOrDefault(q => !string.IsNullOrEmpty(q.RewardItemId));
         }
 
         /// <summary>
@@ -130,9 +128,7 @@ namespace Sydenor.Backend.QuestLog
         {
             // Uses the cache when present and never refreshes it. Callers that need fresh data go
             // through GetQuests.
-            List<QuestContractData> quests = cachedQuests ?? await GetQuestsFromApi(ct);
-
-            return quests;
+            return cachedQuests ?? await GetQuestsFromApi(ct);
         }
     }
 }

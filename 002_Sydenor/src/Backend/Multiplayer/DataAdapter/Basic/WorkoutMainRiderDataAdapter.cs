@@ -26,8 +26,7 @@ namespace Sydenor.Backend.Multiplayer.DataAdapter.Basic
           
           public RiderRuntimeData GetMainRiderRuntimeData()
           {
-               var runtimeData = training.CreateNormalRuntimeData();
-               return runtimeData;
+               return training.CreateNormalRuntimeData();
           }
           
           public RiderInfo GetMainRiderInfo()
