@@ -257,11 +257,9 @@ namespace Sydenor.Backend.Activity
             {
                 UpdateActivityUploadState(trainingActivity, ActivityUploadState.Uploading);
 
-                // Legacy gateway upload with a linear-delay retry policy (3, 5). The unused
-                // constants UploadSendRetryMax and UploadSendIntervalSeconds hold the same
-                // numbers.
+                // Legacy gateway upload with a linear-delay retry policy.
                 string serverId = await new ActivityUploadApiGatewayOperation(trainingActivity, ct, new RetryHttpRequestAsyncPolicy.Builder()
-                        .WithLinearDelay(3, 5)
+                        .WithLinearDelay(UploadSendRetryMax, UploadSendIntervalSeconds)
                         .Build())
                     .SendAsync(requestManager, QueueId.Activities).ConfigureAwait(false);
 
