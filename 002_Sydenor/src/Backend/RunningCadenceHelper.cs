@@ -21,7 +21,7 @@ namespace Sydenor.Backend
 			if (!isSpm)
 			{
 				double num = 2.0 * rawCadence;
-				if (num >= 250.0)
+				if (num >= CadenceThreshold)
 				{
 					exceededCounter++;
 				}
@@ -29,7 +29,7 @@ namespace Sydenor.Backend
 				{
 					exceededCounter = 0;
 				}
-				if (exceededCounter >= 10)
+				if (exceededCounter >= exceededCounterThreshold)
 				{
 					isSpm = true;
 					return rawCadence;
