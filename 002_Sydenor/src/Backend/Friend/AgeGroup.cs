@@ -28,8 +28,8 @@ namespace Sydenor.Backend.Friend
 
 			// Everyone aged 19 to 34 falls into one bucket; after that buckets are five years
 			// wide. For example, age 47 gives (47-35)/5*5+35 = 45, so 45-49.
-			var minimumAgeGroup = age <= 34 ? 19 : (age - 35) / 5 * 5 + 35;
-			var maximumAgeGroup = minimumAgeGroup == 19 ? 34 : minimumAgeGroup + 4;
+			var minimumAgeGroup = age <= 34 ? MinimumAge : (age - 35) / 5 * 5 + 35;
+			var maximumAgeGroup = minimumAgeGroup == MinimumAge ? 34 : minimumAgeGroup + 4;
 			return $"{minimumAgeGroup}-{maximumAgeGroup}";
 		}
 	}
