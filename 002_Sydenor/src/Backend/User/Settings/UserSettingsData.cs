@@ -50,9 +50,9 @@ namespace Sydenor.Backend.User.Settings
         public bool ShowAppUpdatedScreen { get; set; }
         public PerformanceTestMode PerformanceTestMode { get; set; }
         public int TestRiderCount { get; set; }
-        public int TestRiderPower { get; set; } = 200;
-        public int TestRiderSpeed { get; set; } = 20;
-        public int TestRiderCadence { get; set; } = 70;
+        public int TestRiderPower { get; set; } = Default.TestRiderPower;
+        public int TestRiderSpeed { get; set; } = Default.TestRiderSpeed;
+        public int TestRiderCadence { get; set; } = Default.TestRiderCadence;
         public TestRiderSpeedSource TestRiderSpeedSource { get; set; }
         public TestRiderMode TestRiderMode { get; set; }
         public TestRidersMode TestRidersMode { get; set; }
