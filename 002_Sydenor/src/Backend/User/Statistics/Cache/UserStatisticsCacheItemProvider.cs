@@ -71,9 +71,9 @@ namespace Sydenor.Backend.User.Statistics.Cache
                 return null;
             }
 
-            var userHangarData = ItemDao.Get(itemDef.Id);
+            var statistics = ItemDao.Get(itemDef.Id);
 
-            return new UserStatisticsCacheItem(itemDef, userHangarData);
+            return new UserStatisticsCacheItem(itemDef, statistics);
         }
 
         public override async Task<ISydenorCacheItem<SydenorCacheStringKey, UserStatisticsContractData>> Refresh(
@@ -93,14 +93,14 @@ namespace Sydenor.Backend.User.Statistics.Cache
                 ItemDao.SaveOrUpdate(item.Id, statistics);
             }
 
-            var settings = new UserStatisticsCacheItem(item, statistics)
+            var refreshedItem = new UserStatisticsCacheItem(item, statistics)
             {
                 LastUpdated = (DateTimeOffset)now,
                 ETag = metadata?.ETag ?? item.ETag,
                 LastUsed = (DateTimeOffset)now,
                 Size = metadata?.ContentSize ?? item.Size
             };
-            return settings;
+            return refreshedItem;
         }
 
         public override async Task<ISydenorCacheItem<SydenorCacheStringKey, UserStatisticsContractData>> ResolveAsync(
@@ -126,13 +126,13 @@ namespace Sydenor.Backend.User.Statistics.Cache
         {
             var now = (DateTimeOffset)currentDateTimeProvider.GetNow();
             ItemDao.SaveOrUpdate(oldCacheItem.Id, newValue);
-            var settings = new UserStatisticsCacheItem(oldCacheItem, newValue)
+            var updatedItem = new UserStatisticsCacheItem(oldCacheItem, newValue)
             {
                 LastUpdated = now,
                 LastUsed = now
             };
 
-            return settings;
+            return updatedItem;
         }
 
         private async Task<(UserStatisticsContractData, ApiOperationResponseMetadata)> GetUserStatisticsFromApiAsync(
