@@ -94,7 +94,7 @@ namespace Sydenor.Backend.LiveSegment
 			// Conversion runs lazily and is filtered before materializing, so dropped items never
 			// reach the list.
 			var segments = info.Segments.Select(LiveSegmentConvertor.Convert);
-			liveSegments.Segments = segments.Where(iu => ValidateSegment(iu, routeId)).ToList();
+			liveSegments.Segments = segments.Where(segment => ValidateSegment(segment, routeId)).ToList();
 			return liveSegments;
 		}
 
