@@ -20,8 +20,8 @@ namespace Sydenor.Backend
 		{
 			if (!isSpm)
 			{
-				double num = 2.0 * rawCadence;
-				if (num >= CadenceThreshold)
+				double stepCadence = 2.0 * rawCadence;
+				if (stepCadence >= CadenceThreshold)
 				{
 					exceededCounter++;
 				}
@@ -34,7 +34,7 @@ namespace Sydenor.Backend
 					isSpm = true;
 					return rawCadence;
 				}
-				return num;
+				return stepCadence;
 			}
 			return rawCadence;
 		}
