@@ -323,8 +323,8 @@ namespace Sydenor.Backend.Achievement
                 case AchievementType.ChallengeType:
                 {
                     string currentValue = currentProgress.ToString(System.Globalization.CultureInfo.InvariantCulture);
-                    string totalGoal1 = totalGoal.ToString(System.Globalization.CultureInfo.InvariantCulture);
-                    return (currentValue, totalGoal1, string.Empty);
+                    string totalGoalValue = totalGoal.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                    return (currentValue, totalGoalValue, string.Empty);
                 }
                 default:
                     return (string.Empty, string.Empty, string.Empty);
