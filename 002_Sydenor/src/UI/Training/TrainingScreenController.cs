@@ -754,7 +754,7 @@ namespace Sydenor.UI.Training
                 // preset from the event or group ride still overrides the look afterwards.
                 var primaryColor = Training?.MainRider?.AvatarSetup?.Parts?.FirstOrDefault(x => x.Category == "body")?.Color;
 
-                virtualLeaderAvatarSetup.OverrideColors(color1: primaryColor);
+                virtualLeaderAvatarSetup.OverrideColors(skinColor: primaryColor);
             }
 
             var forcedPresetId = virtualLeaderSettings.Gender == UserGender.Female ? (settings.EventData?.ForcePresetFemaleId ?? settings.GroupRide?.ForcePresetFemaleId) : (settings.EventData?.ForcePresetMaleId ?? settings.GroupRide?.ForcePresetMaleId);

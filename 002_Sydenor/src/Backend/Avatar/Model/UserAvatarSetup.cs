@@ -29,12 +29,12 @@ namespace Sydenor.Backend.Avatar.Model
         /// Sets the skin colour on the body categories and the clothes colour on the "jersey";
         /// a null colour leaves those parts as they are.
         /// </summary>
-        public void OverrideColors(string color1 = null, string clothesColor = null)
+        public void OverrideColors(string skinColor = null, string clothesColor = null)
         {
             foreach (var part in Parts)
             {
-                if (color1 != null && BodyCategories.Contains(part.Category))
-                    part.Color = color1;
+                if (skinColor != null && BodyCategories.Contains(part.Category))
+                    part.Color = skinColor;
                 else if (clothesColor != null && part.Category == "jersey")
                     part.Color = clothesColor;
             }
