@@ -25,7 +25,7 @@ namespace Sydenor.Backend.Recommendation.Cache
         protected override async Task<List<RouteOverviewData>> ResolveOperation(SydenorCacheStringKey id, CancellationToken ct)
         {
             // Resolves through the cache with a fixed limit of 10 routes.
-            return await GetRecommendedRoutesAsync(id.Key, 10, ct);
+            return await GetRecommendedRoutesAsync(id.Key, RecommendationConstants.DefaultCount, ct);
         }
 
         /// <summary>

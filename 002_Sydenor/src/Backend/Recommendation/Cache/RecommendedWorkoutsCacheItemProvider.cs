@@ -25,7 +25,7 @@ namespace Sydenor.Backend.Recommendation.Cache
         protected override async Task<List<WorkoutOverviewData>> ResolveOperation(SydenorCacheStringKey id, CancellationToken ct)
         {
             // Resolves through the cache with a fixed limit of 10 workouts.
-            return await GetRecommendedWorkoutsAsync(id.Key, 10, ct);
+            return await GetRecommendedWorkoutsAsync(id.Key, RecommendationConstants.DefaultCount, ct);
         }
 
         /// <summary>
