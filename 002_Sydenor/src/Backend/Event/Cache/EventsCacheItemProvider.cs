@@ -36,7 +36,7 @@ namespace Sydenor.Backend.Event.Cache
             // never cached.
             var requestData = new RequestPagination
                               {
-                                  Limit = 48
+                                  Limit = RequestPagination.DefaultRequestItemsLimit
                               };
             return await this.eventsClient.GetEventsAsync(key.EnumKey, requestData.Offset, requestData.Limit, ct).ConfigureAwait(false);
         }

@@ -36,7 +36,7 @@ namespace Sydenor.Backend.Event.Invitation.Cache
             // never loaded into this cache.
             var requestData = new RequestPagination
                               {
-                                  Limit = 48
+                                  Limit = RequestPagination.DefaultRequestItemsLimit
                               };
             return await this.eventsClient.GetEventInvitationsAsync(requestData.Offset, requestData.Limit, ct).ConfigureAwait(false);
         }
