@@ -20,7 +20,7 @@ namespace Sydenor.Backend.Logging
 
         string[] GetCurrentTagsEnum();
         
-        void RegisterUser(IUserProfile ud);
+        void RegisterUser(IUserProfile user);
         void UnregisterUser();
 
         void SetScreen(string screen);

@@ -33,7 +33,7 @@ namespace Sydenor.Backend.Logging
             }
         }
 
-        public void RegisterUser(IUserProfile ud) => Change(new Dictionary<string, string> { ["user"] = ud?.FirebaseUid });
+        public void RegisterUser(IUserProfile user) => Change(new Dictionary<string, string> { ["user"] = user?.FirebaseUid });
 
         public void UnregisterUser() => Change(new Dictionary<string, string> { ["user"] = null });
 
