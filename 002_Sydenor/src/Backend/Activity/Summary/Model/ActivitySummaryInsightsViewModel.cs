@@ -109,8 +109,8 @@ namespace Sydenor.Backend.Activity.Summary.Model
             // "23 %". A missing value counts as zero.
             var powerSavingPercentage = activity.GroupRidePowerSavingPercentage.GetValueOrDefault() * 100D;
             // The card is skipped when the ride has no power statistics.
-            var lCheck = activity.TimeseriesStats.TryGetValue(SydenorAttribute.Power, out var powerStats) ? powerStats.Avg : double.NaN;
-            if (double.IsNaN(lCheck))
+            var averagePower = activity.TimeseriesStats.TryGetValue(SydenorAttribute.Power, out var powerStats) ? powerStats.Avg : double.NaN;
+            if (double.IsNaN(averagePower))
             {
                 return;
             }
