@@ -152,7 +152,7 @@ public class VideoPointsSync : IVideoSync
 	{
 		if (startFrame == endFrame)
 			return GetVideoSpeedAtDistance(GetDistanceForVideoFrame(startFrame));
-		return (float)((GetDistanceForVideoFrame(endFrame) - GetDistanceForVideoFrame(startFrame)) *
+		return ((GetDistanceForVideoFrame(endFrame) - GetDistanceForVideoFrame(startFrame)) *
 						(fps / (endFrame - startFrame)));
 	}
 }
