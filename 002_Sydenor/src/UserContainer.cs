@@ -336,7 +336,7 @@ namespace Sydenor
             var dateTimeProvider = IoC.Get<ICurrentDateTimeProvider>();
             var eventAggregator = IoC.Get<IEventAggregator>();
 
-            // Must be stored before line 419, which resolves the same instance back through IoC.
+            // Must be stored before appStateProvider below resolves the same instance through IoC.
             var signalRAppStateProvider = new SignalRAppStateProvider(dateTimeProvider);
             Set<ISignalRAppStateProvider>(signalRAppStateProvider);
 
@@ -495,8 +495,8 @@ namespace Sydenor
 
             var avatarAssetManager = new AvatarAssetManager(dateTimeProvider, cacheBuilderFactory);
             Set<IAvatarAssetManager>(avatarAssetManager);
-            // Built here but stored only at line 462. Line 464 resolves IAssetInstanceManager
-            // through IoC, so the Set must stay before the UserAvatarManager is built.
+            // Built here but stored only after the avatar initializer. The UserAvatarManager below
+            // resolves IAssetInstanceManager through IoC, so the Set must stay before it is built.
             var assetInstanceManager = new AssetInstanceManager(avatarAssetManager, featureFlagManager, httpRequestManager, IoC.Get<IMetricManager>());
             var avatarPartsManager = IoC.Get<IAvatarPartsManager>();
             Set<IUserAvatarInitializer>(new BasicUserAvatarInitializer(
@@ -628,7 +628,7 @@ namespace Sydenor
             // Content Providers
             var mainContentProvider = new MainContentProvider();
             var questLogContentProvider = new QuestLogContentProvider(questLogManager);
-            // Resolves the NewContentManager stored at line 469.
+            // Resolves the NewContentManager stored above.
             var newContentContentProvider = new NewContentContentProvider(IoC.Get<INewContentManager>());
             Set<ContentChangeListener>(new ContentChangeListener());
 
