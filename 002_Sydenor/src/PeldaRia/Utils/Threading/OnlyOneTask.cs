@@ -49,10 +49,10 @@ namespace PeldaRia.Utils.Threading
         }
 
         /// <summary>
-        /// Waits for existing task to complete or executes new task with specified <paramref name="interactionWaitingInterval"/> time
+        /// Waits for existing task to complete or executes new task with specified <paramref name="iterationWaitingInterval"/> time
         /// and continues until specified <paramref name="predicate"/> will be satisfied.
         /// </summary>
-        public async Task WaitFor(Func<bool> predicate, TimeSpan interactionWaitingInterval, TimeSpan timeout,
+        public async Task WaitFor(Func<bool> predicate, TimeSpan iterationWaitingInterval, TimeSpan timeout,
             Func<CancellationToken>? cancellationTokenFactory = null)
         {
             // Only the call that actually starts a task passes its token; callers joining a
@@ -66,11 +66,11 @@ namespace PeldaRia.Utils.Threading
                 if (innerTask.IsCompleted)
                     innerTask = GetOrInvokeAsync(cancellationTokenFactory?.Invoke() ?? CancellationToken.None);
 
-                await Task.Delay(interactionWaitingInterval).ConfigureAwait(false);
+                await Task.Delay(iterationWaitingInterval).ConfigureAwait(false);
                 // Timeout is counted in whole intervals, not wall time; e.g. a 10 s timeout with a
                 // 3 s interval throws after the fourth delay (12 s), plus time spent in the
                 // predicate.
-                maxWait -= interactionWaitingInterval;
+                maxWait -= iterationWaitingInterval;
                 if (maxWait <= TimeSpan.Zero)
                     throw new TimeoutException();
             }
