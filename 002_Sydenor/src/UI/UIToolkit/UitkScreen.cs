@@ -95,7 +95,7 @@ namespace Sydenor.UI.UIToolkit
         protected UIDocument document;
         protected VisualElement root;
         private VisualElement backgroundElement;
-        protected UitkNavigation dng;
+        protected UitkNavigation navigation;
 
         [SerializeField] protected VisualTreeAsset screenAsset;
         [SerializeField] protected TooltipItem[] tooltipAssets;
@@ -134,9 +134,9 @@ namespace Sydenor.UI.UIToolkit
                 document.visualTreeAsset = screenAsset;
             }
 
-            dng = new UitkNavigation(document.rootVisualElement);
-            dng.OnCancelPressed += OnEscape;
-            dng.Highlight.OnFocusChanged += OnFocusedElementChanged;
+            navigation = new UitkNavigation(document.rootVisualElement);
+            navigation.OnCancelPressed += OnEscape;
+            navigation.Highlight.OnFocusChanged += OnFocusedElementChanged;
 
             Initialize();
         }
@@ -163,11 +163,11 @@ namespace Sydenor.UI.UIToolkit
             
             // Navigation is cleared and rebuilt on every enable so elements from a previous layout
             // are not kept.
-            dng.Clear();
-            dng.UpdateScreenRoot(root);
-            SetUpNavigation(dng);
-            dng.SetUp(null);
-            dng.RefreshOrFocusDefault();
+            navigation.Clear();
+            navigation.UpdateScreenRoot(root);
+            SetUpNavigation(navigation);
+            navigation.SetUp(null);
+            navigation.RefreshOrFocusDefault();
             
             ApplySafeOffset();
             // Every(0) reruns the safe-area check on each scheduler tick, so rotation or cutout
@@ -184,7 +184,7 @@ namespace Sydenor.UI.UIToolkit
         {
             messenger?.Unsubscribe(this);
             Panels.Remove(this);
-            dng.TearDown();
+            navigation.TearDown();
             UitkScreensManager.Instance.UnregisterScreenPanel(document.panelSettings);
         }
 
@@ -194,7 +194,7 @@ namespace Sydenor.UI.UIToolkit
             // on a destroyed object does nothing.
             if (this == null)
                 return;
-            dng.Hide();
+            navigation.Hide();
             gameObject.GetComponent<UitkScreenController>()?.OnClose();
             UIController.Instance.ScreenStack.Remove(this, true);
         }
@@ -245,7 +245,7 @@ namespace Sydenor.UI.UIToolkit
             }
             else
             {
-                UitkNavigation.ActiveNavigation = dng;
+                UitkNavigation.ActiveNavigation = navigation;
             }
         }
 
@@ -255,10 +255,10 @@ namespace Sydenor.UI.UIToolkit
         /// </summary>
         public void ReScan()
         {
-            dng.Clear();
-            SetUpNavigation(dng);
-            dng.SetUp(null);
-            dng.RefreshOrFocusDefault();
+            navigation.Clear();
+            SetUpNavigation(navigation);
+            navigation.SetUp(null);
+            navigation.RefreshOrFocusDefault();
             
             this.AutomaticTranslation();
             AutomaticTooltipHookup(root);
@@ -277,7 +277,7 @@ namespace Sydenor.UI.UIToolkit
             }
             else
             {
-                dng.Focus(target, false);
+                navigation.Focus(target, false);
             }
         }
 

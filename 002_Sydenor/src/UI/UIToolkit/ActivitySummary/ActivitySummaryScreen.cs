@@ -154,7 +154,7 @@ namespace Sydenor.UI.UIToolkit.ActivitySummary
             // On non-TV platforms a 170 bottom margin keeps focused items clear of the continue
             // strip during autoscroll.
             if (!TVControl)
-                dng.VerticalAutoscrollMargins = new Vector2(dng.VerticalAutoscrollMargins.x, 170);
+                navigation.VerticalAutoscrollMargins = new Vector2(navigation.VerticalAutoscrollMargins.x, 170);
         }
 
         protected override void SetUpNavigation(UitkNavigation navigationToSet)

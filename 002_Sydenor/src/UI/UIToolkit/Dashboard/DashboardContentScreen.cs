@@ -302,7 +302,7 @@ namespace Sydenor.UI.UIToolkit.Dashboard
             ReScan();
             // Focus is set after a short delay so the newly shown views are laid out before the
             // default target is chosen.
-            content.schedule.Execute(() => dng.FocusDefault()).ExecuteLater(10);
+            content.schedule.Execute(() => navigation.FocusDefault()).ExecuteLater(10);
         }
 
         protected override VisualElement GetTooltipContent(string key, VisualElement target)

@@ -313,7 +313,7 @@ namespace Sydenor.UI.UIToolkit.Detail
             ReScan();
             // Focus moves after a short delay, so the newly added views are already in the panel
             // when the default target gets focus.
-            content.schedule.Execute(dng.FocusDefault).ExecuteLater(10L);
+            content.schedule.Execute(navigation.FocusDefault).ExecuteLater(10L);
         }
 
         protected override VisualElement? GetTooltipContent(string key, VisualElement target)

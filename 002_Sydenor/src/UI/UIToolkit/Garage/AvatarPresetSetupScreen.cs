@@ -346,7 +346,7 @@ namespace Sydenor.UI.UIToolkit.Garage
             IEnumerable<VisualElement> focusable = root.Query().Where(x => x.focusable).ToList();
             foreach (VisualElement focusableElement in focusable)
             {
-                focusableElement.Navigation(dng)
+                focusableElement.Navigation(navigation)
                     .Left(root, default)
                     .Right(root, default)
                     .Up(root, default)

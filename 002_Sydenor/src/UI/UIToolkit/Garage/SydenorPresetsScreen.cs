@@ -311,7 +311,7 @@ namespace Sydenor.UI.UIToolkit.Garage
             // navigation from this pass.
             foreach (VisualElement nav in root.Query<VisualElement>().Where(x => x.focusable).ToList())
             {
-                nav.Navigation(dng)
+                nav.Navigation(navigation)
                     .Left(root, default)
                     .Right(root, default)
                     .Up(root, default)

@@ -82,7 +82,7 @@ namespace Sydenor.UI.UIToolkit.RideSettings
         protected override void SetUpNavigation(UitkNavigation navigationToSet)
         {
             base.SetUpNavigation(navigationToSet);
-            dng.Default = closeButton;
+            navigation.Default = closeButton;
             // Close is the default focus; up from either arrow returns to it.
             closeButton.Navigation(navigationToSet).
                 Down(rightButton).

@@ -222,13 +222,13 @@ namespace Sydenor.UI.UIToolkit.RideSettings {
         protected override void SetUpNavigation(UitkNavigation navigationToSet) {
             base.SetUpNavigation(navigationToSet);
 
-            dng.Default = closeButton;
+            navigation.Default = closeButton;
 
             // Every focusable element first gets all four directions routed through the default
             // navigation group, so the explicit links set below for the close and help buttons
             // override these defaults rather than being overwritten by them.
             foreach (var visualElement in root.Query().Where(x => x.focusable).ToList()) {
-                visualElement.Navigation(dng).Left(root).Right(root).Up(root).Down(root);
+                visualElement.Navigation(navigation).Left(root).Right(root).Up(root).Down(root);
             }
 
             closeButton

@@ -63,7 +63,7 @@ namespace Sydenor.UI.UIToolkit.Settings {
 			base.SetUpNavigation(navigationToSet);
 			// Focus starts in the menu; right moves into the settings panel and left returns to
 			// the menu.
-			dng.Default = contentMenu;
+			navigation.Default = contentMenu;
 
 			contentMenu.NestedNavigation(navigationToSet, right: settingsPanel);
 

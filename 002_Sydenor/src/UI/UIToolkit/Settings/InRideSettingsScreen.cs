@@ -95,7 +95,7 @@ namespace Sydenor.UI.UIToolkit.Settings
 
             // The panel is the default navigation target, so focus lands inside it when the
             // overlay opens.
-            dng.Default = this.settingsPanel;
+            navigation.Default = this.settingsPanel;
             this.settingsPanel.NestedNavigation(navigationToSet);
         }
     }

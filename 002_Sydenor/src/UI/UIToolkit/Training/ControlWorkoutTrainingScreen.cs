@@ -240,7 +240,7 @@ namespace Sydenor.UI.UIToolkit.Training
             {
                 // Every visible widget can move focus in all four directions to any other visible
                 // container or the menu button.
-                activeElement.AutoNestedNavigation(dng, activeContainers, activeContainers, activeContainers,
+                activeElement.AutoNestedNavigation(navigation, activeContainers, activeContainers, activeContainers,
                     activeContainers);
             }
         }

@@ -214,7 +214,7 @@ namespace Sydenor.UI.UIToolkit.Training
             {
                 // Every widget, hidden ones included, is linked in all four directions to the same
                 // visible set.
-                widget.AutoNestedNavigation(dng, widgetsVisual, widgetsVisual, widgetsVisual, widgetsVisual);
+                widget.AutoNestedNavigation(navigation, widgetsVisual, widgetsVisual, widgetsVisual, widgetsVisual);
             }
         }
 

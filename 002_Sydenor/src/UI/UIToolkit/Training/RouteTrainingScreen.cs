@@ -544,7 +544,7 @@ namespace Sydenor.UI.UIToolkit.Training
             // Every widget gets all the targets in all four directions, so any visible widget can
             // be reached from any other.
             foreach (UitkTemplateScript widget in widgetsToNavigateTo)
-                widget.AutoNestedNavigation(dng, navTargets, navTargets, navTargets, navTargets);
+                widget.AutoNestedNavigation(navigation, navTargets, navTargets, navTargets, navTargets);
         }
 
         private void OpenMenu()

@@ -172,7 +172,7 @@ namespace Sydenor.UI.UIToolkit.Training
             menuButton.Navigation(navigationToSet).Left(activeContainers).Down(activeContainers);
             foreach (var activeElement in Widgets.Where(IsWidgetVisible).OfType<UitkTemplateScript>())
             {
-                activeElement.AutoNestedNavigation(dng, activeContainers, activeContainers, activeContainers, activeContainers);
+                activeElement.AutoNestedNavigation(navigation, activeContainers, activeContainers, activeContainers, activeContainers);
             }
         }
 

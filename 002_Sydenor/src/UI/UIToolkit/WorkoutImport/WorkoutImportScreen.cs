@@ -100,7 +100,7 @@ namespace Sydenor.UI.UIToolkit.WorkoutImport {
             var allFocusableViews = root.Query().Where(x => x.focusable).ToList();
             foreach (var item in allFocusableViews) {
                 // Every focusable element wraps all four directions back to root.
-                item.Navigation(dng).Left(root).Right(root).Up(root).Down(root);
+                item.Navigation(navigation).Left(root).Right(root).Up(root).Down(root);
             }
             // Default focus falls back to the loading cancel button while the upload button is not
             // shown.

@@ -308,7 +308,7 @@ namespace Sydenor.UI.UIToolkit.Detail.Collection
 			
 			// Focus is set a little later, after layout, so the tiles that were just added can be
 			// focused.
-			content.schedule.Execute(() => dng.RefreshOrFocusDefault()).ExecuteLater(10);
+			content.schedule.Execute(() => navigation.RefreshOrFocusDefault()).ExecuteLater(10);
 		}
 		
 		/// <summary>
@@ -325,9 +325,9 @@ namespace Sydenor.UI.UIToolkit.Detail.Collection
 			// Moves focus to the twin button before the focused one is hidden, so controller
 			// navigation does not lose focus.
 			if (on && startEditButton.IsFocused())
-				dng.Focus(finishEditButton);
+				navigation.Focus(finishEditButton);
 			if (!on && finishEditButton.IsFocused())
-				dng.Focus(startEditButton);
+				navigation.Focus(startEditButton);
 
 			results.LoadedTiles.ForEach(t => t.SetCollectionEditMode(on));
 			

@@ -173,7 +173,7 @@ namespace Sydenor.UI.UIToolkit.RideSettings.PacePartners
         {
             base.SetUpNavigation(navigationToSet);
             
-            dng.Default = backButton;
+            navigation.Default = backButton;
             
             backButton.Navigation(navigationToSet)
                 .Down(minusButton)   

@@ -280,7 +280,7 @@ namespace Sydenor.UI.UIToolkit.RideSettings.PacePartners
         {
             base.SetUpNavigation(navigationToSet);
 
-            dng.Default = backButton;
+            navigation.Default = backButton;
 
             var partnerPowerSelectors = pacePartnerList.Children().ToList();
             

@@ -154,7 +154,7 @@ namespace Sydenor.UI.UIToolkit.Training.FindRider
 
             if (Platform.IsTvOs)
             {
-                dng.RefreshOrFocusDefault();
+                navigation.RefreshOrFocusDefault();
             }
         }
 

@@ -340,7 +340,7 @@ namespace Sydenor.UI.UIToolkit.Training.Menu {
                 endButton.SetDisplay(true);
             }
 
-            dng.RefreshOrFocusDefault();
+            navigation.RefreshOrFocusDefault();
         }
     }
 }

@@ -170,7 +170,7 @@ namespace Sydenor.UI.UIToolkit.Training.Climb.Customization
             // never moves between preview widgets or toggles.
             foreach (var child in root.Query().Where(x => x.focusable).ToList())
             {
-                child.Navigation(dng)
+                child.Navigation(navigation)
                     .Left(root)
                     .Right(root)
                     .Up(root)

@@ -223,7 +223,7 @@ namespace Sydenor.UI.UIToolkit.Training.Main.Customize
             var lines = indicatorLines.ToList();
             var allTargets = lines.Select(x => x.Root).Concat(buttons).ToList();
             // Every table line can move to any other line or to the two buttons.
-            lines.ForEach(x => x.AutoNestedNavigation(dng, allTargets, allTargets));
+            lines.ForEach(x => x.AutoNestedNavigation(navigation, allTargets, allTargets));
 
             buttons.ForEach(button => button
                 .Navigation(navigationToSet)

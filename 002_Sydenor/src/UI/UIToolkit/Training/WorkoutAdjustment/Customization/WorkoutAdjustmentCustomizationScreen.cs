@@ -138,7 +138,7 @@ public class WorkoutAdjustmentCustomizationScreen : UitkScreen, IScaling<Dashboa
 		foreach (var visualElement in focusableElements)
 		{
 			// Every direction points back to root for each focusable element.
-			visualElement.Navigation(dng).Left(root).Right(root).Up(root).Down(root);
+			visualElement.Navigation(navigation).Left(root).Right(root).Up(root).Down(root);
 		}
 	}
 
