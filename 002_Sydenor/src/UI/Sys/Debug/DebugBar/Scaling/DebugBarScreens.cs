@@ -36,8 +36,8 @@ public class DebugBarScreens : UitkTemplateScript
             // to int on each axis.
             int x = (int)(ScalingConstants.DefaultResolutions[ScalingUtils.ScalingPlatformType.BigPC].x *
                           ScalingConstants.UserScaling[ScalingModifier.XL]);
-            Vector2Int vector2Int = ScalingConstants.DefaultResolutions[ScalingUtils.ScalingPlatformType.BigPC];
-            int y = (int)(vector2Int.y *
+            Vector2Int bigPcResolution = ScalingConstants.DefaultResolutions[ScalingUtils.ScalingPlatformType.BigPC];
+            int y = (int)(bigPcResolution.y *
                           ScalingConstants.UserScaling[ScalingModifier.XL]);
             return new Vector2Int(x, y);
         }
@@ -46,7 +46,7 @@ public class DebugBarScreens : UitkTemplateScript
     private void SparseUpdate()
     {
         IScreen topScreen = Screens.TopScreen;
-        Vector2 vector2 = CurrentResolution(topScreen);
+        Vector2 resolution = CurrentResolution(topScreen);
         if (topScreen is not IScaling scaling)
         {
             this.scalingInfoLabel.text = "Unsupported, screen must be IScaling";
@@ -61,7 +61,7 @@ public class DebugBarScreens : UitkTemplateScript
             // The label shows the scaling type, the current reference resolution rounded to whole
             // numbers, and any limits.
             this.scalingInfoLabel.text = string.Format("{0} @ {1:0}x{2:0}. {3}",
-                scaling.ScalingType.Name, vector2.x, vector2.y,
+                scaling.ScalingType.Name, resolution.x, resolution.y,
                 GetResolutionLimitsDescription(scaling));
             this.scalingInfoLabel.AddToClassList("muted");
             this.scalingInfoLabel.RemoveFromClassList("negative");
@@ -171,18 +171,18 @@ public class DebugBarScreens : UitkTemplateScript
         // A missing limit falls back to the requested value, so that side of the clamp has no
         // effect. For example, with no minimum, a maximum of 2000x1200 and a request of 2400x900,
         // the result is 2000x900.
-        Vector2Int vector2Int1 = scaling.MinimumReferenceResolution ?? resolution;
-        Vector2Int vector2Int2 = scaling.MaximumReferenceResolution ?? resolution;
-        Vector2Int vector2Int3 = new Vector2Int(
-            Mathf.Clamp(resolution.x, vector2Int1.x, vector2Int2.x),
-            Mathf.Clamp(resolution.y, vector2Int1.y, vector2Int2.y));
+        Vector2Int minimumResolution = scaling.MinimumReferenceResolution ?? resolution;
+        Vector2Int maximumResolution = scaling.MaximumReferenceResolution ?? resolution;
+        Vector2Int clampedResolution = new Vector2Int(
+            Mathf.Clamp(resolution.x, minimumResolution.x, maximumResolution.x),
+            Mathf.Clamp(resolution.y, minimumResolution.y, maximumResolution.y));
         switch (topScreen)
         {
             case BaseScreen baseScreen:
-                baseScreen.GetComponent<CanvasScaler>().referenceResolution = vector2Int3;
+                baseScreen.GetComponent<CanvasScaler>().referenceResolution = clampedResolution;
                 break;
             case UitkScreen uitkScreen:
-                uitkScreen.Panel.referenceResolution = vector2Int3;
+                uitkScreen.Panel.referenceResolution = clampedResolution;
                 break;
         }
     }
@@ -191,20 +191,20 @@ public class DebugBarScreens : UitkTemplateScript
     {
         IScreen topScreen = Screens.TopScreen;
         if (!(topScreen is IScaling)) return;
-        Vector2 vector2 = this.CurrentResolution(topScreen);
+        Vector2 resolution = this.CurrentResolution(topScreen);
         // The result is truncated to whole pixels, so Plus followed by Minus may not return
         // exactly to the start. For example, 1920x1080 * 1.1 gives 2112x1188, and dividing back by
         // 1.1 can land a pixel low.
-        this.SetResolution(new Vector2Int((int)(vector2.x * amount), (int)(vector2.y * amount)));
+        this.SetResolution(new Vector2Int((int)(resolution.x * amount), (int)(resolution.y * amount)));
     }
 
     public DebugBarScreens(VisualElement root) : base(root)
     {
         // Closing detaches the panel from the hierarchy.
         root.AssertQ<Button>("CloseButton").clicked += new Action(root.RemoveFromHierarchy);
-        VisualElement visualElement1 = root.AssertQ("Scaling");
-        this.scalingInfoLabel = visualElement1.AssertQ<Label>("InfoLabel");
-        this.scalingButtonsList = visualElement1.AssertQ("List");
+        VisualElement scalingBox = root.AssertQ("Scaling");
+        this.scalingInfoLabel = scalingBox.AssertQ<Label>("InfoLabel");
+        this.scalingButtonsList = scalingBox.AssertQ("List");
         this.scalingButtonsList.AssertQ<Button>("Max").clicked += () => this.SetResolution(this.MaxResolution);
         this.scalingButtonsList.AssertQ<Button>("L").clicked += () => this.SetResolution(ScalingConstants.DefaultResolutions[ScalingUtils.ScalingPlatformType.BigPC]);
         this.scalingButtonsList.AssertQ<Button>("Default").clicked += () => this.SetResolution(ScalingConstants.DefaultResolutions[ScalingUtils.ScalingPlatformType.SmallPC]);
@@ -212,8 +212,8 @@ public class DebugBarScreens : UitkTemplateScript
         this.scalingButtonsList.AssertQ<Button>("Min").clicked += () => this.SetResolution(ScalingConstants.MinScalingReferenceResolution);
         this.scalingButtonsList.AssertQ<Button>("Plus").clicked += () => this.ModifyResolution(1.1f);
         this.scalingButtonsList.AssertQ<Button>("Minus").clicked += () => this.ModifyResolution(1f / 1.1f);
-        VisualElement visualElement2 = root.AssertQ("Stack");
-        this.screenStack = visualElement2.AssertQ("Screens");
+        VisualElement stackBox = root.AssertQ("Stack");
+        this.screenStack = stackBox.AssertQ("Screens");
         // The first authored child serves as the row template. It is removed so that only the
         // clones remain.
         this.screenStackItemAsset = this.screenStack[0].GetTemplate();
@@ -233,8 +233,8 @@ public class DebugBarScreens : UitkTemplateScript
         this.navigationRescan.clicked += new Action((() => ((Screens.TopScreen as UitkScreen))?.ReScan()));
         this.navigationSelectDefault = this.navigation.AssertQ<Button>("SelectDefault");
         this.navigationSelectDefault.clicked += new Action(this.SelectDefaultInNavigation);
-        VisualElement visualElement3 = root.AssertQ("Dragger");
-        visualElement3.AddManipulator(new CapturingPointerManipulator()
+        VisualElement dragger = root.AssertQ("Dragger");
+        dragger.AddManipulator(new CapturingPointerManipulator()
         {
             // Adds each pointer delta to the current translate so the panel follows the drag.
             OnDrag = (_, delta) => root.style.translate = new Translate(
@@ -342,20 +342,20 @@ public class DebugBarScreens : UitkTemplateScript
 
     private string GetResolutionLimitsDescription(IScaling iss)
     {
-        Vector2Int? scalingReferenceResolution1 = iss.MinimumReferenceResolution;
-        Vector2Int? scalingReferenceResolution2 = iss.MaximumReferenceResolution;
+        Vector2Int? minimumReferenceResolution = iss.MinimumReferenceResolution;
+        Vector2Int? maximumReferenceResolution = iss.MaximumReferenceResolution;
         // Returns an empty string when the screen has neither limit, so the label ends after the
         // resolution.
-        return scalingReferenceResolution1.HasValue && scalingReferenceResolution2.HasValue
-            ? string.Format("Clamped between {0}x{1} - {2}x{3}", scalingReferenceResolution1.Value.x,
-                scalingReferenceResolution1.Value.y, scalingReferenceResolution2.Value.x,
-                scalingReferenceResolution2.Value.y)
-            : scalingReferenceResolution1.HasValue
-                ? string.Format("Minimum {0}x{1}", scalingReferenceResolution1.Value.x,
-                    scalingReferenceResolution1.Value.y)
-                : scalingReferenceResolution2.HasValue
-                    ? string.Format("Maximum {0}x{1}", scalingReferenceResolution2.Value.x,
-                        scalingReferenceResolution2.Value.y)
+        return minimumReferenceResolution.HasValue && maximumReferenceResolution.HasValue
+            ? string.Format("Clamped between {0}x{1} - {2}x{3}", minimumReferenceResolution.Value.x,
+                minimumReferenceResolution.Value.y, maximumReferenceResolution.Value.x,
+                maximumReferenceResolution.Value.y)
+            : minimumReferenceResolution.HasValue
+                ? string.Format("Minimum {0}x{1}", minimumReferenceResolution.Value.x,
+                    minimumReferenceResolution.Value.y)
+                : maximumReferenceResolution.HasValue
+                    ? string.Format("Maximum {0}x{1}", maximumReferenceResolution.Value.x,
+                        maximumReferenceResolution.Value.y)
                     : "";
     }
 }
