@@ -52,10 +52,10 @@ namespace Sydenor.UI.UIToolkit.Settings
                 // Starts on the Desktop unless the saved downloads folder still exists on disk, so
                 // a deleted or unmounted folder never becomes the start path.
                 var initialPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-                var path1 = localSettings.DownloadsFolder;
-                if (Directory.Exists(path1))
+                var downloadsFolder = localSettings.DownloadsFolder;
+                if (Directory.Exists(downloadsFolder))
                 {
-                    initialPath = path1;
+                    initialPath = downloadsFolder;
                 }
 
                 var fileBrowser = FileBrowser.ShowLoadDialog(FileBrowser.PickMode.Folders, false, initialPath: initialPath, title: I18n.Get("SettingsDownloadsFileBrowserTitle"), loadButtonText: I18n.Get("SettingsDownloadsFileBrowserButton"));

@@ -188,12 +188,12 @@ namespace Sydenor.UI.UIToolkit.Training.WorkoutAdjustment
 
         void ICustomizableEditation.OnCustomizeEdit()
         {
-            var screen5 = UitkScreensManager.Instance.InstantiateScreen<Customization.WorkoutAdjustmentCustomizationScreen>();
+            var customizationScreen = UitkScreensManager.Instance.InstantiateScreen<Customization.WorkoutAdjustmentCustomizationScreen>();
             // Closing the customization screen calls MockInit, which currently does nothing for
             // this widget.
-            screen5.Init(rideScreenVariant, Backend.Activity.Model.ActivityTrainingType.PowerControlWorkout, () => (this as ICustomizableMock).MockInit(rideScreenVariant));
+            customizationScreen.Init(rideScreenVariant, Backend.Activity.Model.ActivityTrainingType.PowerControlWorkout, () => (this as ICustomizableMock).MockInit(rideScreenVariant));
             
-            global::Sydenor.UI.Common.ScreenSystem.Screens.Push(screen5);
+            global::Sydenor.UI.Common.ScreenSystem.Screens.Push(customizationScreen);
         }
 
         void ICustomizableEditation.OnCustomizeReset()

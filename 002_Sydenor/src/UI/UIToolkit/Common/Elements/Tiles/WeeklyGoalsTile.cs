@@ -95,9 +95,9 @@ namespace Sydenor.UI.UIToolkit.Common.Elements.Tiles
                 return;
             }
 
-            var text1 = I18n.Get(nameof(I18n.JoinedTag));
-            var tagColor1 = Colors.Design3.NonContextual.DarkInkBlue.Default;
-            AddTag(text1, Colors.Design3.NonContextual.Eucalyptus.Default, tagColor1, 
+            var joinedText = I18n.Get(nameof(I18n.JoinedTag));
+            var joinedTagColor = Colors.Design3.NonContextual.DarkInkBlue.Default;
+            AddTag(joinedText, Colors.Design3.NonContextual.Eucalyptus.Default, joinedTagColor, 
                 "Images/Design3/RouteDetail/icon-checkmark", Colors.Design3.NonContextual.DarkInkBlue.Default);
         }
 
