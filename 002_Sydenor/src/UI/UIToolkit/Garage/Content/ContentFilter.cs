@@ -31,7 +31,7 @@ namespace Sydenor.UI.UIToolkit.Garage.Content
         /// Screen bounds of the filter toggle captured before it moves into the overlay, used to
         /// place it and the container on the same spot.
         /// </summary>
-        private Rect wB;
+        private Rect toggleFiltersWorldBound;
 
         public bool OverlayDisplayed => !background.ClassListContains("hidden");
 
@@ -95,7 +95,7 @@ namespace Sydenor.UI.UIToolkit.Garage.Content
 
             if (show)
             {
-                wB = toggleFilters.worldBound;
+                toggleFiltersWorldBound = toggleFilters.worldBound;
                 // The toggle moves into the overlay so it stays visible and clickable above the
                 // backdrop.
                 background.Add(toggleFilters);
@@ -216,8 +216,8 @@ namespace Sydenor.UI.UIToolkit.Garage.Content
         private void LayoutContainer()
         {
             toggleFilters.style.position = Position.Absolute;
-            toggleFilters.style.top = new StyleLength(wB.yMin);
-            toggleFilters.style.left = new StyleLength(wB.xMin);
+            toggleFilters.style.top = new StyleLength(toggleFiltersWorldBound.yMin);
+            toggleFilters.style.left = new StyleLength(toggleFiltersWorldBound.xMin);
 
             // Half the height makes fully rounded ends, e.g. a 48-high container gets radius 24.
             var radius = filtersContainer.resolvedStyle.height * 0.5f;
@@ -228,9 +228,9 @@ namespace Sydenor.UI.UIToolkit.Garage.Content
 
             // Container sits 24 below the toggle, centred under it and clamped so it never starts
             // left of 0.
-            filtersContainer.style.top = new StyleLength(wB.yMax + 24f);
+            filtersContainer.style.top = new StyleLength(toggleFiltersWorldBound.yMax + 24f);
             filtersContainer.style.left =
-                new StyleLength(Mathf.Max(wB.xMin + wB.width / 2f - filtersContainer.worldBound.width / 2f, 0f));
+                new StyleLength(Mathf.Max(toggleFiltersWorldBound.xMin + toggleFiltersWorldBound.width / 2f - filtersContainer.worldBound.width / 2f, 0f));
         }
 
         /// <summary>
