@@ -11,14 +11,14 @@ namespace Sydenor.UI.UIToolkit.Search.Filters
     public class AvgGradeSearchFilterGroup : SearchFilterGroup
     {
         private readonly SearchFilterButton button;
-        private string Str => I18n.Get("SearchFilterAvgGrade");
+        private string AvgGradeStr => I18n.Get("SearchFilterAvgGrade");
 
         public AvgGradeSearchFilterGroup()
         {
             Slug = "virtual-tag-avg-grade-range";
             // The "0+ %" text is only initial; UpdateButtons replaces it whenever the filter
             // applies.
-            button = AddButton("virtual-tag-avg-grade-range", $"{Str} 0+ %", "virtual-tag-avg-grade-range", null, false);
+            button = AddButton("virtual-tag-avg-grade-range", $"{AvgGradeStr} 0+ %", "virtual-tag-avg-grade-range", null, false);
             PossibleButtons = new List<SearchFilterButton> { button };
         }
 
@@ -56,15 +56,15 @@ namespace Sydenor.UI.UIToolkit.Search.Filters
 
             if (min.HasValue && max.HasValue)
             {
-                res = $"{Str} {min.Value} - {max.Value} {unitStr}";
+                res = $"{AvgGradeStr} {min.Value} - {max.Value} {unitStr}";
             }
             else if (min.HasValue)
             {
-                res = $"{Str} > {min.Value:f0} {unitStr}";
+                res = $"{AvgGradeStr} > {min.Value:f0} {unitStr}";
             }
             else if (max.HasValue)
             {
-                res = $"{Str} < {max.Value:f0} {unitStr}";
+                res = $"{AvgGradeStr} < {max.Value:f0} {unitStr}";
             }
 
             return res;

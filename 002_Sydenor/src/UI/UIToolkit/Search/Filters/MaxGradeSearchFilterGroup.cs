@@ -13,12 +13,12 @@ namespace Sydenor.UI.UIToolkit.Search.Filters
     {
         private readonly SearchFilterButton button;
         
-        private string Str => I18n.Get(@"SearchFilterMaxGrade");
+        private string MaxGradeStr => I18n.Get(@"SearchFilterMaxGrade");
 
         public MaxGradeSearchFilterGroup()
         {
             Slug = @"virtual-tag-max-grade-range";
-            button = AddButton("virtual-tag-max-grade-range", Str + " 0+ %", "virtual-tag-max-grade-range");
+            button = AddButton("virtual-tag-max-grade-range", MaxGradeStr + " 0+ %", "virtual-tag-max-grade-range");
             PossibleButtons = new List<SearchFilterButton> { button };
         }
         
@@ -55,7 +55,7 @@ namespace Sydenor.UI.UIToolkit.Search.Filters
         {
             var result = @"";
             var unit = @"%";
-            var str = Str;
+            var str = MaxGradeStr;
             
             if (min.HasValue == true && max.HasValue == true)
             {
