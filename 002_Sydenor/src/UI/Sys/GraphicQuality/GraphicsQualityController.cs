@@ -282,7 +282,7 @@ namespace Sydenor.UI.Sys.GraphicQuality {
         /// one.
         /// </summary>
         private float[] checkIntervals = { 30, 30, 30, 30, 36000 };
-        private int minimalQualityLevel = 3;
+        private int minimalQualityLevel = DefaultMinimalQualityLevel;
 
         public int AutoQualityChangeCount => autoQualityChangeCount;
         public double[] AutoQualityDurations => autoQualityDurations;

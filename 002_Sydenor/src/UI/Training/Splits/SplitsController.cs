@@ -302,7 +302,7 @@ namespace Sydenor.UI.Training.Splits
             // A split is "current" while the rider is within the last 500 m before it and has not
             // reached it; if split windows overlap, FindIndex picks the first split in list order.
             // Example: split at 2000 m, current for 1500 < distance < 2000.
-            currentSplitIndex = splits.FindIndex(s => newDistance > s.DistanceMeters - 500 && newDistance < s.DistanceMeters);
+            currentSplitIndex = splits.FindIndex(s => newDistance > s.DistanceMeters - CurrentSplitThreshold && newDistance < s.DistanceMeters);
         }
 
         private void OnRiderPassSplit(int splitIndex)

@@ -490,13 +490,13 @@ namespace Sydenor.UI.UIToolkit.Search.RouteSearch
 
             // More than four results show the first three plus an expand button counting the rest.
             // Example: 7 results gives 3 shown and "+4".
-            if (filteredSearchResults.Count > 4)
+            if (filteredSearchResults.Count > MaxCountriesToShow)
             {
                 var buttonsToHide = resultButtons.Skip(3).ToList();
                 buttonsToHide.ForEach(x => x.SetDisplay(false));
                 // Count - 4 + 1 equals Count - 3, which is the number of buttons hidden by
                 // Skip(3).
-                SearchFilterButton expandButton = new SearchFilterButton("expand", $"+{filteredSearchResults.Count - 4 + 1}");
+                SearchFilterButton expandButton = new SearchFilterButton("expand", $"+{filteredSearchResults.Count - MaxCountriesToShow + 1}");
                 expandButton.SelectionChanged = (_, _) =>
                 {
                     buttonsToHide.ForEach(x => x.SetDisplay(true));
@@ -577,11 +577,11 @@ namespace Sydenor.UI.UIToolkit.Search.RouteSearch
 
             // More than six results show the first five plus an expand button. Example: 9 results
             // gives 5 shown and "+4".
-            if (filteredSearchResults.Count > 6)
+            if (filteredSearchResults.Count > MaxAuthorsToShow)
             {
                 var buttonsToHide = resultButtons.Skip(5).ToList();
                 buttonsToHide.ForEach(x => x.SetDisplay(false));
-                SearchFilterButton expandButton = new SearchFilterButton("expand", $"+{filteredSearchResults.Count - 6 + 1}");
+                SearchFilterButton expandButton = new SearchFilterButton("expand", $"+{filteredSearchResults.Count - MaxAuthorsToShow + 1}");
                 expandButton.SelectionChanged = (_, _) =>
                 {
                     buttonsToHide.ForEach(x => x.SetDisplay(true));

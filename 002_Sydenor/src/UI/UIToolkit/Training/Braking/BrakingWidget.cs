@@ -139,7 +139,7 @@ namespace Sydenor.UI.UIToolkit.Training.Braking
             }
 
             // The stripe shrinks as the end nears: 3 s gives 100%, 1.5 s gives 50%.
-            stripe.style.width = new StyleLength(new Length((time / 3) * 100, LengthUnit.Percent));
+            stripe.style.width = new StyleLength(new Length((time / ShowInfoStatesAheadOfSeconds) * 100, LengthUnit.Percent));
             stripe.AddToClassList(RedStyleSheetClassName);
             background.RemoveFromClassList(RedStyleSheetClassName);
             stripe.SetDisplay(true);

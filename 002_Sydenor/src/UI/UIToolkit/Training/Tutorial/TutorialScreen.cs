@@ -266,17 +266,17 @@ namespace Sydenor.UI.UIToolkit.Training.Tutorial
         {
             // The highlight grows by 20 of padding plus the 18 border on each side. For example, a
             // 100x50 element gets a 176x126 highlight that starts 38 above and to the left of it.
-            elementHighlight.style.left = targetRect.xMin - 20F - HighlightBorderWidth;
-            elementHighlight.style.top = targetRect.yMin - 20F - HighlightBorderWidth;
-            elementHighlight.style.width = targetRect.width + (2 * 20F + 2 * HighlightBorderWidth);
-            elementHighlight.style.height = targetRect.height + (2 * 20F + 2 * HighlightBorderWidth);
+            elementHighlight.style.left = targetRect.xMin - HighlightPadding - HighlightBorderWidth;
+            elementHighlight.style.top = targetRect.yMin - HighlightPadding - HighlightBorderWidth;
+            elementHighlight.style.width = targetRect.width + (2 * HighlightPadding + 2 * HighlightBorderWidth);
+            elementHighlight.style.height = targetRect.height + (2 * HighlightPadding + 2 * HighlightBorderWidth);
 
             // The radius is widened by the same 38 so the outline follows the element's rounded
             // corners at that offset.
-            elementHighlight.style.borderBottomLeftRadius = element.resolvedStyle.borderBottomLeftRadius * sizeRatio + 20F + HighlightBorderWidth;
-            elementHighlight.style.borderBottomRightRadius = element.resolvedStyle.borderBottomRightRadius * sizeRatio + 20F + HighlightBorderWidth;
-            elementHighlight.style.borderTopLeftRadius = element.resolvedStyle.borderTopLeftRadius * sizeRatio + 20F + HighlightBorderWidth;
-            elementHighlight.style.borderTopRightRadius = element.resolvedStyle.borderTopRightRadius * sizeRatio + 20F + HighlightBorderWidth;
+            elementHighlight.style.borderBottomLeftRadius = element.resolvedStyle.borderBottomLeftRadius * sizeRatio + HighlightPadding + HighlightBorderWidth;
+            elementHighlight.style.borderBottomRightRadius = element.resolvedStyle.borderBottomRightRadius * sizeRatio + HighlightPadding + HighlightBorderWidth;
+            elementHighlight.style.borderTopLeftRadius = element.resolvedStyle.borderTopLeftRadius * sizeRatio + HighlightPadding + HighlightBorderWidth;
+            elementHighlight.style.borderTopRightRadius = element.resolvedStyle.borderTopRightRadius * sizeRatio + HighlightPadding + HighlightBorderWidth;
         }
 
         private void AlignTextBoxDefault()

@@ -241,9 +241,9 @@ public class DebugBarScreens : UitkTemplateScript
                     root.style.translate.value.x.value + delta.x,
                     (Length)(root.style.translate.value.y.value + delta.y))
         });
-        // Refreshes every 500 ms, matching UpdateIntervalMs. The direct call fills the panel
+        // Refreshes every UpdateIntervalMs (500 ms). The direct call fills the panel
         // immediately instead of leaving it empty until the first tick.
-        this.RegisterUpdateFunc(new Action(this.SparseUpdate), TimeSpan.FromMilliseconds(500.0));
+        this.RegisterUpdateFunc(new Action(this.SparseUpdate), TimeSpan.FromMilliseconds(UpdateIntervalMs));
         this.SparseUpdate();
     }
 

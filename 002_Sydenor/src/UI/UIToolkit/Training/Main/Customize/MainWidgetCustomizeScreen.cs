@@ -118,7 +118,7 @@ namespace Sydenor.UI.UIToolkit.Training.Main.Customize
             var miniIndicatorTypes = GetMiniIndicatorFixedCount();
 
             // Covers the six slots that the preview and table arrays hold.
-            for (int i = 0; i < 6; i++)
+            for (int i = 0; i < MiniIndicatorsCount; i++)
             {
                 // Each lambda needs its own copy of the index. The for-loop variable is shared by
                 // all iterations, so capturing it directly would make every callback see the final
