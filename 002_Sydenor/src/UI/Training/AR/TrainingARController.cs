@@ -614,8 +614,7 @@ namespace Sydenor.UI.Training.AR
 
         protected override async Task<string> GetChunkSegmentFileAsync(string url, CancellationToken ct)
         {
-            var file = await arManager.GetChunkSegmentFileAsync(url, ct);
-            return file;
+            return await arManager.GetChunkSegmentFileAsync(url, ct);
         }
 
         /// <summary>

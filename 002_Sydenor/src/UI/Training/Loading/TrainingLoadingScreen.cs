@@ -304,8 +304,7 @@ namespace Sydenor.UI.Training.Loading
                 : 1 - Mathf.Exp(-2 / duration * timePassed);
 
             // Clamp keeps the linear mode at the target once time runs past the duration.
-            var value = Mathf.Lerp(progressInfo.StartValue, progressInfo.TargetValue, Mathf.Clamp01(relativePassed));
-            return value;
+            return Mathf.Lerp(progressInfo.StartValue, progressInfo.TargetValue, Mathf.Clamp01(relativePassed));
         }
 
         private class ProgressInfo
@@ -341,14 +340,12 @@ namespace Sydenor.UI.Training.Loading
 
         private UIRawImage CreateImage(Transform parent, string name)
         {
-            var component = UIRect.Create<UIRawImage>(parent, name);
-            return component;
+            return UIRect.Create<UIRawImage>(parent, name);
         }
 
         private UIButton CreateCloseButton(Transform parent, string name)
         {
-            var component = Sydenor.UI.Common.Factories.ButtonFactory.Design3.Create(parent, name, ButtonStyles.Close.LargeDark, null, Resources.Load<Sprite>("Images/Design3/MainScreen/ContentMenu/icon-close"), onClick: OnCloseButtonClicked);
-            return component;
+            return Sydenor.UI.Common.Factories.ButtonFactory.Design3.Create(parent, name, ButtonStyles.Close.LargeDark, null, Resources.Load<Sprite>("Images/Design3/MainScreen/ContentMenu/icon-close"), onClick: OnCloseButtonClicked);
         }
 
         private UIImage CreateInfoIcon(Transform parent, string name)

@@ -85,8 +85,7 @@ namespace Sydenor.UI.UIToolkit.ActivitySummary.LiveSegments
     
         private LiveSegmentRow CreateLiveSegmentRow(LiveSegmentResult segmentData, bool overcomeSome)
         {
-            var liveSegmentsRow = new LiveSegmentRow(segmentRowTemplate.CloneTree(), segmentData, LimitedView, overcomeSome);
-            return liveSegmentsRow;
+            return new LiveSegmentRow(segmentRowTemplate.CloneTree(), segmentData, LimitedView, overcomeSome);
         }
 
         private void ShowNotConnectedState()

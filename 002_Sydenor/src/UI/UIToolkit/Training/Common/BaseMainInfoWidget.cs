@@ -200,8 +200,7 @@ namespace Sydenor.UI.UIToolkit.Training.Common
                     var maybeSpeedValue = rider.GetCurrentValue(SydenorAttribute.Speed);
                     if (!double.IsNaN(maybeSpeedValue))
                     {
-                        var speedParts = Units.FormatSpeedParts(maybeSpeedValue, UnitSystem, 1);
-                        return speedParts;
+                        return Units.FormatSpeedParts(maybeSpeedValue, UnitSystem, 1);
                     }
 
                     return null;
@@ -209,8 +208,7 @@ namespace Sydenor.UI.UIToolkit.Training.Common
                     var maybeHeartRateValue = rider.GetCurrentValue(SydenorAttribute.HeartRate);
                     if (!double.IsNaN(maybeHeartRateValue))
                     {
-                        var heartRateParts = Units.FormatHeartRateParts(maybeHeartRateValue);
-                        return heartRateParts;
+                        return Units.FormatHeartRateParts(maybeHeartRateValue);
                     }
 
                     return null;
@@ -218,8 +216,7 @@ namespace Sydenor.UI.UIToolkit.Training.Common
                     var maybeCadenceValue = rider.GetCurrentValue(SydenorAttribute.Cadence);
                     if (!double.IsNaN(maybeCadenceValue))
                     {
-                        var cadenceParts = Units.FormatCadenceParts(maybeCadenceValue);
-                        return cadenceParts;
+                        return Units.FormatCadenceParts(maybeCadenceValue);
                     }
 
                     return null;
@@ -232,8 +229,7 @@ namespace Sydenor.UI.UIToolkit.Training.Common
                         maybeCaloriesValue = 0;
                     }
 
-                    var caloriesParts = Units.FormatCaloriesParts(maybeCaloriesValue);
-                    return caloriesParts;
+                    return Units.FormatCaloriesParts(maybeCaloriesValue);
                 case TrainingStatsMainIndicatorType.KJ:
                     var maybeEnergyValue = (rider as RealRider)?.Work ?? 0;
                     if (double.IsNaN(maybeEnergyValue))
@@ -241,8 +237,7 @@ namespace Sydenor.UI.UIToolkit.Training.Common
                         maybeEnergyValue = 0;
                     }
 
-                    var energyParts = Units.FormatEnergyParts(maybeEnergyValue);
-                    return energyParts;
+                    return Units.FormatEnergyParts(maybeEnergyValue);
                 case TrainingStatsMainIndicatorType.Distance:
                     var maybeDistanceValue = (rider as RealRider)?.Distance ?? 0;
                     if (double.IsNaN(maybeDistanceValue))
@@ -250,8 +245,7 @@ namespace Sydenor.UI.UIToolkit.Training.Common
                         maybeDistanceValue = 0;
                     }
 
-                    var distanceParts = Units.FormatDistanceParts(maybeDistanceValue, UnitSystem);
-                    return distanceParts;
+                    return Units.FormatDistanceParts(maybeDistanceValue, UnitSystem);
                 case TrainingStatsMainIndicatorType.Elevation:
                     // Climb exists only on route riders; any other rider shows 0.
                     var maybeElevationValue = (rider as RouteRider)?.Climb ?? 0;
@@ -260,8 +254,7 @@ namespace Sydenor.UI.UIToolkit.Training.Common
                         maybeElevationValue = 0;
                     }
 
-                    var elevationParts = Units.FormatClimbParts(maybeElevationValue, UnitSystem);
-                    return elevationParts;
+                    return Units.FormatClimbParts(maybeElevationValue, UnitSystem);
                 default:
                     return null;
             }
