@@ -143,7 +143,7 @@ namespace Sydenor.UI.Sys.Debug.AdminDebugView
             // controller type shows 0.
             var data = trainingScreenController switch
             {
-                WorkoutTrainingScreenController carCtrl => carCtrl.CareerInfoDebugValues.CurrnetCareerFTP,
+                WorkoutTrainingScreenController workoutCtrl => workoutCtrl.CareerInfoDebugValues.CurrnetCareerFTP,
                 FreeWorkoutTrainingScreenController fwCtrl => fwCtrl.CareerInfoDebugValues.CurrnetCareerFTP,
                 TrainingScreenController trainCtrl => trainCtrl.CareerInfoDebugValues.CurrnetCareerFTP,
                 _ => 0
