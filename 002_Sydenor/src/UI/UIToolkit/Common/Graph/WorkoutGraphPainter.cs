@@ -182,24 +182,24 @@ public static class WorkoutGraphPainter
         }
         return Calc;
 
-        static Vector3 TopLeft(Rect ar, float relStart)
+        static Vector3 TopLeft(Rect segmentRect, float relStart)
         {
-            return new Vector3(ar.xMin, ar.yMin + ar.height * (1 - relStart), Vertex.nearZ);
+            return new Vector3(segmentRect.xMin, segmentRect.yMin + segmentRect.height * (1 - relStart), Vertex.nearZ);
         }
 
-        static Vector3 TopRight(Rect @as, float relEnd)
+        static Vector3 TopRight(Rect segmentRect, float relEnd)
         {
-            return new Vector3(@as.xMax, @as.yMin + @as.height * (1 - relEnd), Vertex.nearZ);
+            return new Vector3(segmentRect.xMax, segmentRect.yMin + segmentRect.height * (1 - relEnd), Vertex.nearZ);
         }
         
-        static Vector3 BottomLeft(Rect be)
+        static Vector3 BottomLeft(Rect segmentRect)
         {
-            return new Vector3(be.xMin, be.yMax, Vertex.nearZ);
+            return new Vector3(segmentRect.xMin, segmentRect.yMax, Vertex.nearZ);
         }
         
-        static Vector3 BottomRight(Rect bp)
+        static Vector3 BottomRight(Rect segmentRect)
         {
-            return new Vector3(bp.xMax, bp.yMax, Vertex.nearZ);
+            return new Vector3(segmentRect.xMax, segmentRect.yMax, Vertex.nearZ);
         }
     }
 
