@@ -148,12 +148,12 @@ namespace Sydenor.UI.Sys.RemoteAnalytics
         /// Reuses an existing component of type T; only a newly added one gets Initialize, so
         /// existing components are never re-initialized.
         /// </summary>
-        private static T GetAnalytics<T>(this UIBehaviour uiT) where T : AnalyticsComponentBase
+        private static T GetAnalytics<T>(this UIBehaviour uiBehaviour) where T : AnalyticsComponentBase
         {
-            var result = uiT.GetComponent<T>();
+            var result = uiBehaviour.GetComponent<T>();
             if (result != null)
                 return result;
-            result = uiT.AddComponent<T>();
+            result = uiBehaviour.AddComponent<T>();
             result.Initialize();
 
             return result;

@@ -340,10 +340,10 @@ public class DebugBarScreens : UitkTemplateScript
         return null;
     }
 
-    private string GetResolutionLimitsDescription(IScaling iss)
+    private string GetResolutionLimitsDescription(IScaling scaling)
     {
-        Vector2Int? minimumReferenceResolution = iss.MinimumReferenceResolution;
-        Vector2Int? maximumReferenceResolution = iss.MaximumReferenceResolution;
+        Vector2Int? minimumReferenceResolution = scaling.MinimumReferenceResolution;
+        Vector2Int? maximumReferenceResolution = scaling.MaximumReferenceResolution;
         // Returns an empty string when the screen has neither limit, so the label ends after the
         // resolution.
         return minimumReferenceResolution.HasValue && maximumReferenceResolution.HasValue
