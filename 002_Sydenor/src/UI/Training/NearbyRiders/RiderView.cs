@@ -154,7 +154,7 @@ namespace Sydenor.UI.Training.NearbyRiders
             {
                 AvatarView.SetResourceIcon(AvatarView.IconType.Ghost);
                 AvatarView.BorderColor = rider.UserColor;
-                AvatarView.BorderWidth = 2;
+                AvatarView.BorderWidth = AvatarBorderWidth;
             }
             else if (rider is StravaRider stravaRider)
             {
@@ -184,13 +184,13 @@ namespace Sydenor.UI.Training.NearbyRiders
                 riderValueUnitsLabel.Hidden = true;
                 AvatarView.SetResourceIcon(AvatarView.IconType.AIBuddy);
                 AvatarView.BorderColor = rider.UserColor;
-                AvatarView.BorderWidth = 2f;
+                AvatarView.BorderWidth = AvatarBorderWidth;
             }
             else
             {
                 AvatarView.Url = rider.AvatarUrl;
                 AvatarView.BorderColor = rider.UserColor;
-                AvatarView.BorderWidth = 2f;
+                AvatarView.BorderWidth = AvatarBorderWidth;
             }
 
             riderNameLabel.Text = rider.NameShort;
