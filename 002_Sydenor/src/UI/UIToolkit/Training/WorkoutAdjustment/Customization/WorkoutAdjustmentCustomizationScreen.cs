@@ -75,12 +75,12 @@ public class WorkoutAdjustmentCustomizationScreen : UitkScreen, IScaling<Dashboa
 	protected override void LoadViews()
 	{
 		base.LoadViews();
-		VisualElement vw = root.AssertQ("Widgets");
-		pauseWidget = vw.AssertQ("PauseButtonWidget");
-		kudosWidget = vw.AssertQ("KudosSimpleButtonWidget");
-		workoutAdjustmentWidget = new WorkoutAdjustmentWidget(vw.AssertQ("WorkoutAdjustmentWidget"));
-		powerAdjustmentWidget = new PowerControlWorkoutAdjustWidget(vw.AssertQ("PowerAdjustmentWidget"));
-		slopeAdjustmentWidget = new SlopeControlWorkoutAdjustWidget(vw.AssertQ("SlopeAdjustmentWidget"));
+		VisualElement widgetsBox = root.AssertQ("Widgets");
+		pauseWidget = widgetsBox.AssertQ("PauseButtonWidget");
+		kudosWidget = widgetsBox.AssertQ("KudosSimpleButtonWidget");
+		workoutAdjustmentWidget = new WorkoutAdjustmentWidget(widgetsBox.AssertQ("WorkoutAdjustmentWidget"));
+		powerAdjustmentWidget = new PowerControlWorkoutAdjustWidget(widgetsBox.AssertQ("PowerAdjustmentWidget"));
+		slopeAdjustmentWidget = new SlopeControlWorkoutAdjustWidget(widgetsBox.AssertQ("SlopeAdjustmentWidget"));
 		VisualElement options = root.AssertQ("OptionsBox");
 		pauseToggle = options.AssertQ("Pause").AssertQ<Toggle>("Toggle");
 		kudosToggle = options.AssertQ("Kudos").AssertQ<Toggle>("Toggle");
