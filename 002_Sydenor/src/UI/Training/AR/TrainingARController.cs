@@ -1711,8 +1711,8 @@ namespace Sydenor.UI.Training.AR
         /// </summary>
         private void UpdateRiderLabels()
         {
-            var vt = Scaler.TrainingScaling;
-            int height = vt.ReferenceResolution.y;
+            var trainingScaling = Scaler.TrainingScaling;
+            int height = trainingScaling.ReferenceResolution.y;
             var refResolutionScale = 1080.0f / height;
             // Vertical FOV is taken from the projection matrix, because the video camera may not
             // report it through fieldOfView.
