@@ -48,7 +48,7 @@ namespace Sydenor.Backend.Workout.Search
             MinDurationSeconds = minDurationMinutes is { } m ? m * 60 : null;
             MaxDurationSeconds = maxDurationMinutes is { } mx ? mx * 60 : null;
             // Defaults to page 0 with 48 items.
-            Limit = limit ?? 48;
+            Limit = limit ?? Api.RequestPagination.DefaultRequestItemsLimit;
             Offset = offset ?? 0;
             SearchRange = allPublic ? "public" : "ownedAndOfficial";
         }
@@ -59,7 +59,7 @@ namespace Sydenor.Backend.Workout.Search
         private SearchQuery(string range, int? offset, int? limit)
         {
             SearchRange = range;
-            Limit = limit ?? 48;
+            Limit = limit ?? Api.RequestPagination.DefaultRequestItemsLimit;
             Offset = offset ?? 0;
         }
 
