@@ -25,7 +25,7 @@ namespace Sydenor.Backend.Route
 			get
 			{
 				RouteDetailContractData val = new RouteDetailContractData();
-				val.Id = 89270;
+				val.Id = WorkoutDefaultRecommendedRouteId;
 				val.Name = "Bonnievale Valley | South Africa";
 				val.DistanceMeters = 34500.0;
 				val.AscendedMeters = 375.0;

@@ -30,8 +30,8 @@ public class SystemWeightParams : BaseParams
 	/// </summary>
 	public SystemWeightParams(double userWeight, double bikeWeight)
 	{
-		RiderWeight = VTMath.Clamp(userWeight, 0.0, 655.35);
-		BikeWeight = VTMath.Clamp(bikeWeight, 0.0, 655.35);
+		RiderWeight = VTMath.Clamp(userWeight, RiderWeightMin, RiderWeightMax);
+		BikeWeight = VTMath.Clamp(bikeWeight, BikeWeightMin, BikeWeightMax);
 	}
 
 	public SystemWeightParams(byte[] data)
@@ -51,8 +51,8 @@ public class SystemWeightParams : BaseParams
 	{
 		using global::Sydenor.Backend.Utils.IO.MemoryStreamWriter memoryStreamWriter = new global::Sydenor.Backend.Utils.IO.MemoryStreamWriter();
 		// Rounding avoids floating-point truncation, so 75.0 becomes 7500 and not 7499.
-		memoryStreamWriter.Write((ushort)Math.Round(RiderWeight / 0.01));
-		memoryStreamWriter.Write((ushort)Math.Round(BikeWeight / 0.01));
+		memoryStreamWriter.Write((ushort)Math.Round(RiderWeight / WeightResolution));
+		memoryStreamWriter.Write((ushort)Math.Round(BikeWeight / WeightResolution));
 		return memoryStreamWriter.GetBytes();
 	}
 }
