@@ -296,14 +296,14 @@ namespace Sydenor.Backend.Device
 			{
 				ShiftingController.OnShiftingAllowedChanged -= OnShiftingAllowedChanged;
 			}
-			if (ShiftingController is IDisposable disposable)
+			if (ShiftingController is IDisposable disposableController)
 			{
-				disposable.Dispose();
+				disposableController.Dispose();
 			}
 			ShiftingController = null;
-			if (ShiftingIndicator is IDisposable disposable2)
+			if (ShiftingIndicator is IDisposable disposableIndicator)
 			{
-				disposable2.Dispose();
+				disposableIndicator.Dispose();
 			}
 			ShiftingIndicator = null;
 			if (base.Device is BleDevice bleDevice)

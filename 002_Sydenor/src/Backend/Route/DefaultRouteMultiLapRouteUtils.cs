@@ -150,11 +150,11 @@ namespace Sydenor.Backend.Route
 			// Ceiling minus one puts a distance that lands exactly on a lap end into the lap it
 			// finishes. With lapLength 1000, distance 1000 gives lap 0 and distance 1500 gives lap
 			// 1.
-			int num = (int)Math.Ceiling(distance / lapLength) - 1;
+			int lap = (int)Math.Ceiling(distance / lapLength) - 1;
 			// A distance of 0 gives Ceiling(0) - 1 = -1, so negative results are clamped to lap 0.
-			if (num >= 0)
+			if (lap >= 0)
 			{
-				return num;
+				return lap;
 			}
 			return 0;
 		}

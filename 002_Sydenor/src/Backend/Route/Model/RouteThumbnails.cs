@@ -23,12 +23,12 @@ namespace Sydenor.Backend.Route.Model
 			}
 			// A relative or malformed URL yields null, not an exception, so each size must be
 			// null-checked before loading.
-			Uri.TryCreate(container.Small, UriKind.Absolute, out var result);
-			Small = result;
-			Uri.TryCreate(container.Medium, UriKind.Absolute, out var result2);
-			Medium = result2;
-			Uri.TryCreate(container.Large, UriKind.Absolute, out var result3);
-			Large = result3;
+			Uri.TryCreate(container.Small, UriKind.Absolute, out var smallUri);
+			Small = smallUri;
+			Uri.TryCreate(container.Medium, UriKind.Absolute, out var mediumUri);
+			Medium = mediumUri;
+			Uri.TryCreate(container.Large, UriKind.Absolute, out var largeUri);
+			Large = largeUri;
 		}
 
 		public override bool Equals(object obj)

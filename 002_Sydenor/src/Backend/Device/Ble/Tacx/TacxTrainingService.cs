@@ -84,20 +84,20 @@ public class TacxTrainingService : BleService, IShiftingIndicator
 		}
 		// The processor gets the previous indicator along with the raw status bytes.
 		GearIndicator gearIndicator = gearTeethProcessor.ProcessCurrentStatus(response.Data, CurrentGearIndicator);
-		GearIndicator gearIndicator2 = null;
+		GearIndicator newGearIndicator = null;
 		if (gearIndicator != null)
 		{
 			// A fresh copy is stored, so the processor's returned object is never kept as current
 			// state.
-			gearIndicator2 = new GearIndicator(gearIndicator.FrontGearIndex, gearIndicator.RearGearIndex);
+			newGearIndicator = new GearIndicator(gearIndicator.FrontGearIndex, gearIndicator.RearGearIndex);
 		}
 		// Listeners fire only on a real change. They get the new indicator first and the previous
 		// one second; the previous one is null on the first update.
-		if (!(gearIndicator2 == null) && gearIndicator2 != CurrentGearIndicator)
+		if (!(newGearIndicator == null) && newGearIndicator != CurrentGearIndicator)
 		{
-			GearIndicator currentGearIndicator = CurrentGearIndicator;
-			CurrentGearIndicator = gearIndicator2;
-			this.CurrentGearChanged?.Invoke(CurrentGearIndicator, currentGearIndicator);
+			GearIndicator previousGearIndicator = CurrentGearIndicator;
+			CurrentGearIndicator = newGearIndicator;
+			this.CurrentGearChanged?.Invoke(CurrentGearIndicator, previousGearIndicator);
 			// The first non-null indicator can make the service ready, because CheckState requires
 			// one.
 			CheckAndSetState();

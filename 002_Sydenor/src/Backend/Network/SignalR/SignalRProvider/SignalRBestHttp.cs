@@ -168,30 +168,30 @@ namespace Sydenor.Backend.Network.SignalR.SignalRProvider
             signalRConnection.OnReconnected += SignalRConnectionOnReconnected;
         }
 
-        private void SignalRConnectionOnClosed(HubConnection obj)
+        private void SignalRConnectionOnClosed(HubConnection connection)
         {
             OnConnectionStateChange?.Invoke();
         }
 
-        private void SignalRConnectionOnConnected(HubConnection obj)
+        private void SignalRConnectionOnConnected(HubConnection connection)
         {
             OnConnectionStateChange?.Invoke();
         }
 
-        private void SignalRConnectionOnError(HubConnection arg1, string arg2)
+        private void SignalRConnectionOnError(HubConnection connection, string error)
         {
             // The error text is passed on before the state change, so listeners can react to the
             // error before reading the new state.
-            OnError?.Invoke(arg2);
+            OnError?.Invoke(error);
             OnConnectionStateChange?.Invoke();
         }
 
-        private void SignalRConnectionOnReconnecting(HubConnection arg1, string arg2)
+        private void SignalRConnectionOnReconnecting(HubConnection connection, string reason)
         {
             OnConnectionStateChange?.Invoke();
         }
 
-        private void SignalRConnectionOnReconnected(HubConnection obj)
+        private void SignalRConnectionOnReconnected(HubConnection connection)
         {
             // OnReconnected fires before the state change, letting subclasses restore state before
             // listeners see Connected.

@@ -49,10 +49,10 @@ namespace Sydenor.Backend.Route.PacePartner.Cache
 		{
 			// Fetches first and persists only after the fetch succeeds, so a failed request leaves
 			// the stored value and the timestamps untouched.
-			string item2 = await ResolveInternal(item.Id, ct);
+			string responseBody = await ResolveInternal(item.Id, ct);
 			DateTimeOffset now = (DateTimeOffset)currentDateTimeProvider.GetNow();
-			ItemDao.SaveOrUpdate(item.Id, item2);
-			return new BasicCacheItem<SydenorCacheStringKey, string>(item, item2)
+			ItemDao.SaveOrUpdate(item.Id, responseBody);
+			return new BasicCacheItem<SydenorCacheStringKey, string>(item, responseBody)
 			{
 				LastUpdated = now,
 				LastUsed = now,
