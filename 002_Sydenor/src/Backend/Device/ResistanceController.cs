@@ -209,7 +209,7 @@ namespace Sydenor.Backend.Device
 			}
 		}
 
-		public bool SetTargetSlope(RiderPhysics model, double slope, double draftingFactor = 0, double frc = 1.0, bool flattenSlope = true)
+		public bool SetTargetSlope(RiderPhysics model, double slope, double draftingFactor = 0, double forceReductionCoefficient = 1.0, bool flattenSlope = true)
 		{
 			if (!SupportTargetSlopeMode)
 			{
@@ -221,10 +221,10 @@ namespace Sydenor.Backend.Device
 				slope = RiderPhysics.FlattenSlope(slope);
 			}
 			double cw = model.GetCw(slope, draftingFactor);
-			// frc scales the slope asymmetrically. With frc 0.5, a slope of 4 becomes 2, while -4
-			// becomes -4 × 1.5 = -6. With frc 1, the slope is unchanged.
-			slope = ((!(slope > 0.0)) ? (slope * (2.0 - frc)) : (slope * frc));
-			SimModeParameters parameters = new SimModeParameters(slope, frc * cw);
+			// The force reduction coefficient scales the slope asymmetrically. With 0.5, a slope of 4 becomes 2, while -4
+			// becomes -4 × 1.5 = -6. With 1, the slope is unchanged.
+			slope = ((!(slope > 0.0)) ? (slope * (2.0 - forceReductionCoefficient)) : (slope * forceReductionCoefficient));
+			SimModeParameters parameters = new SimModeParameters(slope, forceReductionCoefficient * cw);
 			Command message = CommandFactory.SetSimModeParam(parameters);
 			return base.Device.SendCommand(message);
 		}
