@@ -20,8 +20,7 @@ namespace Sydenor.Backend.Route.VirtualPartner
         public System.Collections.Generic.List<VirtualPartnerData> Load(int routeId)
         {
             string key = GetKey(routeId);
-            System.Collections.Generic.List<VirtualPartnerData> data = storage.LoadJson<System.Collections.Generic.List<VirtualPartnerData>>(key);
-            return data;
+            return storage.LoadJson<System.Collections.Generic.List<VirtualPartnerData>>(key);
         }
 
         public void Save(int routeId, System.Collections.Generic.List<VirtualPartnerData> vps)

@@ -707,8 +707,7 @@ namespace Sydenor.Backend.Device.Ble.Zwift
             var nonce = responseData.Take(4).ToArray();
             var encryptedBytes = responseData.Skip(4).ToArray();
 
-            var decryptedBytes = zwiftCrypto.Decrypt(nonce, encryptedBytes);
-            return decryptedBytes;
+            return zwiftCrypto.Decrypt(nonce, encryptedBytes);
         }
 
     }
