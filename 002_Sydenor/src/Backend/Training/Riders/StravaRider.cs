@@ -296,17 +296,16 @@ namespace Sydenor.Backend.Training.Riders
 
                 if (time - previousTime >= gap && endTime - time >= gap)
                 {
-                    // Despite its name, adjustedTime holds a distance in metres.
-                    var adjustedTime = VTMath.Lerp(point.DistanceMeter, smoothedDist.Y(time), smoothingCoeff);
-                    smoothedTime.AddPoint(time, adjustedTime);
+                    var adjustedDistance = VTMath.Lerp(point.DistanceMeter, smoothedDist.Y(time), smoothingCoeff);
+                    smoothedTime.AddPoint(time, adjustedDistance);
 
                     if (canCreateDistanceSpline)
                     {
-                        canCreateDistanceSpline = TryAddToDistanceTimeSpline(smoothedSpline, time, adjustedTime, previousTime, previousDistance);
+                        canCreateDistanceSpline = TryAddToDistanceTimeSpline(smoothedSpline, time, adjustedDistance, previousTime, previousDistance);
                     }
 
                     previousTime = time;
-                    previousDistance = adjustedTime;
+                    previousDistance = adjustedDistance;
                 }
             }
 
