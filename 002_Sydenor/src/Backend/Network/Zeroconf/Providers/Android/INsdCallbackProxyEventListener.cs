@@ -11,10 +11,7 @@ namespace Sydenor.Backend.Network.Zeroconf.Providers.Android
         void OnServiceAdded(string serviceType, string serviceName);
         void OnServiceRemoved(string serviceType, string serviceName);
         void OnBrowsingStateChanged(NetServiceBrowserState state);
-        /// <summary>
-        /// The failure detail arrives as an int even though the parameter is named errorJson.
-        /// </summary>
-        void OnServiceResolvedFailed(string serviceType, string serviceName, int errorJson);
+        void OnServiceResolvedFailed(string serviceType, string serviceName, int errorCode);
         void OnServiceResolved(NsdServiceData serviceInfo);
     }
 }
