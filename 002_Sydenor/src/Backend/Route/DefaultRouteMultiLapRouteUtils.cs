@@ -24,28 +24,28 @@ namespace Sydenor.Backend.Route
 		{
 			get
 			{
-				RouteDetailContractData val = new RouteDetailContractData();
-				val.Id = WorkoutDefaultRecommendedRouteId;
-				val.Name = "Bonnievale Valley | South Africa";
-				val.DistanceMeters = 34500.0;
-				val.AscendedMeters = 375.0;
-				val.CountryCodeIso = "ZA";
-				val.IsOfficialContent = true;
-				val.CreatedAt = DateTime.Parse("2022-02-22T12:37:01Z", CultureInfo.InvariantCulture);
-				val.CreatedBy = new CreatedByContractData
+				RouteDetailContractData routeData = new RouteDetailContractData();
+				routeData.Id = WorkoutDefaultRecommendedRouteId;
+				routeData.Name = "Bonnievale Valley | South Africa";
+				routeData.DistanceMeters = 34500.0;
+				routeData.AscendedMeters = 375.0;
+				routeData.CountryCodeIso = "ZA";
+				routeData.IsOfficialContent = true;
+				routeData.CreatedAt = DateTime.Parse("2022-02-22T12:37:01Z", CultureInfo.InvariantCulture);
+				routeData.CreatedBy = new CreatedByContractData
 				{
 					UserName = "OFFICIAL",
 					FirebaseUid = "SAMPLE_USER_UID",
 					ProfileImageUrl = "https://cdn.example/users-profile-photos/SAMPLE_USER_UID/00000000-0000-0000-0000-000000000000/resized_125x125"
 				};
-				val.Thumbnails = new RouteThumbnails
+				routeData.Thumbnails = new RouteThumbnails
 				{
 					Small = "https://static.example/routes/89270/video/thumbnail_313x147.png",
 					Medium = "https://static.example/routes/89270/video/thumbnail_645x300.png",
 					Large = "https://static.example/routes/89270/video/thumbnail_1080x720.png"
 				};
-				val.Flags = new List<string> { "hd", "2k", "ar", "stravaSegments" };
-				val.VideoSet = new List<RouteVideoSetContractData>
+				routeData.Flags = new List<string> { "hd", "2k", "ar", "stravaSegments" };
+				routeData.VideoSet = new List<RouteVideoSetContractData>
 				{
 					new RouteVideoSetContractData
 					{
@@ -104,31 +104,31 @@ namespace Sydenor.Backend.Route
 						IsOpticalFlow = true
 					}
 				};
-				val.ArProperties = new RouteArPropertiesContractData
+				routeData.ArProperties = new RouteArPropertiesContractData
 				{
 					ArFileUrl = "https://static.example/routes/89270/ar/89270",
 					ArVersion = 1
 				};
-				val.StartLocation = new RouteLocationContractData
+				routeData.StartLocation = new RouteLocationContractData
 				{
 					Latitude = -34.08339698799,
 					Longitude = 20.09640402161
 				};
-				val.SupportedOptions = new RouteSupportedOptionsContractData
+				routeData.SupportedOptions = new RouteSupportedOptionsContractData
 				{
 					MultiLap = false,
 					Panorama = false
 				};
-				val.Slope = new RouteSlopeContractData
+				routeData.Slope = new RouteSlopeContractData
 				{
 					AvgPercent = 0.06,
 					MaxPercent = 8.72
 				};
-				val.Splits = new List<RouteSplitContractData>();
-				val.IsVideoRoute = true;
+				routeData.Splits = new List<RouteSplitContractData>();
+				routeData.IsVideoRoute = true;
 				// This built-in route has no split markers and starts with an empty video
 				// geometry.
-				return new RouteDetail(val, new RouteGeometryVideoPointsData());
+				return new RouteDetail(routeData, new RouteGeometryVideoPointsData());
 			}
 		}
 	}
