@@ -203,12 +203,12 @@ namespace Sydenor.Backend.Device
 			// Only adapters exposing this interface take part, and the same On, NotReady,
 			// Unavailable precedence applies. An interface that no adapter exposes gives
 			// Unavailable.
-			IDeviceAdapter[] array = subAdapters.Where((IDeviceAdapter m) => m.Interfaces.Contains(connectionInterface)).ToArray();
-			if (array.Any((IDeviceAdapter adapter) => adapter.State == DeviceAdapterState.On))
+			IDeviceAdapter[] interfaceAdapters = subAdapters.Where((IDeviceAdapter m) => m.Interfaces.Contains(connectionInterface)).ToArray();
+			if (interfaceAdapters.Any((IDeviceAdapter adapter) => adapter.State == DeviceAdapterState.On))
 			{
 				return DeviceAdapterState.On;
 			}
-			if (array.Any((IDeviceAdapter adapter) => adapter.State == DeviceAdapterState.NotReady))
+			if (interfaceAdapters.Any((IDeviceAdapter adapter) => adapter.State == DeviceAdapterState.NotReady))
 			{
 				return DeviceAdapterState.NotReady;
 			}

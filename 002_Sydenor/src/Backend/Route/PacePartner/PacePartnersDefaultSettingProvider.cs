@@ -89,7 +89,7 @@ namespace Sydenor.Backend.Route.PacePartner
         /// <summary>
         /// Initializes default pace partner settings on new user if not already set.
         /// </summary>
-        void IHandle<UserMandatoryDataLoadedMessage>.Handle(UserMandatoryDataLoadedMessage a)
+        void IHandle<UserMandatoryDataLoadedMessage>.Handle(UserMandatoryDataLoadedMessage message)
         {
             // Only initialize if not already set
             var remote = userSettingsManager.GetRemoteSettings();

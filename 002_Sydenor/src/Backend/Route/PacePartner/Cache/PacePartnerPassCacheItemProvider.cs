@@ -41,8 +41,8 @@ namespace Sydenor.Backend.Route.PacePartner.Cache
 			{
 				throw new ArgumentOutOfRangeException($"Id: {id} is not supported");
 			}
-			string item = await ResolveInternal(id, ct);
-			return Add(id, item);
+			string responseBody = await ResolveInternal(id, ct);
+			return Add(id, responseBody);
 		}
 
 		public override async Task<ISydenorCacheItem<SydenorCacheStringKey, string>> Refresh(ISydenorCacheItem<SydenorCacheStringKey, string> item, CancellationToken ct)
