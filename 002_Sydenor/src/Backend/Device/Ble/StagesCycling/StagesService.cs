@@ -96,16 +96,16 @@ public class StagesService : BleService
 	{
 		// Any reply is taken as the answer to the pending write command, so a reply that arrives
 		// unasked still removes a queued command.
-		CommandWrapper andRemoveCommand = GetAndRemoveCommand(stagesWriteCharacteristic);
+		CommandWrapper pendingCommand = GetAndRemoveCommand(stagesWriteCharacteristic);
 		CommandResponseCode commandResponseCode = CheckCharacteristicResponse(characteristic, response, (BleCharacteristicInfo info, BleResponse<byte[]> bleResponse) => new ControlPointValue(bleResponse.Data), out var value);
-		Command command = andRemoveCommand?.Command;
+		Command command = pendingCommand?.Command;
 		if (command == null && Debug)
 		{
 			Log.Debug("[{Device}] Read unsolicited message: {Response}", characteristic.ToLogObject(), response.Data.ToHexString());
 		}
 		if (commandResponseCode != CommandResponseCode.Success)
 		{
-			BleService.InvokeError(andRemoveCommand, commandResponseCode);
+			BleService.InvokeError(pendingCommand, commandResponseCode);
 		}
 		else if (value.OperationCode == OperationCode.GetSetWeight)
 		{
