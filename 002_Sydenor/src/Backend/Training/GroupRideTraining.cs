@@ -200,7 +200,7 @@ namespace Sydenor.Backend.Training
                 // This is the event's time offset relative to this training's timer.
                 double eventTimestamp = EventTime - Time;
 
-                var spline = MagnetRealityCalculator.GetDefaultFrcSpline();
+                var spline = MagnetRealityCalculator.GetDefaultForceReductionSpline();
 
                 if (VirtualLeader != null)
                 {

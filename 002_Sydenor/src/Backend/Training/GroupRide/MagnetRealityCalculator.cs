@@ -18,34 +18,34 @@ namespace Sydenor.Backend.Training.GroupRide
         private readonly string leaderFirebaseUid;
         private readonly IRouteRider fixedLeader;
         private readonly IRouteRiderProvider riders;
-        private readonly LinearSpline frcSpline;
+        private readonly LinearSpline forceReductionSpline;
 
-        public MagnetRealityCalculator(string riderFirebaseUid, IRouteRider leader, IRouteRiderProvider riders, double eventTimestamp, LinearSpline frcSpline)
-            : this(riderFirebaseUid, leader?.FirebaseUid, riders, eventTimestamp, frcSpline)
+        public MagnetRealityCalculator(string riderFirebaseUid, IRouteRider leader, IRouteRiderProvider riders, double eventTimestamp, LinearSpline forceReductionSpline)
+            : this(riderFirebaseUid, leader?.FirebaseUid, riders, eventTimestamp, forceReductionSpline)
         {
             fixedLeader = leader;
         }
 
-        public MagnetRealityCalculator(string riderFirebaseUid, string leaderFirebaseUid, IRouteRiderProvider riders, double eventTimestamp, LinearSpline frcSpline)
+        public MagnetRealityCalculator(string riderFirebaseUid, string leaderFirebaseUid, IRouteRiderProvider riders, double eventTimestamp, LinearSpline forceReductionSpline)
         {
             this.riderFirebaseUid = riderFirebaseUid;
             this.leaderFirebaseUid = leaderFirebaseUid;
             this.riders = riders;
             EventTimestamp = eventTimestamp;
-            this.frcSpline = frcSpline ?? GetDefaultFrcSpline();
+            this.forceReductionSpline = forceReductionSpline ?? GetDefaultForceReductionSpline();
         }
 
         /// <summary>The event's start on the training's clock.</summary>
         public double EventTimestamp { get; }
 
         /// <summary>The largest gap (s) behind the leader that the magnet still eases more.</summary>
-        public double MaxMagnetTimeGap => frcSpline.Count == 0 ? 0 : frcSpline.XAt(frcSpline.Count - 1);
+        public double MaxMagnetTimeGap => forceReductionSpline.Count == 0 ? 0 : forceReductionSpline.XAt(forceReductionSpline.Count - 1);
 
         /// <summary>
         /// Behind the leader the forces ease from none at 2 s to half at 30 s; ahead of the leader
         /// they grow to one and a half at 10 s.
         /// </summary>
-        public static LinearSpline GetDefaultFrcSpline()
+        public static LinearSpline GetDefaultForceReductionSpline()
         {
             var spline = new LinearSpline();
             spline.AddPoint(-10, 1.5);
@@ -66,7 +66,7 @@ namespace Sydenor.Backend.Training.GroupRide
                 return GroupRideReality.CreateDefault();
 
             var gap = GetTimeGap(leader.RouteDistance - rider.RouteDistance, Math.Max(leader.Speed, rider.Speed));
-            return new GroupRideReality(gap, frcSpline.Y(gap));
+            return new GroupRideReality(gap, forceReductionSpline.Y(gap));
         }
 
         public static double GetTimeGap(double distanceGap, double speed) => distanceGap / Math.Max(speed, MinGapSpeed);
