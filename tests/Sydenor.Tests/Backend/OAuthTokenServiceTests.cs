@@ -2,10 +2,13 @@ using System;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Sydenor.Backend.Api.GraphQL;
 using Sydenor.Backend.Auth.AuthService;
 using Sydenor.Backend.Auth.OAuth2;
+using Sydenor.Backend.Challenge.Api;
 using Sydenor.Backend.Jwt;
 using Sydenor.Backend.Utils.DateTimeHelper;
+using Sydenor.Tests.Support;
 using Xunit;
 
 namespace Sydenor.Tests.Backend
@@ -28,6 +31,13 @@ namespace Sydenor.Tests.Backend
                 Calls++;
                 return Task.FromResult(Answer(refreshToken));
             }
+        }
+
+        private class RefusingOnceClient : ISydenorGraphQLClient
+        {
+            public int Calls;
+            public Task<T> SendAsync<T>(SydenorGraphQLRequest request, CancellationToken cancellationToken) =>
+                Calls++ == 0 ? Task.FromException<T>(new OAuth2InvalidGrantException("TOKEN_EXPIRED")) : Task.FromResult(default(T));
         }
 
         private static string Jwt(DateTime expiresUtc)
@@ -58,6 +68,24 @@ namespace Sydenor.Tests.Backend
             service.InvalidateGrantToken();
             await service.GetAccessTokenAsync();
             Assert.Equal(2, refresher.Calls);
+        }
+
+        [Fact]
+        public async Task RefusedGrantOfAnAuthenticatedGraphQLOperationIsInvalidatedAndTheOperationSentAgain()
+        {
+            var clock = new Clock();
+            var service = new SydenorOAuthTokenService(null, clock, new JwtTokenDataProvider());
+            var refresher = new Refresher { Answer = r => new OAuth2Token { AccessToken = Jwt(clock.Now.AddMinutes(70)), RefreshToken = r } };
+            service.Init(new OAuth2Token { AccessToken = Jwt(clock.Now.AddMinutes(30)), RefreshToken = "refresh" }, refresher);
+            var operation = new RegisterToChallenge("uid-1", "challenge-1", Fake<IGraphQLQueryProvider>.Of((_, _) => "mutation"), CancellationToken.None);
+            operation.SetAuthToken(service);
+            var client = new RefusingOnceClient();
+
+            await operation.SendAsync(client);
+
+            Assert.Equal(2, client.Calls);
+            await service.GetAccessTokenAsync();
+            Assert.Equal(1, refresher.Calls);
         }
 
         [Fact]

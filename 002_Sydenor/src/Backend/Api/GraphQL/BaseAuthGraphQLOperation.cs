@@ -8,8 +8,8 @@ namespace Sydenor.Backend.Api.GraphQL
 	public abstract class BaseAuthGraphQLOperation<T> : BaseGraphQLOperation<T>
 	{
 		/// <summary>
-		/// This field is never assigned, so the catch block always rethrows and the retry does not
-		/// run.
+		/// Without a container, set through SetAuthToken, the catch block rethrows and the retry does
+		/// not run.
 		/// </summary>
 		private IOAuthTokenContainer tokenContainer;
 
@@ -17,6 +17,8 @@ namespace Sydenor.Backend.Api.GraphQL
 			: base(operationName, queriesProvider, cancellationToken, description)
 		{
 		}
+
+		public void SetAuthToken(IOAuthTokenContainer token) => tokenContainer = token;
 
 		public override async Task<T> SendAsync(ISydenorGraphQLClient client)
 		{
