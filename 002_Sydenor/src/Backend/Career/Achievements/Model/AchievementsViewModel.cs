@@ -20,5 +20,8 @@ public class AchievementsViewModel : BaseContentData
 	{
 		Data = data;
 		CompletedChallenges = completedChallenges;
+
+		ContentId = nameof(AchievementsViewModel);
+		DataType = ContentDataType.Achievement;
 	}
 }
