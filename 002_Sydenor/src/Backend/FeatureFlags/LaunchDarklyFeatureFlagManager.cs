@@ -142,10 +142,10 @@ namespace Sydenor.Backend.FeatureFlags
                     }
                 }
 
-                // The init message is published before IsInitialized is set, so a handler that
-                // reads flags at once may still get defaults.
-                messenger?.PublishOnBackgroundThread(new FeatureFlagManagerInitializedMessage());
+                // IsInitialized is set before the init message is published, so a handler that
+                // reads flags at once gets the loaded values.
                 IsInitialized = true;
+                messenger?.PublishOnBackgroundThread(new FeatureFlagManagerInitializedMessage());
             }
             catch (Exception e)
             {

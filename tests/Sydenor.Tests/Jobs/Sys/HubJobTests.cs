@@ -3,6 +3,12 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
+using System.Threading.Tasks;
+using ArApp.Bff.Client;
+using Caliburn.Micro;
+using PeldaRia.Configurations;
+using Sydenor.Backend.FeatureFlags;
+using Sydenor.Backend.User.Model;
 using Sydenor.Tests.Support;
 using Xunit;
 
@@ -89,6 +95,21 @@ namespace Sydenor.Tests.Jobs.Sys
             Assert.DoesNotContain(looks[0], l => l.EndsWith("\"1440 (2K)\""));
             Assert.Contains(looks[1], l => l.EndsWith("\"1440 (2K)\""));
             Assert.Contains(servers.Lines, l => l.Contains("bff POST /arapp-bff/feature-flags/VideoStream2K 200"));
+        }
+
+        [Fact]
+        public async Task A_handler_of_the_flag_managers_init_message_reads_the_loaded_flags()
+        {
+            LaunchDarklyFeatureFlagManager manager = null;
+            bool? read = null;
+            // The message's handler runs at once, as a background thread may.
+            using var ioc = new TestIoC(Fake<IEventAggregator>.Of((name, _) => name == "PublishOnBackgroundThread" ? read = manager.GetBool(FeatureFlag.VideoStream2K) : null));
+            var flags = new System.Collections.Generic.Dictionary<string, object> { ["VideoStream2K"] = System.Text.Json.JsonDocument.Parse("true").RootElement };
+            manager = new LaunchDarklyFeatureFlagManager(Fake<IBffFeatureFlagClient>.Of((name, _) => name == "GetAll" ? Task.FromResult(flags) : null), Fake<IBuildConfig>.Of());
+
+            await manager.InitAsync(Fake<IUserProfile>.Of());
+
+            Assert.True(read);
         }
 
         [Fact]
