@@ -65,5 +65,17 @@ namespace MPCommon.Tests
             await sync.SynchronizeAsync();
             Assert.Single(sync.GetResponseDetails());
         }
+
+        [Fact]
+        public async Task A_run_started_as_the_last_one_hands_out_its_result_gets_its_replies()
+        {
+            var sync = new NtpSynchronizerAsync(Setup(1, "127.0.0.1"));
+
+            // The continuation runs inline, inside the first run's handing out of its result.
+            var second = await sync.SynchronizeAsync().ContinueWith(_ => sync.SynchronizeAsync(), TaskContinuationOptions.ExecuteSynchronously);
+
+            await second;
+            Assert.Single(sync.GetResponseDetails());
+        }
     }
 }
