@@ -171,7 +171,7 @@ namespace Sydenor.Backend.Device.Shifting
         
         private void InvokeVirtualGearChanged(VirtualGear currentGear, VirtualGear previousGear)
         {
-            OnVirtualGearChanged?.Invoke(currentGear, previousGear);
+            OnVirtualGearChanged?.Invoke(previousGear, currentGear);
             messenger.PublishOnUIThread(new ShiftingStateMessage(ShiftingState.Active, currentGear, previousGear));
         }
 
