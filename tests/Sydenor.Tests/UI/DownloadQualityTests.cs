@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ArApp.Bff.Model.Response;
 using Sydenor.Backend.Route.Detail;
+using Sydenor.Backend.Route.Model;
 using Sydenor.Tests.Support;
 using Sydenor.UI.UIToolkit.DownloadQuality;
 using UnityEngine.UIElements;
@@ -54,6 +55,15 @@ namespace Sydenor.Tests.UI
             // More qualities than the view has buttons, or a quality the app has no name for, cannot be shown.
             Assert.ThrowsAny<ArgumentException>(() => new DownloadQualityBox(Box(1)).SetQualitiesButtons(Route((720, false, 1), (1080, false, 2))));
             Assert.Throws<KeyNotFoundException>(() => new DownloadQualityBox(Box(2)).SetQualitiesButtons(Route((2160, false, 1))));
+        }
+
+        [Fact]
+        public void The_screens_route_tile_is_built_for_a_route_without_a_usable_thumbnail()
+        {
+            var tile = new RouteTileViewModel(Route((720, false, 1)).RouteOverview);
+
+            Assert.Equal("Lakeside Loop", tile.Name);
+            Assert.Null(tile.Thumbnail);
         }
     }
 }

@@ -69,9 +69,8 @@ namespace Sydenor.Backend.Route.Model
             CoinsForCompletion = container.CoinsForCompletion;
             OnlineRidersCount = container.OnlineRidersCount;
             SimplifiedGeometryPoints = container.SimplifiedGeometryPoints;
-            // Container thumbnails and their medium entry must be non-null here, or this line
-            // throws.
-            Thumbnail = container.Thumbnails.Medium.ToString();
+            // Missing thumbnails, or a medium URL that is relative or malformed, leave no thumbnail.
+            Thumbnail = container.Thumbnails?.Medium?.ToString();
             Rating = container.Rating;
             EstimatedTime = container.EstimatedTime;
             // The overview path always reports zero segments; only contract data supplies a real

@@ -337,7 +337,7 @@ namespace Sydenor.UI.Friend.Dialogs
             actionButton.Image.Active = true;
             actionButton.Interactable = true;
 
-            routeImage.Url = routeOverview.Thumbnails.Medium.ToString();
+            routeImage.Url = routeOverview.Thumbnails?.Medium?.ToString();
 
             profileView.Set(
                 routeOverview.SimplifiedGeometryPoints.ToList(),
