@@ -711,7 +711,7 @@ namespace ArApp.Bff.Model.Response
         public SegmentType PrimaryType { get; set; }
         public SegmentType SecondaryType { get; set; }
     }
-    public enum WorkoutType { STANDARD=0, FtpTest20Minutes=2, Ftp=3, FreeRide=6 }
+    public enum WorkoutType { STANDARD=0, Ftp=1, FtpTest20Minutes=2, FreeRide=6 }
     public class ActivityUploadContractData
     {
         public string IpAddress { get; set; }

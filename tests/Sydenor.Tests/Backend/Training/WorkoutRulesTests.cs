@@ -218,6 +218,16 @@ namespace Sydenor.Tests.Backend.Training
         }
 
         [Fact]
+        public void ARampTestsPageOffersNoFtpControlAndAWorkoutsPageTheRidersFtp()
+        {
+            string Control(ArApp.Bff.Model.Response.WorkoutType type) =>
+                new WorkoutButtonsViewModel(new ArApp.Bff.Model.Content.Response.Workout.WorkoutButtonsViewModelContractData { WorkoutType = type }).FtpControl.ToString();
+
+            Assert.Equal("None", Control((ArApp.Bff.Model.Response.WorkoutType)(int)WorkoutType.RampTest));
+            Assert.Equal("UserFtp", Control((ArApp.Bff.Model.Response.WorkoutType)(int)WorkoutType.Workout));
+        }
+
+        [Fact]
         public void TheCompanionAppChangesTheResistanceOnlyWhenTheRidersButtonsWouldAllowIt()
         {
             using var ioc = new TestIoC(new EventAggregator(), Fake<IRideScreenCustomizationManager>.Of((name, args) =>

@@ -20,8 +20,8 @@ namespace Sydenor.Backend.Workout.Model
         {
             Id = data.Id;
             IsFavourite = data.IsFavourite;
-            // Plain FTP workouts get no FTP control, 20-minute tests use the test target, and
-            // every other type uses the user FTP.
+            // FTP ramp tests get no FTP control, 20-minute tests use the test target, and every
+            // other type uses the user FTP.
             FtpControl = data.WorkoutType switch
             {
                 ArApp.Bff.Model.Response.WorkoutType.Ftp => WorkoutDetailViewModel.FtpControlType.None,
