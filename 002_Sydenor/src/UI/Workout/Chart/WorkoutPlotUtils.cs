@@ -1,3 +1,4 @@
+using Sydenor.Backend.Workout;
 using Sydenor.Backend.Workout.Model;
 using Sydenor.Backend.User.Model;
 using System.Collections.Generic;
@@ -55,14 +56,16 @@ namespace Sydenor.UI.Workout.Chart
                 // 0.25, 0.5, 0.75, 1; width 1 avoids dividing by zero.
                 var t = (x - startX) / (float)(segmentWidth == 1 ? 1 : segmentWidth - 1);
                 var value = Mathf.Lerp(segment.PrimaryStartValue, segment.PrimaryEndValue, t);
+                // Thresholds are whole percent of FTP, so the value is converted as in GetSegmentZone.
+                var percentage = Mathf.RoundToInt(segment.PrimaryType.ConvertWorkoutUnitsToWatts(value, weight, ftp) / ftp * 100f);
 
                 if (currentZone == null)
                 {
                     // Values above every threshold belong to the highest zone.
-                    currentZone = zones.FirstOrDefault(zone => value <= zone.Threshold) ?? maxZone;
+                    currentZone = zones.FirstOrDefault(zone => percentage <= zone.Threshold) ?? maxZone;
                 }
 
-                var newZone = zones.FirstOrDefault(zone => value <= zone.Threshold) ?? maxZone;
+                var newZone = zones.FirstOrDefault(zone => percentage <= zone.Threshold) ?? maxZone;
                 if (newZone != currentZone)
                 {
                     // The finished run ends at the column where the new zone starts, so
