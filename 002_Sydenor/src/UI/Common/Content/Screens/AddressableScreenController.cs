@@ -22,6 +22,7 @@ namespace Sydenor.UI.Common.Content.Screens
         public UnityEvent<IContentContainer> ContainersRefreshed = new();
         private AddressableScreen screen;
         private IContentProvider contentProvider;
+        private CancellationTokenSource refreshCancellation = new();
 
         protected override void Awake()
         {
@@ -78,6 +79,10 @@ namespace Sydenor.UI.Common.Content.Screens
 
         public void OnAddressChanged()
         {
+            // A refresh started for the old address must not fill the screen with its content.
+            refreshCancellation.Cancel();
+            refreshCancellation = new();
+
             // The crash handler name is only set for the screen shown on top.
             if (isActiveAndEnabled && screen.IsOnTop)
             {
@@ -114,9 +119,8 @@ namespace Sydenor.UI.Common.Content.Screens
                 log.Debug("Updating {What} of address {Addr}", GetType().Name, screen.Address);
             }
 
-            // A refresh skips the cache and is not tied to the screen's cancellation token, so an
-            // address change does not stop it.
-            LoadDataAsync(true, skipCache: true).AsyncCall();
+            // A refresh skips the cache and is cancelled when the address changes.
+            LoadDataAsync(true, skipCache: true, refreshCancellation.Token).AsyncCall();
         }
     }
 }
