@@ -77,6 +77,8 @@ namespace Sydenor.UI.Sys.RemoteAnalytics
                 // Example: base "catalog" with section 1, row 4 gives "catalog[1,4]". The id is
                 // rebuilt from the base each time so suffixes never pile up.
                 InteractionEventDataCollector.WithInteractionId($"{commonInteractionId}[{section},{row}]");
+                // The selected item's content id goes as the button name, which Init always sends.
+                InteractionEventDataCollector.WithButtonName(getSelectedItemContentIdFnc(section, row));
                 // Fire-and-forget; failures while building or starting the send are logged as
                 // warnings so a selection never throws into the list view.
                 InteractionEventDataCollector.SendAsync().AsyncCall();
