@@ -235,7 +235,7 @@ namespace Sydenor.UI.Login.SignUp.UnfinishedAccount
         /// <summary>
         /// Updates the controller navigation between the call to action and close buttons.
         /// </summary>
-        private void UpdateNavigation()
+        protected override void UpdateNavigation()
         {
             if (navigation == null || !navigation.enabled)
             {
