@@ -1,3 +1,4 @@
+using Sydenor.UI.Common.Factories;
 using Sydenor.UI.Common.Styles;
 using UnityEngine;
 using Xunit;
@@ -33,6 +34,16 @@ namespace Sydenor.Tests.UI
             Assert.Equal(Color.red, changed.Icon.Rest);
             Assert.Equal(Color.gray, changed.Text.Hover);
             Assert.Equal(Color.black, changed.Background.Rest);
+        }
+
+        [Fact]
+        public void ABorderedButtonIsAsWideAsItsLabelAtItsOwnFontSize()
+        {
+            var button = ButtonFactory.CreateWithBorder(null, "Select your device manually", Color.clear, Color.white, Color.white, 1,
+                size: ButtonSize.Small);
+
+            Assert.Equal(12f, button.Label.FontSize);
+            Assert.Equal(button.Label.GetTrimmedSize().x, button.Width);
         }
     }
 }

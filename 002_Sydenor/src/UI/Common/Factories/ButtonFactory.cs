@@ -110,8 +110,8 @@ namespace Sydenor.UI.Common.Factories
         }
 
         /// <summary>
-        /// Unlike Create, this sets the text and icon before the height and style, so the preferred
-        /// width is measured before the font size is applied.
+        /// As in Create, the style is applied before the text, so the label is trimmed and the
+        /// preferred width measured at the final font size.
         /// </summary>
         public static UIButtonWithBorder CreateWithBorder(Transform parent, string text, Color backgroundColor,
             Color labelColor, Color borderColor, int borderSize, Sprite icon = null, ButtonSize size = ButtonSize.Plain,
@@ -119,6 +119,7 @@ namespace Sydenor.UI.Common.Factories
         {
             var button = UIRect.Create<UIButtonWithBorder>(parent);
             button.MinWidth = MinWidth;
+            SetStyle(button, size);
             if (text != null)
             {
                 button.Text = text;
@@ -143,7 +144,6 @@ namespace Sydenor.UI.Common.Factories
                     break;
             }
 
-            SetStyle(button, size);
             button.BackgroundColor = backgroundColor;
             button.Label.Color = labelColor;
             button.BorderColor = borderColor;
