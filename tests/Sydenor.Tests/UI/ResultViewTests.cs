@@ -1,8 +1,14 @@
 using System.Reflection;
 using PeldaRia.UI;
+using Sydenor.Backend.User;
+using Sydenor.Backend.User.Model;
+using Sydenor.Tests.Support;
+using Sydenor.UI.Common.Formatting;
+using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Common.Tiles;
 using Sydenor.UI.NewContent.Tiles;
 using Sydenor.UI.Training.Dialog.Results;
+using IconPosition = Sydenor.UI.Common.Formatting.IconPosition;
 using UnityEngine;
 using Xunit;
 
@@ -35,6 +41,16 @@ namespace Sydenor.Tests.UI
             tile.LayoutChildrenIfNeeded();
 
             Assert.Equal(200f, image.CenterX);
+        }
+
+        [Fact]
+        public void A_value_with_its_icon_on_top_scales_the_icon_to_the_given_height()
+        {
+            using var ioc = new TestIoC(Fake<IUserProfileManager>.Of((name, _) => name == nameof(IUserProfileManager.GetUser) ? Fake<IUserProfile>.Of() : null));
+
+            var view = (UIImageLabel)new ApiBaseFormatters.Tss(42f).CreateValueView(null, LabelStyles.Text20Bold, Color.white, true, 16, iconPosition: IconPosition.Top);
+
+            Assert.Equal(16f, view.Image.Height);
         }
     }
 }

@@ -98,6 +98,7 @@ namespace Sydenor.UI.Common.Formatting
             var valueLabel = UIRect.Create<TileAttributeView>(transform, "valueLabel");
             LabelFactory.Design3.Style(valueLabel.Label, style, textColor);
             valueLabel.Space = 8;
+            valueLabel.Image.Sprite = CreateSprite();
             // A zero native height would divide by zero, so the size is then left as created. With
             // a 64x32 sprite and iconHeight 16 the icon becomes 32x16; with no height given it
             // shows at half its native size, 32x16.
@@ -111,7 +112,6 @@ namespace Sydenor.UI.Common.Formatting
             // The default Color value counts as "not given", so a fully transparent black cannot
             // be requested and falls back to the active icon colour.
             valueLabel.Image.Color = iconColor != default ? iconColor : Colors.Design3.Icon.Active;
-            valueLabel.Image.Sprite = CreateSprite();
             valueLabel.Label.Text = GetFormattedValue();
             // Width is trimmed after the text and sprite are set so it fits the final content.
             valueLabel.TrimWidth();
