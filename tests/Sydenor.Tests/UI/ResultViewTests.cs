@@ -8,6 +8,8 @@ using Sydenor.UI.Common.Styles;
 using Sydenor.UI.Common.Tiles;
 using Sydenor.UI.NewContent.Tiles;
 using Sydenor.UI.Training.Dialog.Results;
+using Sydenor.UI.Tutorial;
+using Sydenor.UI.Tutorial.NewUserTutorial;
 using IconPosition = Sydenor.UI.Common.Formatting.IconPosition;
 using UnityEngine;
 using Xunit;
@@ -51,6 +53,18 @@ namespace Sydenor.Tests.UI
             var view = (UIImageLabel)new ApiBaseFormatters.Tss(42f).CreateValueView(null, LabelStyles.Text20Bold, Color.white, true, 16, iconPosition: IconPosition.Top);
 
             Assert.Equal(16f, view.Image.Height);
+        }
+
+        [Fact]
+        public void A_tutorial_overlay_with_a_sprite_path_keeps_its_cut_out()
+        {
+            var overlay = UIRect.Create<OldUserTutorialOverlayView>("overlay");
+            overlay.Size = new Vector2(800, 600);
+
+            overlay.Set(new Rect(100, 100, 200, 40), "Images/Tutorial/cutout", 20, 4, Color.black, Color.clear, Color.white);
+
+            var image = overlay.GetComponent<SlicedImageInQuad>();
+            Assert.Equal(new Rect(100, 100, 200, 40), (Rect)typeof(SlicedImageInQuad).GetField("rect", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(image));
         }
     }
 }

@@ -26,16 +26,16 @@ namespace Sydenor.UI.Tutorial
         {
             clearMesh = false;
             this.size = size;
+            this.cornerSize = cornerSize;
+            this.rect = rect;
             // A path loads a sprite only while none is set; otherwise a circle texture is
-            // generated and the cutout geometry is stored.
+            // generated.
             if (!sprite && !string.IsNullOrWhiteSpace(spritePath))
             {
                 sprite = Resources.Load<Sprite>(spritePath);
             }
             else
             {
-                this.cornerSize = cornerSize;
-                this.rect = rect;
                 // Corner and outline sizes are doubled, giving a texture of (2*corner + 2*outline)
                 // * 2 pixels per side; with corner 10 and outline 2 that is 48.
                 Texture2D tex = CreateTexture(cornerSize * 2, outlineSize * 2, colorOutside, colorOutline, colorInside);
