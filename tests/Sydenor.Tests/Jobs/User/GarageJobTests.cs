@@ -1,6 +1,9 @@
 using System;
 using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
 using Sydenor.Tests.Support;
+using Sydenor.UI.UIToolkit.Garage;
 using Xunit;
 
 namespace Sydenor.Tests.Jobs.User
@@ -47,6 +50,17 @@ namespace Sydenor.Tests.Jobs.User
             // Three from the garage, and one from Edit avatar's Back, which saves the body colour as its slider gives it (not
             // in the served form), so the unchanged colour counts as a change.
             Assert.Equal(4, servers.Lines.Count(l => l.EndsWith("bff PUT /arapp-bff/avatars 200")));
+        }
+
+        [Fact]
+        public void Leaving_the_avatar_editor_before_her_avatar_has_loaded_saves_nothing_and_goes_on_to_close()
+        {
+            // Back or Escape while the editor still loads: nothing of her avatar is read yet.
+            var screen = (GenderSelectionScreen)Activator.CreateInstance(typeof(GenderSelectionScreen), true)!;
+
+            var save = (Task)typeof(GenderSelectionScreen).GetMethod("Save", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(screen, null)!;
+
+            Assert.True(save.IsCompletedSuccessfully, save.Exception?.ToString());
         }
     }
 }

@@ -140,9 +140,10 @@ namespace Sydenor.UI.UIToolkit.Garage
         
         private async Task Save()
         {
-            // Leaving with the gender and colour both unchanged writes nothing and publishes no
-            // messages, so closing without edits never touches the profile.
-            if (selectedGender == originalGender.Code && selectedColor == originalColor)
+            // Leaving before the rider's gender has loaded, or with the gender and colour both
+            // unchanged, writes nothing and publishes no messages, so closing without edits never
+            // touches the profile.
+            if (originalGender == null || selectedGender == originalGender.Code && selectedColor == originalColor)
             {
                 return;
             }
