@@ -128,27 +128,26 @@ namespace Sydenor.UI.UserProfile.AvatarSetup
             if (previewPart.HasPhysicalProperties)
             {
                 // The part compared against is the user's fitted part in the preview's category;
-                // without one, loading stops here and the spinner stays up.
+                // without one, the ranks are hidden and the preview is still shown.
                 var partId = userSetup.Parts.FirstOrDefault(p => p.Category == previewPart.Category)?.Id;
-                if (string.IsNullOrEmpty(partId)) return;
-
-                var userPart = await Controller.GetPartById(partId);
+                var userPart = string.IsNullOrEmpty(partId) ? null : await Controller.GetPartById(partId);
                 if (IsDestroyed()) return;
 
-                if (userPart == null) return;
+                aeroRankView.Active = userPart != null;
+                weightRankView.Active = userPart != null;
+                comparedToLabel.Active = userPart != null;
 
-                aeroRankView.Active = true;
-                weightRankView.Active = true;
-                comparedToLabel.Active = true;
-
-                // Ranks are scaled by 10 to the 10-dot scale and rounded; a rank of 74 shows 7
-                // dots, 75 shows 8 with Math.Round's banker's rounding only at exact .5 values
-                // such as 25 giving 2.
-                aeroRankView.Set(Backend.Avatar.AvatarPhysicsData.Type.Aero, 10, (int) Math.Round(userPart.AeroRank / 10d),
-                    (int) Math.Round(previewPart.AeroRank / 10d));
-                weightRankView.Set(Backend.Avatar.AvatarPhysicsData.Type.Weight, 10, (int) Math.Round(userPart.WeightRank / 10d),
-                    (int) Math.Round(previewPart.WeightRank / 10d));
-                comparedToLabel.Text = I18n.Get("GarageComparedToLabel", userPart.Title);
+                if (userPart != null)
+                {
+                    // Ranks are scaled by 10 to the 10-dot scale and rounded; a rank of 74 shows 7
+                    // dots, 75 shows 8 with Math.Round's banker's rounding only at exact .5 values
+                    // such as 25 giving 2.
+                    aeroRankView.Set(Backend.Avatar.AvatarPhysicsData.Type.Aero, 10, (int) Math.Round(userPart.AeroRank / 10d),
+                        (int) Math.Round(previewPart.AeroRank / 10d));
+                    weightRankView.Set(Backend.Avatar.AvatarPhysicsData.Type.Weight, 10, (int) Math.Round(userPart.WeightRank / 10d),
+                        (int) Math.Round(previewPart.WeightRank / 10d));
+                    comparedToLabel.Text = I18n.Get("GarageComparedToLabel", userPart.Title);
+                }
             }
             else
             {
