@@ -302,6 +302,25 @@ namespace Sydenor.Tests.Jobs.Rides
         }
 
         [Fact]
+        public void A_level_up_whose_badge_image_does_not_load_gives_no_snapshot_and_closes_its_composer()
+        {
+            var composer = new UnityEngine.GameObject("LevelUp").AddComponent<Sydenor.UI.UIToolkit.Composers.LevelUpComposer>();
+            var fields = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            typeof(Sydenor.UI.UIToolkit.Composers.LevelUpComposer).GetField("background", fields)!.SetValue(composer, new VisualElement());
+            typeof(Sydenor.UI.UIToolkit.Composers.LevelUpComposer).GetField("levelBadge", fields)!.SetValue(composer, new Sydenor.UI.UIToolkit.Common.Elements.Career.LevelBadge());
+            var closed = false;
+            composer.CloseAction = () => closed = true;
+
+            // Nothing serves the badge image.
+            var image = composer.CreateImage(new UnityEngine.Texture2D(1, 1),
+                new Sydenor.Backend.Career.Model.CareerLevelViewModel { Level = 1, TemplateHighResolutionUrl = "http://127.0.0.1:9/badges/level-2.png" });
+
+            Assert.True(image.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Null(image.Result);
+            Assert.True(closed);
+        }
+
+        [Fact]
         public void In_a_classic_ride_one_click_on_the_in_ride_reality_level_minus_button_lowers_the_level_one_step()
         {
             using var ioc = new TestIoC(Fake<Sydenor.UI.Sys.RemoteAnalytics.IUiAnalyticsManager>.Of());

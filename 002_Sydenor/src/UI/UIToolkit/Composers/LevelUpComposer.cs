@@ -14,6 +14,8 @@ namespace Sydenor.UI.UIToolkit.Composers
     /// </summary>
     public class LevelUpComposer : UitkComposer
     {
+        private const int LoadTimeoutMilliseconds = 5000;
+
         private VisualElement background;
         private LevelBadge levelBadge;
 
@@ -42,9 +44,9 @@ namespace Sydenor.UI.UIToolkit.Composers
             levelBadge.ImageLoaded += () => tcs.SetResult(true);
             levelBadge.SetLevel(newCareerLevel);
 
-            // Only true is ever set and there is no timeout, so this waits until the badge image
-            // loads.
-            if (await tcs.Task)
+            // Only true is ever set; if the badge image has not loaded within five seconds, no
+            // image is produced and the panel is closed.
+            if (await Task.WhenAny(tcs.Task, Task.Delay(LoadTimeoutMilliseconds)) == tcs.Task)
             {
                 return await Compose();
             }
