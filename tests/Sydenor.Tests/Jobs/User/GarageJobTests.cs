@@ -1,8 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using Sydenor.Backend.AR.Avatar;
+using Sydenor.Backend.Avatar.Model;
 using Sydenor.Tests.Support;
+using Sydenor.UI.Common.Models;
 using Sydenor.UI.UIToolkit.Garage;
 using Xunit;
 
@@ -61,6 +65,37 @@ namespace Sydenor.Tests.Jobs.User
             var save = (Task)typeof(GenderSelectionScreen).GetMethod("Save", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(screen, null)!;
 
             Assert.True(save.IsCompletedSuccessfully, save.Exception?.ToString());
+        }
+
+        [Fact]
+        public void Closing_her_presets_while_a_preview_renders_takes_no_snapshot_of_the_destroyed_rider()
+        {
+            var riderSetUp = new TaskCompletionSource<bool>();
+            var assets = Fake<IAssetInstanceManager>.Of((name, _) => name switch
+            {
+                nameof(IAssetInstanceManager.LoadPrefabsAsync) => Task.FromResult(true),
+                nameof(IAssetInstanceManager.GetSetupGender) => Sydenor.Backend.User.UserGender.Female,
+                nameof(IAssetInstanceManager.SetupAvatarAsync) => riderSetUp.Task,
+                _ => null
+            });
+            using var ioc = new TestIoC(assets);
+            var screen = (AvatarPresetSetupScreen)Activator.CreateInstance(typeof(AvatarPresetSetupScreen), true)!;
+            var fields = BindingFlags.NonPublic | BindingFlags.Instance;
+            typeof(AvatarPresetSetupScreen).GetField("assetInstanceManager", fields)!.SetValue(screen, assets);
+            typeof(AvatarPresetSetupScreen).GetField("renderRider", fields)!.SetValue(screen, RenderedRiderModelView.SharedInstance);
+            typeof(AvatarPresetSetupScreen).GetField("currentUserSetup", fields)!.SetValue(screen,
+                new UserAvatarSetup { Parts = new List<AvatarPart> { new AvatarPart { Id = "body-f", Category = "body" } } });
+            ((List<AvatarGaragePresetData>)typeof(AvatarPresetSetupScreen).GetField("genderFilteredPresets", fields)!.GetValue(screen)!)
+                .Add(new AvatarGaragePresetData { Title = "Climber", Parts = new List<AvatarPart>() });
+
+            var preview = (Task<UnityEngine.Texture2D>)typeof(AvatarPresetSetupScreen).GetMethod("LoadPresetData", fields)!.Invoke(screen, new object[] { 0 })!;
+            // She closes the screen while the rider is set up: the shared rider is destroyed (the screen stack that Close then
+            // leaves is not here).
+            Assert.Throws<NullReferenceException>(screen.Close);
+            riderSetUp.SetResult(true);
+
+            Assert.True(preview.Wait(TimeSpan.FromSeconds(5)));
+            Assert.Null(preview.Result);
         }
     }
 }

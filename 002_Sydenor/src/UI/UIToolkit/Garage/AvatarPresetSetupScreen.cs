@@ -50,6 +50,7 @@ namespace Sydenor.UI.UIToolkit.Garage
         private UserAvatarSetup currentUserSetup;
         private VisualElement loadingSpinner;
         private bool isScreenClosed;
+        private readonly CancellationTokenSource closeCancellation = new();
 
         protected override bool ApplySafeLeftOffset => true;
 
@@ -77,12 +78,14 @@ namespace Sydenor.UI.UIToolkit.Garage
         }
 
         /// <summary>
-        /// The flag is set first so pending async work sees it; the shared renderer is destroyed
-        /// before base.Close, and unused assets are unloaded last, once nothing holds them.
+        /// The flag is set and pending renderer setups are cancelled first so pending async work
+        /// sees it; the shared renderer is destroyed before base.Close, and unused assets are
+        /// unloaded last, once nothing holds them.
         /// </summary>
         public override void Close()
         {
             isScreenClosed = true;
+            closeCancellation.Cancel();
             RenderedRiderModelView.DestroySharedInstanceImmediate();
             base.Close();
             assetInstanceManager.UnloadUnusedAssets();
@@ -165,7 +168,7 @@ namespace Sydenor.UI.UIToolkit.Garage
             }
 
             renderRider = RenderedRiderModelView.SharedInstance;
-            await renderRider.Setup(currentUserSetup);
+            await renderRider.Setup(currentUserSetup, closeCancellation.Token);
             if (isScreenClosed)
             {
                 return;
@@ -320,7 +323,12 @@ namespace Sydenor.UI.UIToolkit.Garage
 
             try
             {
-                await renderRider.Setup(setup);
+                await renderRider.Setup(setup, closeCancellation.Token);
+                // Close may also come while the setup or the end of the frame below is awaited.
+                if (isScreenClosed)
+                {
+                    return null;
+                }
                 renderRider.StopAtPose();
                 // Every preview snapshot is taken at 412x512, the rest pose from StopAtPose, so
                 // previews of different presets match in size and framing.
@@ -328,6 +336,10 @@ namespace Sydenor.UI.UIToolkit.Garage
                 // The snapshot is taken only after a frame ends, so the render texture holds the
                 // newly set up outfit rather than the previous one.
                 await Awaitable.EndOfFrameAsync();
+                if (isScreenClosed)
+                {
+                    return null;
+                }
                 return renderRider.SaveRenderTextureSnapshot();
             }
             finally
