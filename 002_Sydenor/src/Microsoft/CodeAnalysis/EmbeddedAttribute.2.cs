@@ -3,7 +3,7 @@ namespace Microsoft.CodeAnalysis
 	/// <summary>
 	/// Marks compiler-required attributes defined locally within this assembly.
 	/// </summary>
-	internal sealed class EmbeddedAttribute : global::System.Attribute
+	internal sealed partial class EmbeddedAttribute : global::System.Attribute
     {
     }
 }
