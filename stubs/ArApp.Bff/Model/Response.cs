@@ -72,7 +72,7 @@ namespace ArApp.Bff.Model.Response
         public string ProfileImageUrl { get; set; }
         public string UserName { get; set; }
     }
-    public enum DurationContractType { DISTANCE, Distance, EndEnd, TIME, Time }
+    public enum DurationContractType { DISTANCE, Distance=DISTANCE, EndEnd=2, TIME=4, Time=TIME }
     public enum EventConnectionLimitationStatus { Full, None, Partial }
     public class EventContractData
     {

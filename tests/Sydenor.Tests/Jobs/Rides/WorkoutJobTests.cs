@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using ArApp.Bff.Model.Content.Response.Workout;
+using PeldaRia.UI;
 using Sydenor.Backend.Challenge;
 using Sydenor.Backend.Challenge.Models;
 using Sydenor.Backend.Sys.AppCommand;
@@ -147,6 +148,26 @@ namespace Sydenor.Tests.Jobs.Rides
             {
                 instance.SetValue(null, null);
             }
+        }
+
+        [Fact]
+        public void In_a_served_workouts_ride_the_interval_bar_shows_the_time_left_in_its_interval()
+        {
+            using var ioc = new TestIoC();
+            // A rider with no zones of her own: the bar is white.
+            _ = new FtpZoneInfo(Fake<Sydenor.Backend.User.IUserProfileManager>.Of());
+            var bar = UIRect.Create<Sydenor.UI.Workout.Training.WorkoutSegmentProgressBarView>("bar");
+            // The stand-in serves its workouts' duration type as 4; an interval of 5 minutes at 200 W.
+            var workout = new WorkoutDetail(new ArApp.Bff.Model.Response.WorkoutDetailContractData
+            {
+                Id = 201, DurationType = (ArApp.Bff.Model.Response.DurationContractType)4, Intervals = new List<ArApp.Bff.Model.Response.WorkoutSegment>()
+            }, false);
+
+            bar.PrepareSegment(new WorkoutSegment(new ArApp.Bff.Model.Response.WorkoutSegment { Duration = 300, PrimaryType = ArApp.Bff.Model.Response.SegmentType.Power, PrimaryValue = 200 }),
+                workout, 1f, 0, 75, 250);
+            bar.PrepareTimer();
+
+            Assert.Contains(bar.GetComponentsInChildren<UILabel>(true), l => l.name == "remainingDuration" && l.Text == "5m 00s");
         }
 
         [Fact]
