@@ -4,10 +4,14 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Sydenor.Backend.AR.Avatar;
+using Sydenor.Backend.Avatar;
 using Sydenor.Backend.Avatar.Model;
 using Sydenor.Tests.Support;
 using Sydenor.UI.Common.Models;
+using Sydenor.UI.UIToolkit.Common.Elements;
 using Sydenor.UI.UIToolkit.Garage;
+using Sydenor.UI.UIToolkit.Garage.Avatar;
+using UnityEngine.UIElements;
 using Xunit;
 
 namespace Sydenor.Tests.Jobs.User
@@ -65,6 +69,33 @@ namespace Sydenor.Tests.Jobs.User
             var save = (Task)typeof(GenderSelectionScreen).GetMethod("Save", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(screen, null)!;
 
             Assert.True(save.IsCompletedSuccessfully, save.Exception?.ToString());
+        }
+
+        [Fact]
+        public void Pressing_Back_again_while_her_new_gender_is_saved_saves_it_once()
+        {
+            var saved = new TaskCompletionSource<UserAvatarSetup>();
+            var saves = 0;
+            var avatars = Fake<IUserAvatarManager>.Of((name, _) => name == nameof(IUserAvatarManager.SaveAndGetCurrentAvatarSetupAsync) && ++saves > 0 ? saved.Task : null);
+            using var ioc = new TestIoC(avatars);
+            var screen = (GenderSelectionScreen)Activator.CreateInstance(typeof(GenderSelectionScreen), true)!;
+            // She was male and picked the female card (a preset of her own), her colour unchanged.
+            foreach (var (field, value) in new (string, object)[]
+            {
+                ("userAvatarManager", avatars), ("originalGender", new AvatarGenderItem { Code = "male" }), ("selectedGender", "female"),
+                ("otherGenderPreset", new AvatarGaragePresetData()), ("loadingSpinner", new LoadingSpinner()), ("colorSlider", new ColorSlider()),
+                ("avatarView", new AvatarView(new VisualElement())), ("selectMaleButton", new Button()), ("selectFemaleButton", new Button()),
+                ("maleAvatar", new VisualElement()), ("femaleAvatar", new VisualElement())
+            })
+                typeof(GenderSelectionScreen).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(screen, value);
+
+            // Back, and Back (or Escape) again while the save runs.
+            screen.Close();
+            screen.Close();
+            // The save ends (xunit waits for the close's async call).
+            saved.SetCanceled();
+
+            Assert.Equal(1, saves);
         }
 
         [Fact]

@@ -52,6 +52,7 @@ namespace Sydenor.UI.UIToolkit.Garage
         private AvatarGaragePresetData otherGenderPreset;
         
         private bool avatarLoaded;
+        private Task saveAndClose;
         
         protected override void Awake()
         {
@@ -109,10 +110,17 @@ namespace Sydenor.UI.UIToolkit.Garage
         
         public override void Close()
         {
+            // Back or Escape again while the save runs starts no second save.
+            if (saveAndClose?.IsCompleted == false)
+            {
+                return;
+            }
+            
             // The shared rider model view is destroyed before the asynchronous save, so it is gone
             // by the time the presets screen opens.
             RenderedRiderModelView.DestroySharedInstanceImmediate();
-            SaveAndClose().AsyncCall();
+            saveAndClose = SaveAndClose();
+            saveAndClose.AsyncCall();
         }
 
         /// <summary>
